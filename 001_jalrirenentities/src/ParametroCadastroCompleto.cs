@@ -1,0 +1,28 @@
+namespace jalriren.entities
+{
+	/// <summary>
+	/// Settings for complete customer registration.
+	/// </summary>
+	public class ParametroCadastroCompleto
+	{
+		private bool cadastroGeraCredito;
+
+		public bool CadastroGeraCredito 
+		{
+		   get { return true; }
+		   set { cadastroGeraCredito = value; }
+		}
+
+		private string camposCadastroCompletoCliente;
+
+		/// <summary>
+		/// Holds the list of required customer fields as one string.
+		/// </summary>
+		public string CamposCadastroCompletoCliente 
+		{
+		   get { return camposCadastroCompletoCliente; }
+		   set { camposCadastroCompletoCliente = value; }
+		}
+
+	}
+}

@@ -1,0 +1,7 @@
+namespace jalriren.entities
+{
+    /// <summary>
+    /// Internal with no members, so code outside this assembly cannot see it.
+    /// </summary>
+    internal class Sequence { }
+}

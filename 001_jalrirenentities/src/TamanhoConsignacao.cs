@@ -1,0 +1,25 @@
+namespace jalriren.entities
+{
+	/// <summary>
+	/// Quantity on consignment for one product size. Quantidade starts at zero.
+	/// </summary>
+	public class TamanhoConsignacao
+	{
+		Tamanho tamanho;
+
+		public Tamanho  Tamanho 
+		{
+		   get { return tamanho; }
+		   set { tamanho = value; }
+		}
+
+		int quantidade;
+
+		public int Quantidade 
+		{
+		   get { return quantidade; }
+		   set { quantidade = value; }
+		}
+
+	}
+}

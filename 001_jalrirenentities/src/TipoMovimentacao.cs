@@ -1,0 +1,38 @@
+namespace jalriren.entities;
+
+public class TipoMovimentacao
+{
+	public string Codigo
+	{
+		get;
+		set;
+	}
+
+	public string Nome
+	{
+		get;
+		set;
+	}
+
+	/// <summary>
+	/// Two separate operation types are kept, and the caller picks one by the state vs. interstate
+	/// name.
+	/// </summary>
+	public IndicaTipoMovimentacao Indicador
+	{
+		get;
+		set;
+	}
+
+	public NaturezaOperacao NaturezaOperacaoEstadual
+	{
+		get;
+		set;
+	}
+
+	public NaturezaOperacao NaturezaOperacaoInterestadual
+	{
+		get;
+		set;
+	}
+}

@@ -1,0 +1,9 @@
+namespace jalriren.nativedata
+{
+    public class Contato 
+    {       
+        public Contato()
+        {
+        }
+    }
+}

@@ -1,0 +1,20 @@
+namespace jalriren.nativedata
+{
+    using data;
+    using data.Data;
+    using entities;
+
+    public class FilaImpressaoPinCode : IFilaImpressaoPinCode
+    {
+        private Manager _manager;
+
+
+        public FilaImpressaoPinCode() : this(new Manager()) { }
+
+
+        public FilaImpressaoPinCode(Manager pManager)
+        {
+            this._manager = pManager;
+        }
+    }
+}

@@ -1,0 +1,181 @@
+using jalriren.data;
+using jalriren.entities;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+
+namespace jalriren.nativedata
+{
+    public class NFeDevolucao : INFeDevolucao
+    {
+        private Manager _manager;
+
+        public NFeDevolucao()
+            : this(new Manager())
+        {
+
+        }
+        public NFeDevolucao(Manager pManager)
+        {
+            this._manager = pManager;
+        }
+
+        private static string EscapeSql(object value)
+        {
+            return Convert.ToString(value).Replace("'", "''");
+        }
+
+        public List<entities.NFeDevolucao> GetNFeDevolucao()
+        {
+            string query = "";
+
+            if (this._manager.Config.NFETrocaPorItem)
+            {
+                query = @"select 
+		                        d1.Code as codigo_filial, 
+		                        c.StartedOn as data_venda, 
+		                        a.Sequence as item, 
+		                        c1.code as ticket,
+                                a.ID ItemID,
+                                a.ChangedInvoiceID
+                         from retailticketitem a  
+	                        left join invoice b  on a.changedinvoiceid = b.id 
+	                        join RetailTicket c on c.ID = a.RetailTicketID
+	                        join Object c1 on c1.ID = c.id
+	                        join BusinessUnit d on d.ID = c.BusinessUnitID
+	                        join Object d1 on d1.ID = d.id
+                        where (a.changedinvoiceid is null or edocstatuscode = 1) and ischanged = 1 and a.iscancelled = 0";
+            }
+            else
+            {
+                query = @"select distinct
+		                        d1.Code as codigo_filial, 
+		                        c.StartedOn as data_venda, 
+		                        0 as item, 
+		                        c1.code as ticket,
+                                a.retailticketID ItemID,
+                                a.ChangedInvoiceID
+                         from retailticketitem a  
+	                        left join invoice b  on a.changedinvoiceid = b.id 
+	                        join RetailTicket c on c.ID = a.RetailTicketID
+	                        join Object c1 on c1.ID = c.id
+	                        join BusinessUnit d on d.ID = c.BusinessUnitID
+	                        join Object d1 on d1.ID = d.id
+                        where (a.changedinvoiceid is null or edocstatuscode = 1) and ischanged = 1 and a.iscancelled = 0";
+            }
+
+            List<entities.NFeDevolucao> retorno = this.ConvertData(this._manager.SqlQuery(query).DataTable);
+
+            return retorno;
+        }
+
+        public List<entities.NFeDevolucao> ConvertData(DataTable dt)
+        {
+            List<entities.NFeDevolucao> retorno = dt.Select()
+                .ToList()
+                .Select(item => new entities.NFeDevolucao
+                {
+                    CodigoFilial = item["CODIGO_FILIAL"]?.ToString().TrimEnd()
+                    ,
+                    DataVenda = item["DATA_VENDA"].ToDateTime()
+                    ,
+                    Item = item["ITEM"]?.ToString().TrimEnd()
+                    ,
+                    Ticket = item["TICKET"]?.ToString().TrimEnd()
+                    ,
+                    ItemID = item["ItemID"].ToGuid()
+                    ,
+                    NotaFiscalID = item["ChangedInvoiceID"].ToGuidNullable()
+                }).ToList();
+
+            return retorno;
+        }
+
+        public Tuple<string, bool> EmitirNota(string ticket, string codigofilial, DateTime datavenda, string item)
+        {
+            try
+            {
+                string comando = "exec GenerateNotaFiscalVendaTroca @ItemTrocaID = '" + EscapeSql(ticket) + "'";
+
+                var retor = this._manager.SqlQueryUniq(comando);
+
+                if (!string.IsNullOrWhiteSpace(retor))
+                {
+                    return new Tuple<string, bool>(retor, true);
+                }
+                return new Tuple<string, bool>("Nota não foi gerado corretamente.", false);
+            }
+            catch (Exception e)
+            {
+                return new Tuple<string, bool>("Ocorreu um erro ao gerar XML da nota de devolução. " + e.Message, false);
+            }
+        }
+
+        public void UpdatePDF(string ticket, string codigofilial, DateTime datavenda, string item, string pdfbase64)
+        {
+        }
+
+        public void UpdatePendenteEnvio(string ticket, string codigofilial, DateTime datavenda, string item)
+        {
+
+        }
+
+        public entities.NotaFiscal GetNota(string ticket, string codigofilial, DateTime datavenda, string item)
+        {
+            if (codigofilial == "" || codigofilial == null) codigofilial = _manager.Config.CodLoja;
+
+            string sqlSelect = @"SELECT top 1 
+														a1.Code as NF_NUMERO,
+														e1.code as SERIE_NF, 
+														c1.Code as CODIGO_FILIAL 
+														FROM Invoice a 
+														join Object a1 on a1.ID = a.id
+														join RetailTicket b on b.InvoiceID = a.id
+														join Object b1 on b1.ID = b.id
+														join BusinessUnit c on c.ID = b.BusinessUnitID
+														join Object c1 on c1.ID = c.id
+														join RetailTicketItem d on d.RetailTicketID = b.id
+														join InvoiceSerie e on e.id = a.InvoiceSerieID
+														join Object e1 on e1.ID = e.id
+														
+														WHERE 
+														c1.Code = '" + EscapeSql(codigofilial) + @"'
+														and b1.Code = '" + EscapeSql(ticket) + @"'
+														and b.StartedOn = '" + datavenda.ToString("yyyyMMdd") + @"'
+														and d.Sequence = '" + EscapeSql(item) + "'";
+
+
+            DataTable dt = this._manager.SqlQuery(sqlSelect).DataTable;
+
+            return dt.Select()
+                .ToList()
+                .Select(itemNota => new entities.NotaFiscal
+                {
+                    Numero = itemNota["NF_NUMERO"]?.ToString().TrimEnd(),
+                    Serie = new entities.SerieNF { Codigo = itemNota["SERIE_NF"]?.ToString().TrimEnd() },
+                    Filial = new entities.Filial { Codigo = itemNota["CODIGO_FILIAL"]?.ToString().TrimEnd() },
+                    NFE = new entities.NotaFiscal.NFENotaFiscal { }
+                }).First();
+        }
+
+        public void UpdateStatusEnviada(string ticket, string codigofilial, DateTime datavenda, string item, int status, string xml, string pdf)
+        {
+
+        }
+
+        public void UpdateErroEnvio(string ticket, string codigofilial, DateTime datavenda, string item, string motivo)
+        {
+            string query = string.Format(@"update b set b.eDocStatusCode ='{0}', b.notes = '{1}'
+                         from retailticketitem a  
+	                        join invoice b  on a.changedinvoiceid = b.id 
+	                        join RetailTicket c on c.ID = a.RetailTicketID
+	                        join Object c1 on c1.ID = c.id
+	                        join BusinessUnit d on d.ID = c.BusinessUnitID
+	                        join Object d1 on d1.ID = d.id
+                        where c1.code = '{2}' and a.sequence = '{3}' and d1.code = '{4}'", 4, motivo.Replace("'", "''"), EscapeSql(ticket), EscapeSql(item), EscapeSql(codigofilial));
+
+            this._manager.SqlExecute(query);
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using System.Web;
+using System.Web.Mvc;
+using jalriren.entities;
+using jalriren.app.Extensions;
+
+namespace jalriren.app.Controllers
+{
+    [Authorize()]
+    public class VendaController : Controller
+    {
+        public ActionResult Index()
+        {
+            return View();
+        }
+                
+        public ActionResult Add()
+        {
+            return View();
+        }
+    }
+}

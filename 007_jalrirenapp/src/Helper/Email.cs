@@ -1,0 +1,26 @@
+/*
+ * Static e-mail entry points: an invoice link, an XML export stream for an optional date range,
+ * and password-reset notices.
+ */
+using System;
+using System.Net.Mail;
+using System.IO;
+
+
+namespace jalriren.app.Helper
+{
+    public static class Email
+    {
+        public static void SendNFE(string subject, string mailto, string urlnota)
+        {
+        }
+
+        public static void XmlPorEmail(string email, DateTime? inicio, DateTime? fim, Stream arquivo)
+        {
+        }
+
+        public static void NotifyResetPassword(string to, string subject, string body)
+        {
+        }
+    }
+}

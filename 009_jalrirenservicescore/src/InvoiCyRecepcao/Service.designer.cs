@@ -1,0 +1,6 @@
+namespace jalriren.services.core.InvoiCyRecepcao
+{
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.6.1038.0")]
+    public delegate void ExecuteCompletedEventHandler(object sender, ExecuteCompletedEventArgs e);
+}
