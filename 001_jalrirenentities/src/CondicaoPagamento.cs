@@ -14,5 +14,6 @@ namespace jalriren.entities
         public bool NFe { get; set; }
         public int Devolucao { get; set; }
         public bool Credito { get; set; }
+        public decimal Valor { get; set; }
     }
 }

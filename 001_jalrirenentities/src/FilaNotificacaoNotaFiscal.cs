@@ -46,10 +46,11 @@ public class FilaNotificacaoNotaFiscal
 	{
 		get
 		{
-			return default(Guid);
+			return id;
 		}
 		set
 		{
+			id = value;
 		}
 	}
 
@@ -57,10 +58,11 @@ public class FilaNotificacaoNotaFiscal
 	{
 		get
 		{
-			return null;
+			return notaFiscal;
 		}
 		set
 		{
+			notaFiscal = value;
 		}
 	}
 
@@ -68,10 +70,11 @@ public class FilaNotificacaoNotaFiscal
 	{
 		get
 		{
-			return null;
+			return terminal;
 		}
 		set
 		{
+			terminal = value;
 		}
 	}
 
@@ -79,10 +82,11 @@ public class FilaNotificacaoNotaFiscal
 	{
 		get
 		{
-			return null;
+			return filial;
 		}
 		set
 		{
+			filial = value;
 		}
 	}
 
@@ -90,10 +94,11 @@ public class FilaNotificacaoNotaFiscal
 	{
 		get
 		{
-			return default(DateTime);
+			return data;
 		}
 		set
 		{
+			data = value;
 		}
 	}
 
@@ -101,10 +106,11 @@ public class FilaNotificacaoNotaFiscal
 	{
 		get
 		{
-			return null;
+			return motivo;
 		}
 		set
 		{
+			motivo = value;
 		}
 	}
 
@@ -112,10 +118,11 @@ public class FilaNotificacaoNotaFiscal
 	{
 		get
 		{
-			return 0;
+			return status;
 		}
 		set
 		{
+			status = value;
 		}
 	}
 
@@ -123,10 +130,11 @@ public class FilaNotificacaoNotaFiscal
 	{
 		get
 		{
-			return true;
+			return visualizada;
 		}
 		set
 		{
+			visualizada = value;
 		}
 	}
 
@@ -134,10 +142,11 @@ public class FilaNotificacaoNotaFiscal
 	{
 		get
 		{
-			return null;
+			return numeroModeloFiscal;
 		}
 		set
 		{
+			numeroModeloFiscal = value;
 		}
 	}
 
@@ -145,10 +154,11 @@ public class FilaNotificacaoNotaFiscal
 	{
 		get
 		{
-			return null;
+			return tipo;
 		}
 		set
 		{
+			tipo = value;
 		}
 	}
 
@@ -161,6 +171,7 @@ public class FilaNotificacaoNotaFiscal
 	/// </summary>
 	public FilaNotificacaoNotaFiscal(string id)
 	{
+		this.id = new Guid(id);
 	}
 
 	/// <summary>
@@ -168,5 +179,11 @@ public class FilaNotificacaoNotaFiscal
 	/// </summary>
 	public FilaNotificacaoNotaFiscal(NotaFiscal notaFiscal, int status, string motivo)
 	{
+		this.notaFiscal = notaFiscal;
+		this.status = status;
+		this.motivo = motivo;
+		this.filial = notaFiscal?.Filial;
+		this.terminal = notaFiscal?.Terminal;
+		this.numeroModeloFiscal = notaFiscal?.NumeroModeloFiscal;
 	}
 }

@@ -22,10 +22,11 @@ public class Frete
 	{
 		get
 		{
-			return default(decimal);
+			return valorFrete;
 		}
 		set
 		{
+			valorFrete = value;
 		}
 	}
 
@@ -36,10 +37,11 @@ public class Frete
 	{
 		get
 		{
-			return 0;
+			return tempoEntrega;
 		}
 		set
 		{
+			tempoEntrega = value;
 		}
 	}
 
@@ -47,10 +49,11 @@ public class Frete
 	{
 		get
 		{
-			return null;
+			return tipoFrete;
 		}
 		set
 		{
+			tipoFrete = value;
 		}
 	}
 
@@ -58,10 +61,11 @@ public class Frete
 	{
 		get
 		{
-			return null;
+			return dadosAdicionais;
 		}
 		set
 		{
+			dadosAdicionais = value;
 		}
 	}
 

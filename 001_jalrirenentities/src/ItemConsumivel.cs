@@ -110,10 +110,11 @@ public class ItemConsumivel
 	{
 		get
 		{
-			return default(Guid);
+			return codigo;
 		}
 		set
 		{
+			codigo = value;
 		}
 	}
 
@@ -121,10 +122,11 @@ public class ItemConsumivel
 	{
 		get
 		{
-			return default(Guid);
+			return codigoConsumivel;
 		}
 		set
 		{
+			codigoConsumivel = value;
 		}
 	}
 
@@ -132,10 +134,11 @@ public class ItemConsumivel
 	{
 		get
 		{
-			return null;
+			return consumivel;
 		}
 		set
 		{
+			consumivel = value;
 		}
 	}
 
@@ -143,10 +146,11 @@ public class ItemConsumivel
 	{
 		get
 		{
-			return null;
+			return produto;
 		}
 		set
 		{
+			produto = value;
 		}
 	}
 
@@ -154,10 +158,11 @@ public class ItemConsumivel
 	{
 		get
 		{
-			return null;
+			return itemFiscal;
 		}
 		set
 		{
+			itemFiscal = value;
 		}
 	}
 
@@ -165,10 +170,11 @@ public class ItemConsumivel
 	{
 		get
 		{
-			return null;
+			return corProduto;
 		}
 		set
 		{
+			corProduto = value;
 		}
 	}
 
@@ -176,10 +182,11 @@ public class ItemConsumivel
 	{
 		get
 		{
-			return 0;
+			return quantidade;
 		}
 		set
 		{
+			quantidade = value;
 		}
 	}
 
@@ -187,10 +194,11 @@ public class ItemConsumivel
 	{
 		get
 		{
-			return null;
+			return desconto;
 		}
 		set
 		{
+			desconto = value;
 		}
 	}
 
@@ -198,10 +206,11 @@ public class ItemConsumivel
 	{
 		get
 		{
-			return null;
+			return descontoPercentual;
 		}
 		set
 		{
+			descontoPercentual = value;
 		}
 	}
 
@@ -209,10 +218,11 @@ public class ItemConsumivel
 	{
 		get
 		{
-			return default(decimal);
+			return frete;
 		}
 		set
 		{
+			frete = value;
 		}
 	}
 
@@ -220,10 +230,11 @@ public class ItemConsumivel
 	{
 		get
 		{
-			return default(decimal);
+			return preco1;
 		}
 		set
 		{
+			preco1 = value;
 		}
 	}
 
@@ -231,10 +242,11 @@ public class ItemConsumivel
 	{
 		get
 		{
-			return default(decimal);
+			return preco2;
 		}
 		set
 		{
+			preco2 = value;
 		}
 	}
 
@@ -242,10 +254,11 @@ public class ItemConsumivel
 	{
 		get
 		{
-			return default(decimal);
+			return preco3;
 		}
 		set
 		{
+			preco3 = value;
 		}
 	}
 
@@ -253,10 +266,11 @@ public class ItemConsumivel
 	{
 		get
 		{
-			return default(decimal);
+			return preco4;
 		}
 		set
 		{
+			preco4 = value;
 		}
 	}
 
@@ -264,10 +278,11 @@ public class ItemConsumivel
 	{
 		get
 		{
-			return default(decimal);
+			return valor;
 		}
 		set
 		{
+			valor = value;
 		}
 	}
 
@@ -275,10 +290,11 @@ public class ItemConsumivel
 	{
 		get
 		{
-			return default(decimal);
+			return unitario;
 		}
 		set
 		{
+			unitario = value;
 		}
 	}
 
@@ -286,10 +302,11 @@ public class ItemConsumivel
 	{
 		get
 		{
-			return null;
+			return tamanhos;
 		}
 		set
 		{
+			tamanhos = value;
 		}
 	}
 
@@ -297,10 +314,11 @@ public class ItemConsumivel
 	{
 		get
 		{
-			return null;
+			return corSortidaTrocada;
 		}
 		set
 		{
+			corSortidaTrocada = value;
 		}
 	}
 
@@ -312,10 +330,11 @@ public class ItemConsumivel
 	{
 		get
 		{
-			return null;
+			return numeroPedidoCompra;
 		}
 		set
 		{
+			numeroPedidoCompra = value;
 		}
 	}
 
@@ -323,10 +342,11 @@ public class ItemConsumivel
 	{
 		get
 		{
-			return null;
+			return numeroPedido;
 		}
 		set
 		{
+			numeroPedido = value;
 		}
 	}
 
@@ -334,10 +354,11 @@ public class ItemConsumivel
 	{
 		get
 		{
-			return null;
+			return numeroPedidoCompraLoja;
 		}
 		set
 		{
+			numeroPedidoCompraLoja = value;
 		}
 	}
 
@@ -348,10 +369,11 @@ public class ItemConsumivel
 	{
 		get
 		{
-			return 0;
+			return itemPedidoCompraLoja;
 		}
 		set
 		{
+			itemPedidoCompraLoja = value;
 		}
 	}
 
@@ -359,10 +381,11 @@ public class ItemConsumivel
 	{
 		get
 		{
-			return null;
+			return grade;
 		}
 		set
 		{
+			grade = value;
 		}
 	}
 
@@ -373,10 +396,11 @@ public class ItemConsumivel
 	{
 		get
 		{
-			return null;
+			return entregaPedido;
 		}
 		set
 		{
+			entregaPedido = value;
 		}
 	}
 
@@ -384,10 +408,11 @@ public class ItemConsumivel
 	{
 		get
 		{
-			return null;
+			return consumivelSefaz;
 		}
 		set
 		{
+			consumivelSefaz = value;
 		}
 	}
 
@@ -395,10 +420,11 @@ public class ItemConsumivel
 	{
 		get
 		{
-			return null;
+			return excecaoImposto;
 		}
 		set
 		{
+			excecaoImposto = value;
 		}
 	}
 

@@ -18,31 +18,53 @@ namespace jalriren.entities
 	public enum IndicaTipoMovimentacao
 	{
 		Entrada,
-		Saída
+		Saída,
+		/// <summary>
+		/// Nomes com que o código se refere aos membros acima, e os membros que ele usa além deles.
+		/// </summary>
+		Saida = Saída,
+		TRANSFERENCIA
 	}
 	public enum MigrateCRT
 	{
 		Simples_Nacional = 1,
 		Simples_Nacional_com_excesso_de_sublimite_da_receita_bruta,
-		Regime_Normal
+		Regime_Normal,
+		/// <summary>
+		/// Nomes com que o código se refere aos membros acima, e os membros que ele usa além deles.
+		/// </summary>
+		RegimeNormal = Regime_Normal,
+		NormalComEmissorDeNotaEletronica
 	}
 	public enum MigrateEncontrarImpressora
 	{
 		Não_encontrar,
 		Procura_velocidade,
-		Procura_porta_e_velocidade
+		Procura_porta_e_velocidade,
+		/// <summary>
+		/// Nomes com que o código se refere aos membros acima, e os membros que ele usa além deles.
+		/// </summary>
+		Desativado = Não_encontrar
 	}
 	public enum MigrateImpressaoCompleta
 	{
 		Resumida,
 		Completa,
-		Não_imprimir
+		Não_imprimir,
+		/// <summary>
+		/// Nomes com que o código se refere aos membros acima, e os membros que ele usa além deles.
+		/// </summary>
+		ApenasOrdemVenda
 	}
 	public enum MigrateMarcaImpressora
 	{
 		Daruma,
 		Epson,
-		Bematech
+		Bematech,
+		/// <summary>
+		/// Nomes com que o código se refere aos membros acima, e os membros que ele usa além deles.
+		/// </summary>
+		Nenhuma
 	}
 	public enum MigrateTipoAmbiente
 	{
@@ -51,7 +73,12 @@ namespace jalriren.entities
 		/// are what gets stored and compared.
 		/// </summary>
 		Homologação = 2,
-		Produção = 1
+		Produção = 1,
+		/// <summary>
+		/// Nomes com que o código se refere aos membros acima, e os membros que ele usa além deles.
+		/// </summary>
+		Homologacao = Homologação,
+		Producao = Produção
 	}
 	public enum MigratecRegTribISSQN
 	{
@@ -60,12 +87,20 @@ namespace jalriren.entities
 		Estimativa,
 		Sociedade_de_Profissionais,
 		Cooperativa,
-		Microempresário_Individual
+		Microempresário_Individual,
+		/// <summary>
+		/// Nomes com que o código se refere aos membros acima, e os membros que ele usa além deles.
+		/// </summary>
+		Tributavel
 	}
 	public enum NotificacaoNotaFiscalTipo
 	{
 		Notificação_de_documento_fiscal,
-		SAT_sem_comunicação_com_a_SEFAZ
+		SAT_sem_comunicação_com_a_SEFAZ,
+		/// <summary>
+		/// Nomes com que o código se refere aos membros acima, e os membros que ele usa além deles.
+		/// </summary>
+		Geral = Notificação_de_documento_fiscal
 	}
 	public enum OrigemNotaFiscal
 	{
@@ -94,7 +129,12 @@ namespace jalriren.entities
 	public enum Servicos
 	{
 		Troca,
-		EmissaoNFCE
+		EmissaoNFCE,
+		/// <summary>
+		/// Nomes com que o código se refere aos membros acima, e os membros que ele usa além deles.
+		/// </summary>
+		Devolucao,
+		EmitirNotaFiscalMigrate
 	}
 	public enum ShipayStatusResult
 	{
@@ -107,13 +147,25 @@ namespace jalriren.entities
 		reject,
 		cancelled,
 		expired,
-		refunded
+		refunded,
+		/// <summary>
+		/// Nomes com que o código se refere aos membros acima, e os membros que ele usa além deles.
+		/// </summary>
+		Pago = approved,
+		Cancelado = cancelled,
+		Estornado = refunded,
+		Permitido
 	}
 	public enum StatusCadastroCompleto
 	{
 		Imcompleto,
 		Completo,
-		CreditoGerado
+		CreditoGerado,
+		/// <summary>
+		/// Nomes com que o código se refere aos membros acima, e os membros que ele usa além deles.
+		/// </summary>
+		Incompleto = Imcompleto,
+		CompletoManualmente = 3
 	}
 	public enum StatusLogShipay
 	{
@@ -121,14 +173,30 @@ namespace jalriren.entities
 		AutenticacaoShipay,
 		RequisicaoQrCode,
 		TransactionApproved,
-		Cancel
+		Cancel,
+		/// <summary>
+		/// Nomes com que o código se refere aos membros acima, e os membros que ele usa além deles.
+		/// </summary>
+		TokenProxy = AutenticacaoProxy,
+		Login = AutenticacaoShipay,
+		Venda = RequisicaoQrCode,
+		IpFinanceiro = TransactionApproved,
+		Estorno = Cancel
 	}
 	public enum StatusMovimentacao
 	{
 		Pendente,
 		Cancelada,
 		Encerrada,
-		Conferida
+		Conferida,
+		/// <summary>
+		/// Nomes com que o código se refere aos membros acima, e os membros que ele usa além deles.
+		/// </summary>
+		Aberta = Pendente,
+		Aberto = Pendente,
+		Digitada = Pendente,
+		Encerrado = Encerrada,
+		Conferido = Conferida
 	}
 	public enum StatusNFE
 	{
@@ -148,7 +216,30 @@ namespace jalriren.entities
 		Documento_inutilizado = 59,
 		Aguardando_envio_de_cancelamento = 42,
 		Nota_cancelada = 49,
-		Uso_denegado = 70
+		Uso_denegado = 70,
+		/// <summary>
+		/// Nomes com que o código se refere aos membros acima, e os membros que ele usa além deles.
+		/// </summary>
+		Pendente = Não_enviada,
+		Enviado = Enviada,
+		Autorizado = Autorizada,
+		AUTORIZADO = Autorizada,
+		Rejeitado = Rejeitada,
+		REJEITADO = Rejeitada,
+		Contingencia = Aguardando_envio,
+		Cancelamento = Aguardando_envio_de_cancelamento,
+		Cancelada = Nota_cancelada,
+		CanceladaComValor = Nota_cancelada,
+		Inutilizado = Documento_inutilizado,
+		Denegado = Uso_denegado,
+		Denegada = Uso_denegado,
+		NaoAutorizada = 80,
+		Substituida,
+		SobEspecieInutilizada,
+		Reimpressao,
+		ERRO,
+		ErroAoAssinar,
+		FALTA_COMPLEMENTACAO_INFO
 	}
 	public enum StatusOMNI
 	{
@@ -163,7 +254,14 @@ namespace jalriren.entities
 		TransacaoEfetivada,
 		CancelamentoEfetivado,
 		NoConnection,
-		ErroDesconhecido
+		ErroDesconhecido,
+		/// <summary>
+		/// Nomes com que o código se refere aos membros acima, e os membros que ele usa além deles.
+		/// </summary>
+		nenhum = SemPendencia,
+		SemInternet = NoConnection,
+		Efetivado = TransacaoEfetivada,
+		Estornado = CancelamentoEfetivado
 	}
 	public enum StatusPedido
 	{
@@ -171,7 +269,16 @@ namespace jalriren.entities
 		Concluído,
 		Cancelado,
 		Faturado,
-		Suspenso
+		Suspenso,
+		/// <summary>
+		/// Nomes com que o código se refere aos membros acima, e os membros que ele usa além deles.
+		/// </summary>
+		Concluido = Concluído,
+		Salvo = Aberto,
+		EmEstoque = 5,
+		CANCELADO = Cancelado,
+		PENDENTE = Aberto,
+		FINALIZADO = Concluído
 	}
 	public enum StatusRetornoCancelamento
 	{
@@ -179,13 +286,25 @@ namespace jalriren.entities
 		PedidoCancelado,
 		PedidoNotaCancelados,
 		PedidoAberto,
-		PedidoFaturado
+		PedidoFaturado,
+		/// <summary>
+		/// Nomes com que o código se refere aos membros acima, e os membros que ele usa além deles.
+		/// </summary>
+		Sucesso = PedidoCancelado,
+		InSefaz = PedidoNotaCancelados,
+		NotaEncontradaCancelamentoSolicitado = 5,
+		PedidoEncontadoAcaoRealizada
 	}
 	public enum StatusShipay
 	{
 		Pendente,
 		Concluido,
-		Cancelado
+		Cancelado,
+		/// <summary>
+		/// Nomes com que o código se refere aos membros acima, e os membros que ele usa além deles.
+		/// </summary>
+		Aberta = Pendente,
+		Pago = Concluido
 	}
 	public enum StatusVenda
 	{
@@ -194,7 +313,14 @@ namespace jalriren.entities
 		/// </summary>
 		_,
 		Concluído,
-		Cancelado
+		Cancelado,
+		/// <summary>
+		/// Nomes com que o código se refere aos membros acima, e os membros que ele usa além deles.
+		/// </summary>
+		Concluido = Concluído,
+		Confirmada = Concluído,
+		Processada = Concluído,
+		Devolucao = 3
 	}
 	public enum TipoEmissaoNFENotaFiscal
 	{
@@ -205,7 +331,24 @@ namespace jalriren.entities
 		/// Values run 0, 1, 2 and then jump to 9, so a value of 3 to 8 cast to this type matches no
 		/// member.
 		/// </summary>
-		ContingenciaOffLine = 9
+		ContingenciaOffLine = 9,
+		/// <summary>
+		/// Nomes com que o código se refere aos membros acima, e os membros que ele usa além deles.
+		/// </summary>
+		Normal = Online,
+		NORMAL = Online,
+		NFE = Online,
+		Contingencia = Contingência,
+		CON = Contingência,
+		ContingenciaFS = Contingência_FSDA,
+		ContingenciaOffline = ContingenciaOffLine,
+		Offline = ContingenciaOffLine,
+		SCAN = 3,
+		EPEC = 4,
+		SAT = 10,
+		SATNota,
+		Indefinido,
+		NENHUM
 	}
 	public enum TipoFrete
 	{
@@ -220,7 +363,11 @@ namespace jalriren.entities
 	public enum TipoImpressaoConsignacao
 	{
 		Remessa = 1,
-		Retorno
+		Retorno,
+		/// <summary>
+		/// Nomes com que o código se refere aos membros acima, e os membros que ele usa além deles.
+		/// </summary>
+		Retirada = Remessa
 	}
 	public enum TipoOMNI
 	{
@@ -234,7 +381,11 @@ namespace jalriren.entities
 		JalriRen,
 		B2C,
 		Lista,
-		Presente
+		Presente,
+		/// <summary>
+		/// Nomes com que o código se refere aos membros acima, e os membros que ele usa além deles.
+		/// </summary>
+		PreVenda
 	}
 	public enum TipoProcessoRede
 	{
@@ -247,6 +398,11 @@ namespace jalriren.entities
 		Celular,
 		Comercial,
 		Residencial,
-		Recados
+		Recados,
+		/// <summary>
+		/// Nomes com que o código se refere aos membros acima, e os membros que ele usa além deles.
+		/// </summary>
+		Locomocao,
+		Outro
 	}
 }

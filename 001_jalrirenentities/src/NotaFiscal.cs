@@ -11,6 +11,9 @@ namespace jalriren.entities {
         }
         
         public NotaFiscal(string numero, string serie, string codigoFilial) {
+            Numero = numero;
+            Serie = new SerieNF { Codigo = serie };
+            Filial = new Filial { Codigo = codigoFilial };
         }
 
         public string NumeroDescarte { get; set; }

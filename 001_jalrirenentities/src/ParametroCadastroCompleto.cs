@@ -9,7 +9,7 @@ namespace jalriren.entities
 
 		public bool CadastroGeraCredito 
 		{
-		   get { return true; }
+		   get { return cadastroGeraCredito; }
 		   set { cadastroGeraCredito = value; }
 		}
 

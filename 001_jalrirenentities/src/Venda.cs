@@ -83,6 +83,17 @@ namespace jalriren.entities
         public int Quantidade { get; set; }
         public string InformacaoAdicional { get; set; }
 
+        /// <summary>
+        /// Totais do painel de terminais (procedure PainelTerminal): terminal, operador, data de criação,
+        /// valor, tipo de operação e nome do vendedor de cada venda.
+        /// </summary>
+        public int CodigoTerminal { get; set; }
+        public int CodigoOperador { get; set; }
+        public DateTime DtCriacao { get; set; }
+        public decimal ValorTotal { get; set; }
+        public string TipoOperacao { get; set; }
+        public string VendedorNome { get; set; }
+
 
 
     }

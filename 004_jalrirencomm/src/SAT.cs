@@ -6,6 +6,7 @@
  * as a managed string. GetModeloSAT is private and feeds only IsNativo.
  */
 using System;
+using System.Web;
 using jalriren.data;
 
 namespace jalriren.comm
@@ -58,7 +59,8 @@ namespace jalriren.comm
         /// <returns>Null, caso contrário, retorna dados de configuração no .</returns>
         public static IConfig GetConfig()
         {
-            return null;
+            // A configuração do terminal fica na sessão em "Terminal" (Manager.CreateConfig).
+            return HttpContext.Current?.Session?["Terminal"] as IConfig;
         }
 
         /// <summary>
@@ -73,7 +75,14 @@ namespace jalriren.comm
         {
             // IntPtr.Zero is the null pointer, so a caller that turns the reply into text must
             // test for it before marshalling.
-            return IntPtr.Zero;
+            switch (GetFabricante())
+            {
+                case Fabricante.Sweda: return SATSweda.EnviarDadosVenda(sessao, cod, dados);
+                case Fabricante.Dimep: return SATDimep.EnviarDadosVenda(sessao, cod, dados);
+                case Fabricante.Bematech: return SATBematech.EnviarDadosVenda(sessao, cod, dados);
+                case Fabricante.Care: return SATCare.EnviarDadosVenda(sessao, cod, dados);
+                default: return SATEmulador.EnviarDadosVenda(sessao, cod, dados);
+            }
         }
 
         /// <summary>
@@ -84,7 +93,14 @@ namespace jalriren.comm
         /// <returns>Retorna uma string com o código e a mensagem respondidos pelo SAT.</returns>
         public static IntPtr ConsultarStatusOperacional(int sessao, string cod)
         {
-            return IntPtr.Zero;
+            switch (GetFabricante())
+            {
+                case Fabricante.Sweda: return SATSweda.ConsultarStatusOperacional(sessao, cod);
+                case Fabricante.Dimep: return SATDimep.ConsultarStatusOperacional(sessao, cod);
+                case Fabricante.Bematech: return SATBematech.ConsultarStatusOperacional(sessao, cod);
+                case Fabricante.Care: return SATCare.ConsultarStatusOperacional(sessao, cod);
+                default: return SATEmulador.ConsultarStatusOperacional(sessao, cod);
+            }
         }
 
         /// <summary>
@@ -93,7 +109,29 @@ namespace jalriren.comm
         private static string GetModeloSAT()
         {
             // A null result here makes IsNativo report false.
-            return null;
+            return GetConfig()?.ModeloSAT?.Trim();
+        }
+
+        private enum Fabricante { Sweda, Dimep, Bematech, Care, Emulador }
+
+        /// <summary>
+        /// Escolhe a DLL do fabricante pelo modelo configurado (parâmetro ModeloSAT), com os mesmos
+        /// prefixos de IsNativo.
+        /// </summary>
+        private static Fabricante GetFabricante()
+        {
+            var r = GetModeloSAT();
+            if (string.IsNullOrEmpty(r))
+                throw new InvalidOperationException("Modelo do SAT não configurado (ModeloSAT).");
+
+            r = r.ToLower();
+            if (r.StartsWith("sw")) return Fabricante.Sweda;
+            if (r.StartsWith("dp") || r.StartsWith("dimep")) return Fabricante.Dimep;
+            if (r.StartsWith("be")) return Fabricante.Bematech;
+            if (r.StartsWith("em")) return Fabricante.Emulador;
+            if (r.StartsWith("sat") || r.Contains("care")) return Fabricante.Care;
+
+            throw new NotSupportedException("Modelo de SAT sem DLL nativa: " + r);
         }
 
         /// <summary>
@@ -107,7 +145,14 @@ namespace jalriren.comm
         /// <returns>Retorna uma string com o código e a mensagem respondidos pelo SAT.</returns>
         public static IntPtr CancelarUltimaVenda(int sessao, string cod, string chave, string dadoscancel)
         {
-            return IntPtr.Zero;
+            switch (GetFabricante())
+            {
+                case Fabricante.Sweda: return SATSweda.CancelarUltimaVenda(sessao, cod, chave, dadoscancel);
+                case Fabricante.Dimep: return SATDimep.CancelarUltimaVenda(sessao, cod, chave, dadoscancel);
+                case Fabricante.Bematech: return SATBematech.CancelarUltimaVenda(sessao, cod, chave, dadoscancel);
+                case Fabricante.Care: return SATCare.CancelarUltimaVenda(sessao, cod, chave, dadoscancel);
+                default: return SATEmulador.CancelarUltimaVenda(sessao, cod, chave, dadoscancel);
+            }
         }
 
         /// <summary>
@@ -119,7 +164,14 @@ namespace jalriren.comm
         /// <returns>Retorna uma string com o código e a mensagem respondidos pelo SAT.</returns>
         public static IntPtr ConsultarNumeroSessao(int sessao, string cod, int csessao)
         {
-            return IntPtr.Zero;
+            switch (GetFabricante())
+            {
+                case Fabricante.Sweda: return SATSweda.ConsultarNumeroSessao(sessao, cod, csessao);
+                case Fabricante.Dimep: return SATDimep.ConsultarNumeroSessao(sessao, cod, csessao);
+                case Fabricante.Bematech: return SATBematech.ConsultarNumeroSessao(sessao, cod, csessao);
+                case Fabricante.Care: return SATCare.ConsultarNumeroSessao(sessao, cod, csessao);
+                default: return SATEmulador.ConsultarNumeroSessao(sessao, cod, csessao);
+            }
         }
     }
 }

@@ -2,6 +2,7 @@ namespace System
 {
   using System;
   using System.Collections.Generic;
+  using System.Globalization;
   using System.Runtime.CompilerServices;
 
   #region Grammar
@@ -19,31 +20,42 @@ namespace System
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static string AddPeriod(this string self)
     {
-      return default(string);
+      return self.AddPeriod('.');
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static string AddPeriod(this string self, char period)
     {
-      return default(string);
+      if (string.IsNullOrWhiteSpace(self))
+        return self;
+      var text = self.TrimEnd();
+      var last = text[text.Length - 1];
+      return last == period || last == '.' || last == '!' || last == '?' ? text : text + period;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static string ToEllipsis(this string self, int length)
     {
-      return default(string);
+      if (self == null || self.Length <= length)
+        return self;
+      if (length <= 3)
+        return self.Substring(0, Math.Max(length, 0));
+      return self.Substring(0, length - 3).TrimEnd() + "...";
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static string ToTitleCase(this string self, string culturename)
     {
-      return default(string);
+      if (self == null)
+        return null;
+      var culture = CultureInfo.GetCultureInfo(culturename);
+      return culture.TextInfo.ToTitleCase(self.ToLower(culture));
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static string ToTitleCase(this string self)
     {
-      return default(string);
+      return self.ToTitleCase(CultureInfo.CurrentCulture.Name);
     }
   }
 
@@ -56,8 +68,8 @@ namespace System
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static TValue GetValue<TKey, TValue>(this IDictionary<TKey, TValue> self, TKey key)
     {
-      return default(TValue);
-
+      TValue value;
+      return self.TryGetValue(key, out value) ? value : default(TValue);
     }
   }
 
@@ -71,6 +83,19 @@ namespace System
   /// </summary>
   public class AlreadyExistsException : ApplicationException
   {
+    public AlreadyExistsException()
+    {
+    }
+
+    public AlreadyExistsException(string message)
+      : base(message)
+    {
+    }
+
+    public AlreadyExistsException(string message, Exception innerException)
+      : base(message, innerException)
+    {
+    }
   }
 
 #endregion AlreadyExistsException
@@ -79,6 +104,19 @@ namespace System
 
   public class BusinessException : ApplicationException
   {
+    public BusinessException()
+    {
+    }
+
+    public BusinessException(string message)
+      : base(message)
+    {
+    }
+
+    public BusinessException(string message, Exception innerException)
+      : base(message, innerException)
+    {
+    }
   }
 
 #endregion BusinessException
@@ -87,6 +125,19 @@ namespace System
 
   public class DataAccessLayerException : ApplicationException
   {
+    public DataAccessLayerException()
+    {
+    }
+
+    public DataAccessLayerException(string message)
+      : base(message)
+    {
+    }
+
+    public DataAccessLayerException(string message, Exception innerException)
+      : base(message, innerException)
+    {
+    }
   }
 
 #endregion DataAccessLayerException
@@ -95,6 +146,19 @@ namespace System
 
   public class LicenseException : ApplicationException
   {
+    public LicenseException()
+    {
+    }
+
+    public LicenseException(string message)
+      : base(message)
+    {
+    }
+
+    public LicenseException(string message, Exception innerException)
+      : base(message, innerException)
+    {
+    }
   }
 
 #endregion LicenseException
@@ -107,6 +171,19 @@ namespace System
   /// </summary>
   public class LicenseWarningException : ApplicationException
   {
+    public LicenseWarningException()
+    {
+    }
+
+    public LicenseWarningException(string message)
+      : base(message)
+    {
+    }
+
+    public LicenseWarningException(string message, Exception innerException)
+      : base(message, innerException)
+    {
+    }
   }
 
 #endregion LicenseWarningException

@@ -23,7 +23,12 @@ namespace jalriren.data.Data
         Smaller,
         SmallerEQual,
         Null,
-        NotNull
+        NotNull,
+        // Other names the data layers give to the equality of a where item.
+        EqualsTo = Equal,
+        Qualquer = Equal,
+        And = Equal,
+        AND = Equal
     }
 
     /// <summary>
