@@ -8,7 +8,7 @@ namespace jalriren.entities
     public class FilaValeProduto
     {
         public DateTime DataVenda { get; set; }
-        public int Impresso { get; set; }
+        public int? Impresso { get; set; }
         public string Terminal { get; set; }
         public Terminal TerminalValeProduto { get; set; }
         public Filial Filial { get; set; }

@@ -356,7 +356,10 @@ namespace jalriren.nativedata
 
         public bool TerminaisAbertos()
         {
-            return true;
+            var query = @"select count(0) from fechamento_caixa_loja
+                            where codigo_filial = @codigoFilial and data_emissao >= cast(getdate() as date)";
+            var result = _manager.SqlQueryUniq(query, new data.Data.PairColumnValue("@codigoFilial", _manager.Config.CodLoja));
+            return result.ToInt32(0) == 0;
         }
 
         #endregion

@@ -98,8 +98,8 @@ namespace jalriren.nativedata {
                                                    Linha2 = item["NUMERO"]?.ToString()?.TrimEnd(),
                                                    Linha3 = item["COMPLEMENTO"]?.ToString()?.TrimEnd()
                                                },
-                                               UltimaCompra = (item["ULTIMA_COMPRA"] != DBNull.Value) ? new Pedido { Emissao = item["ULTIMA_COMPRA"].ToDateTime(new DateTime(1900, 01, 01)) } : null,
-                                               Vendedor = new Vendedor { Codigo = item["VENDEDOR"]?.ToString()?.TrimEnd(), Nome = item["VENDEDOR_APELIDO"]?.ToString()?.TrimEnd(), NomeCompleto = item["NOME_VENDEDOR"]?.ToString()?.TrimEnd() }
+                                               UltimaCompra = (item["ULTIMA_COMPRA"] != DBNull.Value) ? new entities.Pedido { Emissao = item["ULTIMA_COMPRA"].ToDateTime(new DateTime(1900, 01, 01)) } : null,
+                                               Vendedor = new entities.Vendedor { Codigo = item["VENDEDOR"]?.ToString()?.TrimEnd(), Nome = item["VENDEDOR_APELIDO"]?.ToString()?.TrimEnd(), NomeCompleto = item["NOME_VENDEDOR"]?.ToString()?.TrimEnd() }
                                            }).ToList();
 
             return reto;
@@ -499,7 +499,7 @@ namespace jalriren.nativedata {
             }
             objectSet.AddColumnItem(new PairColumnValue("ModifiedByID", "0F2C465D-F1DA-44F5-A468-8778B8CF5C5A"));
             objectSet.AddColumnItem(new PairColumnValue("ModifiedOn", DateTime.Now.ToSqlString()));
-            objectSet.AddWhereItem(new PairColumnValue("ID", contatoId), Conditional.And);
+            objectSet.AddWhereItem(new PairColumnValue("ID", contatoId), Conditional.Equal, Logical.And);
 
             contactSet.AddColumnItem(new PairColumnValue("ID", contatoId, true));
             contactSet.AddColumnItem(new PairColumnValue("WebSiteUrl", string.Empty));
@@ -539,7 +539,7 @@ namespace jalriren.nativedata {
                 contactSet.AddColumnItem(new PairColumnValue("Anniversary", DateTime.Today.ToSqlString()));
                 contactSet.AddColumnItem(new PairColumnValue("Origin", "JalriRen"));
             }
-            contactSet.AddWhereItem(new PairColumnValue("ID", contatoId), Conditional.And);
+            contactSet.AddWhereItem(new PairColumnValue("ID", contatoId), Conditional.Equal, Logical.And);
 
             customerSet.AddColumnItem(new PairColumnValue("ID", contatoId, true));
             if (adicionando) {
@@ -565,7 +565,7 @@ namespace jalriren.nativedata {
             var tipoVarejoId = _manager.SqlQueryUniq("select [ID] from [CTipoCliente] (nolock) where [Nome] = '" + EscapeSql(tipoVarejo) + "'").ToGuidNullable();
             customerSet.AddColumnItem(new PairColumnValue("CustomerTypeID", tipoVarejoId));
 
-            customerSet.AddWhereItem(new PairColumnValue("ID", contatoId), Conditional.And);
+            customerSet.AddWhereItem(new PairColumnValue("ID", contatoId), Conditional.Equal, Logical.And);
 
             addressSet.AddColumnItem(new PairColumnValue("ID", enderecoCobrancaID, true));
             addressSet.AddColumnItem(new PairColumnValue("Line1", endereco ?? string.Empty));
@@ -594,7 +594,7 @@ namespace jalriren.nativedata {
                 addressSet.AddColumnItem(new PairColumnValue("CreatedByID", "0F2C465D-F1DA-44F5-A468-8778B8CF5C5A"));
                 addressSet.AddColumnItem(new PairColumnValue("CreatedOn", DateTime.Now.ToSqlString()));
             }
-            addressSet.AddWhereItem(new PairColumnValue("ID", enderecoCobrancaID), Conditional.And);
+            addressSet.AddWhereItem(new PairColumnValue("ID", enderecoCobrancaID), Conditional.Equal, Logical.And);
 
             string sql = string.Empty;
             if (adicionando) {
@@ -773,7 +773,12 @@ namespace jalriren.nativedata {
         }
 
         public string SaveCustomerExterno(string codigo, string nome, string apelido, string cartaoAfinidade, string cpf, string rg, string cep, string endereco, string complemento, string numero, string bairro, string cidade, string ddd, string telefone, string dddfax, string fax, string dddCelular, string celular, string email, string profissao, string tipoVarejo, DateTime? aniversario, string observacao, string uf, string estadoCivil, string sexo, string tipoTelefone, bool? pfPj, string tipoLogradouro, int? statusCadastro, bool? fidelidade) {
-            throw new NotSupportedException();
+            if (string.IsNullOrWhiteSpace(codigo) && !string.IsNullOrWhiteSpace(cpf))
+                codigo = GetByCPF(cpf)?.Codigo;
+
+            return SaveCustomer(codigo, nome, apelido, cartaoAfinidade, cpf, rg, cep, endereco, complemento, numero, bairro, cidade, ddd, telefone,
+                dddfax, fax, dddCelular, celular, email, profissao, tipoVarejo, aniversario, observacao, uf, estadoCivil, sexo, tipoTelefone, pfPj,
+                tipoLogradouro, statusCadastro, fidelidade);
         }
     }
 }

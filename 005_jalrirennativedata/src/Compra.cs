@@ -40,7 +40,7 @@ namespace jalriren.nativedata
                         CNPJ = item["CGC_CPF"]?.ToString()?.TrimEnd(),
                         Codigo = item["COD_CLIFOR"]?.ToString()?.TrimEnd()
                     },
-                    Filial = new Filial
+                    Filial = new entities.Filial
                     {
                         Nome = item["FILIAL"]?.ToString()?.TrimEnd(),
                         Codigo = item["CODIGO_FILIAL_ENTREGA"]?.ToString()?.TrimEnd(),
@@ -77,7 +77,7 @@ namespace jalriren.nativedata
                                 Codigo = item["COD_CLIFOR"]?.ToString()?.TrimEnd(),
                                 CNPJ = item["CGC_CPF"]?.ToString()?.TrimEnd()
                             },
-                            Filial = new Filial
+                            Filial = new entities.Filial
                             {
                                 Nome = item["FILIAL"]?.ToString()?.TrimEnd(),
                                 Codigo = item["CODIGO_FILIAL_ENTREGA"]?.ToString()?.TrimEnd()
@@ -85,7 +85,7 @@ namespace jalriren.nativedata
                             Emissao = item["EMISSAO"].ToDateTime()
                         },
                         Item = item["ITEM_PEDIDO"].ToInt32(0),
-                        Produto = new Produto
+                        Produto = new entities.Produto
                         {
                             Codigo = item["PRODUTO"]?.ToString()?.TrimEnd()
                         },

@@ -8,7 +8,7 @@ using System.Xml;
 
 namespace jalriren.nativedata {
 
-    public class Config : jalriren.data.IConfig {
+    public partial class Config : jalriren.data.IConfig {
         private Manager _manager;
         public bool UsaSAD { get; set; }
         public bool UsaPOS { get; set; }
@@ -247,9 +247,7 @@ namespace jalriren.nativedata {
 
         public bool ValidaRegraLimiteParcela { get; set; }
 
-        public bool IndicaMulParaDePara {
-            get => false;
-        }
+        public bool IndicaMulParaDePara { get; private set; }
 
         public Config() {
             _manager = new Manager(HttpContext.Current);
@@ -460,12 +458,15 @@ namespace jalriren.nativedata {
             UtilizaMotorPromocao = dicp["POS.UtilizaMotorPromocao"].ToBoolean();
             SaidaMaiorTotalCaixa = dicp["POS.SaidaMaiorTotalCaixa"].ToBoolean();
             ObrigaAdministradoraTEF = dicp["POS.ObrigaAdministradoraTEF"].ToBoolean();
+            AdministradorasDePara = dicp["POS.AdministradoraDePara"];
+            IndicaMulParaDePara = dicp["POS.IndicaMulParaDePara"].ToBoolean();
             PrazoDiasCartaCorrecao = dicp["POS.PrazoDiasCartaCorrecao"].ToInt32(0);
             UsaPincode = dicp["POS.UsaPincode"].ToBoolean();
             ValorTrocaOperacaoVenda = dicp["POS.ValorTrocaOperacaoVenda"].ToDecimal(0);
             TipoValorTrocaOP = dicp["POS.TipoValorTrocaOP"].ToInt32(0);
             TipoConfigTerminal = dicp["POS.TipoConfigTerminal"].ToInt32(0);
             OperacaoVendaSubstituta = dicp["POS.OperacaoVendaSubstituta"]?.ToString();
+            PKT_LOJA_OPERACAO_OMNI = dicp["POS.OperacaoVendaOmni"];
             AdmCartaoPIX = dicp["POS.AdmCartaoPIX"]?.ToString();
             TrocaAniversarioCliente = dicp["POS.TrocaAniversarioCliente"].ToBoolean();
             ValidaRegraLimiteParcela = dicp["POS.ValidaRegraLimiteParcela"].ToBoolean();
@@ -843,6 +844,8 @@ namespace jalriren.nativedata {
                 {"POS.PermiteVendaSemCliente", new string[]{"false", "Boolean", "Permitir realizar venda sem cliente."}},
                 {"POS.MostraRelVendedor", new string[]{"false", "Boolean", "Mostrar relatorios de vendedor em terminal de pre venda."}},
                 {"POS.AdministradoraDePara", new string[]{"", "String", "VISA ELECTRON:05, VISA CREDITO:03, MASTERCARD:04, MAESTROCP:06, VISA:03"}},
+                {"POS.OperacaoVendaOmni", new string[]{"", "String", "Operação de venda dos pedidos OMNI"}},
+                {"POS.IndicaMulParaDePara", new string[]{"false", "Boolean", "Complexa Verificação de administradora"}},
                 {"POS.ObrigaAdministradoraTEF", new string[]{"true", "Boolean", "Define se obriga associar uma administradora de cartão no processo de pagamento por TEF caso o retorno seja desconhecido."}},
                 {"POS.PrazoDiasCartaCorrecao", new string[]{"0", "Single", "Especifica o prazo de dias para emissão da carta de correção em relação a data de emissão da NF-e."}},
                 {"POS.TipoDebitoTef", new string[]{"4", "Int", "Tipo de pagamento padrão de débito no TEF."}},

@@ -81,23 +81,23 @@ namespace jalriren.nativedata
                         EntradaSaida = "",
                         StatusConsumivel = false,
                         ConsumivelSaida = true,
-                        ClienteDestinatario = new Cliente {
+                        ClienteDestinatario = new entities.Cliente {
                             Codigo = $"{item["Consumidor.Codigo"]}",
                             Nome = item["Consumidor.Nome"].ToString()
                         },
                         Emissao = $"{item["Emissao"]}".ToDateTime(),
                         FatorPreco = 1,
-                        Filial = new Filial {
+                        Filial = new entities.Filial {
                             Codigo = $"{item["Emitente.CodigoLoja"]}",
                             Nome = $"{item["Emitente.Empresa.Nome"]}",
                             CNPJ = $"{item["Emitente.Empresa.CNPJ"]}"
                         },
-                        FilialDestinatario = new Filial {
+                        FilialDestinatario = new entities.Filial {
                             Codigo = $"{item["Destinatario.Codigo"]}",
                             Nome = $"{item["Destinatario.Nome"]}",
                             CNPJ = $"{item["Destinatario.CNPJ"]}"
                         },
-                        FornecedorDestinatario = new Terceiro {
+                        FornecedorDestinatario = new entities.Terceiro {
                             Codigo = $"{item["Destinatario.Codigo"]}",
                             Nome = $"{item["Destinatario.Nome"]}",
                             CNPJ = $"{item["Destinatario.CNPJ"]}"
@@ -107,13 +107,13 @@ namespace jalriren.nativedata
                         IndicaCancelada = $"{item["Status"]}".ToInt32() == 1,
                         IndicaEncerrada = $"{item["Status"]}".ToInt32() == 2,
                         IndicaConferida = $"{item["Status"]}".ToInt32() == 3,
-                        NotaFiscal = new NotaFiscal {
+                        NotaFiscal = new entities.NotaFiscal {
                             Numero = $"{item["NotaFiscal.Codigo"]}".ToDefault(
                                 $"{item["SugestaoNotaFiscal.Codigo"]}"),
                             Serie = new SerieNF {
                                 Codigo = $"{item["NotaFiscal.Serie.Codigo"]}".ToDefault(
                                     $"{item["SugestaoNotaFiscal.CodigoSerie"]}"),
-                                Especie = new EspecieSerie {
+                                Especie = new entities.EspecieSerie {
                                     NumeroModeloFiscal =
                                         $"{item["NotaFiscal.Serie.Especie.NumeroModeloFiscal"]}".ToDefault(
                                             $"{item["SugestaoNotaFiscal.NumeroModeloFiscal"]}")
@@ -124,7 +124,7 @@ namespace jalriren.nativedata
                                 Nome = $"{item["NaturezaOperacao.Nome"]}",
                                 ID = $"{item["NaturezaOperacao.ID"]}".ToGuid()
                             },
-                            Volume = new NotaFiscal.VolumeNotaFiscal {
+                            Volume = new entities.NotaFiscal.VolumeNotaFiscal {
                                 Quantidade = $"{item["SugestaoNotaFiscal.Volume.Quantidade"]}".ToInt32(),
                                 Marca = $"{item["SugestaoNotaFiscal.Volume.Marca"]}",
                                 Tipo = $"{item["SugestaoNotaFiscal.Volume.Tipo"]}"
@@ -168,23 +168,23 @@ namespace jalriren.nativedata
                         EntradaSaida = "",
                         StatusConsumivel = false,
                         ConsumivelSaida = false,
-                        ClienteDestinatario = new Cliente {
+                        ClienteDestinatario = new entities.Cliente {
                             Codigo = $"{item["Consumidor.Codigo"]}",
                             Nome = item["Consumidor.Nome"].ToString()
                         },
                         Emissao = $"{item["Emissao"]}".ToDateTime(),
                         FatorPreco = 1,
-                        Filial = new Filial {
+                        Filial = new entities.Filial {
                             Codigo = $"{item["Emitente.Codigo"]}",
                             Nome = $"{item["Emitente.Nome"]}",
                             CNPJ = $"{item["Emitente.CNPJ"]}"
                         },
-                        FilialDestinatario = new Filial {
+                        FilialDestinatario = new entities.Filial {
                             Codigo = $"{item["Destinatario.Empresa.Codigo"]}",
                             Nome = $"{item["Destinatario.Empresa.Nome"]}",
                             CNPJ = $"{item["Destinatario.Empresa.CNPJ"]}"
                         },
-                        FornecedorDestinatario = new Terceiro {
+                        FornecedorDestinatario = new entities.Terceiro {
                             Codigo = $"{item["Destinatario.Empresa.Codigo"]}",
                             Nome = $"{item["Destinatario.Empresa.Nome"]}",
                             CNPJ = $"{item["Destinatario.Empresa.CNPJ"]}"
@@ -194,13 +194,13 @@ namespace jalriren.nativedata
                         IndicaCancelada = $"{item["Status"]}".ToInt32() == 1,
                         IndicaEncerrada = $"{item["Status"]}".ToInt32() == 2,
                         IndicaConferida = $"{item["Status"]}".ToInt32() == 3,
-                        NotaFiscal = new NotaFiscal {
+                        NotaFiscal = new entities.NotaFiscal {
                             Numero = $"{item["NotaFiscal.Codigo"]}".ToDefault(
                                 $"{item["SugestaoNotaFiscal.Codigo"]}"),
                             Serie = new SerieNF {
                                 Codigo = $"{item["NotaFiscal.Serie.Codigo"]}".ToDefault(
                                     $"{item["SugestaoNotaFiscal.CodigoSerie"]}"),
-                                Especie = new EspecieSerie {
+                                Especie = new entities.EspecieSerie {
                                     NumeroModeloFiscal =
                                         $"{item["NotaFiscal.Serie.Especie.NumeroModeloFiscal"]}".ToDefault(
                                             $"{item["SugestaoNotaFiscal.NumeroModeloFiscal"]}")
@@ -211,7 +211,7 @@ namespace jalriren.nativedata
                                 Nome = $"{item["NaturezaOperacao.Nome"]}",
                                 ID = $"{item["NaturezaOperacao.ID"]}".ToGuid()
                             },
-                            Volume = new NotaFiscal.VolumeNotaFiscal {
+                            Volume = new entities.NotaFiscal.VolumeNotaFiscal {
                                 Quantidade = $"{item["SugestaoNotaFiscal.Volume.Quantidade"]}".ToInt32(),
                                 Marca = $"{item["SugestaoNotaFiscal.Volume.Marca"]}",
                                 Tipo = $"{item["SugestaoNotaFiscal.Volume.Tipo"]}"
@@ -257,7 +257,7 @@ namespace jalriren.nativedata
                     ItemFiscal = new ItemFiscal {
                         Codigo = $"{item["Produto.Codigo"]}"
                     },
-                    Produto = new Produto {
+                    Produto = new entities.Produto {
                         ID = $"{item["Produto.ID"]}".ToGuid(),
                         Codigo = $"{item["Produto.Codigo"]}",
                         Nome = $"{item["Produto.Nome"]}",
@@ -314,7 +314,7 @@ namespace jalriren.nativedata
                     ItemFiscal = new ItemFiscal {
                         Codigo = $"{item["Produto.Codigo"]}"
                     },
-                    Produto = new Produto {
+                    Produto = new entities.Produto {
                         ID = $"{item["Produto.ID"]}".ToGuid(),
                         Codigo = $"{item["Produto.Codigo"]}",
                         Nome = $"{item["Produto.Nome"]}",
@@ -997,7 +997,7 @@ namespace jalriren.nativedata
         /// </summary>
         /// <param name="consumivelID"></param>
         /// <param name="notafiscal"></param>
-        public void AddNotaFiscalReferenciada(System.Guid consumivelID, NotaFiscal notafiscal)
+        public void AddNotaFiscalReferenciada(System.Guid consumivelID, entities.NotaFiscal notafiscal)
         {
             try
             {
@@ -1069,7 +1069,7 @@ namespace jalriren.nativedata
         }
 
 
-        public List<Terceiro> GetTopFornecedor(string chave, string tipo)
+        public List<entities.Terceiro> GetTopFornecedor(string chave, string tipo)
         {
             var query = $@"select 
 	                a1.code as COD_CLIFOR, 
@@ -1081,7 +1081,7 @@ namespace jalriren.nativedata
 
             var searchResult = _manager.SqlQuery(query);
             var resultado = searchResult.DataTable.Select().ToList()
-                .Select(item => new Terceiro {
+                .Select(item => new entities.Terceiro {
                     Codigo = $"{item["COD_CLIFOR"]}".TrimEnd(),
                     Nome = $"{item["NOME_CLIFOR"]}".TrimEnd(),
                     CNPJ = $"{item["CGC_CPF"]}".TrimEnd()

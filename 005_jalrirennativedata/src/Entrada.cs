@@ -131,7 +131,7 @@ namespace jalriren.nativedata
             return value?.ToString().Replace("'", "''");
         }
 
-        private List<entities.Entrada> ConvertData(Data.TableControl source)
+        private List<entities.Entrada> ConvertData(data.Data.TableControl source)
         {
             var retorno = source.DataTable.Select().ToList().Select(item => new entities.Entrada
             {
@@ -208,7 +208,7 @@ namespace jalriren.nativedata
 
         
 
-        private List<entities.ItemEntrada> ConvertDataItem(Data.TableControl source)
+        private List<entities.ItemEntrada> ConvertDataItem(data.Data.TableControl source)
         {
             var itens = new List<entities.ItemEntrada>();
 
@@ -264,7 +264,7 @@ namespace jalriren.nativedata
             return itens;
         }
 
-        private List<entities.ItemEntrada> ConvertDataItemBarra(Data.TableControl source, CodigoBarra codigoBarra)
+        private List<entities.ItemEntrada> ConvertDataItemBarra(data.Data.TableControl source, CodigoBarra codigoBarra)
         {            
             var itens = source.DataTable.Select().ToList().Select(i =>
             {

@@ -6,7 +6,7 @@ using jalriren.data;
 
 namespace jalriren.nativedata
 {
-    public class Estoque : jalriren.data.IEstoque
+    public partial class Estoque : jalriren.data.IEstoque
     {
         private readonly Manager _manager;
 

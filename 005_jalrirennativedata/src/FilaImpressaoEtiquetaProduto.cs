@@ -8,7 +8,7 @@ namespace jalriren.nativedata
     using data;
     using data.Data;
 
-    public class FilaImpressaoEtiquetaProduto : IFilaImpressaoEtiquetaProduto
+    public partial class FilaImpressaoEtiquetaProduto : IFilaImpressaoEtiquetaProduto
     {
         private Manager _manager;
 

@@ -4,7 +4,7 @@ namespace jalriren.nativedata
     using data.Data;
     using entities;
 
-    public class FilaImpressaoPinCode : IFilaImpressaoPinCode
+    public partial class FilaImpressaoPinCode : IFilaImpressaoPinCode
     {
         private Manager _manager;
 

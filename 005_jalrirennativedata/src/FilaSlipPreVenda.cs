@@ -49,6 +49,10 @@ namespace jalriren.nativedata
 
         public void AtualizarSuspenso(string pedido, int valor)
         {
+            _manager.SqlExecute("update LOJA_PEDIDO_PRODUTO set Impresso = @valor where pedido = @pedido and codigo_filial_origem = @codigoFilial",
+                new data.Data.PairColumnValue("@valor", valor),
+                new data.Data.PairColumnValue("@pedido", pedido),
+                new data.Data.PairColumnValue("@codigoFilial", _manager.Config.CodLoja));
         }     
 
         public List<TicketSuspenso> ConvertDataLojaPedidoProduto(System.Data.DataTable dt)

@@ -141,12 +141,12 @@ namespace jalriren.nativedata
                                Ticket = item["TICKET"].ToString().TrimEnd(),
                                NomeEmpresa = item["FILIAL"].ToString().TrimEnd(),
                                CNPJEmpresa = item["CGC_CPF"].ToString().TrimEnd(),
-                               Cliente = new Cliente
+                               Cliente = new entities.Cliente
                                {
                                    Nome = item["CLIENTE_VAREJO"].ToString().TrimEnd(),
                                    CPF = item["CPF_CLIENTE"].ToString().TrimEnd()
                                },
-                               Terminal = new Terminal
+                               Terminal = new entities.Terminal
                                {
                                    Impressora = item["Impressora"]?.ToString(),
                                    CodigoImpressora = item["Codigo_Impressora"].ToString()
@@ -163,7 +163,7 @@ namespace jalriren.nativedata
                                Pedido = item["TICKET"].ToString().TrimEnd(),
                                Cor = item["COR_PRODUTO"].ToString().TrimEnd(),
                                Quantidade = item["QTDE"].ToInt32(0),
-                               Produto = new Produto { 
+                               Produto = new entities.Produto { 
                                     Codigo = item["PRODUTO"].ToString().TrimEnd(),
                                     Nome = item["DESC_PRODUTO"].ToString().TrimEnd(),
                                     CoresProdutos = new List<CorProduto>() {
@@ -173,7 +173,7 @@ namespace jalriren.nativedata
                                         }
                                     }.ToList()
                                },
-                                Filial = new Filial
+                                Filial = new entities.Filial
                                 {
                                     Codigo = item["FILIAL"].ToString().TrimEnd()
                                 },
@@ -194,7 +194,7 @@ namespace jalriren.nativedata
                                Pedido = item["PEDIDO"].ToString().TrimEnd(),
                                NomeEmpresa = item["FILIAL"].ToString().TrimEnd(),
                                CNPJEmpresa = item["CGC_CPF"].ToString().TrimEnd(),
-                               Cliente = new Cliente
+                               Cliente = new entities.Cliente
                                {
                                    Nome = item["CLIENTE_VAREJO"].ToString().TrimEnd(),
                                    CPF = item["CPF_CLIENTE"].ToString().TrimEnd()
@@ -211,7 +211,7 @@ namespace jalriren.nativedata
                                Pedido = item["PEDIDO"].ToString().TrimEnd(),
                                Cor = item["COR_PRODUTO"].ToString().TrimEnd(),
                                Quantidade = item["QTDE"].ToInt32(0) * -1,
-                               Produto = new Produto
+                               Produto = new entities.Produto
                                {
                                    Codigo = item["PRODUTO"].ToString().TrimEnd(),
                                    Nome = item["DESC_PRODUTO"].ToString().TrimEnd(),
@@ -222,7 +222,7 @@ namespace jalriren.nativedata
                                         }
                                     }.ToList()
                                },
-                                Filial = new Filial
+                                Filial = new entities.Filial
                                 {
                                     Codigo = item["FILIAL"].ToString().TrimEnd()
                                 },

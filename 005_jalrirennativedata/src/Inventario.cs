@@ -5,7 +5,6 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using jalriren.data.Data;
-using jalriren.entities.Views;
 
 namespace jalriren.nativedata
 {
@@ -37,7 +36,7 @@ namespace jalriren.nativedata
                     {
                         Id = item["Id"].ToGuid(),
                         Codigo = item["CODIGO_INVENTARIO"]?.ToString().TrimEnd(),
-                        Filial = new Filial
+                        Filial = new entities.Filial
                         {
                             Nome = item["FILIAL"]?.ToString().TrimEnd(),
                             Codigo = item["codigofilial"]?.ToString().TrimEnd()
@@ -196,13 +195,13 @@ namespace jalriren.nativedata
                         new entities.Inventario()
                         {
                             Codigo = row["CODIGO_INVENTARIO"]?.ToString().TrimEnd(),
-                            Filial = new Filial()
+                            Filial = new entities.Filial()
                             {
                                 Nome = row["FILIAL"]?.ToString().TrimEnd(),
                             }
                         },
                     Produto =
-                        new Produto()
+                        new entities.Produto()
                         {
                             Codigo = row["PRODUTO"]?.ToString().TrimEnd()
                         },
@@ -592,7 +591,7 @@ namespace jalriren.nativedata
                         {
                             Codigo = row["Inventario.Codigo"]?.ToString().TrimEnd(),
                             Id = row["Inventario.ID"].ToGuid(),
-                            Filial = new Filial()
+                            Filial = new entities.Filial()
                             {
                                 Nome = row["Inventario.Filial.Empresa.Nome"]?.ToString().TrimEnd(),
                                 Codigo = row["Inventario.Filial.Empresa.Nome"]?.ToString().TrimEnd(),
@@ -600,7 +599,7 @@ namespace jalriren.nativedata
                             },
                         },
                     Produto =
-                        new Produto()
+                        new entities.Produto()
                         {
                             Codigo = row["Produto.Codigo"]?.ToString().TrimEnd(),
                             ID = row["Produto.ID"].ToGuid()

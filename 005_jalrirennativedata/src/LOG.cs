@@ -78,7 +78,7 @@ namespace jalriren.nativedata
 				      		    select '0', maquina,caminhofisico from [InstanciaServico] where id = @id
 				      	
 				      end"
-                      , Escape(log.Maquina), Escape(log.CaminhoFisico), Escape(log.Configuracao), Escape(log.Servico));
+                      , Escape(log.Maquina), Escape(log.CaminhoFisico), Escape(log.Configuracao == null ? null : string.Join(";", log.Configuracao)), Escape(log.Servico));
 
             data.Data.TableControl tb = this._manager.SqlQuery(sql);
             if (tb.DataTable.Rows[0][0].ToString() == "1")

@@ -91,7 +91,7 @@ namespace jalriren.nativedata
                     },
                     Periodo = item["PeriodoFechamento"]?.ToString().TrimEnd(),
                     QuantidadeClientes =  0,
-                    Tipo = new TipoLancamentoCaixa()
+                    Tipo = new entities.TipoLancamentoCaixa()
                     {
                         ID = item["TipoLancamentoCaixa.ID"].ToGuid(),
                         Codigo = item["TipoLancamentoCaixa.Codigo"].ToString().TrimEnd(),
@@ -350,8 +350,8 @@ namespace jalriren.nativedata
         private ConferenciaCega ConvertDataAllPayments(TableControl data)
         {
             ConferenciaCega conferenciaCega = new ConferenciaCega();
-            conferenciaCega.Pagamentos = new List<Pagamento>();
-            conferenciaCega.Pagamentos = data.DataTable.Select().ToList().Select(item => new Pagamento()
+            conferenciaCega.Pagamentos = new List<entities.Pagamento>();
+            conferenciaCega.Pagamentos = data.DataTable.Select().ToList().Select(item => new entities.Pagamento()
             {
                 Valor = item["VALOR"].ToDecimal(),
                 Tipo = new TipoPagamento
@@ -361,7 +361,7 @@ namespace jalriren.nativedata
                 }
             }).ToList();
 
-            conferenciaCega.EmCaixa = data.DataTable.Select().ToList().Select(item => new Pagamento()
+            conferenciaCega.EmCaixa = data.DataTable.Select().ToList().Select(item => new entities.Pagamento()
             {
                 Valor = 0.0M,
                 Tipo = new TipoPagamento
@@ -384,7 +384,7 @@ namespace jalriren.nativedata
                 Codigo = item["Codigo"].ToString().TrimEnd(),
                 Entrada = item["TipoLancamentoCaixa.TipoMovimentacao"].ToEnum(IndicaTipoMovimentacao.Entrada) == IndicaTipoMovimentacao.Entrada ? item["Valor"].ToDecimal() : 0,
                 Saida = item["TipoLancamentoCaixa.TipoMovimentacao"].ToEnum(IndicaTipoMovimentacao.Entrada) == IndicaTipoMovimentacao.Saida ? item["Valor"].ToDecimal() : 0,
-                Tipo = new TipoLancamentoCaixa
+                Tipo = new entities.TipoLancamentoCaixa
                 {
                     Codigo = item["TipoLancamentoCaixa.Codigo"].ToString().TrimEnd(),
                     Nome = item["TipoLancamentoCaixa.Nome"].ToString().TrimEnd()
@@ -396,7 +396,7 @@ namespace jalriren.nativedata
                 Codigo = item["Codigo"].ToString().TrimEnd(),
                 Entrada = 0,
                 Saida = 0,
-                Tipo = new TipoLancamentoCaixa
+                Tipo = new entities.TipoLancamentoCaixa
                 {
                     Codigo = item["TipoLancamentoCaixa.Codigo"].ToString().TrimEnd(),
                     Nome = item["TipoLancamentoCaixa.Nome"].ToString().TrimEnd()
@@ -458,7 +458,7 @@ namespace jalriren.nativedata
 
         public ConferenciaCega SetAllPayments(ConferenciaCega conferenciaCega)
         {
-            foreach (Pagamento pagamento in conferenciaCega.Pagamentos)
+            foreach (entities.Pagamento pagamento in conferenciaCega.Pagamentos)
             {
                 string sql = GetQuerySetAllPayments(conferenciaCega, pagamento);
                 _manager.SqlExecute(sql);
@@ -467,7 +467,7 @@ namespace jalriren.nativedata
             return conferenciaCega;
         }
 
-        private string GetQuerySetAllPayments(ConferenciaCega conferenciaCega, Pagamento pagamento)
+        private string GetQuerySetAllPayments(ConferenciaCega conferenciaCega, entities.Pagamento pagamento)
         {
             return $@"insert into CONFERENCIA_CEGA_PAGAMENTOS 
                                         (ID, TIPO_PGTO, TERMINAL, VENDEDOR, LANCAMENTO_CAIXA, VALOR, DIVERGENTE, CODIGO_FILIAL, DATA) 

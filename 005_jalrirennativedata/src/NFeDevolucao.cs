@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace jalriren.nativedata
 {
-    public class NFeDevolucao : INFeDevolucao
+    public partial class NFeDevolucao : INFeDevolucao
     {
         private Manager _manager;
 
@@ -114,11 +114,47 @@ namespace jalriren.nativedata
 
         public void UpdatePDF(string ticket, string codigofilial, DateTime datavenda, string item, string pdfbase64)
         {
+            this._manager.SqlExecute(QueryNotasTroca + @"
+                declare @fileID uniqueidentifier = newid()
+                insert into [Object] (ID, ClassID, Code, Name, Description, CreatedByID, ModifiedByID, CreatedOn, ModifiedOn)
+                    select @fileID, '92B6C205-A445-4FFD-B77D-1C4133E9B94A', @ticket, @ticket + '.PDF', '', '0F2C465D-F1DA-44F5-A468-8778B8CF5C5A', '0F2C465D-F1DA-44F5-A468-8778B8CF5C5A', getdate(), getdate()
+                insert into [File] (ID, Length, ContentType, ContentBase64, ThumbBase64, ThumbLength, IconBase64, IconLength, LastWriteTime, IsSystemObject)
+                    select @fileID, len(@pdf), 'application/pdf', @pdf, '', 0, '', 0, getdate(), 0
+                update [Invoice] set eDocPdfID = @fileID where ID in (select ID from @notas)",
+                ParametrosNotasTroca(ticket, codigofilial, item, new data.Data.PairColumnValue("@pdf", pdfbase64 ?? string.Empty)));
         }
 
         public void UpdatePendenteEnvio(string ticket, string codigofilial, DateTime datavenda, string item)
         {
+            this._manager.SqlExecute(QueryNotasTroca + @"
+                update [Invoice] set eDocStatusCode = 1 where ID in (select ID from @notas)",
+                ParametrosNotasTroca(ticket, codigofilial, item));
+        }
 
+        /// <summary>Notas de devolução (ChangedInvoiceID) dos itens trocados do ticket, em @notas.</summary>
+        private const string QueryNotasTroca = @"
+                declare @notas table (ID uniqueidentifier)
+                insert into @notas (ID)
+                    select distinct a.ChangedInvoiceID
+                    from retailticketitem a
+                        join RetailTicket c on c.ID = a.RetailTicketID
+                        join Object c1 on c1.ID = c.id
+                        join Object d1 on d1.ID = c.BusinessUnitID
+                    where c1.code = @ticket and d1.code = @codigoFilial
+                        and a.ischanged = 1 and a.ChangedInvoiceID is not null
+                        and (@item is null or a.Sequence = @item)
+                ";
+
+        private data.Data.PairColumnValue[] ParametrosNotasTroca(string ticket, string codigofilial, string item, params data.Data.PairColumnValue[] outros)
+        {
+            var parametros = new List<data.Data.PairColumnValue>
+            {
+                new data.Data.PairColumnValue("@ticket", ticket),
+                new data.Data.PairColumnValue("@codigoFilial", string.IsNullOrEmpty(codigofilial) ? this._manager.Config.CodLoja : codigofilial),
+                new data.Data.PairColumnValue("@item", this._manager.Config.NFETrocaPorItem && !string.IsNullOrWhiteSpace(item) ? (object)item.ToInt32(0) : null)
+            };
+            parametros.AddRange(outros);
+            return parametros.ToArray();
         }
 
         public entities.NotaFiscal GetNota(string ticket, string codigofilial, DateTime datavenda, string item)
@@ -161,7 +197,19 @@ namespace jalriren.nativedata
 
         public void UpdateStatusEnviada(string ticket, string codigofilial, DateTime datavenda, string item, int status, string xml, string pdf)
         {
+            this._manager.SqlExecute(QueryNotasTroca + @"
+                update [Invoice] set
+                    eDocStatusCode = @status,
+                    eDocXmlContentBase64 = coalesce(nullif(@xml, ''), eDocXmlContentBase64),
+                    Notes = @obs
+                    where ID in (select ID from @notas)",
+                ParametrosNotasTroca(ticket, codigofilial, item,
+                    new data.Data.PairColumnValue("@status", status),
+                    new data.Data.PairColumnValue("@xml", string.IsNullOrEmpty(xml) ? string.Empty : Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(xml))),
+                    new data.Data.PairColumnValue("@obs", status == 5 ? "NFE Enviada com sucesso" : string.Empty)));
 
+            if (!string.IsNullOrEmpty(pdf))
+                UpdatePDF(ticket, codigofilial, datavenda, item, pdf);
         }
 
         public void UpdateErroEnvio(string ticket, string codigofilial, DateTime datavenda, string item, string motivo)

@@ -81,7 +81,7 @@ namespace jalriren.nativedata
                 IDCFSAT = item["SAT.NumeroEquipamento"].ToString(),
                 ConsumivelID = item["Consumivel.ID"].ToGuidNullable(),
                 IndicaPresencial = item["IndicaPresencaComprador"].ToBooleanNullable(),
-                Filial = new Filial()
+                Filial = new entities.Filial()
                 {
                     Codigo = item["Emitente.Filial.CodigoLoja"]?.ToString()?.TrimEnd(),
                     Nome = item["Emitente.Nome"]?.ToString()?.TrimEnd(),
@@ -112,7 +112,7 @@ namespace jalriren.nativedata
                 {
                     Codigo = item["Serie.Codigo"]?.ToString()?.TrimEnd(),
                     Nome = item["Serie.Nome"]?.ToString()?.TrimEnd(),
-                    Especie = new EspecieSerie()
+                    Especie = new entities.EspecieSerie()
                     {
                         Codigo = item["Serie.Especie.Codigo"]?.ToString()?.TrimEnd(),
                         Nome = item["Serie.Especie.Nome"]?.ToString()?.TrimEnd(),
@@ -120,7 +120,7 @@ namespace jalriren.nativedata
                     }
                 },
                 NumeroModeloFiscal = item["NumeroModeloFiscal"]?.ToString()?.TrimEnd(),
-                Cliente = new Cliente()
+                Cliente = new entities.Cliente()
                 {
                     Codigo = item["Consumidor.Codigo"]?.ToString()?.TrimEnd(),
                     Nome = item["Consumidor.Nome"]?.ToString()?.TrimEnd(),
@@ -148,7 +148,7 @@ namespace jalriren.nativedata
                     },
                     PessoaFisica = item["Consumidor.PessoaFisica"] == null ? (bool?)null : item["Consumidor.PessoaFisica"].ToBoolean(),
                 },
-                Terceiro = new Terceiro()
+                Terceiro = new entities.Terceiro()
                 {
                     Codigo = item["Destinatario.Codigo"]?.ToString()?.TrimEnd(),
                     Nome = item["Destinatario.Nome"]?.ToString()?.TrimEnd(),
@@ -273,7 +273,7 @@ namespace jalriren.nativedata
                 Serie = new SerieNF()
                 {
                     Codigo = item["Serie.Codigo"]?.ToString()?.TrimEnd(),
-                    Especie = new EspecieSerie()
+                    Especie = new entities.EspecieSerie()
                     {
                         NumeroModeloFiscal = item["Serie.Especie.NumeroModeloFiscal"]?.ToString()?.TrimEnd(),
                     }
@@ -1183,7 +1183,7 @@ namespace jalriren.nativedata
             return this._manager.SqlExecute(query);
         }
 
-        public void SetDataSaidaVolume(Saida saida)
+        public void SetDataSaidaVolume(entities.Saida saida)
         {
             var query = $@"
                 update a set 
@@ -1327,7 +1327,7 @@ namespace jalriren.nativedata
             var itens = source.DataTable.Select().ToList().Select(item => new entities.NotaFiscal()
             {
                 Numero = item["Codigo"]?.ToString()?.TrimEnd(),
-                Filial = new Filial()
+                Filial = new entities.Filial()
                 {
                     Nome = item["Emitente.Nome"]?.ToString()?.TrimEnd()
                 },
@@ -1335,7 +1335,7 @@ namespace jalriren.nativedata
                 {
                     Codigo = item["Serie.Codigo"]?.ToString()?.TrimEnd(),
                     Nome = item["Serie.Nome"]?.ToString()?.TrimEnd(),
-                    Especie = new EspecieSerie()
+                    Especie = new entities.EspecieSerie()
                     {
                         Codigo = item["Serie.Especie.Codigo"]?.ToString()?.TrimEnd(),
                         Nome = item["Serie.Especie.Nome"]?.ToString()?.TrimEnd(),
@@ -1667,29 +1667,58 @@ namespace jalriren.nativedata
             this._manager.SqlExecute(query);
         }
 
+        /// <summary>Parâmetros que identificam a nota nas cartas de correção (NOTA_FISCAL_CORRECAO).</summary>
+        private static PairColumnValue[] ParametrosCorrecao(entities.NotaFiscal notaFiscal, params PairColumnValue[] outros)
+        {
+            return new[]
+            {
+                new PairColumnValue("@codigoFilial", notaFiscal.Filial?.Codigo),
+                new PairColumnValue("@numero", notaFiscal.Numero),
+                new PairColumnValue("@serie", notaFiscal.Serie?.Codigo)
+            }.Concat(outros).ToArray();
+        }
+
+        private const string WhereCorrecao = " where CODIGO_FILIAL = @codigoFilial and NF_NUMERO = @numero and SERIE_NF = @serie";
+
         public string GetUltimoNotaFiscalCorrecaoSequencial(entities.NotaFiscal notaFiscal, bool obterProximoSequencial)
         {
-            throw new NotSupportedException();
+            var ultimo = this._manager.SqlQueryUniq("select cast(max(SEQUENCIAL_CORRECAO) as varchar(128)) from NOTA_FISCAL_CORRECAO" + WhereCorrecao,
+                ParametrosCorrecao(notaFiscal));
+            if (string.IsNullOrWhiteSpace(ultimo))
+                return "1";
+            return obterProximoSequencial ? (Convert.ToInt16(ultimo) + 1).ToString() : ultimo;
         }
 
         public Dictionary<string, string> GetListaCorrecoesGeradas(entities.NotaFiscal notaFiscal)
         {
-            throw new NotSupportedException();
+            return this._manager.SqlQuery("select SEQUENCIAL_CORRECAO, TEXTO_CORRECAO from NOTA_FISCAL_CORRECAO" + WhereCorrecao, ParametrosCorrecao(notaFiscal))
+                .DataTable.Select().ToList()
+                .ToDictionary(item => item["SEQUENCIAL_CORRECAO"].ToString(), item => item["TEXTO_CORRECAO"].ToString(), StringComparer.OrdinalIgnoreCase);
         }
 
         public bool InsertNotaFiscalCorrecao(entities.NotaFiscal notaFiscal, string correcao, string xmlCorrecao, string pdfBase64)
         {
-            throw new NotSupportedException();
+            var sequencial = GetUltimoNotaFiscalCorrecaoSequencial(notaFiscal, true);
+            return this._manager.SqlExecute(@"insert into NOTA_FISCAL_CORRECAO
+                    (CODIGO_FILIAL, NF_NUMERO, SERIE_NF, SEQUENCIAL_CORRECAO, EMISSAO_CORRECAO, TEXTO_CORRECAO, XML_CORRECAO, PDF_BASE64)
+                    values (@codigoFilial, @numero, @serie, @sequencial, getdate(), @correcao, @xml, @pdf)",
+                ParametrosCorrecao(notaFiscal,
+                    new PairColumnValue("@sequencial", sequencial),
+                    new PairColumnValue("@correcao", correcao),
+                    new PairColumnValue("@xml", xmlCorrecao?.Replace("<?xml version=\"1.0\" encoding=\"utf-8\"?>", "")),
+                    new PairColumnValue("@pdf", pdfBase64))) > 0;
         }
 
         public bool SetNotaFiscalCorrecaoXML(entities.NotaFiscal notaFiscal, string xmlCorrecao)
         {
-            throw new NotSupportedException();
+            return this._manager.SqlExecute("update NOTA_FISCAL_CORRECAO set XML_CORRECAO = @xml" + WhereCorrecao,
+                ParametrosCorrecao(notaFiscal, new PairColumnValue("@xml", xmlCorrecao?.Replace("<?xml version=\"1.0\" encoding=\"utf-8\"?>", "")))) > 0;
         }
 
         public string GetUltimoPdfCorrecaoNfe(entities.NotaFiscal notaFiscal)
         {
-            throw new NotSupportedException();
+            return this._manager.SqlQueryUniq("select top 1 PDF_BASE64 from NOTA_FISCAL_CORRECAO" + WhereCorrecao + " order by SEQUENCIAL_CORRECAO desc",
+                ParametrosCorrecao(notaFiscal));
         }
 
         public bool InsertNotaFiscalInutilizacao(entities.NotaFiscal notaFiscal, string motivoInutilizacao, string xmlInutilizacao, string pdfBase64)
@@ -1851,7 +1880,25 @@ end catch";
 
         public void UpdateArquivosNotaSAT(entities.NotaFiscal notaFiscal, string filial)
         {
+            var xml = string.IsNullOrEmpty(notaFiscal.Xml) ? string.Empty
+                : Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(notaFiscal.Xml.Replace("<?xml version=\"1.0\" encoding=\"utf-8\"?>", "")));
 
+            this._manager.SqlExecute(@"update a set
+                    eDocXmlContentBase64 = coalesce(nullif(@xml, ''), a.eDocXmlContentBase64),
+                    eDocQRCode = coalesce(nullif(@urlNota, ''), a.eDocQRCode)
+                    from Invoice a
+                        join CNotaFiscal b (nolock) on a.ID = b.ID
+                    where b.[Emitente.Filial.CodigoLoja] = @codigoFilial
+                        and b.[Codigo] = @numero
+                        and b.[Serie.Codigo] = @serie",
+                new PairColumnValue("@xml", xml),
+                new PairColumnValue("@urlNota", notaFiscal.URLNota ?? string.Empty),
+                new PairColumnValue("@codigoFilial", filial),
+                new PairColumnValue("@numero", notaFiscal.Numero),
+                new PairColumnValue("@serie", notaFiscal.Serie?.Codigo));
+
+            if (!string.IsNullOrEmpty(notaFiscal.PDFFile))
+                UpdatePDF(filial, notaFiscal.Numero, notaFiscal.Serie?.Codigo, notaFiscal.PDFFile);
         }
 
         public jalriren.entities.ItemNotaFiscal GetImpostosTresNiveisSAT(string numero, string serie, string filial, string item, jalriren.entities.ItemNotaFiscal itemNota)
@@ -1927,9 +1974,32 @@ end catch";
             throw new NotSupportedException();
         }
 
+        /// <summary>Próximo número da série para a empresa da loja (SequenciaNotaFiscal), já reservado.</summary>
         public string GetNextNumeroNota(string serie)
         {
-            throw new NotSupportedException();
+            return this._manager.SqlQueryUniq(@"
+                declare @empresaID uniqueidentifier, @serieNFID uniqueidentifier, @sequenciaID uniqueidentifier, @numero int
+
+                select top 1 @empresaID = [Empresa.ID] from [CFilial] (nolock) where [CodigoLoja] = @codigoFilial
+                select top 1 @serieNFID = [ID] from [CSerieNF] (nolock) where [Codigo] = @serie
+
+                select @sequenciaID = ID, @numero = Ultima + 1
+                    from SequenciaNotaFiscal
+                    where [Filial.Empresa.ID] = @empresaID and [SerieNF.ID] = @serieNFID
+
+                if @sequenciaID is null
+                begin
+                    set @sequenciaID = newid()
+                    set @numero = 1
+                    insert into SequenciaNotaFiscal (ID, [Filial.Empresa.ID], [SerieNF.ID], Ultima, Ativa)
+                        values (@sequenciaID, @empresaID, @serieNFID, @numero, 1)
+                end
+                else
+                    update SequenciaNotaFiscal set Ultima = @numero where ID = @sequenciaID
+
+                select @numero",
+                new PairColumnValue("@codigoFilial", this._manager.Config.CodLoja),
+                new PairColumnValue("@serie", serie));
         }
 
         public string CreateNotaFiscalContingencia(string codigofilial, string nf_numero, string serie_nf, string xmlcfe, string numeroEquipSAT)
@@ -2017,9 +2087,18 @@ end catch";
             return this._manager.SqlQueryUniq(query);
         }
 
+        /// <summary>Chave do cancelamento do CF-e SAT da loja.</summary>
         public string GetChaveCancelamento(string IDCFSAT)
         {
-            throw new NotSupportedException();
+            return this._manager.SqlQueryUniq(@"select top 1 a.eDocCancellationKey
+                    from Invoice a
+                        join CNotaFiscal b (nolock) on a.ID = b.ID
+                    where b.[Codigo] = @id
+                        and b.[NumeroModeloFiscal] = @modelo
+                        and b.[Emitente.Filial.CodigoLoja] = @codigoFilial",
+                new PairColumnValue("@id", IDCFSAT),
+                new PairColumnValue("@modelo", (int)jalriren.nativedata.NumeroModeloFiscal.SAT),
+                new PairColumnValue("@codigoFilial", this._manager.Config.CodLoja))?.Trim();
         }
     }
 }

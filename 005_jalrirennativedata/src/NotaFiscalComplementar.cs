@@ -10,7 +10,7 @@ using System.Globalization;
 
 namespace jalriren.nativedata
 {
-    public class NotaFiscalComplementar : INotaFiscalComplementar
+    public partial class NotaFiscalComplementar : INotaFiscalComplementar
     {
         private readonly Manager _manager;
 
@@ -143,7 +143,7 @@ namespace jalriren.nativedata
                 Id = item["ID"]?.ToString().TrimEnd(),
                 NotaFiscalOrigem = new entities.NotaFiscal()
                 {
-                    Filial = new Filial
+                    Filial = new entities.Filial
                     {
                         Codigo = (item["FILIAL_NF_ORIGEM"]?.ToString().TrimEnd())
                     },
@@ -155,7 +155,7 @@ namespace jalriren.nativedata
                 },
                 NotaFiscalGerada = new entities.NotaFiscal()
                 {
-                    Filial = new Filial
+                    Filial = new entities.Filial
                     {
                         Codigo = (item["NF_FILIAL_GERADO"]?.ToString().TrimEnd())
                     },

@@ -97,16 +97,16 @@ namespace jalriren.nativedata
 
                          ValorCancelado = item["VALOR_CANCELADO"].ToDecimal(),
                          Confirmado = true,
-                         Venda = new Venda
+                         Venda = new entities.Venda
                          {
-                             Filial = new Filial { Codigo = item["CODIGO_FILIAL"]?.ToString()?.TrimEnd() },
+                             Filial = new entities.Filial { Codigo = item["CODIGO_FILIAL"]?.ToString()?.TrimEnd() },
                              Ticket = item["TICKET"]?.ToString()?.TrimEnd(),
                              Emissao = item["DATA_VENDA"].ToDateTime(DateTime.Today),
-                             Terminal = new Terminal { Codigo = item["TERMINAL"]?.ToString()?.TrimEnd() }
+                             Terminal = new entities.Terminal { Codigo = item["TERMINAL"]?.ToString()?.TrimEnd() }
                          },
-                         Pedido = new Pedido
+                         Pedido = new entities.Pedido
                          {
-                             Filial = new Filial { Codigo = item["CODIGO_FILIAL_ORIGEM"]?.ToString()?.TrimEnd() },
+                             Filial = new entities.Filial { Codigo = item["CODIGO_FILIAL_ORIGEM"]?.ToString()?.TrimEnd() },
                              Numero = item["PEDIDO"]?.ToString()?.TrimEnd()
                          },
                          TEFID = item["TefID"].ToGuidNullable(),

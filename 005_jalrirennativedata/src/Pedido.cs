@@ -13,7 +13,7 @@ using entities = jalriren.entities;
 
 namespace jalriren.nativedata
 {
-    public class Pedido : data.IPedido
+    public partial class Pedido : data.IPedido
     {
         // Referência a classe pai
         private Manager _manager;
@@ -464,6 +464,8 @@ namespace jalriren.nativedata
 
         public bool ValidaData(int fatorDia)
         {
+            if (DateTime.Today.AddDays(fatorDia) < GetNetworkTime().Date)
+                throw new BusinessException("A data do computador está anterior à data atual. Não é permitido registrar pedido com data retroativa.");
             return true;
         }
 
@@ -1186,7 +1188,7 @@ namespace jalriren.nativedata
 
         public string GetNextSequencialPreVenda()
         {
-            return null;
+            return GetNextSequencialPreVenda(0);
         }
 
         private string GetNextSequencialPreVenda(int id)
@@ -1637,7 +1639,7 @@ namespace jalriren.nativedata
 
         public bool InsertItemOMNI(IPedidoProduto pItem, bool pTroca)
         {
-            return false;
+            return InsertItem(pItem, pTroca);
         }
 
         public void SetImpressoOMNI(string pedido, string codigoFilial)

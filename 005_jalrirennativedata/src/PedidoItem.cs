@@ -187,7 +187,7 @@ namespace jalriren.nativedata
             _manager.SqlExecute(query);
         }
 
-        public Pedido UpdateItem(Pedido pedido, ItemPedido itemPedido)
+        public entities.Pedido UpdateItem(entities.Pedido pedido, ItemPedido itemPedido)
         {
             var q_cmd =  string.Format(@"
                 update RetailOrderItem set 

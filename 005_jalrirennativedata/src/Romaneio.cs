@@ -24,7 +24,7 @@ namespace jalriren.nativedata
             return value == null ? null : value.ToString().Replace("'", "''");
         }
 
-        public void GenerateRomaneio(Saida saida)
+        public void GenerateRomaneio(entities.Saida saida)
         {
             this._manager.SqlExecute(
                 @"
@@ -42,7 +42,7 @@ namespace jalriren.nativedata
                 ");
         }
 
-        public void GenerateRomaneio(Entrada entrada)
+        public void GenerateRomaneio(entities.Entrada entrada)
         {
             this._manager.SqlExecute(
                 @"
@@ -60,7 +60,7 @@ namespace jalriren.nativedata
                 ");
         }
 
-        public void GenerateRomaneio(Pedido pedido)
+        public void GenerateRomaneio(entities.Pedido pedido)
         {
             this._manager.SqlExecute(
                 string.Format(@"

@@ -30,24 +30,24 @@ namespace jalriren.nativedata
             var result = source.DataTable.Select().ToList().Select(item => new entities.Saida
             {
                 Codigo = item["ROMANEIO_PRODUTO"]?.ToString()?.TrimEnd(),
-                Filial = new Filial()
+                Filial = new entities.Filial()
                 {
                     Codigo = item["CODIGO_FILIAL"]?.ToString()?.TrimEnd(),
                     Nome = item["FILIAL"]?.ToString()?.TrimEnd(),
                 },
                 Emissao = item["EMISSAO"].ToDateTime(),
-                TabelaPreco = new TabelaPreco()
+                TabelaPreco = new entities.TabelaPreco()
                 {
                     Codigo = item["CODIGO_TAB_PRECO"]?.ToString()?.TrimEnd(),
                     Nome = item["TABELA_PRECO"]?.ToString()?.TrimEnd(),
                 },
-                TipoMovimentacao = new TipoMovimentacao()
+                TipoMovimentacao = new entities.TipoMovimentacao()
                 {
                     Indicador = IndicaTipoMovimentacao.Saida,
                     Codigo = item["TIPO_ENTRADA_SAIDA"]?.ToString()?.TrimEnd(),
                     Nome = item["DESC_TIPO_ENTRADA_SAIDA"]?.ToString()?.TrimEnd(),
                 },
-                FilialDestino = new Filial()
+                FilialDestino = new entities.Filial()
                 {
                     Codigo = item["CODIGO_FILIAL_DESTINO"]?.ToString()?.TrimEnd(),
                     Nome = item["FILIAL_DESTINO"]?.ToString()?.TrimEnd(),
@@ -56,14 +56,14 @@ namespace jalriren.nativedata
                 IndicaCancelada = item["SAIDA_CANCELADA"].ToBoolean(),
                 Notas = item["OBS"]?.ToString()?.TrimEnd(),
                 Responsavel = item["RESPONSAVEL"]?.ToString()?.TrimEnd(),
-                NotaFiscal = new NotaFiscal()
+                NotaFiscal = new entities.NotaFiscal()
                 {
                     Numero = item["NUMERO_NF_TRANSFERENCIA"]?.ToString()?.TrimEnd(),
                     Serie = new SerieNF()
                     {
                         Codigo = item["SERIE_NF"]?.ToString()?.TrimEnd(),
                         Nome = item["DESC_SERIE_NF"]?.ToString()?.TrimEnd(),
-                        Especie = new EspecieSerie()
+                        Especie = new entities.EspecieSerie()
                         {
                             Codigo = item["ESPECIE_SERIE"]?.ToString()?.TrimEnd(),
                             Nome = item["DESC_ESPECIE_SERIE"]?.ToString()?.TrimEnd(),
@@ -75,7 +75,7 @@ namespace jalriren.nativedata
                 Quantidade = item["QTDE_TOTAL"].ToInt32(),
                 Valor = item["VALOR_TOTAL"].ToDecimal(),
                 FatorPreco = item["FATOR_PRECO"].ToInt32(),
-                TerceiroDevolucao = new Terceiro()
+                TerceiroDevolucao = new entities.Terceiro()
                 {
                     Codigo = item["COD_FORNECEDOR_DEVOLUCAO"]?.ToString()?.TrimEnd(),
                     Nome = item["FORNECEDOR_DEVOLUCAO"]?.ToString()?.TrimEnd(),
@@ -96,12 +96,12 @@ namespace jalriren.nativedata
                     Saida = new entities.Saida
                     {
                         Codigo = item["ROMANEIO_PRODUTO"]?.ToString()?.TrimEnd(),
-                        Filial = new Filial
+                        Filial = new entities.Filial
                         {
                             Nome = item["FILIAL"]?.ToString()?.TrimEnd()
                         }
                     },
-                    Produto = new Produto()
+                    Produto = new entities.Produto()
                     {
                         Codigo = item["PRODUTO"]?.ToString()?.TrimEnd(),
                         Nome = item["DESC_PRODUTO"]?.ToString()?.TrimEnd(),
@@ -179,7 +179,7 @@ namespace jalriren.nativedata
                     Saida = new entities.Saida
                     {
                         Codigo = item["ROMANEIO_PRODUTO"]?.ToString()?.TrimEnd(),
-                        Filial = new Filial
+                        Filial = new entities.Filial
                         {
                             Nome = item["FILIAL"]?.ToString()?.TrimEnd()
                         }
@@ -189,12 +189,12 @@ namespace jalriren.nativedata
                         Entrada = new entities.Entrada()
                         {
                             Codigo = item["ROMANEIO_PRODUTO_ENTRADA"]?.ToString()?.TrimEnd(),
-                            Filial = new Filial
+                            Filial = new entities.Filial
                             {
                                 Nome = item["FILIAL"]?.ToString()?.TrimEnd()
                             }
                         },
-                        Produto = new Produto()
+                        Produto = new entities.Produto()
                         {
                             Codigo = item["PRODUTO"]?.ToString()?.TrimEnd(),
                             Nome = item["DESC_PRODUTO"]?.ToString()?.TrimEnd(),
@@ -921,7 +921,11 @@ namespace jalriren.nativedata
 
         public int UpdatePDF(string pdfFile, string romaneio, string filial)
         {
-            return 1;
+            var saida = Get(romaneio);
+            if (string.IsNullOrWhiteSpace(saida?.NotaFiscal?.Numero))
+                return 0;
+
+            return new NotaFiscal(_manager).UpdatePDF(filial ?? _manager.Config.CodLoja, saida.NotaFiscal.Numero, saida.NotaFiscal.Serie?.Codigo, pdfFile);
         }
 
         [Obsolete("A query é obtida a partir de uma versão sobrecarregada deste método.", false)]

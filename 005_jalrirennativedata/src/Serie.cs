@@ -27,7 +27,7 @@ namespace jalriren.nativedata
                         {
                             Codigo = item["Codigo"]?.ToString()?.TrimEnd(),
                             Nome = item["Nome"]?.ToString()?.TrimEnd(),
-                            Especie = new EspecieSerie
+                            Especie = new entities.EspecieSerie
                             {
                                 Codigo = item["Especie.Codigo"]?.ToString()?.TrimEnd(),
                                 Nome = item["Especie.Nome"]?.ToString()?.TrimEnd(),

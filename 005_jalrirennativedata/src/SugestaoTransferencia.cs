@@ -184,7 +184,7 @@ namespace  jalriren.nativedata
                         Responsavel = row["RESPONSAVEL"]?.ToString().TrimEnd(),
                         DataLimite = row["DATA_LIMITE_EFETIVACAO"].ToDateTimeNullable()
                     },
-                    Produto = new Produto()
+                    Produto = new entities.Produto()
                     {
                         Codigo = row["PRODUTO"]?.ToString().TrimEnd(),
                         Nome = row["DESC_PRODUTO"]?.ToString().TrimEnd()
@@ -194,18 +194,18 @@ namespace  jalriren.nativedata
                         Codigo = row["COR_PRODUTO"].ToString().TrimEnd()
                     },
                     Quantidade = row["QTDE"].ToInt32(),
-                    Filial = new Filial
+                    Filial = new entities.Filial
                     {
                         Codigo = row["CODIGO_FILIAL"]?.ToString().TrimEnd(),
                         Nome = row["FILIAL"]?.ToString().TrimEnd()
                     },
-                    FilialDestino = new Filial
+                    FilialDestino = new entities.Filial
                     {
                         Codigo = row["CODIGO_FILIAL_DESTINO"]?.ToString().TrimEnd(),
                         Nome = row["FILIAL_DESTINO"]?.ToString().TrimEnd()
                     },
                     IndicaLancamentoLoja = row["LANCADO_LOJA"].ToBoolean(),
-                    Saida = new Saida
+                    Saida = new entities.Saida
                     {
                         Codigo = row["ROMANEIO_PRODUTO"]?.ToString().TrimEnd(),
                         Emissao = row["DATA_EMISSAO_SAIDA"].ToDateTime(DateTime.Today)
@@ -275,7 +275,7 @@ namespace  jalriren.nativedata
                         Codigo = row["SUGESTAO_TRANSFERENCIA"]?.ToString().TrimEnd(),
                         Nome = row["DESC_SUGESTAO"]?.ToString().TrimEnd()
                     },
-                    Produto = new Produto()
+                    Produto = new entities.Produto()
                     {
                         Codigo = row["PRODUTO"]?.ToString().TrimEnd()
                     },
@@ -284,18 +284,18 @@ namespace  jalriren.nativedata
                         Codigo = row["COR_PRODUTO"].ToString().TrimEnd()
                     },
                     Quantidade = row["QTDE"].ToInt32(),
-                    Filial = new Filial
+                    Filial = new entities.Filial
                     {
                         Codigo = row["CODIGO_FILIAL"]?.ToString().TrimEnd(),
                         Nome = row["FILIAL"]?.ToString().TrimEnd()
                     },
-                    FilialDestino = new Filial
+                    FilialDestino = new entities.Filial
                     {
                         Codigo = row["CODIGO_FILIAL_DESTINO"]?.ToString().TrimEnd(),
                         Nome = row["FILIAL_DESTINO"]?.ToString().TrimEnd()
                     },
                     IndicaLancamentoLoja = row["LANCADO_LOJA"].ToBoolean(),
-                    Saida = new Saida
+                    Saida = new entities.Saida
                     {
                         Codigo = row["ROMANEIO_PRODUTO"]?.ToString().TrimEnd(),
                         Emissao = row["DATA_EMISSAO_SAIDA"].ToDateTime(DateTime.Today)

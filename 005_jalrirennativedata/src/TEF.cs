@@ -50,7 +50,7 @@ namespace jalriren.nativedata
                              Resultado = item["Resultado"]?.ToString().TrimEnd(),
                              Reimprimir = item["IndicaImpresso"].ToInt32(1),
                              Terminal = item["Terminal.Codigo"]?.ToString().TrimEnd(),
-                             TerminalTef = new Terminal()
+                             TerminalTef = new entities.Terminal()
                              {
                                  Impressora = item["Terminal.Impressora.Nome"]?.ToString()?.TrimEnd(),
                                  CodigoImpressora = item["Terminal.Impressora.Codigo"]?.ToString().TrimEnd()
@@ -175,7 +175,7 @@ namespace jalriren.nativedata
         /// <param name="ValorAPagar">Valor a pagar, se o valor enviado for default(0), será efetuado a venda sendo o saldo depois total - pago </param>
         public void InsertTEF(string id, string Pedido, string TipoPagamento, int NumeroParcelas, Decimal ValorAPagar)
         {
-            Pedido ped = new Pedido().Get(Pedido);
+            entities.Pedido ped = new Pedido().Get(Pedido);
             Decimal Valor = ValorAPagar;
 
             int iTipoPgto = TipoPagamento == "D" ? 0 : 1;
@@ -441,14 +441,25 @@ namespace jalriren.nativedata
             }
         }
 
+        /// <summary>Verdadeiro quando a transação foi encerrada por AbortarTEF (processado = 1 em tef_queue).</summary>
         public bool TEFAbortado(string TEFID)
         {
-            throw new NotSupportedException();
+            return this._manager.SqlQueryUniq("select count(0) from tef_queue where processado = 1 and id = @id",
+                new data.Data.PairColumnValue("@id", TEFID)).ToInt32(0) > 0;
         }
 
-        public void UpdateFormaPgto(Pedido pedido)
+        /// <summary>Grava no pedido a condição de pagamento informada.</summary>
+        public void UpdateFormaPgto(entities.Pedido pedido)
         {
-            throw new NotSupportedException();
+            this._manager.SqlExecute(@"update a set
+                    [PaymentTermID] = (select top 1 p.[ID] from [PaymentTerm] p (nolock) join [Object] p1 (nolock) on p1.[ID] = p.[ID] where p1.[Code] = @condicaoPagamento)
+                    from [RetailOrder] a
+                        join [CPedidoVarejo] b (nolock) on b.[ID] = a.[ID]
+                    where b.[Filial.CodigoLoja] = @codigoFilial
+                        and b.[Codigo] = @pedido",
+                new data.Data.PairColumnValue("@condicaoPagamento", pedido.CondicaoPagamento?.Codigo),
+                new data.Data.PairColumnValue("@codigoFilial", pedido.Filial?.Codigo ?? this._manager.Config.CodLoja),
+                new data.Data.PairColumnValue("@pedido", pedido.Numero));
         }
 
         public void ConfirmaPagamentoTEF(string idSiTef, string pedido, string nsu_autorizador, string administradora, string codigoAutorizacao)
@@ -542,7 +553,16 @@ namespace jalriren.nativedata
 
         public List<FilaTEF> GetTEFByPedido(string pedido)
         {
-            return new List<entities.FilaTEF>();
+            var sql = @"select a.*
+                    from [CFilaTef] a (nolock)
+                    where a.[PedidoVarejo.Codigo] = @pedido
+                        and a.[Filial.CodigoLoja] = @codigoFilial
+                        and a.Processado = 1
+                        and not exists (select 1 from [TEFCANCEL] c (nolock) where c.[RelatedTEFID] = a.[ID] and c.[CustomerSlipCancel] is not null)";
+
+            return ConvertData(this._manager.SqlQuery(sql,
+                new data.Data.PairColumnValue("@pedido", pedido),
+                new data.Data.PairColumnValue("@codigoFilial", this._manager.Config.CodLoja)).DataTable);
         }
 
         public List<FilaTEF> GetTEFByNota(string nota)
@@ -550,9 +570,30 @@ namespace jalriren.nativedata
             return new List<entities.FilaTEF>();
         }
 
+        /// <summary>
+        /// Transações TEF concluídas e ainda não impressas dos terminais; ficam marcadas como impressas.
+        /// </summary>
         public List<FilaTEF> GetTEFByTerminais(string terminais)
         {
-            return new List<entities.FilaTEF>();
+            var lista = (terminais ?? string.Empty).Split(',').Select(UnquoteSql).Where(t => t.Length > 0).ToList();
+            if (lista.Count == 0)
+                return new List<entities.FilaTEF>();
+
+            var parametros = lista.Select((t, i) => new data.Data.PairColumnValue("@terminal" + i, t)).ToList();
+            var sql = @"select a.*
+                    from [CFilaTef] a (nolock)
+                    where a.Processado = 1
+                        and a.IndicaImpresso = 0
+                        and a.[Filial.CodigoLoja] = @codigoFilial
+                        and a.[Terminal.Codigo] in (" + string.Join(",", parametros.Select(p => p.ParameterName)) + @")
+                        and not exists (select 1 from [TEFCANCEL] c (nolock) where c.[RelatedTEFID] = a.[ID] and c.[CustomerSlipCancel] is not null)";
+            parametros.Add(new data.Data.PairColumnValue("@codigoFilial", this._manager.Config.CodLoja));
+
+            var retorno = ConvertData(this._manager.SqlQuery(sql, parametros.ToArray()).DataTable);
+            foreach (var tef in retorno)
+                this._manager.SqlExecute("update [TEFQueue] set Printed = 1 where ID = @id", new data.Data.PairColumnValue("@id", tef.ID));
+
+            return retorno;
         }
 
         public List<FilaTEF> GetTEFByNota(string nota, string serie)

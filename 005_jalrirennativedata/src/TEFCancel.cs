@@ -7,7 +7,7 @@ using System.Data;
 
 namespace jalriren.nativedata
 {
-    public class TEFCancel : ITEFCancel
+    public partial class TEFCancel : ITEFCancel
     {
 
         private Manager _manager;

@@ -9,7 +9,7 @@ namespace jalriren.nativedata
     using System.Linq;
     using System.Web;
 
-    public class Terminal : ITerminal
+    public partial class Terminal : ITerminal
     {
         private Manager _manager;
 

@@ -32,45 +32,45 @@ public class Transito : ITransito
         var rows = (from item in source.DataTable.Select().ToList()
                     select new entities.Transito {
                         Codigo = item["ROMANEIO_PRODUTO"]?.ToString()?.TrimEnd(),
-                        Terceiro = new Terceiro {
+                        Terceiro = new entities.Terceiro {
                             Nome = item["FORNECEDOR"]?.ToString()?.Trim(),
                             CNPJ = item["CGC_FORNECEDOR"]?.ToString()?.TrimEnd()
                         },
-                        TabelaPreco = new TabelaPreco {
+                        TabelaPreco = new entities.TabelaPreco {
                             Codigo = item["CODIGO_TAB_PRECO"]?.ToString()?.TrimEnd(),
                             Nome = item["TABELA"]?.ToString()?.TrimEnd()
                         },
-                        Filial = new Filial {
+                        Filial = new entities.Filial {
                             Nome = item["FILIAL"]?.ToString()?.TrimEnd(),
                             Codigo = item["CODIGO_FILIAL"]?.ToString()?.TrimEnd()
                         },
-                        FilialOrigem = new Filial {
+                        FilialOrigem = new entities.Filial {
                             Nome = item["FILIAL_ORIGEM"]?.ToString()?.TrimEnd(),
                             Codigo = item["CODIGO_FILIAL_ORIGEM"]?.ToString()?.TrimEnd()
                         },
-                        TipoMovimentacao = new TipoMovimentacao {
+                        TipoMovimentacao = new entities.TipoMovimentacao {
                             Codigo = item["TIPO_ENTRADA_SAIDA"]?.ToString()?.TrimEnd(),
                             Nome = item["DESC_TIPO_ENTRADA_SAIDA"]?.ToString()?.TrimEnd(),
                         },
                         Emissao = item["EMISSAO"].ToDateTime(),
                         Notas = item["OBS"]?.ToString()?.TrimEnd(),
                         Responsavel = item["RESPONSAVEL"]?.ToString()?.TrimEnd(),
-                        Transferencia = new NotaFiscal {
+                        Transferencia = new entities.NotaFiscal {
                             Numero = item["NUMERO_NF_TRANSFERENCIA"]?.ToString()?.TrimEnd(),
                             Serie = new SerieNF {
                                 Codigo = item["SERIE_NF_ENTRADA"]?.ToString()?.TrimEnd(),
                                 Nome = item["DESC_SERIE_NF"]?.ToString()?.TrimEnd(),
-                                Especie = new EspecieSerie {
+                                Especie = new entities.EspecieSerie {
                                     Codigo = item["ESPECIE_SERIE"]?.ToString()?.TrimEnd(),
                                     Nome = item["DESC_ESPECIE_SERIE"]?.ToString()?.TrimEnd(),
                                     NumeroModeloFiscal = item["NUMERO_MODELO_FISCAL"]?.ToString()?.TrimEnd()
                                 }
                             },
-                            NFE = new NotaFiscal.NFENotaFiscal {
+                            NFE = new entities.NotaFiscal.NFENotaFiscal {
                                 Chave = item["CHAVE_NFE"]?.ToString()?.TrimEnd()
                             }
                         },
-                        Saida = new Saida {
+                        Saida = new entities.Saida {
                             Codigo = item["ROMANEIO_NF_SAIDA"]?.ToString()?.TrimEnd()
                         },
                         Quantidade = item["QTDE_TOTAL"].ToInt32(0),

@@ -4,7 +4,7 @@ using jalriren.data;
 
 namespace jalriren.nativedata
 {
-    public class ValeProduto : IValeProduto
+    public partial class ValeProduto : IValeProduto
     {
         private readonly Manager _manager;
 

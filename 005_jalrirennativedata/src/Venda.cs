@@ -9,7 +9,7 @@ using System.Web;
 
 namespace jalriren.nativedata
 {
-    public class Venda : IVenda
+    public partial class Venda : IVenda
     {
         private readonly Manager _manager;
 
@@ -38,7 +38,7 @@ namespace jalriren.nativedata
                              ID = item["ID"].ToGuid(),
                              Troca = item["ValorTroca"].ToDecimal(),
                              Emissao = item["Emissao"].ToDateTime(DateTime.Today),
-                             Terminal = new Terminal
+                             Terminal = new entities.Terminal
                              {
                                  Codigo = item["Terminal.Codigo"].ToString(),
                              },
@@ -58,7 +58,7 @@ namespace jalriren.nativedata
                                  Nome = item["CondicaoPagamento.Nome"].ToString()
                              },
                              Observacao = string.Empty,
-                             NotaFiscalReferencia = new NotaFiscal
+                             NotaFiscalReferencia = new entities.NotaFiscal
                              {
                                  Numero = item["NotaReferenciada.Codigo"].ToString(),
                                  Serie = new SerieNF
@@ -66,19 +66,19 @@ namespace jalriren.nativedata
                                      Codigo = item["NotaReferenciada.serie.Codigo"].ToString()
                                  }
                              },
-                             TabelaPreco = new TabelaPreco
+                             TabelaPreco = new entities.TabelaPreco
                              {
                                  ID = item["TabelaPreco.ID"].ToGuid(),
                                  Codigo = item["TabelaPreco.Codigo"].ToString(),
                                  Nome = item["TabelaPreco.Nome"].ToString()
                              },
-                             OperacaoVenda = new OperacaoVenda
+                             OperacaoVenda = new entities.OperacaoVenda
                              {
                                  ID = item["OperacaoVenda.ID"].ToGuid(),
                                  Codigo = item["OperacaoVenda.Codigo"].ToString(),
                                  Nome = item["OperacaoVenda.Nome"].ToString()
                              },
-                             Cliente = new Cliente
+                             Cliente = new entities.Cliente
                              {
                                  Codigo = item["Cliente.Contato.Codigo"].ToString(),
                                  CPF = item["Cliente.Contato.CPF"].ToString(),
@@ -109,13 +109,13 @@ namespace jalriren.nativedata
                                      Tipo = TipoTelefone.Residencial
                                  }
                              },
-                             Filial = new Filial
+                             Filial = new entities.Filial
                              {
                                  ID = item["Filial.Empresa.ID"].ToGuid(),
                                  Codigo = item["Filial.CodigoLoja"].ToString(),
                                  Nome = item["Filial.Empresa.Nome"].ToString(),
                              },
-                             Vendedor = new Vendedor
+                             Vendedor = new entities.Vendedor
                              {
                                  ID = item["Vendedor.Contato.ID"].ToGuid(),
                                  Codigo = item["Vendedor.Contato.Codigo"].ToString(),
@@ -123,7 +123,7 @@ namespace jalriren.nativedata
                                  NomeCompleto = item["Vendedor.Contato.Nome"].ToString(),
                              },
                              CriadoEm = item["TerminoEm"].ToDateTime(DateTime.Today),
-                             NotaFiscal = new NotaFiscal
+                             NotaFiscal = new entities.NotaFiscal
                              {
                                  ID = item["NotaFiscal.ID"].ToGuid(),
                                  Numero = item["NotaFiscal.Codigo"].ToString(),
@@ -133,7 +133,7 @@ namespace jalriren.nativedata
                                      ID = item["NotaFiscal.ID"].ToGuid(),
                                      Codigo = item["NotaFiscal.Serie.Codigo"].ToString(),
                                      Nome = item["NotaFiscal.Serie.Nome"].ToString(),
-                                     Especie = new EspecieSerie
+                                     Especie = new entities.EspecieSerie
                                      {
                                          ID = item["NotaFiscal.Serie.Especie.ID"].ToGuid(),
                                          Codigo = item["NotaFiscal.Serie.Especie.Codigo"].ToString(),
@@ -141,7 +141,7 @@ namespace jalriren.nativedata
                                          NumeroModeloFiscal = item["NotaFiscal.Serie.Especie.NumeroModeloFiscal"].ToString()
                                      }
                                  },
-                                 Filial = new Filial
+                                 Filial = new entities.Filial
                                  {
                                      ID = item["Filial.Empresa.ID"].ToGuid(),
                                      Codigo = item["Filial.CodigoLoja"].ToString(),
@@ -155,7 +155,7 @@ namespace jalriren.nativedata
                                      Status = item["NotaFiscal.Sefaz.Status"].ToString()
                                  }
                              },
-                             Pedido = new Pedido
+                             Pedido = new entities.Pedido
                              {
                                  ID = item["PedidoVarejo.ID"].ToGuid(),
                                  Numero = item["PedidoVarejo.Codigo"].ToString()
@@ -174,7 +174,7 @@ namespace jalriren.nativedata
                              ID = item["ID"].ToGuid(),
                              Troca = item["ValorTroca"].ToDecimal(),
                              Emissao = item["Emissao"].ToDateTime(DateTime.Today),
-                             Terminal = new Terminal
+                             Terminal = new entities.Terminal
                              {
                                  Codigo = item["Terminal.Codigo"].ToString(),
                              },
@@ -189,32 +189,32 @@ namespace jalriren.nativedata
                                  Codigo = item["CondicaoPagamento.Codigo"].ToString(),
                                  Nome = item["CondicaoPagamento.Nome"].ToString()
                              },
-                             TabelaPreco = new TabelaPreco
+                             TabelaPreco = new entities.TabelaPreco
                              {
                                  ID = item["TabelaPreco.ID"].ToGuid(),
                                  Codigo = item["TabelaPreco.Codigo"].ToString(),
                                  Nome = item["TabelaPreco.Nome"].ToString()
                              },
-                             OperacaoVenda = new OperacaoVenda
+                             OperacaoVenda = new entities.OperacaoVenda
                              {
                                  ID = item["OperacaoVenda.ID"].ToGuid(),
                                  Codigo = item["OperacaoVenda.Codigo"].ToString(),
                                  Nome = item["OperacaoVenda.Nome"].ToString()
                              },
-                             Cliente = new Cliente
+                             Cliente = new entities.Cliente
                              {
                                  Codigo = item["Cliente.Contato.Codigo"].ToString(),
                                  CPF = item["Cliente.Contato.CPF"].ToString(),
                                  Nome = item["Cliente.Contato.Nome"].ToString(),
                                  NomeCompleto = item["Cliente.Contato.Nome"].ToString(),
                              },
-                             Filial = new Filial
+                             Filial = new entities.Filial
                              {
                                  ID = item["Filial.Empresa.ID"].ToGuid(),
                                  Codigo = item["Filial.CodigoLoja"].ToString(),
                                  Nome = item["Filial.Empresa.Nome"].ToString(),
                              },
-                             Vendedor = new Vendedor
+                             Vendedor = new entities.Vendedor
                              {
                                  ID = item["Item.Vendedor.Contato.ID"].ToGuid(),
                                  Codigo = item["Item.Vendedor.Contato.Codigo"].ToString(),
@@ -222,7 +222,7 @@ namespace jalriren.nativedata
                                  NomeCompleto = item["Item.Vendedor.Contato.Nome"].ToString(),
                              },
                              CriadoEm = item["TerminoEm"].ToDateTime(DateTime.Today),
-                             NotaFiscal = new NotaFiscal()
+                             NotaFiscal = new entities.NotaFiscal()
                              {
                                  ID = item["NotaFiscal.ID"].ToGuid(),
                                  Numero = item["NotaFiscal.Codigo"].ToString(),
@@ -231,7 +231,7 @@ namespace jalriren.nativedata
                                      ID = item["NotaFiscal.ID"].ToGuid(),
                                      Codigo = item["NotaFiscal.Serie.Codigo"].ToString(),
                                      Nome = item["NotaFiscal.Serie.Nome"].ToString(),
-                                     Especie = new EspecieSerie
+                                     Especie = new entities.EspecieSerie
                                      {
                                          ID = item["NotaFiscal.Serie.Especie.ID"].ToGuid(),
                                          Codigo = item["NotaFiscal.Serie.Especie.Codigo"].ToString(),
@@ -239,7 +239,7 @@ namespace jalriren.nativedata
                                          NumeroModeloFiscal = item["NotaFiscal.Serie.Especie.NumeroModeloFiscal"].ToString()
                                      }
                                  },
-                                 Filial = new Filial
+                                 Filial = new entities.Filial
                                  {
                                      ID = item["Filial.Empresa.ID"].ToGuid(),
                                      Codigo = item["Filial.CodigoLoja"].ToString(),
@@ -253,7 +253,7 @@ namespace jalriren.nativedata
                                      Status = item["NotaFiscal.Sefaz.Status"].ToString()
                                  }
                              },
-                             Pedido = new Pedido
+                             Pedido = new entities.Pedido
                              {
                                  ID = item["PedidoVarejo.ID"].ToGuid(),
                                  Numero = item["PedidoVarejo.Codigo"].ToString()
@@ -611,7 +611,7 @@ namespace jalriren.nativedata
             var consolidado = (from item in data.DataTable.Select().ToList()
                                select new Consolidado
                                {
-                                   Vendedor = new Vendedor
+                                   Vendedor = new entities.Vendedor
                                    {
                                        Nome = item["Vendedor.Contato.Nome"].ToString(),
                                        Codigo = item["Vendedor.Contato.Codigo"].ToString()
@@ -651,7 +651,7 @@ namespace jalriren.nativedata
                     ID = item["ID"].ToGuid(),
                     Item = item["Sequencia"].ToString(),
                     CodigoBarras = item["CodigoBarra"].ToString(),
-                    Produto = new Produto
+                    Produto = new entities.Produto
                     {
                         Codigo = item["SKU.Produto.Codigo"].ToString().Trim(),
                         Nome = item["SKU.Produto.Nome"].ToString().Trim(),
@@ -672,7 +672,7 @@ namespace jalriren.nativedata
                     CodSintegra = null,
                     NFNumeroTroca = null,
                     NFSerieTroca = null,
-                    Vendedor = new Vendedor
+                    Vendedor = new entities.Vendedor
                     {
                         ID = item["Vendedor.Contato.ID"].ToGuid(),
                         Codigo = item["Vendedor.Contato.Codigo"].ToString(),
@@ -702,7 +702,7 @@ namespace jalriren.nativedata
                 {
                     ID = item["ID"].ToGuid(),
                     Item = item["Sequencia"].ToString(),
-                    Produto = new Produto
+                    Produto = new entities.Produto
                     {
                         Codigo = item["SKU.Produto.Codigo"].ToString(),
                         Nome = item["SKU.Produto.Nome"].ToString(),
@@ -719,7 +719,7 @@ namespace jalriren.nativedata
                     CodigoBarras = item["CodigoBarra"].ToString(),
                     Troca = item["IndicaTroca"].ToBoolean(),
                     Cancelado = item["IndicaCancelado"].ToBoolean(),
-                    Vendedor = new Vendedor
+                    Vendedor = new entities.Vendedor
                     {
                         ID = item["Vendedor.Contato.ID"].ToGuid(),
                         Codigo = item["Vendedor.Contato.Codigo"].ToString(),

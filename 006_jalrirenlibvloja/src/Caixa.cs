@@ -400,20 +400,20 @@ namespace jalriren.libvloja
                 Id = item["id"].ToGuid(),
                 Inicio = item["data_abertura"].ToString().ToDateTime(),
                 Fim = item["fim"].ToString().ToDateTime(),
-                Terminal = new Terminal()
+                Terminal = new entities.Terminal()
                 {
                     Codigo = item["terminal"].ToString(),
                     Impressora = item["impressora"].ToString(),
                     CodigoImpressora = item["codigo_impressora"].ToString(),
                 },
-                Filial = new Filial()
+                Filial = new entities.Filial()
                 {
                     Codigo = item["cod_filial"].ToString(),
                     Nome = item["filial"].ToString(),
                     CNPJ = item["CGC_CPF"].ToString(),
                     IE = item["rg_ie"].ToString()
                 },
-                Responsavel = new Vendedor()
+                Responsavel = new entities.Vendedor()
                 {
                     Codigo = item["vendedor"].ToString(),
                     Nome = item["nome_vendedor"].ToString()
@@ -434,20 +434,20 @@ namespace jalriren.libvloja
                 Observacoes = item["observacoes"].ToString(),
                 Aceite = item["aceite"].ToBoolean(),
                 Impresso = item["impresso"].ToBoolean(),
-                Terminal = new Terminal()
+                Terminal = new entities.Terminal()
                 {
                     Codigo = item["terminal"].ToString(),
                     Impressora = item["impressora"].ToString(),
                     CodigoImpressora = item["codigo_impressora"].ToString(),
                 },
-                Filial = new Filial()
+                Filial = new entities.Filial()
                 {
                     Codigo = item["clifor"].ToString(),
                     Nome = item["nome_clifor"].ToString(),
                     IE = item["rg_ie"].ToString(),
                     CNPJ = item["cgc_cpf"].ToString()
                 },
-                Responsavel = new Vendedor()
+                Responsavel = new entities.Vendedor()
                 {
                     Codigo = item["operador"].ToString(),
                     Nome = item["nome_vendedor"].ToString()
@@ -473,7 +473,7 @@ namespace jalriren.libvloja
         {
             return data.DataTable.Select().ToList().Select(item => new ConferenciaCaixa()
             {
-                Venda = new Venda() { Ticket = !string.IsNullOrEmpty(item["ticket"].ToString()) ? item["ticket"].ToString() : item["pedido"].ToString() },
+                Venda = new entities.Venda() { Ticket = !string.IsNullOrEmpty(item["ticket"].ToString()) ? item["ticket"].ToString() : item["pedido"].ToString() },
                 TipoPagamento = new TipoPagamento()
                 {
                     Nome = item["desc_tipo_pgto"].ToString(),

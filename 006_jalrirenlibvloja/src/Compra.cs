@@ -104,7 +104,7 @@ namespace jalriren.libvloja
                         Emissao = item["EMISSAO"].ToDateTime()
                     },
                     Item = item["ITEM_PEDIDO"].ToInt32(),
-                    Produto = new Produto
+                    Produto = new entities.Produto
                     {
                         Codigo = item["PRODUTO"]?.ToString()?.TrimEnd(),
                         Nome = item["DESC_PRODUTO"]?.ToString()?.TrimEnd()
@@ -532,7 +532,7 @@ namespace jalriren.libvloja
             return ConvertDataItem(_manager.SqlQuery(querySelect));
         }
 
-        public List<Terceiro> GetAllFornecedorPendente()
+        public List<entities.Terceiro> GetAllFornecedorPendente()
         {
             string query = string.Format(@"select distinct COD_CLIFOR, FORNECEDOR, CGC_CPF from ({0}) as sd where QTDE_ENTREGAR > 0 ORDER BY FORNECEDOR",
                 QueryItem);

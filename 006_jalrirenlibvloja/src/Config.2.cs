@@ -44,6 +44,7 @@ namespace jalriren.libvloja
             TiposTerminal = GetTiposTerminal();
             
             CodOperacao = this.GetSqlParam("PKT_LOJA_OPERACAO");
+            PKT_LOJA_OPERACAO_OMNI = this.GetSqlParam("PKT_LOJA_OPERACAO_OMNI");
             SerieNFETroca = GetSqlParam("SerieNFETroca");
             AdministradorasDePara = GetSqlParam("AdministradorasDePara");
             IndicaMulParaDePara = GetSqlParam("IndicaMulParaDePara") == ".T.";
@@ -233,8 +234,8 @@ namespace jalriren.libvloja
                 ChaveCliente = GetSqlParam("Migrate.ChaveCliente"),
                 CRT = GetSqlParam("Migrate.CRT").ToEnum<MigrateCRT>(MigrateCRT.RegimeNormal),
                 ImpressaoCompleta = GetSqlParam("Migrate.ImpressaoCompleta").ToEnum<MigrateImpressaoCompleta>(MigrateImpressaoCompleta.ApenasOrdemVenda),
-                TipoAmbiente = GetSqlParam("Migrate.TipoAmbiente").ToEnum<MigrateTipoAmbiente>(MigrateTipoAmbiente.Homologcao),
-                Filial = new Filial()
+                TipoAmbiente = GetSqlParam("Migrate.TipoAmbiente").ToEnum<MigrateTipoAmbiente>(MigrateTipoAmbiente.Homologacao),
+                Filial = new entities.Filial()
                 {
                     CNPJ = GetSqlParam("Migrate.CNPJ").Replace(".", "").Replace("-", "").Replace("/", ""),
                     InscricaoEstadual = GetSqlParam("Migrate.InscricaoEstadual"),
@@ -296,7 +297,7 @@ namespace jalriren.libvloja
 
             TrocaEmiteNFCe = GetSqlParam("TrocaEmiteNFCe").ToBoolean();
             SlipTrocaPrevenda = GetSqlParam("SlipTrocaPrevenda").ToBoolean();
-            this.MotorPromocao = new MotorPromocao()
+            this.MotorPromocao = new entities.MotorPromocao()
             {
                 Ativo = GetSqlParam("MotorPromocao.Ativo") == ".T.",
                 EndPointApi = GetExtendedProperty("MotorPromocao.EndPointAPI"),

@@ -10,7 +10,7 @@ namespace jalriren.libvloja
 {
     public partial class Config : IConfig
     {
-        private List<TipoTerminal> GetTiposTerminal()
+        private List<entities.TipoTerminal> GetTiposTerminal()
         {
             string sql = String.Format(@"SELECT * FROM ACESSO_TERMINAL at
                         INNER JOIN LOJA_ACESSO_TERMINAL lat ON
@@ -20,8 +20,8 @@ namespace jalriren.libvloja
                         WHERE   lt.TERMINAL = '{0}'
                                 AND lt.CODIGO_FILIAL = '{1}'", this.Terminal?.Replace("'", "''"), this.CodLoja?.Replace("'", "''"));
             TableControl tcQuery = _manager.SqlQuery(sql);
-            TiposTerminal = new List<TipoTerminal>();
-            return tcQuery.DataTable.Select().ToList().Select(item => new TipoTerminal
+            TiposTerminal = new List<entities.TipoTerminal>();
+            return tcQuery.DataTable.Select().ToList().Select(item => new entities.TipoTerminal
             {
                 Codigo = item["ID"].ToString().TrimEnd().ToGuid(),
                 Nome = item["NOME"]?.ToString()?.TrimEnd(),
@@ -29,8 +29,27 @@ namespace jalriren.libvloja
             }).ToList();
         }
 
+        /// <summary>
+        /// Procedures da retaguarda que esta camada executa (emissão de notas e geração de vendas e romaneios).
+        /// </summary>
+        private static readonly string[] Procedures =
+        {
+            "GERAR_NFE_SEFAZ", "LX_GERAR_NFE_VENDA", "LX_GERAR_NFE_CONSUMIVEL", "LX_CONSUMIVEL_IMPOSTOS",
+            "LX_GERAR_NFE_CONSIGNACAO", "LX_GERAR_NFE_CONSIGNACAO_RETORNO", "GERAR_NFE_DEVOLUCAO", "SP_GETNEXTFISCALNUMBER",
+            "REENVIAR_NOTA", "LX_PREPARE_NF_COMPLEMENTAR", "LX_GERAR_NF_COMPLEMENTAR"
+        };
+
+        /// <summary>
+        /// Confere se a base tem as procedures que a camada chama; sem elas a base não é compatível.
+        /// </summary>
         private void ValidProcedures()
         {
+            var faltando = Procedures
+                .Where(p => _manager.SqlQueryUniq("select case when OBJECT_ID(@NOME_PROCEDURE, 'P') is null then 0 else 1 end", new PairColumnValue("NOME_PROCEDURE", p)).ToInt32(0) == 0)
+                .ToList();
+
+            if (faltando.Any())
+                throw new DataAccessLayerException("A base de dados selecionada não possui as procedures necessárias ao JalriRen: " + string.Join(", ", faltando) + ".");
         }
     }
 }

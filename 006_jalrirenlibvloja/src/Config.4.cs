@@ -1,3 +1,4 @@
+using System;
 using jalriren.data;
 
 namespace jalriren.libvloja

@@ -105,9 +105,9 @@ namespace jalriren.libvloja
         public void ChangeParam(string strParam, string strValue)
         {
         }
-        public TabelaPreco GetTabPreco()
+        public entities.TabelaPreco GetTabPreco()
         {
-            var tabPreco = new TabelaPreco();
+            var tabPreco = new entities.TabelaPreco();
             var strSql = string.Format(@"SELECT 
                     B.* 
                     FROM LOJA_OPERACOES_VENDA A

@@ -94,7 +94,7 @@ namespace jalriren.libvloja
         }
 
         public string Terminal { get; set; }
-        public List<TipoTerminal> TiposTerminal { get; set; }
+        public List<entities.TipoTerminal> TiposTerminal { get; set; }
         public string IP { get; set; }
         public bool UsaCmc7 { get; set; }
         public string NomeOperacao { get; set; }
@@ -124,8 +124,8 @@ namespace jalriren.libvloja
         public bool PreVenda { get; set; }
         public bool PegaBoleta { get; set; }
         public string CodLoja { get; set; }
-        public TabelaPreco TabPreco { get; set; }
-        public TabelaPreco TabCusto { get; set; }
+        public entities.TabelaPreco TabPreco { get; set; }
+        public entities.TabelaPreco TabCusto { get; set; }
         public bool PegaCliente { get; set; }
         public string UserId { get; set; }
         public string CodVendedor { get; set; }
@@ -134,6 +134,7 @@ namespace jalriren.libvloja
         public bool AltTabela { get; set; }
         public bool AltPreco { get; set; }
         public string CodOperacao { get; set; }
+        public string PKT_LOJA_OPERACAO_OMNI { get; set; }
         public string TempoLimiteImpressaoNFCE { get; set; }
         public string InicioReformaTributaria { get; set; }
         public int TipoProcessoTroca { get; set; }
@@ -184,7 +185,7 @@ namespace jalriren.libvloja
         public virtual FidelidadeConfig Fidelidade { get; set; }
         public virtual ShipayConfig Shipay { get; set; }
         public virtual ValeProdutoConfig ValeProduto { get; set; }
-        public virtual MotorPromocao MotorPromocao { get; set; }
+        public virtual entities.MotorPromocao MotorPromocao { get; set; }
         public string LimiteDiasConsignacao { get; set; }
         public string IPServidorAplicacao { get; set; }
         public bool UtilizaServidorImpressao { get; set; }

@@ -12,7 +12,7 @@ namespace jalriren.libvloja
 {
     public class Consignacao : IConsignacao
     {
-        private Manager _manager;
+        private data.Data.Manager _manager;
         public Consignacao()
         {
             _manager = new Manager(System.Web.HttpContext.Current);
@@ -331,8 +331,8 @@ namespace jalriren.libvloja
             data.AddColumnItem(new PairColumnValue("RESPONSAVEL", consignacao.Responsavel));
             data.AddColumnItem(new PairColumnValue("NUMERO_NF_RETORNO", consignacao.NumeroNotaFiscalRetorno));
             data.AddColumnItem(new PairColumnValue("SERIE_NF_RETORNO", consignacao.SerieNotaFiscalRetorno));
-            data.AddWhereItem(new PairColumnValue("NUMERO_RESERVA", consignacao.Codigo.ToString()), Conditional.EqualsTo, Logical.And);
-            data.AddWhereItem(new PairColumnValue("FILIAL", _manager.Config.NomeLoja), Conditional.EqualsTo);
+            data.AddWhereItem(new PairColumnValue("NUMERO_RESERVA", consignacao.Codigo.ToString()), Conditional.Equal, Logical.And);
+            data.AddWhereItem(new PairColumnValue("FILIAL", _manager.Config.NomeLoja), Conditional.Equal);
             i = _manager.SqlExecute(data.UpdateString());
             if (i <= 0)
             {
@@ -359,10 +359,10 @@ namespace jalriren.libvloja
                     foreach (var tamanho in item.Tamanhos)
                         data.AddColumnItem(new PairColumnValue("EN" + tamanho.Tamanho.Posicao.ToString().Trim(), tamanho.Quantidade));
                 }
-                data.AddWhereItem(new PairColumnValue("NUMERO_RESERVA", consignacao.Codigo.ToString()), Conditional.EqualsTo, Logical.And);
-                data.AddWhereItem(new PairColumnValue("FILIAL", _manager.Config.NomeLoja), Conditional.EqualsTo, Logical.And);
-                data.AddWhereItem(new PairColumnValue("PRODUTO", item.Produto?.Codigo), Conditional.EqualsTo, Logical.And);
-                data.AddWhereItem(new PairColumnValue("COR_PRODUTO", item.CorProduto?.Codigo), Conditional.EqualsTo);
+                data.AddWhereItem(new PairColumnValue("NUMERO_RESERVA", consignacao.Codigo.ToString()), Conditional.Equal, Logical.And);
+                data.AddWhereItem(new PairColumnValue("FILIAL", _manager.Config.NomeLoja), Conditional.Equal, Logical.And);
+                data.AddWhereItem(new PairColumnValue("PRODUTO", item.Produto?.Codigo), Conditional.Equal, Logical.And);
+                data.AddWhereItem(new PairColumnValue("COR_PRODUTO", item.CorProduto?.Codigo), Conditional.Equal);
                 i = _manager.SqlExecute(data.UpdateString());
                 if (i <= 0)
                 {
@@ -542,8 +542,8 @@ namespace jalriren.libvloja
 
             var data = new DataQuery("LOJA_RESERVA");
             data.AddColumnItem(new PairColumnValue("OBS", textoEventoCompleto));
-            data.AddWhereItem(new PairColumnValue("NUMERO_RESERVA", codigo), Conditional.EqualsTo, Logical.And);
-            data.AddWhereItem(new PairColumnValue("FILIAL", _manager.Config.NomeLoja), Conditional.EqualsTo);
+            data.AddWhereItem(new PairColumnValue("NUMERO_RESERVA", codigo), Conditional.Equal, Logical.And);
+            data.AddWhereItem(new PairColumnValue("FILIAL", _manager.Config.NomeLoja), Conditional.Equal);
             _manager.SqlExecute(data.UpdateString());
 
             return textoEventoCompleto;
@@ -569,8 +569,8 @@ namespace jalriren.libvloja
             var data = new DataQuery("LOJA_RESERVA");
             data.AddColumnItem(new PairColumnValue("OBS", texto));
             data.AddColumnItem(new PairColumnValue("ENCERRAMENTO", DateTime.Now.ToString("yyyyMMdd")));
-            data.AddWhereItem(new PairColumnValue("NUMERO_RESERVA", codigo), Conditional.EqualsTo, Logical.And);
-            data.AddWhereItem(new PairColumnValue("FILIAL", _manager.Config.NomeLoja), Conditional.EqualsTo);
+            data.AddWhereItem(new PairColumnValue("NUMERO_RESERVA", codigo), Conditional.Equal, Logical.And);
+            data.AddWhereItem(new PairColumnValue("FILIAL", _manager.Config.NomeLoja), Conditional.Equal);
             _manager.SqlExecute(data.UpdateString());
 
             consignacao.Observacao = texto;

@@ -145,14 +145,14 @@ namespace jalriren.libvloja
                                                 left join LOJAS_NATUREZA_OPERACAO lno on c.NATUREZA = lno.NATUREZA_OPERACAO_CODIGO
 	                WHERE LV.CODIGO_FILIAL = '{_manager.Config.CodLoja}'";
 
-        public List<Terceiro> GetTopFornecedor(string chave, string tipo)
+        public List<entities.Terceiro> GetTopFornecedor(string chave, string tipo)
         {
             var indicaCliente = string.Empty;
             var indicaFornecedor = string.Empty;
             GetTipo(tipo, ref indicaCliente, ref indicaFornecedor);
             var query = $@"select distinct COD_CLIFOR, NOME_CLIFOR, CGC_CPF from cadastro_cli_for where INDICA_FORNECEDOR = '{indicaFornecedor}' and INDICA_CLIENTE = '{indicaCliente}' and NOME_CLIFOR like '%{EscapeSql(chave)}%' and INATIVO = 0";
             var tableControl = _manager.SqlQuery(query);
-            var response = tableControl.DataTable.Select().ToList().Select(item => new Terceiro
+            var response = tableControl.DataTable.Select().ToList().Select(item => new entities.Terceiro
             {
                 Codigo = item["COD_CLIFOR"]?.ToString()?.TrimEnd(),
                 Nome = item["NOME_CLIFOR"]?.ToString()?.TrimEnd(),
@@ -211,7 +211,7 @@ namespace jalriren.libvloja
             dq.AddColumnItem(new PairColumnValue("PESO", item.Peso));
             dq.AddColumnItem(new PairColumnValue("INDICAPRESENCIAL", item.IndicaPresencial ?? true));
             dq.AddColumnItem(new PairColumnValue("FRETE", item.Frete.GetValueOrDefault()));
-            dq.AddWhereItem(new PairColumnValue("ID", item.Codigo.ToString()), Conditional.Qualquer);
+            dq.AddWhereItem(new PairColumnValue("ID", item.Codigo.ToString()), Conditional.Equal);
             var exec = _manager.SqlExecute(dq.UpdateString());
             if (exec <= 0)
                 _manager.SqlExecute(dq.InsertString());
@@ -239,8 +239,8 @@ namespace jalriren.libvloja
             dq.AddColumnItem(new PairColumnValue("FRETE", item.Frete));
             foreach (var tam in item.Tamanhos)
                 dq.AddColumnItem(new PairColumnValue("EN" + tam.Tamanho?.Posicao.ToString(), tam.Quantidade));
-            dq.AddWhereItem(new PairColumnValue("ID", item.Codigo.ToString()), Conditional.Qualquer, Logical.And);
-            dq.AddWhereItem(new PairColumnValue("ID_CONSUMIVEL", consumivel?.Codigo.ToString()), Conditional.Qualquer);
+            dq.AddWhereItem(new PairColumnValue("ID", item.Codigo.ToString()), Conditional.Equal, Logical.And);
+            dq.AddWhereItem(new PairColumnValue("ID_CONSUMIVEL", consumivel?.Codigo.ToString()), Conditional.Equal);
             var exec = _manager.SqlExecute(dq.UpdateString());
             if (exec <= 0)
                 _manager.SqlExecute(dq.InsertString());
@@ -260,23 +260,23 @@ namespace jalriren.libvloja
                 {
                     Codigo = item["ID"].ToString().ToGuid(),
                     EntradaSaida = item["ENTRADA_SAIDA"].ToString(),
-                    ClienteDestinatario = new Cliente { Codigo = item["CLIENTE_VAREJO_DESTINATARIO"].ToString(), Nome = item["ClienteDest"].ToString() },
+                    ClienteDestinatario = new entities.Cliente { Codigo = item["CLIENTE_VAREJO_DESTINATARIO"].ToString(), Nome = item["ClienteDest"].ToString() },
                     DataBaixaPedido = item["DATA_BAIXA_PEDIDO"].ToDateTime(),
                     Emissao = item["EMISSAO"].ToDateTime(),
                     FatorPreco = item["FATOR_PRECO"].ToDecimal(0.00m),
-                    Filial = new Filial { Codigo = item["COD_FILIAL"].ToString(), Nome = item["FILIAL"].ToString() },
-                    FilialDestinatario = new Filial { Codigo = item["FILIAL_DESTINATARIO"].ToString(), Nome = item["FilialDest"].ToString() },
-                    FornecedorDestinatario = new Terceiro { Codigo = item["FOR_CLI_ATACADO_DESTINATARIO"].ToString(), Nome = item["RazaoDest"].ToString() },
+                    Filial = new entities.Filial { Codigo = item["COD_FILIAL"].ToString(), Nome = item["FILIAL"].ToString() },
+                    FilialDestinatario = new entities.Filial { Codigo = item["FILIAL_DESTINATARIO"].ToString(), Nome = item["FilialDest"].ToString() },
+                    FornecedorDestinatario = new entities.Terceiro { Codigo = item["FOR_CLI_ATACADO_DESTINATARIO"].ToString(), Nome = item["RazaoDest"].ToString() },
                     IndicaCancelada = item["ENTRADA_CANCELADA"].ToBoolean(),
                     IndicaConferida = item["ENTRADA_CONFERIDA"].ToBoolean(),
                     IndicaEncerrada = item["ENTRADA_SAIDA_ENCERRADA"].ToBoolean(),
-                    NotaFiscal = new NotaFiscal
+                    NotaFiscal = new entities.NotaFiscal
                     {
                         Numero = item["NF_NUMERO"].ToString(),
                         Serie = new SerieNF()
                         {
                             Codigo = item["SERIE_NF"].ToString(),
-                            Especie = new EspecieSerie()
+                            Especie = new entities.EspecieSerie()
                             {
                                 Codigo = item["ESPECIE_SERIE"].ToString(),
                                 Nome = item["DESC_ESPECIE_SERIE"].ToString()
@@ -293,7 +293,7 @@ namespace jalriren.libvloja
                                 Tipo = item["TIPO_OPERACAO"].ToString()
                             }
                         },
-                        Volume = new NotaFiscal.VolumeNotaFiscal { Quantidade = item["VOLUMES"].ToInt32(0) },
+                        Volume = new entities.NotaFiscal.VolumeNotaFiscal { Quantidade = item["VOLUMES"].ToInt32(0) },
                     },
                     Observacao = item["OBS"].ToString(),
                     Quantidade = item["QTDE_TOTAL"].ToInt32(0),
@@ -322,23 +322,23 @@ namespace jalriren.libvloja
                     {
                         Codigo = item["ID_CONSUMIVEL"].ToString().ToGuid(),
                         EntradaSaida = item["ENTRADA_SAIDA"].ToString(),
-                        ClienteDestinatario = new Cliente { Codigo = item["CLIENTE_VAREJO_DESTINATARIO"].ToString(), Nome = item["ClienteDest"].ToString() },
+                        ClienteDestinatario = new entities.Cliente { Codigo = item["CLIENTE_VAREJO_DESTINATARIO"].ToString(), Nome = item["ClienteDest"].ToString() },
                         DataBaixaPedido = item["DATA_BAIXA_PEDIDO"].ToDateTime(),
                         Emissao = item["EMISSAO"].ToDateTime(),
                         FatorPreco = item["FATOR_PRECO"].ToDecimal(0.00m),
-                        Filial = new Filial { Codigo = item["COD_FILIAL"].ToString(), Nome = item["FILIAL"].ToString() },
-                        FilialDestinatario = new Filial { Codigo = item["FilialDest"].ToString(), Nome = item["FILIAL_DESTINATARIO"].ToString() },
-                        FornecedorDestinatario = new Terceiro { Codigo = item["FOR_CLI_ATACADO_DESTINATARIO"].ToString(), Nome = item["RazaoDest"].ToString() },
+                        Filial = new entities.Filial { Codigo = item["COD_FILIAL"].ToString(), Nome = item["FILIAL"].ToString() },
+                        FilialDestinatario = new entities.Filial { Codigo = item["FilialDest"].ToString(), Nome = item["FILIAL_DESTINATARIO"].ToString() },
+                        FornecedorDestinatario = new entities.Terceiro { Codigo = item["FOR_CLI_ATACADO_DESTINATARIO"].ToString(), Nome = item["RazaoDest"].ToString() },
                         IndicaCancelada = item["ENTRADA_CANCELADA"].ToBoolean(),
                         IndicaConferida = item["ENTRADA_CONFERIDA"].ToBoolean(),
                         IndicaEncerrada = item["ENTRADA_SAIDA_ENCERRADA"].ToBoolean(),
-                        NotaFiscal = new NotaFiscal
+                        NotaFiscal = new entities.NotaFiscal
                         {
                             Numero = item["NF_NUMERO"].ToString(),
                             Serie = new SerieNF()
                             {
                                 Codigo = item["SERIE_NF"].ToString(),
-                                Especie = new EspecieSerie()
+                                Especie = new entities.EspecieSerie()
                                 {
                                     Codigo = item["ESPECIE_SERIE"].ToString(),
                                     Nome = item["DESC_ESPECIE_SERIE"].ToString()
@@ -359,7 +359,7 @@ namespace jalriren.libvloja
                         Peso = item["PESO"].ToDouble(0)
                     },
                     ItemFiscal = new ItemFiscal { Codigo = item["CODIGO_ITEM"].ToString() },
-                    Produto = new Produto { Codigo = item["PRODUTO"]?.ToString()?.TrimEnd(), Nome = item["DESC_PRODUTO"]?.ToString()?.TrimEnd() },
+                    Produto = new entities.Produto { Codigo = item["PRODUTO"]?.ToString()?.TrimEnd(), Nome = item["DESC_PRODUTO"]?.ToString()?.TrimEnd() },
                     CorProduto = new CorProduto { Codigo = item["COR_PRODUTO"].ToString().TrimEnd(), Nome = item["DESC_COR_PRODUTO"].ToString().TrimEnd() },
                     Preco1 = item["PRECO1"].ToDecimal(0.00m),
                     Preco2 = item["PRECO2"].ToDecimal(0.00m),
@@ -476,7 +476,7 @@ namespace jalriren.libvloja
             }
         }
 
-        public void AddNotaFiscalReferenciada(Guid consumivelID, NotaFiscal notafiscal)
+        public void AddNotaFiscalReferenciada(Guid consumivelID, entities.NotaFiscal notafiscal)
         {
             try
             {

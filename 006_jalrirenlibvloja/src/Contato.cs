@@ -18,7 +18,7 @@ namespace jalriren.libvloja
             _manager = new Manager(HttpContext.Current);
         }
 
-        public List<ContatoEndereco> GetAll(Cliente cliente)
+        public List<ContatoEndereco> GetAll(entities.Cliente cliente)
         {
 
             if (cliente.CodigoContato == null)

@@ -30,17 +30,17 @@ namespace jalriren.libvloja
 				 select new entities.Entrada
 				 {
 					 Codigo = item["ROMANEIO_PRODUTO"]?.ToString()?.TrimEnd(),
-					 Terceiro = new Terceiro
+					 Terceiro = new entities.Terceiro
 					 {
 						 Codigo = item["COD_CLIFOR"]?.ToString()?.Trim(),
 						 Nome = item["FORNECEDOR"]?.ToString()?.Trim(),
 						 RazaoSocial = item["RAZAO_SOCIAL"]?.ToString()?.Trim(),
 						 CNPJ = item["CGC_FORNECEDOR"]?.ToString()?.TrimEnd()
 					 },
-					 TabelaPreco = new TabelaPreco { Codigo = item["CODIGO_TAB_PRECO"]?.ToString()?.TrimEnd(), Nome = item["TABELA"]?.ToString()?.TrimEnd() },
-					 Filial = new Filial { Nome = item["FILIAL"]?.ToString()?.TrimEnd(), Codigo = item["CODIGO_FILIAL"]?.ToString()?.TrimEnd() },
-					 FilialOrigem = new Filial { Nome = item["FILIAL_ORIGEM"]?.ToString()?.TrimEnd(), Codigo = item["CODIGO_FILIAL_ORIGEM"]?.ToString()?.TrimEnd() },
-					 TipoMovimentacao = new TipoMovimentacao { Codigo = item["TIPO_ENTRADA_SAIDA"]?.ToString()?.TrimEnd(), Nome = item["DESC_TIPO_ENTRADA_SAIDA"]?.ToString()?.TrimEnd() },
+					 TabelaPreco = new entities.TabelaPreco { Codigo = item["CODIGO_TAB_PRECO"]?.ToString()?.TrimEnd(), Nome = item["TABELA"]?.ToString()?.TrimEnd() },
+					 Filial = new entities.Filial { Nome = item["FILIAL"]?.ToString()?.TrimEnd(), Codigo = item["CODIGO_FILIAL"]?.ToString()?.TrimEnd() },
+					 FilialOrigem = new entities.Filial { Nome = item["FILIAL_ORIGEM"]?.ToString()?.TrimEnd(), Codigo = item["CODIGO_FILIAL_ORIGEM"]?.ToString()?.TrimEnd() },
+					 TipoMovimentacao = new entities.TipoMovimentacao { Codigo = item["TIPO_ENTRADA_SAIDA"]?.ToString()?.TrimEnd(), Nome = item["DESC_TIPO_ENTRADA_SAIDA"]?.ToString()?.TrimEnd() },
 					 DataBaixaPedido = item["DATA_BAIXA_PEDIDO"].ToDateTimeNullable(),
 					 DataMovimentacao = item["DATA_SAIDA"].ToDateTimeNullable(),
 					 Emissao = item["EMISSAO"].ToDateTime(),
@@ -58,7 +58,7 @@ namespace jalriren.libvloja
 						 {
 							 Codigo = item["SERIE_NF_ENTRADA"]?.ToString()?.TrimEnd(),
 							 Nome = item["DESC_SERIE_NF"]?.ToString()?.TrimEnd(),
-							 Especie = new EspecieSerie
+							 Especie = new entities.EspecieSerie
 							 {
 								 Codigo = item["ESPECIE_SERIE"]?.ToString()?.TrimEnd(),
 								 Nome = item["DESC_ESPECIE_SERIE"]?.ToString()?.TrimEnd(),
@@ -67,7 +67,7 @@ namespace jalriren.libvloja
 						 },
 						 NFE = new entities.NotaFiscal.NFENotaFiscal { Chave = item["CHAVE_NFE"]?.ToString()?.TrimEnd() }
 					 },
-					 Saida = new Saida { Codigo = item["ROMANEIO_NF_SAIDA"]?.ToString()?.TrimEnd() },
+					 Saida = new entities.Saida { Codigo = item["ROMANEIO_NF_SAIDA"]?.ToString()?.TrimEnd() },
 					 Quantidade = item["QTDE_TOTAL"].ToInt32(),
 					 Valor = item["VALOR_TOTAL"].ToDecimal(),
 					 FatorPreco = item["FATOR_PRECO"].ToInt32(),
@@ -90,12 +90,12 @@ namespace jalriren.libvloja
 					Entrada = new entities.Entrada()
 					{
 						Codigo = item["ROMANEIO_PRODUTO"]?.ToString()?.TrimEnd(),
-						Filial = new Filial()
+						Filial = new entities.Filial()
 						{
 							Codigo = item["CODIGO_FILIAL"]?.ToString()?.TrimEnd(),
 							Nome = item["FILIAL"]?.ToString()?.TrimEnd(),
 						},
-						Terceiro = new Terceiro()
+						Terceiro = new entities.Terceiro()
 						{
 							Codigo = item["COD_FORNECEDOR"]?.ToString()?.TrimEnd(),
 							Nome = item["FORNECEDOR"]?.ToString()?.TrimEnd(),
@@ -105,7 +105,7 @@ namespace jalriren.libvloja
 							Numero = item["NfNumero"]?.ToString()?.TrimEnd()
 						}
 					},
-					Produto = new Produto { Codigo = item["PRODUTO"]?.ToString()?.TrimEnd(), Nome = item["DESC_PRODUTO"]?.ToString()?.TrimEnd(), PrecoPorTamanho = item["VARIA_PRECO_TAM"].ToBoolean(), Ponteiro = item["PONTEIRO_PRECO_TAM"].ToString().TrimEnd() },
+					Produto = new entities.Produto { Codigo = item["PRODUTO"]?.ToString()?.TrimEnd(), Nome = item["DESC_PRODUTO"]?.ToString()?.TrimEnd(), PrecoPorTamanho = item["VARIA_PRECO_TAM"].ToBoolean(), Ponteiro = item["PONTEIRO_PRECO_TAM"].ToString().TrimEnd() },
 					CorProduto = new CorProduto { Codigo = item["COR_PRODUTO"].ToString().TrimEnd(), Nome = item["DESC_COR_PRODUTO"].ToString().TrimEnd() },
 					CorSortidaTrocada = item["COR_SORTIDA_TROCADA"]?.ToString()?.TrimEnd(),
 					EntregaPedido = item["ENTREGA_PEDIDO"].ToDateTimeNullable(),
@@ -154,12 +154,12 @@ namespace jalriren.libvloja
 					Entrada = new entities.Entrada()
 					{
 						Codigo = item["ROMANEIO_PRODUTO"]?.ToString()?.TrimEnd(),
-						Filial = new Filial()
+						Filial = new entities.Filial()
 						{
 							Codigo = item["CODIGO_FILIAL"]?.ToString()?.TrimEnd(),
 							Nome = item["FILIAL"]?.ToString()?.TrimEnd(),
 						},
-						Terceiro = new Terceiro()
+						Terceiro = new entities.Terceiro()
 						{
 							Codigo = item["COD_FORNECEDOR"]?.ToString()?.TrimEnd(),
 							Nome = item["FORNECEDOR"]?.ToString()?.TrimEnd(),
@@ -169,7 +169,7 @@ namespace jalriren.libvloja
 							Numero = item["NfNumero"]?.ToString()?.TrimEnd()
 						}
 					},
-					Produto = new Produto { Codigo = item["PRODUTO"]?.ToString()?.TrimEnd(), Nome = item["DESC_PRODUTO"]?.ToString()?.TrimEnd() },
+					Produto = new entities.Produto { Codigo = item["PRODUTO"]?.ToString()?.TrimEnd(), Nome = item["DESC_PRODUTO"]?.ToString()?.TrimEnd() },
 					CorProduto = new CorProduto { Codigo = item["COR_PRODUTO"].ToString().TrimEnd(), Nome = item["DESC_COR_PRODUTO"].ToString().TrimEnd() },
 					CorSortidaTrocada = item["COR_SORTIDA_TROCADA"]?.ToString()?.TrimEnd(),
 					EntregaPedido = item["ENTREGA_PEDIDO"].ToDateTimeNullable(),
@@ -555,7 +555,7 @@ namespace jalriren.libvloja
 			return sql;
 		}
 
-		public TipoMovimentacao GetTransferencia(string nome)
+		public entities.TipoMovimentacao GetTransferencia(string nome)
 		{
 			var sql = $@"SELECT 
 	                                    TOP 1 TIPO_ENTRADA_SAIDA, DESC_TIPO_ENTRADA_SAIDA 
@@ -580,7 +580,7 @@ namespace jalriren.libvloja
 
 			return
 				(from item in dt.Select().ToList()
-				 select new TipoMovimentacao
+				 select new entities.TipoMovimentacao
 				 {
 					 Codigo = item["TIPO_ENTRADA_SAIDA"]?.ToString()?.TrimEnd(),
 					 Nome = item["DESC_TIPO_ENTRADA_SAIDA"]?.ToString()?.TrimEnd()

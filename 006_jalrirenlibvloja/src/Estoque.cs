@@ -6,6 +6,7 @@ namespace jalriren.libvloja
 	using System.Collections.Generic;
 	using System.Data;
 	using System.Linq;
+	using Data = jalriren.data.Data;
 
 	public class Estoque : IEstoque
 	{

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using jalriren.data.Data;
 using jalriren.entities;
 using jalriren.data;
 
@@ -21,7 +23,30 @@ namespace jalriren.libvloja
 
         public List<EtiquetaProduto> GetAllEtiquetas(string terminal)
         {
-            return new List<EtiquetaProduto>();
+            var terminais = (terminal ?? string.Empty).Split(',')
+                .Select(t => t.Trim().Trim('\'').Trim()).Where(t => t.Length > 0).Select((t, i) => new PairColumnValue("Terminal" + i, t)).ToArray();
+            if (!terminais.Any())
+                return new List<EtiquetaProduto>();
+
+            var source = _manager.SqlQuery("select * from PrintTag (nolock) where Terminal in (" + string.Join(", ", terminais.Select(t => t.ParameterName)) + ") and StatusImpressao = 0", terminais);
+
+            return source.DataTable.Select().ToList().Select(item => new EtiquetaProduto()
+            {
+                ID = item["ID"].ToString(),
+                CodigoBarra = item["CodigoBarra"].ToString(),
+                CodigoProduto = item["CodigoProduto"].ToString(),
+                CodigoReferencia = item["CodigoProduto"].ToString(),
+                Terminal = item["Terminal"].ToString(),
+                NomeProduto = item["NomeProduto"].ToString(),
+                Cor = item["Cor"].ToString(),
+                DataEmissao = item["CriadoEm"].ToDateTime(),
+                Grade = item["Grade"].ToString(),
+                Desconto = item["DescontoProduto"].ToDecimal(),
+                Preco = item["Preco"].ToDecimal(),
+                Quantidade = item["Quantidade"].ToInt32(),
+                Dimensao = item["Dimensao"].ToInt32(),
+                TipoTecido = item["Tecido"].ToString()
+            }).ToList();
         }
 
         public void Imprimir(List<entities.FilaImpressaoEtiquetaProduto> lista)
@@ -44,11 +69,36 @@ namespace jalriren.libvloja
 
         public void ImprimirPadrao(List<EtiquetaProduto> lista)
         {
-           
+            foreach (var item in lista)
+            {
+                if (item.NomeProduto?.Length > 25)
+                    item.NomeProduto = item.NomeProduto.Substring(0, 25);
+
+                var dq = new DataQuery("PrintTag");
+                dq.AddColumnItem(new PairColumnValue("ID", Guid.NewGuid()));
+                dq.AddColumnItem(new PairColumnValue("CodigoBarra", item.CodigoBarra));
+                dq.AddColumnItem(new PairColumnValue("CodigoProduto", item.CodigoProduto));
+                dq.AddColumnItem(new PairColumnValue("Cor", item.Cor));
+                dq.AddColumnItem(new PairColumnValue("Grade", item.Grade));
+                dq.AddColumnItem(new PairColumnValue("Preco", item.Preco));
+                dq.AddColumnItem(new PairColumnValue("Quantidade", item.Quantidade));
+                dq.AddColumnItem(new PairColumnValue("DescontoProduto", item.Desconto));
+                dq.AddColumnItem(new PairColumnValue("CriadoEm", item.DataEmissao.ToSqlString()));
+                dq.AddColumnItem(new PairColumnValue("NomeProduto", item.NomeProduto));
+                dq.AddColumnItem(new PairColumnValue("StatusImpressao", 0));
+                dq.AddColumnItem(new PairColumnValue("Terminal", item.Terminal));
+                dq.AddColumnItem(new PairColumnValue("Tecido", item.TipoTecido));
+                dq.AddColumnItem(new PairColumnValue("Dimensao", item.Dimensao));
+                _manager.SqlExecute(dq.InsertString());
+            }
         }
 
         public void UpdateEtiqueta(EtiquetaProduto item)
         {
+            var dq = new DataQuery("PrintTag");
+            dq.AddColumnItem(new PairColumnValue("StatusImpressao", 1));
+            dq.AddWhereItem(new PairColumnValue("ID", item.ID));
+            _manager.SqlExecute(dq.UpdateString());
         }
 
         private static string Escape(string value)

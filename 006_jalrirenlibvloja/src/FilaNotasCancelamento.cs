@@ -288,7 +288,7 @@ namespace jalriren.libvloja
                 _manager.SqlExecute(queryDelete);
             }
         }
-        public NotaFiscal SetErro(NotaFiscal nota)
+        public entities.NotaFiscal SetErro(entities.NotaFiscal nota)
         {
             var query = string.Format(@"update fila_notas_cancelamento set Resultado = '{0}' where CODIGO_FILIAL = '{1}' and NF_NUMERO = '{2}' and SERIE_NF = '{3}'", Escape(nota.Motivo), nota.Filial.Codigo, nota.Numero, nota.Serie.Codigo);
 

@@ -140,12 +140,12 @@ namespace jalriren.libvloja
                 NomeEmpresa = item["FILIAL"]?.ToString()?.TrimEnd(),
                 SequencialPreVenda = item["sequencial_pre_venda"]?.ToString(),
                 CNPJEmpresa = item["CGC_CPF"]?.ToString()?.TrimEnd(),
-                Cliente = new Cliente
+                Cliente = new entities.Cliente
                 {
                     Nome = item["CLIENTE_VAREJO"]?.ToString()?.TrimEnd(),
                     CPF = item["CPF_CLIENTE"]?.ToString()?.TrimEnd()
                 },
-                Terminal = new Terminal
+                Terminal = new entities.Terminal
                 {
                     Codigo = item["terminal"].ToString(),
                     Impressora = item["Impressora"]?.ToString()?.TrimEnd(),
@@ -164,10 +164,10 @@ namespace jalriren.libvloja
             {
                 Datapedido = Convert.ToDateTime(item["DATA_INCLUSAO"]),
                 Pedido = item["PEDIDO"]?.ToString()?.TrimEnd(),
-                Produto = new Produto { Codigo = item["PRODUTO"]?.ToString()?.TrimEnd(), Nome = item["DESC_PRODUTO"]?.ToString()?.TrimEnd(), CoresProdutos = new List<CorProduto>{ new CorProduto{ Nome = item["DESC_COR_PRODUTO"].ToString() } }.ToList() },
+                Produto = new entities.Produto { Codigo = item["PRODUTO"]?.ToString()?.TrimEnd(), Nome = item["DESC_PRODUTO"]?.ToString()?.TrimEnd(), CoresProdutos = new List<CorProduto>{ new CorProduto{ Nome = item["DESC_COR_PRODUTO"].ToString() } }.ToList() },
                 Cor = item["COR_PRODUTO"]?.ToString()?.TrimEnd(),
                 Quantidade = item["QTDE"].ToInt32(0)*-1,
-                Filial = new Filial { Codigo = item["FILIAL"]?.ToString()?.TrimEnd() },
+                Filial = new entities.Filial { Codigo = item["FILIAL"]?.ToString()?.TrimEnd() },
                 SequencialPreVenda = item["sequencial_pre_venda"]?.ToString(),
                 Tamanho = item["GRADE"]?.ToString()?.TrimEnd(),
                 Valor = item["PRECO_LIQUIDO"].ToDecimal(0)

@@ -85,25 +85,25 @@ namespace jalriren.libvloja
                 DataVenda = item["DATA"].ToDateTime(),
                 Impresso = item["ValeImpresso"].ToInt32(0),
                 Terminal = item["TERMINAL"].ToString(),
-                TerminalValeProduto = new Terminal
+                TerminalValeProduto = new entities.Terminal
                 {
                     Codigo = item["TERMINAL"].ToString(),
                     Impressora = item["IMPRESSORA"].ToString(),
                     CodigoImpressora = item["CODIGO_IMPRESSORA"].ToString()
                 },
-                Filial = new Filial
+                Filial = new entities.Filial
                 {
                     Codigo = item["CODIGO_FILIAL_ORIGEM"].ToString(),
                     Nome = item["FILIAL"].ToString(),
                     Matriz = item["MATRIZ"].ToString(),
                     CNPJ = item["CGC_CPF"].ToString()
                 },
-                Cliente = new Cliente
+                Cliente = new entities.Cliente
                 {
                     Nome = item["APELIDO"].ToString(),
                     Codigo = item["CODIGO_CLIENTE"].ToString()
                 },
-                ValeProduto = new ValeProduto
+                ValeProduto = new entities.ValeProduto
                 {
                     Pedido = item["PEDIDO"].ToString(),
                     NumeroCartao = item["NUMERO_TITULO"].ToString(),

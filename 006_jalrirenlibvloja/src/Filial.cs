@@ -154,7 +154,7 @@ namespace jalriren.libvloja
             return ConvertData(_manager.SqlQuery(query))?.Take(10).ToList();
         }
 
-        public List<Vendedor> GetGerentes(string codigoFilial)
+        public List<entities.Vendedor> GetGerentes(string codigoFilial)
         {
             var query = string.Format("select * from loja_vendedores where codigo_filial = '{0}' and gerente = 1",
                 codigoFilial?.Replace("'", "''"));
@@ -162,7 +162,7 @@ namespace jalriren.libvloja
             var result =
                 tc.DataTable.Select()
                     .ToList()
-                    .Select(item => new Vendedor
+                    .Select(item => new entities.Vendedor
                     {
                         Codigo = item["vendedor"]?.ToString()?.TrimEnd(),
                         Nome = item["vendedor_apelido"]?.ToString()?.TrimEnd(),

@@ -199,7 +199,7 @@ namespace jalriren.libvloja
                     select new entities.Inventario
                     {
                         Codigo = item["CODIGO_INVENTARIO"]?.ToString().TrimEnd(),
-                        Filial = new Filial
+                        Filial = new entities.Filial
                                      {
                                          Nome = item["FILIAL"]?.ToString().TrimEnd(),
                                          Codigo = item["COD_FILIAL"]?.ToString().TrimEnd()
@@ -353,12 +353,12 @@ namespace jalriren.libvloja
                     Inventario = new entities.Inventario
                     {
                         Codigo = item["CODIGO_INVENTARIO"]?.ToString().TrimEnd(),
-                        Filial = new Filial
+                        Filial = new entities.Filial
                         {
                             Nome = item["FILIAL"]?.ToString().TrimEnd()
                         }
                     },
-                    Produto = new Produto
+                    Produto = new entities.Produto
                     {
                         Codigo = item["PRODUTO"]?.ToString().TrimEnd()
                     },
@@ -473,6 +473,12 @@ namespace jalriren.libvloja
         public List<ItemInventario> GetItensByInventario(Guid id)
         {
             return new List<ItemInventario>();
+        }
+
+        public void DeleteItemByInventario(entities.Inventario inventario)
+        {
+            _manager.SqlExecute("DELETE FROM INVENTARIO_PRODUTO WHERE CODIGO_INVENTARIO = @CODIGO_INVENTARIO AND FILIAL = @FILIAL",
+                new PairColumnValue("CODIGO_INVENTARIO", inventario.Codigo), new PairColumnValue("FILIAL", inventario.Filial?.Nome ?? _manager.Config.NomeLoja));
         }
     }
 }

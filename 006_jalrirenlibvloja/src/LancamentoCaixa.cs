@@ -56,23 +56,23 @@ namespace jalriren.libvloja
                 .ToList()
                 .Select(item => new entities.LancamentoCaixa()
                 {
-                    Filial = new Filial()
+                    Filial = new entities.Filial()
                     {
                         Codigo = item["CODIGO_FILIAL"].ToString()?.TrimEnd(),
                         Nome = item["FILIAL"]?.ToString()?.TrimEnd(),
                     },
-                    Terminal = new Terminal()
+                    Terminal = new entities.Terminal()
                     {
                         Codigo = item["TERMINAL"].ToString()?.TrimEnd(),
                         IP = item["IP"]?.ToString()?.TrimEnd()
                     },
                     Codigo = item["LANCAMENTO_CAIXA"].ToString()?.TrimEnd(),
-                    CaixaVendedor = new Vendedor()
+                    CaixaVendedor = new entities.Vendedor()
                     {
                         Codigo = item["CAIXA_VENDEDOR"]?.ToString()?.TrimEnd(),
                         Nome = item["VENDEDOR_APELIDO"]?.ToString()?.TrimEnd(),
                         NomeCompleto = item["NOME_VENDEDOR"]?.ToString()?.TrimEnd(),
-                        Filial = new Filial()
+                        Filial = new entities.Filial()
                         {
                             Codigo = item["CODIGO_FILIAL_VENDEDOR"]?.ToString()?.TrimEnd(),
                             Nome = item["FILIAL_VENDEDOR"]?.ToString()?.TrimEnd()
@@ -90,14 +90,14 @@ namespace jalriren.libvloja
                     },
                     Periodo = item["PERIODO_FECHAMENTO"]?.ToString()?.TrimEnd(),
                     QuantidadeClientes = item["QTDE_CLIENTES_ATENDIDOS"].ToInt32(0),
-                    Tipo = new TipoLancamentoCaixa()
+                    Tipo = new entities.TipoLancamentoCaixa()
                     {
                         Codigo = item["TIPO_LANCAMENTO_CAIXA"].ToString()?.TrimEnd(),
                         Nome = item["DESC_LANC_CAIXA"].ToString()?.TrimEnd(),
                         TipoMovimentacao = TipoMovimentacaoConverter.Where(a => a.Key == item["INDICADOR_MOV_CAIXA"]?.ToString()?.TrimEnd()).Select(a => a.Value).SingleOrDefault(),
                         Ativo = !item["TIPO_LANCAMENTO_CAIXA_INATIVO"].ToBoolean(),
                     },
-                    Gerente = new Vendedor()
+                    Gerente = new entities.Vendedor()
                     {
                         Codigo = item["GERENTE"]?.ToString()?.TrimEnd(),
                         Nome = item["GERENTE_APELIDO"]?.ToString()?.TrimEnd(),
@@ -347,7 +347,7 @@ namespace jalriren.libvloja
                     Codigo = item["LANCAMENTO_CAIXA"].ToString()?.TrimEnd(),
                     Entrada = item["ENTRADA_CAIXA"].ToDecimal(0),
                     Saida = item["SAIDA_CAIXA"].ToDecimal(0),
-                    Tipo = new TipoLancamentoCaixa()
+                    Tipo = new entities.TipoLancamentoCaixa()
                     {
                         Codigo = item["TIPO_LANCAMENTO_CAIXA"].ToString()?.TrimEnd(),
                         Nome = item["DESC_LANC_CAIXA"].ToString()?.TrimEnd(),
@@ -363,7 +363,7 @@ namespace jalriren.libvloja
                    Codigo = item["LANCAMENTO_CAIXA"].ToString()?.TrimEnd(),
                    Entrada = 0,
                    Saida = 0,
-                   Tipo = new TipoLancamentoCaixa()
+                   Tipo = new entities.TipoLancamentoCaixa()
                    {
                        Codigo = item["TIPO_LANCAMENTO_CAIXA"].ToString()?.TrimEnd(),
                        Nome = item["DESC_LANC_CAIXA"].ToString()?.TrimEnd(),
@@ -377,11 +377,11 @@ namespace jalriren.libvloja
         private ConferenciaCega ConvertDataAllPayments(TableControl data)
         {
             var cega = new ConferenciaCega();
-            cega.Pagamentos = new List<Pagamento>();
+            cega.Pagamentos = new List<entities.Pagamento>();
             cega.Pagamentos = data.DataTable
                 .Select()
                 .ToList()
-                .Select(item => new Pagamento()
+                .Select(item => new entities.Pagamento()
                 {
                     Valor = item["VALOR"].ToDecimal(0),
                     Tipo = new TipoPagamento()
@@ -395,7 +395,7 @@ namespace jalriren.libvloja
             cega.EmCaixa = data.DataTable
                .Select()
                .ToList()
-               .Select(item => new Pagamento()
+               .Select(item => new entities.Pagamento()
                {
                    Valor = 0,
                    Tipo = new TipoPagamento()
@@ -464,7 +464,7 @@ namespace jalriren.libvloja
             return conferenciaCega;
         }
 
-        private string GetQuerySetAllPayments(ConferenciaCega conferenciaCega, Pagamento pagamento)
+        private string GetQuerySetAllPayments(ConferenciaCega conferenciaCega, entities.Pagamento pagamento)
         {
             return string.Format(
              @"insert into CONFERENCIA_CEGA_PAGAMENTOS 

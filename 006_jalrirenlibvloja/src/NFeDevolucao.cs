@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using jalriren.data;
-using static jalriren.data.Data;
+using jalriren.data.Data;
 using System.Data.SqlClient;
 using jalriren.entities;
 
@@ -121,7 +121,7 @@ namespace jalriren.libvloja
                            {
                                Codigo = itemNota["SERIE_NF"]?.ToString().TrimEnd()
                            },
-                           Filial = new Filial()
+                           Filial = new entities.Filial()
                            {
                                Codigo = itemNota["CODIGO_FILIAL"]?.ToString().TrimEnd(),
                            },

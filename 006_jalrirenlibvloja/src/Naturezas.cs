@@ -4,7 +4,7 @@ using System.Linq;
 using System.Web;
 using System.Data;
 using jalriren.data;
-using static jalriren.data.Data;
+using jalriren.data.Data;
 using System.Data.SqlClient;
 using jalriren.entities;
 

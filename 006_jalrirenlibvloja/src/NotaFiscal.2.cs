@@ -1,12 +1,10 @@
 using jalriren.data;
-using jalriren.data.DAO;
 using jalriren.entities;
 using System;
 using System.Data.Common;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Web;
-using jalriren.entities.Classes.SAT;
 
 namespace jalriren.libvloja
 {

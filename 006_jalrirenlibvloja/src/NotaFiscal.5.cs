@@ -5,7 +5,6 @@ using System.Web.Script.Serialization;
 using System.Xml.Serialization;
 using jalriren.data;
 using jalriren.entities;
-using ModeloFiscal = jalriren.entities.ModeloFiscal;
 
 namespace jalriren.libvloja
 {

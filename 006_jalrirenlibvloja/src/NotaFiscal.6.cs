@@ -268,7 +268,7 @@ namespace jalriren.libvloja
         }
 
 
-        public List<Pagamento> GetPagamentos(string nf_numero, string serie_nf, string idEquipamento = null)
+        public List<entities.Pagamento> GetPagamentos(string nf_numero, string serie_nf, string idEquipamento = null)
         {
             
 
@@ -283,9 +283,9 @@ namespace jalriren.libvloja
             var query = this.GetQueryPagamentos(nf_numero, serie_nf, lerTabelaSat);
             var res = _manager.SqlQuery(query);
             var pagamentos = res.DataTable.Select().ToList()
-                .Select(item => new Pagamento
+                .Select(item => new entities.Pagamento
                 {
-                    Venda = new Venda { Ticket = item["TICKET"]?.ToString()?.TrimEnd(), Filial = new Filial { Codigo = item["CODIGO_FILIAL"]?.ToString()?.TrimEnd() }, Emissao = DateTime.Parse(item["DATA_VENDA"]?.ToString()?.TrimEnd()) },
+                    Venda = new entities.Venda { Ticket = item["TICKET"]?.ToString()?.TrimEnd(), Filial = new entities.Filial { Codigo = item["CODIGO_FILIAL"]?.ToString()?.TrimEnd() }, Emissao = DateTime.Parse(item["DATA_VENDA"]?.ToString()?.TrimEnd()) },
                     Parcela = item["PARCELA"]?.ToString()?.TrimEnd(),
                     Tipo = new TipoPagamento { Codigo = item["TIPO_PGTO"]?.ToString()?.TrimEnd(), Nome = item["DESC_TIPO_PGTO"]?.ToString()?.TrimEnd() },
                     Valor = item["VALOR"].ToDecimal(),

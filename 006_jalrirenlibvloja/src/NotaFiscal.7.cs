@@ -5,8 +5,6 @@ namespace jalriren.libvloja
 {
     public partial class NotaFiscal : INotaFiscal
     {
-        private readonly Manager _manager;
-
         private static string EscapeSqlValue(string value)
         {
             return value == null ? null : value.Replace("'", "''");

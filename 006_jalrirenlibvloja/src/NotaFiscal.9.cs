@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Linq;
 using jalriren.data;
-using jalriren.data.Filtros;
 using jalriren.entities;
 
 namespace jalriren.libvloja
@@ -21,7 +20,7 @@ namespace jalriren.libvloja
 
             nf.ErrosEnvioSAT = item["Erros_Envio_SAT"].ToInt32();
             nf.ConsumivelID = !item.Table.Columns.Contains("ConsumivelID") ? (Guid?)null : item["ConsumivelID"].ToGuidNullable();
-            nf.Filial = new Filial
+            nf.Filial = new entities.Filial
             {
                 Codigo = item["CODIGO_FILIAL"]?.ToString()?.TrimEnd(),
                 Nome = item["FILIAL"]?.ToString()?.TrimEnd(),
@@ -62,7 +61,7 @@ namespace jalriren.libvloja
                 Codigo = item["SERIE_NF"]?.ToString()?.TrimEnd(),
                 Nome = item["DESC_SERIE_NF"]?.ToString()?.TrimEnd(),
                 CodigoSerieSintegra = item["SERIE_SINTEGRA"]?.ToString()?.TrimEnd(),
-                Especie = new EspecieSerie
+                Especie = new entities.EspecieSerie
                 {
                     Codigo = item["ESPECIE_SERIE"]?.ToString()?.TrimEnd(),
                     Nome = item["DESC_ESPECIE_SERIE"]?.ToString()?.TrimEnd(),
@@ -70,7 +69,7 @@ namespace jalriren.libvloja
                 }
             };
             nf.NumeroModeloFiscal = item["NUMERO_MODELO_FISCAL"]?.ToString()?.TrimEnd();
-            nf.Cliente = new Cliente
+            nf.Cliente = new entities.Cliente
             {
                 Codigo = item["CODIGO_CLIENTE"]?.ToString()?.TrimEnd(),
                 Nome = item["CLIENTE_VAREJO"]?.ToString()?.TrimEnd()?.ToDefault(item["APELIDO"]?.ToString()?.TrimEnd()),
@@ -161,7 +160,7 @@ namespace jalriren.libvloja
             nf.ValorItens = item["VALOR_TOTAL_ITENS"].ToDecimal();
             nf.Valor = item["VALOR_TOTAL"].ToDecimal();
             nf.ValorTroca = item["VALOR_TROCA"].ToDecimal();
-            nf.Terminal = new Terminal
+            nf.Terminal = new entities.Terminal
             {
                 Codigo = item["TERMINAL"].ToString(),
                 IP = item["IP"].ToString(),

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Web;
 using jalriren.data;
 using jalriren.entities;
+using Data = jalriren.data.Data;
 
 namespace jalriren.libvloja
 {
@@ -298,7 +299,7 @@ namespace jalriren.libvloja
         {
             var result =
                 source.DataTable.Select().ToList().Select(
-                    item => cx(item)).ToList();
+                    item => ConverterNotaFiscal(item)).ToList();
             return result;
         }
 
@@ -308,15 +309,15 @@ namespace jalriren.libvloja
                 .Select(item => new jalriren.entities.NotaFiscal
                 {
                     Numero = item["NF_NUMERO"]?.ToString()?.TrimEnd(),
-                    Terminal = new Terminal(){Codigo = item.Table.Columns["Terminal"] == null? string.Empty : item["Terminal"]?.ToString()},
-                    Filial = new Filial(){ Nome = item["FILIAL"]?.ToString()?.TrimEnd() },
+                    Terminal = new entities.Terminal(){Codigo = item.Table.Columns["Terminal"] == null? string.Empty : item["Terminal"]?.ToString()},
+                    Filial = new entities.Filial(){ Nome = item["FILIAL"]?.ToString()?.TrimEnd() },
                     ConsumivelID = item["ConsumivelID"]?.ToGuidNullable(),
                     Serie = new SerieNF
                     {
                         Codigo = item["SERIE_NF"]?.ToString()?.TrimEnd(),
                         Nome = item["DESC_SERIE_NF"]?.ToString()?.TrimEnd(),
                         CodigoSerieSintegra = item["SERIE_SINTEGRA"]?.ToString()?.TrimEnd(),
-                        Especie = new EspecieSerie
+                        Especie = new entities.EspecieSerie
                         {
                             Codigo = item["ESPECIE_SERIE"]?.ToString()?.TrimEnd(),
                             NumeroModeloFiscal = item["NUMERO_MODELO_FISCAL"]?.ToString()?.TrimEnd(),
@@ -363,7 +364,7 @@ namespace jalriren.libvloja
                     Serie = new SerieNF
                     {
                         Codigo = item["SERIE_NF"]?.ToString()?.TrimEnd(),
-                        Especie = new EspecieSerie
+                        Especie = new entities.EspecieSerie
                         {
                             NumeroModeloFiscal = item["NUMERO_MODELO_FISCAL"]?.ToString()?.TrimEnd()
                         }

@@ -158,9 +158,9 @@ namespace jalriren.libvloja
             {
                 Id = item["ID"]?.ToString().TrimEnd(),
                 
-                NotaFiscalOrigem = new NotaFiscal()
+                NotaFiscalOrigem = new entities.NotaFiscal()
                 {
-                    Filial = new Filial
+                    Filial = new entities.Filial
                     {
                         Codigo = item["FILIAL_NF_ORIGEM"]?.ToString().TrimEnd()
                     },
@@ -170,9 +170,9 @@ namespace jalriren.libvloja
                     },
                     Numero = item["NF_NUMERO_ORIGEM"]?.ToString().TrimEnd()
                 },
-                NotaFiscalGerada = new NotaFiscal()
+                NotaFiscalGerada = new entities.NotaFiscal()
                 {
-                    Filial = new Filial
+                    Filial = new entities.Filial
                     {
                         Codigo = item["NF_FILIAL_GERADO"]?.ToString().TrimEnd()
                     },
@@ -181,7 +181,7 @@ namespace jalriren.libvloja
                         Codigo = item["NF_SERIE_GERADO"]?.ToString().TrimEnd()
                     },
                     Numero = item["NF_NUMERO_GERADO"]?.ToString().TrimEnd(),
-                    NFE = new NotaFiscal.NFENotaFiscal
+                    NFE = new entities.NotaFiscal.NFENotaFiscal
                     {
                         Status = item["NF_STATUS_GERADO"]?.ToString().TrimEnd()
                     }
@@ -257,7 +257,7 @@ namespace jalriren.libvloja
             return ConvertDataImpostoStatus(_manager.SqlQuery(query));
         }
 
-        public List<entities.NotaFiscalComplementar> GetByOrigem(NotaFiscal nf)
+        public List<entities.NotaFiscalComplementar> GetByOrigem(entities.NotaFiscal nf)
         {
             string query = GetQueryByOrigem(nf.Filial.Codigo, nf.Numero, nf.Serie.Codigo);
             var notasParciais = ConvertData(_manager.SqlQuery(query));
@@ -276,7 +276,7 @@ namespace jalriren.libvloja
             return notasParciais;
         }
         
-        public entities.NotaFiscalComplementar Create(NotaFiscal nf)
+        public entities.NotaFiscalComplementar Create(entities.NotaFiscal nf)
         {
             string query = $@"
                 DECLARE @r UNIQUEIDENTIFIER;

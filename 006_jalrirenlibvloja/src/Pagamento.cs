@@ -6,7 +6,6 @@ using System.Web.Configuration;
 using System.Data;
 using jalriren.data;
 using jalriren.data.Data;
-using jalriren.data.Utils;
 using E = jalriren.entities;
 using System.Globalization;
 

@@ -2,6 +2,7 @@ using System;
 using System.Data.Common;
 using System.Linq;
 using jalriren.data;
+using Data = jalriren.data.Data;
 
 namespace jalriren.libvloja
 {

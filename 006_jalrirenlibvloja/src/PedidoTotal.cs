@@ -78,8 +78,8 @@ namespace jalriren.libvloja
                     }
                     else if (_manager.Payment.CurrentParcel != null)
                     {
-                        List<Pagamento> pagtosPedido = _manager.Payment.GetAllByPedido(_manager.Pedido.PedNumber);
-                        Pagamento pagamentoAtual = new Pagamento();
+                        List<entities.Pagamento> pagtosPedido = _manager.Payment.GetAllByPedido(_manager.Pedido.PedNumber);
+                        entities.Pagamento pagamentoAtual = new entities.Pagamento();
                         AddCurrentParcel(pagtosPedido, pagamentoAtual, (ValorTotal - ValorTroca));
                         ValorDescForma = (double)GetDiscountWithParcels(pagtosPedido);
                     }
@@ -134,8 +134,8 @@ namespace jalriren.libvloja
                     }
                     else if (_manager.Payment.CurrentParcel != null)
                     {
-                        List<Pagamento> pagtosPedido = _manager.Payment.GetAllByPedido(pedido);
-                        Pagamento pagamentoAtual = new Pagamento();
+                        List<entities.Pagamento> pagtosPedido = _manager.Payment.GetAllByPedido(pedido);
+                        entities.Pagamento pagamentoAtual = new entities.Pagamento();
                         AddCurrentParcel(pagtosPedido, pagamentoAtual, (ValorTotal - ValorTroca));
                         ValorDescForma = (double)GetDiscountWithParcels(pagtosPedido);
                     }
@@ -153,7 +153,7 @@ namespace jalriren.libvloja
         }
 
 
-        private void AddCurrentParcel(List<Pagamento> pagamentos, Pagamento pagamento, double total)
+        private void AddCurrentParcel(List<entities.Pagamento> pagamentos, entities.Pagamento pagamento, double total)
         {
             decimal valSum = 0;
 
@@ -171,7 +171,7 @@ namespace jalriren.libvloja
         }
 
 
-        private decimal GetDiscountWithParcels(List<Pagamento> pagamentos)
+        private decimal GetDiscountWithParcels(List<entities.Pagamento> pagamentos)
         {
             decimal ret = 0;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
 using jalriren.data;
+using Data = jalriren.data.Data;
 
 namespace jalriren.libvloja
 {

@@ -41,7 +41,7 @@ namespace jalriren.libvloja
                     Codigo = item["colecao"]?.ToString()?.TrimEnd(),
                     Nome = item["desc_colecao"]?.ToString()
                 },
-                Grade = new Grade
+                Grade = new entities.Grade
                 {
                     Codigo = item["grade"]?.ToString()?.TrimEnd(),
                     Nome = item["grade"]?.ToString()?.TrimEnd()
@@ -75,12 +75,12 @@ namespace jalriren.libvloja
                     Codigo = item["colecao"]?.ToString()?.TrimEnd(),
                     Nome = item["desc_colecao"]?.ToString()
                 },
-                Grade = new Grade
+                Grade = new entities.Grade
                 {
                     Codigo = item["grade"]?.ToString()?.TrimEnd(),
                     Nome = item["grade"]?.ToString()?.TrimEnd()
                 },
-                Filial = new Filial()
+                Filial = new entities.Filial()
                 {
                     Nome = item["filial"]?.ToString()?.TrimEnd(),
                     Codigo = item["cod_filial"]?.ToString()?.TrimEnd()
@@ -110,7 +110,7 @@ namespace jalriren.libvloja
                 {
                     Codigo = item["colecao"]?.ToString()?.TrimEnd(),
                 },
-                Filial = new Filial()
+                Filial = new entities.Filial()
                 {
                     Nome = item["filial"]?.ToString()?.TrimEnd(),
                     Codigo = item["cod_filial"]?.ToString()?.TrimEnd()
@@ -139,7 +139,7 @@ namespace jalriren.libvloja
                         Codigo = item["colecao"]?.ToString()?.TrimEnd(),
                         Nome = item["desc_colecao"].ToString()
                     },
-                    Grade = new Grade
+                    Grade = new entities.Grade
                     {
                         Codigo = item["grade"]?.ToString()?.TrimEnd(),
                         Nome = item["grade"]?.ToString()?.TrimEnd()
@@ -997,7 +997,87 @@ namespace jalriren.libvloja
 
         public List<EtiquetaProduto> GetProdutoImpressaoEtiqueta(string romaneio, bool estoque, string tabelapreco, string nomeproduto, string codigobarra, string quantidade, DateTime? periodofimtroca, DateTime? periodoiniciotroca, string filial, string referencia, string tipoproduto, string variacao)
         {
-            return null;
+            var sb = new System.Text.StringBuilder($@"select
+                        NomeProduto = p.DESC_PRODUTO,
+                        CodigoBarra = pb.CODIGO_BARRA,
+                        CodigoProduto = p.PRODUTO,
+                        tecido = p.TECIDO,
+                        quantidade = 1,
+                        desconto = 0,
+                        ReferenciaFabricante = p.REFER_FABRICANTE,
+                        cor = pc.DESC_COR_PRODUTO,
+                        grade = pb.GRADE,
+                        preco = coalesce(pp.PRECO1, 0)
+                    from PRODUTOS p (nolock)
+                        join PRODUTOS_BARRA pb (nolock) on pb.PRODUTO = p.PRODUTO
+                        join PRODUTO_CORES pc (nolock) on pc.PRODUTO = pb.PRODUTO and pc.COR_PRODUTO = pb.COR_PRODUTO
+                        left join PRODUTOS_PRECOS pp (nolock) on pp.PRODUTO = p.PRODUTO and pp.CODIGO_TAB_PRECO = @CODIGO_TAB_PRECO
+                    where 1 = 1");
+            var parametros = new List<PairColumnValue> { new PairColumnValue("CODIGO_TAB_PRECO", string.IsNullOrEmpty(tabelapreco) ? _manager.Config.TabPreco?.Codigo : tabelapreco) };
+            if (estoque)
+            {
+                sb.Append(@" and exists (select 1 from ESTOQUE_PRODUTOS ep (nolock) join LOJAS_VAREJO lv (nolock) on lv.FILIAL = ep.FILIAL
+                        where ep.PRODUTO = pb.PRODUTO and ep.COR_PRODUTO = pb.COR_PRODUTO and ep.ESTOQUE > 0
+                            and lv.CODIGO_FILIAL = @CODIGO_FILIAL)");
+                parametros.Add(new PairColumnValue("CODIGO_FILIAL", string.IsNullOrEmpty(filial) ? _manager.Config.CodLoja : filial));
+            }
+            if (!string.IsNullOrWhiteSpace(romaneio))
+            {
+                sb.Append(@" and exists (select 1 from LOJA_ENTRADAS_PRODUTO le (nolock)
+                        where le.ROMANEIO_PRODUTO = @ROMANEIO_PRODUTO and le.PRODUTO = pb.PRODUTO and le.COR_PRODUTO = pb.COR_PRODUTO and le.QTDE_ENTRADA > 0)");
+                parametros.Add(new PairColumnValue("ROMANEIO_PRODUTO", romaneio));
+            }
+            if (!string.IsNullOrWhiteSpace(codigobarra))
+            {
+                sb.Append(" and pb.CODIGO_BARRA = @CODIGO_BARRA");
+                parametros.Add(new PairColumnValue("CODIGO_BARRA", codigobarra));
+            }
+            if (!string.IsNullOrWhiteSpace(referencia))
+            {
+                sb.Append(" and p.PRODUTO = @PRODUTO");
+                parametros.Add(new PairColumnValue("PRODUTO", referencia));
+            }
+            if (!string.IsNullOrWhiteSpace(nomeproduto))
+            {
+                sb.Append(" and p.DESC_PRODUTO like '%' + @DESC_PRODUTO + '%'");
+                parametros.Add(new PairColumnValue("DESC_PRODUTO", nomeproduto));
+            }
+            if (!string.IsNullOrWhiteSpace(tipoproduto))
+            {
+                sb.Append(" and p.TIPO_PRODUTO = @TIPO_PRODUTO");
+                parametros.Add(new PairColumnValue("TIPO_PRODUTO", tipoproduto));
+            }
+            if (!string.IsNullOrWhiteSpace(variacao))
+            {
+                sb.Append(" and pc.COR = @COR");
+                parametros.Add(new PairColumnValue("COR", variacao));
+            }
+            if (periodoiniciotroca.HasValue || periodofimtroca.HasValue)
+            {
+                sb.Append($@" and pb.CODIGO_BARRA in (select t.CODIGO_BARRA from LOJA_VENDA_TROCA t (nolock) where 1 = 1
+                        {(periodoiniciotroca.HasValue ? "and t.DATA_VENDA >= @DATA_VENDA_DE" : "")}
+                        {(periodofimtroca.HasValue ? "and t.DATA_VENDA <= @DATA_VENDA_ATE" : "")})");
+                if (periodoiniciotroca.HasValue)
+                    parametros.Add(new PairColumnValue("DATA_VENDA_DE", periodoiniciotroca.Value));
+                if (periodofimtroca.HasValue)
+                    parametros.Add(new PairColumnValue("DATA_VENDA_ATE", periodofimtroca.Value));
+            }
+
+            return _manager.SqlQuery(sb.ToString(), parametros.ToArray()).DataTable.Select().ToList()
+                .Select(i => new EtiquetaProduto
+                {
+                    CodigoBarra = i["CodigoBarra"]?.ToString()?.TrimEnd(),
+                    CodigoProduto = i["CodigoProduto"]?.ToString()?.TrimEnd(),
+                    Cor = i["cor"]?.ToString()?.TrimEnd(),
+                    Grade = i["grade"]?.ToString()?.TrimEnd(),
+                    Desconto = i["desconto"].ToDecimal(),
+                    DataEmissao = DateTime.Now,
+                    NomeProduto = i["NomeProduto"]?.ToString()?.TrimEnd(),
+                    Preco = i["preco"].ToDecimal(),
+                    Quantidade = i["quantidade"].ToInt32(),
+                    CodigoReferenciaFabricante = i["ReferenciaFabricante"]?.ToString()?.TrimEnd(),
+                    TipoTecido = i["tecido"]?.ToString()?.TrimEnd()
+                }).ToList();
         }
 
         public List<entities.Produto> GetByReferencia(string codigo)
@@ -1026,6 +1106,43 @@ namespace jalriren.libvloja
                 Tipo = item["tipo_produto"]?.ToString()?.TrimEnd(),
             }).ToList();
             return retorno;
+        }
+
+        public entities.Produto GetByLike(string codigo)
+        {
+            var sql = string.Format("select * from ({0}) as subitem where produto like @PRODUTO + '%'", Query);
+            return ConvertData(_manager.SqlQuery(sql, new PairColumnValue("PRODUTO", codigo))).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// SKU com identificador próprio só existe no banco nativo; a retaguarda identifica o item por
+        /// produto, cor e tamanho.
+        /// </summary>
+        public Guid GetSku(string produto, string variante, string posicao)
+        {
+            throw new System.ApplicationException("Utilizado apenas no banco nativo");
+        }
+
+        public List<TipoProduto> GetAllTipoProduto()
+        {
+            return _manager.SqlQuery("select TIPO_PRODUTO from PRODUTOS_TIPOS (nolock) order by TIPO_PRODUTO").DataTable.Select().ToList()
+                .Select(item => new TipoProduto
+                {
+                    Codigo = item["TIPO_PRODUTO"]?.ToString()?.TrimEnd(),
+                    Nome = item["TIPO_PRODUTO"]?.ToString()?.TrimEnd(),
+                    Descricao = item["TIPO_PRODUTO"]?.ToString()?.TrimEnd()
+                }).ToList();
+        }
+
+        public List<Variacao> GetAllVariacao()
+        {
+            return _manager.SqlQuery("select COR, DESC_COR from CORES_BASICAS (nolock) order by DESC_COR").DataTable.Select().ToList()
+                .Select(item => new Variacao
+                {
+                    Codigo = item["COR"]?.ToString()?.TrimEnd(),
+                    Nome = item["DESC_COR"]?.ToString()?.TrimEnd(),
+                    Descricao = item["DESC_COR"]?.ToString()?.TrimEnd()
+                }).ToList();
         }
     }
 }

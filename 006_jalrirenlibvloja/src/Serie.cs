@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
@@ -29,7 +30,7 @@ namespace jalriren.libvloja
                 Codigo = item["SERIE_NF"]?.ToString()?.TrimEnd(),
                 Nome = item["DESCRICAO"]?.ToString()?.TrimEnd(),
 
-                Especie = new EspecieSerie
+                Especie = new entities.EspecieSerie
                 {
                     Codigo = item["ESPECIE_SERIE"]?.ToString()?.TrimEnd(),
                     Nome = item["DESC_ESPECIE_SERIE"]?.ToString()?.TrimEnd(),
@@ -97,7 +98,7 @@ namespace jalriren.libvloja
                     .ToList()
                     .Select(item => new SerieNF
                     {
-                        Especie = new EspecieSerie
+                        Especie = new entities.EspecieSerie
                         {
                             Codigo = item["ESPECIE_SERIE"]?.ToString()?.TrimEnd(),
                             Nome = item["DESC_ESPECIE_SERIE"]?.ToString()?.TrimEnd(),

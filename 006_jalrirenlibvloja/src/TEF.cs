@@ -1,7 +1,6 @@
 using jalriren.data;
 using jalriren.data.Data;
 using jalriren.entities;
-using jalriren.entities.ClientObjects;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -68,7 +67,7 @@ namespace jalriren.libvloja
                                         TipoPagamento = item["TIPO_PAGAMENTO"]?.ToString().TrimEnd(),
                                         Valor = item["VALOR"].ToString().TrimEnd().ToDecimal(),
                                         Reimprimir = item["REIMPRIMIR"].ToInt32(0),
-                                        TerminalTef = new Terminal() { Codigo = item["Terminal"]?.ToString(), Impressora = item["IMPRESSORA"]?.ToString().TrimEnd(),CodigoImpressora = item["CODIGO_IMPRESSORA"]?.ToString().TrimEnd() }
+                                        TerminalTef = new entities.Terminal() { Codigo = item["Terminal"]?.ToString(), Impressora = item["IMPRESSORA"]?.ToString().TrimEnd(),CodigoImpressora = item["CODIGO_IMPRESSORA"]?.ToString().TrimEnd() }
                                     }).ToList();
             return result;
         }

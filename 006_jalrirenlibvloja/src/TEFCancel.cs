@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using jalriren.data;
-using static jalriren.data.Data;
+using jalriren.data.Data;
 using System.Data.SqlClient;
 using jalriren.entities;
 
@@ -46,7 +46,7 @@ namespace jalriren.libvloja
                 Resultado= item["RESULTADO"]?.ToString().TrimEnd(),
                 TipoPagamento= item["TIPO_PAGAMENTO"]?.ToString().TrimEnd(),
                 Valor= item["VALOR"].ToString().TrimEnd().ToDecimal(0),
-                Terminal= new Terminal() { Codigo= item["TERMINAL"].ToString(), Impressora = item["IMPRESSORA"].ToString(), CodigoImpressora = item["CODIGO_IMPRESSORA"].ToString() }
+                Terminal= new entities.Terminal() { Codigo= item["TERMINAL"].ToString(), Impressora = item["IMPRESSORA"].ToString(), CodigoImpressora = item["CODIGO_IMPRESSORA"].ToString() }
             }).ToList();
 
             return lista;

@@ -5,6 +5,7 @@ using System.Web;
 using System.Data;
 using jalriren.entities;
 using jalriren.data;
+using Data = jalriren.data.Data;
 
 namespace jalriren.libvloja
 {
@@ -99,7 +100,7 @@ namespace jalriren.libvloja
             return terminal;
         }
 
-        public jalriren.entities.Terminal Get(NFeDevolucao troca)
+        public jalriren.entities.Terminal Get(entities.NFeDevolucao troca)
         {
             string Sql = string.Format("select TERMINAL from loja_venda (nolock) " +
             " where TICKET = '{0}' and CODIGO_FILIAL = '{1}'", EscapeSql(troca.Ticket), EscapeSql(troca.CodigoFilial));

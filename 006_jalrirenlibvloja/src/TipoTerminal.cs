@@ -5,6 +5,7 @@ using System.Web;
 using System.Data;
 using jalriren.entities;
 using jalriren.data;
+using Data = jalriren.data.Data;
 
 namespace jalriren.libvloja
 {

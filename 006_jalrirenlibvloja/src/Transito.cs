@@ -31,27 +31,27 @@ namespace jalriren.libvloja
 		    List<entities.Transito> list = source.DataTable.Select().ToList().Select((item) => new entities.Transito()
 		    {
                 Codigo = item["ROMANEIO_PRODUTO"]?.ToString().TrimEnd(),
-		        Terceiro = new Terceiro()
+		        Terceiro = new entities.Terceiro()
 		        {
                     Nome = item["FORNECEDOR"]?.ToString().Trim(),
 		            CNPJ = item["CGC_FORNECEDOR"]?.ToString().TrimEnd()
 		        },
-		        TabelaPreco = new TabelaPreco()
+		        TabelaPreco = new entities.TabelaPreco()
                 {
                     Codigo = item["CODIGO_TAB_PRECO"]?.ToString().TrimEnd(),
                     Nome = item["TABELA"]?.ToString().TrimEnd()
                 },
-		        Filial = new Filial()
+		        Filial = new entities.Filial()
 		        {
 		            Nome = item["FILIAL"]?.ToString().TrimEnd(),
 		            Codigo = item["CODIGO_FILIAL"]?.ToString().TrimEnd()
 		        },
-                FilialOrigem = new Filial()
+                FilialOrigem = new entities.Filial()
                 {
                     Nome = item["FILIAL_ORIGEM"]?.ToString().TrimEnd(),
                     Codigo = item["CODIGO_FILIAL_ORIGEM"]?.ToString().TrimEnd()
                 },
-		        TipoMovimentacao = new TipoMovimentacao()
+		        TipoMovimentacao = new entities.TipoMovimentacao()
 		        {
 		            Codigo = item["TIPO_ENTRADA_SAIDA"]?.ToString().TrimEnd(),
 		            Nome = item["DESC_TIPO_ENTRADA_SAIDA"]?.ToString().TrimEnd()
@@ -59,14 +59,14 @@ namespace jalriren.libvloja
                 Emissao = item["EMISSAO"].ToDateTime(),
                 Notas = item["OBS"]?.ToString().TrimEnd(),
                 Responsavel = item["RESPONSAVEL"]?.ToString().TrimEnd(),
-                Transferencia = new NotaFiscal()
+                Transferencia = new entities.NotaFiscal()
                 {
                     Numero = item["NUMERO_NF_TRANSFERENCIA"]?.ToString().TrimEnd(),
                     Serie = new SerieNF()
                     {
                         Codigo = item["SERIE_NF_ENTRADA"]?.ToString().TrimEnd(),
                         Nome = item["DESC_SERIE_NF"]?.ToString().TrimEnd(),
-                        Especie = new EspecieSerie()
+                        Especie = new entities.EspecieSerie()
                         {
                             Codigo = item["ESPECIE_SERIE"]?.ToString().TrimEnd(),
                             Nome = item["DESC_ESPECIE_SERIE"]?.ToString().TrimEnd(),
@@ -78,7 +78,7 @@ namespace jalriren.libvloja
                         Chave =  item["CHAVE_NFE"]?.ToString().TrimEnd()
                     }
                 },
-		        Saida = new Saida()
+		        Saida = new entities.Saida()
                 {
                     Codigo = item["ROMANEIO_NF_SAIDA"]?.ToString().TrimEnd(),
                 },
@@ -256,7 +256,7 @@ namespace jalriren.libvloja
                             Nome = item["FILIAL"]?.ToString().TrimEnd()
                         }
                     },
-                    Produto = new Produto
+                    Produto = new entities.Produto
                     {
                         Codigo = item["PRODUTO"]?.ToString().TrimEnd(),
                         Nome = item["DESC_PRODUTO"]?.ToString().TrimEnd()
@@ -340,7 +340,7 @@ namespace jalriren.libvloja
                             Nome = item["FILIAL"]?.ToString().TrimEnd()
                         }
                     },
-                    Produto = new Produto
+                    Produto = new entities.Produto
                     {
                         Codigo = item["PRODUTO"]?.ToString().TrimEnd()
                     },
@@ -418,7 +418,7 @@ namespace jalriren.libvloja
                             Nome = item["FILIAL"]?.ToString().TrimEnd()
                         }
                     },
-                    Produto = new Produto
+                    Produto = new entities.Produto
                     {
                         Codigo = item["PRODUTO"]?.ToString().TrimEnd()
                     },

@@ -31,12 +31,12 @@ namespace jalriren.libvloja
                 Id = item["Chave_Retaguarda"]?.ToString()?.TrimEnd()
                 , Identificador = item["Chave_Retaguarda"]?.ToString()?.TrimEnd()
                 , NumeroCartao = item["Numero_Titulo"]?.ToString()?.TrimEnd()
-                , Filial = new Filial() 
+                , Filial = new entities.Filial() 
                     { 
                         Codigo = item["Codigo_Filial"]?.ToString()?.TrimEnd(),
                         Nome = item["Filial"]?.ToString()?.TrimEnd()
                     }
-                , Cliente = new Cliente()
+                , Cliente = new entities.Cliente()
                 {
                     Codigo = item["Codigo_Cliente"]?.ToString()?.TrimEnd()
                 }

@@ -38,7 +38,7 @@ namespace jalriren.libvloja
                         CodigoImpressora = item["CODIGO_IMPRESSORA"]?.ToString()?.TrimEnd(),
                         Impressora = item["IMPRESSORA"]?.ToString()?.TrimEnd(),
                     },
-                    NotaFiscalReferencia = new NotaFiscal() {
+                    NotaFiscalReferencia = new entities.NotaFiscal() {
                         Numero = item.Table.Columns.Contains("refnfnumero") ? item["refnfnumero"].ToString() : "",
                         Serie = new SerieNF() { Codigo = item.Table.Columns.Contains("refSerie") ? item["refSerie"].ToString() : "" },
                         PDFFile = item.Table.Columns.Contains("refPDFFILE") ? item["refPDFFILE"].ToString() : "",
@@ -59,17 +59,17 @@ namespace jalriren.libvloja
                         Nome = item["FORMA_PGTO"]?.ToString()?.TrimEnd(),
                     },
                     Observacao = item["OBS"]?.ToString()?.TrimEnd(),
-                    TabelaPreco = new TabelaPreco
+                    TabelaPreco = new entities.TabelaPreco
                     {
                         Codigo = item["CODIGO_TAB_PRECO"]?.ToString()?.TrimEnd(),
                         Nome = item["TABELA"]?.ToString()?.TrimEnd(),
                     },
-                    OperacaoVenda = new OperacaoVenda
+                    OperacaoVenda = new entities.OperacaoVenda
                     {
                         Codigo = item["OPERACAO_VENDA"]?.ToString()?.TrimEnd(),
                         Nome = item["DESC_OPERACAO_VENDA"]?.ToString()?.TrimEnd(),
                     },
-                    Cliente = new Cliente
+                    Cliente = new entities.Cliente
                     {
                         Codigo = item["CODIGO_CLIENTE"]?.ToString()?.TrimEnd(),
                         CPF = item["CPF_CGC"]?.ToString()?.TrimEnd(),
@@ -93,19 +93,19 @@ namespace jalriren.libvloja
                             Tipo = TipoTelefone.Residencial
                         }
                     },
-                    Filial = new Filial
+                    Filial = new entities.Filial
                     {
                         Codigo = item["CODIGO_FILIAL"]?.ToString()?.TrimEnd(),
                         Nome = item["FILIAL"]?.ToString()?.TrimEnd(),
                     },
-                    Vendedor = new Vendedor()
+                    Vendedor = new entities.Vendedor()
                     {
                         Codigo = item["VENDEDOR"]?.ToString()?.TrimEnd(),
                         Nome = item["VENDEDOR_APELIDO"]?.ToString()?.TrimEnd(),
                         NomeCompleto = item["NOME_VENDEDOR"]?.ToString()?.TrimEnd()
                     },
                     CriadoEm = item["DATA_DIGITACAO"].ToDateTime(DateTime.Today),
-                    NotaFiscal = new NotaFiscal()
+                    NotaFiscal = new entities.NotaFiscal()
                     {
                         Numero = item["NUMERO_FISCAL_VENDA"]?.ToString()?.TrimEnd(),
                         IDCFSAT = item["ID_LOJA_CF_SAT"].ToString(),
@@ -113,19 +113,19 @@ namespace jalriren.libvloja
                         {
                             Codigo = item["SERIE_NF_SAIDA"]?.ToString()?.TrimEnd(),
                             Nome = item["DESC_SERIE_NF"]?.ToString()?.TrimEnd(),
-                            Especie = new EspecieSerie()
+                            Especie = new entities.EspecieSerie()
                             {
                                 Codigo = item["ESPECIE_SERIE"]?.ToString()?.TrimEnd(),
                                 Nome = item["DESC_ESPECIE_SERIE"]?.ToString()?.TrimEnd(),
                                 NumeroModeloFiscal = item["NUMERO_MODELO_FISCAL"]?.ToString()?.TrimEnd()
                             }
                         },
-                        Filial = new Filial()
+                        Filial = new entities.Filial()
                         {
                             Codigo = item["CODIGO_FILIAL"]?.ToString()?.TrimEnd(),
                             Nome = item["FILIAL"]?.ToString()?.TrimEnd()
                         },
-                        NFE = new NotaFiscal.NFENotaFiscal
+                        NFE = new entities.NotaFiscal.NFENotaFiscal
                         {
                             Chave = item["CHAVE_NFE"]?.ToString()?.TrimEnd(),
                             ProtocoloAutorizacao = item["PROTOCOLO_AUTORIZACAO_NFE"]?.ToString()?.TrimEnd(),
@@ -134,7 +134,7 @@ namespace jalriren.libvloja
                         },
                         PDFFile = item["PDF_FILE"]?.ToString(),
                     },
-                    Pedido = new Pedido()
+                    Pedido = new entities.Pedido()
                     {
                         Numero = item["PEDIDO"]?.ToString()?.TrimEnd(),
                         TipoPedido = (TipoPedido)(item.Table.Columns["TipoPedido"] == null ? 0 : int.Parse(item["TipoPedido"].ToString()))
@@ -1025,7 +1025,7 @@ namespace jalriren.libvloja
             var consolidado = data.DataTable.Select().ToList().Select(item =>
                 new entities.Consolidado
                 {
-                    Vendedor = new Vendedor { Nome = item["NOME_VENDEDOR"]?.ToString(), Codigo = item["VENDEDOR"]?.ToString() },
+                    Vendedor = new entities.Vendedor { Nome = item["NOME_VENDEDOR"]?.ToString(), Codigo = item["VENDEDOR"]?.ToString() },
                     Pecas = item["QTDE"].ToInt32(),
                     Total = item["TOTAL"].ToDecimal(),
                     TotalCompra = item["TOTAL_COMPRA"].ToDecimal(),
@@ -1101,7 +1101,7 @@ namespace jalriren.libvloja
                     Item = item["ITEM"]?.ToString()?.TrimEnd(),
                     Grade = item["GRADE"]?.ToString()?.TrimEnd(),
                     Preco = item["PRECO_LIQUIDO"].ToDecimal(),
-                    Produto = new Produto
+                    Produto = new entities.Produto
                     {
                         Grupo = item["GRUPO_PRODUTO"]?.ToString()?.Trim(),
                         Codigo = item["PRODUTO"]?.ToString()?.TrimEnd().Trim(),
@@ -1110,7 +1110,7 @@ namespace jalriren.libvloja
                     },
                     Quantidade = item["QTDE"].ToInt32(),
                     Tamanho = item["TAMANHO"]?.ToString()?.TrimEnd(),
-                    Vendedor = new Vendedor
+                    Vendedor = new entities.Vendedor
                     {
                         Nome = item["NOME_VENDEDOR"]?.ToString()?.TrimEnd().Trim(),
                         Codigo = item["VENDEDOR"]?.ToString()?.TrimEnd().Trim()
@@ -1161,7 +1161,7 @@ namespace jalriren.libvloja
                     Item = item["ITEM"]?.ToString()?.TrimEnd(),
                     Grade = item["GRADE"]?.ToString()?.TrimEnd(),
                     Preco = item["PRECO_LIQUIDO"].ToDecimal(),
-                    Produto = new Produto
+                    Produto = new entities.Produto
                     {
                         Codigo = item["PRODUTO"]?.ToString()?.TrimEnd().Trim(),
                         Nome = item["DESC_PRODUTO"]?.ToString()?.TrimEnd().Trim(),
@@ -1303,7 +1303,7 @@ namespace jalriren.libvloja
                     Grade = item["GRADE"]?.ToString()?.TrimEnd(),
                     Preco = item["PRECO_LIQUIDO"].ToDecimal(),
                     Troca = true,
-                    Produto = new Produto
+                    Produto = new entities.Produto
                     {
                         Codigo = item["PRODUTO"]?.ToString()?.TrimEnd().Trim(),
                         Nome = item["DESC_PRODUTO"]?.ToString()?.TrimEnd().Trim(),
@@ -1314,7 +1314,7 @@ namespace jalriren.libvloja
                     NFNumeroTroca = item["NF_NUMERO_TROCA"]?.ToString()?.TrimEnd(),
                     NFSerieTroca = item["SERIE_NF_TROCA"]?.ToString(),
                     CodSintegra = item["COD_SERIE_SINTEGRA"]?.ToString()?.TrimEnd(),
-                    Vendedor = new Vendedor
+                    Vendedor = new entities.Vendedor
                     {
                         Nome = item["NOME_VENDEDOR"]?.ToString()?.TrimEnd().Trim(),
                         Codigo = item["VENDEDOR"]?.ToString()?.TrimEnd().Trim()
@@ -1514,7 +1514,7 @@ namespace jalriren.libvloja
             var query = @"delete from loja_venda_vendedores where ticket = '" + EscapeSql(venda.Ticket) + "' and codigo_filial = '" + _manager.Config.CodLoja + "'";
             _manager.SqlExecute(query);
         }
-        public void ChangeVendor(entities.Venda venda, Vendedor vendedor)
+        public void ChangeVendor(entities.Venda venda, entities.Vendedor vendedor)
         {
             var query = "update loja_venda set  vendedor = '" + EscapeSql(vendedor.Codigo) + "' where ticket = '" + EscapeSql(venda.Ticket) + @"'
                         update  b set Caixa_vendedor = '" + EscapeSql(vendedor.Codigo) + @"' 
@@ -1525,7 +1525,7 @@ namespace jalriren.libvloja
                         ";
             _manager.SqlExecute(query);
         }
-        public void ChangeVendorItem(entities.Venda venda, ItemVenda itemVenda, Vendedor vendedor)
+        public void ChangeVendorItem(entities.Venda venda, ItemVenda itemVenda, entities.Vendedor vendedor)
         {
             var ticket = EscapeSql(venda.Ticket);
             var codigoVendedor = EscapeSql(vendedor.Codigo);
@@ -1546,6 +1546,14 @@ namespace jalriren.libvloja
                 query = "UPDATE loja_venda_produto set id_vendedor = (select top(1)id_vendedor from loja_venda_vendedores where ticket ='" + ticket + "' and vendedor = '" + codigoVendedor + "') where ticket = '" + ticket + "' and item = '" + item + "'";
             }
             _manager.SqlExecute(query);
+        }
+
+        /// <summary>
+        /// Na retaguarda a venda é localizada pela nota, série e filial; o equipamento SAT não entra na busca.
+        /// </summary>
+        public bool CancelarVendaByNF(string nfnumero, string nfserie, string codigoFilial, string idEquipamento = null)
+        {
+            return CancelarVendaByNF(nfnumero, nfserie, codigoFilial);
         }
     }
 }

@@ -61,7 +61,7 @@ namespace jalriren.libvloja
                , Email = item["EMAIL"].ToString()
                , ConfiguraSistema = item["ConfiguraSistema"].ToBoolean()
                , PermiteConfigurarSistema = item["PermiteConfigurarSistema"].ToBoolean()
-               , Filial = new Filial
+               , Filial = new entities.Filial
                {
                    Codigo = item["CODIGO_FILIAL"]?.ToString()?.TrimEnd()
                    , Nome = item["FILIAL"]?.ToString()?.TrimEnd()

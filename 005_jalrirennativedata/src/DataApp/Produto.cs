@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using jalriren.entities;
 using jalriren.nativedata.DataApp.Data;

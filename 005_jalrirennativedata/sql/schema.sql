@@ -1,0 +1,2397 @@
+-- Schema of the database the jalriren.nativedata layer reads (AppSettings Nativo=true).
+-- Plainest T-SQL: the tables and columns the layer's queries use, with SQL Server types.
+-- Seeded from a static scan of the layer's SQL; keys, indexes and most defaults are left out.
+-- Where a bare column in a join could belong to several tables, it was placed in one of them.
+-- The C* objects (CPedidoVarejo, CVendaVarejo ...) are views over the English-named tables in the
+-- product database; their definitions are not in the repository, so they are declared here as tables
+-- with the dotted column names the layer reads.
+-- An empty database: the SQL Server stand-in (stubs/SqlServerStandIn) runs this script when the SQLite
+-- file named by the connection string does not exist yet and the connection string has
+-- "Schema=<path of this file>"; or call SqlServerStandInFactory.CreateDatabase(file, thisScript).
+
+CREATE TABLE [ACESSO_TERMINAL] (
+    [ID] uniqueidentifier NULL DEFAULT (newid())
+);
+
+CREATE TABLE [Address] (
+    [City] varchar(100) NULL,
+    [CityFederalCode] varchar(100) NULL,
+    [CONTACTID] uniqueidentifier NULL,
+    [CONTACTNAME] varchar(100) NULL,
+    [COUNTRY] varchar(100) NULL,
+    [CreatedByID] uniqueidentifier NULL,
+    [CreatedOn] datetime NULL,
+    [FAX] varchar(100) NULL,
+    [FREIGHTTERMSCODE] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [LATITUDE] varchar(100) NULL,
+    [Line1] varchar(100) NULL,
+    [LINE2] varchar(100) NULL,
+    [LINE3] varchar(100) NULL,
+    [LONGITUDE] varchar(100) NULL,
+    [ModifiedByID] uniqueidentifier NULL,
+    [ModifiedOn] datetime NULL,
+    [Name] varchar(100) NULL,
+    [PostalCode] varchar(100) NULL,
+    [Region] varchar(100) NULL,
+    [SHIPPINGMETHODCODE] varchar(100) NULL,
+    [State] varchar(100) NULL,
+    [StateFederalCode] varchar(100) NULL,
+    [TELEPHONE] varchar(100) NULL,
+    [TypeCode] varchar(100) NULL
+);
+
+CREATE TABLE [BarCode] (
+    [Active] bit NULL,
+    [Code] varchar(100) NULL,
+    [SKUID] uniqueidentifier NULL
+);
+
+CREATE TABLE [BusinessPartner] (
+    [BackofficeID] uniqueidentifier NULL,
+    [FederalIdentity] varchar(100) NULL,
+    [FullName] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [RegionalIdentity] varchar(100) NULL,
+    [shipToID] uniqueidentifier NULL
+);
+
+CREATE TABLE [BusinessUnit] (
+    [Code] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [migrate.chavecliente] varchar(100) NULL,
+    [salepresetID] uniqueidentifier NULL,
+    [StoreCode] varchar(100) NULL
+);
+
+CREATE TABLE [CADASTRO_CLI_FOR] (
+    [CGC_CPF] varchar(100) NULL,
+    [clifor] varchar(100) NULL,
+    [COD_CLIFOR] varchar(100) NULL,
+    [NOME_CLIFOR] varchar(100) NULL,
+    [RG_IE] varchar(100) NULL
+);
+
+CREATE TABLE [cardbrand] (
+    [ID] uniqueidentifier NULL DEFAULT (newid())
+);
+
+CREATE TABLE [CashRegister] (
+    [BusinessUnitID] uniqueidentifier NULL,
+    [Code] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [IP] varchar(100) NULL,
+    [IsCustomerTerminal] bit NULL,
+    [IsPresaleTerminal] bit NULL,
+    [IsProductTerminal] bit NULL,
+    [PrinterCode] varchar(100) NULL,
+    [PrinterName] varchar(100) NULL
+);
+
+CREATE TABLE [CashRegisterEntry] (
+    [Amount] numeric(14,2) NULL,
+    [BusinessUnitID] uniqueidentifier NULL,
+    [CancelledAmount] numeric(14,2) NULL,
+    [CancelledOn] datetime NULL,
+    [CancelledReason] datetime NULL,
+    [CashRegisterEntryTypeID] uniqueidentifier NULL,
+    [CashRegisterID] uniqueidentifier NULL,
+    [Code] varchar(100) NULL,
+    [Date] datetime NULL,
+    [EntryOn] datetime NULL,
+    [History] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Period] varchar(100) NULL,
+    [SellerID] uniqueidentifier NULL
+);
+
+CREATE TABLE [CBandeiraCartao] (
+    [Codigo] int NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid())
+);
+
+CREATE TABLE [CCidade] (
+    [CodigoIBGE] varchar(100) NULL,
+    [Nome] varchar(100) NULL
+);
+
+CREATE TABLE [CCodigoBarra] (
+    [Ativo] bit NULL,
+    [Codigo] int NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [NotaFiscal.Codigo] varchar(100) NULL,
+    [NotaFiscal.Serie.Codigo] varchar(100) NULL,
+    [SKU.ID] uniqueidentifier NULL,
+    [SKU.Posicao.Codigo] int NULL,
+    [SKU.Posicao.ID] uniqueidentifier NULL,
+    [SKU.Posicao.Nome] varchar(100) NULL,
+    [SKU.Produto.Codigo] varchar(100) NULL,
+    [SKU.Produto.ID] uniqueidentifier NULL,
+    [SKU.Produto.MapaPrecoPosicao] varchar(100) NULL,
+    [SKU.Produto.Nome] varchar(100) NULL,
+    [SKU.Produto.VariacaoCusto] varchar(100) NULL,
+    [SKU.Produto.VariacaoPreco] varchar(100) NULL,
+    [SKU.Variante.Codigo] varchar(100) NULL,
+    [SKU.Variante.ID] uniqueidentifier NULL,
+    [SKU.Variante.Nome] varchar(100) NULL,
+    [Tipo] int NULL
+);
+
+CREATE TABLE [CCodigoFiscalOperacao] (
+    [Codigo] int NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid())
+);
+
+CREATE TABLE [CColecao] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Nome] varchar(100) NULL
+);
+
+CREATE TABLE [CCondicaoPagamento] (
+    [Codigo] int NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [PercentualDesconto] numeric(14,2) NULL
+);
+
+CREATE TABLE [CConsumidor] (
+    [Contato.Codigo] varchar(100) NULL,
+    [Contato.Email] varchar(100) NULL,
+    [Contato.EnderecoCobranca.Bairro] varchar(100) NULL,
+    [Contato.EnderecoCobranca.CEP] varchar(100) NULL,
+    [Contato.EnderecoCobranca.Cidade.Nome] varchar(100) NULL,
+    [Contato.EnderecoCobranca.Estado.Nome] varchar(100) NULL,
+    [Contato.EnderecoCobranca.Linha1] varchar(100) NULL,
+    [Contato.EnderecoCobranca.Linha2] varchar(100) NULL,
+    [Contato.EnderecoCobranca.Linha3] varchar(100) NULL,
+    [Contato.EnderecoCobranca.Pais] varchar(100) NULL,
+    [Contato.ID] uniqueidentifier NULL,
+    [Contato.NomeCompleto] varchar(100) NULL,
+    [Contato.Telefones.Celular.DDD] varchar(100) NULL,
+    [Contato.Telefones.Celular.Numero] varchar(100) NULL
+);
+
+CREATE TABLE [CContato] (
+    [Ativo] bit NULL,
+    [Cargo] varchar(100) NULL,
+    [Cliente.Ativo] bit NULL,
+    [Cliente.Filial.Nome] varchar(100) NULL,
+    [Cliente.TipoCliente.Nome] varchar(100) NULL,
+    [Cliente.Vendedor.Codigo] varchar(100) NULL,
+    [Cliente.Vendedor.Nome] varchar(100) NULL,
+    [Codigo] int NULL,
+    [CPF] varchar(100) NULL,
+    [CriadoEm] datetime NULL,
+    [EMAIL] varchar(100) NULL,
+    [EnderecoCobranca.Bairro] varchar(100) NULL,
+    [EnderecoCobranca.CEP] varchar(100) NULL,
+    [EnderecoCobranca.Cidade.Nome] varchar(100) NULL,
+    [EnderecoCobranca.Estado.Nome] varchar(100) NULL,
+    [EnderecoCobranca.ID] uniqueidentifier NULL,
+    [EnderecoCobranca.Linha1] varchar(100) NULL,
+    [EnderecoCobranca.Linha2] varchar(100) NULL,
+    [EnderecoCobranca.Linha3] varchar(100) NULL,
+    [EnderecoCobranca.Pais] varchar(100) NULL,
+    [EstadoCivil] varchar(100) NULL,
+    [Genero] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [IndicaCliente] bit NULL,
+    [IndicaEmpresa] bit NULL,
+    [IndicaVendedor] bit NULL,
+    [Nascimento] varchar(100) NULL,
+    [Nome] varchar(100) NULL,
+    [NomeCompleto] varchar(100) NULL,
+    [OBS] varchar(100) NULL,
+    [RG] varchar(100) NULL,
+    [SellerID] uniqueidentifier NULL,
+    [SentOn] datetime NULL,
+    [STATUS] int NULL,
+    [Telefones.Celular.DDD] varchar(100) NULL,
+    [Telefones.Celular.Numero] varchar(100) NULL,
+    [Telefones.Comercial.DDD] varchar(100) NULL,
+    [Telefones.Comercial.Numero] varchar(100) NULL,
+    [Telefones.Fax.DDD] varchar(100) NULL,
+    [Telefones.Fax.Numero] varchar(100) NULL,
+    [Telefones.Outro.DDD] varchar(100) NULL,
+    [Telefones.Outro.Numero] varchar(100) NULL,
+    [Telefones.Residencial.DDD] varchar(100) NULL,
+    [Telefones.Residencial.Numero] varchar(100) NULL,
+    [userid] uniqueidentifier NULL,
+    [Vendedor.Ativo] bit NULL,
+    [Vendedor.Filial.CodigoLoja] varchar(100) NULL
+);
+
+CREATE TABLE [CControleLembrancaSenha] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [STATUS] int NULL,
+    [Vendedor.ID] uniqueidentifier NULL
+);
+
+CREATE TABLE [CEmpresa] (
+    [Codigo] int NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid())
+);
+
+CREATE TABLE [CEntrada] (
+    [Codigo] int NULL,
+    [Destinatario.CodigoLoja] varchar(100) NULL,
+    [Destinatario.Empresa.Codigo] varchar(100) NULL,
+    [Destinatario.Empresa.Nome] varchar(100) NULL,
+    [EMISSAO] datetime NULL,
+    [Emitente.Codigo] varchar(100) NULL,
+    [Emitente.Nome] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [IndicaDevolucao] bit NULL,
+    [IndicaTransferencia] bit NULL,
+    [ModificadoEm] datetime NULL,
+    [NotaFiscal.Codigo] varchar(100) NULL,
+    [NotaFiscal.Sefaz.Chave] varchar(100) NULL,
+    [NotaFiscal.Sefaz.Status] varchar(100) NULL,
+    [NotaFiscal.Serie.Codigo] varchar(100) NULL,
+    [NotaFiscal.Serie.Especie.NumeroModeloFiscal] varchar(100) NULL,
+    [Notas] varchar(100) NULL,
+    [Quantidade] int NULL,
+    [RESPONSAVEL] varchar(100) NULL,
+    [Romaneio.ID] uniqueidentifier NULL,
+    [SaidaReferenciada.Codigo] varchar(100) NULL,
+    [STATUS] int NULL,
+    [SugestaoNotaFiscal.ChaveAcesso] varchar(100) NULL,
+    [SugestaoNotaFiscal.Codigo] varchar(100) NULL,
+    [SugestaoNotaFiscal.CodigoSerie] varchar(100) NULL,
+    [SugestaoNotaFiscal.NumeroModeloFiscal] varchar(100) NULL,
+    [TabelaPreco.Codigo] varchar(100) NULL,
+    [TipoEntradaSaida.Codigo] varchar(100) NULL,
+    [TipoEntradaSaida.Nome] varchar(100) NULL,
+    [ValorTotal] numeric(14,2) NULL
+);
+
+CREATE TABLE [CEnumTipoPagamento] (
+    [Codigo] int NULL,
+    [Nome] varchar(100) NULL
+);
+
+CREATE TABLE [CEstado] (
+    [LimiteNFCe] varchar(100) NULL,
+    [Sigla] varchar(100) NULL
+);
+
+CREATE TABLE [CEstoque] (
+    [Filial.CodigoLoja] varchar(100) NULL,
+    [Quantidade] int NULL,
+    [UltimaSaida.Emissao] datetime NULL,
+    [Variante.Codigo] varchar(100) NULL
+);
+
+CREATE TABLE [CFilaImpressaoTroca] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [ImpressoEm] datetime NULL,
+    [PedidoVarejo.VendaVarejo.Codigo] varchar(100) NULL,
+    [PedidoVarejo.VendaVarejo.Terminal.Codigo] varchar(100) NULL
+);
+
+CREATE TABLE [CFilaNotaFiscalCancelamento] (
+    [ID] uniqueidentifier NULL DEFAULT (newid())
+);
+
+CREATE TABLE [CFilaTef] (
+    [BandeiraCartao.ID] uniqueidentifier NULL,
+    [Filial.CodigoLoja] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [PedidoVarejo.Codigo] varchar(100) NULL,
+    [PROCESSADO] varchar(100) NULL,
+    [Terminal.Codigo] varchar(100) NULL
+);
+
+CREATE TABLE [CFilaTefCancelamento] (
+    [Filial.CodigoLoja] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [PROCESSADO] varchar(100) NULL,
+    [tefrelacionado.id] uniqueidentifier NULL,
+    [Terminal.Codigo] varchar(100) NULL
+);
+
+CREATE TABLE [CFilial] (
+    [CodigoLoja] varchar(100) NULL,
+    [Empresa.CNPJ] varchar(100) NULL,
+    [Empresa.Codigo] varchar(100) NULL,
+    [Empresa.EnderecoCobranca.Bairro] varchar(100) NULL,
+    [Empresa.EnderecoCobranca.Cidade.Nome] varchar(100) NULL,
+    [Empresa.EnderecoEntrega.CEP] varchar(100) NULL,
+    [Empresa.EnderecoEntrega.Cidade.CodigoIBGE] varchar(100) NULL,
+    [Empresa.EnderecoEntrega.Estado.CodigoIBGE] varchar(100) NULL,
+    [Empresa.EnderecoEntrega.Estado.Sigla] varchar(100) NULL,
+    [Empresa.EnderecoEntrega.Linha1] varchar(100) NULL,
+    [Empresa.EnderecoEntrega.Linha2] varchar(100) NULL,
+    [Empresa.EnderecoEntrega.Linha3] varchar(100) NULL,
+    [Empresa.ID] uniqueidentifier NULL,
+    [Empresa.InscricaoEstadual] varchar(100) NULL,
+    [Empresa.Matriz.Nome] varchar(100) NULL,
+    [Empresa.Nome] varchar(100) NULL,
+    [Empresa.RazaoSocial] varchar(100) NULL,
+    [Empresa.Telefones.Telefone.DDD] varchar(100) NULL,
+    [Empresa.Telefones.Telefone.Numero] varchar(100) NULL,
+    [indicaloja] bit NULL
+);
+
+CREATE TABLE [CGrade] (
+    [ID] uniqueidentifier NULL DEFAULT (newid())
+);
+
+CREATE TABLE [CGrupo] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Nome] varchar(100) NULL
+);
+
+CREATE TABLE [CGrupoFiscalOperacao] (
+    [Codigo] int NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid())
+);
+
+CREATE TABLE [CGrupoFiscalProduto] (
+    [Codigo] int NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid())
+);
+
+CREATE TABLE [CImposto] (
+    [AliquotaPadrao] numeric(14,2) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid())
+);
+
+CREATE TABLE [CImpostoItemNotaFiscal] (
+    [Imposto.ID] uniqueidentifier NULL,
+    [Item.ID] uniqueidentifier NULL
+);
+
+CREATE TABLE [citemcomposicaoimposto] (
+    [CodigoBeneficiario] varchar(100) NULL,
+    [ComposicaoImposto.ID] uniqueidentifier NULL,
+    [Imposto.Codigo] int NULL
+);
+
+CREATE TABLE [CItemEntrada] (
+    [Entrada.Codigo] varchar(100) NULL,
+    [Entrada.Destinatario.CodigoLoja] varchar(100) NULL,
+    [Entrada.Destinatario.Empresa.Nome] varchar(100) NULL,
+    [Entrada.Emitente.Empresa.Codigo] varchar(100) NULL,
+    [Entrada.Emitente.Empresa.Nome] varchar(100) NULL,
+    [Entrada.Status] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [IndicaTroca] bit NULL,
+    [ItemPedidoCompra.PedidoCompra.Codigo] varchar(100) NULL,
+    [PrecoLiquido1] numeric(14,2) NULL,
+    [PrecoLiquido2] numeric(14,2) NULL,
+    [PrecoLiquido3] numeric(14,2) NULL,
+    [PrecoLiquido4] numeric(14,2) NULL,
+    [Produto.Codigo] varchar(100) NULL,
+    [Produto.ID] uniqueidentifier NULL,
+    [Produto.Nome] varchar(100) NULL,
+    [Quantidade] int NULL,
+    [ValorTotal] numeric(14,2) NULL,
+    [Variante.Codigo] varchar(100) NULL,
+    [Variante.Nome] varchar(100) NULL,
+    [VarianteBasica.Codigo] varchar(100) NULL
+);
+
+CREATE TABLE [citeminventario] (
+    [Inventario.id] uniqueidentifier NULL
+);
+
+CREATE TABLE [CItemNotaFiscal] (
+    [ComposicaoImposto.ID] uniqueidentifier NULL,
+    [Fisco.NCM.Codigo] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [NotaFiscal.Codigo] varchar(100) NULL,
+    [NotaFiscal.Emitente.Filial.CodigoLoja] varchar(100) NULL,
+    [NotaFiscal.ID] uniqueidentifier NULL,
+    [NotaFiscal.Serie.Codigo] varchar(100) NULL,
+    [Posicao.Codigo] int NULL,
+    [Referencia] varchar(100) NULL,
+    [Sequencia] int NULL,
+    [Variante.Codigo] varchar(100) NULL
+);
+
+CREATE TABLE [CItemPedidoVarejo] (
+    [DescontoUnitario] numeric(14,2) NULL,
+    [Estoque.Filial.CodigoLoja] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [IndicaCancelado] bit NULL,
+    [IndicaTroca] bit NULL,
+    [PedidoVarejo.Codigo] varchar(100) NULL,
+    [PedidoVarejo.Emissao] datetime NULL,
+    [PedidoVarejo.Filial.CodigoLoja] varchar(100) NULL,
+    [PedidoVarejo.Filial.Empresa.ID] uniqueidentifier NULL,
+    [PedidoVarejo.ID] uniqueidentifier NULL,
+    [PrecoLiquido] numeric(14,2) NULL,
+    [Quantidade] int NULL,
+    [Sequencia] int NULL,
+    [SKU.ID] uniqueidentifier NULL,
+    [SKU.Posicao.Codigo] int NULL,
+    [SKU.Produto.Codigo] varchar(100) NULL,
+    [SKU.Produto.ID] uniqueidentifier NULL,
+    [SKU.Produto.Imagem.Url] varchar(100) NULL,
+    [SKU.Produto.Nome] varchar(100) NULL,
+    [SKU.Variante.Codigo] varchar(100) NULL,
+    [SKU.Variante.Nome] varchar(100) NULL,
+    [ValorTotal] numeric(14,2) NULL,
+    [VendaVarejo.Codigo] varchar(100) NULL,
+    [VendaVarejo.Emissao] datetime NULL,
+    [VendaVarejo.Filial.CodigoLoja] varchar(100) NULL,
+    [VendaVarejo.Filial.Empresa.ID] uniqueidentifier NULL,
+    [VendaVarejo.ID] uniqueidentifier NULL,
+    [Vendedor.Contato.Codigo] varchar(100) NULL,
+    [Vendedor.Contato.ID] uniqueidentifier NULL,
+    [Vendedor.Contato.Nome] varchar(100) NULL
+);
+
+CREATE TABLE [CItemSaida] (
+    [Saida.Emitente.CodigoLoja] varchar(100) NULL
+);
+
+CREATE TABLE [CItemTransito] (
+    [Produto.Codigo] varchar(100) NULL,
+    [Produto.Colecao.Nome] varchar(100) NULL,
+    [Produto.Grade.Nome] varchar(100) NULL,
+    [Produto.Grupo.Nome] varchar(100) NULL,
+    [Produto.ID] uniqueidentifier NULL,
+    [Produto.Linha.Nome] varchar(100) NULL,
+    [Produto.Marca.Nome] varchar(100) NULL,
+    [Produto.Nome] varchar(100) NULL,
+    [Produto.Subgrupo.Nome] varchar(100) NULL,
+    [Produto.Tipo.Nome] varchar(100) NULL,
+    [Quantidade] int NULL
+);
+
+CREATE TABLE [CItemVendaVarejo] (
+    [DescontoUnitario] numeric(14,2) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [IndicaCancelado] bit NULL,
+    [IndicaTroca] bit NULL,
+    [PedidoVarejo.ID] uniqueidentifier NULL,
+    [PrecoLiquido] numeric(14,2) NULL,
+    [Quantidade] int NULL,
+    [SKU.ID] uniqueidentifier NULL,
+    [SKU.Produto.Codigo] varchar(100) NULL,
+    [SKU.Produto.ID] uniqueidentifier NULL,
+    [SKU.Produto.Imagem.Url] varchar(100) NULL,
+    [SKU.Produto.Nome] varchar(100) NULL,
+    [ValorTotal] numeric(14,2) NULL,
+    [VendaVarejo.Codigo] varchar(100) NULL,
+    [VendaVarejo.Emissao] datetime NULL,
+    [VendaVarejo.Filial.CodigoLoja] varchar(100) NULL,
+    [VendaVarejo.Filial.Empresa.ID] uniqueidentifier NULL,
+    [VendaVarejo.ID] uniqueidentifier NULL,
+    [VENDEDOR] varchar(100) NULL,
+    [Vendedor.Contato.Codigo] varchar(100) NULL,
+    [Vendedor.Contato.ID] uniqueidentifier NULL,
+    [Vendedor.Contato.Nome] varchar(100) NULL
+);
+
+CREATE TABLE [CLancamentoCaixa] (
+    [EMISSAO] datetime NULL,
+    [Filial.CodigoLoja] varchar(100) NULL,
+    [Filial.Empresa.ID] uniqueidentifier NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [LancadoEm] datetime NULL,
+    [PeriodoFechamento] varchar(100) NULL,
+    [Terminal.Codigo] varchar(100) NULL,
+    [Terminal.ID] uniqueidentifier NULL,
+    [TerminoEm] datetime NULL,
+    [TipoLancamentoCaixa.Codigo] varchar(100) NULL,
+    [VALOR] numeric(14,2) NULL
+);
+
+CREATE TABLE [class] (
+    [codemask] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Name] varchar(100) NULL,
+    [Sequence] varchar(100) NULL
+);
+
+CREATE TABLE [CLIENTES_VAREJO] (
+    [CLIENTE_VAREJO] varchar(100) NULL,
+    [CODIGO_CLIENTE] varchar(100) NULL,
+    [CPF_CGC] varchar(100) NULL
+);
+
+CREATE TABLE [CLinha] (
+    [Ativo] bit NULL,
+    [Codigo] int NULL,
+    [Nome] varchar(100) NULL
+);
+
+CREATE TABLE [CNaturezaOperacao] (
+    [Codigo] int NULL,
+    [GrupoFiscalOperacao.ID] uniqueidentifier NULL,
+    [GrupoFiscalOperacao.TipoMovimentacao] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid())
+);
+
+CREATE TABLE [CNotaFiscal] (
+    [Codigo] int NULL,
+    [DataMovimentacao] datetime NULL,
+    [Emitente.Codigo] varchar(100) NULL,
+    [Emitente.EnderecoCobranca.Estado.Sigla] varchar(100) NULL,
+    [Emitente.Filial.CodigoLoja] varchar(100) NULL,
+    [Emitente.ID] uniqueidentifier NULL,
+    [Emitente.Nome] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [IndicaCancelada] bit NULL,
+    [IndicaConsumidor] bit NULL,
+    [IndicaImpressa] bit NULL,
+    [NumeroModeloFiscal] varchar(100) NULL,
+    [SAT.NumeroEquipamento] varchar(100) NULL,
+    [SAT.QuantidadeFalhas] int NULL,
+    [Sefaz.Chave] varchar(100) NULL,
+    [sefaz.finalidade] varchar(100) NULL,
+    [Sefaz.Inutilizacao.Data] datetime NULL,
+    [Sefaz.Inutilizacao.Motivo] varchar(100) NULL,
+    [Sefaz.Status] varchar(100) NULL,
+    [Serie.Codigo] varchar(100) NULL,
+    [Serie.ID] uniqueidentifier NULL
+);
+
+CREATE TABLE [CNotificacaoNotaFiscal] (
+    [CriadaEm] datetime NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [NotaFiscal.Codigo] varchar(100) NULL,
+    [NotaFiscal.Emitente.Filial.CodigoLoja] varchar(100) NULL,
+    [NotaFiscal.NumeroModeloFiscal] varchar(100) NULL,
+    [NotaFiscal.Serie.Codigo] varchar(100) NULL,
+    [STATUS] int NULL,
+    [Terminal.Codigo] varchar(100) NULL,
+    [Terminal.Filial.CodigoLoja] varchar(100) NULL,
+    [Texto] varchar(100) NULL,
+    [VisualizadaEm] datetime NULL
+);
+
+CREATE TABLE [CONFERENCIA_CEGA_LANCAMENTOS] (
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [CODIGO_LANCAMENTO] varchar(100) NULL,
+    [divergencia] varchar(100) NULL,
+    [ENTRADA_CAIXA] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [LANCAMENTO] varchar(100) NULL,
+    [SAIDA_CAIXA] varchar(100) NULL,
+    [TERMINAL] varchar(100) NULL,
+    [TIPO_LANCAMENTO] varchar(100) NULL
+);
+
+CREATE TABLE [CONFERENCIA_CEGA_PAGAMENTOS] (
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [DATA] datetime NULL,
+    [DIVERGENTE] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [LANCAMENTO_CAIXA] varchar(100) NULL,
+    [TERMINAL] varchar(100) NULL,
+    [TIPO_PGTO] varchar(100) NULL,
+    [VALOR] numeric(14,2) NULL,
+    [VENDEDOR] varchar(100) NULL
+);
+
+CREATE TABLE [Consignment] (
+    [BusinessUnitID] uniqueidentifier NULL,
+    [consignmenttypeid] uniqueidentifier NULL,
+    [CustomerID] uniqueidentifier NULL,
+    [FinishOn] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Notes] varchar(100) NULL,
+    [PriceTableID] uniqueidentifier NULL,
+    [responsible] varchar(100) NULL,
+    [returninvoiceid] uniqueidentifier NULL,
+    [returnon] varchar(100) NULL,
+    [SellerID] uniqueidentifier NULL,
+    [sendinginvoiceid] uniqueidentifier NULL,
+    [StartOn] datetime NULL,
+    [Totalamount] numeric(14,2) NULL,
+    [TotalQtty] numeric(14,2) NULL
+);
+
+CREATE TABLE [consignmentitem] (
+    [Amount] numeric(14,2) NULL,
+    [consignmentid] uniqueidentifier NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [ProductVariantID] uniqueidentifier NULL,
+    [Quantity] varchar(100) NULL,
+    [SKUID] uniqueidentifier NULL,
+    [UnitPrice] numeric(14,2) NULL
+);
+
+CREATE TABLE [consignmenttype] (
+    [Description] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [TypeCode] varchar(100) NULL
+);
+
+CREATE TABLE [Contact] (
+    [ANNIVERSARY] datetime NULL,
+    [AREACODE1] varchar(100) NULL,
+    [AREACODE2] varchar(100) NULL,
+    [AREACODE3] varchar(100) NULL,
+    [AREACODEFAX] varchar(100) NULL,
+    [AREACODEMOBILE] varchar(100) NULL,
+    [ASSISTANTAREACODE] varchar(100) NULL,
+    [ASSISTANTNAME] varchar(100) NULL,
+    [ASSISTANTPHONE] varchar(100) NULL,
+    [BillToID] uniqueidentifier NULL,
+    [BIRTHDATE] datetime NULL,
+    [COMPANYROLECODE] varchar(100) NULL,
+    [DEPARTMENT] varchar(100) NULL,
+    [DOCUMENTIDENTITY] varchar(100) NULL,
+    [EMAIL] varchar(100) NULL,
+    [FAMILYSTATUSCODE] varchar(100) NULL,
+    [FAX] varchar(100) NULL,
+    [FederalIdentity] varchar(100) NULL,
+    [FullName] varchar(100) NULL,
+    [GENDERCODE] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [ISCOMPANY] bit NULL,
+    [ISCUSTOMER] bit NULL,
+    [ISSELLER] bit NULL,
+    [ISSUPPLIER] bit NULL,
+    [JOBTITLE] varchar(100) NULL,
+    [MANAGERAREACODE] varchar(100) NULL,
+    [MANAGERNAME] varchar(100) NULL,
+    [MANAGERPHONE] varchar(100) NULL,
+    [MOBILEPHONE] varchar(100) NULL,
+    [Notes] varchar(100) NULL,
+    [ORIGIN] varchar(100) NULL,
+    [SPOUSESNAME] varchar(100) NULL,
+    [TELEPHONE1] varchar(100) NULL,
+    [TELEPHONE2] varchar(100) NULL,
+    [TELEPHONE3] varchar(100) NULL,
+    [WEBSITEURL] varchar(100) NULL
+);
+
+CREATE TABLE [COperacaoVenda] (
+    [Ativo] bit NULL,
+    [Desconto.PercentualPadrao] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid())
+);
+
+CREATE TABLE [COperacaoVendaCondicaoPagamentoPermitida] (
+    [CondicaoPagamento.Codigo] varchar(100) NULL,
+    [CondicaoPagamento.ID] uniqueidentifier NULL,
+    [OperacaoVenda.Codigo] varchar(100) NULL,
+    [OperacaoVenda.ID] uniqueidentifier NULL,
+    [PercentualDesconto] numeric(14,2) NULL
+);
+
+CREATE TABLE [COperacaoVendaTipoClientePermitido] (
+    [OperacaoVenda.Codigo] varchar(100) NULL,
+    [OperacaoVenda.ID] uniqueidentifier NULL,
+    [OperacaoVenda.Nome] int NULL,
+    [PercentualDesconto] numeric(14,2) NULL,
+    [TipoCliente.Codigo] varchar(100) NULL,
+    [TipoCliente.Nome] varchar(100) NULL
+);
+
+CREATE TABLE [COrigemTributo] (
+    [Codigo] int NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid())
+);
+
+CREATE TABLE [CPagamentoPedidoVarejo] (
+    [Cartao.Autorizacao] varchar(100) NULL,
+    [Cartao.BandeiraCartao.Codigo] varchar(100) NULL,
+    [Cartao.BandeiraCartao.Nome] varchar(100) NULL,
+    [Cartao.NumeroParcelas] int NULL,
+    [Carteira.Pay.CarteiraDigital] varchar(100) NULL,
+    [Carteira.Pay.Id] uniqueidentifier NULL,
+    [Carteira.Pay.PayOrder] varchar(100) NULL,
+    [Cheque.Agencia] varchar(100) NULL,
+    [Cheque.Banco] varchar(100) NULL,
+    [Cheque.CMC7] varchar(100) NULL,
+    [Cheque.ContaCorrente] varchar(100) NULL,
+    [Cheque.Numero] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [PARCELA] varchar(100) NULL,
+    [PedidoVarejo.Codigo] varchar(100) NULL,
+    [PedidoVarejo.Filial.CodigoLoja] varchar(100) NULL,
+    [PedidoVarejo.ID] uniqueidentifier NULL,
+    [TEF.ID] uniqueidentifier NULL,
+    [Tipo] int NULL,
+    [Titulo.Numero] varchar(100) NULL,
+    [VALOR] numeric(14,2) NULL,
+    [Vencimento] datetime NULL
+);
+
+CREATE TABLE [CPagamentoVendaVarejo] (
+    [Cartao.Autorizacao] varchar(100) NULL,
+    [Cartao.BandeiraCartao.Codigo] varchar(100) NULL,
+    [Cartao.BandeiraCartao.ID] uniqueidentifier NULL,
+    [Cartao.BandeiraCartao.Nome] varchar(100) NULL,
+    [Cartao.Numero] varchar(100) NULL,
+    [Cartao.NumeroParcelas] int NULL,
+    [Cheque.Agencia] varchar(100) NULL,
+    [Cheque.Banco] varchar(100) NULL,
+    [Cheque.CMC7] varchar(100) NULL,
+    [Cheque.ContaCorrente] varchar(100) NULL,
+    [Cheque.Numero] varchar(100) NULL,
+    [Confirmado] bit NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [PARCELA] varchar(100) NULL,
+    [TEF.ID] uniqueidentifier NULL,
+    [Tipo] int NULL,
+    [Titulo.Numero] varchar(100) NULL,
+    [VALOR] numeric(14,2) NULL,
+    [Vencimento] datetime NULL,
+    [VendaVarejo.Codigo] varchar(100) NULL,
+    [VendaVarejo.Filial.CodigoLoja] varchar(100) NULL,
+    [VendaVarejo.ID] uniqueidentifier NULL
+);
+
+CREATE TABLE [CParcelaPagamento] (
+    [Codigo] int NULL,
+    [CondicaoPagamento.Codigo] varchar(100) NULL,
+    [Percentual] varchar(100) NULL,
+    [PrazoEmDias] varchar(100) NULL,
+    [TipoPagamento] varchar(100) NULL,
+    [ValorMaximo] numeric(14,2) NULL,
+    [ValorMinimo] numeric(14,2) NULL
+);
+
+CREATE TABLE [CPedidoVarejo] (
+    [AgencyCode] varchar(100) NULL,
+    [Amount] numeric(14,2) NULL,
+    [AuthorizationNumber] varchar(100) NULL,
+    [BankAccountCode] varchar(100) NULL,
+    [BankCode] varchar(100) NULL,
+    [BusinessUnitID] uniqueidentifier NULL,
+    [CardBrandID] uniqueidentifier NULL,
+    [Cliente.Contato.ID] uniqueidentifier NULL,
+    [Codigo] int NULL,
+    [CoeficienteDesconto] varchar(100) NULL,
+    [CondicaoPagamento.ID] uniqueidentifier NULL,
+    [CriadoEm] datetime NULL,
+    [DueDate] datetime NULL,
+    [EMISSAO] datetime NULL,
+    [Filial.CodigoFilial] varchar(100) NULL,
+    [Filial.CodigoLoja] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [InicioEm] datetime NULL,
+    [Installment] varchar(100) NULL,
+    [Number] varchar(100) NULL,
+    [OperadorCaixa.Contato.Codigo] varchar(100) NULL,
+    [PayID] varchar(100) NULL,
+    [PeriodoFechamento] varchar(100) NULL,
+    [Posicao.Codigo] int NULL,
+    [Produto.Codigo] varchar(100) NULL,
+    [QuantidadeVenda] int NULL,
+    [RetailOrderID] uniqueidentifier NULL,
+    [Sequence] varchar(100) NULL,
+    [STATUS] int NULL,
+    [TEFID] uniqueidentifier NULL,
+    [TERMINAL] varchar(100) NULL,
+    [Terminal.Codigo] varchar(100) NULL,
+    [Terminal.ID] uniqueidentifier NULL,
+    [TerminoEm] datetime NULL,
+    [TypeCode] varchar(100) NULL,
+    [ValorAcrescimo] numeric(14,2) NULL,
+    [ValorDesconto] numeric(14,2) NULL,
+    [ValorDescontoCondicaoPagamento] numeric(14,2) NULL,
+    [ValorSubtotal] numeric(14,2) NULL,
+    [ValorTotal] numeric(14,2) NULL,
+    [Variante.Codigo] varchar(100) NULL,
+    [Variante.Nome] varchar(100) NULL,
+    [VendaVarejo.Codigo] varchar(100) NULL,
+    [VendaVarejo.ID] uniqueidentifier NULL,
+    [Vendedor.Contato.Codigo] varchar(100) NULL
+);
+
+CREATE TABLE [CPosicao] (
+    [ID] uniqueidentifier NULL DEFAULT (newid())
+);
+
+CREATE TABLE [CPosicaoEntrada] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Item.Entrada.Codigo] varchar(100) NULL,
+    [Item.Entrada.Destinatario.Empresa.ID] uniqueidentifier NULL,
+    [Item.Entrada.ID] uniqueidentifier NULL,
+    [Item.ID] uniqueidentifier NULL,
+    [Quantidade] int NULL,
+    [SKU.ID] uniqueidentifier NULL,
+    [SKU.Posicao.Codigo] int NULL,
+    [SKU.Posicao.Nome] varchar(100) NULL,
+    [SKU.Produto.Codigo] varchar(100) NULL,
+    [SKU.Variante.Codigo] varchar(100) NULL
+);
+
+CREATE TABLE [CPosicaoEstoque] (
+    [Estoque.Filial.CodigoLoja] varchar(100) NULL,
+    [Estoque.Produto.Codigo] varchar(100) NULL,
+    [Estoque.Variante.Codigo] varchar(100) NULL,
+    [Quantidade] int NULL,
+    [SKU.ID] uniqueidentifier NULL,
+    [SKU.Posicao.Codigo] int NULL,
+    [SKU.Posicao.Nome] varchar(100) NULL,
+    [SKU.Produto.Codigo] varchar(100) NULL,
+    [SKU.Variante.Codigo] varchar(100) NULL
+);
+
+CREATE TABLE [CPosicaoSaida] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Item.ID] uniqueidentifier NULL,
+    [Item.Saida.ID] uniqueidentifier NULL,
+    [SKU.Posicao.Codigo] int NULL
+);
+
+CREATE TABLE [CPrecoProduto] (
+    [PRECO1] numeric(14,2) NULL,
+    [PRECO2] numeric(14,2) NULL,
+    [PRECO3] numeric(14,2) NULL,
+    [PRECO4] numeric(14,2) NULL,
+    [Produto.Codigo] varchar(100) NULL,
+    [Produto.ID] uniqueidentifier NULL,
+    [Produto.MapaPrecoPosicao] varchar(100) NULL,
+    [Produto.VariacaoCusto] varchar(100) NULL,
+    [Produto.VariacaoPreco] varchar(100) NULL,
+    [Promocao.PercentualDesconto] varchar(100) NULL,
+    [TabelaPreco.Codigo] varchar(100) NULL,
+    [tabelapreco.id] uniqueidentifier NULL,
+    [Variante.Codigo] varchar(100) NULL
+);
+
+CREATE TABLE [CProduto] (
+    [Ativo] bit NULL,
+    [Codigo] int NULL,
+    [CodigoBarra] varchar(100) NULL,
+    [codigoProduto] varchar(100) NULL,
+    [Colecao.ID] uniqueidentifier NULL,
+    [Colecao.Nome] varchar(100) NULL,
+    [Composicao.Nome] varchar(100) NULL,
+    [COR] varchar(100) NULL,
+    [Fabricacao.ReferenciaFabricante] varchar(100) NULL,
+    [GRADE] varchar(100) NULL,
+    [Grade.Codigo] varchar(100) NULL,
+    [Grade.ID] uniqueidentifier NULL,
+    [Grade.Nome] varchar(100) NULL,
+    [Grupo.ID] uniqueidentifier NULL,
+    [Grupo.Nome] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Linha.Nome] varchar(100) NULL,
+    [MapaPrecoPosicao] varchar(100) NULL,
+    [Marca.Nome] varchar(100) NULL,
+    [Nome] varchar(100) NULL,
+    [NomeProduto] varchar(100) NULL,
+    [ReferenciaFabricante] varchar(100) NULL,
+    [Subgrupo.Nome] varchar(100) NULL,
+    [Tecido] varchar(100) NULL,
+    [Tipo.Codigo] varchar(100) NULL,
+    [Tipo.Nome] varchar(100) NULL,
+    [Transito.Destinatario.CodigoLoja] varchar(100) NULL,
+    [VariacaoPreco] int NULL
+);
+
+CREATE TABLE [CSaida] (
+    [Codigo] int NULL,
+    [DESCRICAO] varchar(100) NULL,
+    [Destinatario.Codigo] varchar(100) NULL,
+    [Destinatario.Nome] varchar(100) NULL,
+    [EMISSAO] datetime NULL,
+    [Emitente.CodigoLoja] varchar(100) NULL,
+    [Emitente.empresa.codigo] varchar(100) NULL,
+    [Emitente.empresa.nome] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [IndicaDevolucao] bit NULL,
+    [ModificadoEm] datetime NULL,
+    [NotaFiscal.Codigo] varchar(100) NULL,
+    [NotaFiscal.Sefaz.Chave] varchar(100) NULL,
+    [NotaFiscal.Sefaz.Status] varchar(100) NULL,
+    [NotaFiscal.Serie.Codigo] varchar(100) NULL,
+    [Quantidade] int NULL,
+    [RESPONSAVEL] varchar(100) NULL,
+    [Romaneio.Codigo] varchar(100) NULL,
+    [Romaneio.ID] uniqueidentifier NULL,
+    [STATUS] int NULL,
+    [TabelaPreco.Codigo] varchar(100) NULL,
+    [TabelaPreco.Nome] varchar(100) NULL,
+    [TipoEntradaSaida.Codigo] varchar(100) NULL,
+    [TipoEntradaSaida.Descricao] varchar(100) NULL,
+    [ValorTotal] numeric(14,2) NULL
+);
+
+CREATE TABLE [CSerieNF] (
+    [Codigo] int NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Nome] varchar(100) NULL
+);
+
+CREATE TABLE [CSKU] (
+    [BusinessUnitID] uniqueidentifier NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Posicao.Codigo] int NULL,
+    [Posicao.Nome] varchar(100) NULL,
+    [Produto.Codigo] varchar(100) NULL,
+    [Produto.ID] uniqueidentifier NULL,
+    [Variante.Codigo] varchar(100) NULL
+);
+
+CREATE TABLE [CTabelaIBPT] (
+    [AliquotaEstadual] numeric(14,2) NULL,
+    [AliquotaMunicipal] numeric(14,2) NULL,
+    [AliquotaNacional] numeric(14,2) NULL,
+    [Codigo] int NULL,
+    [Estado.Sigla] varchar(100) NULL,
+    [EX] varchar(100) NULL,
+    [Tipo] int NULL,
+    [VERSAO] varchar(100) NULL,
+    [Vigencia.Inicio] varchar(100) NULL,
+    [Vigencia.Termino] varchar(100) NULL
+);
+
+CREATE TABLE [CTabelaPreco] (
+    [Ativo] bit NULL,
+    [Periodo.Inicio] varchar(100) NULL,
+    [Periodo.Termino] varchar(100) NULL
+);
+
+CREATE TABLE [CTB_LX_IMPOSTO_TIPO] (
+    [ID_IMPOSTO] int NULL,
+    [IMPOSTO] varchar(100) NULL
+);
+
+CREATE TABLE [CTerminal] (
+    [BillToID] uniqueidentifier NULL,
+    [BusinessUnitID] uniqueidentifier NULL,
+    [CancelledQtty] numeric(14,2) NULL,
+    [CardMessage] varchar(100) NULL,
+    [CashRegisterID] uniqueidentifier NULL,
+    [ChangeAmount] numeric(14,2) NULL,
+    [ChangeQtty] numeric(14,2) NULL,
+    [Codigo] int NULL,
+    [CriadaEm] datetime NULL,
+    [CustomerID] uniqueidentifier NULL,
+    [DateOfIssue] varchar(100) NULL,
+    [Discharged] varchar(100) NULL,
+    [DiscountRate] numeric(14,2) NULL,
+    [Filial.CodigoFilial] varchar(100) NULL,
+    [Filial.CodigoLoja] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [IP] varchar(100) NULL,
+    [IsAutoNumber] bit NULL,
+    [PaidAmount] numeric(14,2) NULL,
+    [PaymentTermID] uniqueidentifier NULL,
+    [Period] varchar(100) NULL,
+    [SellerID] uniqueidentifier NULL,
+    [shipToID] uniqueidentifier NULL,
+    [StartedOn] datetime NULL,
+    [StatusCode] varchar(100) NULL,
+    [Subtotal] numeric(14,2) NULL,
+    [TERMINAL] varchar(100) NULL,
+    [Terminal.ID] uniqueidentifier NULL,
+    [Texto] varchar(100) NULL,
+    [Tipo] int NULL,
+    [Total] numeric(14,2) NULL,
+    [TotalDiscount] varchar(100) NULL,
+    [totalfreight] varchar(100) NULL,
+    [TotalQtty] numeric(14,2) NULL,
+    [trackingcode] varchar(100) NULL,
+    [TypeCode] varchar(100) NULL
+);
+
+CREATE TABLE [CTerminalAplicativoImpressao] (
+    [Aplicativo] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Terminal.Codigo] varchar(100) NULL,
+    [Terminal.Filial.CodigoLoja] varchar(100) NULL
+);
+
+CREATE TABLE [CTipoCliente] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Nome] varchar(100) NULL
+);
+
+CREATE TABLE [CTipoEntradaSaida] (
+    [Indicador] bit NULL,
+    [Nome] varchar(100) NULL
+);
+
+CREATE TABLE [CTipoLancamentoCaixa] (
+    [Codigo] int NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [TipoMovimentacao] int NULL
+);
+
+CREATE TABLE [CTipoProduto] (
+    [ID] uniqueidentifier NULL DEFAULT (newid())
+);
+
+CREATE TABLE [CTransportadora] (
+    [Empresa.Codigo] varchar(100) NULL,
+    [Empresa.ID] uniqueidentifier NULL
+);
+
+CREATE TABLE [customer] (
+    [Active] bit NULL,
+    [BusinessUnitID] uniqueidentifier NULL,
+    [CREDITLIMIT] varchar(100) NULL,
+    [CUSTOMERTYPEID] uniqueidentifier NULL,
+    [DiscountRate] numeric(14,2) NULL,
+    [DISCOUNTRATE1] varchar(100) NULL,
+    [DISCOUNTRATE2] varchar(100) NULL,
+    [DISCOUNTRATE3] varchar(100) NULL,
+    [DISCOUNTRATE4] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [ISBUSINESSDENIED] bit NULL,
+    [ISFINANCIALDENIED] bit NULL,
+    [ISPACKINGDENIED] bit NULL,
+    [NOCREDIT] varchar(100) NULL,
+    [Password] varchar(100) NULL,
+    [USERNAME] varchar(100) NULL
+);
+
+CREATE TABLE [CVariante] (
+    [Amount] numeric(14,2) NULL,
+    [Codigo] int NULL,
+    [DiscountRate] numeric(14,2) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [NetPrice1] varchar(100) NULL,
+    [NetPrice2] varchar(100) NULL,
+    [NetPrice3] varchar(100) NULL,
+    [NetPrice4] varchar(100) NULL,
+    [ProductID] uniqueidentifier NULL,
+    [ProductVariantID] uniqueidentifier NULL,
+    [Produto.Codigo] varchar(100) NULL,
+    [Produto.ID] uniqueidentifier NULL,
+    [PurchaseInvoiceID] uniqueidentifier NULL,
+    [Qtty] int NULL,
+    [Sequence] varchar(100) NULL,
+    [UnitDiscount1] varchar(100) NULL,
+    [UnitDiscount2] varchar(100) NULL,
+    [UnitDiscount3] varchar(100) NULL,
+    [UnitDiscount4] varchar(100) NULL,
+    [UnitPrice1] varchar(100) NULL,
+    [UnitPrice2] varchar(100) NULL,
+    [UnitPrice3] varchar(100) NULL,
+    [UnitPrice4] varchar(100) NULL
+);
+
+CREATE TABLE [CVarianteBasica] (
+    [Nome] varchar(100) NULL
+);
+
+CREATE TABLE [CVendaVarejo] (
+    [Cliente.Contato.Codigo] varchar(100) NULL,
+    [Cliente.Contato.ID] uniqueidentifier NULL,
+    [Cliente.Contato.Nome] varchar(100) NULL,
+    [Codigo] int NULL,
+    [CoeficienteDesconto] varchar(100) NULL,
+    [CriadoEm] datetime NULL,
+    [EMISSAO] datetime NULL,
+    [Filial.CodigoLoja] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [IndicaConsumivel] bit NULL,
+    [InicioEm] datetime NULL,
+    [NotaFiscal.Codigo] varchar(100) NULL,
+    [NotaFiscal.ID] uniqueidentifier NULL,
+    [NotaFiscal.Serie.Codigo] varchar(100) NULL,
+    [NotaReferenciada.ID] uniqueidentifier NULL,
+    [OperadorCaixa.Contato.Codigo] varchar(100) NULL,
+    [PedidoVarejo.Codigo] varchar(100) NULL,
+    [PedidoVarejo.ID] uniqueidentifier NULL,
+    [PeriodoFechamento] varchar(100) NULL,
+    [QuantidadeTroca] int NULL,
+    [QuantidadeVenda] int NULL,
+    [STATUS] int NULL,
+    [Terminal.Codigo] varchar(100) NULL,
+    [Terminal.CodigoImpressora] varchar(100) NULL,
+    [Terminal.ID] uniqueidentifier NULL,
+    [Terminal.IP] varchar(100) NULL,
+    [Terminal.NomeImpressora] varchar(100) NULL,
+    [TerminoEm] datetime NULL,
+    [ValorDesconto] numeric(14,2) NULL,
+    [ValorDescontoCondicaoPagamento] numeric(14,2) NULL,
+    [ValorSubtotal] numeric(14,2) NULL,
+    [ValorTotal] numeric(14,2) NULL,
+    [ValorTroca] numeric(14,2) NULL,
+    [VendaVarejo.ID] uniqueidentifier NULL,
+    [Vendedor.Contato.Codigo] varchar(100) NULL
+);
+
+CREATE TABLE [CVendedor] (
+    [CashRegisterID] uniqueidentifier NULL,
+    [Contato.Codigo] varchar(100) NULL,
+    [Contato.CPF] varchar(100) NULL,
+    [Contato.ID] uniqueidentifier NULL,
+    [Contato.Nome] varchar(100) NULL,
+    [Contato.RG] varchar(100) NULL,
+    [Filial.CodigoLoja] varchar(100) NULL,
+    [filial.empresa.id] uniqueidentifier NULL,
+    [Filial.Empresa.Nome] varchar(100) NULL,
+    [OperatorUserID] uniqueidentifier NULL,
+    [PossuiAcessoGerencial] bit NULL,
+    [Processed] bit NULL,
+    [Result] varchar(100) NULL,
+    [StartOn] datetime NULL
+);
+
+CREATE TABLE [FECHAMENTO_CAIXA] (
+    [aceite] varchar(100) NULL,
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [Fim] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Impresso] varchar(100) NULL,
+    [inicio] varchar(100) NULL,
+    [lancamento_caixa_abertura] varchar(100) NULL,
+    [lancamento_caixa_fechamento] varchar(100) NULL,
+    [Observacoes] varchar(100) NULL,
+    [OPERADOR] varchar(100) NULL,
+    [tentativas] varchar(100) NULL,
+    [TERMINAL] varchar(100) NULL
+);
+
+CREATE TABLE [FECHAMENTO_CAIXA_LOJA] (
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [DATA_EMISSAO] datetime NULL,
+    [RESPONSAVEL] varchar(100) NULL,
+    [TERMINAL] varchar(100) NULL
+);
+
+CREATE TABLE [fechamento_caixa_valores] (
+    [divergencia] varchar(100) NULL,
+    [id_fechamento_caixa] varchar(100) NULL,
+    [TIPO_PGTO] varchar(100) NULL,
+    [valor_contabilizado] numeric(14,2) NULL,
+    [valor_em_caixa] numeric(14,2) NULL
+);
+
+CREATE TABLE [File] (
+    [ContentBase64] varchar(100) NULL,
+    [ContentType] varchar(100) NULL,
+    [IconBase64] varchar(100) NULL,
+    [IconLength] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [IsSystemObject] bit NULL,
+    [LastWriteTime] varchar(100) NULL,
+    [Length] varchar(100) NULL,
+    [ThumbBase64] varchar(100) NULL,
+    [ThumbLength] varchar(100) NULL,
+    [Url] varchar(100) NULL
+);
+
+CREATE TABLE [FILIAIS] (
+    [CGC_CPF] varchar(100) NULL,
+    [COD_FILIAL] varchar(100) NULL,
+    [FILIAL] varchar(100) NULL
+);
+
+CREATE TABLE [GridOfProductItem] (
+    [Code] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Name] varchar(100) NULL
+);
+
+CREATE TABLE [InstanciaServico] (
+    [caminhoFisico] varchar(100) NULL,
+    [CaminhoFisicoAntigo] varchar(100) NULL,
+    [configuracao] varchar(100) NULL,
+    [ConfiguracaoAntiga] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Maquina] varchar(100) NULL,
+    [MaquinaAntiga] varchar(100) NULL,
+    [servico] varchar(100) NULL,
+    [ServicoAntigo] varchar(100) NULL
+);
+
+CREATE TABLE [Inventario] (
+    [CODIGO_INVENTARIO] varchar(100) NULL,
+    [EMISSAO] datetime NULL,
+    [FILIAL] varchar(100) NULL
+);
+
+CREATE TABLE [INVENTARIO_PRODUTO] (
+    [CODIGO_INVENTARIO] varchar(100) NULL,
+    [COR_PRODUTO] int NULL,
+    [FILIAL] varchar(100) NULL,
+    [PRODUTO] varchar(100) NULL
+);
+
+CREATE TABLE [inventory] (
+    [AllProducts] varchar(100) NULL,
+    [BusinessUnitID] uniqueidentifier NULL,
+    [Checked] varchar(100) NULL,
+    [Date] datetime NULL,
+    [DateofAdjustment] varchar(100) NULL,
+    [DepartmentName] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [IsAdjusted] bit NULL,
+    [LocalName] varchar(100) NULL,
+    [ResponsibleName] varchar(100) NULL,
+    [TotalQtty] numeric(14,2) NULL
+);
+
+CREATE TABLE [InventoryItem] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [InventoryID] uniqueidentifier NULL,
+    [ProductID] uniqueidentifier NULL,
+    [ProductVariantID] uniqueidentifier NULL,
+    [Qtty] int NULL,
+    [skuid] uniqueidentifier NULL,
+    [TotalQtty] numeric(14,2) NULL
+);
+
+CREATE TABLE [InventorySKU] (
+    [BarCode] varchar(100) NULL,
+    [CreatedOn] datetime NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [InventoryItemID] uniqueidentifier NULL,
+    [ModifiedOn] datetime NULL,
+    [Qtty] int NULL,
+    [SKUID] uniqueidentifier NULL
+);
+
+CREATE TABLE [Invoice] (
+    [a] varchar(100) NULL,
+    [Amount] numeric(14,2) NULL,
+    [BusinessPartnerDestinationID] uniqueidentifier NULL,
+    [BusinessPartnerOriginID] uniqueidentifier NULL,
+    [ChargeAmount] numeric(14,2) NULL,
+    [CustomerID] uniqueidentifier NULL,
+    [DateOfIssue] varchar(100) NULL,
+    [DiscountAmount] numeric(14,2) NULL,
+    [eDocAuthorizationDate] datetime NULL,
+    [eDocAuthorizationTicket] varchar(100) NULL,
+    [eDocCancelationIsStoredInCloud] varchar(100) NULL,
+    [eDocCancellationDate] datetime NULL,
+    [eDocCancellationKey] varchar(100) NULL,
+    [eDocCancellationTicket] varchar(100) NULL,
+    [eDocEmail] varchar(100) NULL,
+    [eDocIsStoredInCloud] varchar(100) NULL,
+    [eDocIssuanceTypeCode] varchar(100) NULL,
+    [eDocKey] varchar(100) NULL,
+    [eDocPdfID] uniqueidentifier NULL,
+    [eDocQRCode] varchar(100) NULL,
+    [eDocStatusCode] varchar(100) NULL,
+    [eDocTypeCode] varchar(100) NULL,
+    [eDocXmlCancelContentBase64] varchar(100) NULL,
+    [eDocXmlContentBase64] varchar(100) NULL,
+    [FreightAmount] numeric(14,2) NULL,
+    [IBPTAmount] numeric(14,2) NULL,
+    [IBPTFederalAmount] numeric(14,2) NULL,
+    [IBPTMunicipalAmount] numeric(14,2) NULL,
+    [IBPTStateAmount] numeric(14,2) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [InsuranceAmount] numeric(14,2) NULL,
+    [InvoiceSerieCode] varchar(100) NULL,
+    [InvoiceSerieID] uniqueidentifier NULL,
+    [IOTypeCode] varchar(100) NULL,
+    [IsCancelled] bit NULL,
+    [IsConsumer] bit NULL,
+    [IsDraft] bit NULL,
+    [IsPrinted] bit NULL,
+    [ItensAmount] numeric(14,2) NULL,
+    [ModelNumber] varchar(100) NULL,
+    [MovementDate] datetime NULL,
+    [Notes] varchar(100) NULL,
+    [OriginCode] varchar(100) NULL,
+    [Quantity] varchar(100) NULL,
+    [RetailTicket] varchar(100) NULL,
+    [SATEquipmentNumber] varchar(100) NULL,
+    [Sefaz.Inutilizacao.Data] datetime NULL,
+    [Sefaz.Inutilizacao.Motivo] varchar(100) NULL,
+    [Sefaz.Inutilizacao.XmlBase64] varchar(100) NULL,
+    [SKU.Posicao.Codigo] int NULL,
+    [SKU.Produto.Codigo] varchar(100) NULL,
+    [SKU.Variante.Codigo] varchar(100) NULL,
+    [TaxOperationID] uniqueidentifier NULL,
+    [TaxOperationTypeID] uniqueidentifier NULL,
+    [VolumeQuantity] varchar(100) NULL
+);
+
+CREATE TABLE [InvoiceCancellationQueue] (
+    [CashRegisterCode] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [InvoiceID] uniqueidentifier NULL,
+    [Justification] varchar(100) NULL,
+    [ProcessedOn] datetime NULL,
+    [Result] varchar(100) NULL,
+    [StartOn] datetime NULL
+);
+
+CREATE TABLE [InvoiceItem] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [InvoiceID] uniqueidentifier NULL
+);
+
+CREATE TABLE [InvoiceReference] (
+    [InvoiceID] uniqueidentifier NULL,
+    [InvoiceKey] varchar(100) NULL
+);
+
+CREATE TABLE [invoiceserie] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [kindserieid] uniqueidentifier NULL
+);
+
+CREATE TABLE [InvoiceTax] (
+    [InvoiceItemID] uniqueidentifier NULL
+);
+
+CREATE TABLE [KindSerie] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [ModelNumber] varchar(100) NULL
+);
+
+CREATE TABLE [LOG] (
+    [CreatedByID] uniqueidentifier NULL,
+    [CustomerID] uniqueidentifier NULL,
+    [Event] varchar(100) NULL,
+    [GetOn] datetime NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid())
+);
+
+CREATE TABLE [Logpay] (
+    [CriadoEm] datetime NULL,
+    [Filial.Empresa.ID] uniqueidentifier NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Pay.ID] uniqueidentifier NULL,
+    [PedidoVarejo.ID] uniqueidentifier NULL,
+    [REQUEST] varchar(100) NULL,
+    [RESPONSE] varchar(100) NULL,
+    [STATUS] int NULL
+);
+
+CREATE TABLE [LogsEnvioSAT] (
+    [Erro] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [NfNumero] varchar(100) NULL,
+    [NotaFiscal.ID] uniqueidentifier NULL,
+    [OBS] varchar(100) NULL,
+    [SAT.QuantidadeFalhas] int NULL,
+    [SerieNF] varchar(100) NULL,
+    [STATUS] int NULL,
+    [Terminal.Codigo] varchar(100) NULL
+);
+
+CREATE TABLE [LogTrocaCaminhoServico] (
+    [CaminhoFisicoAntigo] varchar(100) NULL,
+    [CaminhoFisicoNovo] varchar(100) NULL,
+    [ConfiguracaoAntiga] varchar(100) NULL,
+    [ConfiguracaoNova] varchar(100) NULL,
+    [DATA] datetime NULL,
+    [MaquinaAntiga] varchar(100) NULL,
+    [MaquinaNova] varchar(100) NULL,
+    [ServicoAntigo] varchar(100) NULL,
+    [ServicoNovo] varchar(100) NULL
+);
+
+CREATE TABLE [LOJAS_VAREJO] (
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [FILIAL] varchar(100) NULL,
+    [SEQUENCIA_PRE_VENDA] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_ACESSO_TERMINAL] (
+    [ID_ACESSO_TERMINAL] varchar(100) NULL,
+    [ID_LOJA_ACESSO_TERMINAL] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_CAIXA_LANCAMENTOS] (
+    [CAIXA_VENDEDOR] varchar(100) NULL,
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [DATA] datetime NULL,
+    [DATA_HORA_CANCELAMENTO] varchar(100) NULL,
+    [DIGITACAO] varchar(100) NULL,
+    [ENTRADA_CAIXA] varchar(100) NULL,
+    [HISTORICO] varchar(100) NULL,
+    [LANCAMENTO_CAIXA] varchar(100) NULL,
+    [MOTIVO_CANCELAMENTO] varchar(100) NULL,
+    [PERIODO_FECHAMENTO] varchar(100) NULL,
+    [QTDE_CLIENTES_ATENDIDOS] numeric(14,2) NULL,
+    [SAIDA_CAIXA] varchar(100) NULL,
+    [TERMINAL] varchar(100) NULL,
+    [TIPO_LANCAMENTO_CAIXA] varchar(100) NULL,
+    [VALOR_CANCELADO] numeric(14,2) NULL
+);
+
+CREATE TABLE [LOJA_CAIXA_TIPOS] (
+    [DESC_LANC_CAIXA] varchar(100) NULL,
+    [INATIVO] bit NULL,
+    [INDICADOR_MOV_CAIXA] bit NULL,
+    [TIPO_LANCAMENTO_CAIXA] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_ENTRADAS] (
+    [EMISSAO] datetime NULL,
+    [FILIAL] varchar(100) NULL,
+    [QTDE_TOTAL] int NULL,
+    [ROMANEIO_PRODUTO] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_ENTRADAS_PRODUTO] (
+    [FILIAL] varchar(100) NULL,
+    [PRODUTO] varchar(100) NULL,
+    [ROMANEIO_PRODUTO] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_MOTIVOS_CANCELAMENTOS] (
+    [DESC_MOTIVO] varchar(100) NULL,
+    [MOTIVO_CANCELAMENTO] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_NF_COMPLEMENTAR] (
+    [DATA_CRIACAO] datetime NULL,
+    [DATA_EMISSAO] datetime NULL,
+    [FILIAL_NF_ORIGEM] datetime NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [NF_NUMERO_GERADO] varchar(100) NULL,
+    [NF_NUMERO_ORIGEM] datetime NULL,
+    [NF_SERIE_GERADO] varchar(100) NULL,
+    [OBS] varchar(100) NULL,
+    [SERIE_NF_ORIGEM] datetime NULL
+);
+
+CREATE TABLE [LOJA_NF_COMPLEMENTAR_IMPOSTO] (
+    [AGREGA_APOS_DESCONTO] varchar(100) NULL,
+    [AGREGA_APOS_ENCARGO] varchar(100) NULL,
+    [BASE_IMPOSTO] numeric(14,2) NULL,
+    [DATA_PARA_TRANSFERENCIA] varchar(100) NULL,
+    [ID_IMPOSTO] int NULL,
+    [ID_NF_COMPLEMENTAR_ITEM] datetime NULL,
+    [INCIDENCIA] int NULL,
+    [ITEM_IMPRESSAO] varchar(100) NULL,
+    [SUB_ITEM_TAMANHO] int NULL,
+    [TAXA_IMPOSTO] numeric(14,2) NULL,
+    [VALOR_IMPOSTO] numeric(14,2) NULL
+);
+
+CREATE TABLE [LOJA_NF_COMPLEMENTAR_ITEM] (
+    [CODIGO_FISCAL_OPERACAO] varchar(100) NULL,
+    [CODIGO_ITEM] datetime NULL,
+    [DESCONTO_ITEM] numeric(14,2) NULL,
+    [DESCRICAO_ITEM] datetime NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [ID_EXCECAO_IMPOSTO] int NULL,
+    [ID_NF_COMPLEMENTAR] varchar(100) NULL,
+    [ITEM_IMPRESSAO] varchar(100) NULL,
+    [PESO] varchar(100) NULL,
+    [PORCENTAGEM_ITEM_RATEIO] varchar(100) NULL,
+    [PRECO_UNITARIO] numeric(14,2) NULL,
+    [QTDE_ITEM] int NULL,
+    [SUB_ITEM_TAMANHO] int NULL,
+    [UNIDADE] varchar(100) NULL,
+    [VALOR_ITEM] numeric(14,2) NULL
+);
+
+CREATE TABLE [LOJA_NOTA_FISCAL] (
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [NF_NUMERO] varchar(100) NULL,
+    [SERIE_NF] varchar(100) NULL,
+    [STATUS_NFE] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_PEDIDO] (
+    [CODIGO_CLIENTE] varchar(100) NULL,
+    [CODIGO_FILIAL_ORIGEM] datetime NULL,
+    [DATA] datetime NULL,
+    [DATA_DIGITACAO] varchar(100) NULL,
+    [PEDIDO] varchar(100) NULL,
+    [sequencial_pre_venda] varchar(100) NULL,
+    [SUSPENSO] varchar(100) NULL,
+    [TERMINAL] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_PEDIDO_PGTO] (
+    [CODIGO_FILIAL_ORIGEM] datetime NULL,
+    [PEDIDO] varchar(100) NULL,
+    [TIPO_PGTO] varchar(100) NULL,
+    [VALOR] numeric(14,2) NULL
+);
+
+CREATE TABLE [LOJA_PEDIDO_PRODUTO] (
+    [CODIGO_FILIAL_ORIGEM] datetime NULL,
+    [COR] varchar(100) NULL,
+    [COR_PRODUTO] int NULL,
+    [DATA_INCLUSAO] datetime NULL,
+    [Impresso] varchar(100) NULL,
+    [PEDIDO] varchar(100) NULL,
+    [PRODUTO] varchar(100) NULL,
+    [QTDE] int NULL,
+    [TAMANHO] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_SAIDAS] (
+    [EMISSAO] datetime NULL,
+    [FILIAL] varchar(100) NULL,
+    [ROMANEIO_PRODUTO] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_SAIDAS_PRODUTO] (
+    [COR_PRODUTO] int NULL,
+    [FILIAL] varchar(100) NULL,
+    [PRODUTO] varchar(100) NULL,
+    [QTDE_SAIDA] int NULL,
+    [ROMANEIO_PRODUTO] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_TERMINAIS] (
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [CODIGO_IMPRESSORA] varchar(100) NULL,
+    [Impressora] varchar(100) NULL,
+    [IP] varchar(100) NULL,
+    [TERMINAL] varchar(100) NULL,
+    [TIPO_ACESSO_TERMINAL] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_VENDA] (
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [LANCAMENTO_CAIXA] varchar(100) NULL,
+    [TERMINAL] varchar(100) NULL,
+    [TICKET] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_VENDA_PARCELAS] (
+    [AGENCIA] varchar(100) NULL,
+    [BANCO] varchar(100) NULL,
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [CONTA_CORRENTE] varchar(100) NULL,
+    [DATA_PARA_TRANSFERENCIA] varchar(100) NULL,
+    [LANCAMENTO_CAIXA] varchar(100) NULL,
+    [NUMERO_TITULO] varchar(100) NULL,
+    [TERMINAL] varchar(100) NULL,
+    [TIPO_PGTO] varchar(100) NULL,
+    [VALOR] numeric(14,2) NULL
+);
+
+CREATE TABLE [LOJA_VENDEDORES] (
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [NOME_VENDEDOR] varchar(100) NULL,
+    [VENDEDOR] varchar(100) NULL
+);
+
+CREATE TABLE [MovementType] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Indicator] bit NULL,
+    [InterstateTaxOperationID] uniqueidentifier NULL,
+    [StateTaxOperationID] uniqueidentifier NULL
+);
+
+CREATE TABLE [NotificacaoNotaFiscal] (
+    [CriadaEm] datetime NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [NotaFiscal.ID] uniqueidentifier NULL,
+    [STATUS] int NULL,
+    [Terminal.ID] uniqueidentifier NULL,
+    [Texto] varchar(100) NULL,
+    [Tipo] int NULL,
+    [VisualizadaEm] datetime NULL
+);
+
+CREATE TABLE [Object] (
+    [Active] bit NULL,
+    [BusinessPartnerDestinationID] uniqueidentifier NULL,
+    [BusinessUnitOriginID] uniqueidentifier NULL,
+    [ClassID] uniqueidentifier NULL,
+    [Code] varchar(100) NULL,
+    [CommissionRate] numeric(14,2) NULL,
+    [CreatedByID] uniqueidentifier NULL,
+    [CreatedOn] datetime NULL,
+    [Date] datetime NULL,
+    [DeliveredAmount] numeric(14,2) NULL,
+    [DeliveredQtty] numeric(14,2) NULL,
+    [Description] varchar(100) NULL,
+    [FromStore] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [IndicaDevolucao] bit NULL,
+    [IndicaTransferencia] bit NULL,
+    [invoicecode] varchar(100) NULL,
+    [InvoiceeDocKey] varchar(100) NULL,
+    [InvoiceSerieCode] varchar(100) NULL,
+    [InvoiceSerieModelNumber] varchar(100) NULL,
+    [lastfollowupid] uniqueidentifier NULL,
+    [ManagerID] uniqueidentifier NULL,
+    [ManagerRate] numeric(14,2) NULL,
+    [ModifiedByID] uniqueidentifier NULL,
+    [ModifiedOn] datetime NULL,
+    [MovementTypeCode] varchar(100) NULL,
+    [MovementTypeID] uniqueidentifier NULL,
+    [Name] varchar(100) NULL,
+    [OriginBusinessUnitID] uniqueidentifier NULL,
+    [PartnerID] uniqueidentifier NULL,
+    [pictureid] uniqueidentifier NULL,
+    [PriceFactor] varchar(100) NULL,
+    [PriceTableID] uniqueidentifier NULL,
+    [processmodelid] uniqueidentifier NULL,
+    [Quantity] varchar(100) NULL,
+    [rate] numeric(14,2) NULL,
+    [RESPONSAVEL] varchar(100) NULL,
+    [SaleInvoiceCode] varchar(100) NULL,
+    [SKUID] uniqueidentifier NULL,
+    [TaxOperationID] uniqueidentifier NULL,
+    [Totalamount] numeric(14,2) NULL,
+    [TotalCharges] varchar(100) NULL,
+    [UnitCost] varchar(100) NULL
+);
+
+CREATE TABLE [Parameter] (
+    [Code] varchar(100) NULL,
+    [CreatedByID] uniqueidentifier NULL,
+    [CreatedOn] datetime NULL,
+    [Description] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [ModifiedByID] uniqueidentifier NULL,
+    [ModifiedOn] datetime NULL,
+    [Name] varchar(100) NULL,
+    [NOTA_PROGRAMADOR] varchar(100) NULL,
+    [PARAMETRO] varchar(100) NULL,
+    [systemtype] varchar(100) NULL,
+    [VALOR_ATUAL] varchar(250) NULL,
+    [Value] varchar(100) NULL
+);
+
+CREATE TABLE [Pay] (
+    [AprovadoEm] datetime NULL,
+    [CanceladoEm] datetime NULL,
+    [CarteiraDigital] varchar(100) NULL,
+    [ChaveExterna] varchar(100) NULL,
+    [CriadoEm] datetime NULL,
+    [Filial.Empresa.ID] uniqueidentifier NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [OPERADOR] varchar(100) NULL,
+    [PayOrder] varchar(100) NULL,
+    [PEDIDO] varchar(100) NULL,
+    [PedidoVarejo.ID] uniqueidentifier NULL,
+    [STATUS] int NULL,
+    [Terminal.ID] uniqueidentifier NULL,
+    [VALOR] numeric(14,2) NULL,
+    [Vendador.Contato.ID] uniqueidentifier NULL,
+    [WALLET] varchar(100) NULL
+);
+
+CREATE TABLE [PaymentMethod] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [MinimumAmount] numeric(14,2) NULL,
+    [PaymentTermID] uniqueidentifier NULL,
+    [TermInDays] varchar(100) NULL,
+    [TypeCode] varchar(100) NULL
+);
+
+CREATE TABLE [PaymentTerm] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [isPreSale] bit NULL,
+    [MinimumAllowed] varchar(100) NULL
+);
+
+CREATE TABLE [PriceTable] (
+    [FreightAmount] numeric(14,2) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [PaymentTermID] uniqueidentifier NULL,
+    [SellerID] uniqueidentifier NULL,
+    [Subtotal] numeric(14,2) NULL,
+    [Total] numeric(14,2) NULL,
+    [TotalDiscount] varchar(100) NULL,
+    [TotalQtty] numeric(14,2) NULL,
+    [VolumeQuantity] varchar(100) NULL
+);
+
+CREATE TABLE [PrintTag] (
+    [CodigoBarra] varchar(100) NULL,
+    [codigoProduto] varchar(100) NULL,
+    [COR] varchar(100) NULL,
+    [CriadoEm] datetime NULL,
+    [DescontoProduto] numeric(14,2) NULL,
+    [Dimensao] int NULL,
+    [GRADE] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [NomeProduto] varchar(100) NULL,
+    [Preco] numeric(14,2) NULL,
+    [Quantidade] int NULL,
+    [StatusImpressao] varchar(100) NULL,
+    [Tecido] varchar(100) NULL,
+    [TERMINAL] varchar(100) NULL
+);
+
+CREATE TABLE [Product] (
+    [Code] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [PricePositionMap] varchar(100) NULL
+);
+
+CREATE TABLE [ProductMedia] (
+    [MediaID] uniqueidentifier NULL,
+    [ProductID] uniqueidentifier NULL
+);
+
+CREATE TABLE [ProductPrice] (
+    [discount] numeric(14,2) NULL,
+    [griditemid] uniqueidentifier NULL,
+    [limitdiscount] varchar(100) NULL,
+    [price1] varchar(100) NULL,
+    [price2] varchar(100) NULL,
+    [price3] varchar(100) NULL,
+    [price4] varchar(100) NULL,
+    [PriceTableID] uniqueidentifier NULL,
+    [ProductID] uniqueidentifier NULL,
+    [ProductVariantID] uniqueidentifier NULL
+);
+
+CREATE TABLE [ProductVariant] (
+    [Code] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Name] varchar(100) NULL,
+    [ProductID] uniqueidentifier NULL
+);
+
+CREATE TABLE [ProductVoucher] (
+    [BusinessUnitID] uniqueidentifier NULL,
+    [Code] varchar(100) NULL,
+    [CreatedOn] datetime NULL,
+    [CustomerID] uniqueidentifier NULL,
+    [DueDate] datetime NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [OriginalAmount] numeric(14,2) NULL,
+    [RemainingAmount] numeric(14,2) NULL
+);
+
+CREATE TABLE [ProductVoucherOrder] (
+    [Printed] varchar(100) NULL,
+    [ProductVoucherID] uniqueidentifier NULL,
+    [RetailOrderID] uniqueidentifier NULL
+);
+
+CREATE TABLE [PRODUTOS] (
+    [DESC_PRODUTO] varchar(100) NULL,
+    [GRADE] varchar(100) NULL,
+    [PRODUTO] varchar(100) NULL
+);
+
+CREATE TABLE [PRODUTOS_TAMANHOS] (
+    [GRADE] varchar(100) NULL
+);
+
+CREATE TABLE [PRODUTO_CORES] (
+    [COR] varchar(100) NULL,
+    [DESC_COR_PRODUTO] varchar(100) NULL,
+    [PRODUTO] varchar(100) NULL
+);
+
+CREATE TABLE [PurchaseInvoice] (
+    [Amount] numeric(14,2) NULL,
+    [BusinessPartnerOriginID] uniqueidentifier NULL,
+    [BusinessUnitDestinationID] uniqueidentifier NULL,
+    [CONSUMERID] uniqueidentifier NULL,
+    [Date] datetime NULL,
+    [DiscountRate] numeric(14,2) NULL,
+    [FreightAmount] numeric(14,2) NULL,
+    [FREIGHTTYPECODE] varchar(100) NULL,
+    [GridOfProductItemID] uniqueidentifier NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [IndicaDevolucao] bit NULL,
+    [IndicaTransferencia] bit NULL,
+    [invoicecode] varchar(100) NULL,
+    [InvoiceeDocKey] varchar(100) NULL,
+    [InvoiceID] uniqueidentifier NULL,
+    [InvoiceSerieCode] varchar(100) NULL,
+    [InvoiceSerieModelNumber] varchar(100) NULL,
+    [MovementTypeID] uniqueidentifier NULL,
+    [NetPrice1] varchar(100) NULL,
+    [NetPrice2] varchar(100) NULL,
+    [NetPrice3] varchar(100) NULL,
+    [NetPrice4] varchar(100) NULL,
+    [Notes] varchar(100) NULL,
+    [PRESENCE] varchar(100) NULL,
+    [PriceTableID] uniqueidentifier NULL,
+    [ProductID] uniqueidentifier NULL,
+    [ProductVariantID] uniqueidentifier NULL,
+    [PurchaseInvoiceID] uniqueidentifier NULL,
+    [Qtty] int NULL,
+    [RESPONSAVEL] varchar(100) NULL,
+    [SaleInvoiceCode] varchar(100) NULL,
+    [Sequence] varchar(100) NULL,
+    [SHIPPERID] uniqueidentifier NULL,
+    [StatusMovimentacao] varchar(100) NULL,
+    [StockIOID] uniqueidentifier NULL,
+    [StoreCode] varchar(100) NULL,
+    [Subtotal] numeric(14,2) NULL,
+    [TaxOperationID] uniqueidentifier NULL,
+    [Total] numeric(14,2) NULL,
+    [TotalCharges] varchar(100) NULL,
+    [TotalDiscount] varchar(100) NULL,
+    [TotalQtty] numeric(14,2) NULL,
+    [UnitDiscount1] varchar(100) NULL,
+    [UnitDiscount2] varchar(100) NULL,
+    [UnitDiscount3] varchar(100) NULL,
+    [UnitDiscount4] varchar(100) NULL,
+    [UnitPrice] numeric(14,2) NULL,
+    [UnitPrice1] varchar(100) NULL,
+    [UnitPrice2] varchar(100) NULL,
+    [UnitPrice3] varchar(100) NULL,
+    [UnitPrice4] varchar(100) NULL,
+    [VOLUMEBRAND] varchar(100) NULL,
+    [VOLUMEKIND] varchar(100) NULL,
+    [VolumeQuantity] varchar(100) NULL
+);
+
+CREATE TABLE [PurchaseInvoiceItem] (
+    [Amount] numeric(14,2) NULL,
+    [DeliveredAmount] numeric(14,2) NULL,
+    [DeliveredQtty] numeric(14,2) NULL,
+    [DiscountRate] numeric(14,2) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [NetPrice1] varchar(100) NULL,
+    [NetPrice2] varchar(100) NULL,
+    [NetPrice3] varchar(100) NULL,
+    [NetPrice4] varchar(100) NULL,
+    [ProductID] uniqueidentifier NULL,
+    [ProductVariantID] uniqueidentifier NULL,
+    [PurchaseInvoiceID] uniqueidentifier NULL,
+    [Qtty] int NULL,
+    [Sequence] varchar(100) NULL,
+    [UnitDiscount1] varchar(100) NULL,
+    [UnitDiscount2] varchar(100) NULL,
+    [UnitDiscount3] varchar(100) NULL,
+    [UnitDiscount4] varchar(100) NULL,
+    [UnitPrice1] varchar(100) NULL,
+    [UnitPrice2] varchar(100) NULL,
+    [UnitPrice3] varchar(100) NULL,
+    [UnitPrice4] varchar(100) NULL
+);
+
+CREATE TABLE [PurchaseInvoiceReference] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [InvoiceKey] varchar(100) NULL,
+    [PurchaseInvoiceID] uniqueidentifier NULL,
+    [SaleInvoiceID] uniqueidentifier NULL
+);
+
+CREATE TABLE [PurchaseInvoiceSKU] (
+    [CreatedOn] datetime NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [ModifiedOn] datetime NULL,
+    [PurchaseInvoiceItemID] uniqueidentifier NULL,
+    [Qtty] int NULL,
+    [SKUID] uniqueidentifier NULL
+);
+
+CREATE TABLE [PurchaseOrder] (
+    [BusinessPartnerOriginID] uniqueidentifier NULL,
+    [BusinessUnitDestinationID] uniqueidentifier NULL,
+    [Date] datetime NULL,
+    [DeliveredAmount] numeric(14,2) NULL,
+    [DeliveredQtty] numeric(14,2) NULL,
+    [DeliveredQuantity] varchar(100) NULL,
+    [DeliveringAmount] numeric(14,2) NULL,
+    [DeliveringQtty] numeric(14,2) NULL,
+    [DiscountRate] numeric(14,2) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Notes] varchar(100) NULL,
+    [StoreCode] varchar(100) NULL,
+    [Total] numeric(14,2) NULL,
+    [TotalQtty] numeric(14,2) NULL
+);
+
+CREATE TABLE [PurchaseOrderItem] (
+    [Amount] numeric(14,2) NULL,
+    [DeliveredAmount] numeric(14,2) NULL,
+    [DeliveredQtty] numeric(14,2) NULL,
+    [DeliveringQtty] numeric(14,2) NULL,
+    [DeliveryDate] datetime NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [ProductID] uniqueidentifier NULL,
+    [ProductVariantID] uniqueidentifier NULL,
+    [PurchaseOrderID] uniqueidentifier NULL,
+    [Qtty] int NULL,
+    [Sequence] varchar(100) NULL,
+    [UnitCost] varchar(100) NULL
+);
+
+CREATE TABLE [PurchaseOrdersku] (
+    [DeliveredQtty] numeric(14,2) NULL,
+    [DeliveringQtty] numeric(14,2) NULL,
+    [PurchaseOrderitemid] uniqueidentifier NULL,
+    [Qtty] int NULL,
+    [SKUID] uniqueidentifier NULL
+);
+
+CREATE TABLE [RememberPasswordControl] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [SellerID] uniqueidentifier NULL,
+    [SentOn] datetime NULL,
+    [STATUS] int NULL,
+    [userid] uniqueidentifier NULL
+);
+
+CREATE TABLE [RetailOrder] (
+    [AddedOnRate] numeric(14,2) NULL,
+    [BillToID] uniqueidentifier NULL,
+    [BusinessUnitID] uniqueidentifier NULL,
+    [CancelledQtty] numeric(14,2) NULL,
+    [CardMessage] varchar(100) NULL,
+    [CashRegisterID] uniqueidentifier NULL,
+    [ChangeAmount] numeric(14,2) NULL,
+    [ChangeQtty] numeric(14,2) NULL,
+    [CommissionRate] numeric(14,2) NULL,
+    [CPF] varchar(100) NULL,
+    [CustomerID] uniqueidentifier NULL,
+    [DateOfIssue] varchar(100) NULL,
+    [Discharged] varchar(100) NULL,
+    [DiscountRate] numeric(14,2) NULL,
+    [EMISSAO] datetime NULL,
+    [FinishedOn] datetime NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [IsAutoNumber] bit NULL,
+    [ManagerID] uniqueidentifier NULL,
+    [OperatorID] uniqueidentifier NULL,
+    [PaidAmount] numeric(14,2) NULL,
+    [PaymentTermDiscount] varchar(100) NULL,
+    [PaymentTermID] uniqueidentifier NULL,
+    [Period] varchar(100) NULL,
+    [PriceTableID] uniqueidentifier NULL,
+    [RetailTicketID] uniqueidentifier NULL,
+    [salepresetID] uniqueidentifier NULL,
+    [SellerID] uniqueidentifier NULL,
+    [shipToID] uniqueidentifier NULL,
+    [StartedOn] datetime NULL,
+    [StatusCode] varchar(100) NULL,
+    [Subtotal] numeric(14,2) NULL,
+    [Total] numeric(14,2) NULL,
+    [TotalAddedOn] datetime NULL,
+    [TotalDiscount] varchar(100) NULL,
+    [totalfreight] varchar(100) NULL,
+    [TotalQtty] numeric(14,2) NULL,
+    [trackingcode] varchar(100) NULL,
+    [TypeCode] varchar(100) NULL,
+    [ValorTotal] numeric(14,2) NULL
+);
+
+CREATE TABLE [RetailOrderItem] (
+    [AdditionRate] numeric(14,2) NULL,
+    [Amount] numeric(14,2) NULL,
+    [BarCode] varchar(100) NULL,
+    [CommissionRate] numeric(14,2) NULL,
+    [DiscountRate] numeric(14,2) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [IsCancelled] bit NULL,
+    [IsChanged] bit NULL,
+    [NetPrice] numeric(14,2) NULL,
+    [Qtty] int NULL,
+    [RetailOrderID] uniqueidentifier NULL,
+    [SellerID] uniqueidentifier NULL,
+    [Sequence] varchar(100) NULL,
+    [SKUID] uniqueidentifier NULL,
+    [UnitAddition] varchar(100) NULL,
+    [UnitCost] varchar(100) NULL,
+    [UnitDiscount] varchar(100) NULL,
+    [UnitPrice] numeric(14,2) NULL
+);
+
+CREATE TABLE [RetailOrderPayment] (
+    [AgencyCode] varchar(100) NULL,
+    [Amount] numeric(14,2) NULL,
+    [AuthorizationNumber] varchar(100) NULL,
+    [BankAccountCode] varchar(100) NULL,
+    [BankCode] varchar(100) NULL,
+    [CardBrandID] uniqueidentifier NULL,
+    [DueDate] datetime NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Installment] varchar(100) NULL,
+    [Number] varchar(100) NULL,
+    [PayID] varchar(100) NULL,
+    [RetailOrderID] uniqueidentifier NULL,
+    [Sequence] varchar(100) NULL,
+    [TEFID] uniqueidentifier NULL,
+    [TypeCode] varchar(100) NULL
+);
+
+CREATE TABLE [RetailTicket] (
+    [BusinessUnitID] uniqueidentifier NULL,
+    [CancelledQtty] numeric(14,2) NULL,
+    [CustomerID] uniqueidentifier NULL,
+    [DateOfIssue] varchar(100) NULL,
+    [FinishedOn] datetime NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [InvoiceID] uniqueidentifier NULL,
+    [SellerID] uniqueidentifier NULL,
+    [StartedOn] datetime NULL,
+    [StatusCode] varchar(100) NULL,
+    [StockIOID] uniqueidentifier NULL,
+    [StockIOTrocaID] uniqueidentifier NULL,
+    [TotalQtty] numeric(14,2) NULL
+);
+
+CREATE TABLE [RetailTicketItem] (
+    [Amount] numeric(14,2) NULL,
+    [ChangedInvoiceID] uniqueidentifier NULL,
+    [changedkeyreferenced] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [IsCancelled] bit NULL,
+    [IsChanged] bit NULL,
+    [ItemID] uniqueidentifier NULL,
+    [Qtty] int NULL,
+    [RetailTicketID] uniqueidentifier NULL,
+    [SellerID] uniqueidentifier NULL,
+    [Sequence] varchar(100) NULL,
+    [SKUID] uniqueidentifier NULL,
+    [UnitPrice] numeric(14,2) NULL
+);
+
+CREATE TABLE [RetailTicketPayment] (
+    [Amount] numeric(14,2) NULL,
+    [RetailTicketID] uniqueidentifier NULL,
+    [Sequence] varchar(100) NULL
+);
+
+CREATE TABLE [SaleInvoice] (
+    [Amount] numeric(14,2) NULL,
+    [BusinessPartnerDestinationID] uniqueidentifier NULL,
+    [BusinessUnitOriginID] uniqueidentifier NULL,
+    [CommissionRate] numeric(14,2) NULL,
+    [CONSUMERID] uniqueidentifier NULL,
+    [Date] datetime NULL,
+    [DiscountRate] numeric(14,2) NULL,
+    [FreightAmount] numeric(14,2) NULL,
+    [FREIGHTTYPECODE] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [IndicaDevolucao] bit NULL,
+    [IndicaTransferencia] bit NULL,
+    [invoicecode] varchar(100) NULL,
+    [InvoiceeDocKey] varchar(100) NULL,
+    [InvoiceID] uniqueidentifier NULL,
+    [InvoiceKey] varchar(100) NULL,
+    [InvoiceSerieCode] varchar(100) NULL,
+    [InvoiceSerieModelNumber] varchar(100) NULL,
+    [ManagerID] uniqueidentifier NULL,
+    [ManagerRate] numeric(14,2) NULL,
+    [MovementTypeID] uniqueidentifier NULL,
+    [NetPrice1] varchar(100) NULL,
+    [NetPrice2] varchar(100) NULL,
+    [NetPrice3] varchar(100) NULL,
+    [NetPrice4] varchar(100) NULL,
+    [PaymentTermID] uniqueidentifier NULL,
+    [PRESENCE] varchar(100) NULL,
+    [PriceTableID] uniqueidentifier NULL,
+    [ProductVariantID] uniqueidentifier NULL,
+    [Qtty] int NULL,
+    [RESPONSAVEL] varchar(100) NULL,
+    [SaleInvoiceID] uniqueidentifier NULL,
+    [SellerID] uniqueidentifier NULL,
+    [Sequence] varchar(100) NULL,
+    [SHIPPERID] uniqueidentifier NULL,
+    [StatusMovimentacao] varchar(100) NULL,
+    [StockIOID] uniqueidentifier NULL,
+    [Subtotal] numeric(14,2) NULL,
+    [TaxOperationID] uniqueidentifier NULL,
+    [Total] numeric(14,2) NULL,
+    [TotalCharges] varchar(100) NULL,
+    [TotalDiscount] varchar(100) NULL,
+    [TotalQtty] numeric(14,2) NULL,
+    [UnitDiscount1] varchar(100) NULL,
+    [UnitDiscount2] varchar(100) NULL,
+    [UnitDiscount3] varchar(100) NULL,
+    [UnitDiscount4] varchar(100) NULL,
+    [UnitPrice1] varchar(100) NULL,
+    [UnitPrice2] varchar(100) NULL,
+    [UnitPrice3] varchar(100) NULL,
+    [UnitPrice4] varchar(100) NULL,
+    [VOLUMEBRAND] varchar(100) NULL,
+    [VOLUMEKIND] varchar(100) NULL,
+    [VolumeQuantity] varchar(100) NULL
+);
+
+CREATE TABLE [SaleInvoiceItem] (
+    [Amount] numeric(14,2) NULL,
+    [DiscountRate] numeric(14,2) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [NetPrice1] varchar(100) NULL,
+    [NetPrice2] varchar(100) NULL,
+    [NetPrice3] varchar(100) NULL,
+    [NetPrice4] varchar(100) NULL,
+    [ProductID] uniqueidentifier NULL,
+    [ProductVariantID] uniqueidentifier NULL,
+    [Qtty] int NULL,
+    [SaleInvoiceID] uniqueidentifier NULL,
+    [Sequence] varchar(100) NULL,
+    [UnitDiscount1] varchar(100) NULL,
+    [UnitDiscount2] varchar(100) NULL,
+    [UnitDiscount3] varchar(100) NULL,
+    [UnitDiscount4] varchar(100) NULL,
+    [UnitPrice1] varchar(100) NULL,
+    [UnitPrice2] varchar(100) NULL,
+    [UnitPrice3] varchar(100) NULL,
+    [UnitPrice4] varchar(100) NULL
+);
+
+CREATE TABLE [SaleInvoiceItemOrigin] (
+    [Amount] numeric(14,2) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [InvoiceID] uniqueidentifier NULL,
+    [ProductID] uniqueidentifier NULL,
+    [ProductVariantID] uniqueidentifier NULL,
+    [PurchaseInvoiceID] uniqueidentifier NULL,
+    [Qtty] int NULL,
+    [Sequence] varchar(100) NULL,
+    [UnitCost] varchar(100) NULL,
+    [UnitPrice] numeric(14,2) NULL
+);
+
+CREATE TABLE [SaleInvoiceReference] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [InvoiceKey] varchar(100) NULL,
+    [SaleInvoiceID] uniqueidentifier NULL
+);
+
+CREATE TABLE [SaleInvoiceSKU] (
+    [CreatedOn] datetime NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [ModifiedOn] datetime NULL,
+    [Qtty] int NULL,
+    [SaleInvoiceItemID] uniqueidentifier NULL,
+    [SKUID] uniqueidentifier NULL
+);
+
+CREATE TABLE [SaleInvoiceSKUOrigin] (
+    [CreatedOn] datetime NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [ModifiedOn] datetime NULL,
+    [Qtty] int NULL,
+    [SaleInvoiceItemOriginID] uniqueidentifier NULL,
+    [SKUID] uniqueidentifier NULL
+);
+
+CREATE TABLE [salepreset] (
+    [canchangediscount] varchar(100) NULL,
+    [canchangeprice] numeric(14,2) NULL,
+    [canchangepricetable] varchar(100) NULL,
+    [canregistercustomer] varchar(100) NULL,
+    [DiscountRate] numeric(14,2) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [itemlimitdiscount] varchar(100) NULL,
+    [limitdiscount] varchar(100) NULL,
+    [manageritemlimitdiscount] varchar(100) NULL,
+    [managerlimitdiscount] varchar(100) NULL,
+    [PriceTableID] uniqueidentifier NULL
+);
+
+CREATE TABLE [Seller] (
+    [Active] bit NULL,
+    [AllowsConfiguration] varchar(100) NULL,
+    [Amount] numeric(14,2) NULL,
+    [BarCode] varchar(100) NULL,
+    [BusinessUnitID] uniqueidentifier NULL,
+    [CancelledQtty] numeric(14,2) NULL,
+    [CardMessage] varchar(100) NULL,
+    [CashRegisterID] uniqueidentifier NULL,
+    [ChangeAmount] numeric(14,2) NULL,
+    [ChangeQtty] numeric(14,2) NULL,
+    [CustomerID] uniqueidentifier NULL,
+    [DateOfIssue] varchar(100) NULL,
+    [Discharged] varchar(100) NULL,
+    [DiscountRate] numeric(14,2) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [IsAutoNumber] bit NULL,
+    [IsCancelled] bit NULL,
+    [ManagerID] uniqueidentifier NULL,
+    [NetPrice] numeric(14,2) NULL,
+    [PaidAmount] numeric(14,2) NULL,
+    [Password] varchar(100) NULL,
+    [Qtty] int NULL,
+    [RetailOrderID] uniqueidentifier NULL,
+    [SellerID] uniqueidentifier NULL,
+    [Sequence] varchar(100) NULL,
+    [StatusCode] varchar(100) NULL,
+    [TypeCode] varchar(100) NULL,
+    [UnitDiscount] varchar(100) NULL,
+    [UnitPrice] numeric(14,2) NULL
+);
+
+CREATE TABLE [SequenciaNotaFiscal] (
+    [Ativa] bit NULL,
+    [Filial.Empresa.ID] uniqueidentifier NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [SerieNF.ID] uniqueidentifier NULL,
+    [Ultima] varchar(100) NULL
+);
+
+CREATE TABLE [SKU] (
+    [GridOfProductItemID] uniqueidentifier NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [InvoiceID] uniqueidentifier NULL,
+    [ProductID] uniqueidentifier NULL,
+    [ProductVariantID] uniqueidentifier NULL,
+    [PurchaseInvoiceID] uniqueidentifier NULL,
+    [PurchaseInvoiceItemID] uniqueidentifier NULL,
+    [QTDE_ENTREGAR] int NULL,
+    [QTDE_ENTREGUE] int NULL,
+    [SaleInvoiceID] uniqueidentifier NULL,
+    [SaleInvoiceItemID] uniqueidentifier NULL,
+    [SaleInvoiceItemOriginID] uniqueidentifier NULL,
+    [TransitStoreID] uniqueidentifier NULL
+);
+
+CREATE TABLE [StockIO] (
+    [BusinessUnitID] uniqueidentifier NULL,
+    [Date] datetime NULL,
+    [GridOfProductItemID] uniqueidentifier NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [InvoiceID] uniqueidentifier NULL,
+    [ProductID] uniqueidentifier NULL,
+    [ProductVariantID] uniqueidentifier NULL,
+    [StatusCode] varchar(100) NULL,
+    [StockIOID] uniqueidentifier NULL,
+    [Total] numeric(14,2) NULL,
+    [TotalQtty] numeric(14,2) NULL
+);
+
+CREATE TABLE [StockIOItem] (
+    [Amount] numeric(14,2) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Price] numeric(14,2) NULL,
+    [PurchaseInvoiceItemID] uniqueidentifier NULL,
+    [Qtty] int NULL,
+    [Quantity] varchar(100) NULL,
+    [SKUID] uniqueidentifier NULL,
+    [StockIOID] uniqueidentifier NULL,
+    [Total] numeric(14,2) NULL,
+    [TransitStoreID] uniqueidentifier NULL
+);
+
+CREATE TABLE [StockIOSKU] (
+    [Qtty] int NULL,
+    [StockIOItemID] uniqueidentifier NULL
+);
+
+CREATE TABLE [SuggestionTransfer] (
+    [Date] datetime NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Limit] varchar(100) NULL,
+    [Notes] varchar(100) NULL
+);
+
+CREATE TABLE [SuggestionTransferItem] (
+    [BusinessUnitID] uniqueidentifier NULL,
+    [DestinationBusinessUnitID] uniqueidentifier NULL,
+    [FromStore] varchar(100) NULL,
+    [GridOfProductItemID] uniqueidentifier NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [ProductID] uniqueidentifier NULL,
+    [ProductVariantID] uniqueidentifier NULL,
+    [Quantity] varchar(100) NULL,
+    [SKUID] uniqueidentifier NULL,
+    [StockIOID] uniqueidentifier NULL,
+    [SuggestionTransferID] uniqueidentifier NULL
+);
+
+CREATE TABLE [SuggestionTransferSKU] (
+    [Qtty] int NULL,
+    [SKUID] uniqueidentifier NULL,
+    [suggestiontransferitemID] uniqueidentifier NULL
+);
+
+CREATE TABLE [TaxOperation] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [TaxOperationTypeID] uniqueidentifier NULL
+);
+
+CREATE TABLE [taxoperationtype] (
+    [Active] bit NULL,
+    [Code] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [IOTypeCode] varchar(100) NULL,
+    [Name] varchar(100) NULL,
+    [selfreferencecode] varchar(100) NULL
+);
+
+CREATE TABLE [TEFCancel] (
+    [CustomerSlipCancel] varchar(100) NULL,
+    [FinishOn] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [NSUCancel] varchar(100) NULL,
+    [Processed] bit NULL,
+    [RELATEDTEFID] uniqueidentifier NULL,
+    [Result] varchar(100) NULL,
+    [StartOn] datetime NULL,
+    [StoreSlipCancel] varchar(100) NULL
+);
+
+CREATE TABLE [TEFQueue] (
+    [Amount] numeric(14,2) NULL,
+    [Answer] varchar(100) NULL,
+    [AuthorizationCode] varchar(100) NULL,
+    [BusinessUnitID] uniqueidentifier NULL,
+    [CardBrandID] uniqueidentifier NULL,
+    [CashRegisterID] uniqueidentifier NULL,
+    [CustomerSlip] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Installment] varchar(100) NULL,
+    [InstitutionCode] varchar(100) NULL,
+    [InstitutionName] varchar(100) NULL,
+    [NSUAuthorizer] varchar(100) NULL,
+    [NSUSITEF] varchar(100) NULL,
+    [OperatorUserID] uniqueidentifier NULL,
+    [Printed] varchar(100) NULL,
+    [Processed] bit NULL,
+    [Result] varchar(100) NULL,
+    [RetailOrderID] uniqueidentifier NULL,
+    [StartOn] datetime NULL,
+    [StoreSlip] varchar(100) NULL,
+    [TransactionOn] varchar(100) NULL,
+    [TypeCode] varchar(100) NULL
+);
+
+CREATE TABLE [TEF_QUEUE] (
+    [ID] uniqueidentifier NULL DEFAULT (newid())
+);
+
+CREATE TABLE [TerminalAplicativoImpressao] (
+    [Aplicativo] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Impressora] varchar(100) NULL,
+    [NomeImpressora] varchar(100) NULL,
+    [Terminal.ID] uniqueidentifier NULL
+);
+
+CREATE TABLE [TIPOS_PGTO] (
+    [DESC_TIPO_PGTO] varchar(100) NULL,
+    [TIPO_PGTO] varchar(100) NULL
+);
+
+CREATE TABLE [TradeInPrintingQueue] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [JustPrintOrder] varchar(100) NULL,
+    [PrintedOn] datetime NULL,
+    [PrintType] varchar(100) NULL,
+    [RetailOrderID] uniqueidentifier NULL,
+    [SentOn] datetime NULL
+);
+
+CREATE TABLE [TransitStore] (
+    [BusinessUnitID] uniqueidentifier NULL,
+    [Date] datetime NULL,
+    [FromStore] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [InvoiceID] uniqueidentifier NULL,
+    [MovementTypeCode] varchar(100) NULL,
+    [Notes] varchar(100) NULL,
+    [OriginBusinessUnitID] uniqueidentifier NULL,
+    [PartnerID] uniqueidentifier NULL,
+    [Price] numeric(14,2) NULL,
+    [PriceFactor] varchar(100) NULL,
+    [PriceTableID] uniqueidentifier NULL,
+    [SaleInvoiceCode] varchar(100) NULL,
+    [StatusMovimentacao] varchar(100) NULL,
+    [StockIOID] uniqueidentifier NULL,
+    [Totalamount] numeric(14,2) NULL,
+    [TotalQtty] numeric(14,2) NULL
+);
+
+CREATE TABLE [TransitStoreItem] (
+    [Amount] numeric(14,2) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Price] numeric(14,2) NULL,
+    [ProductID] uniqueidentifier NULL,
+    [ProductVariantID] uniqueidentifier NULL,
+    [PurchaseInvoiceItemID] uniqueidentifier NULL,
+    [Quantity] varchar(100) NULL,
+    [SKUID] uniqueidentifier NULL,
+    [TransitStoreID] uniqueidentifier NULL
+);
+
+CREATE TABLE [transitstoresku] (
+    [qtty] int NULL,
+    [skuid] uniqueidentifier NULL,
+    [transitstoreitemid] uniqueidentifier NULL
+);
+
+CREATE TABLE [user] (
+    [EMAIL] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid())
+);

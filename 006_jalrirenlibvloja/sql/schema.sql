@@ -1,0 +1,2587 @@
+-- Schema of the store ERP database the jalriren.libvloja layer reads (Nativo=false).
+-- Plainest T-SQL: the tables and columns the layer's queries use, with SQL Server types.
+-- Seeded from a static scan of the layer's SQL; keys, indexes and most defaults are left out.
+-- Where a bare column in a join could belong to several tables, it was placed in one of them.
+-- An empty database: the SQL Server stand-in (stubs/SqlServerStandIn) runs this script when the SQLite
+-- file named by the connection string does not exist yet and the connection string has
+-- "Schema=<path of this file>"; or call SqlServerStandInFactory.CreateDatabase(file, thisScript).
+
+CREATE TABLE [ACESSO_TERMINAL] (
+    [ID] uniqueidentifier NULL DEFAULT (newid())
+);
+
+CREATE TABLE [Administradoras] (
+    [AceitaParcelamento] varchar(100) NULL,
+    [CodigoBandeira] varchar(100) NULL,
+    [CodigoOperadora] varchar(100) NULL,
+    [CodigoRede] varchar(100) NULL,
+    [CriadoEm] datetime NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [TipoCartao] varchar(100) NULL
+);
+
+CREATE TABLE [Administradoras_Cartao] (
+    [ACEITA_PARCELAMENTO] varchar(100) NULL,
+    [ADMINISTRADORA] varchar(100) NULL,
+    [Cartao_Pre_Parcelas] int NULL,
+    [CODIGO_ADMINISTRADORA] varchar(100) NULL,
+    [COD_CREDENCIADORA] varchar(100) NULL,
+    [COD_REDE_CONTROLADORA] varchar(100) NULL,
+    [INATIVO] bit NULL,
+    [LX_COD_ADMINISTRADORA] varchar(100) NULL,
+    [Tipo_Cartao] int NULL
+);
+
+CREATE TABLE [ADMINISTRADORA_TIPONSU] (
+    [CODIGO_ADMINISTRADORA] varchar(100) NULL,
+    [TIPO_NSU] varchar(100) NULL
+);
+
+CREATE TABLE [AuthenticationCRM] (
+    [ID] int NULL
+);
+
+CREATE TABLE [CADASTRO_CLI_FOR] (
+    [BAIRRO] varchar(100) NULL,
+    [CEP] varchar(100) NULL,
+    [CGC_CPF] varchar(100) NULL,
+    [CIDADE] varchar(100) NULL,
+    [clifor] varchar(100) NULL,
+    [COD_CLIFOR] varchar(100) NULL,
+    [COD_MUNICIPIO_IBGE] varchar(100) NULL,
+    [COMPLEMENTO] varchar(100) NULL,
+    [DDD1] varchar(100) NULL,
+    [ENDERECO] varchar(100) NULL,
+    [INATIVO] bit NULL,
+    [INDICA_CLIENTE] bit NULL,
+    [INDICA_FORNECEDOR] bit NULL,
+    [NOME_CLIFOR] varchar(100) NULL,
+    [Numero] varchar(100) NULL,
+    [PAIS] varchar(100) NULL,
+    [RAZAO_SOCIAL] varchar(100) NULL,
+    [RG_IE] varchar(100) NULL,
+    [TELEFONE1] varchar(100) NULL,
+    [UF] varchar(100) NULL
+);
+
+CREATE TABLE [CADASTRO_ITEM_FISCAL] (
+    [CLASSIF_FISCAL] varchar(100) NULL,
+    [CODIGO_ITEM] varchar(100) NULL,
+    [INDICADOR_CFOP] int NULL,
+    [UNIDADE] varchar(100) NULL
+);
+
+CREATE TABLE [campanha] (
+    [Ativa] varchar(100) NULL,
+    [Codigo] varchar(100) NULL,
+    [ConsumidoresNotificados] varchar(100) NULL,
+    [CriadoEm] datetime NULL,
+    [CriadoPorID] varchar(100) NULL,
+    [DataInicio] datetime NULL,
+    [DataTermino] datetime NULL,
+    [EnvioEmail] varchar(100) NULL,
+    [EnvioSMS] varchar(100) NULL,
+    [Foto] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [ModificadoEm] varchar(100) NULL,
+    [ModificadoPorID] varchar(100) NULL,
+    [Nome] varchar(100) NULL,
+    [NotificarEm] varchar(100) NULL,
+    [Regras] varchar(100) NULL,
+    [Restrita] varchar(100) NULL,
+    [SubTitulo] varchar(100) NULL,
+    [Texto] varchar(100) NULL,
+    [TextoNotificacao] varchar(100) NULL,
+    [TipoCredito] varchar(100) NULL,
+    [Url] varchar(100) NULL,
+    [ValorNivel1] numeric(14,2) NULL,
+    [ValorNivel2] numeric(14,2) NULL,
+    [ValorNivel3] numeric(14,2) NULL,
+    [ValorNivel4] numeric(14,2) NULL,
+    [ValorNivel5] numeric(14,2) NULL
+);
+
+CREATE TABLE [CEST_NCM] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [ID_CEST] varchar(100) NULL,
+    [ID_NCM] varchar(100) NULL
+);
+
+CREATE TABLE [Cliente] (
+    [ClienteVarejo] varchar(100) NULL,
+    [CodigoCliente] varchar(100) NULL,
+    [CPF] varchar(100) NULL,
+    [EMAIL] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid())
+);
+
+CREATE TABLE [CLIENTES_VAREJO] (
+    [APELIDO] varchar(100) NULL,
+    [BAIRRO] varchar(100) NULL,
+    [CEP] varchar(100) NULL,
+    [CIDADE] varchar(100) NULL,
+    [CLIENTE_VAREJO] varchar(100) NULL,
+    [CODIGO_CLIENTE] varchar(100) NULL,
+    [CODIGO_CONTATO] varchar(100) NULL,
+    [COMPLEMENTO] varchar(100) NULL,
+    [CPF_CGC] varchar(100) NULL,
+    [DDD] varchar(100) NULL,
+    [EMAIL] varchar(100) NULL,
+    [ENDERECO] varchar(100) NULL,
+    [Numero] varchar(100) NULL,
+    [PAIS] varchar(100) NULL,
+    [PF_PJ] varchar(100) NULL,
+    [RG_IE] varchar(100) NULL,
+    [TELEFONE] varchar(100) NULL,
+    [UF] varchar(100) NULL
+);
+
+CREATE TABLE [CLIENTE_VAR_TIPOS] (
+    [TIPO_VAREJO] varchar(100) NULL
+);
+
+CREATE TABLE [CLUSTER] (
+    [CriadoEm] datetime NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Nome] varchar(100) NULL
+);
+
+CREATE TABLE [COLECOES] (
+    [COLECAO] varchar(100) NULL,
+    [DESC_COLECAO] varchar(100) NULL
+);
+
+CREATE TABLE [CONFERENCIA_CEGA_LANCAMENTOS] (
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [CODIGO_LANCAMENTO] varchar(100) NULL,
+    [divergencia] varchar(100) NULL,
+    [ENTRADA_CAIXA] numeric(14,2) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [LANCAMENTO] varchar(100) NULL,
+    [SAIDA_CAIXA] numeric(14,2) NULL,
+    [TERMINAL] varchar(100) NULL,
+    [TIPO_LANCAMENTO] varchar(100) NULL
+);
+
+CREATE TABLE [CONFERENCIA_CEGA_PAGAMENTOS] (
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [DATA] datetime NULL,
+    [DIVERGENTE] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [LANCAMENTO_CAIXA] varchar(100) NULL,
+    [TERMINAL] varchar(100) NULL,
+    [TIPO_PGTO] varchar(100) NULL,
+    [VALOR] numeric(14,2) NULL,
+    [VENDEDOR] varchar(100) NULL
+);
+
+CREATE TABLE [ConfigTerminal] (
+    [DESCRICAO] varchar(100) NULL,
+    [Identificador] varchar(100) NULL,
+    [TERMINAL] varchar(100) NULL
+);
+
+CREATE TABLE [CONSUMIVEIS_NOTA_FISCAL_REFERENCIA] (
+    [CHAVE_NFE_REF] varchar(100) NULL,
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [CONSUMIVEL_ID] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [NF_NUMERO] varchar(100) NULL,
+    [SERIE_NF] varchar(100) NULL
+);
+
+CREATE TABLE [Consumivel] (
+    [CHAVE_NFE] varchar(100) NULL,
+    [CLIENTE_VAREJO_DESTINATARIO] varchar(100) NULL,
+    [DATA_BAIXA_PEDIDO] datetime NULL,
+    [DATA_CONFERIDA] datetime NULL,
+    [DATA_SAIDA] datetime NULL,
+    [DESC_TIPO_ENTRADA_SAIDA] varchar(100) NULL,
+    [EMISSAO] datetime NULL,
+    [ENTRADA_CANCELADA] bit NULL,
+    [ENTRADA_CONFERIDA] bit NULL,
+    [ENTRADA_SAIDA] varchar(100) NULL,
+    [ENTRADA_SAIDA_ENCERRADA] bit NULL,
+    [ESPECIE_SERIE] varchar(100) NULL,
+    [FATOR_PRECO] int NULL,
+    [FILIAL] varchar(100) NULL,
+    [FILIAL_DESTINATARIO] varchar(100) NULL,
+    [FOR_CLI_ATACADO_DESTINATARIO] varchar(100) NULL,
+    [FRETE] numeric(14,2) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [IndicaPresencial] bit NULL,
+    [LX_STATUS] varchar(100) NULL,
+    [NATUREZA] varchar(100) NULL,
+    [NF_NUMERO] varchar(100) NULL,
+    [OBS] varchar(100) NULL,
+    [PEDIDO_STATUS_LOJA] int NULL,
+    [PESO] numeric(14,2) NULL,
+    [QTDE_CONFERIDA_CONFERIDA] numeric(14,2) NULL,
+    [QTDE_TOTAL] int NULL,
+    [RESPONSAVEL] varchar(100) NULL,
+    [SERIE_NF] varchar(100) NULL,
+    [STATUS_TRANSITO] varchar(100) NULL,
+    [TIPO_FRETE] varchar(100) NULL,
+    [TRANSPORTADORA] varchar(100) NULL,
+    [VALOR_NAO_CONFERIDO] numeric(14,2) NULL,
+    [VALOR_TOTAL] numeric(14,2) NULL,
+    [VOLUMES] int NULL
+);
+
+CREATE TABLE [CONTATO_ENDERECO] (
+    [BAIRRO] varchar(100) NULL,
+    [CEP] varchar(100) NULL,
+    [CIDADE] varchar(100) NULL,
+    [CODIGO_CONTATO] varchar(100) NULL,
+    [COMPLEMENTO] varchar(100) NULL,
+    [DESC_ENDERECO] varchar(100) NULL,
+    [ID_ENDERECO] int NULL,
+    [LOGRADOURO] varchar(100) NULL,
+    [Numero] varchar(100) NULL,
+    [PAIS] varchar(100) NULL,
+    [PRINCIPAL] varchar(100) NULL,
+    [UF] varchar(100) NULL
+);
+
+CREATE TABLE [CONTROLE_LEMBRAR_SENHA] (
+    [Codigo] varchar(100) NULL,
+    [DATA_ENVIO] datetime NULL,
+    [EFETIVADO] varchar(100) NULL,
+    [HASH] varchar(100) NULL,
+    [VENDEDOR] varchar(100) NULL
+);
+
+CREATE TABLE [CREDENCIADORA_CARTAO] (
+    [CNPJ_CREDENCIADORA] varchar(100) NULL,
+    [COD_CREDENCIADORA] varchar(100) NULL,
+    [INATIVO] bit NULL,
+    [NOME_CREDENCIADORA] varchar(100) NULL
+);
+
+CREATE TABLE [CTB_ESPECIE_SERIE] (
+    [DESC_ESPECIE_SERIE] varchar(100) NULL,
+    [ESPECIE_SERIE] varchar(100) NULL,
+    [NUMERO_MODELO_FISCAL] varchar(100) NULL
+);
+
+CREATE TABLE [CTB_EXCECAO_IMPOSTO] (
+    [CCLASSTRIB] varchar(100) NULL,
+    [CST_IBS_CBS] varchar(100) NULL,
+    [DESC_EXCECAO] varchar(100) NULL,
+    [ID_EXCECAO_IMPOSTO] int NULL,
+    [RED_ALIQUOTA_CBS_IBS] numeric(14,2) NULL
+);
+
+CREATE TABLE [CTB_EXCECAO_IMPOSTO_ITEM] (
+    [ID_EXCECAO_IMPOSTO] int NULL,
+    [ID_IMPOSTO] int NULL,
+    [red_aliquota_cbs_ibs] numeric(14,2) NULL,
+    [SITUACAO_TRIBUTARIA] varchar(100) NULL,
+    [SUB_ITEM_SPED] varchar(100) NULL
+);
+
+CREATE TABLE [CTB_LX_IMPOSTO_TIPO] (
+    [ALIQUOTA] numeric(14,2) NULL,
+    [ID_IMPOSTO] int NULL,
+    [IMPOSTO] varchar(100) NULL,
+    [nome_tecnico] varchar(100) NULL
+);
+
+CREATE TABLE [CTB_LX_TIPO_OPERACAO] (
+    [CTB_TIPO_OPERACAO] varchar(100) NULL,
+    [desc_tipo_operacao] varchar(100) NULL,
+    [INATIVO] bit NULL,
+    [INDICA_ENTRADA_SAIDA] bit NULL,
+    [TIPO_OPERACAO] varchar(100) NULL
+);
+
+CREATE TABLE [ESTOQUE_PRODUTOS] (
+    [COR_PRODUTO] int NULL,
+    [ES1] varchar(100) NULL,
+    [ES10] varchar(100) NULL,
+    [ES11] varchar(100) NULL,
+    [ES12] varchar(100) NULL,
+    [ES13] varchar(100) NULL,
+    [ES14] varchar(100) NULL,
+    [ES15] varchar(100) NULL,
+    [ES16] varchar(100) NULL,
+    [ES17] varchar(100) NULL,
+    [ES18] varchar(100) NULL,
+    [ES19] varchar(100) NULL,
+    [ES2] varchar(100) NULL,
+    [ES20] varchar(100) NULL,
+    [ES21] varchar(100) NULL,
+    [ES22] varchar(100) NULL,
+    [ES23] varchar(100) NULL,
+    [ES24] varchar(100) NULL,
+    [ES25] varchar(100) NULL,
+    [ES26] varchar(100) NULL,
+    [ES27] varchar(100) NULL,
+    [ES28] varchar(100) NULL,
+    [ES29] varchar(100) NULL,
+    [ES3] varchar(100) NULL,
+    [ES30] varchar(100) NULL,
+    [ES31] varchar(100) NULL,
+    [ES32] varchar(100) NULL,
+    [ES33] varchar(100) NULL,
+    [ES34] varchar(100) NULL,
+    [ES35] varchar(100) NULL,
+    [ES36] varchar(100) NULL,
+    [ES37] varchar(100) NULL,
+    [ES38] varchar(100) NULL,
+    [ES39] varchar(100) NULL,
+    [ES4] varchar(100) NULL,
+    [ES40] varchar(100) NULL,
+    [ES41] varchar(100) NULL,
+    [ES42] varchar(100) NULL,
+    [ES43] varchar(100) NULL,
+    [ES44] varchar(100) NULL,
+    [ES45] varchar(100) NULL,
+    [ES46] varchar(100) NULL,
+    [ES47] varchar(100) NULL,
+    [ES48] varchar(100) NULL,
+    [ES5] varchar(100) NULL,
+    [ES6] varchar(100) NULL,
+    [ES7] varchar(100) NULL,
+    [ES8] varchar(100) NULL,
+    [ES9] varchar(100) NULL,
+    [ESTOQUE] int NULL,
+    [FILIAL] varchar(100) NULL,
+    [PRODUTO] varchar(100) NULL,
+    [TAMANHO_1] varchar(100) NULL,
+    [TAMANHO_10] varchar(100) NULL,
+    [TAMANHO_11] varchar(100) NULL,
+    [TAMANHO_12] varchar(100) NULL,
+    [TAMANHO_13] varchar(100) NULL,
+    [TAMANHO_14] varchar(100) NULL,
+    [TAMANHO_15] varchar(100) NULL,
+    [TAMANHO_16] varchar(100) NULL,
+    [TAMANHO_17] varchar(100) NULL,
+    [TAMANHO_18] varchar(100) NULL,
+    [TAMANHO_19] varchar(100) NULL,
+    [TAMANHO_2] varchar(100) NULL,
+    [TAMANHO_20] varchar(100) NULL,
+    [TAMANHO_21] varchar(100) NULL,
+    [TAMANHO_22] varchar(100) NULL,
+    [TAMANHO_23] varchar(100) NULL,
+    [TAMANHO_24] varchar(100) NULL,
+    [TAMANHO_25] varchar(100) NULL,
+    [TAMANHO_26] varchar(100) NULL,
+    [TAMANHO_27] varchar(100) NULL,
+    [TAMANHO_28] varchar(100) NULL,
+    [TAMANHO_29] varchar(100) NULL,
+    [TAMANHO_3] varchar(100) NULL,
+    [TAMANHO_30] varchar(100) NULL,
+    [TAMANHO_31] varchar(100) NULL,
+    [TAMANHO_32] varchar(100) NULL,
+    [TAMANHO_33] varchar(100) NULL,
+    [TAMANHO_34] varchar(100) NULL,
+    [TAMANHO_35] varchar(100) NULL,
+    [TAMANHO_36] varchar(100) NULL,
+    [TAMANHO_37] varchar(100) NULL,
+    [TAMANHO_38] varchar(100) NULL,
+    [TAMANHO_39] varchar(100) NULL,
+    [TAMANHO_4] varchar(100) NULL,
+    [TAMANHO_40] varchar(100) NULL,
+    [TAMANHO_41] varchar(100) NULL,
+    [TAMANHO_42] varchar(100) NULL,
+    [TAMANHO_43] varchar(100) NULL,
+    [TAMANHO_44] varchar(100) NULL,
+    [TAMANHO_45] varchar(100) NULL,
+    [TAMANHO_46] varchar(100) NULL,
+    [TAMANHO_47] varchar(100) NULL,
+    [TAMANHO_48] varchar(100) NULL,
+    [TAMANHO_5] varchar(100) NULL,
+    [TAMANHO_6] varchar(100) NULL,
+    [TAMANHO_7] varchar(100) NULL,
+    [TAMANHO_8] varchar(100) NULL,
+    [TAMANHO_9] varchar(100) NULL,
+    [ULTIMA_ENTRADA] varchar(100) NULL,
+    [ULTIMA_SAIDA] varchar(100) NULL
+);
+
+CREATE TABLE [ESTOQUE_SUGESTAO_PRODUTO] (
+    [COR_PRODUTO] int NULL,
+    [DATA_EMISSAO_SAIDA] datetime NULL,
+    [DESC_SUGESTAO] varchar(100) NULL,
+    [FILIAL] varchar(100) NULL,
+    [FILIAL_DESTINO] varchar(100) NULL,
+    [LANCADO_LOJA] bit NULL,
+    [PRODUTO] varchar(100) NULL,
+    [QTDE] int NULL,
+    [ROMANEIO_PRODUTO] varchar(100) NULL,
+    [SA_1] varchar(100) NULL,
+    [SA_10] varchar(100) NULL,
+    [SA_11] varchar(100) NULL,
+    [SA_12] varchar(100) NULL,
+    [SA_13] varchar(100) NULL,
+    [SA_14] varchar(100) NULL,
+    [SA_15] varchar(100) NULL,
+    [SA_16] varchar(100) NULL,
+    [SA_17] varchar(100) NULL,
+    [SA_18] varchar(100) NULL,
+    [SA_19] varchar(100) NULL,
+    [SA_2] varchar(100) NULL,
+    [SA_20] varchar(100) NULL,
+    [SA_21] varchar(100) NULL,
+    [SA_22] varchar(100) NULL,
+    [SA_23] varchar(100) NULL,
+    [SA_24] varchar(100) NULL,
+    [SA_25] varchar(100) NULL,
+    [SA_26] varchar(100) NULL,
+    [SA_27] varchar(100) NULL,
+    [SA_28] varchar(100) NULL,
+    [SA_29] varchar(100) NULL,
+    [SA_3] varchar(100) NULL,
+    [SA_30] varchar(100) NULL,
+    [SA_31] varchar(100) NULL,
+    [SA_32] varchar(100) NULL,
+    [SA_33] varchar(100) NULL,
+    [SA_34] varchar(100) NULL,
+    [SA_35] varchar(100) NULL,
+    [SA_36] varchar(100) NULL,
+    [SA_37] varchar(100) NULL,
+    [SA_38] varchar(100) NULL,
+    [SA_39] varchar(100) NULL,
+    [SA_4] varchar(100) NULL,
+    [SA_40] varchar(100) NULL,
+    [SA_41] varchar(100) NULL,
+    [SA_42] varchar(100) NULL,
+    [SA_43] varchar(100) NULL,
+    [SA_44] varchar(100) NULL,
+    [SA_45] varchar(100) NULL,
+    [SA_46] varchar(100) NULL,
+    [SA_47] varchar(100) NULL,
+    [SA_48] varchar(100) NULL,
+    [SA_5] varchar(100) NULL,
+    [SA_6] varchar(100) NULL,
+    [SA_7] varchar(100) NULL,
+    [SA_8] varchar(100) NULL,
+    [SA_9] varchar(100) NULL,
+    [STATUS_SUGESTAO] varchar(100) NULL,
+    [SUGESTAO_TRANSFERENCIA] varchar(100) NULL
+);
+
+CREATE TABLE [ESTOQUE_SUGESTAO_TRANSFERENCIA] (
+    [DATA_LIMITE_EFETIVACAO] datetime NULL,
+    [DESC_SUGESTAO] varchar(100) NULL,
+    [EMISSAO] datetime NULL,
+    [OBS] varchar(100) NULL,
+    [RESPONSAVEL] varchar(100) NULL,
+    [ROMANEIO_PRODUTO] varchar(100) NULL,
+    [STATUS_SUGESTAO] varchar(100) NULL,
+    [SUGESTAO_TRANSFERENCIA] varchar(100) NULL
+);
+
+CREATE TABLE [FECHAMENTO_CAIXA] (
+    [aceite] bit NULL,
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [Fim] datetime NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Impresso] bit NULL,
+    [inicio] datetime NULL,
+    [lancamento_caixa_abertura] varchar(100) NULL,
+    [lancamento_caixa_fechamento] varchar(100) NULL,
+    [Observacoes] varchar(100) NULL,
+    [OPERADOR] varchar(100) NULL,
+    [tentativas] int NULL,
+    [TERMINAL] varchar(100) NULL
+);
+
+CREATE TABLE [FECHAMENTO_CAIXA_LOJA] (
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [DATA_EMISSAO] datetime NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [impressa] varchar(100) NULL,
+    [RESPONSAVEL] varchar(100) NULL,
+    [TERMINAL] varchar(100) NULL
+);
+
+CREATE TABLE [fechamento_caixa_valores] (
+    [divergencia] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [id_fechamento_caixa] varchar(100) NULL,
+    [TIPO_PGTO] varchar(100) NULL,
+    [valor_contabilizado] numeric(14,2) NULL,
+    [valor_em_caixa] numeric(14,2) NULL
+);
+
+CREATE TABLE [FilaImpressaoEtiquetaProduto] (
+    [CODIGOBARRAS] varchar(100) NULL,
+    [CONTAGEM] varchar(100) NULL,
+    [DATA] datetime NULL,
+    [DESCRICAO] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Impresso] bit NULL,
+    [Preco] numeric(14,2) NULL,
+    [PRECO_DE] numeric(14,2) NULL,
+    [PRODUTO] varchar(100) NULL
+);
+
+CREATE TABLE [FilaImpressaoPinCode] (
+    [DataInicial] datetime NULL,
+    [DESCONTO] numeric(14,2) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Impresso] bit NULL,
+    [PinCode] varchar(100) NULL,
+    [TERMINAL] varchar(100) NULL,
+    [tipodesconto] int NULL,
+    [Vencimento] datetime NULL
+);
+
+CREATE TABLE [FilaImpressaoTroca] (
+    [codigoFilial] varchar(100) NULL,
+    [ImpressaoMultiplosItens] varchar(100) NULL,
+    [ImpressaoPedido] varchar(100) NULL,
+    [Impresso] bit NULL,
+    [TERMINAL] varchar(100) NULL,
+    [TICKET] varchar(100) NULL
+);
+
+CREATE TABLE [FILA_IMPRESSAO_RESERVA] (
+    [DATA] datetime NULL,
+    [FILIAL] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Impresso] bit NULL,
+    [NUMERO_RESERVA] varchar(100) NULL,
+    [Tipo] varchar(100) NULL
+);
+
+CREATE TABLE [Fila_Notas_Cancelamento] (
+    [CHAVE_NFE] varchar(100) NULL,
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [datainclusao] datetime NULL,
+    [idEquipamento] varchar(100) NULL,
+    [justificativa] varchar(100) NULL,
+    [NF_NUMERO] varchar(100) NULL,
+    [PROTOCOLO_AUTORIZACAO_NFE] varchar(100) NULL,
+    [RESULTADO] numeric(14,2) NULL,
+    [SERIE_NF] varchar(100) NULL,
+    [TERMINAL] varchar(100) NULL
+);
+
+CREATE TABLE [FILA_NOTIFICACAO_NOTA_FISCAL] (
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [DATA_CRIACAO] datetime NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [MOTIVO] varchar(100) NULL,
+    [NF_NUMERO] varchar(100) NULL,
+    [SERIE_NF] varchar(100) NULL,
+    [STATUS] int NULL,
+    [TERMINAL] varchar(100) NULL,
+    [Tipo] varchar(100) NULL,
+    [VISUALIZADA] varchar(100) NULL
+);
+
+CREATE TABLE [FILIAIS] (
+    [CGC_CPF] varchar(100) NULL,
+    [CLASSIF_FISCAL] varchar(100) NULL,
+    [clifor] varchar(100) NULL,
+    [COD_FILIAL] varchar(100) NULL,
+    [DESC_COLECAO] varchar(100) NULL,
+    [DESC_PRODUTO] varchar(100) NULL,
+    [desc_prod_nf] varchar(100) NULL,
+    [FABRICANTE] varchar(100) NULL,
+    [FILIAL] varchar(100) NULL,
+    [GRADE] varchar(100) NULL,
+    [GRIFFE] varchar(100) NULL,
+    [GRUPO_PRODUTO] varchar(100) NULL,
+    [LINHA] varchar(100) NULL,
+    [MATRIZ] varchar(100) NULL,
+    [PRODUTO] varchar(100) NULL,
+    [REFER_FABRICANTE] varchar(100) NULL,
+    [SUBGRUPO_PRODUTO] varchar(100) NULL,
+    [TIPO_PRODUTO] varchar(100) NULL
+);
+
+CREATE TABLE [filiais_tipos_pgto] (
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [FORMA_PGTO] varchar(100) NULL
+);
+
+CREATE TABLE [FLASH_PARAMETER] (
+    [Parameter] varchar(100) NULL,
+    [Value] varchar(100) NULL
+);
+
+CREATE TABLE [InstanciaServico] (
+    [caminhoFisico] varchar(100) NULL,
+    [configuracao] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Maquina] varchar(100) NULL,
+    [servico] varchar(100) NULL
+);
+
+CREATE TABLE [Inventario] (
+    [ARQUIVO_CONTAGEM] varchar(100) NULL,
+    [CODIGO_INVENTARIO] varchar(100) NULL,
+    [DATA_AJUSTE] datetime NULL,
+    [DATA_FINALIZACAO] datetime NULL,
+    [DATA_SALDO] datetime NULL,
+    [desc_inventario] varchar(100) NULL,
+    [EMISSAO] datetime NULL,
+    [ESTOQUE_AJUSTADO] bit NULL,
+    [FILIAL] varchar(100) NULL,
+    [OBS] varchar(100) NULL,
+    [QTDE_TOTAL] int NULL,
+    [RESPONSAVEL] varchar(100) NULL,
+    [RESPONSAVEL_AJUSTE] varchar(100) NULL,
+    [TODOS_PRODUTOS] bit NULL,
+    [VALIDO_E_FINALIZADO] bit NULL
+);
+
+CREATE TABLE [INVENTARIO_CONFIGURACAO] (
+    [CODIGO_INVENTARIO] varchar(100) NULL,
+    [FILIAL] varchar(100) NULL,
+    [LOCAL] varchar(100) NULL,
+    [NOME_SETOR] varchar(100) NULL
+);
+
+CREATE TABLE [INVENTARIO_PRODUTO] (
+    [CODIGO_INVENTARIO] varchar(100) NULL,
+    [COR_PRODUTO] int NULL,
+    [EN1] varchar(100) NULL,
+    [EN10] varchar(100) NULL,
+    [EN11] varchar(100) NULL,
+    [EN12] varchar(100) NULL,
+    [EN13] varchar(100) NULL,
+    [EN14] varchar(100) NULL,
+    [EN15] varchar(100) NULL,
+    [EN16] varchar(100) NULL,
+    [EN17] varchar(100) NULL,
+    [EN18] varchar(100) NULL,
+    [EN19] varchar(100) NULL,
+    [EN2] varchar(100) NULL,
+    [EN20] varchar(100) NULL,
+    [EN21] varchar(100) NULL,
+    [EN22] varchar(100) NULL,
+    [EN23] varchar(100) NULL,
+    [EN24] varchar(100) NULL,
+    [EN25] varchar(100) NULL,
+    [EN26] varchar(100) NULL,
+    [EN27] varchar(100) NULL,
+    [EN28] varchar(100) NULL,
+    [EN29] varchar(100) NULL,
+    [EN3] varchar(100) NULL,
+    [EN30] varchar(100) NULL,
+    [EN31] varchar(100) NULL,
+    [EN32] varchar(100) NULL,
+    [EN33] varchar(100) NULL,
+    [EN34] varchar(100) NULL,
+    [EN35] varchar(100) NULL,
+    [EN36] varchar(100) NULL,
+    [EN37] varchar(100) NULL,
+    [EN38] varchar(100) NULL,
+    [EN39] varchar(100) NULL,
+    [EN4] varchar(100) NULL,
+    [EN40] varchar(100) NULL,
+    [EN41] varchar(100) NULL,
+    [EN42] varchar(100) NULL,
+    [EN43] varchar(100) NULL,
+    [EN44] varchar(100) NULL,
+    [EN45] varchar(100) NULL,
+    [EN46] varchar(100) NULL,
+    [EN47] varchar(100) NULL,
+    [EN48] varchar(100) NULL,
+    [EN5] varchar(100) NULL,
+    [EN6] varchar(100) NULL,
+    [EN7] varchar(100) NULL,
+    [EN8] varchar(100) NULL,
+    [EN9] varchar(100) NULL,
+    [FILIAL] varchar(100) NULL,
+    [PRODUTO] varchar(100) NULL,
+    [QTDE] int NULL
+);
+
+CREATE TABLE [ItemCluster] (
+    [ClusterID] varchar(100) NULL,
+    [codigoProduto] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid())
+);
+
+CREATE TABLE [ITENS] (
+    [ID] int NULL
+);
+
+CREATE TABLE [ItensAjusteSAT] (
+    [ID] int NULL
+);
+
+CREATE TABLE [LCF_LX_MUNICIPIO] (
+    [COD_MUNICIPIO_IBGE] varchar(100) NULL,
+    [DESC_MUNICIPIO] varchar(100) NULL,
+    [ID_UF] varchar(100) NULL
+);
+
+CREATE TABLE [LCF_LX_UF] (
+    [ID_UF] varchar(100) NULL,
+    [IndicaPresencial] bit NULL,
+    [UF] varchar(100) NULL
+);
+
+CREATE TABLE [LJ_VALE_PRODUTO] (
+    [CHAVE_RETAGUARDA] varchar(100) NULL,
+    [CODIGO_CLIENTE] varchar(100) NULL,
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [DATA_PARA_TRANSFERENCIA] datetime NULL,
+    [EMISSAO] datetime NULL,
+    [FILIAL] varchar(100) NULL,
+    [NUMERO_TITULO] varchar(100) NULL,
+    [Valor_Em_Aberto] numeric(14,2) NULL,
+    [VALOR_ORIGINAL] numeric(14,2) NULL,
+    [Vencimento] datetime NULL
+);
+
+CREATE TABLE [LogEnvioFidelidade] (
+    [CodigoCliente] varchar(100) NULL,
+    [DATA] datetime NULL,
+    [Enviado] varchar(100) NULL
+);
+
+CREATE TABLE [LogsEnvioSAT] (
+    [DATA] datetime NULL,
+    [Erro] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [NF_NUMERO] varchar(100) NULL,
+    [OBS] varchar(100) NULL,
+    [SeriaNF] varchar(100) NULL,
+    [STATUS] int NULL
+);
+
+CREATE TABLE [LogShipay] (
+    [CODIGO_FILIAL_ORIGEM] varchar(100) NULL,
+    [DATA] datetime NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [PEDIDO] int NULL,
+    [REQUEST] varchar(100) NULL,
+    [RESPONSE] varchar(100) NULL,
+    [SHIPAYID] varchar(100) NULL,
+    [STATUSLOG] varchar(100) NULL
+);
+
+CREATE TABLE [LogTrocaCaminhoServico] (
+    [CaminhoFisicoAntigo] varchar(100) NULL,
+    [CaminhoFisicoNovo] varchar(100) NULL,
+    [ConfiguracaoAntiga] varchar(100) NULL,
+    [ConfiguracaoNova] varchar(100) NULL,
+    [DATA] datetime NULL,
+    [MaquinaAntiga] varchar(100) NULL,
+    [MaquinaNova] varchar(100) NULL,
+    [ServicoAntigo] varchar(100) NULL,
+    [ServicoNovo] varchar(100) NULL
+);
+
+CREATE TABLE [LojaFormaPgto] (
+    [CodFormaPgto] varchar(100) NULL
+);
+
+CREATE TABLE [LOJAS_NATUREZA_OPERACAO] (
+    [CTB_TIPO_OPERACAO] varchar(100) NULL,
+    [INATIVO] bit NULL,
+    [NATUREZA_DESCRICAO] varchar(100) NULL,
+    [NATUREZA_OPERACAO] varchar(100) NULL,
+    [NATUREZA_OPERACAO_CODIGO] varchar(100) NULL,
+    [natureza_saida] varchar(100) NULL
+);
+
+CREATE TABLE [LOJAS_PARAMETROS] (
+    [DATA_PARA_TRANSFERENCIA] datetime NULL,
+    [DESC_PARAMETRO] varchar(100) NULL,
+    [ESCOPO] varchar(100) NULL,
+    [GLOBAL] varchar(100) NULL,
+    [NOTA_PROGRAMADOR] varchar(100) NULL,
+    [PARAMETRO] varchar(100) NULL,
+    [PENULT_ATUALIZACAO] datetime NULL,
+    [POR_USUARIO_OK] varchar(100) NULL,
+    [RANGE_VALOR_ATUAL] varchar(100) NULL,
+    [TIPO_DADO] varchar(100) NULL,
+    [ult_atualizacao] datetime NULL,
+    [VALOR_ATUAL] varchar(250) NULL,
+    [VALOR_DEFAULT] varchar(250) NULL
+);
+
+CREATE TABLE [LOJAS_VAREJO] (
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [FILIAL] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_ACESSO_TERMINAL] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [ID_ACESSO_TERMINAL] varchar(100) NULL,
+    [ID_LOJA_ACESSO_TERMINAL] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_AUTORIZACAO_LOG] (
+    [Autorizacao] varchar(100) NULL,
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [DATA_HORA] datetime NULL,
+    [gerente] bit NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [MOTIVO] varchar(100) NULL,
+    [MOTIVOPREDEFINIDO] varchar(100) NULL,
+    [PEDIDO] int NULL,
+    [TICKET] varchar(100) NULL,
+    [VENDEDOR] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_CAIXA_LANCAMENTOS] (
+    [CAIXA_VENDEDOR] varchar(100) NULL,
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [DATA] datetime NULL,
+    [DATA_HORA_CANCELAMENTO] datetime NULL,
+    [DIGITACAO] datetime NULL,
+    [ENTRADA_CAIXA] numeric(14,2) NULL,
+    [gerente] bit NULL,
+    [HISTORICO] varchar(100) NULL,
+    [LANCAMENTO_CAIXA] varchar(100) NULL,
+    [MOTIVO_CANCELAMENTO] varchar(100) NULL,
+    [PERIODO_FECHAMENTO] varchar(100) NULL,
+    [QTDE_CLIENTES_ATENDIDOS] int NULL,
+    [SAIDA_CAIXA] numeric(14,2) NULL,
+    [TERMINAL] varchar(100) NULL,
+    [TIPO_LANCAMENTO_CAIXA] varchar(100) NULL,
+    [VALOR_CANCELADO] numeric(14,2) NULL
+);
+
+CREATE TABLE [LOJA_CAIXA_TIPOS] (
+    [DESC_LANC_CAIXA] varchar(100) NULL,
+    [INATIVO] bit NULL,
+    [INDICADOR_MOV_CAIXA] varchar(100) NULL,
+    [TIPO_LANCAMENTO_CAIXA] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_CF_SAT] (
+    [CFECancelamentoEnviado] bit NULL,
+    [CFEEnviado] bit NULL,
+    [CF_NUMERO] varchar(100) NULL,
+    [CF_NUMERO_CANCELAMENTO] varchar(100) NULL,
+    [CHAVE_CFE] varchar(100) NULL,
+    [CHAVE_CFE_CANCELAMENTO] varchar(100) NULL,
+    [CHAVE_NFE] varchar(100) NULL,
+    [CODIGO_CLIENTE] varchar(100) NULL,
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [CPF_CGC_ECF] varchar(100) NULL,
+    [DATA_AUTORIZACAO_CFE] datetime NULL,
+    [DATA_AUTORIZACAO_NFE] datetime NULL,
+    [DATA_CANCELAMENTO] datetime NULL,
+    [DATA_CONTINGENCIA] datetime NULL,
+    [DATA_HORA_EMISSAO] datetime NULL,
+    [DATA_HORA_SAIDA] datetime NULL,
+    [DATA_PARA_TRANSFERENCIA] datetime NULL,
+    [DATA_SAIDA] datetime NULL,
+    [DESCONTO] numeric(14,2) NULL,
+    [EMISSAO] datetime NULL,
+    [ENCARGO] numeric(14,2) NULL,
+    [Erros_Envio_SAT] int NULL,
+    [FIN_EMISSAO_CFE] varchar(100) NULL,
+    [GUID_VENDA_SAT] varchar(100) NULL,
+    [ID_EQUIPAMENTO] varchar(100) NULL,
+    [ID_LOJA_CF_SAT] varchar(100) NULL,
+    [INDICA_CONSUMIDOR_FINAL] bit NULL,
+    [INDICA_PRESENCA_COMPRADOR] bit NULL,
+    [INFORMACAO_COMPLEMENTAR] varchar(100) NULL,
+    [JUSTIFICATIVA_CONTINGENCIA] varchar(100) NULL,
+    [LANCAMENTO_CAIXA] varchar(100) NULL,
+    [LOG_STATUS_CFE] varchar(100) NULL,
+    [MOTIVO_CANCELAMENTO_CFE] varchar(100) NULL,
+    [NATUREZA_OPERACAO_CODIGO] varchar(100) NULL,
+    [NF_NUMERO] varchar(100) NULL,
+    [NOTA_CANCELADA] bit NULL,
+    [NOTA_IMPRESSA] bit NULL,
+    [OBS] varchar(100) NULL,
+    [OBS_INTERESSE_FISCO] varchar(100) NULL,
+    [PDF_FILE] varchar(100) NULL,
+    [PROTOCOLO_AUTORIZACAO_CFE] varchar(100) NULL,
+    [PROTOCOLO_CANCELAMENTO_CFE] varchar(100) NULL,
+    [QTDE_TOTAL] int NULL,
+    [SERIE_NF] varchar(100) NULL,
+    [STATUS_CFE] varchar(100) NULL,
+    [STATUS_NFE] varchar(100) NULL,
+    [TERMINAL] varchar(100) NULL,
+    [TIPO_EMISSAO_CFE] varchar(100) NULL,
+    [TIPO_ORIGEM] varchar(100) NULL,
+    [urlnota] varchar(100) NULL,
+    [UTC_DATA_SAIDA] varchar(100) NULL,
+    [UTC_EMISSAO] varchar(100) NULL,
+    [VALOR_APROX_IMPOSTOS] numeric(14,2) NULL,
+    [VALOR_IMPOSTO_AGREGAR] numeric(14,2) NULL,
+    [VALOR_TOTAL] numeric(14,2) NULL,
+    [VALOR_TOTAL_ITENS] numeric(14,2) NULL,
+    [XML_NOTA] varchar(100) NULL,
+    [XML_NOTA_CANCELAMENTO] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_CF_SAT_IMPOSTO] (
+    [AGREGA_APOS_DESCONTO] varchar(100) NULL,
+    [AGREGA_APOS_ENCARGO] varchar(100) NULL,
+    [BASE_IMPOSTO] numeric(14,2) NULL,
+    [BASE_IMPOSTO_LF] varchar(100) NULL,
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [ID_IMPOSTO] int NULL,
+    [ID_LOJA_CF_SAT] varchar(100) NULL,
+    [INCIDENCIA] int NULL,
+    [ITEM_IMPRESSAO] varchar(100) NULL,
+    [SUB_ITEM_TAMANHO] int NULL,
+    [TAXA_IMPOSTO] numeric(14,2) NULL,
+    [TAXA_IMPOSTO_LF] numeric(14,2) NULL,
+    [VALOR_CONTABIL] numeric(14,2) NULL,
+    [VALOR_IMPOSTO] numeric(14,2) NULL,
+    [VALOR_IMPOSTO_ISENTO] numeric(14,2) NULL,
+    [VALOR_IMPOSTO_LF] numeric(14,2) NULL,
+    [VALOR_IMPOSTO_NAO_TRIBUTAVEL] numeric(14,2) NULL,
+    [VALOR_IMPOSTO_OUTROS] numeric(14,2) NULL
+);
+
+CREATE TABLE [LOJA_CF_SAT_ITEM] (
+    [CLASSIF_FISCAL] varchar(100) NULL,
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [CODIGO_FISCAL_OPERACAO] varchar(100) NULL,
+    [CODIGO_ITEM] varchar(100) NULL,
+    [conta_contabil] varchar(100) NULL,
+    [DESCONTO_ITEM] numeric(14,2) NULL,
+    [DESCRICAO_ITEM] varchar(100) NULL,
+    [ID_EXCECAO_IMPOSTO] int NULL,
+    [ID_LOJA_CF_SAT] varchar(100) NULL,
+    [INDICADOR_CFOP] int NULL,
+    [ITEM_CFE] varchar(100) NULL,
+    [ITEM_IMPRESSAO] varchar(100) NULL,
+    [NAO_SOMA_VALOR] varchar(100) NULL,
+    [OBS_ITEM] varchar(100) NULL,
+    [ORIGEM_ITEM] varchar(100) NULL,
+    [PORCENTAGEM_ITEM_RATEIO] numeric(14,2) NULL,
+    [PRECO_UNITARIO] numeric(14,2) NULL,
+    [QTDE_ITEM] int NULL,
+    [Referencia] varchar(100) NULL,
+    [SUB_ITEM_TAMANHO] int NULL,
+    [TRIBUT_ICMS] varchar(100) NULL,
+    [TRIBUT_ORIGEM] varchar(100) NULL,
+    [UNIDADE] varchar(100) NULL,
+    [VALOR_APROX_IMPOSTOS] numeric(14,2) NULL,
+    [VALOR_DESCONTOS] numeric(14,2) NULL,
+    [VALOR_ENCARGOS] numeric(14,2) NULL,
+    [VALOR_ITEM] numeric(14,2) NULL
+);
+
+CREATE TABLE [LOJA_COMPRA] (
+    [CODIGO_FILIAL_ENTREGA] varchar(100) NULL,
+    [COD_CLIFOR] varchar(100) NULL,
+    [EMISSAO] datetime NULL,
+    [PEDIDO] int NULL,
+    [QTDE_ENTREGAR] int NULL,
+    [QTDE_ENTREGUE] int NULL,
+    [QTDE_ORIGINAL] int NULL,
+    [VALOR_ENTREGAR] numeric(14,2) NULL,
+    [VALOR_ENTREGUE] numeric(14,2) NULL,
+    [VALOR_ORIGINAL] numeric(14,2) NULL
+);
+
+CREATE TABLE [LOJA_COMPRA_PRODUTO] (
+    [CE1] varchar(100) NULL,
+    [CE10] varchar(100) NULL,
+    [CE11] varchar(100) NULL,
+    [CE12] varchar(100) NULL,
+    [CE13] varchar(100) NULL,
+    [CE14] varchar(100) NULL,
+    [CE15] varchar(100) NULL,
+    [CE16] varchar(100) NULL,
+    [CE17] varchar(100) NULL,
+    [CE18] varchar(100) NULL,
+    [CE19] varchar(100) NULL,
+    [CE2] varchar(100) NULL,
+    [CE20] varchar(100) NULL,
+    [CE21] varchar(100) NULL,
+    [CE22] varchar(100) NULL,
+    [CE23] varchar(100) NULL,
+    [CE24] varchar(100) NULL,
+    [CE25] varchar(100) NULL,
+    [CE26] varchar(100) NULL,
+    [CE27] varchar(100) NULL,
+    [CE28] varchar(100) NULL,
+    [CE29] varchar(100) NULL,
+    [CE3] varchar(100) NULL,
+    [CE30] varchar(100) NULL,
+    [CE31] varchar(100) NULL,
+    [CE32] varchar(100) NULL,
+    [CE33] varchar(100) NULL,
+    [CE34] varchar(100) NULL,
+    [CE35] varchar(100) NULL,
+    [CE36] varchar(100) NULL,
+    [CE37] varchar(100) NULL,
+    [CE38] varchar(100) NULL,
+    [CE39] varchar(100) NULL,
+    [CE4] varchar(100) NULL,
+    [CE40] varchar(100) NULL,
+    [CE41] varchar(100) NULL,
+    [CE42] varchar(100) NULL,
+    [CE43] varchar(100) NULL,
+    [CE44] varchar(100) NULL,
+    [CE45] varchar(100) NULL,
+    [CE46] varchar(100) NULL,
+    [CE47] varchar(100) NULL,
+    [CE48] varchar(100) NULL,
+    [CE5] varchar(100) NULL,
+    [CE6] varchar(100) NULL,
+    [CE7] varchar(100) NULL,
+    [CE8] varchar(100) NULL,
+    [CE9] varchar(100) NULL,
+    [CO1] varchar(100) NULL,
+    [CO10] varchar(100) NULL,
+    [CO11] varchar(100) NULL,
+    [CO12] varchar(100) NULL,
+    [CO13] varchar(100) NULL,
+    [CO14] varchar(100) NULL,
+    [CO15] varchar(100) NULL,
+    [CO16] varchar(100) NULL,
+    [CO17] varchar(100) NULL,
+    [CO18] varchar(100) NULL,
+    [CO19] varchar(100) NULL,
+    [CO2] varchar(100) NULL,
+    [CO20] varchar(100) NULL,
+    [CO21] varchar(100) NULL,
+    [CO22] varchar(100) NULL,
+    [CO23] varchar(100) NULL,
+    [CO24] varchar(100) NULL,
+    [CO25] varchar(100) NULL,
+    [CO26] varchar(100) NULL,
+    [CO27] varchar(100) NULL,
+    [CO28] varchar(100) NULL,
+    [CO29] varchar(100) NULL,
+    [CO3] varchar(100) NULL,
+    [CO30] varchar(100) NULL,
+    [CO31] varchar(100) NULL,
+    [CO32] varchar(100) NULL,
+    [CO33] varchar(100) NULL,
+    [CO34] varchar(100) NULL,
+    [CO35] varchar(100) NULL,
+    [CO36] varchar(100) NULL,
+    [CO37] varchar(100) NULL,
+    [CO38] varchar(100) NULL,
+    [CO39] varchar(100) NULL,
+    [CO4] varchar(100) NULL,
+    [CO40] varchar(100) NULL,
+    [CO41] varchar(100) NULL,
+    [CO42] varchar(100) NULL,
+    [CO43] varchar(100) NULL,
+    [CO44] varchar(100) NULL,
+    [CO45] varchar(100) NULL,
+    [CO46] varchar(100) NULL,
+    [CO47] varchar(100) NULL,
+    [CO48] varchar(100) NULL,
+    [CO5] varchar(100) NULL,
+    [CO6] varchar(100) NULL,
+    [CO7] varchar(100) NULL,
+    [CO8] varchar(100) NULL,
+    [CO9] varchar(100) NULL,
+    [COR_PRODUTO] int NULL,
+    [CUSTO1] numeric(14,2) NULL,
+    [CUSTO2] numeric(14,2) NULL,
+    [CUSTO3] numeric(14,2) NULL,
+    [CUSTO4] numeric(14,2) NULL,
+    [ENTREGA] datetime NULL,
+    [ITEM_PEDIDO] int NULL,
+    [PEDIDO] int NULL,
+    [PRODUTO] varchar(100) NULL,
+    [QTDE_ENTREGAR] int NULL,
+    [QTDE_ENTREGUE] int NULL,
+    [QTDE_ORIGINAL] int NULL,
+    [VALOR_ENTREGAR] numeric(14,2) NULL,
+    [VALOR_ENTREGUE] numeric(14,2) NULL,
+    [VALOR_ORIGINAL] numeric(14,2) NULL
+);
+
+CREATE TABLE [LOJA_CONSUMIVEL_PRODUTO] (
+    [CODIGO_ITEM] varchar(100) NULL,
+    [COR_PRODUTO] int NULL,
+    [DATA_PARA_TRANSFERENCIA] datetime NULL,
+    [DESCONTO] numeric(14,2) NULL,
+    [EN1] varchar(100) NULL,
+    [EN10] varchar(100) NULL,
+    [EN11] varchar(100) NULL,
+    [EN12] varchar(100) NULL,
+    [EN13] varchar(100) NULL,
+    [EN14] varchar(100) NULL,
+    [EN15] varchar(100) NULL,
+    [EN16] varchar(100) NULL,
+    [EN17] varchar(100) NULL,
+    [EN18] varchar(100) NULL,
+    [EN19] varchar(100) NULL,
+    [EN2] varchar(100) NULL,
+    [EN20] varchar(100) NULL,
+    [EN21] varchar(100) NULL,
+    [EN22] varchar(100) NULL,
+    [EN23] varchar(100) NULL,
+    [EN24] varchar(100) NULL,
+    [EN25] varchar(100) NULL,
+    [EN26] varchar(100) NULL,
+    [EN27] varchar(100) NULL,
+    [EN28] varchar(100) NULL,
+    [EN29] varchar(100) NULL,
+    [EN3] varchar(100) NULL,
+    [EN30] varchar(100) NULL,
+    [EN31] varchar(100) NULL,
+    [EN32] varchar(100) NULL,
+    [EN33] varchar(100) NULL,
+    [EN34] varchar(100) NULL,
+    [EN35] varchar(100) NULL,
+    [EN36] varchar(100) NULL,
+    [EN37] varchar(100) NULL,
+    [EN38] varchar(100) NULL,
+    [EN39] varchar(100) NULL,
+    [EN4] varchar(100) NULL,
+    [EN40] varchar(100) NULL,
+    [EN41] varchar(100) NULL,
+    [EN42] varchar(100) NULL,
+    [EN43] varchar(100) NULL,
+    [EN44] varchar(100) NULL,
+    [EN45] varchar(100) NULL,
+    [EN46] varchar(100) NULL,
+    [EN47] varchar(100) NULL,
+    [EN48] varchar(100) NULL,
+    [EN5] varchar(100) NULL,
+    [EN6] varchar(100) NULL,
+    [EN7] varchar(100) NULL,
+    [EN8] varchar(100) NULL,
+    [EN9] varchar(100) NULL,
+    [FILIAL] varchar(100) NULL,
+    [FRETE] numeric(14,2) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [ID_CONSUMIVEL] varchar(100) NULL,
+    [PESO] numeric(14,2) NULL,
+    [PRECO1] numeric(14,2) NULL,
+    [PRECO2] numeric(14,2) NULL,
+    [PRECO3] numeric(14,2) NULL,
+    [PRECO4] numeric(14,2) NULL,
+    [PRODUTO] varchar(100) NULL,
+    [QTDE_SAIDA] int NULL,
+    [VALOR] numeric(14,2) NULL
+);
+
+CREATE TABLE [LOJA_ENTRADAS] (
+    [CGC_FORNECEDOR] varchar(100) NULL,
+    [CHAVE_NFE] varchar(100) NULL,
+    [CODIGO_TAB_PRECO] varchar(100) NULL,
+    [DATA_BAIXA_PEDIDO] datetime NULL,
+    [DATA_PARA_TRANSFERENCIA] datetime NULL,
+    [DATA_SAIDA] datetime NULL,
+    [DESC_TIPO_ENTRADA_SAIDA] varchar(100) NULL,
+    [EMISSAO] datetime NULL,
+    [ENTRADA_CANCELADA] bit NULL,
+    [ENTRADA_CONFERIDA] bit NULL,
+    [ENTRADA_ENCERRADA] bit NULL,
+    [ENTRADA_POR] int NULL,
+    [ENTRADA_SEM_PRODUTOS] bit NULL,
+    [ESPECIE_SERIE] varchar(100) NULL,
+    [FATOR_PRECO] int NULL,
+    [FILIAL] varchar(100) NULL,
+    [FILIAL_ORIGEM] varchar(100) NULL,
+    [FORNECEDOR] varchar(100) NULL,
+    [NUMERO_NF_TRANSFERENCIA] varchar(100) NULL,
+    [OBS] varchar(100) NULL,
+    [PEDIDO_STATUS_LOJA] int NULL,
+    [QTDE_NAO_CONFERIDA] int NULL,
+    [QTDE_TOTAL] int NULL,
+    [RESPONSAVEL] varchar(100) NULL,
+    [ROMANEIO_NF_SAIDA] varchar(100) NULL,
+    [ROMANEIO_PRODUTO] varchar(100) NULL,
+    [SERIE_NF_ENTRADA] varchar(100) NULL,
+    [STATUS_TRANSITO] varchar(100) NULL,
+    [TIPO_ENTRADA_SAIDA] varchar(100) NULL,
+    [VALOR_NAO_CONFERIDO] numeric(14,2) NULL,
+    [VALOR_TOTAL] numeric(14,2) NULL
+);
+
+CREATE TABLE [LOJA_ENTRADAS_PRODUTO] (
+    [COR_PRODUTO] int NULL,
+    [COR_SORTIDA_TROCADA] varchar(100) NULL,
+    [DATA_PARA_TRANSFERENCIA] datetime NULL,
+    [EN1] varchar(100) NULL,
+    [EN10] varchar(100) NULL,
+    [EN11] varchar(100) NULL,
+    [EN12] varchar(100) NULL,
+    [EN13] varchar(100) NULL,
+    [EN14] varchar(100) NULL,
+    [EN15] varchar(100) NULL,
+    [EN16] varchar(100) NULL,
+    [EN17] varchar(100) NULL,
+    [EN18] varchar(100) NULL,
+    [EN19] varchar(100) NULL,
+    [EN2] varchar(100) NULL,
+    [EN20] varchar(100) NULL,
+    [EN21] varchar(100) NULL,
+    [EN22] varchar(100) NULL,
+    [EN23] varchar(100) NULL,
+    [EN24] varchar(100) NULL,
+    [EN25] varchar(100) NULL,
+    [EN26] varchar(100) NULL,
+    [EN27] varchar(100) NULL,
+    [EN28] varchar(100) NULL,
+    [EN29] varchar(100) NULL,
+    [EN3] varchar(100) NULL,
+    [EN30] varchar(100) NULL,
+    [EN31] varchar(100) NULL,
+    [EN32] varchar(100) NULL,
+    [EN33] varchar(100) NULL,
+    [EN34] varchar(100) NULL,
+    [EN35] varchar(100) NULL,
+    [EN36] varchar(100) NULL,
+    [EN37] varchar(100) NULL,
+    [EN38] varchar(100) NULL,
+    [EN39] varchar(100) NULL,
+    [EN4] varchar(100) NULL,
+    [EN40] varchar(100) NULL,
+    [EN41] varchar(100) NULL,
+    [EN42] varchar(100) NULL,
+    [EN43] varchar(100) NULL,
+    [EN44] varchar(100) NULL,
+    [EN45] varchar(100) NULL,
+    [EN46] varchar(100) NULL,
+    [EN47] varchar(100) NULL,
+    [EN48] varchar(100) NULL,
+    [EN5] varchar(100) NULL,
+    [EN6] varchar(100) NULL,
+    [EN7] varchar(100) NULL,
+    [EN8] varchar(100) NULL,
+    [EN9] varchar(100) NULL,
+    [ENTREGA_PEDIDO] datetime NULL,
+    [FILIAL] varchar(100) NULL,
+    [LJ_ITEM_PEDIDO] varchar(100) NULL,
+    [LJ_PEDIDO_COMPRA] varchar(100) NULL,
+    [PEDIDO] int NULL,
+    [PEDIDO_COMPRA] varchar(100) NULL,
+    [PRECO1] numeric(14,2) NULL,
+    [PRECO2] numeric(14,2) NULL,
+    [PRECO3] numeric(14,2) NULL,
+    [PRECO4] numeric(14,2) NULL,
+    [PRODUTO] varchar(100) NULL,
+    [QTDE_ENTRADA] int NULL,
+    [QTDE_SAIDA] int NULL,
+    [ROMANEIO_PRODUTO] varchar(100) NULL,
+    [VALOR] numeric(14,2) NULL
+);
+
+CREATE TABLE [LOJA_FORMAS_PARCELAS] (
+    [COD_FORMA_PGTO] varchar(100) NULL,
+    [DIAS_VENCIMENTO] varchar(100) NULL,
+    [PARCELA] varchar(100) NULL,
+    [PORCENTAGEM] numeric(14,2) NULL,
+    [TIPO_PGTO] varchar(100) NULL
+);
+
+CREATE TABLE [Loja_formas_pgto] (
+    [COD_FORMA_PGTO] varchar(100) NULL,
+    [CREDITO] bit NULL,
+    [Desativar_em] datetime NULL,
+    [DEVOLUCAO] int NULL,
+    [FORMA_PGTO] varchar(100) NULL,
+    [NFE] varchar(100) NULL,
+    [Permite_Alterar] varchar(100) NULL,
+    [Valor_Maximo] numeric(14,2) NULL,
+    [Valor_Minimo] numeric(14,2) NULL
+);
+
+CREATE TABLE [LOJA_HISTORICO_VENDA] (
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [DATA_VENDA] datetime NULL,
+    [TICKET] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_MOTIVOS_CANCELAMENTOS] (
+    [DESC_MOTIVO] varchar(100) NULL,
+    [MOTIVO_CANCELAMENTO] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_NF_COMPLEMENTAR] (
+    [DATA_CRIACAO] datetime NULL,
+    [DATA_EMISSAO] datetime NULL,
+    [FILIAL_NF_ORIGEM] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [InformacaoAdicional] varchar(100) NULL,
+    [NF_NUMERO_GERADO] varchar(100) NULL,
+    [NF_NUMERO_ORIGEM] varchar(100) NULL,
+    [NF_SERIE_GERADO] varchar(100) NULL,
+    [OBS] varchar(100) NULL,
+    [SERIE_NF_ORIGEM] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_NF_COMPLEMENTAR_IMPOSTO] (
+    [AGREGA_APOS_DESCONTO] varchar(100) NULL,
+    [AGREGA_APOS_ENCARGO] varchar(100) NULL,
+    [BASE_IMPOSTO] numeric(14,2) NULL,
+    [DATA_PARA_TRANSFERENCIA] datetime NULL,
+    [ID_IMPOSTO] int NULL,
+    [ID_NF_COMPLEMENTAR_ITEM] varchar(100) NULL,
+    [INCIDENCIA] int NULL,
+    [ITEM_IMPRESSAO] varchar(100) NULL,
+    [SUB_ITEM_TAMANHO] int NULL,
+    [TAXA_IMPOSTO] numeric(14,2) NULL,
+    [VALOR_IMPOSTO] numeric(14,2) NULL
+);
+
+CREATE TABLE [LOJA_NF_COMPLEMENTAR_ITEM] (
+    [CODIGO_FISCAL_OPERACAO] varchar(100) NULL,
+    [CODIGO_ITEM] varchar(100) NULL,
+    [DESCONTO_ITEM] numeric(14,2) NULL,
+    [DESCRICAO_ITEM] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [ID_EXCECAO_IMPOSTO] int NULL,
+    [ID_NF_COMPLEMENTAR] varchar(100) NULL,
+    [ITEM_IMPRESSAO] varchar(100) NULL,
+    [PESO] numeric(14,2) NULL,
+    [PORCENTAGEM_ITEM_RATEIO] numeric(14,2) NULL,
+    [PRECO_UNITARIO] numeric(14,2) NULL,
+    [QTDE_ITEM] int NULL,
+    [SUB_ITEM_TAMANHO] int NULL,
+    [UNIDADE] varchar(100) NULL,
+    [VALOR_ITEM] numeric(14,2) NULL
+);
+
+CREATE TABLE [LOJA_NOTA_FISCAL] (
+    [CFECancelamentoEnviado] bit NULL,
+    [CFEEnviado] bit NULL,
+    [CHAVE_NFE] varchar(100) NULL,
+    [CHAVE_NFE_REF] varchar(100) NULL,
+    [CODIGO_CLIENTE] varchar(100) NULL,
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [COD_CLIFOR] varchar(100) NULL,
+    [CPF_CGC_ECF] varchar(100) NULL,
+    [DATA_AUTORIZACAO_NFE] datetime NULL,
+    [DATA_CANCELAMENTO] datetime NULL,
+    [DATA_CONTINGENCIA] datetime NULL,
+    [DATA_HORA_EMISSAO] datetime NULL,
+    [DATA_HORA_SAIDA] datetime NULL,
+    [DATA_PARA_TRANSFERENCIA] datetime NULL,
+    [DATA_REGISTRO_DPEC] datetime NULL,
+    [DATA_SAIDA] datetime NULL,
+    [DESCONTO] numeric(14,2) NULL,
+    [EMISSAO] datetime NULL,
+    [EMPRESA] varchar(100) NULL,
+    [ENCARGO] numeric(14,2) NULL,
+    [Erros_Envio_SAT] int NULL,
+    [FIN_EMISSAO_NFE] varchar(100) NULL,
+    [FRETE] numeric(14,2) NULL,
+    [FRETE_A_PAGAR] varchar(100) NULL,
+    [GERADO_PROCEDURE] varchar(100) NULL,
+    [GERAR_AUTOMATICO] varchar(100) NULL,
+    [INDICA_CONSUMIDOR_FINAL] bit NULL,
+    [INDICA_PRESENCA_COMPRADOR] bit NULL,
+    [INFORMACAO_COMPLEMENTAR] varchar(100) NULL,
+    [JUSTIFICATIVA_CONTINGENCIA] varchar(100) NULL,
+    [LOG_STATUS_NFE] varchar(100) NULL,
+    [LX_STATUS_NOTA_FISCAL] varchar(100) NULL,
+    [MARCA_VOLUME] varchar(100) NULL,
+    [MOTIVO_CANCELAMENTO_NFE] varchar(100) NULL,
+    [NATUREZA_OPERACAO_CODIGO] varchar(100) NULL,
+    [NF_NUMERO] varchar(100) NULL,
+    [NF_NUMERO_REFERENCIADA] varchar(100) NULL,
+    [NOTA_CANCELADA] bit NULL,
+    [NOTA_IMPRESSA] bit NULL,
+    [NUMERO_MODELO_FISCAL] varchar(100) NULL,
+    [OBS] varchar(100) NULL,
+    [OBS_INTERESSE_FISCO] varchar(100) NULL,
+    [PDF_FILE] varchar(100) NULL,
+    [PESO_BRUTO] numeric(14,2) NULL,
+    [PESO_LIQUIDO] numeric(14,2) NULL,
+    [PIN] varchar(100) NULL,
+    [PRIORIZACAO] varchar(100) NULL,
+    [PROTOCOLO_AUTORIZACAO_NFE] varchar(100) NULL,
+    [PROTOCOLO_CANCELAMENTO_NFE] varchar(100) NULL,
+    [QTDE_CANCELADA] int NULL,
+    [QTDE_TOTAL] int NULL,
+    [RECEBIMENTO] varchar(100) NULL,
+    [REGISTRO_DPEC] varchar(100) NULL,
+    [SEGURO] numeric(14,2) NULL,
+    [SEQUENCIAL_UNICO] varchar(100) NULL,
+    [SERIE_NF] varchar(100) NULL,
+    [SERIE_NF_REFERENCIADA] varchar(100) NULL,
+    [STATUS_NFE] varchar(100) NULL,
+    [TERMINAL] varchar(100) NULL,
+    [TIPO_EMISSAO_NFE] int NULL,
+    [TIPO_ORIGEM] varchar(100) NULL,
+    [TIPO_VOLUME] varchar(100) NULL,
+    [TRANSPORTADORA] varchar(100) NULL,
+    [TRANSP_CGC] varchar(100) NULL,
+    [TRANSP_CIDADE] varchar(100) NULL,
+    [TRANSP_ENDERECO] varchar(100) NULL,
+    [TRANSP_INSCRICAO] varchar(100) NULL,
+    [TRANSP_PF_PJ] varchar(100) NULL,
+    [TRANSP_RAZAO_SOCIAL] varchar(100) NULL,
+    [TRANSP_UF] varchar(100) NULL,
+    [urlnota] varchar(100) NULL,
+    [UTC_DATA_AUTORIZACAO_NFE] varchar(100) NULL,
+    [UTC_DATA_SAIDA] varchar(100) NULL,
+    [UTC_EMISSAO] varchar(100) NULL,
+    [VALOR_APROX_IMPOSTOS] numeric(14,2) NULL,
+    [VALOR_CANCELADO] numeric(14,2) NULL,
+    [VALOR_IMPOSTO_AGREGAR] numeric(14,2) NULL,
+    [VALOR_TOTAL] numeric(14,2) NULL,
+    [VALOR_TOTAL_ITENS] numeric(14,2) NULL,
+    [VOLUMES] int NULL,
+    [XML_NOTA] varchar(100) NULL,
+    [XML_NOTA_CANCELAMENTO] varchar(100) NULL,
+    [XML_NOTA_INUTILIZACAO] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_NOTA_FISCAL_IMPOSTO] (
+    [AGREGA_APOS_DESCONTO] varchar(100) NULL,
+    [AGREGA_APOS_ENCARGO] varchar(100) NULL,
+    [BASE_IMPOSTO] numeric(14,2) NULL,
+    [CLASSIF_FISCAL] varchar(100) NULL,
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [CODIGO_FISCAL_OPERACAO] varchar(100) NULL,
+    [CODIGO_ITEM] varchar(100) NULL,
+    [conta_contabil] varchar(100) NULL,
+    [DESCONTO_ITEM] numeric(14,2) NULL,
+    [DESCRICAO_ITEM] varchar(100) NULL,
+    [ID_EXCECAO_IMPOSTO] int NULL,
+    [ID_IMPOSTO] int NULL,
+    [ID_LOJA_CF_SAT] varchar(100) NULL,
+    [INCIDENCIA] int NULL,
+    [INDICADOR_CFOP] int NULL,
+    [ITEM_CFE] varchar(100) NULL,
+    [ITEM_IMPRESSAO] varchar(100) NULL,
+    [NAO_SOMA_VALOR] varchar(100) NULL,
+    [NF_NUMERO] varchar(100) NULL,
+    [OBS_ITEM] varchar(100) NULL,
+    [ORIGEM_ITEM] varchar(100) NULL,
+    [PORCENTAGEM_ITEM_RATEIO] numeric(14,2) NULL,
+    [PRECO_UNITARIO] numeric(14,2) NULL,
+    [QTDE_ITEM] int NULL,
+    [Referencia] varchar(100) NULL,
+    [SERIE_NF] varchar(100) NULL,
+    [SUB_ITEM_TAMANHO] int NULL,
+    [TAXA_IMPOSTO] numeric(14,2) NULL,
+    [TRIBUT_ICMS] varchar(100) NULL,
+    [TRIBUT_ORIGEM] varchar(100) NULL,
+    [UNIDADE] varchar(100) NULL,
+    [VALOR_APROX_IMPOSTOS] numeric(14,2) NULL,
+    [VALOR_DESCONTOS] numeric(14,2) NULL,
+    [VALOR_ENCARGOS] numeric(14,2) NULL,
+    [VALOR_IMPOSTO] numeric(14,2) NULL,
+    [VALOR_ITEM] numeric(14,2) NULL
+);
+
+CREATE TABLE [LOJA_NOTA_FISCAL_ITEM] (
+    [CCLASSTRIB] varchar(100) NULL,
+    [CLASSIF_FISCAL] varchar(100) NULL,
+    [CODIGO_BARRA] varchar(100) NULL,
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [CODIGO_FISCAL_OPERACAO] varchar(100) NULL,
+    [CODIGO_ITEM] varchar(100) NULL,
+    [conta_contabil] varchar(100) NULL,
+    [CST_IBS_CBS] varchar(100) NULL,
+    [DESCONTO_ITEM] numeric(14,2) NULL,
+    [DESCRICAO_ITEM] varchar(100) NULL,
+    [ID_CEST_NCM] varchar(100) NULL,
+    [ID_EXCECAO_IMPOSTO] int NULL,
+    [INDICADOR_CFOP] int NULL,
+    [ITEM_IMPRESSAO] varchar(100) NULL,
+    [ITEM_NFE] varchar(100) NULL,
+    [NAO_SOMA_VALOR] varchar(100) NULL,
+    [NF_NUMERO] varchar(100) NULL,
+    [OBS_ITEM] varchar(100) NULL,
+    [ORIGEM_ITEM] varchar(100) NULL,
+    [PESO] numeric(14,2) NULL,
+    [PORCENTAGEM_ITEM_RATEIO] numeric(14,2) NULL,
+    [PRECO_UNITARIO] numeric(14,2) NULL,
+    [QTDE_ITEM] int NULL,
+    [Referencia] varchar(100) NULL,
+    [SERIE_NF] varchar(100) NULL,
+    [SUB_ITEM_TAMANHO] int NULL,
+    [TRIBUT_ICMS] varchar(100) NULL,
+    [TRIBUT_ORIGEM] varchar(100) NULL,
+    [UNIDADE] varchar(100) NULL,
+    [VALOR_APROX_IMPOSTOS] numeric(14,2) NULL,
+    [VALOR_DESCONTOS] numeric(14,2) NULL,
+    [VALOR_ENCARGOS] numeric(14,2) NULL,
+    [VALOR_ITEM] numeric(14,2) NULL,
+    [VALOR_RATEIO_FRETE] numeric(14,2) NULL,
+    [VALOR_RATEIO_SEGURO] numeric(14,2) NULL
+);
+
+CREATE TABLE [LOJA_NOTA_FISCAL_REFERENCIADA_ITEM] (
+    [CHAVE_NFE_REF] varchar(100) NULL,
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [NF_NUMERO] varchar(100) NULL,
+    [SERIE_NF] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_OPERACAO_FILIAL] (
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [OPERACAO_VENDA] varchar(100) NULL
+);
+
+CREATE TABLE [Loja_operacoes_pgtos] (
+    [Ativar_em] datetime NULL,
+    [COD_FORMA_PGTO] varchar(100) NULL,
+    [DESCONTO_PGTO] numeric(14,2) NULL,
+    [OPERACAO_VENDA] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_OPERACOES_TIPOS_PGTOS] (
+    [COD_FORMA_PGTO] varchar(100) NULL,
+    [COD_TIPO_PGTO] varchar(100) NULL,
+    [DESCONTO] numeric(14,2) NULL,
+    [OPERACAO_VENDA] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_OPERACOES_VENDA] (
+    [Ativar_em] datetime NULL,
+    [CODIGO_TAB_PRECO] varchar(100) NULL,
+    [COD_FORMA_PGTO] varchar(100) NULL,
+    [Desativar_em] datetime NULL,
+    [DESC_OPERACAO_VENDA] varchar(100) NULL,
+    [OPERACAO_INATIVA] varchar(100) NULL,
+    [OPERACAO_VENDA] varchar(100) NULL,
+    [Pgtos_em_aberto] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_PEDIDO] (
+    [ACRESCIMO] numeric(14,2) NULL,
+    [ADMINISTRADORA] varchar(100) NULL,
+    [CANCELADO] bit NULL,
+    [Codigo] varchar(100) NULL,
+    [CODIGO_ADMINISTRADORA] varchar(100) NULL,
+    [CODIGO_CLIENTE] varchar(100) NULL,
+    [CODIGO_FILIAL_ORIGEM] varchar(100) NULL,
+    [CODIGO_FILIAL_RETIRADA] varchar(100) NULL,
+    [CODIGO_TAB_PRECO] varchar(100) NULL,
+    [COD_CREDENCIADORA] varchar(100) NULL,
+    [COD_FORMA_PGTO] varchar(100) NULL,
+    [COR_PRODUTO] int NULL,
+    [DATA] datetime NULL,
+    [DATA_DIGITACAO] datetime NULL,
+    [DESCONTO] numeric(14,2) NULL,
+    [DESCONTO_PGTO] numeric(14,2) NULL,
+    [DIGITACAO_ENCERRADA] varchar(100) NULL,
+    [LX_STATUS_PEDIDO] varchar(100) NULL,
+    [OBS] varchar(100) NULL,
+    [OPERACAO_VENDA] varchar(100) NULL,
+    [OPERADOR] varchar(100) NULL,
+    [PEDIDO] int NULL,
+    [PERIODO_FECHAMENTO] varchar(100) NULL,
+    [PinCode] varchar(100) NULL,
+    [PinCodeImpresso] varchar(100) NULL,
+    [PRODUTO] varchar(100) NULL,
+    [QTDE_TOTAL] int NULL,
+    [sequencial_pre_venda] varchar(100) NULL,
+    [SUSPENSO] varchar(100) NULL,
+    [TERMINAL] varchar(100) NULL,
+    [TICKET_VENDA] varchar(100) NULL,
+    [TIPO_PEDIDO] int NULL,
+    [USUARIO] varchar(100) NULL,
+    [VALOR_TOTAL] numeric(14,2) NULL,
+    [VENDEDOR] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_PEDIDO_PGTO] (
+    [AGENCIA] varchar(100) NULL,
+    [BANCO] varchar(100) NULL,
+    [CHEQUE_CARTAO] varchar(100) NULL,
+    [CHEQUE_DIGITO] varchar(100) NULL,
+    [CMC7] varchar(100) NULL,
+    [CODIGO_ADMINISTRADORA] varchar(100) NULL,
+    [CODIGO_FILIAL_ORIGEM] varchar(100) NULL,
+    [CONTA_CORRENTE] varchar(100) NULL,
+    [COTACAO] varchar(100) NULL,
+    [DATA_HORA_TEF] datetime NULL,
+    [DATA_PARA_TRANSFERENCIA] datetime NULL,
+    [IDORDER] varchar(100) NULL,
+    [IDSHIPAY] varchar(100) NULL,
+    [ID_PLANO_FINANCIAMENTO] varchar(100) NULL,
+    [Impresso] bit NULL,
+    [MOEDA] varchar(100) NULL,
+    [NUMERO_APROVACAO_CARTAO] varchar(100) NULL,
+    [NUMERO_TITULO] varchar(100) NULL,
+    [NUMERO_VALE_PRODUTO] varchar(100) NULL,
+    [PARCELA] varchar(100) NULL,
+    [PARCELAS_CARTAO] int NULL,
+    [PEDIDO] int NULL,
+    [PRECO_LIQUIDO] numeric(14,2) NULL,
+    [TIPO_PGTO] varchar(100) NULL,
+    [TROCO] numeric(14,2) NULL,
+    [ValeImpresso] int NULL,
+    [ValeProduto] varchar(100) NULL,
+    [VALOR] numeric(14,2) NULL,
+    [VALOR_CANCELADO] numeric(14,2) NULL,
+    [VALOR_MOEDA] numeric(14,2) NULL,
+    [VALOR_PARCELA_FINANC] numeric(14,2) NULL,
+    [VALOR_TAC] numeric(14,2) NULL,
+    [Vencimento] datetime NULL,
+    [WALLET] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_PEDIDO_PRODUTO] (
+    [brinde] varchar(100) NULL,
+    [CANCELADO] bit NULL,
+    [CODIGO_BARRA] varchar(100) NULL,
+    [CODIGO_FILIAL_ORIGEM] varchar(100) NULL,
+    [COR] varchar(100) NULL,
+    [COR_PRODUTO] int NULL,
+    [CUSTO] numeric(14,2) NULL,
+    [DATA_INCLUSAO] datetime NULL,
+    [DATA_PARA_TRANSFERENCIA] datetime NULL,
+    [DESCONTO_ITEM] numeric(14,2) NULL,
+    [ES] varchar(100) NULL,
+    [FilialTrocaOrigem] varchar(100) NULL,
+    [ID_VENDEDOR] varchar(100) NULL,
+    [Impresso] bit NULL,
+    [Item] varchar(100) NULL,
+    [NUMERO_VALE_PRODUTO] varchar(100) NULL,
+    [PEDIDO] int NULL,
+    [PRECO_LIQUIDO] numeric(14,2) NULL,
+    [PRODUTO] varchar(100) NULL,
+    [QTDE] int NULL,
+    [REFNFE] varchar(100) NULL,
+    [TAMANHO] int NULL,
+    [TicketTrocaOrigem] varchar(100) NULL,
+    [ValeImpresso] int NULL,
+    [ValeProduto] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_PEDIDO_PRODUTO_OMNI] (
+    [CANCELADO] bit NULL,
+    [CODIGO_BARRA] varchar(100) NULL,
+    [CODIGO_FILIAL_ORIGEM] varchar(100) NULL,
+    [COR_PRODUTO] int NULL,
+    [CUSTO] numeric(14,2) NULL,
+    [DATA_PARA_TRANSFERENCIA] datetime NULL,
+    [DESCONTO_ITEM] numeric(14,2) NULL,
+    [ID_VENDEDOR] varchar(100) NULL,
+    [Item] varchar(100) NULL,
+    [PEDIDO] int NULL,
+    [PRECO_LIQUIDO] numeric(14,2) NULL,
+    [PRODUTO] varchar(100) NULL,
+    [QTDE] int NULL,
+    [StatusOMNI] varchar(100) NULL,
+    [TAMANHO] int NULL
+);
+
+CREATE TABLE [LOJA_PEDIDO_VENDA] (
+    [AGENCIA] varchar(100) NULL,
+    [BANCO] varchar(100) NULL,
+    [CHEQUE_CARTAO] varchar(100) NULL,
+    [CHEQUE_DIGITO] varchar(100) NULL,
+    [CODIGO_ADMINISTRADORA] varchar(100) NULL,
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [CODIGO_FILIAL_ORIGEM] varchar(100) NULL,
+    [CONTA_CORRENTE] varchar(100) NULL,
+    [COTACAO] varchar(100) NULL,
+    [ID_PLANO_FINANCIAMENTO] varchar(100) NULL,
+    [LANCAMENTO_CAIXA] varchar(100) NULL,
+    [MOEDA] varchar(100) NULL,
+    [NUMERO_APROVACAO_CARTAO] varchar(100) NULL,
+    [NUMERO_TITULO] varchar(100) NULL,
+    [PARCELA] varchar(100) NULL,
+    [PARCELAS_CARTAO] int NULL,
+    [PEDIDO] int NULL,
+    [TERMINAL] varchar(100) NULL,
+    [TICKET] varchar(100) NULL,
+    [TIPO_PGTO] varchar(100) NULL,
+    [TROCO] numeric(14,2) NULL,
+    [VALOR] numeric(14,2) NULL,
+    [VALOR_CANCELADO] numeric(14,2) NULL,
+    [VALOR_MOEDA] numeric(14,2) NULL,
+    [VALOR_PARCELA_FINANC] numeric(14,2) NULL,
+    [VALOR_TAC] numeric(14,2) NULL,
+    [Vencimento] datetime NULL
+);
+
+CREATE TABLE [LOJA_PEDIDO_VENDEDOR] (
+    [AUSENTE] varchar(100) NULL,
+    [CODIGO_CLIENTE] varchar(100) NULL,
+    [CODIGO_FILIAL_ORIGEM] varchar(100) NULL,
+    [DATA_PARA_TRANSFERENCIA] datetime NULL,
+    [ID_VENDEDOR] varchar(100) NULL,
+    [PEDIDO] int NULL,
+    [TIPO_VENDEDOR] varchar(100) NULL,
+    [VENDEDOR] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_RESERVA] (
+    [CODIGO_CLIENTE] varchar(100) NULL,
+    [CODIGO_PEDIDO] varchar(100) NULL,
+    [CODIGO_RESERVA] varchar(100) NULL,
+    [CODIGO_TAB_PRECO] varchar(100) NULL,
+    [EMISSAO] datetime NULL,
+    [encerramento] varchar(100) NULL,
+    [FATOR_PRECO] int NULL,
+    [FILIAL] varchar(100) NULL,
+    [GERENCIAL] bit NULL,
+    [NUMERO_NF] varchar(100) NULL,
+    [NUMERO_NF_RETORNO] varchar(100) NULL,
+    [NUMERO_RESERVA] varchar(100) NULL,
+    [OBS] varchar(100) NULL,
+    [PREVISAO_RETORNO] datetime NULL,
+    [QTDE_TOTAL] int NULL,
+    [RESPONSAVEL] varchar(100) NULL,
+    [SERIE_NF] varchar(100) NULL,
+    [SERIE_NF_RETORNO] varchar(100) NULL,
+    [TERMINAL] varchar(100) NULL,
+    [VALOR_TOTAL] numeric(14,2) NULL,
+    [VENDEDOR] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_RESERVA_PRODUTO] (
+    [COR_PRODUTO] int NULL,
+    [EN1] varchar(100) NULL,
+    [EN10] varchar(100) NULL,
+    [EN11] varchar(100) NULL,
+    [EN12] varchar(100) NULL,
+    [EN13] varchar(100) NULL,
+    [EN14] varchar(100) NULL,
+    [EN15] varchar(100) NULL,
+    [EN16] varchar(100) NULL,
+    [EN17] varchar(100) NULL,
+    [EN18] varchar(100) NULL,
+    [EN19] varchar(100) NULL,
+    [EN2] varchar(100) NULL,
+    [EN20] varchar(100) NULL,
+    [EN21] varchar(100) NULL,
+    [EN22] varchar(100) NULL,
+    [EN23] varchar(100) NULL,
+    [EN24] varchar(100) NULL,
+    [EN25] varchar(100) NULL,
+    [EN26] varchar(100) NULL,
+    [EN27] varchar(100) NULL,
+    [EN28] varchar(100) NULL,
+    [EN29] varchar(100) NULL,
+    [EN3] varchar(100) NULL,
+    [EN30] varchar(100) NULL,
+    [EN31] varchar(100) NULL,
+    [EN32] varchar(100) NULL,
+    [EN33] varchar(100) NULL,
+    [EN34] varchar(100) NULL,
+    [EN35] varchar(100) NULL,
+    [EN36] varchar(100) NULL,
+    [EN37] varchar(100) NULL,
+    [EN38] varchar(100) NULL,
+    [EN39] varchar(100) NULL,
+    [EN4] varchar(100) NULL,
+    [EN40] varchar(100) NULL,
+    [EN41] varchar(100) NULL,
+    [EN42] varchar(100) NULL,
+    [EN43] varchar(100) NULL,
+    [EN44] varchar(100) NULL,
+    [EN45] varchar(100) NULL,
+    [EN46] varchar(100) NULL,
+    [EN47] varchar(100) NULL,
+    [EN48] varchar(100) NULL,
+    [EN5] varchar(100) NULL,
+    [EN6] varchar(100) NULL,
+    [EN7] varchar(100) NULL,
+    [EN8] varchar(100) NULL,
+    [EN9] varchar(100) NULL,
+    [FILIAL] varchar(100) NULL,
+    [NUMERO_RESERVA] varchar(100) NULL,
+    [PRECO1] numeric(14,2) NULL,
+    [PRECO2] numeric(14,2) NULL,
+    [PRECO3] numeric(14,2) NULL,
+    [PRECO4] numeric(14,2) NULL,
+    [PRODUTO] varchar(100) NULL,
+    [QTDE_SAIDA] int NULL,
+    [VALOR] numeric(14,2) NULL
+);
+
+CREATE TABLE [LOJA_RESERVA_TIPO] (
+    [CODIGO_RESERVA] varchar(100) NULL,
+    [INDICA_TIPO_RESERVA] bit NULL,
+    [TIPO_RESERVA] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_SAIDAS] (
+    [EMISSAO] datetime NULL,
+    [FILIAL] varchar(100) NULL,
+    [NUMERO_NF_TRANSFERENCIA] varchar(100) NULL,
+    [ROMANEIO_PRODUTO] varchar(100) NULL,
+    [SERIE_NF] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_SAIDAS_ORIGEM] (
+    [COR_PRODUTO] int NULL,
+    [FILIAL] varchar(100) NULL,
+    [PRODUTO] varchar(100) NULL,
+    [ROMANEIO_PRODUTO] varchar(100) NULL,
+    [ROMANEIO_PRODUTO_ENTRADA] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_SAIDAS_PRODUTO] (
+    [COR_PRODUTO] int NULL,
+    [FILIAL] varchar(100) NULL,
+    [PRODUTO] varchar(100) NULL,
+    [QTDE_SAIDA] int NULL,
+    [ROMANEIO_PRODUTO] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_TERMINAIS] (
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [CODIGO_IMPRESSORA] varchar(100) NULL,
+    [FILIAL] varchar(100) NULL,
+    [Impressora] varchar(100) NULL,
+    [IP] varchar(100) NULL,
+    [TERMINAL] varchar(100) NULL,
+    [TIPO_ACESSO_TERMINAL] varchar(100) NULL
+);
+
+CREATE TABLE [Loja_Terminais_Impressoras] (
+    [APLICACAO] varchar(100) NULL,
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [CODIGO_IMPRESSORA] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Impressora] varchar(100) NULL,
+    [TERMINAL] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_TIPOS_ENTRADA_SAIDA] (
+    [DESC_TIPO_ENTRADA_SAIDA] varchar(100) NULL,
+    [INDICADOR_ENTRADA_SAIDA] varchar(100) NULL,
+    [NATUREZA_OPERACAO_ESTADUAL] varchar(100) NULL,
+    [NATUREZA_OPERACAO_INTERESTADUAL] varchar(100) NULL,
+    [TIPO_ENTRADA_SAIDA] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_TRANSITO] (
+    [CGC_FORNECEDOR] varchar(100) NULL,
+    [CODIGO_TAB_PRECO] varchar(100) NULL,
+    [DESC_TIPO_ENTRADA_SAIDA] varchar(100) NULL,
+    [EMISSAO] datetime NULL,
+    [FATOR_PRECO] int NULL,
+    [FILIAL] varchar(100) NULL,
+    [FILIAL_ORIGEM] varchar(100) NULL,
+    [FORNECEDOR] varchar(100) NULL,
+    [LANCADO_LOJA] bit NULL,
+    [NUMERO_NF_TRANSFERENCIA] varchar(100) NULL,
+    [OBS] varchar(100) NULL,
+    [QTDE_TOTAL] int NULL,
+    [RESPONSAVEL] varchar(100) NULL,
+    [ROMANEIO_NF_SAIDA] varchar(100) NULL,
+    [ROMANEIO_PRODUTO] varchar(100) NULL,
+    [SERIE_NF_ENTRADA] varchar(100) NULL,
+    [TIPO_ENTRADA_SAIDA] varchar(100) NULL,
+    [VALOR_TOTAL] numeric(14,2) NULL
+);
+
+CREATE TABLE [LOJA_TRANSITO_PRODUTO] (
+    [COR_PRODUTO] int NULL,
+    [EN1] varchar(100) NULL,
+    [EN10] varchar(100) NULL,
+    [EN11] varchar(100) NULL,
+    [EN12] varchar(100) NULL,
+    [EN13] varchar(100) NULL,
+    [EN14] varchar(100) NULL,
+    [EN15] varchar(100) NULL,
+    [EN16] varchar(100) NULL,
+    [EN17] varchar(100) NULL,
+    [EN18] varchar(100) NULL,
+    [EN19] varchar(100) NULL,
+    [EN2] varchar(100) NULL,
+    [EN20] varchar(100) NULL,
+    [EN21] varchar(100) NULL,
+    [EN22] varchar(100) NULL,
+    [EN23] varchar(100) NULL,
+    [EN24] varchar(100) NULL,
+    [EN25] varchar(100) NULL,
+    [EN26] varchar(100) NULL,
+    [EN27] varchar(100) NULL,
+    [EN28] varchar(100) NULL,
+    [EN29] varchar(100) NULL,
+    [EN3] varchar(100) NULL,
+    [EN30] varchar(100) NULL,
+    [EN31] varchar(100) NULL,
+    [EN32] varchar(100) NULL,
+    [EN33] varchar(100) NULL,
+    [EN34] varchar(100) NULL,
+    [EN35] varchar(100) NULL,
+    [EN36] varchar(100) NULL,
+    [EN37] varchar(100) NULL,
+    [EN38] varchar(100) NULL,
+    [EN39] varchar(100) NULL,
+    [EN4] varchar(100) NULL,
+    [EN40] varchar(100) NULL,
+    [EN41] varchar(100) NULL,
+    [EN42] varchar(100) NULL,
+    [EN43] varchar(100) NULL,
+    [EN44] varchar(100) NULL,
+    [EN45] varchar(100) NULL,
+    [EN46] varchar(100) NULL,
+    [EN47] varchar(100) NULL,
+    [EN48] varchar(100) NULL,
+    [EN5] varchar(100) NULL,
+    [EN6] varchar(100) NULL,
+    [EN7] varchar(100) NULL,
+    [EN8] varchar(100) NULL,
+    [EN9] varchar(100) NULL,
+    [ENTREGA_PEDIDO] datetime NULL,
+    [ESTOQUE] int NULL,
+    [FILIAL] varchar(100) NULL,
+    [PEDIDO_COMPRA] varchar(100) NULL,
+    [PRECO1] numeric(14,2) NULL,
+    [PRECO2] numeric(14,2) NULL,
+    [PRECO3] numeric(14,2) NULL,
+    [PRECO4] numeric(14,2) NULL,
+    [PRODUTO] varchar(100) NULL,
+    [QTDE_SAIDA] int NULL,
+    [ROMANEIO_PRODUTO] varchar(100) NULL,
+    [VALOR] numeric(14,2) NULL
+);
+
+CREATE TABLE [LOJA_VALE_VENDA] (
+    [CODIGO_FILIAL_ORIGEM] varchar(100) NULL,
+    [PEDIDO] int NULL
+);
+
+CREATE TABLE [LOJA_VENDA] (
+    [ACRESCIMO] numeric(14,2) NULL,
+    [CANCELADO] bit NULL,
+    [CODIGO_CLIENTE] varchar(100) NULL,
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [CODIGO_TAB_PRECO] varchar(100) NULL,
+    [comissao] varchar(100) NULL,
+    [DATA] datetime NULL,
+    [DATA_DIGITACAO] datetime NULL,
+    [DATA_HORA_CANCELAMENTO] datetime NULL,
+    [DATA_VENDA] datetime NULL,
+    [DESCONTO] numeric(14,2) NULL,
+    [GUID_VENDA_SAT] varchar(100) NULL,
+    [LANCAMENTO_CAIXA] varchar(100) NULL,
+    [NUMERO_FISCAL_VENDA] varchar(100) NULL,
+    [OPERACAO_VENDA] varchar(100) NULL,
+    [OPERADOR] varchar(100) NULL,
+    [PEDIDO] int NULL,
+    [pendente_emissao_nf_dev] varchar(100) NULL,
+    [PERIODO_FECHAMENTO] varchar(100) NULL,
+    [QTDE_TOTAL] int NULL,
+    [qtde_troca_total] numeric(14,2) NULL,
+    [SERIE_NF_SAIDA] varchar(100) NULL,
+    [SLIPDESCONTO] varchar(100) NULL,
+    [statusintegracao] varchar(100) NULL,
+    [TERMINAL] varchar(100) NULL,
+    [TICKET] varchar(100) NULL,
+    [total_qtde_cancelada] varchar(100) NULL,
+    [VALOR_CANCELADO] numeric(14,2) NULL,
+    [VALOR_PAGO] numeric(14,2) NULL,
+    [VALOR_TIKET] numeric(14,2) NULL,
+    [VALOR_TROCA] numeric(14,2) NULL,
+    [VALOR_VENDA_BRUTA] numeric(14,2) NULL,
+    [VENDEDOR] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_VENDA_PARCELAS] (
+    [AGENCIA] varchar(100) NULL,
+    [BANCO] varchar(100) NULL,
+    [CHEQUE_CARTAO] varchar(100) NULL,
+    [CHEQUE_DIGITO] varchar(100) NULL,
+    [CODIGO_ADMINISTRADORA] varchar(100) NULL,
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [CONTA_CORRENTE] varchar(100) NULL,
+    [COTACAO] varchar(100) NULL,
+    [DATA_PARA_TRANSFERENCIA] datetime NULL,
+    [DATA_VENDA] datetime NULL,
+    [ID_PLANO_FINANCIAMENTO] varchar(100) NULL,
+    [ID_VENDEDOR] varchar(100) NULL,
+    [LANCAMENTO_CAIXA] varchar(100) NULL,
+    [MOEDA] varchar(100) NULL,
+    [NUMERO_APROVACAO_CARTAO] varchar(100) NULL,
+    [NUMERO_TITULO] varchar(100) NULL,
+    [PARCELA] varchar(100) NULL,
+    [PARCELAS_CARTAO] int NULL,
+    [PRECO_LIQUIDO] numeric(14,2) NULL,
+    [QTDE] int NULL,
+    [TERMINAL] varchar(100) NULL,
+    [TICKET] varchar(100) NULL,
+    [TIPO_PGTO] varchar(100) NULL,
+    [TROCO] numeric(14,2) NULL,
+    [VALOR] numeric(14,2) NULL,
+    [VALOR_CANCELADO] numeric(14,2) NULL,
+    [VALOR_MOEDA] numeric(14,2) NULL,
+    [VALOR_PARCELA_FINANC] numeric(14,2) NULL,
+    [VALOR_TAC] numeric(14,2) NULL,
+    [Vencimento] datetime NULL
+);
+
+CREATE TABLE [LOJA_VENDA_PGTO] (
+    [ADMINISTRADORA] varchar(100) NULL,
+    [CAIXA_VENDEDOR] varchar(100) NULL,
+    [CODIGO_ADMINISTRADORA] varchar(100) NULL,
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [COD_FORMA_PGTO] varchar(100) NULL,
+    [DESCONTO_PGTO] numeric(14,2) NULL,
+    [GUID_VENDA_SAT] varchar(100) NULL,
+    [LANCAMENTO_CAIXA] varchar(100) NULL,
+    [NF_Numero_Referencia] varchar(100) NULL,
+    [NUMERO_CUPOM_FISCAL] varchar(100) NULL,
+    [NUMERO_FISCAL_VENDA] varchar(100) NULL,
+    [origem] varchar(100) NULL,
+    [Serie_NF_Referencia] varchar(100) NULL,
+    [SERIE_NF_SAIDA] varchar(100) NULL,
+    [TERMINAL] varchar(100) NULL,
+    [TOTAL_VENDA] varchar(100) NULL,
+    [VALOR_CANCELADO] numeric(14,2) NULL
+);
+
+CREATE TABLE [LOJA_VENDA_PRODUTO] (
+    [CANCELADO] bit NULL,
+    [CODIGO_BARRA] varchar(100) NULL,
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [COR_PRODUTO] int NULL,
+    [DATA_VENDA] datetime NULL,
+    [ID_LOJA_CF_SAT] varchar(100) NULL,
+    [ID_VENDEDOR] varchar(100) NULL,
+    [Item] varchar(100) NULL,
+    [PEDIDO] int NULL,
+    [PRECO_LIQUIDO] numeric(14,2) NULL,
+    [PRODUTO] varchar(100) NULL,
+    [QTDE] int NULL,
+    [QTDE_CANCELADA] int NULL,
+    [TICKET] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_VENDA_TROCA] (
+    [CODIGO_BARRA] varchar(100) NULL,
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [COR_PRODUTO] int NULL,
+    [DATA_VENDA] datetime NULL,
+    [ID_VENDEDOR] varchar(100) NULL,
+    [Impresso] bit NULL,
+    [Item] varchar(100) NULL,
+    [MOTIVO] varchar(100) NULL,
+    [NF_NUMERO_TROCA] varchar(100) NULL,
+    [OBS] varchar(100) NULL,
+    [PDF_BASE64] varchar(100) NULL,
+    [PDF_FILE] varchar(100) NULL,
+    [pendente_emissao_nf_dev] varchar(100) NULL,
+    [PRECO_LIQUIDO] numeric(14,2) NULL,
+    [PRODUTO] varchar(100) NULL,
+    [QTDE] int NULL,
+    [QTDE_CANCELADA] int NULL,
+    [SERIE_NF_TROCA] varchar(100) NULL,
+    [STATUS_NFE] varchar(100) NULL,
+    [TAMANHO] int NULL,
+    [TICKET] varchar(100) NULL,
+    [XML_NOTA] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_VENDA_VENDEDORES] (
+    [AUSENTE] varchar(100) NULL,
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [DATA_VENDA] datetime NULL,
+    [ID_VENDEDOR] varchar(100) NULL,
+    [TICKET] varchar(100) NULL,
+    [TIPO_VENDEDOR] varchar(100) NULL,
+    [VENDEDOR] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_VENDEDORES] (
+    [acesso_gerencial] bit NULL,
+    [Codigo] varchar(100) NULL,
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [ConfiguraSistema] bit NULL,
+    [DATA_ATIVACAO] datetime NULL,
+    [DATA_DESATIVACAO] datetime NULL,
+    [EMAIL] varchar(100) NULL,
+    [gerente] bit NULL,
+    [NOME_VENDEDOR] varchar(100) NULL,
+    [origem] varchar(100) NULL,
+    [Senha] varchar(100) NULL,
+    [VENDEDOR] varchar(100) NULL,
+    [VENDEDOR_APELIDO] varchar(100) NULL
+);
+
+CREATE TABLE [MotorPromocao] (
+    [Aniversario] bit NULL,
+    [Ativo] bit NULL,
+    [BeneficioAniversario] numeric(14,2) NULL,
+    [CampanhaID] uniqueidentifier NULL,
+    [Codigo] varchar(100) NULL,
+    [CriadoEm] datetime NULL,
+    [CriadoPor] varchar(100) NULL,
+    [DESCRICAO] varchar(100) NULL,
+    [FormasPgtoPermitidasTipo] int NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [LojasPermitidasTipo] int NULL,
+    [ModificadoEm] varchar(100) NULL,
+    [ModificadoPor] varchar(100) NULL,
+    [TextoPromocional] varchar(100) NULL,
+    [TipoDescontoAniversario] int NULL,
+    [Titulo] varchar(100) NULL,
+    [ValidadeAte] datetime NULL,
+    [ValidadeDe] datetime NULL
+);
+
+CREATE TABLE [MotorPromocaoBeneficios] (
+    [BeneficioTipo] varchar(100) NULL,
+    [BeneficioValor1] varchar(100) NULL,
+    [BeneficioValor2] varchar(100) NULL,
+    [BeneficioValor3] varchar(100) NULL,
+    [BeneficioValor4] varchar(100) NULL,
+    [BeneficioValor5] varchar(100) NULL,
+    [brinde] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [MotorPromocaoRegraID] varchar(100) NULL,
+    [TipoDesconto1] varchar(100) NULL,
+    [TipoDesconto2] varchar(100) NULL,
+    [TipoDesconto3] varchar(100) NULL,
+    [TipoDesconto4] varchar(100) NULL,
+    [TipoDesconto5] varchar(100) NULL
+);
+
+CREATE TABLE [MotorPromocaoConsumidor] (
+    [ClienteID] varchar(100) NULL,
+    [CodigoCliente] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [MotorPromocaoID] varchar(100) NULL
+);
+
+CREATE TABLE [MotorPromocaoFormaPgto] (
+    [CodFormaPgto] varchar(100) NULL,
+    [FormaPGTO] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [MotorPromocaoID] varchar(100) NULL
+);
+
+CREATE TABLE [MotorPromocaoLojas] (
+    [FILIAL] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [MotorPromocaoID] varchar(100) NULL
+);
+
+CREATE TABLE [MotorPromocaoRegras] (
+    [DESCRICAO] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [MotorPromocaoID] varchar(100) NULL,
+    [NomeAtributo1] varchar(100) NULL,
+    [NomeAtributo2] varchar(100) NULL,
+    [NomeAtributo3] varchar(100) NULL,
+    [NomeAtributo4] varchar(100) NULL,
+    [NomeAtributo5] varchar(100) NULL,
+    [QuantidadeAtributo1] varchar(100) NULL,
+    [QuantidadeAtributo2] varchar(100) NULL,
+    [QuantidadeAtributo3] varchar(100) NULL,
+    [QuantidadeAtributo4] varchar(100) NULL,
+    [QuantidadeAtributo5] varchar(100) NULL,
+    [TipoRegra] varchar(100) NULL,
+    [ValorAtributo1] numeric(14,2) NULL,
+    [ValorAtributo2] numeric(14,2) NULL,
+    [ValorAtributo3] numeric(14,2) NULL,
+    [ValorAtributo4] numeric(14,2) NULL,
+    [ValorAtributo5] numeric(14,2) NULL
+);
+
+CREATE TABLE [NOTA_FISCAL_CORRECAO] (
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [EMISSAO_CORRECAO] varchar(100) NULL,
+    [NF_NUMERO] varchar(100) NULL,
+    [PDF_BASE64] varchar(100) NULL,
+    [SEQUENCIAL_CORRECAO] varchar(100) NULL,
+    [SERIE_NF] varchar(100) NULL,
+    [TEXTO_CORRECAO] varchar(100) NULL,
+    [XML_CORRECAO] varchar(100) NULL
+);
+
+CREATE TABLE [NOTA_FISCAL_INUTILIZACAO] (
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [EMISSAO_INUTILIZACAO] varchar(100) NULL,
+    [MODELO_NF] varchar(100) NULL,
+    [MOTIVO] varchar(100) NULL,
+    [NF_NUMERO] varchar(100) NULL,
+    [PDF_BASE64] varchar(100) NULL,
+    [SERIE_NF] varchar(100) NULL,
+    [XML_INUTILIZACAO] varchar(100) NULL
+);
+
+CREATE TABLE [PARAMETROS] (
+    [DESC_PARAMETRO] varchar(100) NULL,
+    [NOTA_PROGRAMADOR] varchar(100) NULL,
+    [PARAMETRO] varchar(100) NULL,
+    [PENULT_ATUALIZACAO] datetime NULL,
+    [TIPO_DADO] varchar(100) NULL,
+    [ult_atualizacao] datetime NULL,
+    [VALOR_ATUAL] varchar(250) NULL
+);
+
+CREATE TABLE [ParametrosCalvoZa] (
+    [NOTA_PROGRAMADOR] varchar(100) NULL,
+    [PARAMETRO] varchar(100) NULL,
+    [PENULT_ATUALIZACAO] datetime NULL,
+    [ult_atualizacao] datetime NULL,
+    [VALOR_ATUAL] varchar(250) NULL
+);
+
+CREATE TABLE [ParametrosMotorDesconto] (
+    [CriadoEm] datetime NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Nome] varchar(100) NULL,
+    [VALOR] numeric(14,2) NULL
+);
+
+CREATE TABLE [Parametros_Loja] (
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [LX_STATUS_PARAMETRO] varchar(100) NULL,
+    [PARAMETRO] varchar(100) NULL,
+    [PERMITE_ALTERAR_NA_LOJA] bit NULL,
+    [VALOR_ATUAL] varchar(250) NULL
+);
+
+CREATE TABLE [PRODUTOS] (
+    [CLASSIF_FISCAL] varchar(100) NULL,
+    [COLECAO] varchar(100) NULL,
+    [DESC_PRODUTO] varchar(100) NULL,
+    [EP] varchar(100) NULL,
+    [FABRICANTE] varchar(100) NULL,
+    [GRADE] varchar(100) NULL,
+    [GRIFFE] varchar(100) NULL,
+    [GRUPO_PRODUTO] varchar(100) NULL,
+    [ID_CEST_NCM] varchar(100) NULL,
+    [INATIVO] bit NULL,
+    [INDICADOR_CFOP] int NULL,
+    [LINHA] varchar(100) NULL,
+    [Nome] varchar(100) NULL,
+    [PESO] numeric(14,2) NULL,
+    [PONTEIRO_PRECO_TAM] varchar(100) NULL,
+    [PRODUTO] varchar(100) NULL,
+    [REFER_FABRICANTE] varchar(100) NULL,
+    [REVENDA] bit NULL,
+    [SUBGRUPO_PRODUTO] varchar(100) NULL,
+    [TIPO_PRODUTO] varchar(100) NULL,
+    [TRIBUT_ICMS] varchar(100) NULL,
+    [UNIDADE] varchar(100) NULL,
+    [VARIA_CUSTO_COR] varchar(100) NULL,
+    [VARIA_CUSTO_TAM] varchar(100) NULL,
+    [VARIA_PRECO_COR] bit NULL,
+    [VARIA_PRECO_TAM] bit NULL
+);
+
+CREATE TABLE [PRODUTOS_BARRA] (
+    [CODIGO_BARRA] varchar(100) NULL,
+    [COR_PRODUTO] int NULL,
+    [GRADE] varchar(100) NULL,
+    [INATIVO] bit NULL,
+    [PRODUTO] varchar(100) NULL,
+    [TAMANHO] int NULL
+);
+
+CREATE TABLE [produtos_foto] (
+    [CCLASSTRIB] varchar(100) NULL,
+    [CONTEUDO_FOTO] varchar(100) NULL,
+    [CST_IBS_CBS] varchar(100) NULL,
+    [numero_foto] varchar(100) NULL,
+    [path_foto] varchar(100) NULL,
+    [PRODUTO] varchar(100) NULL
+);
+
+CREATE TABLE [PRODUTOS_PRECOS] (
+    [CODIGO_TAB_PRECO] varchar(100) NULL,
+    [FILIAL] varchar(100) NULL,
+    [Fim_promocao] varchar(100) NULL,
+    [inicio_promocao] varchar(100) NULL,
+    [LIMITE_DESCONTO] numeric(14,2) NULL,
+    [PRECO1] numeric(14,2) NULL,
+    [PRECO2] numeric(14,2) NULL,
+    [PRECO3] numeric(14,2) NULL,
+    [PRECO4] numeric(14,2) NULL,
+    [PRODUTO] varchar(100) NULL,
+    [PROMOCAO_DESCONTO] numeric(14,2) NULL
+);
+
+CREATE TABLE [PRODUTOS_PRECO_COR] (
+    [CODIGO_TAB_PRECO] varchar(100) NULL,
+    [COR_PRODUTO] int NULL,
+    [PRECO1] numeric(14,2) NULL,
+    [PRECO2] numeric(14,2) NULL,
+    [PRECO3] numeric(14,2) NULL,
+    [PRECO4] numeric(14,2) NULL,
+    [PRODUTO] varchar(100) NULL,
+    [PROMOCAO_DESCONTO] numeric(14,2) NULL
+);
+
+CREATE TABLE [produtos_preco_filial] (
+    [ID] int NULL
+);
+
+CREATE TABLE [PRODUTOS_TAMANHOS] (
+    [GRADE] varchar(100) NULL,
+    [NUMERO_TAMANHOS] varchar(100) NULL,
+    [TAMANHO] int NULL,
+    [TAMANHOS_DIGITADOS] int NULL,
+    [TAMANHO_] varchar(100) NULL,
+    [TAMANHO_1] varchar(100) NULL,
+    [TAMANHO_10] varchar(100) NULL,
+    [TAMANHO_11] varchar(100) NULL,
+    [TAMANHO_12] varchar(100) NULL,
+    [TAMANHO_13] varchar(100) NULL,
+    [TAMANHO_14] varchar(100) NULL,
+    [TAMANHO_15] varchar(100) NULL,
+    [TAMANHO_16] varchar(100) NULL,
+    [TAMANHO_17] varchar(100) NULL,
+    [TAMANHO_18] varchar(100) NULL,
+    [TAMANHO_19] varchar(100) NULL,
+    [TAMANHO_2] varchar(100) NULL,
+    [TAMANHO_20] varchar(100) NULL,
+    [TAMANHO_21] varchar(100) NULL,
+    [TAMANHO_22] varchar(100) NULL,
+    [TAMANHO_23] varchar(100) NULL,
+    [TAMANHO_24] varchar(100) NULL,
+    [TAMANHO_25] varchar(100) NULL,
+    [TAMANHO_26] varchar(100) NULL,
+    [TAMANHO_27] varchar(100) NULL,
+    [TAMANHO_28] varchar(100) NULL,
+    [TAMANHO_29] varchar(100) NULL,
+    [TAMANHO_3] varchar(100) NULL,
+    [TAMANHO_30] varchar(100) NULL,
+    [TAMANHO_31] varchar(100) NULL,
+    [TAMANHO_32] varchar(100) NULL,
+    [TAMANHO_33] varchar(100) NULL,
+    [TAMANHO_34] varchar(100) NULL,
+    [TAMANHO_35] varchar(100) NULL,
+    [TAMANHO_36] varchar(100) NULL,
+    [TAMANHO_37] varchar(100) NULL,
+    [TAMANHO_38] varchar(100) NULL,
+    [TAMANHO_39] varchar(100) NULL,
+    [TAMANHO_4] varchar(100) NULL,
+    [TAMANHO_40] varchar(100) NULL,
+    [TAMANHO_41] varchar(100) NULL,
+    [TAMANHO_42] varchar(100) NULL,
+    [TAMANHO_43] varchar(100) NULL,
+    [TAMANHO_44] varchar(100) NULL,
+    [TAMANHO_45] varchar(100) NULL,
+    [TAMANHO_46] varchar(100) NULL,
+    [TAMANHO_47] varchar(100) NULL,
+    [TAMANHO_48] varchar(100) NULL,
+    [TAMANHO_5] varchar(100) NULL,
+    [TAMANHO_6] varchar(100) NULL,
+    [TAMANHO_7] varchar(100) NULL,
+    [TAMANHO_8] varchar(100) NULL,
+    [TAMANHO_9] varchar(100) NULL
+);
+
+CREATE TABLE [PRODUTO_CORES] (
+    [COR] varchar(100) NULL,
+    [COR_PRODUTO] int NULL,
+    [DESC_COR_PRODUTO] varchar(100) NULL,
+    [FIM_VENDAS] datetime NULL,
+    [INICIO_VENDAS] datetime NULL,
+    [PRODUTO] varchar(100) NULL
+);
+
+CREATE TABLE [PromocaoPedido] (
+    [ClienteCPF] varchar(100) NULL,
+    [CODIGO_FILIAL_ORIGEM] varchar(100) NULL,
+    [DataPedido] datetime NULL,
+    [DESCONTO] numeric(14,2) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [IdPromocao] uniqueidentifier NULL,
+    [PEDIDO] int NULL
+);
+
+CREATE TABLE [PromocaoProduto] (
+    [CODIGO_BARRA] varchar(100) NULL,
+    [CODIGO_FILIAL_ORIGEM] varchar(100) NULL,
+    [DESCONTO] numeric(14,2) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [IdPromocao] uniqueidentifier NULL,
+    [PEDIDO] int NULL
+);
+
+CREATE TABLE [SEQUENCIAIS] (
+    [DESCRICAO] varchar(100) NULL,
+    [Sequencia] varchar(100) NULL,
+    [sequenciaCfSAt] varchar(100) NULL,
+    [TABELA_COLUNA] varchar(100) NULL,
+    [TAMANHO] int NULL
+);
+
+CREATE TABLE [SERIES_NF] (
+    [COD_SERIE_SINTEGRA] varchar(100) NULL,
+    [DESCRICAO] varchar(100) NULL,
+    [ESPECIE_SERIE] varchar(100) NULL,
+    [RESULTADO] numeric(14,2) NULL,
+    [SERIE_NF] varchar(100) NULL,
+    [UTILIZA_NA_ENTRADA] varchar(100) NULL
+);
+
+CREATE TABLE [ServiceLogError] (
+    [DATA] datetime NULL,
+    [Erro] varchar(100) NULL,
+    [Processo] varchar(100) NULL,
+    [Trace] varchar(100) NULL
+);
+
+CREATE TABLE [Shipay] (
+    [CODIGO_FILIAL_ORIGEM] varchar(100) NULL,
+    [DATA_CRIACAO] datetime NULL,
+    [DATA_HORA_APROVACAO] datetime NULL,
+    [DATA_HORA_CANCELAMENTO] datetime NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [OPERADOR] varchar(100) NULL,
+    [ORDERID] varchar(100) NULL,
+    [PEDIDO] int NULL,
+    [STATUS] int NULL,
+    [TERMINAL] varchar(100) NULL,
+    [VALOR] numeric(14,2) NULL,
+    [WALLET] varchar(100) NULL
+);
+
+CREATE TABLE [Sysobjects] (
+    [Name] varchar(100) NULL
+);
+
+CREATE TABLE [TABELAS_PRECO] (
+    [CODIGO_TAB_PRECO] varchar(100) NULL,
+    [DATA_DESATIVACAO] datetime NULL,
+    [ENVIA_LOJA_VAREJO] varchar(100) NULL,
+    [INATIVO] bit NULL,
+    [MOEDA] varchar(100) NULL,
+    [TABELA] varchar(100) NULL
+);
+
+CREATE TABLE [TABELA_ALIQUOTA_IMPOSTO_ITEM] (
+    [ALIQNAC_FEDERAL] numeric(14,2) NULL,
+    [ALIQ_ESTADUAL] numeric(14,2) NULL,
+    [ALIQ_MUNICIPAL] numeric(14,2) NULL,
+    [FIM_VIGENCIA] varchar(100) NULL,
+    [INICIO_VIGENCIA] varchar(100) NULL,
+    [NCM_NBS] varchar(100) NULL,
+    [UF] varchar(100) NULL,
+    [VERSAO] varchar(100) NULL
+);
+
+CREATE TABLE [TABELA_LX_CEST] (
+    [CODIGO_CEST] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid())
+);
+
+CREATE TABLE [TABELA_LX_NCM] (
+    [CODIGO_NCM] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid())
+);
+
+CREATE TABLE [TEF_CANCEL] (
+    [CUPOM_CANCEL_CLIENTE] varchar(100) NULL,
+    [CUPOM_CANCEL_LOJA] varchar(100) NULL,
+    [DATA] datetime NULL,
+    [DATA_HORA_TRANSACAO] datetime NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [NSU_CANCEL] varchar(100) NULL,
+    [PROCESSADO] varchar(100) NULL,
+    [RESULTADO] numeric(14,2) NULL,
+    [TEF_RELATED] varchar(100) NULL,
+    [TERMINAL] varchar(100) NULL
+);
+
+CREATE TABLE [TEF_QUEUE] (
+    [AbortarTEF] varchar(100) NULL,
+    [ADMINISTRADORA] varchar(100) NULL,
+    [CODIGO_FILIAL_ORIGEM] varchar(100) NULL,
+    [CODIGO_IMPRESSORA] varchar(100) NULL,
+    [codigo_instituicao] varchar(100) NULL,
+    [COD_AUTORIZACAO] varchar(100) NULL,
+    [CUPOMFISCAL] varchar(100) NULL,
+    [CUPOM_CLIENTE] varchar(100) NULL,
+    [CUPOM_LOJA] varchar(100) NULL,
+    [DATA] datetime NULL,
+    [DATA_HORA_TRANSACAO] datetime NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Impressora] varchar(100) NULL,
+    [nome_instituicao] varchar(100) NULL,
+    [NSU_AUTORIZADOR] varchar(100) NULL,
+    [NSU_SITEF] varchar(100) NULL,
+    [OPERADOR] varchar(100) NULL,
+    [PARCELAS] varchar(100) NULL,
+    [PEDIDO] int NULL,
+    [PROCESSADO] varchar(100) NULL,
+    [REIMPRIMIR] int NULL,
+    [resposta] varchar(100) NULL,
+    [RESULTADO] numeric(14,2) NULL,
+    [TERMINAL] varchar(100) NULL,
+    [Tipo_pagamento] varchar(100) NULL,
+    [VALOR] numeric(14,2) NULL
+);
+
+CREATE TABLE [TIPOS_PGTO] (
+    [CREDITO] bit NULL,
+    [DESC_TIPO_PGTO] varchar(100) NULL,
+    [DEVOLUCAO] int NULL,
+    [INATIVO] bit NULL,
+    [TIPO_A_VISTA] bit NULL,
+    [TIPO_PGTO] varchar(100) NULL
+);
+
+CREATE TABLE [Transito] (
+    [COR_PRODUTO] int NULL,
+    [EN1] varchar(100) NULL,
+    [EN10] varchar(100) NULL,
+    [EN11] varchar(100) NULL,
+    [EN12] varchar(100) NULL,
+    [EN13] varchar(100) NULL,
+    [EN14] varchar(100) NULL,
+    [EN15] varchar(100) NULL,
+    [EN16] varchar(100) NULL,
+    [EN17] varchar(100) NULL,
+    [EN18] varchar(100) NULL,
+    [EN19] varchar(100) NULL,
+    [EN2] varchar(100) NULL,
+    [EN20] varchar(100) NULL,
+    [EN21] varchar(100) NULL,
+    [EN22] varchar(100) NULL,
+    [EN23] varchar(100) NULL,
+    [EN24] varchar(100) NULL,
+    [EN25] varchar(100) NULL,
+    [EN26] varchar(100) NULL,
+    [EN27] varchar(100) NULL,
+    [EN28] varchar(100) NULL,
+    [EN29] varchar(100) NULL,
+    [EN3] varchar(100) NULL,
+    [EN30] varchar(100) NULL,
+    [EN31] varchar(100) NULL,
+    [EN32] varchar(100) NULL,
+    [EN33] varchar(100) NULL,
+    [EN34] varchar(100) NULL,
+    [EN35] varchar(100) NULL,
+    [EN36] varchar(100) NULL,
+    [EN37] varchar(100) NULL,
+    [EN38] varchar(100) NULL,
+    [EN39] varchar(100) NULL,
+    [EN4] varchar(100) NULL,
+    [EN40] varchar(100) NULL,
+    [EN41] varchar(100) NULL,
+    [EN42] varchar(100) NULL,
+    [EN43] varchar(100) NULL,
+    [EN44] varchar(100) NULL,
+    [EN45] varchar(100) NULL,
+    [EN46] varchar(100) NULL,
+    [EN47] varchar(100) NULL,
+    [EN48] varchar(100) NULL,
+    [EN5] varchar(100) NULL,
+    [EN6] varchar(100) NULL,
+    [EN7] varchar(100) NULL,
+    [EN8] varchar(100) NULL,
+    [EN9] varchar(100) NULL,
+    [FILIAL] varchar(100) NULL,
+    [PRODUTO] varchar(100) NULL,
+    [QTDE_SAIDA] int NULL
+);
+
+CREATE TABLE [TRANSPORTADORAS] (
+    [BAIRRO] varchar(100) NULL,
+    [CEP] varchar(100) NULL,
+    [CGC] varchar(100) NULL,
+    [CIDADE] varchar(100) NULL,
+    [CODIGO_TRANSP] varchar(100) NULL,
+    [COMPLEMENTO] varchar(100) NULL,
+    [DDD] varchar(100) NULL,
+    [EMAIL] varchar(100) NULL,
+    [ENDERECO] varchar(100) NULL,
+    [INSCRICAO] varchar(100) NULL,
+    [RAZAO_SOCIAL] varchar(100) NULL,
+    [TELEFONE] varchar(100) NULL,
+    [TRANSPORTADORA] varchar(100) NULL,
+    [UF] varchar(100) NULL
+);
+
+CREATE TABLE [Unidades_federacao] (
+    [UF] varchar(100) NULL
+);
+
+CREATE TABLE [W_LJ_TRANSITO_PRODUTO_PENDENTE] (
+    [FILIAL] varchar(100) NULL,
+    [PRODUTO] varchar(100) NULL
+);
