@@ -240,7 +240,8 @@ namespace jalriren.nativedata
                     : "CSG-" + DateTime.Now.ToString("yyMMddHHmmss");
 
                 _manager.SqlExecute(@"insert into object (id, classid, code, name, description, createdbyid, createdon, modifiedbyid, modifiedon)
-                    select @id, a.id, @codigo, 'Consignação ' + @codigo, '', a.id, getdate(), a.id, getdate() from class a where a.name = 'Consignment'",
+                    select @id, a.id, @codigo, 'Consignação ' + @codigo, '', @usuarioID, getdate(), @usuarioID, getdate() from class a where a.name = 'Consignment'",
+                    new PairColumnValue("@usuarioID", "0F2C465D-F1DA-44F5-A468-8778B8CF5C5A"),
                     new PairColumnValue("@id", id),
                     new PairColumnValue("@codigo", consignacao.Codigo));
             }

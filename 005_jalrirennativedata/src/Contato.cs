@@ -67,6 +67,7 @@ namespace jalriren.nativedata
             dq.AddColumnItem(new PairColumnValue("State", contatoEndereco.UF ?? string.Empty));
             dq.AddColumnItem(new PairColumnValue("PostalCode", contatoEndereco.CEP ?? string.Empty));
             dq.AddColumnItem(new PairColumnValue("Country", contatoEndereco.Pais ?? string.Empty));
+            dq.AddColumnItem(new PairColumnValue("ModifiedByID", "0F2C465D-F1DA-44F5-A468-8778B8CF5C5A"));
             dq.AddColumnItem(new PairColumnValue("ModifiedOn", DateTime.Now));
             dq.AddWhereItem(new PairColumnValue("ID", id));
 
@@ -79,6 +80,7 @@ namespace jalriren.nativedata
             dq.AddColumnItem(new PairColumnValue("ContactID", _manager.SqlQueryUniq("select ID from [Object] where Code = @codigo and ID in (select ID from [contact])",
                 new PairColumnValue("@codigo", contatoEndereco.CodigoContato))));
             dq.AddColumnItem(new PairColumnValue("TypeCode", contatoEndereco.Principal ? 1 : 2));
+            dq.AddColumnItem(new PairColumnValue("CreatedByID", "0F2C465D-F1DA-44F5-A468-8778B8CF5C5A"));
             dq.AddColumnItem(new PairColumnValue("CreatedOn", DateTime.Now));
             _manager.SqlExecute(dq.InsertString());
         }

@@ -120,28 +120,73 @@ namespace jalriren.nativedata
             UpdateStatus(pedidoOrigem.Numero, pedidoOrigem.Status);
         }
 
-        /// <summary>Itens de pedido OMNI: os pedidos OMNI não existem na base nativa.</summary>
+        /// <summary>Grava a situação (cancelado ou não) de cada item do pedido OMNI.</summary>
         public void UpdateStatusPedidoItemOmni(entities.Pedido pedidoOrigem)
         {
-            throw new NotSupportedException("Pedidos OMNI não são tratados na base nativa.");
+            foreach (var item in pedidoOrigem.Itens ?? new List<ItemPedido>())
+            {
+                _manager.SqlExecute("update [RetailOrderItem] set [IsCancelled] = @cancelado where [ID] = @id",
+                    new PairColumnValue("@cancelado", item.Cancelado),
+                    new PairColumnValue("@id", item.ID));
+            }
         }
 
-        /// <summary>Pedido externo (OMNI): os pedidos OMNI não existem na base nativa.</summary>
+        /// <summary>
+        /// Cria na loja o pedido vindo de fora (site/OMNI), com os itens dele, guardando o número do
+        /// pedido de origem (RetailOrder.PedidoOMNI) para a impressão do slip.
+        /// </summary>
         public bool OpenOrderExterna(entities.Pedido pedidoOrigem)
         {
-            throw new NotSupportedException("Pedidos OMNI não são tratados na base nativa.");
+            var codLoja = pedidoOrigem.Filial?.Codigo ?? _manager.Config.CodLoja;
+            var terminal = pedidoOrigem.Terminal ?? _manager.Config.Terminal;
+            var appPedido = new DataApp.Pedido();
+            var appProduto = new DataApp.Produto();
+
+            var id = appPedido.OpenOrder(codLoja, terminal);
+            foreach (var item in (pedidoOrigem.Itens ?? new List<ItemPedido>()).Where(a => !a.Cancelado))
+            {
+                var codigo = !string.IsNullOrWhiteSpace(item.CodigoBarras) ? item.CodigoBarras : item.Produto?.Codigo;
+                var produto = appProduto.GetProduto(codigo);
+                if (produto == null)
+                    throw new BusinessException(string.Format("Produto '{0}' não encontrado.", codigo));
+                for (int i = 0; i < Math.Max(item.Quantidade, 1); i++)
+                    appPedido.AddItem(id, produto.ID, codLoja, terminal, true);
+            }
+
+            _manager.SqlExecute("update [RetailOrder] set [PedidoOMNI] = @pedidoOMNI, [ImpressoOMNI] = 0 where [ID] = @id",
+                new PairColumnValue("@pedidoOMNI", pedidoOrigem.PedidoOMNI ?? pedidoOrigem.Numero),
+                new PairColumnValue("@id", id));
+            return true;
         }
 
-        /// <summary>Pedido externo (OMNI): os pedidos OMNI não existem na base nativa.</summary>
+        /// <summary>Pedido vindo do e-commerce: o mesmo pedido externo de OpenOrderExterna.</summary>
         public bool OpenOrderExternaEcon(entities.Pedido pedidoOrigem)
         {
-            throw new NotSupportedException("Pedidos OMNI não são tratados na base nativa.");
+            return OpenOrderExterna(pedidoOrigem);
         }
 
-        /// <summary>Pedidos OMNI: os pedidos OMNI não existem na base nativa.</summary>
+        /// <summary>Pedidos OMNI da loja ainda em aberto.</summary>
         public List<entities.Pedido> GetItensOMNI()
         {
-            throw new NotSupportedException("Pedidos OMNI não são tratados na base nativa.");
+            return GetPedidosOMNI(@"b.[Status] = 0", null);
+        }
+
+        /// <summary>Pedidos (da loja) das linhas de [CPedidoVarejo]/[RetailOrder] que atendem ao filtro.</summary>
+        private List<entities.Pedido> GetPedidosOMNI(string filtro, PairColumnValue[] parametros)
+        {
+            var lista = new List<PairColumnValue> { new PairColumnValue("@codigoFilial", _manager.Config.CodLoja) };
+            if (parametros != null)
+                lista.AddRange(parametros);
+
+            var codigos = _manager.SqlQuery(@"select b.[Codigo]
+                    from [RetailOrder] a (nolock)
+                        join [CPedidoVarejo] b (nolock) on b.[ID] = a.[ID]
+                    where b.[Filial.CodigoLoja] = @codigoFilial
+                        and a.[PedidoOMNI] is not null
+                        and " + filtro, lista.ToArray())
+                .DataTable.Select().Select(r => r[0].ToString()).ToList();
+
+            return codigos.Select(c => Get(c)).Where(p => p != null).ToList();
         }
 
         /// <summary>Código da loja de destino (entrega) do pedido.</summary>

@@ -1644,11 +1644,22 @@ namespace jalriren.nativedata
 
         public void SetImpressoOMNI(string pedido, string codigoFilial)
         {
+            _manager.SqlExecute(@"update a set [ImpressoOMNI] = 1
+                    from [RetailOrder] a
+                        join [CPedidoVarejo] b (nolock) on b.[ID] = a.[ID]
+                    where b.[Codigo] = @pedido and b.[Filial.CodigoLoja] = @codigoFilial",
+                new PairColumnValue("@pedido", pedido),
+                new PairColumnValue("@codigoFilial", codigoFilial ?? _manager.Config.CodLoja));
         }
 
+        /// <summary>Pedidos OMNI da loja ainda não impressos, dos terminais informados.</summary>
         public List<entities.Pedido> GetPedidosImpressaoOMNI(string terminal)
         {
-            return null;
+            var terminais = (terminal ?? string.Empty).Split(',').Select(t => t.Trim().Trim('\'')).Where(t => t.Length > 0).ToList();
+            var parametros = terminais.Select((t, i) => new PairColumnValue("@terminal" + i, t)).ToArray();
+            var filtro = "isnull(a.[ImpressoOMNI], 0) = 0"
+                + (parametros.Length == 0 ? "" : " and b.[Terminal.Codigo] in (" + string.Join(",", parametros.Select(p => p.ParameterName)) + ")");
+            return GetPedidosOMNI(filtro, parametros);
         }
 
         public void UpdateCPF(entities.Pedido pedido, string cpf)
