@@ -130,7 +130,9 @@ http {
 }
 EOF
 
-    # MONO_IOMAP=all lets the code's backslash paths and file-name case stand.
+    # MONO_IOMAP=all lets the code's backslash paths and file-name case stand; c:\temp\... then
+    # resolves under the server's working directory: the run folder, which has c:/temp.
+    mkdir -p "$RUN_DIR/c:/temp" && cd "$RUN_DIR"
     MONO_IOMAP=all setsid fastcgi-mono-server4 \
         /applications=/:"$WEB_ROOT" \
         /socket=tcp:127.0.0.1:"$FASTCGI_PORT" \

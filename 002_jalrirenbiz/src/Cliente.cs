@@ -29,7 +29,7 @@ namespace jalriren.biz
             var dal = Interface.CreateCliente();
             dal.SetParticipaFidelidade(codigo, participa);
         }
-		public static List<entities.Cliente> GetAll(String chaves, String codigocliente, String cpf, String fone, Genero? genero, DateTime? ultimaCompraDe, DateTime? ultimaCompraAte, int? mesAniversario, int? idadeDe, int? idadeAte, Vendedor vendedor, string sortexpression, int skip, int take)
+		public static List<entities.Cliente> GetAll(String chaves, String codigocliente, String cpf, String fone, Genero? genero, DateTime? ultimaCompraDe, DateTime? ultimaCompraAte, int? mesAniversario, int? idadeDe, int? idadeAte, entities.Vendedor vendedor, string sortexpression, int skip, int take)
 		{
 		    var config = biz.Config.Get();
 			bool somenteFilialOrigem = !config.ClienteOutrasFiliais;
@@ -79,7 +79,7 @@ namespace jalriren.biz
             return lista;
         }
 
-        public static int Count(String chaves, String codigocliente, String cpf, String fone, Genero? genero, DateTime? ultimaCompraDe, DateTime? ultimaCompraAte, int? mesAniversario, int? idadeDe, int? idadeAte, Vendedor vendedor)
+        public static int Count(String chaves, String codigocliente, String cpf, String fone, Genero? genero, DateTime? ultimaCompraDe, DateTime? ultimaCompraAte, int? mesAniversario, int? idadeDe, int? idadeAte, entities.Vendedor vendedor)
 		{
 		    var config = biz.Config.Get();
 			bool somenteFilialOrigem = !config.ClienteOutrasFiliais;

@@ -156,7 +156,7 @@ namespace jalriren.biz
                 IndicaMulParaDePara = manager.Config.IndicaMulParaDePara,
 
                 OperacaoVenda =
-                    new OperacaoVenda
+                    new entities.OperacaoVenda
                     {
                         Codigo = manager.Config.CodOperacao,
                         Nome = manager.Config.NomeOperacao,
@@ -248,7 +248,7 @@ namespace jalriren.biz
                 TipoConfigTerminal = manager.Config.TipoConfigTerminal,
                 AdmCartaoPIX = manager.Config.AdmCartaoPIX,
 
-                OperacaoVendaSubstituta = new OperacaoVenda { Codigo = manager.Config.OperacaoVendaSubstituta },
+                OperacaoVendaSubstituta = new entities.OperacaoVenda { Codigo = manager.Config.OperacaoVendaSubstituta },
 
                 SaidaMaiorTotalCaixa = manager.Config.SaidaMaiorTotalCaixa,
 
@@ -282,7 +282,7 @@ namespace jalriren.biz
             return configAntiga;
         }
 
-        public static entities.Config SaveOperacaoVendaOnSession(OperacaoVenda operacaoVenda)
+        public static entities.Config SaveOperacaoVendaOnSession(entities.OperacaoVenda operacaoVenda)
         {
             IManager manager = Interface.CreateManager();
 
@@ -305,7 +305,7 @@ namespace jalriren.biz
             return config;
         }
 
-        public static entities.Config SaveVendedorOnSession(Vendedor vendedor)
+        public static entities.Config SaveVendedorOnSession(entities.Vendedor vendedor)
         {
             IManager manager = Interface.CreateManager();
 

@@ -130,18 +130,18 @@ namespace jalriren.biz
 			jalriren.entities.Entrada nf = new jalriren.entities.Entrada
 			{
 				Filial = config.Filial,
-				FilialOrigem = new Filial(),
-				TabelaPreco = new TabelaPreco(),
+				FilialOrigem = new entities.Filial(),
+				TabelaPreco = new entities.TabelaPreco(),
 				TipoMovimentacao = new TipoMovimentacao(),
 				Terceiro = new Terceiro(),
 				Emissao = DateTime.Today,
 				DataMovimentacao = DateTime.Today,
-				NotaFiscal = new NotaFiscal
+				NotaFiscal = new entities.NotaFiscal
 				{
 					Serie = new SerieNF { Especie = new EspecieSerie() },
-					NFE = new NotaFiscal.NFENotaFiscal()
+					NFE = new entities.NotaFiscal.NFENotaFiscal()
 				},
-				Saida = new Saida(),
+				Saida = new entities.Saida(),
 
 				Itens = new List<ItemEntrada>()
 			};
@@ -578,7 +578,7 @@ namespace jalriren.biz
 				transito.Responsavel = config.Vendedor.Nome;
 
 			string diferencas = VerificaDiferencas(transito.Itens, itensTransito);
-			TabelaPreco tp = new TabelaPreco();
+			entities.TabelaPreco tp = new entities.TabelaPreco();
 
 			if (transito.TabelaPreco != null)
 				tp = transito.TabelaPreco;
@@ -759,7 +759,7 @@ namespace jalriren.biz
 		/// </summary>
 		/// <param name="notaFiscal"></param>
 		/// <param name="itensCompras"></param>
-		public static jalriren.entities.Entrada SaveNewCompras(NotaFiscal notaFiscal, List<ItemCompra> itensCompras)
+		public static jalriren.entities.Entrada SaveNewCompras(entities.NotaFiscal notaFiscal, List<ItemCompra> itensCompras)
 		{
 			jalriren.entities.Config config = Config.Get();
 

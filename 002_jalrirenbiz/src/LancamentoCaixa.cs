@@ -87,7 +87,7 @@ namespace jalriren.biz
         {
             ILancamentoCaixa repository = Interface.CreateLancamentoCaixa();
 
-            entities.Config config = jalriren.entities.Config.Get();
+            entities.Config config = Config.Get();
 
             bool codigoNovo = string.IsNullOrWhiteSpace(item.Codigo);
 
@@ -174,7 +174,7 @@ namespace jalriren.biz
         public static entities.LancamentoCaixa Open(string codigoTerminal, DateTime? emissao, entities.Vendedor vendedor)
         {
             ILancamentoCaixa repository = Interface.CreateLancamentoCaixa();
-            entities.Config config = jalriren.entities.Config.Get();
+            entities.Config config = Config.Get();
 
             // Preencher 'emissao' para o periodo corrente, se nao foi passado //
             DateTime emissaoAsDate = (emissao ?? DateTime.Today).Date;
@@ -249,7 +249,7 @@ namespace jalriren.biz
         {
             ILancamentoCaixa repository = Interface.CreateLancamentoCaixa();
 
-            entities.Config config = jalriren.entities.Config.Get();
+            entities.Config config = Config.Get();
 
             // Preencher 'emissao' para o periodo corrente, se nao foi passado //
             DateTime emissaoAsDate = (emissao ?? DateTime.Today).Date;
@@ -333,7 +333,7 @@ namespace jalriren.biz
         {
             ILancamentoCaixa repository = Interface.CreateLancamentoCaixa();
 
-            entities.Vendedor vendedor = entities.Vendedor.GetAll("", conferenciaCega.Vendedor).FirstOrDefault();
+            entities.Vendedor vendedor = Vendedor.GetAll("", conferenciaCega.Vendedor).FirstOrDefault();
             if (vendedor == null)
                 throw new Exception("Vendedor nao encontrado!");
 
@@ -351,7 +351,7 @@ namespace jalriren.biz
         private static string CheckParamentroTerminal(string codigoTerminal)
         {
             _manager = Interface.CreateManager(HttpContext.Current);
-            jalriren.entities.Config config = jalriren.entities.Config.Get();
+            jalriren.entities.Config config = Config.Get();
             if (!_manager.IsGerente)
                 codigoTerminal = config.TerminalVenda ?
                     _manager.Config.Terminal : codigoTerminal;

@@ -54,7 +54,7 @@ namespace jalriren.biz
 
             SyncMotorDesconto sync = Newtonsoft.Json.JsonConvert.DeserializeObject<SyncMotorDesconto>(responseFromServer);
 
-            if (sync.StatusSync == SyncMotorDesconto.StatusSyncMotor.Error)
+            if (sync.StatusSync == SyncMotorDesconto.StatusSyncMotor.Erro)
                 throw new Exception(sync.ErrorMessage);
 
             _MotorPromocao.SyncMotorPromocao(sync);
@@ -111,7 +111,7 @@ namespace jalriren.biz
 
         }
 
-        public static bool UpdateMotorPromocaoPedido(Pedido pedido, RetornoMotorPromocao motorpromocao, string marca)
+        public static bool UpdateMotorPromocaoPedido(entities.Pedido pedido, RetornoMotorPromocao motorpromocao, string marca)
         {
             IManager manager = Interface.CreateManager();
             WebRequest request = WebRequest.Create(manager.Config.MotorPromocao.EndPointApi + "/MotorPromocao/UpdateMotorPromocaoPedido");

@@ -83,7 +83,7 @@ namespace jalriren.biz
                     string serieNota = xmlEnvio.SelectNodes("//NtfSerie")?.Item(0)?.InnerText;
                     
                     var Configuracao = Config.Get(true);
-                    NotaFiscal notaFiscal = NotaFiscal.Get(numeroNota, serieNota);
+                    entities.NotaFiscal notaFiscal = NotaFiscal.Get(numeroNota, serieNota);
                     if (notaFiscal == null)
                         return saida;
                     string xmlConfig = string.Format("<Consulta><ModeloDocumento>{0}</ModeloDocumento><Versao>4.00</Versao><tpAmb>{1}</tpAmb><CnpjEmissor>{2}</CnpjEmissor><NumeroInicial>{3}</NumeroInicial>" +
@@ -108,6 +108,49 @@ namespace jalriren.biz
             }
             return saida;
         }
+        /// <summary>
+        /// Envio da NFC-e com o código IBGE da UF do emitente; a InvoiCy lê a UF do próprio XML
+        /// (cUF), então o envio é o mesmo de SendNFCe.
+        /// </summary>
+        public static RetornoMigrate SendNFCe(int uf, string xmlVenda, string chaveComunicacao, string pdv, jalriren.entities.MigrateTipoAmbiente TipoAmbiente)
+        {
+            return SendNFCe(xmlVenda, chaveComunicacao, pdv, TipoAmbiente);
+        }
+
+        /// <summary>
+        /// Envia à InvoiCy o XML de um CF-e (venda ou cancelamento) já autorizado pelo SAT, para
+        /// guarda. Retorna "código - descrição" da primeira mensagem ("100 - ..." quando aceito).
+        /// </summary>
+        /// <param name="cnpj">CNPJ do emitente (o XML do CF-e já o traz).</param>
+        public static string SendXMLCFE(string xmlCFe, string chaveComunicacao, string pdv, jalriren.entities.MigrateTipoAmbiente TipoAmbiente, string cnpj)
+        {
+            var cabecalho = new InvoiCyRecepcaoCabecalho();
+            cabecalho.EmpPK = "YOUR_EMP_PK";
+            cabecalho.EmpCO = pdv;
+            cabecalho.EmpCK = jalriren.biz.NFeMigrate.GeraHashMD5(xmlCFe, chaveComunicacao.Trim());
+
+            var dados = new InvoiCyRecepcaoDadosItem();
+            dados.Documento = xmlCFe.Trim();
+
+            var envio = new InvoiCy();
+            envio.Cabecalho = cabecalho;
+            envio.Dados = new InvoiCyRecepcaoDadosItem[1];
+            envio.Dados[0] = dados;
+
+            var informacoes = new InvoiCyRecepcaoInformacoes();
+            informacoes.Texto = "";
+            envio.Informacoes = informacoes;
+
+            var pdo = new recepcao();
+            pdo.Url = TipoAmbiente == MigrateTipoAmbiente.Producao ? "https://app.invoicy.com.br/arecepcao.aspx" : "https://homolog.invoicy.com.br/arecepcao.aspx";
+
+            var retorno = pdo.Execute(envio);
+
+            var mensagem = retorno.Mensagem?.FirstOrDefault();
+            if (mensagem == null) return string.Empty;
+            return mensagem.Codigo.ToString() + " - " + mensagem.Descricao?.Trim();
+        }
+
         public static RetornoMigrate SendNFCe(string xmlVenda, string chaveComunicacao, string pdv, jalriren.entities.MigrateTipoAmbiente TipoAmbiente)
         {
 
@@ -246,7 +289,7 @@ namespace jalriren.biz
             return Tuple.Create<string, string, string, string, string>(respostaTotalStr, pdf, chave, protocolo, xmlConteudo);
         }
 
-        public static Tuple<string, string, string> InutilizarNota(string chaveComunicacao, NotaFiscal Nota, string motivo, string pdv)
+        public static Tuple<string, string, string> InutilizarNota(string chaveComunicacao, entities.NotaFiscal Nota, string motivo, string pdv)
         {
 
             var tipoAmbiente = (int)Config.Get().Migrate.TipoAmbiente;
@@ -365,7 +408,7 @@ namespace jalriren.biz
             return null;
         }
 
-        public static RetornoMigrate SendConsultaNota(string xmlconsulta, string chaveComunicacao, string pdv, jalriren.entities.MigrateTipoAmbiente TipoAmbiente, NotaFiscal nota, Config config)
+        public static RetornoMigrate SendConsultaNota(string xmlconsulta, string chaveComunicacao, string pdv, jalriren.entities.MigrateTipoAmbiente TipoAmbiente, entities.NotaFiscal nota, entities.Config config)
         {
 
             var cabecalho = new InvoicyConsulta.InvoiCyRecepcaoCabecalho();
@@ -506,7 +549,7 @@ namespace jalriren.biz
             return saida;
         }
 
-        public static RetornoMigrate SendNFCeComDescarte(string xmlVenda, string chaveComunicacao, string pdv, MigrateTipoAmbiente TipoAmbiente, NotaFiscal nota)
+        public static RetornoMigrate SendNFCeComDescarte(string xmlVenda, string chaveComunicacao, string pdv, MigrateTipoAmbiente TipoAmbiente, entities.NotaFiscal nota)
         {
 
             var cabecalho = new InvoiCyRecepcaoCabecalho();

@@ -27,7 +27,7 @@ namespace jalriren.biz
             ITerceiro terceiro = Interface.CreateTerceiro();
 
 
-            Saida romaneio = saida.Get(romaneioSaida);
+            entities.Saida romaneio = saida.Get(romaneioSaida);
 
             if (romaneio != null)
             {
@@ -38,13 +38,13 @@ namespace jalriren.biz
                 NaturezaOperacao NatOpInterestadualOriginal = tipomovimento.NaturezaOperacaoInterestadual;
 
 
-                Filial filialReferencia = filial.Get(romaneio.Filial.Codigo);
+                entities.Filial filialReferencia = filial.Get(romaneio.Filial.Codigo);
 
                 bool interestadual = false;
 
                 if (!string.IsNullOrWhiteSpace(romaneio.FilialDestino?.Codigo))
                 {
-                    Filial filialDestino = filial.Get(romaneio.FilialDestino?.Codigo);
+                    entities.Filial filialDestino = filial.Get(romaneio.FilialDestino?.Codigo);
                     interestadual = filialReferencia.Endereco.Estado.Sigla != filialDestino.Endereco.Estado.Sigla;
                 }
 

@@ -8,11 +8,10 @@
  * a day limit and a count limit, builds the cumulative text, and calls SendCorrecaoNFESefaz, which
  * calls GetXmlCorrecaoSefaz.
  */
-using jalriren.biz.Nota_Fiscal;
+// using jalriren.biz.Nota_Fiscal;  (namespace absent from the tree; nothing in this file uses it)
 using jalriren.data;
-using jalriren.data.Atualizacao;
 using jalriren.entities;
-using jalriren.entities.Migration;
+// using jalriren.entities.Migration;  (namespace absent from the tree; nothing in this file uses it)
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -22,7 +21,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml;
-using vwPos;
+// using vwPos;  (namespace absent from the tree; nothing in this file uses it)
 
 namespace jalriren.biz
 {
@@ -183,7 +182,7 @@ namespace jalriren.biz
             // message.
             if (string.IsNullOrWhiteSpace(s4))
             {
-                UpdateStatusSEFAZ(nfnumero, serie, notaFiscal.NFE.TipoEmissao, StatusNFE.Rejeitada, str3, str4, $"{text.Replace("/", "//")}");
+                UpdateStatusSEFAZ(nfnumero, serie, notaFiscal.NFE.TipoEmissao, StatusNFE.Rejeitada, str3, str4, $"{text.Replace("/", "//")}", string.Empty);
                 FilaNotificacaoNotaFiscal.Save(notaFiscal, 4, text.Replace("/", "//"));
                 throw new Exception("Não foi possivel enviar a nota fiscal. " + $"{text}");
             }
@@ -276,7 +275,7 @@ namespace jalriren.biz
             // message, and an exception is thrown.
             if (string.IsNullOrWhiteSpace(s3))
             {
-                UpdateStatusSEFAZ(nfnumero, serie, notaFiscal.NFE.TipoEmissao, StatusNFE.Rejeitada, str2, str3, $"{text}");
+                UpdateStatusSEFAZ(nfnumero, serie, notaFiscal.NFE.TipoEmissao, StatusNFE.Rejeitada, str2, str3, $"{text}", string.Empty);
                 FilaNotificacaoNotaFiscal.Save(notaFiscal, 4, text);
                 throw new Exception("Não foi possivel enviar a nota fiscal. " + $"{text}");
             }

@@ -79,7 +79,7 @@ namespace jalriren.biz
         {
             IPedido iPedido = Interface.CreatePedido();
             entities.NotaFiscal notafiscal = NotaFiscal.Get(pedido.Venda.NotaFiscal.Numero, pedido.Venda.NotaFiscal.Serie.Codigo);
-            FilaNotasCancelamento filanota = new FilaNotasCancelamento { ChaveNFE = notafiscal.NFE.Chave, Filial = notafiscal.Filial.Codigo, Justificativa = "Cancelamento efetuado no Ecommerce", NFNumero = notafiscal.Numero, SerieNF = notafiscal.Serie.Codigo, DataInclusao = DateTime.Now, Terminal = notafiscal.Terminal.Codigo, ProtocoloAutorizacao = notafiscal.NFE.ProtocoloAutorizacao };
+            entities.FilaNotasCancelamento filanota = new entities.FilaNotasCancelamento { ChaveNFE = notafiscal.NFE.Chave, Filial = notafiscal.Filial.Codigo, Justificativa = "Cancelamento efetuado no Ecommerce", NFNumero = notafiscal.Numero, SerieNF = notafiscal.Serie.Codigo, DataInclusao = DateTime.Now, Terminal = notafiscal.Terminal.Codigo, ProtocoloAutorizacao = notafiscal.NFE.ProtocoloAutorizacao };
             if (string.IsNullOrWhiteSpace(filanota.ProtocoloAutorizacao))
                 filanota.ProtocoloAutorizacao = "Ok";
             filanota.Terminal = notafiscal.Terminal.Codigo;
@@ -187,7 +187,7 @@ namespace jalriren.biz
             return iPedido.ValidaTicketTroca(tickettroca, codigofilial);
         }
 
-        public static List<entities.Pedido> GetAll(string chaves, string cpf, StatusPedido? status, DateTime? emissaoDe, DateTime? emissaoAte, Decimal? totalDe, Decimal? totalAte, string codigoVendedor, string codigoTerminal, StatusOMNI? statusOmni, TipoOMNI? tipoOMNI)
+        public static List<entities.Pedido> GetAll(string chaves, string cpf, StatusPedido? status, DateTime? emissaoDe, DateTime? emissaoAte, Decimal? totalDe, Decimal? totalAte, string codigoVendedor, string codigoTerminal, StatusOMNI? statusOmni = null, TipoOMNI? tipoOMNI = null)
         {
             IPedido iPedido = Interface.CreatePedido();
             // The terminal filter passes through CheckParamentroTerminal, which may replace the
@@ -633,7 +633,7 @@ namespace jalriren.biz
             if (!pedido.Pagamentos.Any())
                 throw new Exception("Pedido nao pode ser salvo sem pagamento!");
 
-            IEnumerable<Pagamento> posLine = pedido.Pagamentos.Where(a => a.Valor > 0);
+            IEnumerable<entities.Pagamento> posLine = pedido.Pagamentos.Where(a => a.Valor > 0);
 
             // Vale produto records are written only when the feature is on and UsaOMNI is 0. First
             // come the vale payments (when any payment is positive), then vales sold as items,
@@ -687,7 +687,7 @@ namespace jalriren.biz
             IPedido iPedido = Interface.CreatePedido();
             // Only payments whose type is marked Credito count; when there are none, nothing is
             // written.
-            List<Pagamento> pagamentos = pedido.Pagamentos.Where(a => a.Tipo.Credito).ToList();
+            List<entities.Pagamento> pagamentos = pedido.Pagamentos.Where(a => a.Tipo.Credito).ToList();
             if (pagamentos.Count == 0)
                 return;
             decimal valor = 0;
@@ -695,7 +695,7 @@ namespace jalriren.biz
             // Credit payment values are negative, so negating and summing gives a positive credit:
             // -30 and -20 give 50. With LancamentoFidelidade on, each payment also gets its own
             // cash entry, whose amount CreateLancamento makes positive.
-            foreach (Pagamento p in pagamentos)
+            foreach (entities.Pagamento p in pagamentos)
             {
                 entities.LancamentoCaixa lancamento = new entities.LancamentoCaixa();
                 
@@ -716,7 +716,7 @@ namespace jalriren.biz
             // Change is summed across all payments, e.g. 5.00 and 2.50 give 7.50. Nothing is
             // recorded unless the sum is positive, and the cash entry is added only with
             // LancamentoFidelidade.
-            foreach (Pagamento pagameno in pedido.Pagamentos)
+            foreach (entities.Pagamento pagameno in pedido.Pagamentos)
                 valor += pagameno.Troco;
 
             l = new entities.LancamentoCaixa();
@@ -745,9 +745,9 @@ namespace jalriren.biz
             lancamento.Filial.Codigo = _manager.Config.CodLoja;
             lancamento.Historico = "Crédito Fidelidade";
             lancamento.QuantidadeClientes = 0;
-            lancamento.Terminal = new Terminal();
+            lancamento.Terminal = new entities.Terminal();
             lancamento.Terminal.Codigo = _manager.Config.Terminal;
-            lancamento.Tipo = new TipoLancamentoCaixa();
+            lancamento.Tipo = new entities.TipoLancamentoCaixa();
             // The type code and movement direction are fixed, and every such entry gets the same
             // history text.
             lancamento.Tipo.Codigo = "03";
@@ -1734,7 +1734,7 @@ namespace jalriren.biz
             // Builds an unsaved order with one item per colour of the product, as a size grid,
             // replacing the caller's item list. Prices come from the manager's current price
             // table, which must be set.
-            TabelaPreco tabelaPreco = manager.Config.TabPreco;
+            entities.TabelaPreco tabelaPreco = manager.Config.TabPreco;
 
             if (tabelaPreco == null)
                 throw new ApplicationException("Não foi possível determinar a tabela de preços.");
@@ -1832,7 +1832,7 @@ namespace jalriren.biz
             ClearPagamento();
             entities.Pedido pedidoOld = ClearPagamento(pedido);
 
-            var valePagamento = new TipoPagamento() { Nome = "VALE PRODUTO", Codigo = "R", Devolucao = 2 };
+            var valePagamento = new entities.TipoPagamento() { Nome = "VALE PRODUTO", Codigo = "R", Devolucao = 2 };
             pedidoOld = PrepareNewPagamento(pedidoOld, valePagamento, false, false);
             var valePedido = pedidoOld.Pagamentos.FirstOrDefault(a => a.Tipo.Codigo == "R");
             var filialPedido = GetFilialCriacaoPedido(pedido.Numero);
@@ -1857,7 +1857,7 @@ namespace jalriren.biz
             if (pedido.Itens.Any(a=>a.Quantidade < 0))
             {
                 pedidoOld.CondicaoPagamento.Codigo = "##";
-                var valePagamento = new TipoPagamento() { Nome = "VALE PRODUTO", Codigo = "R", Devolucao = 2 };
+                var valePagamento = new entities.TipoPagamento() { Nome = "VALE PRODUTO", Codigo = "R", Devolucao = 2 };
                 pedidoOld = PrepareNewPagamento(pedidoOld, valePagamento, false, false);
                 var valePedido = pedidoOld.Pagamentos.FirstOrDefault(a => a.Tipo.Codigo == "R");
                 valePedido.Valor = pedido.Itens.Where(a => a.Quantidade < 0 ).Sum(a => a.PrecoLiquido * a.Quantidade);
@@ -1871,7 +1871,7 @@ namespace jalriren.biz
         /// </summary>
         /// <param name="pedido">Pedido a ser preparado.</param>
         /// <returns></returns>
-        public static entities.Pedido PrepareNewPagamento(entities.Pedido pedido, TipoPagamento tipoPagamentoLivre, bool checkoutoficial, bool checkoutabatido)
+        public static entities.Pedido PrepareNewPagamento(entities.Pedido pedido, entities.TipoPagamento tipoPagamentoLivre, bool checkoutoficial, bool checkoutabatido)
         {
             IManager manager = Interface.CreateManager();
             // Reopens the stored order in the manager and builds, without saving, the next
@@ -1950,7 +1950,7 @@ namespace jalriren.biz
             }
 
             if (result.Pagamentos == null)
-                result.Pagamentos = new List<Pagamento>();
+                result.Pagamentos = new List<entities.Pagamento>();
 
             // A row is added only when NextParcel reports a parcel left to pay; otherwise the
             // result has just the stored payments.
@@ -1996,10 +1996,10 @@ namespace jalriren.biz
 
                 // Parcela is the manager's parcel counter padded to two digits, so 3 becomes '03';
                 // the card parcel count is parsed with ToInt32(1).
-                Pagamento pag = new Pagamento
+                entities.Pagamento pag = new entities.Pagamento
                 {
                     Parcela = (iPagamento.ParcCount).ToString().PadLeft(2, '0'),
-                    Tipo = new TipoPagamento
+                    Tipo = new entities.TipoPagamento
                     {
                         Codigo = iPagamento.CurrentParcel.Type,
                         AVista = aVista,
@@ -2014,7 +2014,7 @@ namespace jalriren.biz
                     Cartao = new CartaoPagamento
                     {
                         Codigo = iPagamento.CurrentParcel.Title,
-                        Administradora = new Administradora
+                        Administradora = new entities.Administradora
                         {
                             Codigo = iPagamento.CurrentParcel.AdminCard
                         },
@@ -2095,7 +2095,7 @@ namespace jalriren.biz
             IPedido iPedido = Interface.CreatePedido();
             // The parcel to confirm is the last one by two-digit padded number, so '10' sorts
             // after '9'; an order with no payments fails.
-            Pagamento parcela = pedido.Pagamentos.OrderBy(a => a.Parcela.PadLeft(2, '0')).LastOrDefault();
+            entities.Pagamento parcela = pedido.Pagamentos.OrderBy(a => a.Parcela.PadLeft(2, '0')).LastOrDefault();
 
             if (parcela == null)
                 throw new BusinessException("Parcela não encontrada.");
@@ -2220,13 +2220,13 @@ namespace jalriren.biz
             return result;
         }
 
-        public static void SaveAdministradoraTEF(Pagamento pagamento)
+        public static void SaveAdministradoraTEF(entities.Pagamento pagamento)
         {
             // Both TEF helpers address the transaction by TEFID as text. The due date is passed
             // through DateTime.ToString, so its format follows the current culture.
             TEF.SaveTEFAdministradora(pagamento.TEFID.ToString(), pagamento.Cartao.Administradora.Codigo);
         }
-        public static void SaveVencimentoTEF(Pagamento pagamento)
+        public static void SaveVencimentoTEF(entities.Pagamento pagamento)
         {
             TEF.SaveTEFVencimento(pagamento.TEFID.ToString(), pagamento.Vencimento.ToString());
         }
@@ -2241,9 +2241,9 @@ namespace jalriren.biz
 
             // Vale payments (codes in 'R6') are grouped by trimmed card identifier and summed, so
             // payments of 30 and 20 on one card are checked as 50 against its balance.
-            IEnumerable<Pagamento> agroups = pedido.Pagamentos.Where(c => "R6".Contains(c.Tipo.Codigo))
+            IEnumerable<entities.Pagamento> agroups = pedido.Pagamentos.Where(c => "R6".Contains(c.Tipo.Codigo))
                                                               .GroupBy(a => a.Titulo.Identificador.Trim())
-                                                              .Select(a => new Pagamento
+                                                              .Select(a => new entities.Pagamento
                                                               {
                                                                   Valor = a.Sum(s => s.Valor),
                                                                   Titulo = new TituloPagamento
@@ -2255,7 +2255,7 @@ namespace jalriren.biz
 
             _manager = Interface.CreateManager();
 
-            foreach (Pagamento vale in agroups)
+            foreach (entities.Pagamento vale in agroups)
             {
                 vale.Titulo.Identificador = vale.Titulo.Identificador;
                 entities.ValeProduto valeProdCartao = new entities.ValeProduto();
@@ -2369,7 +2369,7 @@ namespace jalriren.biz
 
             // A closed cash box blocks billing when AbreCaixa is set; otherwise the box is opened
             // here for the order's seller.
-            if (!LancamentoCaixa.CheckCaixaAberto(terminal))
+            if (!LancamentoCaixa.CheckCaixaAberto(terminal, null))
             {
                 if (configPDV.AbreCaixa)
                     throw new BusinessException(String.Format("Não é possível faturar a pré-venda, porque o caixa está fechado. Abra o caixa para faturar a pré-venda", configPDV.Terminal.Codigo));
@@ -2392,7 +2392,7 @@ namespace jalriren.biz
             {
                 string IPServidor = configPDV.Terminal.IP;
                 if (configPDV.UtilizaServidorImpressao) IPServidor = configPDV.IPServidorImpressao;
-                if (configPDV.Migrate.Ativo) comm.Migrate.SendNFCeBySocket(IPServidor, configPDV.NFCeSocket.PortaServidor);
+                if (configPDV.Migrate.Ativo) comm.Migrate.SendNFCeBySocket(IPServidor, configPDV.NFCeSocket.PortaServidor, pedido.Numero);
             }
 
             // The operator is stored and the order reloaded, so that Venda.Ticket is available for

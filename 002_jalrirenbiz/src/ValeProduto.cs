@@ -369,7 +369,7 @@ namespace jalriren.biz
         /// Debits each voucher used to pay an order, then stores it locally under a key built from
         /// the order.
         /// </summary>
-        public static void SavePedidoValePagamento(Pedido pedido, List<Pagamento> pagamentos)
+        public static void SavePedidoValePagamento(entities.Pedido pedido, List<Pagamento> pagamentos)
         {
 
             
@@ -425,7 +425,7 @@ namespace jalriren.biz
         /// Handles vouchers issued for a return: each negative voucher payment on the generated
         /// order is loaded onto its card and saved.
         /// </summary>
-        public static void SavePedidoDevolucaoValeProduto(Pedido pedidogerado)
+        public static void SavePedidoDevolucaoValeProduto(entities.Pedido pedidogerado)
         {
 
             var pagamentoVales = pedidogerado.Pagamentos.Where(a => a.Valor < 0 && a.Tipo.Codigo == "R");
@@ -463,7 +463,7 @@ namespace jalriren.biz
         /// Same flow for vouchers sold as order items: every item flagged ValeProduto has its card
         /// loaded with PrecoLiquido and is saved under the order's key.
         /// </summary>
-        public static void SavePedidoValeProduto(Pedido pedidogerado)
+        public static void SavePedidoValeProduto(entities.Pedido pedidogerado)
         {
             var relatorioPedidoVale = pedidogerado.Itens.Where(a => a.ValeProduto);
             var valeProduto = new jalriren.entities.ValeProduto();

@@ -13,6 +13,8 @@ using System.Data;
 using System.IO;
 using Newtonsoft.Json;
 using NotaFiscal = jalriren.entities.NotaFiscal;
+using Config = jalriren.biz.Config;
+using TipoPagamento = jalriren.entities.TipoPagamento;
 
 namespace jalriren.webapi.Controllers
 {

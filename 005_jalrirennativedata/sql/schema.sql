@@ -5,6 +5,9 @@
 -- The C* objects (CPedidoVarejo, CVendaVarejo ...) are views over the English-named tables in the
 -- product database; their definitions are not in the repository, so they are declared here as tables
 -- with the dotted column names the layer reads.
+-- The tables and columns of the later code (authorisation log, card operators, correction letters,
+-- ConfigTerminal, print queues of pin codes and of reservations/consignments, promotion engine, OMNI orders
+-- and pin code in RetailOrder ...) were added by hand from their queries, with the types the code reads.
 -- An empty database: the SQL Server stand-in (stubs/SqlServerStandIn) runs this script when the SQLite
 -- file named by the connection string does not exist yet and the connection string has
 -- "Schema=<path of this file>"; or call SqlServerStandInFactory.CreateDatabase(file, thisScript).
@@ -72,6 +75,36 @@ CREATE TABLE [CADASTRO_CLI_FOR] (
     [RG_IE] varchar(100) NULL
 );
 
+CREATE TABLE [Campanha] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Codigo] varchar(100) NULL,
+    [Nome] varchar(100) NULL,
+    [DataInicio] datetime NULL,
+    [DataTermino] datetime NULL,
+    [Ativa] bit NULL,
+    [TipoCredito] int NULL,
+    [ValorNivel1] numeric(14,2) NULL,
+    [ValorNivel2] numeric(14,2) NULL,
+    [ValorNivel3] numeric(14,2) NULL,
+    [ValorNivel4] numeric(14,2) NULL,
+    [ValorNivel5] numeric(14,2) NULL,
+    [CriadoEm] datetime NULL,
+    [CriadoPorID] uniqueidentifier NULL,
+    [ModificadoEm] datetime NULL,
+    [ModificadoPorID] uniqueidentifier NULL,
+    [Restrita] bit NULL,
+    [Regras] varchar(max) NULL,
+    [SubTitulo] varchar(100) NULL,
+    [Texto] varchar(max) NULL,
+    [Foto] varchar(max) NULL,
+    [NotificarEm] datetime NULL,
+    [ConsumidoresNotificados] bit NULL,
+    [Url] varchar(100) NULL,
+    [TextoNotificacao] varchar(max) NULL,
+    [EnvioEmail] bit NULL,
+    [EnvioSMS] bit NULL
+);
+
 CREATE TABLE [cardbrand] (
     [ID] uniqueidentifier NULL DEFAULT (newid())
 );
@@ -106,8 +139,14 @@ CREATE TABLE [CashRegisterEntry] (
 );
 
 CREATE TABLE [CBandeiraCartao] (
+    [AceitaParcelamento] bit NULL,
+    [Ativo] bit NULL,
     [Codigo] int NULL,
-    [ID] uniqueidentifier NULL DEFAULT (newid())
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [IndicaDebito] bit NULL,
+    [Nome] varchar(100) NULL,
+    [QuantidadeMaximaParcelas] int NULL,
+    [Rede.Codigo] varchar(100) NULL
 );
 
 CREATE TABLE [CCidade] (
@@ -271,6 +310,7 @@ CREATE TABLE [CEnumTipoPagamento] (
 
 CREATE TABLE [CEstado] (
     [LimiteNFCe] varchar(100) NULL,
+    [Nome] varchar(100) NULL,
     [Sigla] varchar(100) NULL
 );
 
@@ -294,11 +334,26 @@ CREATE TABLE [CFilaNotaFiscalCancelamento] (
 
 CREATE TABLE [CFilaTef] (
     [BandeiraCartao.ID] uniqueidentifier NULL,
+    [CodigoAutorizacao] varchar(100) NULL,
+    [CupomCliente] varchar(max) NULL,
+    [CupomLoja] varchar(max) NULL,
     [Filial.CodigoLoja] varchar(100) NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [IndicaImpresso] bit NULL,
+    [InicioEm] datetime NULL,
+    [NSU.Autorizador] varchar(100) NULL,
+    [NSU.Sitef] varchar(100) NULL,
+    [OperadorCaixa.Contato.Codigo] varchar(100) NULL,
+    [Parcelas] int NULL,
     [PedidoVarejo.Codigo] varchar(100) NULL,
-    [PROCESSADO] varchar(100) NULL,
-    [Terminal.Codigo] varchar(100) NULL
+    [PROCESSADO] bit NULL,
+    [Resultado] varchar(100) NULL,
+    [Terminal.Codigo] varchar(100) NULL,
+    [Terminal.Impressora.Codigo] varchar(100) NULL,
+    [Terminal.Impressora.Nome] varchar(100) NULL,
+    [Tipo] int NULL,
+    [TransacaoEm] datetime NULL,
+    [Valor] numeric(14,2) NULL
 );
 
 CREATE TABLE [CFilaTefCancelamento] (
@@ -503,7 +558,15 @@ CREATE TABLE [class] (
     [codemask] varchar(100) NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
     [Name] varchar(100) NULL,
-    [Sequence] varchar(100) NULL
+    [Sequence] int NULL
+);
+
+CREATE TABLE [Cliente] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [CodigoCliente] varchar(100) NULL,
+    [ClienteVarejo] varchar(100) NULL,
+    [CPF] varchar(100) NULL,
+    [Email] varchar(100) NULL
 );
 
 CREATE TABLE [CLIENTES_VAREJO] (
@@ -518,6 +581,12 @@ CREATE TABLE [CLinha] (
     [Nome] varchar(100) NULL
 );
 
+CREATE TABLE [Cluster] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Nome] varchar(100) NULL,
+    [CriadoEm] datetime NULL
+);
+
 CREATE TABLE [CNaturezaOperacao] (
     [Codigo] int NULL,
     [GrupoFiscalOperacao.ID] uniqueidentifier NULL,
@@ -528,6 +597,7 @@ CREATE TABLE [CNaturezaOperacao] (
 CREATE TABLE [CNotaFiscal] (
     [Codigo] int NULL,
     [DataMovimentacao] datetime NULL,
+    [Emissao] datetime NULL,
     [Emitente.Codigo] varchar(100) NULL,
     [Emitente.EnderecoCobranca.Estado.Sigla] varchar(100) NULL,
     [Emitente.Filial.CodigoLoja] varchar(100) NULL,
@@ -587,22 +657,28 @@ CREATE TABLE [CONFERENCIA_CEGA_PAGAMENTOS] (
     [VENDEDOR] varchar(100) NULL
 );
 
+CREATE TABLE [ConfigTerminal] (
+    [Terminal] varchar(100) NULL,
+    [Descricao] varchar(100) NULL,
+    [Identificador] varchar(100) NULL
+);
+
 CREATE TABLE [Consignment] (
     [BusinessUnitID] uniqueidentifier NULL,
     [consignmenttypeid] uniqueidentifier NULL,
     [CustomerID] uniqueidentifier NULL,
-    [FinishOn] varchar(100) NULL,
+    [FinishOn] datetime NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
-    [Notes] varchar(100) NULL,
+    [Notes] varchar(max) NULL,
     [PriceTableID] uniqueidentifier NULL,
     [responsible] varchar(100) NULL,
     [returninvoiceid] uniqueidentifier NULL,
-    [returnon] varchar(100) NULL,
+    [returnon] datetime NULL,
     [SellerID] uniqueidentifier NULL,
     [sendinginvoiceid] uniqueidentifier NULL,
     [StartOn] datetime NULL,
     [Totalamount] numeric(14,2) NULL,
-    [TotalQtty] numeric(14,2) NULL
+    [TotalQtty] int NULL
 );
 
 CREATE TABLE [consignmentitem] (
@@ -610,7 +686,7 @@ CREATE TABLE [consignmentitem] (
     [consignmentid] uniqueidentifier NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
     [ProductVariantID] uniqueidentifier NULL,
-    [Quantity] varchar(100) NULL,
+    [Quantity] int NULL,
     [SKUID] uniqueidentifier NULL,
     [UnitPrice] numeric(14,2) NULL
 );
@@ -618,7 +694,7 @@ CREATE TABLE [consignmentitem] (
 CREATE TABLE [consignmenttype] (
     [Description] varchar(100) NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
-    [TypeCode] varchar(100) NULL
+    [TypeCode] int NULL
 );
 
 CREATE TABLE [Contact] (
@@ -816,6 +892,7 @@ CREATE TABLE [CPosicaoEntrada] (
 );
 
 CREATE TABLE [CPosicaoEstoque] (
+    [AtualizadoEm] datetime NULL,
     [Estoque.Filial.CodigoLoja] varchar(100) NULL,
     [Estoque.Produto.Codigo] varchar(100) NULL,
     [Estoque.Variante.Codigo] varchar(100) NULL,
@@ -860,6 +937,7 @@ CREATE TABLE [CProduto] (
     [Composicao.Nome] varchar(100) NULL,
     [COR] varchar(100) NULL,
     [Fabricacao.ReferenciaFabricante] varchar(100) NULL,
+    [Fisco.NCM.Codigo] varchar(100) NULL,
     [GRADE] varchar(100) NULL,
     [Grade.Codigo] varchar(100) NULL,
     [Grade.ID] uniqueidentifier NULL,
@@ -878,6 +956,7 @@ CREATE TABLE [CProduto] (
     [Tipo.Codigo] varchar(100) NULL,
     [Tipo.Nome] varchar(100) NULL,
     [Transito.Destinatario.CodigoLoja] varchar(100) NULL,
+    [Unidade] varchar(100) NULL,
     [VariacaoPreco] int NULL
 );
 
@@ -934,8 +1013,8 @@ CREATE TABLE [CTabelaIBPT] (
     [EX] varchar(100) NULL,
     [Tipo] int NULL,
     [VERSAO] varchar(100) NULL,
-    [Vigencia.Inicio] varchar(100) NULL,
-    [Vigencia.Termino] varchar(100) NULL
+    [Vigencia.Inicio] datetime NULL,
+    [Vigencia.Termino] datetime NULL
 );
 
 CREATE TABLE [CTabelaPreco] (
@@ -1125,44 +1204,68 @@ CREATE TABLE [CVendedor] (
 );
 
 CREATE TABLE [FECHAMENTO_CAIXA] (
-    [aceite] varchar(100) NULL,
+    [aceite] bit NULL,
     [CODIGO_FILIAL] varchar(100) NULL,
-    [Fim] varchar(100) NULL,
+    [Fim] datetime NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
-    [Impresso] varchar(100) NULL,
-    [inicio] varchar(100) NULL,
+    [Impresso] bit NULL,
+    [inicio] datetime NULL,
     [lancamento_caixa_abertura] varchar(100) NULL,
     [lancamento_caixa_fechamento] varchar(100) NULL,
     [Observacoes] varchar(100) NULL,
     [OPERADOR] varchar(100) NULL,
-    [tentativas] varchar(100) NULL,
+    [tentativas] int NULL,
     [TERMINAL] varchar(100) NULL
 );
 
 CREATE TABLE [FECHAMENTO_CAIXA_LOJA] (
     [CODIGO_FILIAL] varchar(100) NULL,
     [DATA_EMISSAO] datetime NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [IMPRESSA] bit NULL,
     [RESPONSAVEL] varchar(100) NULL,
     [TERMINAL] varchar(100) NULL
 );
 
 CREATE TABLE [fechamento_caixa_valores] (
-    [divergencia] varchar(100) NULL,
-    [id_fechamento_caixa] varchar(100) NULL,
+    [divergencia] numeric(14,2) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [id_fechamento_caixa] uniqueidentifier NULL,
     [TIPO_PGTO] varchar(100) NULL,
     [valor_contabilizado] numeric(14,2) NULL,
     [valor_em_caixa] numeric(14,2) NULL
 );
 
+CREATE TABLE [FILA_IMPRESSAO_RESERVA] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [FILIAL] varchar(100) NULL,
+    [NUMERO_RESERVA] varchar(100) NULL,
+    [TERMINAL] varchar(100) NULL,
+    [DATA] datetime NULL,
+    [TIPO] varchar(100) NULL,
+    [IMPRESSO] bit NULL
+);
+
+CREATE TABLE [FilaImpressaoPinCode] (
+    [ID] int IDENTITY(1,1) NOT NULL,
+    [PinCode] varchar(100) NULL,
+    [Vencimento] datetime NULL,
+    [Desconto] numeric(14,2) NULL,
+    [TipoDesconto] int NULL,
+    [Terminal] varchar(100) NULL,
+    [DataInicial] datetime NULL,
+    [Impresso] bit NULL
+);
+
 CREATE TABLE [File] (
-    [ContentBase64] varchar(100) NULL,
+    [ContentBase64] varchar(max) NULL,
     [ContentType] varchar(100) NULL,
     [IconBase64] varchar(100) NULL,
     [IconLength] varchar(100) NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
     [IsSystemObject] bit NULL,
     [LastWriteTime] varchar(100) NULL,
-    [Length] varchar(100) NULL,
+    [Length] int NULL,
     [ThumbBase64] varchar(100) NULL,
     [ThumbLength] varchar(100) NULL,
     [Url] varchar(100) NULL
@@ -1259,11 +1362,11 @@ CREATE TABLE [Invoice] (
     [eDocIssuanceTypeCode] varchar(100) NULL,
     [eDocKey] varchar(100) NULL,
     [eDocPdfID] uniqueidentifier NULL,
-    [eDocQRCode] varchar(100) NULL,
-    [eDocStatusCode] varchar(100) NULL,
+    [eDocQRCode] varchar(max) NULL,
+    [eDocStatusCode] int NULL,
     [eDocTypeCode] varchar(100) NULL,
     [eDocXmlCancelContentBase64] varchar(100) NULL,
-    [eDocXmlContentBase64] varchar(100) NULL,
+    [eDocXmlContentBase64] varchar(max) NULL,
     [FreightAmount] numeric(14,2) NULL,
     [IBPTAmount] numeric(14,2) NULL,
     [IBPTFederalAmount] numeric(14,2) NULL,
@@ -1281,7 +1384,7 @@ CREATE TABLE [Invoice] (
     [ItensAmount] numeric(14,2) NULL,
     [ModelNumber] varchar(100) NULL,
     [MovementDate] datetime NULL,
-    [Notes] varchar(100) NULL,
+    [Notes] varchar(max) NULL,
     [OriginCode] varchar(100) NULL,
     [Quantity] varchar(100) NULL,
     [RetailTicket] varchar(100) NULL,
@@ -1324,6 +1427,12 @@ CREATE TABLE [invoiceserie] (
 
 CREATE TABLE [InvoiceTax] (
     [InvoiceItemID] uniqueidentifier NULL
+);
+
+CREATE TABLE [ItemCluster] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [ClusterID] uniqueidentifier NULL,
+    [CodigoProduto] varchar(100) NULL
 );
 
 CREATE TABLE [KindSerie] (
@@ -1372,6 +1481,22 @@ CREATE TABLE [LogTrocaCaminhoServico] (
     [MaquinaNova] varchar(100) NULL,
     [ServicoAntigo] varchar(100) NULL,
     [ServicoNovo] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_AUTORIZACAO_LOG] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [VENDEDOR] varchar(100) NULL,
+    [GERENTE] varchar(100) NULL,
+    [AUTORIZACAO] varchar(100) NULL,
+    [MOTIVO] varchar(max) NULL,
+    [MOTIVOPREDEFINIDO] varchar(100) NULL,
+    [DATA_HORA] datetime NULL
+);
+
+CREATE TABLE [LojaFormaPgto] (
+    [CodFormaPgto] varchar(100) NULL,
+    [FormaPgto] varchar(100) NULL
 );
 
 CREATE TABLE [LOJAS_VAREJO] (
@@ -1431,13 +1556,14 @@ CREATE TABLE [LOJA_MOTIVOS_CANCELAMENTOS] (
 CREATE TABLE [LOJA_NF_COMPLEMENTAR] (
     [DATA_CRIACAO] datetime NULL,
     [DATA_EMISSAO] datetime NULL,
-    [FILIAL_NF_ORIGEM] datetime NULL,
+    [FILIAL_NF_ORIGEM] varchar(100) NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [InformacaoAdicional] varchar(max) NULL,
     [NF_NUMERO_GERADO] varchar(100) NULL,
-    [NF_NUMERO_ORIGEM] datetime NULL,
+    [NF_NUMERO_ORIGEM] varchar(100) NULL,
     [NF_SERIE_GERADO] varchar(100) NULL,
     [OBS] varchar(100) NULL,
-    [SERIE_NF_ORIGEM] datetime NULL
+    [SERIE_NF_ORIGEM] varchar(100) NULL
 );
 
 CREATE TABLE [LOJA_NF_COMPLEMENTAR_IMPOSTO] (
@@ -1481,7 +1607,7 @@ CREATE TABLE [LOJA_NOTA_FISCAL] (
 
 CREATE TABLE [LOJA_PEDIDO] (
     [CODIGO_CLIENTE] varchar(100) NULL,
-    [CODIGO_FILIAL_ORIGEM] datetime NULL,
+    [CODIGO_FILIAL_ORIGEM] varchar(100) NULL,
     [DATA] datetime NULL,
     [DATA_DIGITACAO] varchar(100) NULL,
     [PEDIDO] varchar(100) NULL,
@@ -1491,18 +1617,18 @@ CREATE TABLE [LOJA_PEDIDO] (
 );
 
 CREATE TABLE [LOJA_PEDIDO_PGTO] (
-    [CODIGO_FILIAL_ORIGEM] datetime NULL,
+    [CODIGO_FILIAL_ORIGEM] varchar(100) NULL,
     [PEDIDO] varchar(100) NULL,
     [TIPO_PGTO] varchar(100) NULL,
     [VALOR] numeric(14,2) NULL
 );
 
 CREATE TABLE [LOJA_PEDIDO_PRODUTO] (
-    [CODIGO_FILIAL_ORIGEM] datetime NULL,
+    [CODIGO_FILIAL_ORIGEM] varchar(100) NULL,
     [COR] varchar(100) NULL,
     [COR_PRODUTO] int NULL,
     [DATA_INCLUSAO] datetime NULL,
-    [Impresso] varchar(100) NULL,
+    [Impresso] bit NULL,
     [PEDIDO] varchar(100) NULL,
     [PRODUTO] varchar(100) NULL,
     [QTDE] int NULL,
@@ -1558,11 +1684,101 @@ CREATE TABLE [LOJA_VENDEDORES] (
     [VENDEDOR] varchar(100) NULL
 );
 
+CREATE TABLE [MotorPromocao] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [CampanhaID] uniqueidentifier NULL,
+    [Codigo] varchar(100) NULL,
+    [Titulo] varchar(100) NULL,
+    [Descricao] varchar(max) NULL,
+    [Aniversario] bit NULL,
+    [BeneficioAniversario] numeric(14,2) NULL,
+    [TipoDescontoAniversario] int NULL,
+    [ValidadeDe] datetime NULL,
+    [ValidadeAte] datetime NULL,
+    [Ativo] bit NULL,
+    [TextoPromocional] varchar(max) NULL,
+    [LojasPermitidasTipo] int NULL,
+    [FormasPgtoPermitidasTipo] int NULL,
+    [CriadoEm] datetime NULL,
+    [CriadoPor] uniqueidentifier NULL,
+    [ModificadoEm] datetime NULL,
+    [ModificadoPor] uniqueidentifier NULL
+);
+
+CREATE TABLE [MotorPromocaoBeneficios] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [MotorPromocaoRegraID] uniqueidentifier NULL,
+    [BeneficioTipo] int NULL,
+    [TipoDesconto1] int NULL,
+    [BeneficioValor1] numeric(14,2) NULL,
+    [TipoDesconto2] int NULL,
+    [BeneficioValor2] numeric(14,2) NULL,
+    [TipoDesconto3] int NULL,
+    [BeneficioValor3] numeric(14,2) NULL,
+    [TipoDesconto4] int NULL,
+    [BeneficioValor4] numeric(14,2) NULL,
+    [TipoDesconto5] int NULL,
+    [BeneficioValor5] numeric(14,2) NULL,
+    [Brinde] varchar(100) NULL
+);
+
+CREATE TABLE [MotorPromocaoConsumidor] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [MotorPromocaoID] uniqueidentifier NULL,
+    [ClienteID] uniqueidentifier NULL,
+    [CodigoCliente] varchar(100) NULL
+);
+
+CREATE TABLE [MotorPromocaoFormaPgto] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [MotorPromocaoID] uniqueidentifier NULL,
+    [CodFormaPgto] varchar(100) NULL
+);
+
+CREATE TABLE [MotorPromocaoLojas] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [MotorPromocaoID] uniqueidentifier NULL,
+    [Filial] varchar(100) NULL
+);
+
+CREATE TABLE [MotorPromocaoRegras] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [MotorPromocaoID] uniqueidentifier NULL,
+    [Descricao] varchar(100) NULL,
+    [NomeAtributo1] varchar(100) NULL,
+    [ValorAtributo1] varchar(100) NULL,
+    [QuantidadeAtributo1] int NULL,
+    [NomeAtributo2] varchar(100) NULL,
+    [ValorAtributo2] varchar(100) NULL,
+    [QuantidadeAtributo2] int NULL,
+    [NomeAtributo3] varchar(100) NULL,
+    [ValorAtributo3] varchar(100) NULL,
+    [QuantidadeAtributo3] int NULL,
+    [NomeAtributo4] varchar(100) NULL,
+    [ValorAtributo4] varchar(100) NULL,
+    [QuantidadeAtributo4] int NULL,
+    [NomeAtributo5] varchar(100) NULL,
+    [ValorAtributo5] varchar(100) NULL,
+    [QuantidadeAtributo5] int NULL,
+    [TipoRegra] int NULL
+);
+
 CREATE TABLE [MovementType] (
     [ID] uniqueidentifier NULL DEFAULT (newid()),
     [Indicator] bit NULL,
     [InterstateTaxOperationID] uniqueidentifier NULL,
     [StateTaxOperationID] uniqueidentifier NULL
+);
+
+CREATE TABLE [NOTA_FISCAL_CORRECAO] (
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [NF_NUMERO] varchar(100) NULL,
+    [SERIE_NF] varchar(100) NULL,
+    [SEQUENCIAL_CORRECAO] int NULL,
+    [EMISSAO_CORRECAO] datetime NULL,
+    [TEXTO_CORRECAO] varchar(1000) NULL,
+    [XML_CORRECAO] varchar(max) NULL,
+    [PDF_BASE64] varchar(max) NULL
 );
 
 CREATE TABLE [NotificacaoNotaFiscal] (
@@ -1622,6 +1838,16 @@ CREATE TABLE [Object] (
     [UnitCost] varchar(100) NULL
 );
 
+CREATE TABLE [OperadoraCartao] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [CodigoOperadora] varchar(100) NULL,
+    [CodigoRede] varchar(100) NULL,
+    [CodigoBandeira] varchar(100) NULL,
+    [TipoCartao] int NULL,
+    [AceitaParcelamento] bit NULL,
+    [CriadoEm] datetime NULL
+);
+
 CREATE TABLE [Parameter] (
     [Code] varchar(100) NULL,
     [CreatedByID] uniqueidentifier NULL,
@@ -1636,6 +1862,13 @@ CREATE TABLE [Parameter] (
     [systemtype] varchar(100) NULL,
     [VALOR_ATUAL] varchar(250) NULL,
     [Value] varchar(100) NULL
+);
+
+CREATE TABLE [ParametrosMotorDesconto] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Valor] bit NULL,
+    [Nome] varchar(100) NULL,
+    [CriadoEm] datetime NULL
 );
 
 CREATE TABLE [Pay] (
@@ -1658,7 +1891,9 @@ CREATE TABLE [Pay] (
 );
 
 CREATE TABLE [PaymentMethod] (
+    [CardBrandID] uniqueidentifier NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [MaximumInstallments] int NULL,
     [MinimumAmount] numeric(14,2) NULL,
     [PaymentTermID] uniqueidentifier NULL,
     [TermInDays] varchar(100) NULL,
@@ -1668,7 +1903,7 @@ CREATE TABLE [PaymentMethod] (
 CREATE TABLE [PaymentTerm] (
     [ID] uniqueidentifier NULL DEFAULT (newid()),
     [isPreSale] bit NULL,
-    [MinimumAllowed] varchar(100) NULL
+    [MinimumAllowed] numeric(14,2) NULL
 );
 
 CREATE TABLE [PriceTable] (
@@ -1695,7 +1930,7 @@ CREATE TABLE [PrintTag] (
     [NomeProduto] varchar(100) NULL,
     [Preco] numeric(14,2) NULL,
     [Quantidade] int NULL,
-    [StatusImpressao] varchar(100) NULL,
+    [StatusImpressao] int NULL,
     [Tecido] varchar(100) NULL,
     [TERMINAL] varchar(100) NULL
 );
@@ -1755,13 +1990,33 @@ CREATE TABLE [PRODUTOS] (
 );
 
 CREATE TABLE [PRODUTOS_TAMANHOS] (
-    [GRADE] varchar(100) NULL
+    [GRADE] varchar(100) NULL,
+    [TAMANHOS_DIGITADOS] int NULL
 );
 
 CREATE TABLE [PRODUTO_CORES] (
     [COR] varchar(100) NULL,
     [DESC_COR_PRODUTO] varchar(100) NULL,
     [PRODUTO] varchar(100) NULL
+);
+
+CREATE TABLE [PromocaoPedido] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [PEDIDO] int NULL,
+    [CODIGO_FILIAL_ORIGEM] varchar(100) NULL,
+    [Desconto] numeric(14,2) NULL,
+    [IdPromocao] uniqueidentifier NULL,
+    [DataPedido] datetime NULL,
+    [ClienteCPF] varchar(100) NULL
+);
+
+CREATE TABLE [PromocaoProduto] (
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [PEDIDO] int NULL,
+    [CODIGO_FILIAL_ORIGEM] varchar(100) NULL,
+    [Desconto] numeric(14,2) NULL,
+    [CODIGO_BARRA] varchar(100) NULL,
+    [IdPromocao] uniqueidentifier NULL
 );
 
 CREATE TABLE [PurchaseInvoice] (
@@ -1923,18 +2178,23 @@ CREATE TABLE [RetailOrder] (
     [CPF] varchar(100) NULL,
     [CustomerID] uniqueidentifier NULL,
     [DateOfIssue] varchar(100) NULL,
+    [DestinationBusinessUnitID] uniqueidentifier NULL,
     [Discharged] varchar(100) NULL,
     [DiscountRate] numeric(14,2) NULL,
     [EMISSAO] datetime NULL,
     [FinishedOn] datetime NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [ImpressoOMNI] bit NULL,
     [IsAutoNumber] bit NULL,
     [ManagerID] uniqueidentifier NULL,
     [OperatorID] uniqueidentifier NULL,
     [PaidAmount] numeric(14,2) NULL,
     [PaymentTermDiscount] varchar(100) NULL,
     [PaymentTermID] uniqueidentifier NULL,
+    [PedidoOMNI] varchar(100) NULL,
     [Period] varchar(100) NULL,
+    [PinCode] varchar(100) NULL,
+    [PinCodeImpresso] varchar(100) NULL,
     [PriceTableID] uniqueidentifier NULL,
     [RetailTicketID] uniqueidentifier NULL,
     [salepresetID] uniqueidentifier NULL,
@@ -2148,16 +2408,16 @@ CREATE TABLE [SaleInvoiceSKUOrigin] (
 );
 
 CREATE TABLE [salepreset] (
-    [canchangediscount] varchar(100) NULL,
-    [canchangeprice] numeric(14,2) NULL,
-    [canchangepricetable] varchar(100) NULL,
-    [canregistercustomer] varchar(100) NULL,
+    [canchangediscount] bit NULL,
+    [canchangeprice] bit NULL,
+    [canchangepricetable] bit NULL,
+    [canregistercustomer] bit NULL,
     [DiscountRate] numeric(14,2) NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
-    [itemlimitdiscount] varchar(100) NULL,
-    [limitdiscount] varchar(100) NULL,
-    [manageritemlimitdiscount] varchar(100) NULL,
-    [managerlimitdiscount] varchar(100) NULL,
+    [itemlimitdiscount] numeric(14,2) NULL,
+    [limitdiscount] numeric(14,2) NULL,
+    [manageritemlimitdiscount] numeric(14,2) NULL,
+    [managerlimitdiscount] numeric(14,2) NULL,
     [PriceTableID] uniqueidentifier NULL
 );
 
@@ -2198,7 +2458,7 @@ CREATE TABLE [SequenciaNotaFiscal] (
     [Filial.Empresa.ID] uniqueidentifier NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
     [SerieNF.ID] uniqueidentifier NULL,
-    [Ultima] varchar(100) NULL
+    [Ultima] int NULL
 );
 
 CREATE TABLE [SKU] (
@@ -2291,7 +2551,7 @@ CREATE TABLE [taxoperationtype] (
 );
 
 CREATE TABLE [TEFCancel] (
-    [CustomerSlipCancel] varchar(100) NULL,
+    [CustomerSlipCancel] varchar(max) NULL,
     [FinishOn] varchar(100) NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
     [NSUCancel] varchar(100) NULL,
@@ -2317,7 +2577,7 @@ CREATE TABLE [TEFQueue] (
     [NSUAuthorizer] varchar(100) NULL,
     [NSUSITEF] varchar(100) NULL,
     [OperatorUserID] uniqueidentifier NULL,
-    [Printed] varchar(100) NULL,
+    [Printed] bit NULL,
     [Processed] bit NULL,
     [Result] varchar(100) NULL,
     [RetailOrderID] uniqueidentifier NULL,
@@ -2328,7 +2588,8 @@ CREATE TABLE [TEFQueue] (
 );
 
 CREATE TABLE [TEF_QUEUE] (
-    [ID] uniqueidentifier NULL DEFAULT (newid())
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [PROCESSADO] bit NULL
 );
 
 CREATE TABLE [TerminalAplicativoImpressao] (
@@ -2340,7 +2601,11 @@ CREATE TABLE [TerminalAplicativoImpressao] (
 );
 
 CREATE TABLE [TIPOS_PGTO] (
+    [CREDITO] bit NULL,
     [DESC_TIPO_PGTO] varchar(100) NULL,
+    [DEVOLUCAO] int NULL,
+    [INATIVO] bit NULL,
+    [TIPO_A_VISTA] bit NULL,
     [TIPO_PGTO] varchar(100) NULL
 );
 

@@ -13,11 +13,10 @@ namespace jalriren.nativedata
     /// </summary>
     public partial class Caixa
     {
-        private static string ListaTerminais(string terminais)
+        private static PairColumnValue[] ListaTerminais(string terminais)
         {
-            var itens = (terminais ?? string.Empty).Split(',').Select(t => t.Trim().Trim('\'')).Where(t => t.Length > 0)
-                .Select(t => "'" + Escape(t) + "'");
-            return string.Join(",", itens);
+            return (terminais ?? string.Empty).Split(',').Select(t => t.Trim().Trim('\'')).Where(t => t.Length > 0)
+                .Select((t, i) => new PairColumnValue("@terminal" + i, t)).ToArray();
         }
 
         /// <summary>Abertura corrente do terminal: data e lançamento de abertura ('00').</summary>
@@ -228,9 +227,9 @@ namespace jalriren.nativedata
         public List<entities.Caixa> GetFechamentoImpressao(string terminais)
         {
             var lista = ListaTerminais(terminais);
-            if (string.IsNullOrEmpty(lista))
+            if (lista.Length == 0)
                 return new List<entities.Caixa>();
-            return ConvertDataImpressao(_manager.SqlQuery(string.Format(GetQueryImpressao(), lista)));
+            return ConvertDataImpressao(_manager.SqlQuery(string.Format(GetQueryImpressao(), string.Join(",", lista.Select(p => p.ParameterName))), lista));
         }
 
         public List<ConferenciaCaixa> GetFechamentoItemImpressao(entities.Caixa caixa)

@@ -116,8 +116,12 @@ CREATE TABLE [Cliente] (
 );
 
 CREATE TABLE [CLIENTES_VAREJO] (
+    [ANIVERSARIO] datetime NULL,
     [APELIDO] varchar(100) NULL,
     [BAIRRO] varchar(100) NULL,
+    [CADASTRAMENTO] datetime NULL,
+    [CARTAO_AFINIDADE] varchar(100) NULL,
+    [CELULAR] varchar(100) NULL,
     [CEP] varchar(100) NULL,
     [CIDADE] varchar(100) NULL,
     [CLIENTE_VAREJO] varchar(100) NULL,
@@ -125,15 +129,31 @@ CREATE TABLE [CLIENTES_VAREJO] (
     [CODIGO_CONTATO] varchar(100) NULL,
     [COMPLEMENTO] varchar(100) NULL,
     [CPF_CGC] varchar(100) NULL,
+    [DATA_PARA_TRANSFERENCIA] datetime NULL,
     [DDD] varchar(100) NULL,
+    [DDD_CELULAR] varchar(100) NULL,
+    [DDD_FAX] varchar(100) NULL,
     [EMAIL] varchar(100) NULL,
     [ENDERECO] varchar(100) NULL,
+    [ESTADO_CIVIL] varchar(100) NULL,
+    [FAX] varchar(100) NULL,
+    [FILIAL] varchar(100) NULL,
+    [INATIVO] bit NULL,
     [Numero] varchar(100) NULL,
+    [OBS] varchar(max) NULL,
     [PAIS] varchar(100) NULL,
+    [PARTICIPA_FIDELIDADE] bit NULL,
     [PF_PJ] varchar(100) NULL,
+    [PROFISSAO] varchar(100) NULL,
     [RG_IE] varchar(100) NULL,
+    [SEXO] varchar(100) NULL,
+    [STATUS_CADASTRO] int NULL,
     [TELEFONE] varchar(100) NULL,
-    [UF] varchar(100) NULL
+    [TIPO_LOGRADOURO] varchar(100) NULL,
+    [TIPO_TELEFONE] varchar(100) NULL,
+    [TIPO_VAREJO] varchar(100) NULL,
+    [UF] varchar(100) NULL,
+    [VENDEDOR] varchar(100) NULL
 );
 
 CREATE TABLE [CLIENTE_VAR_TIPOS] (
@@ -249,6 +269,11 @@ CREATE TABLE [CONTROLE_LEMBRAR_SENHA] (
     [EFETIVADO] varchar(100) NULL,
     [HASH] varchar(100) NULL,
     [VENDEDOR] varchar(100) NULL
+);
+
+CREATE TABLE [CORES_BASICAS] (
+    [COR] varchar(100) NULL,
+    [DESC_COR] varchar(100) NULL
 );
 
 CREATE TABLE [CREDENCIADORA_CARTAO] (
@@ -716,6 +741,7 @@ CREATE TABLE [LCF_LX_MUNICIPIO] (
 CREATE TABLE [LCF_LX_UF] (
     [ID_UF] varchar(100) NULL,
     [IndicaPresencial] bit NULL,
+    [LIMITE_NFCE] numeric(14,2) NULL,
     [UF] varchar(100) NULL
 );
 
@@ -802,7 +828,8 @@ CREATE TABLE [LOJAS_PARAMETROS] (
 
 CREATE TABLE [LOJAS_VAREJO] (
     [CODIGO_FILIAL] varchar(100) NULL,
-    [FILIAL] varchar(100) NULL
+    [FILIAL] varchar(100) NULL,
+    [SEQUENCIA_PRE_VENDA] varchar(100) NULL
 );
 
 CREATE TABLE [LOJA_ACESSO_TERMINAL] (
@@ -960,6 +987,14 @@ CREATE TABLE [LOJA_CF_SAT_ITEM] (
     [VALOR_DESCONTOS] numeric(14,2) NULL,
     [VALOR_ENCARGOS] numeric(14,2) NULL,
     [VALOR_ITEM] numeric(14,2) NULL
+);
+
+CREATE TABLE [LOJA_CLIENTE_CREDITO] (
+    [CODIGO_CLIENTE] varchar(100) NULL,
+    [CODIGO_FILIAL] varchar(100) NULL,
+    [DATA] datetime NULL,
+    [PEDIDO] int NULL,
+    [VALOR] numeric(14,2) NULL
 );
 
 CREATE TABLE [LOJA_COMPRA] (
@@ -1524,6 +1559,12 @@ CREATE TABLE [LOJA_OPERACOES_TIPOS_PGTOS] (
     [OPERACAO_VENDA] varchar(100) NULL
 );
 
+CREATE TABLE [LOJA_OPERACOES_TIPOS_VAREJO] (
+    [DESCONTO] numeric(14,2) NULL,
+    [OPERACAO_VENDA] varchar(100) NULL,
+    [TIPO_VAREJO] varchar(100) NULL
+);
+
 CREATE TABLE [LOJA_OPERACOES_VENDA] (
     [Ativar_em] datetime NULL,
     [CODIGO_TAB_PRECO] varchar(100) NULL,
@@ -1539,31 +1580,41 @@ CREATE TABLE [LOJA_PEDIDO] (
     [ACRESCIMO] numeric(14,2) NULL,
     [ADMINISTRADORA] varchar(100) NULL,
     [CANCELADO] bit NULL,
+    [CANCELADO_PELO_GERENTE] bit NULL,
+    [COD_CREDENCIADORA] varchar(100) NULL,
+    [COD_FORMA_PGTO] varchar(100) NULL,
     [Codigo] varchar(100) NULL,
     [CODIGO_ADMINISTRADORA] varchar(100) NULL,
     [CODIGO_CLIENTE] varchar(100) NULL,
     [CODIGO_FILIAL_ORIGEM] varchar(100) NULL,
     [CODIGO_FILIAL_RETIRADA] varchar(100) NULL,
     [CODIGO_TAB_PRECO] varchar(100) NULL,
-    [COD_CREDENCIADORA] varchar(100) NULL,
-    [COD_FORMA_PGTO] varchar(100) NULL,
     [COR_PRODUTO] int NULL,
+    [CPF_CGC] varchar(100) NULL,
     [DATA] datetime NULL,
     [DATA_DIGITACAO] datetime NULL,
+    [DATA_PARA_TRANSFERENCIA] datetime NULL,
     [DESCONTO] numeric(14,2) NULL,
+    [DESCONTO_FIDELIDADE] numeric(14,2) NULL,
     [DESCONTO_PGTO] numeric(14,2) NULL,
     [DIGITACAO_ENCERRADA] varchar(100) NULL,
+    [FILIAL_DESTINO] varchar(100) NULL,
+    [IMPORTADOOMNI] bit NULL,
+    [IMPRESSO_OMNI] bit NULL,
     [LX_STATUS_PEDIDO] varchar(100) NULL,
     [OBS] varchar(100) NULL,
     [OPERACAO_VENDA] varchar(100) NULL,
+    [OPERACAO_VENDA_ORIGINAL] varchar(100) NULL,
     [OPERADOR] varchar(100) NULL,
     [PEDIDO] int NULL,
+    [PEDIDO_OMNI] varchar(100) NULL,
     [PERIODO_FECHAMENTO] varchar(100) NULL,
     [PinCode] varchar(100) NULL,
     [PinCodeImpresso] varchar(100) NULL,
     [PRODUTO] varchar(100) NULL,
     [QTDE_TOTAL] int NULL,
     [sequencial_pre_venda] varchar(100) NULL,
+    [SLIPDESCONTO] varchar(100) NULL,
     [SUSPENSO] varchar(100) NULL,
     [TERMINAL] varchar(100) NULL,
     [TICKET_VENDA] varchar(100) NULL,
@@ -1624,8 +1675,10 @@ CREATE TABLE [LOJA_PEDIDO_PRODUTO] (
     [ES] varchar(100) NULL,
     [FilialTrocaOrigem] varchar(100) NULL,
     [ID_VENDEDOR] varchar(100) NULL,
+    [IMPORTADOOMNI] bit NULL,
     [Impresso] bit NULL,
     [Item] varchar(100) NULL,
+    [MARCADO_TROCA] bit NULL,
     [NUMERO_VALE_PRODUTO] varchar(100) NULL,
     [PEDIDO] int NULL,
     [PRECO_LIQUIDO] numeric(14,2) NULL,
@@ -1648,11 +1701,12 @@ CREATE TABLE [LOJA_PEDIDO_PRODUTO_OMNI] (
     [DESCONTO_ITEM] numeric(14,2) NULL,
     [ID_VENDEDOR] varchar(100) NULL,
     [Item] varchar(100) NULL,
+    [MOTIVO_CANCELAMENTO] varchar(100) NULL,
     [PEDIDO] int NULL,
     [PRECO_LIQUIDO] numeric(14,2) NULL,
     [PRODUTO] varchar(100) NULL,
     [QTDE] int NULL,
-    [StatusOMNI] varchar(100) NULL,
+    [StatusOMNI] int NULL,
     [TAMANHO] int NULL
 );
 
@@ -1695,6 +1749,13 @@ CREATE TABLE [LOJA_PEDIDO_VENDEDOR] (
     [PEDIDO] int NULL,
     [TIPO_VENDEDOR] varchar(100) NULL,
     [VENDEDOR] varchar(100) NULL
+);
+
+CREATE TABLE [LOJA_REGRA_PARCELAMENTO] (
+    [CODIGO_ADMINISTRADORA] varchar(100) NULL,
+    [MAXIMO_PARCELAS] int NULL,
+    [TIPO_PGTO] varchar(100) NULL,
+    [VALOR_MINIMO] numeric(14,2) NULL
 );
 
 CREATE TABLE [LOJA_RESERVA] (
@@ -1789,27 +1850,153 @@ CREATE TABLE [LOJA_RESERVA_TIPO] (
 );
 
 CREATE TABLE [LOJA_SAIDAS] (
+    [CODIGO_TAB_PRECO] varchar(100) NULL,
+    [DATA_PARA_TRANSFERENCIA] datetime NULL,
     [EMISSAO] datetime NULL,
+    [FATOR_PRECO] numeric(14,4) NULL,
     [FILIAL] varchar(100) NULL,
+    [FILIAL_DESTINO] varchar(100) NULL,
+    [FORNECEDOR_DEVOLUCAO] varchar(100) NULL,
+    [INDICA_DEVOLUCAO] bit NULL,
+    [LX_STATUS_SAIDA] int NULL,
     [NUMERO_NF_TRANSFERENCIA] varchar(100) NULL,
+    [OBS] varchar(max) NULL,
+    [QTDE_TOTAL] int NULL,
+    [RESPONSAVEL] varchar(100) NULL,
     [ROMANEIO_PRODUTO] varchar(100) NULL,
-    [SERIE_NF] varchar(100) NULL
+    [SAIDA_CANCELADA] bit NULL,
+    [SAIDA_ENCERRADA] bit NULL,
+    [SERIE_NF] varchar(100) NULL,
+    [STATUS_TRANSITO] varchar(100) NULL,
+    [SUGESTAO_TRANSFERENCIA] varchar(100) NULL,
+    [TIPO_ENTRADA_SAIDA] varchar(100) NULL,
+    [VALOR_TOTAL] numeric(14,2) NULL
 );
 
 CREATE TABLE [LOJA_SAIDAS_ORIGEM] (
     [COR_PRODUTO] int NULL,
+    [EN1] int NULL,
+    [EN10] int NULL,
+    [EN11] int NULL,
+    [EN12] int NULL,
+    [EN13] int NULL,
+    [EN14] int NULL,
+    [EN15] int NULL,
+    [EN16] int NULL,
+    [EN17] int NULL,
+    [EN18] int NULL,
+    [EN19] int NULL,
+    [EN2] int NULL,
+    [EN20] int NULL,
+    [EN21] int NULL,
+    [EN22] int NULL,
+    [EN23] int NULL,
+    [EN24] int NULL,
+    [EN25] int NULL,
+    [EN26] int NULL,
+    [EN27] int NULL,
+    [EN28] int NULL,
+    [EN29] int NULL,
+    [EN3] int NULL,
+    [EN30] int NULL,
+    [EN31] int NULL,
+    [EN32] int NULL,
+    [EN33] int NULL,
+    [EN34] int NULL,
+    [EN35] int NULL,
+    [EN36] int NULL,
+    [EN37] int NULL,
+    [EN38] int NULL,
+    [EN39] int NULL,
+    [EN4] int NULL,
+    [EN40] int NULL,
+    [EN41] int NULL,
+    [EN42] int NULL,
+    [EN43] int NULL,
+    [EN44] int NULL,
+    [EN45] int NULL,
+    [EN46] int NULL,
+    [EN47] int NULL,
+    [EN48] int NULL,
+    [EN5] int NULL,
+    [EN6] int NULL,
+    [EN7] int NULL,
+    [EN8] int NULL,
+    [EN9] int NULL,
     [FILIAL] varchar(100) NULL,
+    [PRECO1] numeric(14,2) NULL,
     [PRODUTO] varchar(100) NULL,
+    [QTDE_ENTRADA] int NULL,
     [ROMANEIO_PRODUTO] varchar(100) NULL,
     [ROMANEIO_PRODUTO_ENTRADA] varchar(100) NULL
 );
 
 CREATE TABLE [LOJA_SAIDAS_PRODUTO] (
     [COR_PRODUTO] int NULL,
+    [COR_SORTIDA_TROCADA] varchar(100) NULL,
+    [DATA_PARA_TRANSFERENCIA] datetime NULL,
+    [EN1] int NULL,
+    [EN10] int NULL,
+    [EN11] int NULL,
+    [EN12] int NULL,
+    [EN13] int NULL,
+    [EN14] int NULL,
+    [EN15] int NULL,
+    [EN16] int NULL,
+    [EN17] int NULL,
+    [EN18] int NULL,
+    [EN19] int NULL,
+    [EN2] int NULL,
+    [EN20] int NULL,
+    [EN21] int NULL,
+    [EN22] int NULL,
+    [EN23] int NULL,
+    [EN24] int NULL,
+    [EN25] int NULL,
+    [EN26] int NULL,
+    [EN27] int NULL,
+    [EN28] int NULL,
+    [EN29] int NULL,
+    [EN3] int NULL,
+    [EN30] int NULL,
+    [EN31] int NULL,
+    [EN32] int NULL,
+    [EN33] int NULL,
+    [EN34] int NULL,
+    [EN35] int NULL,
+    [EN36] int NULL,
+    [EN37] int NULL,
+    [EN38] int NULL,
+    [EN39] int NULL,
+    [EN4] int NULL,
+    [EN40] int NULL,
+    [EN41] int NULL,
+    [EN42] int NULL,
+    [EN43] int NULL,
+    [EN44] int NULL,
+    [EN45] int NULL,
+    [EN46] int NULL,
+    [EN47] int NULL,
+    [EN48] int NULL,
+    [EN5] int NULL,
+    [EN6] int NULL,
+    [EN7] int NULL,
+    [EN8] int NULL,
+    [EN9] int NULL,
+    [ENTREGA_PEDIDO] datetime NULL,
     [FILIAL] varchar(100) NULL,
+    [LJ_ITEM_PEDIDO] int NULL,
+    [LJ_PEDIDO_COMPRA] varchar(100) NULL,
+    [PEDIDO] varchar(100) NULL,
+    [PEDIDO_COMPRA] varchar(100) NULL,
+    [PRECO1] numeric(14,2) NULL,
+    [PRECO2] numeric(14,2) NULL,
+    [PRECO3] numeric(14,2) NULL,
+    [PRECO4] numeric(14,2) NULL,
     [PRODUTO] varchar(100) NULL,
     [QTDE_SAIDA] int NULL,
-    [ROMANEIO_PRODUTO] varchar(100) NULL
+    [ROMANEIO_PRODUTO] varchar(100) NULL,
+    [VALOR] numeric(14,2) NULL
 );
 
 CREATE TABLE [LOJA_TERMINAIS] (
@@ -2036,6 +2223,7 @@ CREATE TABLE [LOJA_VENDA_PRODUTO] (
 );
 
 CREATE TABLE [LOJA_VENDA_TROCA] (
+    [CHAVE_NFE_REFERENCIADA] varchar(100) NULL,
     [CODIGO_BARRA] varchar(100) NULL,
     [CODIGO_FILIAL] varchar(100) NULL,
     [COR_PRODUTO] int NULL,
@@ -2189,13 +2377,19 @@ CREATE TABLE [NOTA_FISCAL_INUTILIZACAO] (
 );
 
 CREATE TABLE [PARAMETROS] (
+    [DATA_PARA_TRANSFERENCIA] datetime NULL,
     [DESC_PARAMETRO] varchar(100) NULL,
-    [NOTA_PROGRAMADOR] varchar(100) NULL,
+    [ESCOPO] varchar(100) NULL,
+    [GLOBAL] varchar(100) NULL,
+    [NOTA_PROGRAMADOR] varchar(max) NULL,
     [PARAMETRO] varchar(100) NULL,
     [PENULT_ATUALIZACAO] datetime NULL,
+    [POR_USUARIO_OK] varchar(100) NULL,
+    [RANGE_VALOR_ATUAL] varchar(100) NULL,
     [TIPO_DADO] varchar(100) NULL,
     [ult_atualizacao] datetime NULL,
-    [VALOR_ATUAL] varchar(250) NULL
+    [VALOR_ATUAL] varchar(250) NULL,
+    [VALOR_DEFAULT] varchar(250) NULL
 );
 
 CREATE TABLE [ParametrosCalvoZa] (
@@ -2221,6 +2415,23 @@ CREATE TABLE [Parametros_Loja] (
     [VALOR_ATUAL] varchar(250) NULL
 );
 
+CREATE TABLE [PrintTag] (
+    [CodigoBarra] varchar(100) NULL,
+    [CodigoProduto] varchar(100) NULL,
+    [Cor] varchar(100) NULL,
+    [CriadoEm] datetime NULL,
+    [DescontoProduto] numeric(14,2) NULL,
+    [Dimensao] int NULL,
+    [Grade] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [NomeProduto] varchar(100) NULL,
+    [Preco] numeric(14,2) NULL,
+    [Quantidade] int NULL,
+    [StatusImpressao] int NULL,
+    [Tecido] varchar(100) NULL,
+    [Terminal] varchar(100) NULL
+);
+
 CREATE TABLE [PRODUTOS] (
     [CLASSIF_FISCAL] varchar(100) NULL,
     [COLECAO] varchar(100) NULL,
@@ -2241,6 +2452,7 @@ CREATE TABLE [PRODUTOS] (
     [REFER_FABRICANTE] varchar(100) NULL,
     [REVENDA] bit NULL,
     [SUBGRUPO_PRODUTO] varchar(100) NULL,
+    [TECIDO] varchar(100) NULL,
     [TIPO_PRODUTO] varchar(100) NULL,
     [TRIBUT_ICMS] varchar(100) NULL,
     [UNIDADE] varchar(100) NULL,
@@ -2360,6 +2572,10 @@ CREATE TABLE [PRODUTO_CORES] (
     [FIM_VENDAS] datetime NULL,
     [INICIO_VENDAS] datetime NULL,
     [PRODUTO] varchar(100) NULL
+);
+
+CREATE TABLE [PRODUTOS_TIPOS] (
+    [TIPO_PRODUTO] varchar(100) NULL
 );
 
 CREATE TABLE [PromocaoPedido] (
@@ -2585,3 +2801,61 @@ CREATE TABLE [W_LJ_TRANSITO_PRODUTO_PENDENTE] (
     [FILIAL] varchar(100) NULL,
     [PRODUTO] varchar(100) NULL
 );
+
+-- Stored procedures of the ERP that the layer calls and Config.ValidProcedures requires (OBJECT_ID(name, 'P')).
+-- Their bodies are not in this repository: each stops with an error naming it, except SP_GETNEXTFISCALNUMBER,
+-- whose work (the next invoice number of the store and series) is plain. Parameters as the callers pass them.
+GO
+CREATE PROCEDURE [SP_GETNEXTFISCALNUMBER] @FILIAL varchar(25), @SERIE_NF varchar(6)
+AS
+BEGIN
+    SELECT CONVERT(varchar(15), ISNULL(MAX(CASE WHEN ISNUMERIC(NF.NF_NUMERO) = 1 THEN CONVERT(int, NF.NF_NUMERO) END), 0) + 1)
+        FROM [LOJA_NOTA_FISCAL] NF
+            JOIN [LOJAS_VAREJO] LV ON LV.CODIGO_FILIAL = NF.CODIGO_FILIAL
+        WHERE LV.FILIAL = @FILIAL AND NF.SERIE_NF = @SERIE_NF
+END
+GO
+CREATE PROCEDURE [GERAR_NFE_SEFAZ] @NF_NUMERO varchar(15), @SERIE_NF varchar(6), @CODIGO_FILIAL varchar(6), @TIPO int, @REFERENCIAS varchar(8000) = NULL
+AS
+    RAISERROR('GERAR_NFE_SEFAZ: procedure da retaguarda (XML da NF-e) sem corpo nesta base.', 16, 1)
+GO
+CREATE PROCEDURE [REENVIAR_NOTA] @NF_NUMERO varchar(15), @SERIE_NF varchar(6), @REFERENCIAS varchar(8000) = NULL
+AS
+    RAISERROR('REENVIAR_NOTA: procedure da retaguarda (XML da NF-e) sem corpo nesta base.', 16, 1)
+GO
+CREATE PROCEDURE [LX_GERAR_NFE_VENDA] @CODIGO_FILIAL varchar(6), @TICKET varchar(8), @DATA_VENDA varchar(30), @TIPO int,
+    @TRANSPORTADORA varchar(25) = NULL, @VOLUMES int = NULL, @PESO numeric(14,3) = NULL, @TIPO_FRETE varchar(10) = NULL,
+    @INFORMACAO_ADICIONAL varchar(8000) = NULL, @nfNumero varchar(15) = NULL
+AS
+    RAISERROR('LX_GERAR_NFE_VENDA: procedure da retaguarda (NF-e de venda) sem corpo nesta base.', 16, 1)
+GO
+CREATE PROCEDURE [LX_GERAR_NFE_CONSUMIVEL] @ID_CONSUMIVEL varchar(40), @NOTAS varchar(8000) = NULL
+AS
+    RAISERROR('LX_GERAR_NFE_CONSUMIVEL: procedure da retaguarda (NF-e de consumível) sem corpo nesta base.', 16, 1)
+GO
+CREATE PROCEDURE [LX_CONSUMIVEL_IMPOSTOS] @ID_CONSUMIVEL varchar(40)
+AS
+    RAISERROR('LX_CONSUMIVEL_IMPOSTOS: procedure da retaguarda (impostos do consumível) sem corpo nesta base.', 16, 1)
+GO
+CREATE PROCEDURE [LX_GERAR_NFE_CONSIGNACAO] @NUMERO_RESERVA varchar(20), @FILIAL varchar(25), @SERIE_NF varchar(6),
+    @NATUREZA_OPERACAO varchar(10), @VOLUMES int, @TRANSPORTADORA varchar(25), @PESO numeric(14,3), @TIPO_FRETE varchar(10)
+AS
+    RAISERROR('LX_GERAR_NFE_CONSIGNACAO: procedure da retaguarda (NF-e de consignação) sem corpo nesta base.', 16, 1)
+GO
+CREATE PROCEDURE [LX_GERAR_NFE_CONSIGNACAO_RETORNO] @NUMERO_RESERVA varchar(20), @FILIAL varchar(25), @SERIE_NF varchar(6),
+    @NATUREZA_OPERACAO varchar(10), @VOLUMES int, @TRANSPORTADORA varchar(25), @PESO numeric(14,3), @TIPO_FRETE varchar(10)
+AS
+    RAISERROR('LX_GERAR_NFE_CONSIGNACAO_RETORNO: procedure da retaguarda (NF-e de retorno de consignação) sem corpo nesta base.', 16, 1)
+GO
+CREATE PROCEDURE [GERAR_NFE_DEVOLUCAO] @ticket varchar(8), @codigo_filial varchar(6), @data_venda varchar(30), @item varchar(8000) = NULL
+AS
+    RAISERROR('GERAR_NFE_DEVOLUCAO: procedure da retaguarda (NF-e de devolução) sem corpo nesta base.', 16, 1)
+GO
+CREATE PROCEDURE [LX_PREPARE_NF_COMPLEMENTAR] @CODIGO_FILIAL varchar(6), @NF_NUMERO varchar(15), @SERIE_NF varchar(6), @ID uniqueidentifier OUTPUT
+AS
+    RAISERROR('LX_PREPARE_NF_COMPLEMENTAR: procedure da retaguarda (NF complementar) sem corpo nesta base.', 16, 1)
+GO
+CREATE PROCEDURE [LX_GERAR_NF_COMPLEMENTAR] @ID varchar(40)
+AS
+    RAISERROR('LX_GERAR_NF_COMPLEMENTAR: procedure da retaguarda (NF complementar) sem corpo nesta base.', 16, 1)
+GO

@@ -53,11 +53,6 @@ namespace jalriren.libvloja
 
         #region Métodos Privados
 
-        private static string EscapeSql(string value)
-        {
-            return value?.Replace("'", "''");
-        }
-
         private List<entities.Cliente> ConvertData(TableControl data)
         {
             return (from item in data.DataTable.Select().ToList()
@@ -151,44 +146,83 @@ namespace jalriren.libvloja
                         left join LOJA_VENDEDORES v (nolock) on v.VENDEDOR = a.VENDEDOR";
         }
 
-        private string GetQueryAll(string chaves, string codigocliente, string cpf, string fone, Genero? genero, DateTime? ultimaCompraDe, DateTime? ultimaCompraAte, int? mesAniversario, int? idadeDe, int? idadeAte, bool apenasFilial, string actFilial)
+        /// <summary>
+        /// Filtros da busca de clientes; os valores vão em parametros (@nome).
+        /// </summary>
+        private string GetQueryAll(string chaves, string codigocliente, string cpf, string fone, Genero? genero, DateTime? ultimaCompraDe, DateTime? ultimaCompraAte, int? mesAniversario, int? idadeDe, int? idadeAte, bool apenasFilial, string actFilial, List<PairColumnValue> parametros)
         {
             string where = string.Empty;
             if (!string.IsNullOrWhiteSpace(chaves))
-                where += string.Format(@" and (coalesce(codigo_cliente, '') + coalesce(cliente_varejo, '') + coalesce(apelido, '') +
+            {
+                where += @" and (coalesce(codigo_cliente, '') + coalesce(cliente_varejo, '') + coalesce(apelido, '') +
                         coalesce(replace(replace(cpf_cgc, '.', ''), '-', ''), '') + coalesce(rg_ie, '') + coalesce(endereco, '') +
                         coalesce(numero, '') + coalesce(complemento, '') + coalesce(cidade, '') + coalesce(uf, '') + coalesce(bairro, '') +
                         coalesce(ddd_celular, '') + coalesce(celular, '') + coalesce(cep, '') + coalesce(ddd, '') + coalesce(telefone, '') +
-                        coalesce(email, '') + coalesce(profissao, '') + coalesce(tipo_varejo, '')) like '{0}'", chaves.Replace(".", "").Replace("-", "").ToSqlSearchKey());
+                        coalesce(email, '') + coalesce(profissao, '') + coalesce(tipo_varejo, '')) like @CHAVES";
+                parametros.Add(new PairColumnValue("CHAVES", chaves.Replace(".", "").Replace("-", "").ToSqlSearchKey().Replace("''", "'")));
+            }
             if (!string.IsNullOrWhiteSpace(codigocliente))
-                where += string.Format(" and codigo_cliente like '{0}%'", EscapeSql(codigocliente));
+            {
+                where += " and codigo_cliente like @CODIGO_CLIENTE + '%'";
+                parametros.Add(new PairColumnValue("CODIGO_CLIENTE", codigocliente));
+            }
             if (!string.IsNullOrWhiteSpace(cpf))
-                where += string.Format(" and replace(replace(cpf_cgc, '.', ''), '-', '') like '{0}%'", EscapeSql(cpf.Replace(".", "").Replace("-", "")));
+            {
+                where += " and replace(replace(cpf_cgc, '.', ''), '-', '') like @CPF_CGC + '%'";
+                parametros.Add(new PairColumnValue("CPF_CGC", cpf.Replace(".", "").Replace("-", "")));
+            }
             if (!string.IsNullOrWhiteSpace(fone))
-                where += string.Format(" and (coalesce(ddd, '') + coalesce(telefone, '') + coalesce(ddd_celular, '') + coalesce(celular, '')) like '%{0}%'", EscapeSql(fone));
+            {
+                where += " and (coalesce(ddd, '') + coalesce(telefone, '') + coalesce(ddd_celular, '') + coalesce(celular, '')) like '%' + @FONE + '%'";
+                parametros.Add(new PairColumnValue("FONE", fone));
+            }
             if (genero.HasValue)
-                where += string.Format(" and sexo = '{0}'", GeneroConverter.First(a => a.Value == genero.Value).Key);
+            {
+                where += " and sexo = @SEXO";
+                parametros.Add(new PairColumnValue("SEXO", GeneroConverter.First(a => a.Value == genero.Value).Key));
+            }
             if (ultimaCompraDe.HasValue)
-                where += string.Format(" and ultima_compra >= '{0}'", ultimaCompraDe.Value.ToSqlString());
+            {
+                where += " and ultima_compra >= @ULTIMA_COMPRA_DE";
+                parametros.Add(new PairColumnValue("ULTIMA_COMPRA_DE", ultimaCompraDe.Value));
+            }
             if (ultimaCompraAte.HasValue)
-                where += string.Format(" and ultima_compra <= '{0}'", ultimaCompraAte.Value.ToSqlString());
+            {
+                where += " and ultima_compra <= @ULTIMA_COMPRA_ATE";
+                parametros.Add(new PairColumnValue("ULTIMA_COMPRA_ATE", ultimaCompraAte.Value));
+            }
             if (mesAniversario.HasValue)
-                where += string.Format(" and month(aniversario) = {0}", mesAniversario.Value);
+            {
+                where += " and month(aniversario) = @MES_ANIVERSARIO";
+                parametros.Add(new PairColumnValue("MES_ANIVERSARIO", mesAniversario.Value));
+            }
             if (idadeDe.HasValue)
-                where += string.Format(" and datediff(year, aniversario, getdate()) >= {0}", idadeDe.Value);
+            {
+                where += " and datediff(year, aniversario, getdate()) >= @IDADE_DE";
+                parametros.Add(new PairColumnValue("IDADE_DE", idadeDe.Value));
+            }
             if (idadeAte.HasValue)
-                where += string.Format(" and datediff(year, aniversario, getdate()) <= {0}", idadeAte.Value);
+            {
+                where += " and datediff(year, aniversario, getdate()) <= @IDADE_ATE";
+                parametros.Add(new PairColumnValue("IDADE_ATE", idadeAte.Value));
+            }
             if (apenasFilial)
-                where += string.Format(" and filial = '{0}'", EscapeSql(actFilial));
+            {
+                where += " and filial = @FILIAL";
+                parametros.Add(new PairColumnValue("FILIAL", actFilial));
+            }
 
             return string.Format(@"select * from ({0}) as subwhere where isnull(inativo, 0) = 0 {1}", GetQuery(), where);
         }
 
-        private string GetQueryByCliente(string chave)
+        private string GetQueryByCliente(string chave, List<PairColumnValue> parametros)
         {
             string where = string.Empty;
             if (!string.IsNullOrWhiteSpace(chave))
-                where = string.Format(" and (cliente_varejo like '{0}%' or apelido like '{0}%' or codigo_cliente like '{0}%')", chave.ToSqlWildcard());
+            {
+                where = " and (cliente_varejo like @CHAVE + '%' or apelido like @CHAVE + '%' or codigo_cliente like @CHAVE + '%')";
+                parametros.Add(new PairColumnValue("CHAVE", chave.ToSqlWildcard().Replace("''", "'")));
+            }
             return string.Format(@"select * from ({0}) as subwhere where isnull(inativo, 0) = 0 {1}", GetQuery(), where);
         }
 
@@ -196,37 +230,41 @@ namespace jalriren.libvloja
 
         public entities.Cliente Get(string codigocliente)
         {
-            string sql = string.Format("select * from ({0}) as subitem where codigo_cliente = '{1}'", GetQuery(), EscapeSql(codigocliente));
-            return ConvertData(_manager.SqlQuery(sql)).FirstOrDefault();
+            string sql = string.Format("select * from ({0}) as subitem where codigo_cliente = @CODIGO_CLIENTE", GetQuery());
+            return ConvertData(_manager.SqlQuery(sql, new PairColumnValue("CODIGO_CLIENTE", codigocliente))).FirstOrDefault();
         }
 
         public List<entities.Cliente> GetAll(string chaves, string codigocliente, string cpf, string fone, Genero? genero, DateTime? ultimaCompraDe, DateTime? ultimaCompraAte, int? mesAniversario, int? idadeDe, int? idadeAte, bool apenasFilial, string actFilial, string sortexpression, int skip, int take)
         {
-            string sql = GetQueryAll(chaves, codigocliente, cpf, fone, genero, ultimaCompraDe, ultimaCompraAte, mesAniversario, idadeDe, idadeAte, apenasFilial, actFilial);
-            return ConvertData(_manager.SqlQuery(sql, sortexpression.ToDefault("cadastramento desc"), skip, take));
+            var parametros = new List<PairColumnValue>();
+            string sql = GetQueryAll(chaves, codigocliente, cpf, fone, genero, ultimaCompraDe, ultimaCompraAte, mesAniversario, idadeDe, idadeAte, apenasFilial, actFilial, parametros);
+            return ConvertData(_manager.SqlQuery(sql, sortexpression.ToDefault("cadastramento desc"), skip, take, parametros, 0, 0, null));
         }
 
         public int Count(string chaves, string codigocliente, string cpf, string fone, Genero? genero, DateTime? ultimaCompraDe, DateTime? ultimaCompraAte, int? mesAniversario, int? idadeDe, int? idadeAte, bool apenasFilial, string actFilial)
         {
-            string sql = string.Format("select count(0) from ({0}) as subcount", GetQueryAll(chaves, codigocliente, cpf, fone, genero, ultimaCompraDe, ultimaCompraAte, mesAniversario, idadeDe, idadeAte, apenasFilial, actFilial));
-            return _manager.SqlQueryUniq(sql).ToInt32();
+            var parametros = new List<PairColumnValue>();
+            string sql = string.Format("select count(0) from ({0}) as subcount", GetQueryAll(chaves, codigocliente, cpf, fone, genero, ultimaCompraDe, ultimaCompraAte, mesAniversario, idadeDe, idadeAte, apenasFilial, actFilial, parametros));
+            return _manager.SqlQueryUniq(sql, parametros.ToArray()).ToInt32();
         }
 
         public List<entities.Cliente> GetByCliente(string chave)
         {
-            return ConvertData(_manager.SqlQuery(GetQueryByCliente(chave)));
+            var parametros = new List<PairColumnValue>();
+            return ConvertData(_manager.SqlQuery(GetQueryByCliente(chave, parametros), parametros.ToArray()));
         }
 
         public List<entities.Cliente> GetByCliente(string chave, int skip, int take)
         {
-            return ConvertData(_manager.SqlQuery(GetQueryByCliente(chave), "cliente_varejo", skip, take));
+            var parametros = new List<PairColumnValue>();
+            return ConvertData(_manager.SqlQuery(GetQueryByCliente(chave, parametros), "cliente_varejo", skip, take, parametros, 0, 0, null));
         }
 
         public entities.Cliente GetByCPF(string cpf)
         {
-            string sql = string.Format(@"select * from ({0}) as subitem where replace(replace(replace(cpf_cgc, '/', ''), '.', ''), '-', '') = '{1}'",
-                GetQuery(), EscapeSql(cpf?.Replace(".", "").Replace("-", "").Replace("/", "")));
-            return ConvertData(_manager.SqlQuery(sql)).FirstOrDefault();
+            string sql = string.Format(@"select * from ({0}) as subitem where replace(replace(replace(cpf_cgc, '/', ''), '.', ''), '-', '') = @CPF_CGC",
+                GetQuery());
+            return ConvertData(_manager.SqlQuery(sql, new PairColumnValue("CPF_CGC", cpf?.Replace(".", "").Replace("-", "").Replace("/", "")))).FirstOrDefault();
         }
 
         public List<entities.Cliente> GetTopCliente(string chave, int take)
@@ -241,12 +279,12 @@ namespace jalriren.libvloja
         public string GetNewCodCli()
         {
             var codigoFilial = _manager.Config.CodLoja;
-            var sql = string.Format(@"select max(convert(int, left(CODIGO_CLIENTE, 6)))
+            var sql = @"select max(convert(int, left(CODIGO_CLIENTE, 6)))
                     from CLIENTES_VAREJO (nolock)
                     where charindex('/', CODIGO_CLIENTE) > 0
                         and isnumeric(left(CODIGO_CLIENTE, 6)) = 1
-                        and right(rtrim(CODIGO_CLIENTE), {0}) = '{1}'", codigoFilial.Length, EscapeSql(codigoFilial));
-            int lastCodCli = _manager.SqlQueryUniq(sql).ToInt32(0) + 1;
+                        and right(rtrim(CODIGO_CLIENTE), len(@CODIGO_FILIAL)) = @CODIGO_FILIAL";
+            int lastCodCli = _manager.SqlQueryUniq(sql, new PairColumnValue("CODIGO_FILIAL", codigoFilial)).ToInt32(0) + 1;
             return $"{lastCodCli.ToString().PadLeft(6, '0')}/{codigoFilial}";
         }
 
@@ -285,7 +323,7 @@ namespace jalriren.libvloja
                 }
             }
 
-            var adicionando = _manager.SqlQueryUniq(string.Format("select count(0) from CLIENTES_VAREJO (nolock) where CODIGO_CLIENTE = '{0}'", EscapeSql(codigo))).ToInt32(0) == 0;
+            var adicionando = _manager.SqlQueryUniq("select count(0) from CLIENTES_VAREJO (nolock) where CODIGO_CLIENTE = @CODIGO_CLIENTE", new PairColumnValue("CODIGO_CLIENTE", codigo)).ToInt32(0) == 0;
 
             DataQuery dq = new DataQuery("CLIENTES_VAREJO");
             dq.AddColumnItem(new PairColumnValue("CODIGO_CLIENTE", codigo, true));
@@ -380,29 +418,44 @@ namespace jalriren.libvloja
                     }).ToList();
         }
 
-        private static string FiltroProdutos(string colecao, string grupo)
+        private static string FiltroProdutos(string colecao, string grupo, List<PairColumnValue> parametros)
         {
             var sql = new StringBuilder();
             if (!string.IsNullOrEmpty(colecao))
+            {
                 sql.Append(@" and exists (select 1 from LOJA_VENDA_PRODUTO vp (nolock) join PRODUTOS p (nolock) on p.PRODUTO = vp.PRODUTO
-                        where vp.CODIGO_FILIAL = lv.CODIGO_FILIAL and vp.TICKET = lv.TICKET and vp.DATA_VENDA = lv.DATA_VENDA and p.COLECAO like '%" + EscapeSql(colecao) + "%')");
+                        where vp.CODIGO_FILIAL = lv.CODIGO_FILIAL and vp.TICKET = lv.TICKET and vp.DATA_VENDA = lv.DATA_VENDA and p.COLECAO like '%' + @COLECAO + '%')");
+                parametros.Add(new PairColumnValue("COLECAO", colecao));
+            }
             if (!string.IsNullOrEmpty(grupo))
+            {
                 sql.Append(@" and exists (select 1 from LOJA_VENDA_PRODUTO vp (nolock) join PRODUTOS p (nolock) on p.PRODUTO = vp.PRODUTO
-                        where vp.CODIGO_FILIAL = lv.CODIGO_FILIAL and vp.TICKET = lv.TICKET and vp.DATA_VENDA = lv.DATA_VENDA and p.GRUPO_PRODUTO like '%" + EscapeSql(grupo) + "%')");
+                        where vp.CODIGO_FILIAL = lv.CODIGO_FILIAL and vp.TICKET = lv.TICKET and vp.DATA_VENDA = lv.DATA_VENDA and p.GRUPO_PRODUTO like '%' + @GRUPO_PRODUTO + '%')");
+                parametros.Add(new PairColumnValue("GRUPO_PRODUTO", grupo));
+            }
             return sql.ToString();
         }
 
-        private static string FiltroTotais(string valorMinimo, string qtdeMinima, string numeroDias)
+        private static string FiltroTotais(string valorMinimo, string qtdeMinima, string numeroDias, List<PairColumnValue> parametros)
         {
             var sql = new StringBuilder();
             if (!string.IsNullOrEmpty(numeroDias) || !string.IsNullOrEmpty(qtdeMinima) || !string.IsNullOrEmpty(valorMinimo))
                 sql.Append(" having 1 = 1 ");
             if (!string.IsNullOrEmpty(numeroDias))
-                sql.Append(" and datediff(day, max(lv.DATA_VENDA), getdate()) = " + numeroDias.ToInt32(0));
+            {
+                sql.Append(" and datediff(day, max(lv.DATA_VENDA), getdate()) = @NUMERO_DIAS");
+                parametros.Add(new PairColumnValue("NUMERO_DIAS", numeroDias.ToInt32(0)));
+            }
             if (!string.IsNullOrEmpty(qtdeMinima))
-                sql.Append(" and sum(lv.QTDE_TOTAL) >= " + qtdeMinima.ToInt32(0));
+            {
+                sql.Append(" and sum(lv.QTDE_TOTAL) >= @QTDE_MINIMA");
+                parametros.Add(new PairColumnValue("QTDE_MINIMA", qtdeMinima.ToInt32(0)));
+            }
             if (!string.IsNullOrEmpty(valorMinimo))
-                sql.Append(" and sum(lv.VALOR_PAGO) >= " + valorMinimo.ToDecimal(0m).ToSqlString());
+            {
+                sql.Append(" and sum(lv.VALOR_PAGO) >= @VALOR_MINIMO");
+                parametros.Add(new PairColumnValue("VALOR_MINIMO", valorMinimo.ToDecimal(0m)));
+            }
             return sql.ToString();
         }
 
@@ -424,24 +477,46 @@ namespace jalriren.libvloja
                     from CLIENTES_VAREJO a (nolock)
                         join LOJA_VENDA lv (nolock) on lv.CODIGO_CLIENTE = a.CODIGO_CLIENTE
                     where lv.DATA_HORA_CANCELAMENTO is null");
+            var parametros = new List<PairColumnValue>();
             if (dataCadastro.HasValue)
-                sql.Append(" and a.CADASTRAMENTO = '" + dataCadastro.Value.ToSqlString() + "'");
+            {
+                sql.Append(" and a.CADASTRAMENTO = @DATA_CADASTRO");
+                parametros.Add(new PairColumnValue("DATA_CADASTRO", dataCadastro.Value));
+            }
             if (dataInicio.HasValue)
-                sql.Append(" and a.CADASTRAMENTO >= '" + dataInicio.Value.ToSqlString() + "'");
+            {
+                sql.Append(" and a.CADASTRAMENTO >= @DATA_INICIO");
+                parametros.Add(new PairColumnValue("DATA_INICIO", dataInicio.Value));
+            }
             if (dataFim.HasValue)
-                sql.Append(" and a.CADASTRAMENTO <= '" + dataFim.Value.ToSqlString() + "'");
+            {
+                sql.Append(" and a.CADASTRAMENTO <= @DATA_FIM");
+                parametros.Add(new PairColumnValue("DATA_FIM", dataFim.Value));
+            }
             if (!string.IsNullOrEmpty(nome))
-                sql.Append(" and a.CLIENTE_VAREJO like '%" + EscapeSql(nome) + "%'");
+            {
+                sql.Append(" and a.CLIENTE_VAREJO like '%' + @NOME + '%'");
+                parametros.Add(new PairColumnValue("NOME", nome));
+            }
             if (!string.IsNullOrEmpty(cpf))
-                sql.Append(" and replace(replace(a.CPF_CGC, '.', ''), '-', '') = '" + EscapeSql(cpf.Replace(".", "").Replace("-", "")) + "'");
+            {
+                sql.Append(" and replace(replace(a.CPF_CGC, '.', ''), '-', '') = @CPF_CGC");
+                parametros.Add(new PairColumnValue("CPF_CGC", cpf.Replace(".", "").Replace("-", "")));
+            }
             if (!string.IsNullOrEmpty(telefone))
-                sql.Append(" and (coalesce(a.DDD, '') + coalesce(a.TELEFONE, '') = '" + EscapeSql(telefone) + "' or coalesce(a.DDD_CELULAR, '') + coalesce(a.CELULAR, '') = '" + EscapeSql(telefone) + "')");
+            {
+                sql.Append(" and (coalesce(a.DDD, '') + coalesce(a.TELEFONE, '') = @TELEFONE or coalesce(a.DDD_CELULAR, '') + coalesce(a.CELULAR, '') = @TELEFONE)");
+                parametros.Add(new PairColumnValue("TELEFONE", telefone));
+            }
             if (!string.IsNullOrEmpty(mes))
-                sql.Append(" and month(a.ANIVERSARIO) = " + mes.ToInt32(0));
-            sql.Append(FiltroProdutos(colecao, grupo));
+            {
+                sql.Append(" and month(a.ANIVERSARIO) = @MES");
+                parametros.Add(new PairColumnValue("MES", mes.ToInt32(0)));
+            }
+            sql.Append(FiltroProdutos(colecao, grupo, parametros));
             sql.Append(" group by a.CLIENTE_VAREJO, a.CODIGO_CLIENTE");
-            sql.Append(FiltroTotais(valorMinimo, qtdeMinima, numeroDias));
-            return ConvertDataReportVendasCliente(_manager.SqlQuery(sql.ToString()));
+            sql.Append(FiltroTotais(valorMinimo, qtdeMinima, numeroDias, parametros));
+            return ConvertDataReportVendasCliente(_manager.SqlQuery(sql.ToString(), parametros.ToArray()));
         }
 
         public List<ReportVendasCliente> GetDetalhesVendaCliente(DateTime? dataInicio, DateTime? dataFim, string colecao, string mes, string valorMinimo, string qtdeMinima, string grupo, string numeroDias, string codigoCliente)
@@ -462,22 +537,44 @@ namespace jalriren.libvloja
                     from LOJA_VENDA lv (nolock)
                         join CLIENTES_VAREJO a (nolock) on a.CODIGO_CLIENTE = lv.CODIGO_CLIENTE
                     where lv.DATA_HORA_CANCELAMENTO is null");
+            var parametros = new List<PairColumnValue>();
             if (!string.IsNullOrEmpty(codigoCliente))
-                sql.Append(" and lv.CODIGO_CLIENTE = '" + EscapeSql(codigoCliente.Replace("%2F", "/")) + "'");
+            {
+                sql.Append(" and lv.CODIGO_CLIENTE = @CODIGO_CLIENTE");
+                parametros.Add(new PairColumnValue("CODIGO_CLIENTE", codigoCliente.Replace("%2F", "/")));
+            }
             if (dataInicio.HasValue)
-                sql.Append(" and lv.DATA_VENDA >= '" + dataInicio.Value.ToSqlString() + "'");
+            {
+                sql.Append(" and lv.DATA_VENDA >= @DATA_INICIO");
+                parametros.Add(new PairColumnValue("DATA_INICIO", dataInicio.Value));
+            }
             if (dataFim.HasValue)
-                sql.Append(" and lv.DATA_VENDA <= '" + dataFim.Value.ToSqlString() + "'");
+            {
+                sql.Append(" and lv.DATA_VENDA <= @DATA_FIM");
+                parametros.Add(new PairColumnValue("DATA_FIM", dataFim.Value));
+            }
             if (!string.IsNullOrEmpty(mes))
-                sql.Append(" and month(lv.DATA_VENDA) = " + mes.ToInt32(0));
+            {
+                sql.Append(" and month(lv.DATA_VENDA) = @MES");
+                parametros.Add(new PairColumnValue("MES", mes.ToInt32(0)));
+            }
             if (!string.IsNullOrEmpty(valorMinimo))
-                sql.Append(" and lv.VALOR_PAGO >= " + valorMinimo.ToDecimal(0m).ToSqlString());
+            {
+                sql.Append(" and lv.VALOR_PAGO >= @VALOR_MINIMO");
+                parametros.Add(new PairColumnValue("VALOR_MINIMO", valorMinimo.ToDecimal(0m)));
+            }
             if (!string.IsNullOrEmpty(qtdeMinima))
-                sql.Append(" and lv.QTDE_TOTAL >= " + qtdeMinima.ToInt32(0));
+            {
+                sql.Append(" and lv.QTDE_TOTAL >= @QTDE_MINIMA");
+                parametros.Add(new PairColumnValue("QTDE_MINIMA", qtdeMinima.ToInt32(0)));
+            }
             if (!string.IsNullOrEmpty(numeroDias))
-                sql.Append(" and datediff(day, lv.DATA_VENDA, getdate()) <= " + numeroDias.ToInt32(0));
-            sql.Append(FiltroProdutos(colecao, grupo));
-            return ConvertDataReportVendasCliente(_manager.SqlQuery(sql.ToString()));
+            {
+                sql.Append(" and datediff(day, lv.DATA_VENDA, getdate()) <= @NUMERO_DIAS");
+                parametros.Add(new PairColumnValue("NUMERO_DIAS", numeroDias.ToInt32(0)));
+            }
+            sql.Append(FiltroProdutos(colecao, grupo, parametros));
+            return ConvertDataReportVendasCliente(_manager.SqlQuery(sql.ToString(), parametros.ToArray()));
         }
 
         #endregion

@@ -34,12 +34,10 @@ namespace jalriren.libvloja
             TotPed = new PedidoTotal(pManager);
         }
 
-        private static string EscapeSql(string value)
-        {
-            return value?.Replace("'", "''");
-        }
-
         private string CodLoja => _manager.Config.CodLoja;
+
+        /// <summary>Código da loja como parâmetro (@CODIGO_FILIAL_LOJA), filtro de GetQuery e das consultas do pedido.</summary>
+        private PairColumnValue Loja => new PairColumnValue("CODIGO_FILIAL_LOJA", CodLoja);
 
         #region Consultas
 
@@ -113,50 +111,87 @@ namespace jalriren.libvloja
                         left join LOJAS_VAREJO lv (nolock) on lv.CODIGO_FILIAL = lp.CODIGO_FILIAL_ORIGEM
                         left join CLIENTES_VAREJO cv (nolock) on cv.CODIGO_CLIENTE = lp.CODIGO_CLIENTE
                         left join LOJA_VENDEDORES v (nolock) on v.VENDEDOR = lp.VENDEDOR
-                    where lp.CODIGO_FILIAL_ORIGEM = '{EscapeSql(CodLoja)}'";
+                    where lp.CODIGO_FILIAL_ORIGEM = @CODIGO_FILIAL_LOJA";
         }
 
-        private string GetQueryAll(string chaves, string cpf, int? status, DateTime? emissaoDe, DateTime? emissaoAte, decimal? totalDe, decimal? totalAte, string codigoVendedor, string codigoTerminal, entities.StatusOMNI? statusOmni, entities.TipoOMNI? tipoOMNI)
+        /// <summary>
+        /// Busca filtrada; os valores dos filtros vão em parametros (@nome), junto com @CODIGO_FILIAL_LOJA.
+        /// </summary>
+        private string GetQueryAll(string chaves, string cpf, int? status, DateTime? emissaoDe, DateTime? emissaoAte, decimal? totalDe, decimal? totalAte, string codigoVendedor, string codigoTerminal, entities.StatusOMNI? statusOmni, entities.TipoOMNI? tipoOMNI, List<PairColumnValue> parametros)
         {
             var where = string.Empty;
+            parametros.Add(Loja);
             if (!string.IsNullOrWhiteSpace(chaves))
-                where += $" and (convert(varchar(20), PEDIDO) + coalesce(CODIGO_CLIENTE, '') + coalesce(CLIENTE_VAREJO, '') + coalesce(CPF_CGC, '')) like '{chaves.ToSqlSearchKey()}'";
+            {
+                where += " and (convert(varchar(20), PEDIDO) + coalesce(CODIGO_CLIENTE, '') + coalesce(CLIENTE_VAREJO, '') + coalesce(CPF_CGC, '')) like @CHAVES";
+                parametros.Add(new PairColumnValue("CHAVES", chaves.ToSqlSearchKey().Replace("''", "'")));
+            }
             if (!string.IsNullOrWhiteSpace(cpf))
-                where += $" and replace(replace(replace(CPF_CGC, '.', ''), '-', ''), '/', '') = '{EscapeSql(Regex.Replace(cpf, @"[^\d]", ""))}'";
+            {
+                where += " and replace(replace(replace(CPF_CGC, '.', ''), '-', ''), '/', '') = @CPF_CGC";
+                parametros.Add(new PairColumnValue("CPF_CGC", Regex.Replace(cpf, @"[^\d]", "")));
+            }
             if (status.HasValue)
-                where += $" and STATUS = {status.Value}";
+            {
+                where += " and STATUS = @STATUS";
+                parametros.Add(new PairColumnValue("STATUS", status.Value));
+            }
             if (emissaoDe.HasValue)
-                where += $" and DATA >= '{emissaoDe.Value.ToSqlString()}'";
+            {
+                where += " and DATA >= @EMISSAO_DE";
+                parametros.Add(new PairColumnValue("EMISSAO_DE", emissaoDe.Value));
+            }
             if (emissaoAte.HasValue)
-                where += $" and DATA <= '{emissaoAte.Value.ToSqlString()}'";
+            {
+                where += " and DATA <= @EMISSAO_ATE";
+                parametros.Add(new PairColumnValue("EMISSAO_ATE", emissaoAte.Value));
+            }
             if (totalDe.HasValue)
-                where += $" and VALOR_TOTAL >= {totalDe.Value.ToSqlString()}";
+            {
+                where += " and VALOR_TOTAL >= @TOTAL_DE";
+                parametros.Add(new PairColumnValue("TOTAL_DE", totalDe.Value));
+            }
             if (totalAte.HasValue)
-                where += $" and VALOR_TOTAL <= {totalAte.Value.ToSqlString()}";
+            {
+                where += " and VALOR_TOTAL <= @TOTAL_ATE";
+                parametros.Add(new PairColumnValue("TOTAL_ATE", totalAte.Value));
+            }
             if (!string.IsNullOrWhiteSpace(codigoVendedor))
-                where += $" and OPERADOR = '{EscapeSql(codigoVendedor)}'";
+            {
+                where += " and OPERADOR = @CODIGO_VENDEDOR";
+                parametros.Add(new PairColumnValue("CODIGO_VENDEDOR", codigoVendedor));
+            }
             if (!string.IsNullOrWhiteSpace(codigoTerminal))
-                where += $" and TERMINAL = '{EscapeSql(codigoTerminal)}'";
+            {
+                where += " and TERMINAL = @TERMINAL";
+                parametros.Add(new PairColumnValue("TERMINAL", codigoTerminal));
+            }
             if (_manager.Config.VendedorVenda)
-                where += $" and OPERADOR = '{EscapeSql(_manager.UsuarioLogadoId)}'";
+            {
+                where += " and OPERADOR = @USUARIO_LOGADO";
+                parametros.Add(new PairColumnValue("USUARIO_LOGADO", _manager.UsuarioLogadoId));
+            }
             if (tipoOMNI.HasValue || statusOmni.HasValue)
                 where += " and PEDIDO_OMNI is not null";
             if (statusOmni.HasValue)
-                where += $@" and exists (select 1 from LOJA_PEDIDO_PRODUTO_OMNI o where o.PEDIDO = sub.PEDIDO and o.CODIGO_FILIAL_ORIGEM = sub.CODIGO_FILIAL_ORIGEM and isnull(o.STATUSOMNI, 0) = {(int)statusOmni.Value})";
+            {
+                where += " and exists (select 1 from LOJA_PEDIDO_PRODUTO_OMNI o where o.PEDIDO = sub.PEDIDO and o.CODIGO_FILIAL_ORIGEM = sub.CODIGO_FILIAL_ORIGEM and isnull(o.STATUSOMNI, 0) = @STATUSOMNI)";
+                parametros.Add(new PairColumnValue("STATUSOMNI", (int)statusOmni.Value));
+            }
 
             return $"select * from ({GetQuery()}) as sub where 1 = 1 {where}";
         }
 
         public entities.Pedido Get(string pedido)
         {
-            var query = $"select * from ({GetQuery()}) as sub where PEDIDO = '{EscapeSql(pedido)}'";
-            return ConvertData(_manager.SqlQuery(query)).FirstOrDefault();
+            var query = $"select * from ({GetQuery()}) as sub where PEDIDO = @PEDIDO";
+            return ConvertData(_manager.SqlQuery(query, Loja, new PairColumnValue("PEDIDO", pedido))).FirstOrDefault();
         }
 
         public entities.Pedido GetOmni(string pedido)
         {
-            var query = $"select * from ({GetQuery()}) as sub where PEDIDO_OMNI = '{EscapeSql(pedido)}' or convert(varchar(20), PEDIDO) = '{EscapeSql(pedido)}'";
-            return ConvertData(_manager.SqlQuery(query)).FirstOrDefault();
+            var query = $"select * from ({GetQuery()}) as sub where PEDIDO_OMNI = @PEDIDO or convert(varchar(20), PEDIDO) = @PEDIDO";
+            return ConvertData(_manager.SqlQuery(query, Loja, new PairColumnValue("PEDIDO", pedido))).FirstOrDefault();
         }
 
         public int CountPedidoValidItens(string pedido)
@@ -166,19 +201,22 @@ namespace jalriren.libvloja
 
         public List<entities.Pedido> GetAll(string chaves, string cpf, int? status, DateTime? emissaoDe, DateTime? emissaoAte, decimal? totalDe, decimal? totalAte, string codigoVendedor, string codigoTerminal, entities.StatusOMNI? statusOmni, entities.TipoOMNI? tipoOMNI)
         {
-            return ConvertData(_manager.SqlQuery(GetQueryAll(chaves, cpf, status, emissaoDe, emissaoAte, totalDe, totalAte, codigoVendedor, codigoTerminal, statusOmni, tipoOMNI)));
+            var parametros = new List<PairColumnValue>();
+            return ConvertData(_manager.SqlQuery(GetQueryAll(chaves, cpf, status, emissaoDe, emissaoAte, totalDe, totalAte, codigoVendedor, codigoTerminal, statusOmni, tipoOMNI, parametros), parametros.ToArray()));
         }
 
         public List<entities.Pedido> GetAll(string chaves, string cpf, int? status, DateTime? emissaoDe, DateTime? emissaoAte, decimal? totalDe, decimal? totalAte, string codigoVendedor, string sortexpression, int skip, int take, string codigoTerminal, entities.StatusOMNI? statusOmni, entities.TipoOMNI? tipoOMNI)
         {
-            var query = GetQueryAll(chaves, cpf, status, emissaoDe, emissaoAte, totalDe, totalAte, codigoVendedor, codigoTerminal, statusOmni, tipoOMNI);
-            return ConvertData(_manager.SqlQuery(query, sortexpression.ToDefault("DATA_DIGITACAO desc"), skip, take));
+            var parametros = new List<PairColumnValue>();
+            var query = GetQueryAll(chaves, cpf, status, emissaoDe, emissaoAte, totalDe, totalAte, codigoVendedor, codigoTerminal, statusOmni, tipoOMNI, parametros);
+            return ConvertData(_manager.SqlQuery(query, sortexpression.ToDefault("DATA_DIGITACAO desc"), skip, take, parametros, 0, 0, null));
         }
 
         public int Count(string chaves, string cpf, int? status, DateTime? emissaoDe, DateTime? emissaoAte, decimal? totalDe, decimal? totalAte, string codigoVendedor, string codigoTerminal, entities.StatusOMNI? statusOmni, entities.TipoOMNI? tipoOMNI)
         {
-            var query = $"select count(0) from ({GetQueryAll(chaves, cpf, status, emissaoDe, emissaoAte, totalDe, totalAte, codigoVendedor, codigoTerminal, statusOmni, tipoOMNI)}) as subcount";
-            return _manager.SqlQueryUniq(query).ToInt32();
+            var parametros = new List<PairColumnValue>();
+            var query = $"select count(0) from ({GetQueryAll(chaves, cpf, status, emissaoDe, emissaoAte, totalDe, totalAte, codigoVendedor, codigoTerminal, statusOmni, tipoOMNI, parametros)}) as subcount";
+            return _manager.SqlQueryUniq(query, parametros.ToArray()).ToInt32();
         }
 
         private List<entities.ItemPedido> ConvertDataItem(TableControl source, bool omni)
@@ -219,7 +257,8 @@ namespace jalriren.libvloja
             }).ToList();
         }
 
-        private string GetQueryItens(string tabela, string pedido, bool omni)
+        /// <summary>Itens do pedido @PEDIDO da loja @CODIGO_FILIAL_LOJA (parâmetros de ParametrosItens).</summary>
+        private string GetQueryItens(string tabela, bool omni)
         {
             return $@"select a.PEDIDO, a.ITEM, a.CODIGO_BARRA, a.PRODUTO, p.DESC_PRODUTO, a.COR_PRODUTO, pc.DESC_COR_PRODUTO, a.TAMANHO,
                         GRADE = (select top 1 pb.GRADE from PRODUTOS_BARRA pb where pb.PRODUTO = a.PRODUTO and pb.COR_PRODUTO = a.COR_PRODUTO and pb.TAMANHO = a.TAMANHO),
@@ -232,14 +271,19 @@ namespace jalriren.libvloja
                         left join PRODUTO_CORES pc (nolock) on pc.PRODUTO = a.PRODUTO and pc.COR_PRODUTO = a.COR_PRODUTO
                         left join LOJA_PEDIDO_VENDEDOR pv (nolock) on pv.PEDIDO = a.PEDIDO and pv.CODIGO_FILIAL_ORIGEM = a.CODIGO_FILIAL_ORIGEM and pv.ID_VENDEDOR = a.ID_VENDEDOR
                         left join LOJA_VENDEDORES v (nolock) on v.VENDEDOR = pv.VENDEDOR
-                    where a.PEDIDO = '{EscapeSql(pedido)}' and a.CODIGO_FILIAL_ORIGEM = '{EscapeSql(CodLoja)}'
+                    where a.PEDIDO = @PEDIDO and a.CODIGO_FILIAL_ORIGEM = @CODIGO_FILIAL_LOJA
                     order by a.ITEM";
+        }
+
+        private PairColumnValue[] ParametrosItens(string pedido)
+        {
+            return new[] { Loja, new PairColumnValue("PEDIDO", pedido) };
         }
 
         public List<entities.ItemPedido> GetItens(string pedido)
         {
-            var itens = ConvertDataItem(_manager.SqlQuery(GetQueryItens("LOJA_PEDIDO_PRODUTO", pedido, false)), false);
-            itens.AddRange(ConvertDataItem(_manager.SqlQuery(GetQueryItens("LOJA_PEDIDO_PRODUTO_OMNI", pedido, true)), true));
+            var itens = ConvertDataItem(_manager.SqlQuery(GetQueryItens("LOJA_PEDIDO_PRODUTO", false), ParametrosItens(pedido)), false);
+            itens.AddRange(ConvertDataItem(_manager.SqlQuery(GetQueryItens("LOJA_PEDIDO_PRODUTO_OMNI", true), ParametrosItens(pedido)), true));
             return itens;
         }
 
@@ -249,11 +293,12 @@ namespace jalriren.libvloja
                     from LOJA_PEDIDO lp (nolock)
                         join LOJA_PEDIDO_VENDEDOR pv (nolock) on pv.PEDIDO = lp.PEDIDO and pv.CODIGO_FILIAL_ORIGEM = lp.CODIGO_FILIAL_ORIGEM
                         left join LOJA_VENDEDORES v (nolock) on v.VENDEDOR = pv.VENDEDOR
-                    where lp.CODIGO_FILIAL_ORIGEM = '{EscapeSql(CodLoja)}'
-                        and lp.DATA between '{dataInicio.ToSqlString()}' and '{dataFim.ToSqlString()}'
-                        {(string.IsNullOrWhiteSpace(terminal) ? "" : $"and lp.TERMINAL = '{EscapeSql(terminal)}'")}";
+                    where lp.CODIGO_FILIAL_ORIGEM = @CODIGO_FILIAL_LOJA
+                        and lp.DATA between @DATA_INICIO and @DATA_FIM
+                        {(string.IsNullOrWhiteSpace(terminal) ? "" : "and lp.TERMINAL = @TERMINAL")}";
 
-            return _manager.SqlQuery(query).DataTable.Select().ToList().Select(item => new entities.Pedido
+            return _manager.SqlQuery(query, Loja, new PairColumnValue("DATA_INICIO", dataInicio), new PairColumnValue("DATA_FIM", dataFim),
+                new PairColumnValue("TERMINAL", terminal)).DataTable.Select().ToList().Select(item => new entities.Pedido
             {
                 Numero = item["PEDIDO"]?.ToString()?.Trim(),
                 Emissao = item["DATA"].ToDateTime(DateTime.Today),
@@ -277,13 +322,14 @@ namespace jalriren.libvloja
 
         public List<entities.Pedido> GetVendasSuspensas()
         {
-            var query = GetQueryAll(null, null, (int)entities.StatusPedido.Suspenso, null, null, null, null, null, null, null, null);
-            return ConvertData(_manager.SqlQuery($"select * from ({query}) so order by PEDIDO desc"));
+            var parametros = new List<PairColumnValue>();
+            var query = GetQueryAll(null, null, (int)entities.StatusPedido.Suspenso, null, null, null, null, null, null, null, null, parametros);
+            return ConvertData(_manager.SqlQuery($"select * from ({query}) so order by PEDIDO desc", parametros.ToArray()));
         }
 
         public DateTime RetornaDataPedido(string pedido)
         {
-            return _manager.SqlQueryUniq($"select DATA from LOJA_PEDIDO where CODIGO_FILIAL_ORIGEM = '{EscapeSql(CodLoja)}' and PEDIDO = '{EscapeSql(pedido)}'").ToDateTime();
+            return _manager.SqlQueryUniq("select DATA from LOJA_PEDIDO where CODIGO_FILIAL_ORIGEM = @CODIGO_FILIAL_LOJA and PEDIDO = @PEDIDO", Loja, new PairColumnValue("PEDIDO", pedido)).ToDateTime();
         }
 
         public DateTime RetornaDataPedido()
@@ -293,22 +339,22 @@ namespace jalriren.libvloja
 
         public int GetPedQtty()
         {
-            return _manager.SqlQueryUniq($"select QTDE_TOTAL from LOJA_PEDIDO where CODIGO_FILIAL_ORIGEM = '{EscapeSql(CodLoja)}' and PEDIDO = '{EscapeSql(PedNumber)}'").ToInt32(0);
+            return _manager.SqlQueryUniq("select QTDE_TOTAL from LOJA_PEDIDO where CODIGO_FILIAL_ORIGEM = @CODIGO_FILIAL_LOJA and PEDIDO = @PEDIDO", Loja, new PairColumnValue("PEDIDO", PedNumber)).ToInt32(0);
         }
 
         public string GetFilialDestino(string pedido)
         {
-            return _manager.SqlQueryUniq($"select FILIAL_DESTINO from LOJA_PEDIDO where CODIGO_FILIAL_ORIGEM = '{EscapeSql(CodLoja)}' and PEDIDO = '{EscapeSql(pedido)}'")?.TrimEnd();
+            return _manager.SqlQueryUniq("select FILIAL_DESTINO from LOJA_PEDIDO where CODIGO_FILIAL_ORIGEM = @CODIGO_FILIAL_LOJA and PEDIDO = @PEDIDO", Loja, new PairColumnValue("PEDIDO", pedido))?.TrimEnd();
         }
 
         public string GetFilialCriacaoPedido(string pedido)
         {
-            return _manager.SqlQueryUniq($"select top 1 CODIGO_FILIAL_ORIGEM from LOJA_PEDIDO where PEDIDO = '{EscapeSql(pedido)}' order by DATA_DIGITACAO desc")?.TrimEnd();
+            return _manager.SqlQueryUniq("select top 1 CODIGO_FILIAL_ORIGEM from LOJA_PEDIDO where PEDIDO = @PEDIDO order by DATA_DIGITACAO desc", new PairColumnValue("PEDIDO", pedido))?.TrimEnd();
         }
 
         public bool GetOperacaoVendaOriginal(string pedido)
         {
-            var original = _manager.SqlQueryUniq($"select OPERACAO_VENDA_ORIGINAL from LOJA_PEDIDO where CODIGO_FILIAL_ORIGEM = '{EscapeSql(CodLoja)}' and PEDIDO = '{EscapeSql(pedido)}'");
+            var original = _manager.SqlQueryUniq("select OPERACAO_VENDA_ORIGINAL from LOJA_PEDIDO where CODIGO_FILIAL_ORIGEM = @CODIGO_FILIAL_LOJA and PEDIDO = @PEDIDO", Loja, new PairColumnValue("PEDIDO", pedido));
             return !string.IsNullOrWhiteSpace(original);
         }
 
@@ -322,9 +368,9 @@ namespace jalriren.libvloja
             var query = $@"select ot.OPERACAO_VENDA, ot.DESCONTO, INATIVO = isnull(ov.OPERACAO_INATIVA, 0), ot.TIPO_VAREJO
                     from LOJA_OPERACOES_TIPOS_VAREJO ot (nolock)
                         join LOJA_OPERACOES_VENDA ov (nolock) on ov.OPERACAO_VENDA = ot.OPERACAO_VENDA
-                    where ot.TIPO_VAREJO = '{EscapeSql(tipovarejo)}' and ot.OPERACAO_VENDA = '{EscapeSql(_manager.Config.CodOperacao)}'";
+                    where ot.TIPO_VAREJO = @TIPO_VAREJO and ot.OPERACAO_VENDA = @OPERACAO_VENDA";
 
-            var tbControl = _manager.SqlQuery(query);
+            var tbControl = _manager.SqlQuery(query, new PairColumnValue("TIPO_VAREJO", tipovarejo), new PairColumnValue("OPERACAO_VENDA", _manager.Config.CodOperacao));
             if (!tbControl.HasRows)
                 return null;
 
@@ -342,9 +388,9 @@ namespace jalriren.libvloja
         {
             var query = $@"select VALOR_MINIMO, MAXIMO_PARCELAS
                     from LOJA_REGRA_PARCELAMENTO (nolock)
-                    where TIPO_PGTO = '{EscapeSql(tipo)}' and CODIGO_ADMINISTRADORA = '{EscapeSql(codigoAdm)}'";
+                    where TIPO_PGTO = @TIPO_PGTO and CODIGO_ADMINISTRADORA = @CODIGO_ADMINISTRADORA";
 
-            return _manager.SqlQuery(query).DataTable.Select().ToList().Select(item => new entities.RegraPagamento
+            return _manager.SqlQuery(query, new PairColumnValue("TIPO_PGTO", tipo), new PairColumnValue("CODIGO_ADMINISTRADORA", codigoAdm)).DataTable.Select().ToList().Select(item => new entities.RegraPagamento
             {
                 ValorMinimo = item["VALOR_MINIMO"].ToDecimal(),
                 MaximoParcelas = item["MAXIMO_PARCELAS"].ToInt32()
@@ -353,13 +399,13 @@ namespace jalriren.libvloja
 
         public decimal GetMinPayment(string codPgto, string tipoPgto)
         {
-            var query = $@"select coalesce(max(VALOR_MINIMO), 0) from LOJA_FORMAS_PGTO (nolock) where COD_FORMA_PGTO = '{EscapeSql(codPgto)}'";
-            return _manager.SqlQueryUniq(query).ToDecimal(0m);
+            var query = "select coalesce(max(VALOR_MINIMO), 0) from LOJA_FORMAS_PGTO (nolock) where COD_FORMA_PGTO = @COD_FORMA_PGTO";
+            return _manager.SqlQueryUniq(query, new PairColumnValue("COD_FORMA_PGTO", codPgto)).ToDecimal(0m);
         }
 
         public string ValidaLimiteNota(string uf)
         {
-            return _manager.SqlQueryUniq($"select LIMITE_NFCE from LCF_LX_UF where UF = '{EscapeSql(uf)}'");
+            return _manager.SqlQueryUniq("select LIMITE_NFCE from LCF_LX_UF where UF = @UF", new PairColumnValue("UF", uf));
         }
 
         public string ValidaVendaSuspensa()
@@ -371,13 +417,13 @@ namespace jalriren.libvloja
 
             var query = $@"select top 1 PEDIDO
                     from LOJA_PEDIDO (nolock)
-                    where CODIGO_FILIAL_ORIGEM = '{EscapeSql(CodLoja)}'
-                        and TERMINAL = '{EscapeSql(terminal)}'
+                    where CODIGO_FILIAL_ORIGEM = @CODIGO_FILIAL_LOJA
+                        and TERMINAL = @TERMINAL
                         and isnull(DIGITACAO_ENCERRADA, 0) = 0 and isnull(CANCELADO, 0) = 0 and isnull(SUSPENSO, 0) = 0
                         and TICKET_VENDA is null
                     order by DATA_DIGITACAO desc";
 
-            return _manager.SqlQueryUniq(query);
+            return _manager.SqlQueryUniq(query, Loja, new PairColumnValue("TERMINAL", terminal));
         }
 
         public List<entities.Pedido> GetItensOMNI()
@@ -385,9 +431,9 @@ namespace jalriren.libvloja
             var query = $@"select * from ({GetQuery()}) as sub
                     where exists (select 1 from LOJA_PEDIDO_PRODUTO_OMNI o where o.PEDIDO = sub.PEDIDO and o.CODIGO_FILIAL_ORIGEM = sub.CODIGO_FILIAL_ORIGEM and isnull(o.STATUSOMNI, 0) = {(int)entities.StatusOMNI.Pendente} and o.CANCELADO = 0)";
 
-            var pedidos = ConvertData(_manager.SqlQuery(query));
+            var pedidos = ConvertData(_manager.SqlQuery(query, Loja));
             foreach (var pedido in pedidos)
-                pedido.Itens = ConvertDataItem(_manager.SqlQuery(GetQueryItens("LOJA_PEDIDO_PRODUTO_OMNI", pedido.Numero, true)), true);
+                pedido.Itens = ConvertDataItem(_manager.SqlQuery(GetQueryItens("LOJA_PEDIDO_PRODUTO_OMNI", true), ParametrosItens(pedido.Numero)), true);
             return pedidos;
         }
 
@@ -395,9 +441,9 @@ namespace jalriren.libvloja
         {
             var query = $@"select * from ({GetQuery()}) as sub
                     where sub.PEDIDO_OMNI is not null and isnull(sub.IMPRESSO_OMNI, 0) = 0
-                        {(string.IsNullOrWhiteSpace(terminal) ? "" : $"and sub.TERMINAL = '{EscapeSql(terminal)}'")}";
+                        {(string.IsNullOrWhiteSpace(terminal) ? "" : "and sub.TERMINAL = @TERMINAL")}";
 
-            var pedidos = ConvertData(_manager.SqlQuery(query));
+            var pedidos = ConvertData(_manager.SqlQuery(query, Loja, new PairColumnValue("TERMINAL", terminal)));
             foreach (var pedido in pedidos)
                 pedido.Itens = GetItens(pedido.Numero);
             return pedidos;
@@ -411,9 +457,9 @@ namespace jalriren.libvloja
                     from LOJA_VENDA a (nolock)
                         join LOJA_VENDA_PGTO d (nolock) on d.CODIGO_FILIAL = a.CODIGO_FILIAL and d.TERMINAL = a.TERMINAL and d.LANCAMENTO_CAIXA = a.LANCAMENTO_CAIXA
                         join LOJA_NOTA_FISCAL i (nolock) on d.CODIGO_FILIAL = i.CODIGO_FILIAL and d.NUMERO_FISCAL_VENDA = i.NF_NUMERO and d.SERIE_NF_SAIDA = i.SERIE_NF
-                    where a.TICKET = '{EscapeSql(ticket)}' and a.CODIGO_FILIAL = '{EscapeSql(filial)}' and i.STATUS_NFE = 5";
+                    where a.TICKET = @TICKET and a.CODIGO_FILIAL = @CODIGO_FILIAL and i.STATUS_NFE = 5";
 
-            var items = _manager.SqlQuery(query);
+            var items = _manager.SqlQuery(query, new PairColumnValue("TICKET", ticket), new PairColumnValue("CODIGO_FILIAL", filial));
             if (items.HasRows)
             {
                 retorno.chaveReferencia = items.GetColumn("CHAVE");
@@ -422,17 +468,18 @@ namespace jalriren.libvloja
 
             var queryPreco = $@"select top 1 vp.PRECO_LIQUIDO
                     from LOJA_VENDA_PRODUTO vp (nolock)
-                    where vp.TICKET = '{EscapeSql(ticket)}' and vp.CODIGO_FILIAL = '{EscapeSql(filial)}'
-                        and vp.CODIGO_BARRA = '{EscapeSql(codigobarra)}' and vp.QTDE > 0";
-            retorno.precoProduto = _manager.SqlQueryUniq(queryPreco);
+                    where vp.TICKET = @TICKET and vp.CODIGO_FILIAL = @CODIGO_FILIAL
+                        and vp.CODIGO_BARRA = @CODIGO_BARRA and vp.QTDE > 0";
+            var parametrosPreco = new[] { new PairColumnValue("TICKET", ticket), new PairColumnValue("CODIGO_FILIAL", filial), new PairColumnValue("CODIGO_BARRA", codigobarra) };
+            retorno.precoProduto = _manager.SqlQueryUniq(queryPreco, parametrosPreco);
 
             if (string.IsNullOrWhiteSpace(retorno.precoProduto) && int.TryParse(ticket, out _))
             {
                 queryPreco = $@"select top 1 pp.PRECO_LIQUIDO
                         from LOJA_PEDIDO_PRODUTO pp (nolock)
-                        where pp.PEDIDO = '{EscapeSql(ticket)}' and pp.CODIGO_FILIAL_ORIGEM = '{EscapeSql(filial)}'
-                            and pp.CODIGO_BARRA = '{EscapeSql(codigobarra)}' and pp.QTDE > 0 and pp.CANCELADO = 0";
-                retorno.precoProduto = _manager.SqlQueryUniq(queryPreco);
+                        where pp.PEDIDO = @TICKET and pp.CODIGO_FILIAL_ORIGEM = @CODIGO_FILIAL
+                            and pp.CODIGO_BARRA = @CODIGO_BARRA and pp.QTDE > 0 and pp.CANCELADO = 0";
+                retorno.precoProduto = _manager.SqlQueryUniq(queryPreco, parametrosPreco);
             }
 
             return retorno;
@@ -442,10 +489,10 @@ namespace jalriren.libvloja
         {
             var query = $@"select REFNFE, TICKETTROCAORIGEM, FILIALTROCAORIGEM, CODIGO_BARRA
                     from LOJA_PEDIDO_PRODUTO (nolock)
-                    where PEDIDO = '{EscapeSql(pedido)}' and CODIGO_FILIAL_ORIGEM = '{EscapeSql(filial ?? CodLoja)}'
+                    where PEDIDO = @PEDIDO and CODIGO_FILIAL_ORIGEM = @CODIGO_FILIAL_ORIGEM
                         and CANCELADO = 0 and QTDE < 0";
 
-            return _manager.SqlQuery(query).DataTable.Select().ToList().Select(item => new entities.ItemReferencia
+            return _manager.SqlQuery(query, new PairColumnValue("PEDIDO", pedido), new PairColumnValue("CODIGO_FILIAL_ORIGEM", filial ?? CodLoja)).DataTable.Select().ToList().Select(item => new entities.ItemReferencia
             {
                 CodigoFilial = item["FILIALTROCAORIGEM"]?.ToString()?.TrimEnd(),
                 TicketOrigem = item["TICKETTROCAORIGEM"]?.ToString()?.TrimEnd(),
@@ -522,13 +569,13 @@ namespace jalriren.libvloja
                     END
                     UPDATE SEQUENCIAIS SET SEQUENCIA = @SEQUENCIAL WHERE TABELA_COLUNA = 'LOJA_PEDIDO.PEDIDOPOCKET'
                     SET @PEDIDO = CONVERT(INT, @SEQUENCIAL) * -1
-                    IF(NOT EXISTS(SELECT 1 FROM LOJA_PEDIDO WHERE CODIGO_FILIAL_ORIGEM = '{EscapeSql(CodLoja)}' AND PEDIDO = @PEDIDO))
+                    IF(NOT EXISTS(SELECT 1 FROM LOJA_PEDIDO WHERE CODIGO_FILIAL_ORIGEM = @CODIGO_FILIAL_LOJA AND PEDIDO = @PEDIDO))
                         SET @I = 1
                 END
                 SELECT @PEDIDO";
             try
             {
-                return _manager.SqlQueryUniq(sql);
+                return _manager.SqlQueryUniq(sql, Loja);
             }
             catch (Exception ex)
             {
@@ -549,10 +596,10 @@ namespace jalriren.libvloja
 
         public void validateBoleta(string pBoleta)
         {
-            if (_manager.SqlQueryUniq($"select count(0) from LOJA_PEDIDO (nolock) where PEDIDO = '{EscapeSql(pBoleta)}' and CODIGO_FILIAL_ORIGEM = '{EscapeSql(CodLoja)}'").ToInt32() > 0)
+            if (_manager.SqlQueryUniq("select count(0) from LOJA_PEDIDO (nolock) where PEDIDO = @PEDIDO and CODIGO_FILIAL_ORIGEM = @CODIGO_FILIAL_LOJA", Loja, new PairColumnValue("PEDIDO", pBoleta)).ToInt32() > 0)
                 throw new AlreadyExistsException("Esta númeração de boleta já foi utilizada em pré-venda.");
 
-            if (_manager.SqlQueryUniq($"select count(0) from LOJA_VENDA (nolock) where TICKET = '{EscapeSql(pBoleta)}' and CODIGO_FILIAL = '{EscapeSql(CodLoja)}'").ToInt32() > 0)
+            if (_manager.SqlQueryUniq("select count(0) from LOJA_VENDA (nolock) where TICKET = @TICKET and CODIGO_FILIAL = @CODIGO_FILIAL_LOJA", Loja, new PairColumnValue("TICKET", pBoleta)).ToInt32() > 0)
                 throw new AlreadyExistsException("Esta númeração de boleta já foi utilizada em ticket.");
         }
 
@@ -582,7 +629,7 @@ namespace jalriren.libvloja
         {
             _manager.Config.DescOperacao = 0;
 
-            if (_manager.SqlQueryUniq($"select count(0) from LOJA_PEDIDO (nolock) where CODIGO_FILIAL_ORIGEM = '{EscapeSql(CodLoja)}' and PEDIDO = '{EscapeSql(numero)}'").ToInt32() > 0)
+            if (_manager.SqlQueryUniq("select count(0) from LOJA_PEDIDO (nolock) where CODIGO_FILIAL_ORIGEM = @CODIGO_FILIAL_LOJA and PEDIDO = @PEDIDO", Loja, new PairColumnValue("PEDIDO", numero)).ToInt32() > 0)
                 throw new AlreadyExistsException($"Já existe um prevenda  relacionada a  ticket {numero} .");
 
             try
@@ -650,12 +697,13 @@ namespace jalriren.libvloja
         /// </summary>
         private string GarantirVendedor(string pedido, string vendedor)
         {
-            var where = $"PEDIDO = '{EscapeSql(pedido)}' and CODIGO_FILIAL_ORIGEM = '{EscapeSql(CodLoja)}'";
-            var id = _manager.SqlQueryUniq($"select ID_VENDEDOR from LOJA_PEDIDO_VENDEDOR where {where} and VENDEDOR = '{EscapeSql(vendedor)}'");
+            var where = "PEDIDO = @PEDIDO and CODIGO_FILIAL_ORIGEM = @CODIGO_FILIAL_LOJA";
+            var id = _manager.SqlQueryUniq($"select ID_VENDEDOR from LOJA_PEDIDO_VENDEDOR where {where} and VENDEDOR = @VENDEDOR",
+                Loja, new PairColumnValue("PEDIDO", pedido), new PairColumnValue("VENDEDOR", vendedor));
 
             if (string.IsNullOrWhiteSpace(id))
             {
-                id = (_manager.SqlQueryUniq($"select isnull(max(ID_VENDEDOR), 0) from LOJA_PEDIDO_VENDEDOR where {where}").ToInt32(0) + 1).ToString();
+                id = (_manager.SqlQueryUniq($"select isnull(max(ID_VENDEDOR), 0) from LOJA_PEDIDO_VENDEDOR where {where}", Loja, new PairColumnValue("PEDIDO", pedido)).ToInt32(0) + 1).ToString();
 
                 var dq = new DataQuery("LOJA_PEDIDO_VENDEDOR");
                 dq.AddColumnItem(new PairColumnValue("CODIGO_FILIAL_ORIGEM", CodLoja, true));
@@ -685,9 +733,9 @@ namespace jalriren.libvloja
                 if (_manager.Config.BloqueiaPedidoRetroativo && !cancelarPedido)
                     ValidaData(1);
 
-                var where = $"PEDIDO = '{EscapeSql(numeroPedido)}' and CODIGO_FILIAL_ORIGEM = '{EscapeSql(CodLoja)}'";
+                var where = "PEDIDO = @PEDIDO and CODIGO_FILIAL_ORIGEM = @CODIGO_FILIAL_LOJA";
 
-                if (_manager.SqlQueryUniq($"select count(0) from LOJA_PEDIDO where {where} and TICKET_VENDA is not null").ToInt32() > 0)
+                if (_manager.SqlQueryUniq($"select count(0) from LOJA_PEDIDO where {where} and TICKET_VENDA is not null", Loja, new PairColumnValue("PEDIDO", numeroPedido)).ToInt32() > 0)
                     throw new DataAccessLayerException("Esta pré-venda não pode ser reaberta, pois já foi faturada.");
 
                 var dq = new DataQuery("LOJA_PEDIDO");
@@ -700,7 +748,7 @@ namespace jalriren.libvloja
                 dq.AddWhereItem(new PairColumnValue("CODIGO_FILIAL_ORIGEM", CodLoja), Conditional.Equal);
                 _manager.SqlExecute(dq.UpdateString());
 
-                IdSaler = _manager.SqlQueryUniq($"select min(ID_VENDEDOR) from LOJA_PEDIDO_VENDEDOR where {where}")?.Trim();
+                IdSaler = _manager.SqlQueryUniq($"select min(ID_VENDEDOR) from LOJA_PEDIDO_VENDEDOR where {where}", Loja, new PairColumnValue("PEDIDO", numeroPedido))?.Trim();
             }
             catch (Exception ex)
             {
@@ -848,9 +896,10 @@ namespace jalriren.libvloja
         /// </summary>
         private string GetNextSequencialPreVenda(int id)
         {
-            int sequencial = _manager.SqlQueryUniq($"select isnull(SEQUENCIA_PRE_VENDA, '0') from LOJAS_VAREJO where CODIGO_FILIAL = '{EscapeSql(CodLoja)}'").ToInt32(0) + 1;
+            int sequencial = _manager.SqlQueryUniq("select isnull(SEQUENCIA_PRE_VENDA, '0') from LOJAS_VAREJO where CODIGO_FILIAL = @CODIGO_FILIAL_LOJA", Loja).ToInt32(0) + 1;
 
-            while (!string.IsNullOrEmpty(_manager.SqlQueryUniq($"select SEQUENCIAL_PRE_VENDA from LOJA_PEDIDO where SEQUENCIAL_PRE_VENDA = '{sequencial.ToString().PadLeft(10, '0')}' and CODIGO_FILIAL_ORIGEM = '{EscapeSql(CodLoja)}'")))
+            while (!string.IsNullOrEmpty(_manager.SqlQueryUniq("select SEQUENCIAL_PRE_VENDA from LOJA_PEDIDO where SEQUENCIAL_PRE_VENDA = @SEQUENCIAL_PRE_VENDA and CODIGO_FILIAL_ORIGEM = @CODIGO_FILIAL_LOJA",
+                Loja, new PairColumnValue("SEQUENCIAL_PRE_VENDA", sequencial.ToString().PadLeft(10, '0')))))
                 sequencial++;
 
             var dq = new DataQuery("LOJAS_VAREJO");
@@ -1032,22 +1081,23 @@ namespace jalriren.libvloja
                     select isnull((select sum(ep.ES{tamanho})
                                 from ESTOQUE_PRODUTOS ep (nolock)
                                     join LOJAS_VAREJO lv (nolock) on lv.FILIAL = ep.FILIAL
-                                where lv.CODIGO_FILIAL = '{EscapeSql(CodLoja)}'
-                                    and ep.PRODUTO = '{EscapeSql(_pItemPed.Item.Produto)}'
-                                    and ep.COR_PRODUTO = '{EscapeSql(_pItemPed.Item.CorProduto)}'), 0)
+                                where lv.CODIGO_FILIAL = @CODIGO_FILIAL_LOJA
+                                    and ep.PRODUTO = @PRODUTO
+                                    and ep.COR_PRODUTO = @COR_PRODUTO), 0)
                          - isnull((select sum(pp.QTDE)
                                 from LOJA_PEDIDO_PRODUTO pp (nolock)
                                     join LOJA_PEDIDO lp (nolock) on lp.PEDIDO = pp.PEDIDO and lp.CODIGO_FILIAL_ORIGEM = pp.CODIGO_FILIAL_ORIGEM
-                                where pp.CODIGO_FILIAL_ORIGEM = '{EscapeSql(CodLoja)}'
-                                    and pp.PRODUTO = '{EscapeSql(_pItemPed.Item.Produto)}'
-                                    and pp.COR_PRODUTO = '{EscapeSql(_pItemPed.Item.CorProduto)}'
-                                    and pp.TAMANHO = {tamanho}
+                                where pp.CODIGO_FILIAL_ORIGEM = @CODIGO_FILIAL_LOJA
+                                    and pp.PRODUTO = @PRODUTO
+                                    and pp.COR_PRODUTO = @COR_PRODUTO
+                                    and pp.TAMANHO = @TAMANHO
                                     and pp.CANCELADO = 0 and pp.QTDE > 0
                                     and lp.TICKET_VENDA is null and lp.CANCELADO = 0
-                                    and lp.DATA = '{DateTime.Today.ToSqlString()}'
-                                    {(excludeCurrentOrder ? $"and pp.PEDIDO <> '{EscapeSql(PedNumber)}'" : string.Empty)}), 0)";
+                                    and lp.DATA = @DATA
+                                    {(excludeCurrentOrder ? "and pp.PEDIDO <> @PEDIDO" : string.Empty)}), 0)";
 
-            int estoque = _manager.SqlQueryUniq(query).ToInt32(0) - PesquisaEstoqueLoja;
+            int estoque = _manager.SqlQueryUniq(query, Loja, new PairColumnValue("PRODUTO", _pItemPed.Item.Produto), new PairColumnValue("COR_PRODUTO", _pItemPed.Item.CorProduto),
+                new PairColumnValue("TAMANHO", tamanho), new PairColumnValue("DATA", DateTime.Today), new PairColumnValue("PEDIDO", PedNumber)).ToInt32(0) - PesquisaEstoqueLoja;
 
             PesquisaEstoqueLoja = 0;
 
@@ -1073,9 +1123,9 @@ namespace jalriren.libvloja
         public void GetPrecoOperacao(string codigoOperacao, entities.ItemPedido item)
         {
             var operacao = string.IsNullOrWhiteSpace(codigoOperacao)
-                ? _manager.SqlQueryUniq($"select OPERACAO_VENDA from LOJA_PEDIDO where CODIGO_FILIAL_ORIGEM = '{EscapeSql(CodLoja)}' and PEDIDO = '{EscapeSql(item.PedidoNumero ?? PedNumber)}'")
+                ? _manager.SqlQueryUniq("select OPERACAO_VENDA from LOJA_PEDIDO where CODIGO_FILIAL_ORIGEM = @CODIGO_FILIAL_LOJA and PEDIDO = @PEDIDO", Loja, new PairColumnValue("PEDIDO", item.PedidoNumero ?? PedNumber))
                 : codigoOperacao;
-            var tabela = _manager.SqlQueryUniq($"select CODIGO_TAB_PRECO from LOJA_OPERACOES_VENDA where OPERACAO_VENDA = '{EscapeSql(operacao)}'")?.TrimEnd();
+            var tabela = _manager.SqlQueryUniq("select CODIGO_TAB_PRECO from LOJA_OPERACOES_VENDA where OPERACAO_VENDA = @OPERACAO_VENDA", new PairColumnValue("OPERACAO_VENDA", operacao))?.TrimEnd();
 
             var produto = new PedidoProduto(_manager);
             if (!produto.GetProdBipado(item.CodigoBarras))
@@ -1109,9 +1159,9 @@ namespace jalriren.libvloja
 
         public void AlterarOperacaoVenda(string codigoOperacao, string pedido)
         {
-            var where = $"CODIGO_FILIAL_ORIGEM = '{EscapeSql(CodLoja)}' and PEDIDO = '{EscapeSql(pedido)}'";
-            var atual = _manager.SqlQueryUniq($"select OPERACAO_VENDA from LOJA_PEDIDO where {where}")?.TrimEnd();
-            var original = _manager.SqlQueryUniq($"select OPERACAO_VENDA_ORIGINAL from LOJA_PEDIDO where {where}")?.TrimEnd();
+            var where = "CODIGO_FILIAL_ORIGEM = @CODIGO_FILIAL_LOJA and PEDIDO = @PEDIDO";
+            var atual = _manager.SqlQueryUniq($"select OPERACAO_VENDA from LOJA_PEDIDO where {where}", Loja, new PairColumnValue("PEDIDO", pedido))?.TrimEnd();
+            var original = _manager.SqlQueryUniq($"select OPERACAO_VENDA_ORIGINAL from LOJA_PEDIDO where {where}", Loja, new PairColumnValue("PEDIDO", pedido))?.TrimEnd();
 
             var dq = UpdatePedido(pedido);
             if (string.IsNullOrWhiteSpace(codigoOperacao))
@@ -1123,7 +1173,7 @@ namespace jalriren.libvloja
                 dq.AddColumnItem(new PairColumnValue("OPERACAO_VENDA_ORIGINAL", atual));
 
             dq.AddColumnItem(new PairColumnValue("OPERACAO_VENDA", codigoOperacao));
-            dq.AddColumnItem(new PairColumnValue("CODIGO_TAB_PRECO", _manager.SqlQueryUniq($"select CODIGO_TAB_PRECO from LOJA_OPERACOES_VENDA where OPERACAO_VENDA = '{EscapeSql(codigoOperacao)}'")?.TrimEnd()));
+            dq.AddColumnItem(new PairColumnValue("CODIGO_TAB_PRECO", _manager.SqlQueryUniq("select CODIGO_TAB_PRECO from LOJA_OPERACOES_VENDA where OPERACAO_VENDA = @OPERACAO_VENDA", new PairColumnValue("OPERACAO_VENDA", codigoOperacao))?.TrimEnd()));
             _manager.SqlExecute(dq.UpdateString());
         }
 
@@ -1314,10 +1364,11 @@ namespace jalriren.libvloja
         /// </summary>
         public void RemoveVendorItem(entities.Pedido pedido)
         {
-            _manager.SqlExecute($@"delete pv from LOJA_PEDIDO_VENDEDOR pv
-                    where pv.PEDIDO = '{EscapeSql(pedido.Numero)}' and pv.CODIGO_FILIAL_ORIGEM = '{EscapeSql(CodLoja)}'
+            _manager.SqlExecute(@"delete pv from LOJA_PEDIDO_VENDEDOR pv
+                    where pv.PEDIDO = @PEDIDO and pv.CODIGO_FILIAL_ORIGEM = @CODIGO_FILIAL_LOJA
                         and pv.VENDEDOR <> (select VENDEDOR from LOJA_PEDIDO lp where lp.PEDIDO = pv.PEDIDO and lp.CODIGO_FILIAL_ORIGEM = pv.CODIGO_FILIAL_ORIGEM)
-                        and not exists (select 1 from LOJA_PEDIDO_PRODUTO pp where pp.PEDIDO = pv.PEDIDO and pp.CODIGO_FILIAL_ORIGEM = pv.CODIGO_FILIAL_ORIGEM and pp.ID_VENDEDOR = pv.ID_VENDEDOR)");
+                        and not exists (select 1 from LOJA_PEDIDO_PRODUTO pp where pp.PEDIDO = pv.PEDIDO and pp.CODIGO_FILIAL_ORIGEM = pv.CODIGO_FILIAL_ORIGEM and pp.ID_VENDEDOR = pv.ID_VENDEDOR)",
+                Loja, new PairColumnValue("PEDIDO", pedido.Numero));
         }
 
         public void ChangeVendor(entities.Pedido pedido, entities.Vendedor vendedor)
@@ -1327,11 +1378,11 @@ namespace jalriren.libvloja
 
         public bool SetTicketTroca(string tickettroca, string ticket, string codigofilial)
         {
-            var chave = _manager.SqlQueryUniq($@"select top 1 i.CHAVE_NFE
+            var chave = _manager.SqlQueryUniq(@"select top 1 i.CHAVE_NFE
                     from LOJA_VENDA_PGTO d (nolock)
                         join LOJA_NOTA_FISCAL i (nolock) on d.CODIGO_FILIAL = i.CODIGO_FILIAL and d.NUMERO_FISCAL_VENDA = i.NF_NUMERO and d.SERIE_NF_SAIDA = i.SERIE_NF
                         join LOJA_VENDA a (nolock) on d.CODIGO_FILIAL = a.CODIGO_FILIAL and d.TERMINAL = a.TERMINAL and d.LANCAMENTO_CAIXA = a.LANCAMENTO_CAIXA
-                    where a.TICKET = '{EscapeSql(tickettroca)}' and a.CODIGO_FILIAL = '{EscapeSql(codigofilial)}'");
+                    where a.TICKET = @TICKET and a.CODIGO_FILIAL = @CODIGO_FILIAL", new PairColumnValue("TICKET", tickettroca), new PairColumnValue("CODIGO_FILIAL", codigofilial));
 
             var dq = new DataQuery("LOJA_VENDA_TROCA");
             dq.AddColumnItem(new PairColumnValue("CHAVE_NFE_REFERENCIADA", chave));
@@ -1360,8 +1411,9 @@ namespace jalriren.libvloja
             var entidade = _manager.Pedido.Get(_manager.Pedido.PedNumber);
             decimal total = entidade.Total - entidade.Pago;
 
-            var desconto = _manager.SqlQueryUniq($@"select isnull(max(DESCONTO_PGTO), 0) from LOJA_OPERACOES_PGTOS
-                    where OPERACAO_VENDA = '{EscapeSql(_manager.Config.CodOperacao)}' and COD_FORMA_PGTO = '{EscapeSql(_manager.Payment.CodPgto)}'").ToDecimal(0m);
+            var desconto = _manager.SqlQueryUniq(@"select isnull(max(DESCONTO_PGTO), 0) from LOJA_OPERACOES_PGTOS
+                    where OPERACAO_VENDA = @OPERACAO_VENDA and COD_FORMA_PGTO = @COD_FORMA_PGTO",
+                new PairColumnValue("OPERACAO_VENDA", _manager.Config.CodOperacao), new PairColumnValue("COD_FORMA_PGTO", _manager.Payment.CodPgto)).ToDecimal(0m);
 
             return ((100 - desconto) / 100) * total;
         }
@@ -1371,14 +1423,14 @@ namespace jalriren.libvloja
         /// </summary>
         public bool ValidaTicketTroca(string tickettroca, string codigofilial)
         {
-            return _manager.SqlQueryUniq($@"select count(0) from LOJA_VENDA (nolock)
-                    where TICKET = '{EscapeSql(tickettroca)}' and CODIGO_FILIAL = '{EscapeSql(codigofilial)}'
-                        and DATA_HORA_CANCELAMENTO is null").ToInt32(0) > 0;
+            return _manager.SqlQueryUniq(@"select count(0) from LOJA_VENDA (nolock)
+                    where TICKET = @TICKET and CODIGO_FILIAL = @CODIGO_FILIAL
+                        and DATA_HORA_CANCELAMENTO is null", new PairColumnValue("TICKET", tickettroca), new PairColumnValue("CODIGO_FILIAL", codigofilial)).ToInt32(0) > 0;
         }
 
         public void ValidarTicketPersonalizado(string ticket)
         {
-            if (_manager.SqlQueryUniq($"select count(0) from LOJA_VENDA (nolock) where TICKET = '{EscapeSql(ticket)}' and CODIGO_FILIAL = '{EscapeSql(CodLoja)}'").ToInt32() > 0)
+            if (_manager.SqlQueryUniq("select count(0) from LOJA_VENDA (nolock) where TICKET = @TICKET and CODIGO_FILIAL = @CODIGO_FILIAL_LOJA", Loja, new PairColumnValue("TICKET", ticket)).ToInt32() > 0)
                 throw new BusinessException($"Este número de boleta ({ticket}) já foi utilizado em tickets. ");
         }
 
@@ -1455,21 +1507,33 @@ namespace jalriren.libvloja
 
         private void GerarVenda(string pedido, string codigoFilial, string terminal, string ticketPersonalizado, int gerarNFE, string transportadora, int volumes, decimal peso, int tipoFrete, string informacaoAdicional, bool indicaPresencial, decimal frete)
         {
-            var query = $@"exec LX_GERAR_VENDA_PEDIDO
-                    @PEDIDO = '{EscapeSql(pedido)}',
-                    @CODIGO_FILIAL = '{EscapeSql(codigoFilial)}',
-                    @TERMINAL = '{EscapeSql(terminal)}',
-                    @TICKET = {(string.IsNullOrWhiteSpace(ticketPersonalizado) ? "null" : "'" + EscapeSql(ticketPersonalizado) + "'")},
-                    @TIPO_EMISSAO_NFE = {gerarNFE},
-                    @TRANSPORTADORA = '{EscapeSql(transportadora)}',
-                    @VOLUMES = {volumes},
-                    @PESO = {peso.ToSqlString()},
-                    @TIPO_FRETE = {tipoFrete},
-                    @INFORMACAO_ADICIONAL = '{EscapeSql(informacaoAdicional)}',
-                    @INDICA_PRESENCIAL = {(indicaPresencial ? 1 : 0)},
-                    @FRETE = {frete.ToSqlString()}";
+            var query = @"exec LX_GERAR_VENDA_PEDIDO
+                    @PEDIDO = @PEDIDO,
+                    @CODIGO_FILIAL = @CODIGO_FILIAL,
+                    @TERMINAL = @TERMINAL,
+                    @TICKET = @TICKET,
+                    @TIPO_EMISSAO_NFE = @TIPO_EMISSAO_NFE,
+                    @TRANSPORTADORA = @TRANSPORTADORA,
+                    @VOLUMES = @VOLUMES,
+                    @PESO = @PESO,
+                    @TIPO_FRETE = @TIPO_FRETE,
+                    @INFORMACAO_ADICIONAL = @INFORMACAO_ADICIONAL,
+                    @INDICA_PRESENCIAL = @INDICA_PRESENCIAL,
+                    @FRETE = @FRETE";
 
-            _manager.SqlExecute(query);
+            _manager.SqlExecute(query,
+                new PairColumnValue("PEDIDO", pedido ?? string.Empty),
+                new PairColumnValue("CODIGO_FILIAL", codigoFilial ?? string.Empty),
+                new PairColumnValue("TERMINAL", terminal ?? string.Empty),
+                new PairColumnValue("TICKET", string.IsNullOrWhiteSpace(ticketPersonalizado) ? null : ticketPersonalizado),
+                new PairColumnValue("TIPO_EMISSAO_NFE", gerarNFE),
+                new PairColumnValue("TRANSPORTADORA", transportadora ?? string.Empty),
+                new PairColumnValue("VOLUMES", volumes),
+                new PairColumnValue("PESO", peso),
+                new PairColumnValue("TIPO_FRETE", tipoFrete),
+                new PairColumnValue("INFORMACAO_ADICIONAL", informacaoAdicional ?? string.Empty),
+                new PairColumnValue("INDICA_PRESENCIAL", indicaPresencial ? 1 : 0),
+                new PairColumnValue("FRETE", frete));
         }
 
         /// <summary>

@@ -24,7 +24,8 @@ namespace jalriren.libvloja
             _manager = pManager;
         }
 
-        private static string EscapeSql(string value) => value?.Replace("'", "''");
+        /// <summary>Código da loja (@CODIGO_FILIAL_LOJA), filtro de Query, QueryItem e QueryItemOrigem.</summary>
+        private Data.PairColumnValue Loja => new Data.PairColumnValue("CODIGO_FILIAL_LOJA", _manager.Config.CodLoja);
 
         private static string Tamanhos(string prefixo)
         {
@@ -197,9 +198,9 @@ namespace jalriren.libvloja
                         LEFT JOIN CTB_ESPECIE_SERIE G ON F.ESPECIE_SERIE = G.ESPECIE_SERIE
                         LEFT JOIN CADASTRO_CLI_FOR H ON LS.FORNECEDOR_DEVOLUCAO = H.NOME_CLIFOR
                         LEFT JOIN LOJA_NOTA_FISCAL LNF ON LNF.NF_NUMERO = LS.NUMERO_NF_TRANSFERENCIA AND LNF.SERIE_NF = LS.SERIE_NF AND LNF.CODIGO_FILIAL = LV.CODIGO_FILIAL
-                    WHERE LV.CODIGO_FILIAL = '{EscapeSql(_manager.Config.CodLoja)}'";
+                    WHERE LV.CODIGO_FILIAL = @CODIGO_FILIAL_LOJA";
 
-        private string QueryItem(string codigo) => $@"SELECT
+        private string QueryItem() => $@"SELECT
                         LSP.ROMANEIO_PRODUTO, LSP.FILIAL, LV.CODIGO_FILIAL, LSP.PRODUTO, P.DESC_PRODUTO, LSP.COR_PRODUTO, PC.DESC_COR_PRODUTO, P.GRADE,
                         LSP.QTDE_SAIDA, LSP.PRECO1, LSP.PRECO2, LSP.PRECO3, LSP.PRECO4, LSP.VALOR,
                         {Tamanhos("LSP.EN")},
@@ -209,9 +210,9 @@ namespace jalriren.libvloja
                         JOIN PRODUTOS P ON LSP.PRODUTO = P.PRODUTO
                         JOIN PRODUTO_CORES PC ON P.PRODUTO = PC.PRODUTO AND LSP.COR_PRODUTO = PC.COR_PRODUTO
                         JOIN PRODUTOS_TAMANHOS PT ON P.GRADE = PT.GRADE
-                    WHERE LV.CODIGO_FILIAL = '{EscapeSql(_manager.Config.CodLoja)}' AND LSP.ROMANEIO_PRODUTO = '{EscapeSql(codigo)}'";
+                    WHERE LV.CODIGO_FILIAL = @CODIGO_FILIAL_LOJA AND LSP.ROMANEIO_PRODUTO = @ROMANEIO_PRODUTO";
 
-        private string QueryItemOrigem(string codigo) => $@"SELECT
+        private string QueryItemOrigem() => $@"SELECT
                         LSO.ROMANEIO_PRODUTO, LSO.ROMANEIO_PRODUTO_ENTRADA, LSO.FILIAL, LSO.PRODUTO, P.DESC_PRODUTO, LSO.COR_PRODUTO, PC.DESC_COR_PRODUTO, P.GRADE,
                         LSO.QTDE_ENTRADA, LSO.PRECO1,
                         {Tamanhos("LSO.EN")},
@@ -221,79 +222,115 @@ namespace jalriren.libvloja
                         JOIN PRODUTOS P ON LSO.PRODUTO = P.PRODUTO
                         JOIN PRODUTO_CORES PC ON P.PRODUTO = PC.PRODUTO AND LSO.COR_PRODUTO = PC.COR_PRODUTO
                         JOIN PRODUTOS_TAMANHOS PT ON P.GRADE = PT.GRADE
-                    WHERE LV.CODIGO_FILIAL = '{EscapeSql(_manager.Config.CodLoja)}' AND LSO.ROMANEIO_PRODUTO = '{EscapeSql(codigo)}'";
+                    WHERE LV.CODIGO_FILIAL = @CODIGO_FILIAL_LOJA AND LSO.ROMANEIO_PRODUTO = @ROMANEIO_PRODUTO";
 
+        /// <summary>
+        /// Texto da busca filtrada; os valores dos filtros são parâmetros (@nome), com @CODIGO_FILIAL_LOJA de Query.
+        /// </summary>
         public string GetQuery(string chaves, string codigo, string filialDestino, string terceiro, DateTime? emissaoDe, DateTime? emissaoAte, decimal? valorTotalDe, decimal? valorTotalAte)
         {
+            return GetQuery(chaves, codigo, filialDestino, terceiro, emissaoDe, emissaoAte, valorTotalDe, valorTotalAte, new List<Data.PairColumnValue>());
+        }
+
+        private string GetQuery(string chaves, string codigo, string filialDestino, string terceiro, DateTime? emissaoDe, DateTime? emissaoAte, decimal? valorTotalDe, decimal? valorTotalAte, List<Data.PairColumnValue> parametros)
+        {
             var filtro = new StringBuilder();
+            parametros.Add(Loja);
 
             if (!string.IsNullOrWhiteSpace(chaves))
-                filtro.Append($" and romaneio_produto + coalesce(filial_destino, '') + coalesce(codigo_filial_destino, '') + coalesce(fornecedor_devolucao, '') + coalesce(desc_tipo_entrada_saida, '') + coalesce(numero_nf_transferencia, '') like '{chaves.ToSqlSearchKey()}'");
+            {
+                filtro.Append(" and romaneio_produto + coalesce(filial_destino, '') + coalesce(codigo_filial_destino, '') + coalesce(fornecedor_devolucao, '') + coalesce(desc_tipo_entrada_saida, '') + coalesce(numero_nf_transferencia, '') like @CHAVES");
+                parametros.Add(new Data.PairColumnValue("CHAVES", chaves.ToSqlSearchKey().Replace("''", "'")));
+            }
             if (!string.IsNullOrWhiteSpace(codigo))
-                filtro.Append($" and romaneio_produto like '{EscapeSql(codigo)}%'");
+            {
+                filtro.Append(" and romaneio_produto like @ROMANEIO_PRODUTO + '%'");
+                parametros.Add(new Data.PairColumnValue("ROMANEIO_PRODUTO", codigo));
+            }
             if (!string.IsNullOrWhiteSpace(filialDestino))
-                filtro.Append($" and coalesce(filial_destino, '') + coalesce(codigo_filial_destino, '') like '{filialDestino.ToSqlSearchKey()}'");
+            {
+                filtro.Append(" and coalesce(filial_destino, '') + coalesce(codigo_filial_destino, '') like @FILIAL_DESTINO");
+                parametros.Add(new Data.PairColumnValue("FILIAL_DESTINO", filialDestino.ToSqlSearchKey().Replace("''", "'")));
+            }
             if (!string.IsNullOrWhiteSpace(terceiro))
-                filtro.Append($" and coalesce(fornecedor_devolucao, '') + coalesce(cod_clifor, '') like '{terceiro.ToSqlSearchKey()}'");
+            {
+                filtro.Append(" and coalesce(fornecedor_devolucao, '') + coalesce(cod_clifor, '') like @TERCEIRO");
+                parametros.Add(new Data.PairColumnValue("TERCEIRO", terceiro.ToSqlSearchKey().Replace("''", "'")));
+            }
             if (emissaoDe.HasValue)
-                filtro.Append($" and emissao >= '{emissaoDe.Value.ToSqlString()}'");
+            {
+                filtro.Append(" and emissao >= @EMISSAO_DE");
+                parametros.Add(new Data.PairColumnValue("EMISSAO_DE", emissaoDe.Value));
+            }
             if (emissaoAte.HasValue)
-                filtro.Append($" and emissao <= '{emissaoAte.Value.ToSqlString()}'");
+            {
+                filtro.Append(" and emissao <= @EMISSAO_ATE");
+                parametros.Add(new Data.PairColumnValue("EMISSAO_ATE", emissaoAte.Value));
+            }
             if (valorTotalDe.HasValue)
-                filtro.Append($" and valor_total >= {valorTotalDe.Value.ToSqlString()}");
+            {
+                filtro.Append(" and valor_total >= @VALOR_TOTAL_DE");
+                parametros.Add(new Data.PairColumnValue("VALOR_TOTAL_DE", valorTotalDe.Value));
+            }
             if (valorTotalAte.HasValue)
-                filtro.Append($" and valor_total <= {valorTotalAte.Value.ToSqlString()}");
+            {
+                filtro.Append(" and valor_total <= @VALOR_TOTAL_ATE");
+                parametros.Add(new Data.PairColumnValue("VALOR_TOTAL_ATE", valorTotalAte.Value));
+            }
 
             return $"select * from ({Query}) as sw where 1 = 1 {filtro}";
         }
 
         public int Count(string chaves, string codigo, string filialDestino, string terceiro, DateTime? emissaoDe, DateTime? emissaoAte, decimal? valorTotalDe, decimal? valorTotalAte)
         {
-            var sql = $"select count(0) from ({GetQuery(chaves, codigo, filialDestino, terceiro, emissaoDe, emissaoAte, valorTotalDe, valorTotalAte)}) as sc";
-            return _manager.SqlQueryUniq(sql).ToInt32();
+            var parametros = new List<Data.PairColumnValue>();
+            var sql = $"select count(0) from ({GetQuery(chaves, codigo, filialDestino, terceiro, emissaoDe, emissaoAte, valorTotalDe, valorTotalAte, parametros)}) as sc";
+            return _manager.SqlQueryUniq(sql, parametros.ToArray()).ToInt32();
         }
 
         public entities.Saida Get(string codigo)
         {
-            var sql = $"select * from ({Query}) as sw where ROMANEIO_PRODUTO = '{EscapeSql(codigo)}'";
-            return ConvertData(_manager.SqlQuery(sql)).FirstOrDefault();
+            var sql = $"select * from ({Query}) as sw where ROMANEIO_PRODUTO = @ROMANEIO_PRODUTO";
+            return ConvertData(_manager.SqlQuery(sql, Loja, new Data.PairColumnValue("ROMANEIO_PRODUTO", codigo))).FirstOrDefault();
         }
 
         public entities.Saida GetByNF(string numero, string serie)
         {
-            var sql = $"select * from ({Query}) as sw where NUMERO_NF_TRANSFERENCIA = '{EscapeSql(numero)}' and SERIE_NF = '{EscapeSql(serie)}'";
-            return ConvertData(_manager.SqlQuery(sql)).FirstOrDefault();
+            var sql = $"select * from ({Query}) as sw where NUMERO_NF_TRANSFERENCIA = @NUMERO_NF_TRANSFERENCIA and SERIE_NF = @SERIE_NF";
+            return ConvertData(_manager.SqlQuery(sql, Loja, new Data.PairColumnValue("NUMERO_NF_TRANSFERENCIA", numero), new Data.PairColumnValue("SERIE_NF", serie))).FirstOrDefault();
         }
 
         public List<entities.Saida> GetAll()
         {
-            return ConvertData(_manager.SqlQuery($"select * from ({Query}) as sub order by EMISSAO desc"));
+            return ConvertData(_manager.SqlQuery($"select * from ({Query}) as sub order by EMISSAO desc", Loja));
         }
 
         public List<entities.Saida> GetAll(string chaves, string codigo, string filialDestino, string terceiro, DateTime? emissaoDe, DateTime? emissaoAte, decimal? valorTotalDe, decimal? valorTotalAte)
         {
-            return ConvertData(_manager.SqlQuery(GetQuery(chaves, codigo, filialDestino, terceiro, emissaoDe, emissaoAte, valorTotalDe, valorTotalAte)));
+            var parametros = new List<Data.PairColumnValue>();
+            return ConvertData(_manager.SqlQuery(GetQuery(chaves, codigo, filialDestino, terceiro, emissaoDe, emissaoAte, valorTotalDe, valorTotalAte, parametros), parametros.ToArray()));
         }
 
         public List<entities.Saida> GetAll(string chaves, string codigo, string filialDestino, string terceiro, DateTime? emissaoDe, DateTime? emissaoAte, decimal? valorTotalDe, decimal? valorTotalAte, string sortexpression, int skip, int take)
         {
-            var sql = GetQuery(chaves, codigo, filialDestino, terceiro, emissaoDe, emissaoAte, valorTotalDe, valorTotalAte);
-            return ConvertData(_manager.SqlQuery(sql, sortexpression.ToDefault("data_para_transferencia desc, romaneio_produto"), skip, take));
+            var parametros = new List<Data.PairColumnValue>();
+            var sql = GetQuery(chaves, codigo, filialDestino, terceiro, emissaoDe, emissaoAte, valorTotalDe, valorTotalAte, parametros);
+            return ConvertData(_manager.SqlQuery(sql, sortexpression.ToDefault("data_para_transferencia desc, romaneio_produto"), skip, take, parametros, 0, 0, null));
         }
 
         public List<entities.Saida> GetAllPendente()
         {
-            return ConvertData(_manager.SqlQuery($"select * from ({Query}) as sub where SAIDA_ENCERRADA = 0 and SAIDA_CANCELADA = 0 order by EMISSAO desc"));
+            return ConvertData(_manager.SqlQuery($"select * from ({Query}) as sub where SAIDA_ENCERRADA = 0 and SAIDA_CANCELADA = 0 order by EMISSAO desc", Loja));
         }
 
         public List<ItemSaida> GetItens(string codigo)
         {
-            return ConvertDataItem(_manager.SqlQuery(QueryItem(codigo)));
+            return ConvertDataItem(_manager.SqlQuery(QueryItem(), Loja, new Data.PairColumnValue("ROMANEIO_PRODUTO", codigo)));
         }
 
         public List<ItemSaidaOrigem> GetItensOrigem(string codigo)
         {
-            return ConvertDataItemOrigem(_manager.SqlQuery(QueryItemOrigem(codigo)));
+            return ConvertDataItemOrigem(_manager.SqlQuery(QueryItemOrigem(), Loja, new Data.PairColumnValue("ROMANEIO_PRODUTO", codigo)));
         }
 
         /// <summary>
@@ -348,7 +385,8 @@ namespace jalriren.libvloja
             if (_manager.SqlExecute(dq.UpdateString()) <= 0)
                 _manager.SqlExecute(dq.InsertString());
 
-            return _manager.SqlQuery($"select * from LOJA_SAIDAS where ROMANEIO_PRODUTO = '{EscapeSql(romaneioProduto)}' and FILIAL = '{EscapeSql(filial)}'");
+            return _manager.SqlQuery("select * from LOJA_SAIDAS where ROMANEIO_PRODUTO = @ROMANEIO_PRODUTO and FILIAL = @FILIAL",
+                new Data.PairColumnValue("ROMANEIO_PRODUTO", romaneioProduto), new Data.PairColumnValue("FILIAL", filial));
         }
 
         public void SaveItemSaida(ItemSaida item)
@@ -389,7 +427,7 @@ namespace jalriren.libvloja
             if (_manager.SqlExecute(dq.UpdateString()) <= 0)
                 _manager.SqlExecute(dq.InsertString());
 
-            return _manager.SqlQuery(QueryItem(romaneioProduto));
+            return _manager.SqlQuery(QueryItem(), Loja, new Data.PairColumnValue("ROMANEIO_PRODUTO", romaneioProduto));
         }
 
         public void SaveItemSaidaOrigem(ItemSaidaOrigem item)
@@ -446,22 +484,29 @@ namespace jalriren.libvloja
         /// </summary>
         public int GerarNotaSaida(string filial, string romaneio, string serie, string natureza, string informacaoAdicional, Transportadora transportadora, decimal? peso, string tipoFrete, string volume, decimal frete)
         {
-            var sql = string.Format(@"
+            var sql = @"
                 EXEC LX_GERAR_NFE_SAIDA
-                        @ROMANEIO_PRODUTO = '{0}',
-                        @FILIAL = '{1}',
-                        @SERIE_NF = '{2}',
-                        @NATUREZA_OPERACAO = '{3}',
-                        @VOLUMES = '{4}',
-                        @TRANSPORTADORA = {5},
-                        @PESO = {6},
-                        @TIPO_FRETE = {7},
-                        @INFORMACAO_ADICIONAL = '{8}',
-                        @FRETE = {9}",
-                EscapeSql(romaneio), EscapeSql(filial), EscapeSql(serie), EscapeSql(natureza), volume.ToInt32(0),
-                string.IsNullOrWhiteSpace(transportadora?.Codigo) ? "null" : "'" + EscapeSql(transportadora.Codigo) + "'",
-                peso.HasValue ? peso.Value.ToSqlString() : "null", tipoFrete.ToInt32(0), EscapeSql(informacaoAdicional), frete.ToSqlString());
-            return _manager.SqlExecute(sql);
+                        @ROMANEIO_PRODUTO = @ROMANEIO_PRODUTO,
+                        @FILIAL = @FILIAL,
+                        @SERIE_NF = @SERIE_NF,
+                        @NATUREZA_OPERACAO = @NATUREZA_OPERACAO,
+                        @VOLUMES = @VOLUMES,
+                        @TRANSPORTADORA = @TRANSPORTADORA,
+                        @PESO = @PESO,
+                        @TIPO_FRETE = @TIPO_FRETE,
+                        @INFORMACAO_ADICIONAL = @INFORMACAO_ADICIONAL,
+                        @FRETE = @FRETE";
+            return _manager.SqlExecute(sql,
+                new Data.PairColumnValue("ROMANEIO_PRODUTO", romaneio),
+                new Data.PairColumnValue("FILIAL", filial),
+                new Data.PairColumnValue("SERIE_NF", serie),
+                new Data.PairColumnValue("NATUREZA_OPERACAO", natureza),
+                new Data.PairColumnValue("VOLUMES", volume.ToInt32(0).ToString()),
+                new Data.PairColumnValue("TRANSPORTADORA", string.IsNullOrWhiteSpace(transportadora?.Codigo) ? null : transportadora.Codigo),
+                new Data.PairColumnValue("PESO", peso),
+                new Data.PairColumnValue("TIPO_FRETE", tipoFrete.ToInt32(0)),
+                new Data.PairColumnValue("INFORMACAO_ADICIONAL", informacaoAdicional ?? string.Empty),
+                new Data.PairColumnValue("FRETE", frete));
         }
 
         public int UpdatePDF(string pdfFile, string romaneio, string filial)
@@ -480,17 +525,25 @@ namespace jalriren.libvloja
 
         public void DeleteItens(entities.Saida item, ItemSaida itemSaida)
         {
-            _manager.SqlExecute(GetQueryDeleteItens(item, itemSaida));
+            _manager.SqlExecute(GetQueryDeleteItens(item, itemSaida),
+                new Data.PairColumnValue("PRODUTO", itemSaida.Produto.Codigo),
+                new Data.PairColumnValue("ROMANEIO_PRODUTO", item.Codigo),
+                new Data.PairColumnValue("COR_PRODUTO", itemSaida.CorProduto.Codigo),
+                new Data.PairColumnValue("FILIAL", item.Filial?.Nome ?? _manager.Config.NomeLoja));
         }
 
+        /// <summary>
+        /// Texto do DELETE que DeleteItens executa; os valores vão como @PRODUTO, @ROMANEIO_PRODUTO, @COR_PRODUTO e @FILIAL.
+        /// </summary>
         public string GetQueryDeleteItens(entities.Saida item, ItemSaida itemSaida)
         {
-            return $"DELETE FROM LOJA_SAIDAS_PRODUTO WHERE PRODUTO = '{EscapeSql(itemSaida.Produto.Codigo)}' AND ROMANEIO_PRODUTO = '{EscapeSql(item.Codigo)}' AND COR_PRODUTO = '{EscapeSql(itemSaida.CorProduto.Codigo)}' AND FILIAL = '{EscapeSql(item.Filial?.Nome ?? _manager.Config.NomeLoja)}'";
+            return "DELETE FROM LOJA_SAIDAS_PRODUTO WHERE PRODUTO = @PRODUTO AND ROMANEIO_PRODUTO = @ROMANEIO_PRODUTO AND COR_PRODUTO = @COR_PRODUTO AND FILIAL = @FILIAL";
         }
 
         public void DeleteItensOrigem(string codigo)
         {
-            _manager.SqlExecute($"DELETE FROM LOJA_SAIDAS_ORIGEM WHERE ROMANEIO_PRODUTO = '{EscapeSql(codigo)}' AND FILIAL = '{EscapeSql(_manager.Config.NomeLoja)}'");
+            _manager.SqlExecute("DELETE FROM LOJA_SAIDAS_ORIGEM WHERE ROMANEIO_PRODUTO = @ROMANEIO_PRODUTO AND FILIAL = @FILIAL",
+                new Data.PairColumnValue("ROMANEIO_PRODUTO", codigo), new Data.PairColumnValue("FILIAL", _manager.Config.NomeLoja));
         }
     }
 }

@@ -2,6 +2,7 @@
  * Static entry point that receives the route collection for registering routes.
  */
 using System.Web;
+using System.Web.Mvc;
 using System.Web.Routing;
 
 namespace jalriren.app
@@ -10,6 +11,21 @@ namespace jalriren.app
     {
         public static void RegisterRoutes(RouteCollection routes)
         {
+            routes.IgnoreRoute("{resource}.axd/{*pathInfo}");
+
+            routes.MapMvcAttributeRoutes();
+
+            routes.MapRoute(
+                name: "Login",
+                url: "",
+                defaults: new { controller = "Security", action = "Login" }
+            );
+
+            routes.MapRoute(
+                name: "Default",
+                url: "{controller}/{action}/{id}",
+                defaults: new { action = "Index", id = UrlParameter.Optional }
+            );
         }
     }
 }

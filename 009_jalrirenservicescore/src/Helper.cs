@@ -16,6 +16,7 @@ namespace jalriren.services.core
     using System.Threading;
     using System.Web;
     using System.Web.SessionState;
+    using Settings = jalriren.biz.Settings;
 
     public static class Helper
     {

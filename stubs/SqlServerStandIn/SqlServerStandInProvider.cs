@@ -6,6 +6,8 @@
 // Database File is absent). |DataDirectory| is expanded. SQL Server keys (Data Source when Database File is
 // given, Initial Catalog, User ID, Password, Workstation ID, ...) are accepted and ignored.
 // When the file does not exist yet and Schema names a T-SQL script, the script is run on the new file.
+// Stored procedures that a script creates (CREATE PROCEDURE) are kept as text in the table sys_procedures and
+// run by EXEC; OBJECT_ID(name[, 'P']) and sys.objects see them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -91,10 +93,13 @@ namespace jalriren.stubs.sqlserver
             Inner.Open();
             Raw("PRAGMA busy_timeout = 30000; PRAGMA case_sensitive_like = 0;" +
                 "CREATE TABLE IF NOT EXISTS sys_extended_properties (class int DEFAULT 0, major_id int DEFAULT 0, minor_id int DEFAULT 0, name varchar(128) COLLATE TSQL_CI, value varchar(7500));" +
+                // stored procedures of the schema script (CREATE PROCEDURE): their T-SQL text, run by EXEC (TSqlBatch.RunProcedure)
+                "CREATE TABLE IF NOT EXISTS sys_procedures (name varchar(128) COLLATE TSQL_CI PRIMARY KEY, definition text);" +
                 "CREATE TEMP VIEW IF NOT EXISTS sys_tables AS SELECT name COLLATE TSQL_CI AS name, rowid AS object_id FROM main.sqlite_master WHERE type = 'table';" +
                 "CREATE TEMP VIEW IF NOT EXISTS sys_views AS SELECT name COLLATE TSQL_CI AS name, rowid AS object_id FROM main.sqlite_master WHERE type = 'view';" +
                 "CREATE TEMP VIEW IF NOT EXISTS sys_columns AS SELECT p.name COLLATE TSQL_CI AS name, m.rowid AS object_id FROM main.sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type IN ('table','view');" +
-                "CREATE TEMP VIEW IF NOT EXISTS sys_objects AS SELECT name COLLATE TSQL_CI AS name, rowid AS object_id, rowid AS id, CASE type WHEN 'table' THEN 'U' WHEN 'view' THEN 'V' ELSE 'X' END AS xtype, CASE type WHEN 'table' THEN 'U' WHEN 'view' THEN 'V' ELSE 'X' END AS type FROM main.sqlite_master;" +
+                "CREATE TEMP VIEW IF NOT EXISTS sys_objects AS SELECT name COLLATE TSQL_CI AS name, rowid AS object_id, rowid AS id, CASE type WHEN 'table' THEN 'U' WHEN 'view' THEN 'V' ELSE 'X' END AS xtype, CASE type WHEN 'table' THEN 'U' WHEN 'view' THEN 'V' ELSE 'X' END AS type FROM main.sqlite_master" +
+                " UNION ALL SELECT name, -rowid, -rowid, 'P', 'P' FROM main.sys_procedures;" +
                 "CREATE TEMP VIEW IF NOT EXISTS sysobjects AS SELECT * FROM sys_objects;");
             if (novo && !string.IsNullOrEmpty(schema)) RunScript(File.ReadAllText(schema));
         }

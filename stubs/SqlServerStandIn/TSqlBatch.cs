@@ -1,6 +1,7 @@
 // Part of the SQL Server stand-in (see SqlServerStandInProvider.cs): runs one T-SQL batch.
 // Control flow (IF/WHILE/BEGIN..END/TRY..CATCH/RETURN), variables, transactions, RAISERROR, cursors and
-// EXEC are interpreted here; every other statement is rewritten by TSqlTranslator and run on SQLite.
+// EXEC (of system procedures, dynamic SQL and the procedures kept by CREATE PROCEDURE) are interpreted here;
+// every other statement is rewritten by TSqlTranslator and run on SQLite.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -195,6 +196,23 @@ namespace jalriren.stubs.sqlserver
                 case DeallocateCursorStatement dc2:
                     cursors.Remove(dc2.Cursor.Name.Value);
                     return;
+                case ProcedureStatementBody proc:   // CREATE / ALTER / CREATE OR ALTER PROCEDURE: kept as text, run by EXEC
+                    {
+                        var text = string.Concat(Enumerable.Range(proc.FirstTokenIndex, proc.LastTokenIndex - proc.FirstTokenIndex + 1).Select(i => proc.ScriptTokenStream[i].Text));
+                        var name = proc.ProcedureReference.Name.BaseIdentifier.Value;
+                        if (proc is CreateProcedureStatement && ProcedureText(name) != null)
+                            throw new StandInSqlException("There is already an object named '" + name + "' in the database.");
+                        Raw("DELETE FROM sys_procedures WHERE name = @n; INSERT INTO sys_procedures (name, definition) VALUES (@n, @v)", name, text);
+                        return;
+                    }
+                case DropProcedureStatement dp:
+                    foreach (var o in dp.Objects)
+                    {
+                        if (ProcedureText(o.BaseIdentifier.Value) == null && !dp.IsIfExists)
+                            throw new StandInSqlException("Cannot drop the procedure '" + o.BaseIdentifier.Value + "', because it does not exist.");
+                        Raw("DELETE FROM sys_procedures WHERE name = @n", o.BaseIdentifier.Value, null);
+                    }
+                    return;
             }
             var typeName = s.GetType().Name;
             // SET NOCOUNT/LANGUAGE/ANSI_*/DATEFORMAT/TRANSACTION ISOLATION ... and USE: nothing to do on SQLite
@@ -358,7 +376,66 @@ namespace jalriren.stubs.sqlserver
                         return;
                     }
             }
-            throw new StandInSqlException("SqlServerStandIn: stored procedure '" + name + "' is not in the repository and is not emulated.");
+            var definition = ProcedureText(name);
+            if (definition == null)
+                throw new StandInSqlException("SqlServerStandIn: stored procedure '" + name + "' is not in the repository and is not emulated.");
+            RunProcedure(name, definition, proc.Parameters);
+        }
+
+        string ProcedureText(string name)
+        {
+            using (var c = cn.Inner.CreateCommand())
+            {
+                c.CommandText = "SELECT definition FROM sys_procedures WHERE name = @n";
+                c.Parameters.Add(new SqliteParameter("@n", name ?? ""));
+                return c.ExecuteScalar() as string;
+            }
+        }
+
+        // Runs a procedure kept by CREATE PROCEDURE: its parameters take the EXEC arguments (by name or by
+        // position, else their defaults), its body runs as a batch of its own, its result sets and row
+        // counts join this batch's, and OUTPUT arguments take the parameters' values back.
+        void RunProcedure(string name, string definition, IList<ExecuteParameter> arguments)
+        {
+            IList<ParseError> errors;
+            var script = new TSql160Parser(true).Parse(new StringReader(definition), out errors) as TSqlScript;
+            if (errors.Count > 0)
+                throw new StandInSqlException("SqlServerStandIn: procedure '" + name + "' does not parse: " + errors[0].Message);
+            var body = script.Batches.SelectMany(b => b.Statements).OfType<ProcedureStatementBody>().First();
+            var child = new TSqlBatch(cn, null);
+            child.tr = new TSqlTranslator(script.ScriptTokenStream, cn.GetColumnTypes());
+            script.Accept(child.tr);
+            var declared = body.Parameters.ToList();
+            if (arguments.Count(a => a.Variable == null) > declared.Count)
+                throw new StandInSqlException("Procedure or function " + name + " has too many arguments specified.");
+            var outputs = new List<Tuple<string, string>>();
+            for (int i = 0; i < declared.Count; i++)
+            {
+                var n = declared[i].VariableName.Value.ToLowerInvariant();
+                child.varTypes[n] = TSqlTranslator.TypeText(declared[i].DataType);
+                var a = arguments.FirstOrDefault(x => x.Variable != null && string.Equals(x.Variable.Name, n, StringComparison.OrdinalIgnoreCase))
+                    ?? (i < arguments.Count && arguments[i].Variable == null ? arguments[i] : null);
+                object v;
+                if (a != null && a.ParameterValue != null && !(a.ParameterValue is DefaultLiteral)) v = Eval(a.ParameterValue);
+                else if (declared[i].Value != null) v = child.Eval(declared[i].Value);
+                else throw new StandInSqlException("Procedure or function '" + name + "' expects parameter '" + declared[i].VariableName.Value + "', which was not supplied.");
+                child.vars[n] = child.Coerce(n, v);
+                var target = a?.ParameterValue as VariableReference;
+                if (a != null && a.IsOutput && target != null) outputs.Add(Tuple.Create(n, target.Name.ToLowerInvariant()));
+            }
+            foreach (var a in arguments.Where(x => x.Variable != null))
+                if (!declared.Any(d => string.Equals(d.VariableName.Value, a.Variable.Name, StringComparison.OrdinalIgnoreCase)))
+                    throw new StandInSqlException(a.Variable.Name + " is not a parameter for procedure " + name + ".");
+            try
+            {
+                if (body.StatementList != null)
+                    foreach (var x in body.StatementList.Statements) child.Exec(x);
+            }
+            catch (ReturnSignal) { }
+            Results.AddRange(child.Results);
+            RowsAffected += child.RowsAffected;
+            vars["@__rowcount"] = child.vars["@__rowcount"];
+            foreach (var o in outputs) vars[o.Item2] = Coerce(o.Item2, child.vars[o.Item1]);
         }
 
         void Raw(string sql, object n, object v)

@@ -184,7 +184,15 @@ namespace jalriren.stubs.sqlserver
                 case "ERROR_MESSAGE": case "ERROR_SEVERITY": case "ERROR_STATE": case "ERROR_NUMBER":
                     Replace(node, () => "@__" + name.ToLowerInvariant()); break;
                 case "OBJECT_ID":
-                    Replace(node, () => "(SELECT rowid FROM sqlite_master WHERE name = " + Emit(node.Parameters[0]) + " COLLATE TSQL_CI)"); break;
+                    // tables and views are in sqlite_master; stored procedures in sys_procedures (negative ids). With a
+                    // type, 'P' looks at procedures only and any other type at tables and views only.
+                    Replace(node, () =>
+                    {
+                        var table = "(SELECT rowid FROM sqlite_master WHERE name = " + Emit(node.Parameters[0]) + " COLLATE TSQL_CI)";
+                        var proc = "(SELECT -rowid FROM sys_procedures WHERE name = " + Emit(node.Parameters[0]) + " COLLATE TSQL_CI)";
+                        if (node.Parameters.Count < 2) return "coalesce(" + table + ", " + proc + ")";
+                        return "(CASE WHEN upper(trim(" + Emit(node.Parameters[1]) + ")) IN ('P', 'PC') THEN " + proc + " ELSE " + table + " END)";
+                    }); break;
                 case "COL_LENGTH":
                     Replace(node, () => "(SELECT 1 FROM sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.name = " + Emit(node.Parameters[0])
                         + " COLLATE TSQL_CI AND p.name = " + Emit(node.Parameters[1]) + " COLLATE TSQL_CI)"); break;
@@ -252,7 +260,7 @@ namespace jalriren.stubs.sqlserver
             var dt = node.DataType as SqlDataTypeReference;
             if (dt != null)
             {
-                Replace(dt, () => TypeText(dt));
+                Replace(dt, () => TypeText(dt).Replace("(max)", ""));   // SQLite type names take numbers only: varchar(max) is varchar
                 switch (dt.SqlDataTypeOption)
                 {
                     case SqlDataTypeOption.Char: case SqlDataTypeOption.VarChar: case SqlDataTypeOption.NChar:

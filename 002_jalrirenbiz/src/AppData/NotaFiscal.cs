@@ -80,7 +80,7 @@ namespace jalriren.biz.AppData
                     nota.Numero,
                     string.IsNullOrEmpty(nota.Serie.CodigoSerieSintegra) ? nota.Serie.Codigo : nota.Serie.CodigoSerieSintegra);
 
-                RetornoMigrate retornoConsulta = jalriren.comm.NFeMigrate.SendConsultaNota(xml,
+                RetornoMigrate retornoConsulta = NFeMigrate.SendConsultaNota(xml,
                     entCfg.Migrate.ChaveCliente,
                     nota.Terminal.Codigo ?? "000",
                     entCfg.Migrate.TipoAmbiente,
@@ -115,7 +115,7 @@ namespace jalriren.biz.AppData
                 strXMLEnvioNFeAux = strXMLEnvioNFeAux.Replace(string.Format("<nNF>{0}</nNF>", int.Parse(nota.Numero)), "<nNF>" + numeroNotaNovo.Trim() + "</nNF>");
                 nota.NumeroDescarte = nota.Numero;
                 nota.Numero = numeroNotaNovo;
-                retorno = comm.NFeMigrate.SendNFCeComDescarte(strXMLEnvioNFeAux,
+                retorno = NFeMigrate.SendNFCeComDescarte(strXMLEnvioNFeAux,
                            entCfg.Migrate.ChaveCliente,
                            nota.Terminal.Codigo ?? "000",
                            entCfg.Migrate.TipoAmbiente,

@@ -29,7 +29,7 @@ namespace jalriren.app.Controllers
         }
 
         [HttpPost]
-        public ActionResult Save(Caixa caixa)
+        public ActionResult Save(jalriren.entities.Caixa caixa)
         {
             var cb = new caixaBe();
             return this.Direct(cb.SaveTotalCaixa(caixa));

@@ -60,7 +60,7 @@ namespace jalriren.app.Controllers
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Coleta(Filial filial, string config)
+        public void Coleta(jalriren.entities.Filial filial, string config)
         {
         }
 

@@ -156,15 +156,15 @@ namespace jalriren.app.Controllers
         }
 
         [HttpPost]
-        public async Task<ActionResult> ResolvePayPendente(Pedido pedido)
+        public async Task<ActionResult> ResolvePayPendente(jalriren.entities.Pedido pedido)
         {
             JsonResponse response = new JsonResponse();
             try
             {
                 var wss = new Services();
-                var apiResult = await wss.Execute(pedido.Codigo, pedido.Total, pedido.Cliente.CPF, "");
+                var apiResult = await wss.Execute(pedido.Numero, pedido.Total, pedido.Cliente.CPF, "");
 
-                var resolve = await wss.GetPendentesPay(pedido.Codigo, apiResult);
+                var resolve = await wss.GetPendentesPay(pedido.Numero, apiResult);
 
                 response.Itens = new List<object>() { new { status = resolve } };
                 response.DataType = "Model";

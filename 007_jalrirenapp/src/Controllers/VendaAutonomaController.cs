@@ -33,9 +33,9 @@ namespace jalriren.app.Controllers
 
         public ActionResult Add()
         {
-            var chaveCliente = Config.Get().Fidelidade.ChaveCliente;
+            var chaveCliente = jalriren.biz.Config.Get().Fidelidade.ChaveCliente;
 
-            bool statusImagemCover = Config.Get().StatusImagemCover;
+            bool statusImagemCover = jalriren.biz.Config.Get().StatusImagemCover;
             string urlCover = "https://assets.example/brand-cache/" + chaveCliente?.ToLower() + "ImagemCapaMarca.png";
 
             string urlLogo = "https://assets.example/brand-cache/" + chaveCliente?.ToLower() + "ImagemLogoMarca.png";
@@ -68,7 +68,7 @@ namespace jalriren.app.Controllers
                 rsp.Message = e.Message;
                 rsp.Exception = e;
             }
-            var json = JsonConvert.SerializeObject(rsp, Json.SerializerSettings);
+            var json = JsonConvert.SerializeObject(rsp, Helper.Json.SerializerSettings);
             return new ContentResult { Content = json, ContentType = "application/json" };
         }
 

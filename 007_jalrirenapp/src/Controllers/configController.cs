@@ -61,13 +61,13 @@ namespace jalriren.app.Controllers
         /// </summary>
         [HttpPost]
         [AllowAnonymous]
-        public ActionResult UpdateExcecao(ExcecaoImposto item)
+        public ActionResult UpdateExcecao(jalriren.entities.ExcecaoImposto item)
         {
             return null;
         }
 
         [HttpPost]
-        public ActionResult Save(Config item)
+        public ActionResult Save(jalriren.entities.Config item)
         {
             return null;
         }
@@ -79,31 +79,31 @@ namespace jalriren.app.Controllers
         }
 
         [HttpPost]
-        public ActionResult SetarDescricao(Terminal item)
+        public ActionResult SetarDescricao(jalriren.entities.Terminal item)
         {
             return null;
         }
 
         [HttpPost]
-        public ActionResult SetarTerminal(Terminal item, bool forceSave)
+        public ActionResult SetarTerminal(jalriren.entities.Terminal item, bool forceSave)
         {
             return null; 
         }
 
         [HttpPost]
-        public ActionResult RemoverTerminal(Terminal item, bool forceSave)
+        public ActionResult RemoverTerminal(jalriren.entities.Terminal item, bool forceSave)
         {
             return null;
         }
 
         [HttpPost]
-        public ActionResult SaveOperacaoVendaOnSession(OperacaoVenda operacaoVenda)
+        public ActionResult SaveOperacaoVendaOnSession(jalriren.entities.OperacaoVenda operacaoVenda)
         {
             return null;
         }
 
         [HttpPost]
-        public ActionResult SaveVendedorOnSession(Vendedor vendedor)
+        public ActionResult SaveVendedorOnSession(jalriren.entities.Vendedor vendedor)
         {
             return null;
         }
@@ -128,7 +128,7 @@ namespace jalriren.app.Controllers
         }
 
         [HttpPost]
-        public ActionResult SaveTerminal(Terminal terminal)
+        public ActionResult SaveTerminal(jalriren.entities.Terminal terminal)
         {
             return null;
         }

@@ -21,6 +21,14 @@ namespace jalriren.app.Helper
 
         public static void NotifyResetPassword(string to, string subject, string body)
         {
+            using (var mensagem = new MailMessage(Settings.SMTP.User, to, subject, body) { IsBodyHtml = true })
+            using (var smtp = new SmtpClient(Settings.SMTP.Host, Settings.SMTP.Port))
+            {
+                smtp.EnableSsl = Settings.SMTP.EnableSsl;
+                if (!string.IsNullOrEmpty(Settings.SMTP.Pass))
+                    smtp.Credentials = new System.Net.NetworkCredential(Settings.SMTP.User, Settings.SMTP.Pass);
+                smtp.Send(mensagem);
+            }
         }
     }
 }

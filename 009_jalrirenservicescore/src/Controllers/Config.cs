@@ -3,6 +3,7 @@ using System.Configuration;
 using System.Data.SqlClient;
 using System.Web;
 using jalriren.entities;
+using Settings = jalriren.biz.Settings;
 
 namespace jalriren.services.core.Controllers {
     public static class Config {

@@ -19,7 +19,9 @@ using jalriren.services.core.Controllers;
 using jalriren.services.core.Utils;
 using Newtonsoft.Json;
 using Biz = jalriren.biz;
-using Console = Helper.Console;
+using Console = jalriren.services.core.Helper.Console;
+using Settings = jalriren.biz.Settings;
+using NFeMigrate = jalriren.biz.NFeMigrate;
 using File = System.IO.File;
 
 namespace jalriren.services.core.Controllers
@@ -326,7 +328,7 @@ namespace jalriren.services.core.Controllers
                     }
                     else if (cancelada.Contains(codStatusNota))
                     {
-                        Biz.NotaFiscal.Cancel(nota.Numero, nota.Serie?.Codigo, "", "", "");
+                        Biz.NotaFiscal.Cancel(nota.Numero, nota.Serie?.Codigo, "", "", "", "");
                     }
                     else
                     {
@@ -340,7 +342,7 @@ namespace jalriren.services.core.Controllers
                         else
                         {
                             Biz.NotaFiscal.SetStatusReimpressao(nota.Numero, nota.Serie?.Codigo,
-                                nota.Filial?.Codigo);
+                                nota.Filial?.Codigo, "");
                         }
 
                         Biz.NotaFiscal.UpdateStatusSEFAZ(nota.Numero, nota.Serie?.Codigo, TipoEmissaoNFENotaFiscal.Indefinido, StatusNFE.Rejeitada, string.IsNullOrEmpty(chave) ? nota.NFE.Chave : chave, nota.NFE.ProtocoloAutorizacao, $"{DateTime.Now}|{motivoNota}", qr.ToString());
@@ -556,7 +558,7 @@ namespace jalriren.services.core.Controllers
                             else
                             {
                                 Biz.NotaFiscal.SetStatusReimpressao(nota.Numero, nota.Serie?.Codigo,
-                                    nota.Filial?.Codigo);
+                                    nota.Filial?.Codigo, "");
                             }
                         }
                         else
@@ -592,7 +594,7 @@ namespace jalriren.services.core.Controllers
                             }
                             else if (cancelada.Contains(retornoMigrate.CodigoSituacao))
                             {
-                                Biz.NotaFiscal.Cancel(nota.Numero, nota.Serie?.Codigo, string.Empty, string.Empty, string.Empty);
+                                Biz.NotaFiscal.Cancel(nota.Numero, nota.Serie?.Codigo, string.Empty, string.Empty, string.Empty, string.Empty);
                             }
                             else
                             {
@@ -613,7 +615,7 @@ namespace jalriren.services.core.Controllers
                             }
                             else
                             {
-                                Biz.NotaFiscal.SetStatusReimpressao(nota.Numero, nota.Serie?.Codigo, nota.Filial?.Codigo);
+                                Biz.NotaFiscal.SetStatusReimpressao(nota.Numero, nota.Serie?.Codigo, nota.Filial?.Codigo, "");
                             }
                         }
                     }
@@ -1017,7 +1019,7 @@ namespace jalriren.services.core.Controllers
                     else
                     {
                         Biz.NotaFiscal.SetStatusReimpressao(nota.Numero, nota.Serie?.Codigo,
-                            nota.Filial?.Codigo);
+                            nota.Filial?.Codigo, "");
                     }
                 }
                 catch (Exception ex)

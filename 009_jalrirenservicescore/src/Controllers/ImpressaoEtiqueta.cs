@@ -120,7 +120,7 @@ namespace jalriren.services.core.Controllers {
                 // Envia strings para impressora
                 RawPrinterHelper.SendStringToPrinter(Settings.Impressora.Etiquetas, sBld.ToString());
 
-                listaBase.ForEach(obj => FilaImpressaoEtiquetaProduto.UpdateEtiqueta(obj));
+                listaBase.ForEach(obj => jalriren.biz.FilaImpressaoEtiquetaProduto.UpdateEtiqueta(obj));
             }
             else {
                 foreach (var item in listaBase) {
@@ -131,7 +131,7 @@ namespace jalriren.services.core.Controllers {
                     catch (Exception ep) {
                         throw new Exception("Erro ao imprimir etiqueta na impressora." + ep.Message);
                     }
-                    FilaImpressaoEtiquetaProduto.UpdateEtiqueta(item);
+                    jalriren.biz.FilaImpressaoEtiquetaProduto.UpdateEtiqueta(item);
                 }
             }
 

@@ -168,7 +168,7 @@ namespace jalriren.services.core.Controllers
                 }
 				catch (Exception ex)
 				{
-					FilaNotificacaoNotaFiscal.Save(nota, Convert.ToInt32(Enumeradores.EnumNotificacao.ImpressaoNotaFiscal), ex.Message);
+					jalriren.biz.FilaNotificacaoNotaFiscal.Save(nota, Convert.ToInt32(Enumeradores.EnumNotificacao.ImpressaoNotaFiscal), ex.Message);
 
 					Helper.Console.WriteLine("Exceção: Erro ao processar nota " + nota.Numero + "/" + nota.Serie.Codigo + " " + nota.NumeroModeloFiscal + ". " + ex.Message);
 				}
@@ -342,7 +342,7 @@ namespace jalriren.services.core.Controllers
 				}
 				catch (Exception ex)
 				{
-					FilaNotificacaoNotaFiscal.Save(nota, Convert.ToInt32(Enumeradores.EnumNotificacao.ErroImpressao), "Erro ao imprimir NFe na impressora." + ex.Message);
+					jalriren.biz.FilaNotificacaoNotaFiscal.Save(nota, Convert.ToInt32(Enumeradores.EnumNotificacao.ErroImpressao), "Erro ao imprimir NFe na impressora." + ex.Message);
 					throw new Exception("Erro ao imprimir NFe na impressora." + ex.Message + " " + ex.StackTrace);
 				}
 			}
@@ -401,7 +401,7 @@ namespace jalriren.services.core.Controllers
 				}
 				catch (Exception ex)
 				{
-					FilaNotificacaoNotaFiscal.Save(nota, Convert.ToInt32(Enumeradores.EnumNotificacao.ErroImpressao), "Erro ao imprimir NFe na porta." + ex.Message);
+					jalriren.biz.FilaNotificacaoNotaFiscal.Save(nota, Convert.ToInt32(Enumeradores.EnumNotificacao.ErroImpressao), "Erro ao imprimir NFe na porta." + ex.Message);
 					throw new Exception("Erro ao imprimir NFe na porta." + ex.Message);
 				}
 				finally
@@ -575,7 +575,7 @@ namespace jalriren.services.core.Controllers
 				}
 				catch (Exception ex)
 				{
-					FilaNotificacaoNotaFiscal.Save(nota, Convert.ToInt32(Enumeradores.EnumNotificacao.ImpressaoCF), "Erro ao imprimir CFe na impressora." + ex.Message);
+					jalriren.biz.FilaNotificacaoNotaFiscal.Save(nota, Convert.ToInt32(Enumeradores.EnumNotificacao.ImpressaoCF), "Erro ao imprimir CFe na impressora." + ex.Message);
 					throw new Exception("Erro ao imprimir CFe na impressora." + ex.Message);
 				}
 			}
@@ -634,7 +634,7 @@ namespace jalriren.services.core.Controllers
 				}
 				catch (Exception ex)
 				{
-					FilaNotificacaoNotaFiscal.Save(nota, Convert.ToInt32(Enumeradores.EnumNotificacao.ErroImpressao), "Erro ao imprimir CFe na porta." + ex.Message);
+					jalriren.biz.FilaNotificacaoNotaFiscal.Save(nota, Convert.ToInt32(Enumeradores.EnumNotificacao.ErroImpressao), "Erro ao imprimir CFe na porta." + ex.Message);
 					throw new Exception("Erro ao imprimir CFe na porta." + ex.Message);
 				}
 				finally
@@ -828,7 +828,7 @@ namespace jalriren.services.core.Controllers
 
 					foreach (var tipo in t.Select(a => a.Codigo).Distinct())
 					{
-						pags.Add(new Pagamento { Tipo = new TipoPagamento { Codigo = tipo }, Nome = nota.Pagamentos.Where(a => a.Tipo.Codigo == tipo).Select(a => a.Tipo.Nome).FirstOrDefault(), Valor = nota.Pagamentos.Where(a => a.Tipo.Codigo == tipo).Sum(a => a.Valor) });
+						pags.Add(new Pagamento { Tipo = new jalriren.entities.TipoPagamento { Codigo = tipo }, Nome = nota.Pagamentos.Where(a => a.Tipo.Codigo == tipo).Select(a => a.Tipo.Nome).FirstOrDefault(), Valor = nota.Pagamentos.Where(a => a.Tipo.Codigo == tipo).Sum(a => a.Valor) });
 					}
 					foreach (var item in pags)
 					{
@@ -1126,7 +1126,7 @@ namespace jalriren.services.core.Controllers
 
 					foreach (var tipo in t.Select(a => a.Codigo).Distinct())
 					{
-						pags.Add(new Pagamento { Tipo = new TipoPagamento { Codigo = tipo }, Nome = nota.Pagamentos.Where(a => a.Tipo.Codigo == tipo).Select(a => a.Tipo.Nome).FirstOrDefault(), Valor = nota.Pagamentos.Where(a => a.Tipo.Codigo == tipo).Sum(a => a.Valor) });
+						pags.Add(new Pagamento { Tipo = new jalriren.entities.TipoPagamento { Codigo = tipo }, Nome = nota.Pagamentos.Where(a => a.Tipo.Codigo == tipo).Select(a => a.Tipo.Nome).FirstOrDefault(), Valor = nota.Pagamentos.Where(a => a.Tipo.Codigo == tipo).Sum(a => a.Valor) });
 					}
 					foreach (var item in pags)
 					{

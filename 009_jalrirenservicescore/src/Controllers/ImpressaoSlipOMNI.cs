@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 
 using jalriren.entities;
+using Settings = jalriren.biz.Settings;
 
 namespace jalriren.services.core.Controllers
 {

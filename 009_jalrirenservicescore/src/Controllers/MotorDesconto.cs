@@ -41,7 +41,7 @@ namespace jalriren.services.core.Controllers
 
                 }
 
-                MotorPromocao.Sync();
+                jalriren.biz.MotorPromocao.Sync();
 
                 Console.WriteLine("Fim Processo Sincronização.");
             }

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using jalriren.biz;
 using jalriren.services.core;
-using jalriren.Helper;
+using jalriren.services.core;
 
 namespace jalriren.services.core.Controllers
 {
@@ -113,7 +113,7 @@ namespace jalriren.services.core.Controllers
                 {
                     try
                     {
-                        var terminalImpressora = jalriren.biz.Terminal.GetTerminalImpressora(caixa.Terminal.Codigo, Helper.Settings.Aplicacao.AplicationName);
+                        var terminalImpressora = jalriren.biz.Terminal.GetTerminalImpressora(caixa.Terminal.Codigo, jalriren.biz.Settings.Aplicacao.AplicationName);
                         if (terminalImpressora == null)
                         {
                             System.Console.WriteLine("Atenção: Nenhuma impressora selecionada, por favor verifique.");
@@ -135,7 +135,7 @@ namespace jalriren.services.core.Controllers
                     }
                     catch (Exception e)
                     {
-                        Helper.Console.WriteLine(string.Format("Falha ao imprimir o fechamento {0} - Erro: {1}", caixa.Codigo, e.Message));
+                        Helper.Console.WriteLine(string.Format("Falha ao imprimir o fechamento {0} - Erro: {1}", caixa.Id, e.Message));
                     }
 
                 }

@@ -6,6 +6,7 @@ namespace jalriren.services.core.Controllers
     using System.Linq;
     using System.Text;
     using jalriren.entities;
+    using Settings = jalriren.biz.Settings;
 
     /// <summary>
     /// Serviço para imprimir slip na troca para PDVs

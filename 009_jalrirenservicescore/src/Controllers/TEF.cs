@@ -67,7 +67,7 @@ namespace jalriren.services.core.Controllers
             Console.WriteLine(Helper.Console.GetLine());
 
             int resultado = 0;
-            if (string.IsNullOrWhiteSpace(jalriren.services.core.Utils.TEFSettings.Terminal)) return false;
+            if (string.IsNullOrWhiteSpace(jalriren.services.core.Controllers.TEFSettings.Terminal)) return false;
 
             string ipConfigRef = TEFSettings.IPServidor.Trim();
             string idLojaConfigRef = TEFSettings.IDLoja.Trim();
@@ -738,7 +738,7 @@ namespace jalriren.services.core.Controllers
             System.IO.File.AppendAllText(PathLog, str_sql);
         }
 
-        private static void GravarConclusao(string id, string strResultado, string strCupom_Cliente, string strCupom_Loja, string strNSU_SITEF, string strNSU_Autorizador, string strCod_Autorizacao, string strData_Hora_Transacao, string strAdministradora, string strNomeBandeira)
+        internal static void GravarConclusao(string id, string strResultado, string strCupom_Cliente, string strCupom_Loja, string strNSU_SITEF, string strNSU_Autorizador, string strCod_Autorizacao, string strData_Hora_Transacao, string strAdministradora, string strNomeBandeira)
         {
             if (string.IsNullOrWhiteSpace(strCod_Autorizacao)) strCod_Autorizacao = strNSU_Autorizador.Substring(3);
 
@@ -786,7 +786,7 @@ namespace jalriren.services.core.Controllers
 
             var tef = jalriren.biz.TEF.Get(itemID: id);
 
-            var pedido = jalriren.biz.Pedido.Get(numero: tef.Pedido.ToString());
+            var pedido = jalriren.biz.Pedido.Get(pedido: tef.Pedido.ToString());
 
             jalriren.biz.TEF.UpdateFormaPgto(pedido);
             jalriren.biz.TEF.GravaConclusao(id, strResultado, strCupom_Cliente, strCupom_Loja, strNSU_SITEF, strNSU_Autorizador, strCod_Autorizacao, strData_Hora_Transacao, codAdministradora, strAdministradora, strNomeBandeira, false);
@@ -868,7 +868,7 @@ namespace jalriren.services.core.Controllers
 
             var tef = jalriren.biz.TEF.Get(itemID: id);
 
-            var pedido = jalriren.biz.Pedido.Get(numero: tef.Pedido.ToString());
+            var pedido = jalriren.biz.Pedido.Get(pedido: tef.Pedido.ToString());
 
             jalriren.biz.TEF.UpdateFormaPgto(pedido);
             jalriren.biz.TEF.GravaConclusao(id, strResultado, strCupom_Cliente, strCupom_Loja, strNSU_SITEF, strNSU_Autorizador, strCod_Autorizacao, strData_Hora_Transacao, codAdministradora, strAdministradora, lxcodadministradora, false);

@@ -5,7 +5,6 @@ using System.Text;
 using System.Threading;
 using jalriren.entities;
 using jalriren.biz;
-using jalriren.biz.TEF;
 using System.Runtime.InteropServices;
 using jalriren.repository.Helpers;
 using jalriren.repository;
@@ -16,7 +15,7 @@ namespace jalriren.services.core.Controllers
     public static class TEFCancel
     {
         static bool indicaErroCancelamento = false;
-        public static Config Config { get; set; }
+        public static jalriren.entities.Config Config { get; set; }
 
         #region | Variaveis |
 

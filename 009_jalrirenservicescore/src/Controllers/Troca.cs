@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using jalriren.biz;
 using jalriren.entities;
-using Helper;
+using jalriren.services.core;
 using jalriren.services.core.Controllers;
 namespace jalriren.services.core.Controllers
 {

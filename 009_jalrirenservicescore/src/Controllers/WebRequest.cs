@@ -3,6 +3,7 @@ using System.Net;
 using System.Text;
 using System;
 using Newtonsoft.Json;
+using Settings = jalriren.biz.Settings;
 
 namespace jalriren.services.core.Controllers
 {

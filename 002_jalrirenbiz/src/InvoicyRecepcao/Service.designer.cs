@@ -1,4 +1,4 @@
-namespace jalriren.services.core.InvoiCyRecepcao
+namespace jalriren.biz.InvoicyRecepcao
 {
     /// <remarks/>
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.6.1038.0")]

@@ -5,7 +5,7 @@ using System.Web.Services;
 using System.Web.Services.Protocols;
 using System.Xml.Serialization;
 
-namespace jalriren.services.core.InvoiCyRecepcao
+namespace jalriren.biz.InvoicyRecepcao
 {
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.6.1038.0")]

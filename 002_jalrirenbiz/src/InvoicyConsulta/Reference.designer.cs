@@ -1,4 +1,4 @@
-namespace jalriren.services.core.InvoicyConsulta
+namespace jalriren.biz.InvoicyConsulta
 {
     /// <remarks/>
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.8.9032.0")]

@@ -1,0 +1,1 @@
+<%@ Application Codebehind="src/WebApiApplication.cs" Inherits="jalriren.webapi.WebApiApplication" Language="C#" %>

@@ -1,0 +1,1 @@
+<%@ Application Codebehind="src/MvcApplication.cs" Inherits="jalriren.app.MvcApplication" Language="C#" %>
