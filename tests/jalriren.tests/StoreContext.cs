@@ -14,14 +14,12 @@ namespace jalriren.tests
     /// </summary>
     public static class StoreContext
     {
-        static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
-
         public static HttpContext Open(bool nativo)
         {
             SetAppSetting("Nativo", nativo ? "true" : "false");
             var dir = Path.Combine(Path.GetTempPath(), "jalriren-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
-            File.Copy(Path.Combine(Root, nativo ? "005_jalrirennativedata" : "006_jalrirenlibvloja", "sql", "schema.sql"), Path.Combine(dir, "schema.sql"));
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "schemas", nativo ? "nativedata.sql" : "libvloja.sql"), Path.Combine(dir, "schema.sql"));
             AppDomain.CurrentDomain.SetData("DataDirectory", dir);
 
             // Mono hands the configuration to System.Web's web.config reader once a context is made;
