@@ -3,6 +3,8 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 export MONO_IOMAP=all
+# The SAT device stand-in (native library that Mono maps the vendor SAT libraries to).
+mkdir -p stubs/SAT/bin && gcc -shared -fPIC -O2 -o stubs/SAT/bin/libsatstub.so stubs/SAT/satstub.c
 dotnet build jalriren.slnx -nologo -v q
 log=$(mktemp)
 set +e

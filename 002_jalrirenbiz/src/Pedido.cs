@@ -1890,7 +1890,7 @@ namespace jalriren.biz
             if (tipoPagamentoLivre != null)
             {
                 if (iPagamento.CurrentParcel == null)
-                    iPagamento.CurrentParcel = new Parcela();
+                    iPagamento.CurrentParcel = Interface.CreateParcela();
                 iPagamento.CurrentParcel.Type = tipoPagamentoLivre.Codigo;
                 if (tipoPagamentoLivre.Codigo == "E" || tipoPagamentoLivre.Codigo == "4")
                 {
@@ -1917,7 +1917,7 @@ namespace jalriren.biz
             if (tipoPagamentoLivre != null)
             {
                 if (iPagamento.CurrentParcel == null)
-                    iPagamento.CurrentParcel = new Parcela();
+                    iPagamento.CurrentParcel = Interface.CreateParcela();
                 iPagamento.CurrentParcel.Type = tipoPagamentoLivre.Codigo;
                 manager.Payment.CurrentParcel.Value = (double)manager.Pedido.CreatePriceDiscount();
             }

@@ -26,6 +26,7 @@ namespace jalriren.biz
 				if (string.IsNullOrWhiteSpace(entities.UrlFoto))
 					entities.UrlFoto = GetUrlImagem(entities.ID);
 
+				entities.CodigosBarras = new List<Entities.CodigoBarra>();
 				entities.CoresProdutos = GetCores(entities.Codigo);
 				entities.Estoques = Estoque.GetAll(entities.Codigo);
 				entities.Grade.Tamanhos = GetTamanhos(entities.Grade.Codigo);

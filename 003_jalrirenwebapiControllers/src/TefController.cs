@@ -2128,7 +2128,7 @@ namespace jalriren.webapi.Controllers
                         var log3 = new Log();
                         log3.Texto = "Confirma  ID: " + itemTEF.ID;
                         LogFile(log3);
-                        TEF.ConfirmaPagamentoTEF(itemTEF.ID.ToString(), itemTEF.Pedido.ToString(), itemTEF.CodigoAutorizacao, codAdministradora, itemTEF.CupomLoja);
+                        TEF.ConfirmaPagamentoTEF(itemTEF.ID.ToString(), itemTEF.Pedido.ToString(), itemTEF.NSU_Autorizador, codAdministradora, itemTEF.CodigoAutorizacao);
 
                         var log4 = new Log();
                         log4.Texto = "Grava  ID: " + itemTEF.ID;
@@ -2146,7 +2146,7 @@ namespace jalriren.webapi.Controllers
                             "Administradora " + itemTEF.Administradora + "\n"
                             + " ID: " + itemTEF.ID;
                         LogFile(log5);
-                        TEF.GravaConclusao(itemTEF.ID.ToString(), itemTEF.Resultado, itemTEF.CupomCliente, itemTEF.CupomLoja, itemTEF.NSU_SiTef, itemTEF.CodigoAutorizacao, itemTEF.NSU_Autorizador, itemTEF.DataHoraTransacao, codAdministradora, itemTEF.Administradora, "", true);
+                        TEF.GravaConclusao(itemTEF.ID.ToString(), itemTEF.Resultado, itemTEF.CupomCliente, itemTEF.CupomLoja, itemTEF.NSU_SiTef, itemTEF.NSU_Autorizador, itemTEF.CodigoAutorizacao, itemTEF.DataHoraTransacao, codAdministradora, itemTEF.Administradora, "", true);
 
                         var log6 = new Log();
                         log6.Texto = "Conclui  ID: " + itemTEF.ID;

@@ -156,7 +156,7 @@ CREATE TABLE [CCidade] (
 
 CREATE TABLE [CCodigoBarra] (
     [Ativo] bit NULL,
-    [Codigo] int NULL,
+    [Codigo] varchar(100) NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
     [NotaFiscal.Codigo] varchar(100) NULL,
     [NotaFiscal.Serie.Codigo] varchar(100) NULL,
@@ -494,7 +494,13 @@ CREATE TABLE [CItemPedidoVarejo] (
     [VendaVarejo.ID] uniqueidentifier NULL,
     [Vendedor.Contato.Codigo] varchar(100) NULL,
     [Vendedor.Contato.ID] uniqueidentifier NULL,
-    [Vendedor.Contato.Nome] varchar(100) NULL
+    [Vendedor.Contato.Nome] varchar(100) NULL,
+    [AcrescimoUnitario] numeric(14,2) NULL,
+    [CodigoBarra] varchar(100) NULL,
+    [PercentualAcrescimo] numeric(14,2) NULL,
+    [PercentualDesconto] numeric(14,2) NULL,
+    [PrecoUnitario] numeric(14,2) NULL,
+    [SKU.Posicao.Nome] varchar(100) NULL
 );
 
 CREATE TABLE [CItemSaida] (
@@ -870,7 +876,30 @@ CREATE TABLE [CPedidoVarejo] (
     [Variante.Nome] varchar(100) NULL,
     [VendaVarejo.Codigo] varchar(100) NULL,
     [VendaVarejo.ID] uniqueidentifier NULL,
-    [Vendedor.Contato.Codigo] varchar(100) NULL
+    [Vendedor.Contato.Codigo] varchar(100) NULL,
+    [Cliente.Contato.CPF] varchar(100) NULL,
+    [Cliente.Contato.Codigo] varchar(100) NULL,
+    [Cliente.Contato.Nome] varchar(100) NULL,
+    [CondicaoPagamento.Codigo] varchar(100) NULL,
+    [CondicaoPagamento.Nome] varchar(100) NULL,
+    [Filial.Empresa.ID] uniqueidentifier NULL,
+    [Filial.Empresa.Nome] varchar(100) NULL,
+    [Filial.Endereco.UF] varchar(100) NULL,
+    [IndicaNumeracaoAutomatica] bit NULL,
+    [OperacaoVenda.Codigo] varchar(100) NULL,
+    [OperacaoVenda.ID] uniqueidentifier NULL,
+    [OperacaoVenda.Nome] varchar(100) NULL,
+    [PercentualAcrescimo] numeric(14,2) NULL,
+    [PercentualDesconto] numeric(14,2) NULL,
+    [QuantidadeTroca] int NULL,
+    [TabelaPreco.Codigo] varchar(100) NULL,
+    [TabelaPreco.ID] uniqueidentifier NULL,
+    [TabelaPreco.Nome] varchar(100) NULL,
+    [Tipo] int NULL,
+    [ValorPago] numeric(14,2) NULL,
+    [ValorTroca] numeric(14,2) NULL,
+    [Vendedor.Contato.ID] uniqueidentifier NULL,
+    [Vendedor.Contato.Nome] varchar(100) NULL
 );
 
 CREATE TABLE [CPosicao] (
@@ -1019,6 +1048,9 @@ CREATE TABLE [CTabelaIBPT] (
 
 CREATE TABLE [CTabelaPreco] (
     [Ativo] bit NULL,
+    [Codigo] varchar(100) NULL,
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Nome] varchar(100) NULL,
     [Periodo.Inicio] varchar(100) NULL,
     [Periodo.Termino] varchar(100) NULL
 );
@@ -1045,6 +1077,8 @@ CREATE TABLE [CTerminal] (
     [Filial.CodigoFilial] varchar(100) NULL,
     [Filial.CodigoLoja] varchar(100) NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Impressora.Codigo] varchar(100) NULL,
+    [Impressora.Nome] varchar(100) NULL,
     [IP] varchar(100) NULL,
     [IsAutoNumber] bit NULL,
     [PaidAmount] numeric(14,2) NULL,
@@ -1085,8 +1119,10 @@ CREATE TABLE [CTipoEntradaSaida] (
 );
 
 CREATE TABLE [CTipoLancamentoCaixa] (
+    [Ativo] bit NULL,
     [Codigo] int NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Nome] varchar(100) NULL,
     [TipoMovimentacao] int NULL
 );
 

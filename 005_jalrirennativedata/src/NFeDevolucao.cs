@@ -114,27 +114,25 @@ namespace jalriren.nativedata
 
         public void UpdatePDF(string ticket, string codigofilial, DateTime datavenda, string item, string pdfbase64)
         {
-            this._manager.SqlExecute(QueryNotasTroca + @"
+            this._manager.SqlExecute(@"
                 declare @fileID uniqueidentifier = newid()
                 insert into [Object] (ID, ClassID, Code, Name, Description, CreatedByID, ModifiedByID, CreatedOn, ModifiedOn)
                     select @fileID, '92B6C205-A445-4FFD-B77D-1C4133E9B94A', @ticket, @ticket + '.PDF', '', '0F2C465D-F1DA-44F5-A468-8778B8CF5C5A', '0F2C465D-F1DA-44F5-A468-8778B8CF5C5A', getdate(), getdate()
                 insert into [File] (ID, Length, ContentType, ContentBase64, ThumbBase64, ThumbLength, IconBase64, IconLength, LastWriteTime, IsSystemObject)
                     select @fileID, len(@pdf), 'application/pdf', @pdf, '', 0, '', 0, getdate(), 0
-                update [Invoice] set eDocPdfID = @fileID where ID in (select ID from @notas)",
+                update [Invoice] set eDocPdfID = @fileID where ID in (" + QueryNotasTroca + ")",
                 ParametrosNotasTroca(ticket, codigofilial, item, new data.Data.PairColumnValue("@pdf", pdfbase64 ?? string.Empty)));
         }
 
         public void UpdatePendenteEnvio(string ticket, string codigofilial, DateTime datavenda, string item)
         {
-            this._manager.SqlExecute(QueryNotasTroca + @"
-                update [Invoice] set eDocStatusCode = 1 where ID in (select ID from @notas)",
+            this._manager.SqlExecute(@"
+                update [Invoice] set eDocStatusCode = 1 where ID in (" + QueryNotasTroca + ")",
                 ParametrosNotasTroca(ticket, codigofilial, item));
         }
 
-        /// <summary>Notas de devolução (ChangedInvoiceID) dos itens trocados do ticket, em @notas.</summary>
+        /// <summary>Notas de devolução (ChangedInvoiceID) dos itens trocados do ticket.</summary>
         private const string QueryNotasTroca = @"
-                declare @notas table (ID uniqueidentifier)
-                insert into @notas (ID)
                     select distinct a.ChangedInvoiceID
                     from retailticketitem a
                         join RetailTicket c on c.ID = a.RetailTicketID
@@ -197,12 +195,12 @@ namespace jalriren.nativedata
 
         public void UpdateStatusEnviada(string ticket, string codigofilial, DateTime datavenda, string item, int status, string xml, string pdf)
         {
-            this._manager.SqlExecute(QueryNotasTroca + @"
+            this._manager.SqlExecute(@"
                 update [Invoice] set
                     eDocStatusCode = @status,
                     eDocXmlContentBase64 = coalesce(nullif(@xml, ''), eDocXmlContentBase64),
                     Notes = @obs
-                    where ID in (select ID from @notas)",
+                    where ID in (" + QueryNotasTroca + ")",
                 ParametrosNotasTroca(ticket, codigofilial, item,
                     new data.Data.PairColumnValue("@status", status),
                     new data.Data.PairColumnValue("@xml", string.IsNullOrEmpty(xml) ? string.Empty : Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(xml))),

@@ -1659,7 +1659,10 @@ namespace jalriren.nativedata
             var parametros = terminais.Select((t, i) => new PairColumnValue("@terminal" + i, t)).ToArray();
             var filtro = "isnull(a.[ImpressoOMNI], 0) = 0"
                 + (parametros.Length == 0 ? "" : " and b.[Terminal.Codigo] in (" + string.Join(",", parametros.Select(p => p.ParameterName)) + ")");
-            return GetPedidosOMNI(filtro, parametros);
+            var pedidos = GetPedidosOMNI(filtro, parametros);
+            foreach (var pedido in pedidos)
+                pedido.Itens = GetItens(pedido.Numero);
+            return pedidos;
         }
 
         public void UpdateCPF(entities.Pedido pedido, string cpf)

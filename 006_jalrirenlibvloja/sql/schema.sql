@@ -34,7 +34,7 @@ CREATE TABLE [Administradoras_Cartao] (
 
 CREATE TABLE [ADMINISTRADORA_TIPONSU] (
     [CODIGO_ADMINISTRADORA] varchar(100) NULL,
-    [TIPO_NSU] varchar(100) NULL
+    [TIPO_NSU] int NULL
 );
 
 CREATE TABLE [AuthenticationCRM] (
@@ -322,6 +322,7 @@ CREATE TABLE [CTB_LX_TIPO_OPERACAO] (
 
 CREATE TABLE [ESTOQUE_PRODUTOS] (
     [COR_PRODUTO] int NULL,
+    [DATA_PARA_TRANSFERENCIA] datetime NULL,
     [ES1] varchar(100) NULL,
     [ES10] varchar(100) NULL,
     [ES11] varchar(100) NULL,
@@ -373,54 +374,6 @@ CREATE TABLE [ESTOQUE_PRODUTOS] (
     [ESTOQUE] int NULL,
     [FILIAL] varchar(100) NULL,
     [PRODUTO] varchar(100) NULL,
-    [TAMANHO_1] varchar(100) NULL,
-    [TAMANHO_10] varchar(100) NULL,
-    [TAMANHO_11] varchar(100) NULL,
-    [TAMANHO_12] varchar(100) NULL,
-    [TAMANHO_13] varchar(100) NULL,
-    [TAMANHO_14] varchar(100) NULL,
-    [TAMANHO_15] varchar(100) NULL,
-    [TAMANHO_16] varchar(100) NULL,
-    [TAMANHO_17] varchar(100) NULL,
-    [TAMANHO_18] varchar(100) NULL,
-    [TAMANHO_19] varchar(100) NULL,
-    [TAMANHO_2] varchar(100) NULL,
-    [TAMANHO_20] varchar(100) NULL,
-    [TAMANHO_21] varchar(100) NULL,
-    [TAMANHO_22] varchar(100) NULL,
-    [TAMANHO_23] varchar(100) NULL,
-    [TAMANHO_24] varchar(100) NULL,
-    [TAMANHO_25] varchar(100) NULL,
-    [TAMANHO_26] varchar(100) NULL,
-    [TAMANHO_27] varchar(100) NULL,
-    [TAMANHO_28] varchar(100) NULL,
-    [TAMANHO_29] varchar(100) NULL,
-    [TAMANHO_3] varchar(100) NULL,
-    [TAMANHO_30] varchar(100) NULL,
-    [TAMANHO_31] varchar(100) NULL,
-    [TAMANHO_32] varchar(100) NULL,
-    [TAMANHO_33] varchar(100) NULL,
-    [TAMANHO_34] varchar(100) NULL,
-    [TAMANHO_35] varchar(100) NULL,
-    [TAMANHO_36] varchar(100) NULL,
-    [TAMANHO_37] varchar(100) NULL,
-    [TAMANHO_38] varchar(100) NULL,
-    [TAMANHO_39] varchar(100) NULL,
-    [TAMANHO_4] varchar(100) NULL,
-    [TAMANHO_40] varchar(100) NULL,
-    [TAMANHO_41] varchar(100) NULL,
-    [TAMANHO_42] varchar(100) NULL,
-    [TAMANHO_43] varchar(100) NULL,
-    [TAMANHO_44] varchar(100) NULL,
-    [TAMANHO_45] varchar(100) NULL,
-    [TAMANHO_46] varchar(100) NULL,
-    [TAMANHO_47] varchar(100) NULL,
-    [TAMANHO_48] varchar(100) NULL,
-    [TAMANHO_5] varchar(100) NULL,
-    [TAMANHO_6] varchar(100) NULL,
-    [TAMANHO_7] varchar(100) NULL,
-    [TAMANHO_8] varchar(100) NULL,
-    [TAMANHO_9] varchar(100) NULL,
     [ULTIMA_ENTRADA] varchar(100) NULL,
     [ULTIMA_SAIDA] varchar(100) NULL
 );
@@ -1566,14 +1519,25 @@ CREATE TABLE [LOJA_OPERACOES_TIPOS_VAREJO] (
 );
 
 CREATE TABLE [LOJA_OPERACOES_VENDA] (
+    [ALTERA_DESCONTO] bit NULL,
+    [ALTERA_PRECO] bit NULL,
+    [ALTERA_PRECO_BRUTO] bit NULL,
+    [ALTERA_TABELA] bit NULL,
     [Ativar_em] datetime NULL,
-    [CODIGO_TAB_PRECO] varchar(100) NULL,
+    [CADASTRA_CLIENTE] bit NULL,
     [COD_FORMA_PGTO] varchar(100) NULL,
+    [CODIGO_TAB_PRECO] varchar(100) NULL,
     [Desativar_em] datetime NULL,
     [DESC_OPERACAO_VENDA] varchar(100) NULL,
+    [DESCONTO_OPERACAO] numeric(14,2) NULL,
+    [LIMITE_DESCONTO] numeric(14,2) NULL,
+    [LIMITE_DESCONTO_GERENTE] numeric(14,2) NULL,
+    [LIMITE_DESCONTO_ITEM] numeric(14,2) NULL,
+    [LIMITE_DESCONTO_ITEM_GERENTE] numeric(14,2) NULL,
     [OPERACAO_INATIVA] varchar(100) NULL,
     [OPERACAO_VENDA] varchar(100) NULL,
-    [Pgtos_em_aberto] varchar(100) NULL
+    [Pgtos_em_aberto] varchar(100) NULL,
+    [USA_TABELA_PADRAO] bit NULL
 );
 
 CREATE TABLE [LOJA_PEDIDO] (
@@ -1589,7 +1553,6 @@ CREATE TABLE [LOJA_PEDIDO] (
     [CODIGO_FILIAL_ORIGEM] varchar(100) NULL,
     [CODIGO_FILIAL_RETIRADA] varchar(100) NULL,
     [CODIGO_TAB_PRECO] varchar(100) NULL,
-    [COR_PRODUTO] int NULL,
     [CPF_CGC] varchar(100) NULL,
     [DATA] datetime NULL,
     [DATA_DIGITACAO] datetime NULL,
@@ -1597,7 +1560,7 @@ CREATE TABLE [LOJA_PEDIDO] (
     [DESCONTO] numeric(14,2) NULL,
     [DESCONTO_FIDELIDADE] numeric(14,2) NULL,
     [DESCONTO_PGTO] numeric(14,2) NULL,
-    [DIGITACAO_ENCERRADA] varchar(100) NULL,
+    [DIGITACAO_ENCERRADA] bit NULL,
     [FILIAL_DESTINO] varchar(100) NULL,
     [IMPORTADOOMNI] bit NULL,
     [IMPRESSO_OMNI] bit NULL,
@@ -1611,11 +1574,10 @@ CREATE TABLE [LOJA_PEDIDO] (
     [PERIODO_FECHAMENTO] varchar(100) NULL,
     [PinCode] varchar(100) NULL,
     [PinCodeImpresso] varchar(100) NULL,
-    [PRODUTO] varchar(100) NULL,
     [QTDE_TOTAL] int NULL,
     [sequencial_pre_venda] varchar(100) NULL,
     [SLIPDESCONTO] varchar(100) NULL,
-    [SUSPENSO] varchar(100) NULL,
+    [SUSPENSO] bit NULL,
     [TERMINAL] varchar(100) NULL,
     [TICKET_VENDA] varchar(100) NULL,
     [TIPO_PEDIDO] int NULL,
@@ -1663,7 +1625,7 @@ CREATE TABLE [LOJA_PEDIDO_PGTO] (
 
 CREATE TABLE [LOJA_PEDIDO_PRODUTO] (
     [brinde] varchar(100) NULL,
-    [CANCELADO] bit NULL,
+    [CANCELADO] bit NULL DEFAULT (0),
     [CODIGO_BARRA] varchar(100) NULL,
     [CODIGO_FILIAL_ORIGEM] varchar(100) NULL,
     [COR] varchar(100) NULL,
@@ -2435,6 +2397,10 @@ CREATE TABLE [PrintTag] (
 CREATE TABLE [PRODUTOS] (
     [CLASSIF_FISCAL] varchar(100) NULL,
     [COLECAO] varchar(100) NULL,
+    [CUSTO_REPOSICAO1] numeric(14,2) NULL,
+    [CUSTO_REPOSICAO2] numeric(14,2) NULL,
+    [CUSTO_REPOSICAO3] numeric(14,2) NULL,
+    [CUSTO_REPOSICAO4] numeric(14,2) NULL,
     [DESC_PRODUTO] varchar(100) NULL,
     [EP] varchar(100) NULL,
     [FABRICANTE] varchar(100) NULL,
@@ -2456,8 +2422,8 @@ CREATE TABLE [PRODUTOS] (
     [TIPO_PRODUTO] varchar(100) NULL,
     [TRIBUT_ICMS] varchar(100) NULL,
     [UNIDADE] varchar(100) NULL,
-    [VARIA_CUSTO_COR] varchar(100) NULL,
-    [VARIA_CUSTO_TAM] varchar(100) NULL,
+    [VARIA_CUSTO_COR] bit NULL,
+    [VARIA_CUSTO_TAM] bit NULL,
     [VARIA_PRECO_COR] bit NULL,
     [VARIA_PRECO_TAM] bit NULL
 );
@@ -2568,6 +2534,10 @@ CREATE TABLE [PRODUTOS_TAMANHOS] (
 CREATE TABLE [PRODUTO_CORES] (
     [COR] varchar(100) NULL,
     [COR_PRODUTO] int NULL,
+    [CUSTO_REPOSICAO1] numeric(14,2) NULL,
+    [CUSTO_REPOSICAO2] numeric(14,2) NULL,
+    [CUSTO_REPOSICAO3] numeric(14,2) NULL,
+    [CUSTO_REPOSICAO4] numeric(14,2) NULL,
     [DESC_COR_PRODUTO] varchar(100) NULL,
     [FIM_VENDAS] datetime NULL,
     [INICIO_VENDAS] datetime NULL,
@@ -2678,7 +2648,7 @@ CREATE TABLE [TEF_CANCEL] (
     [ID] uniqueidentifier NULL DEFAULT (newid()),
     [NSU_CANCEL] varchar(100) NULL,
     [PROCESSADO] varchar(100) NULL,
-    [RESULTADO] numeric(14,2) NULL,
+    [RESULTADO] varchar(255) NULL,
     [TEF_RELATED] varchar(100) NULL,
     [TERMINAL] varchar(100) NULL
 );
@@ -2706,7 +2676,7 @@ CREATE TABLE [TEF_QUEUE] (
     [PROCESSADO] varchar(100) NULL,
     [REIMPRIMIR] int NULL,
     [resposta] varchar(100) NULL,
-    [RESULTADO] numeric(14,2) NULL,
+    [RESULTADO] varchar(255) NULL,
     [TERMINAL] varchar(100) NULL,
     [Tipo_pagamento] varchar(100) NULL,
     [VALOR] numeric(14,2) NULL

@@ -995,7 +995,7 @@ namespace jalriren.libvloja
             return retorno;
         }
 
-        public List<EtiquetaProduto> GetProdutoImpressaoEtiqueta(string romaneio, bool estoque, string tabelapreco, string nomeproduto, string codigobarra, string quantidade, DateTime? periodofimtroca, DateTime? periodoiniciotroca, string filial, string referencia, string tipoproduto, string variacao)
+        public List<EtiquetaProduto> GetProdutoImpressaoEtiqueta(string romaneio, bool estoque, string tabelapreco, string nomeproduto, string codigobarra, string quantidade, DateTime? periodoiniciotroca, DateTime? periodofimtroca, string filial, string referencia, string tipoproduto, string variacao)
         {
             var sb = new System.Text.StringBuilder($@"select
                         NomeProduto = p.DESC_PRODUTO,

@@ -6,6 +6,9 @@ using System.Reflection;
 using System.Web;
 using System.Web.SessionState;
 
+// The store session is process-wide (AppSettings, DataDirectory, HttpContext.Current): one test at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace jalriren.tests
 {
     /// <summary>
@@ -38,10 +41,14 @@ namespace jalriren.tests
         /// <summary>Changes a key of the test's App.config as the host's own config would have it.</summary>
         public static void SetAppSetting(string key, string value)
         {
+            // The first read loads the configuration file, so that the change below is not lost.
+            var loaded = ConfigurationManager.AppSettings;
             var configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
             var field = configSystem.GetType().GetField("cfg", BindingFlags.Instance | BindingFlags.NonPublic);
             var configuration = (System.Configuration.Configuration)(field != null ? field.GetValue(configSystem) : null);
-            if (configuration != null)
+            if (configuration != null && configuration.AppSettings.Settings[key] == null)
+                configuration.AppSettings.Settings.Add(key, value);
+            else if (configuration != null)
                 configuration.AppSettings.Settings[key].Value = value;
             else
             {

@@ -4,12 +4,12 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 
-namespace jalriren.nativedata
+namespace jalriren.data
 {
     /// <summary>
     /// Conversão das linhas das tabelas do motor de descontos (MotorPromocao*) nas entidades.
     /// </summary>
-    internal static class HelpMotorDesconto
+    public static class HelpMotorDesconto
     {
         public static List<string> ConvertDataPromocoesAtivas(DataTable dt)
         {
