@@ -19,6 +19,22 @@ namespace jalriren.services.host
 {
     class Program
     {
+        /// <summary>
+        /// Sob o Mono, o primeiro HttpContext (o falso de Config.StartContext) troca a configuração do
+        /// processo pela leitora de web.config, que fora de um servidor web não acha nada; o host cria esse
+        /// primeiro contexto aqui e devolve a configuração deste executável.
+        /// </summary>
+        static void ManterConfiguracaoDoExecutavel()
+        {
+            var campo = typeof(ConfigurationManager).GetField("configSystem", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+            if (campo == null)
+                return;
+            var configuracao = campo.GetValue(null);
+            System.Web.HttpContext.Current = jalriren.services.core.Helper.FakeHttpContext();
+            System.Web.HttpContext.Current = null;
+            campo.SetValue(null, configuracao);
+        }
+
         class Servico
         {
             public string Nome;
@@ -30,6 +46,7 @@ namespace jalriren.services.host
         [STAThread]
         static int Main(string[] args)
         {
+            ManterConfiguracaoDoExecutavel();
             var forcar = ConfigurationManager.AppSettings["ForcarInicio"].ToBoolean() || args.Any(a => a.Equals("/forcar", StringComparison.OrdinalIgnoreCase));
             var impressora = ConfigurationManager.AppSettings["Impressora"] ?? string.Empty;
             var intervalo = ConfigurationManager.AppSettings["Intervalo"].ToInt32(10);
