@@ -215,5 +215,8 @@ namespace jalriren.entities
             get { return _CodigoContato; }
             set { _CodigoContato = value; }
         }
+
+        /// <summary>Brand preferences of the client: one '1'/'0' per brand, in the brands' order.</summary>
+        public string HashPromocao { get; set; }
     }
 }

@@ -18,6 +18,7 @@ namespace jalriren.entities {
         public System.Nullable<System.DateTime> AtivadoEm { get; set; }
         public System.Nullable<System.DateTime> DesativadoEm { get; set; }
         public string Email { get; set; }
+        public string Celular { get; set; }
         /// <summary>
         /// PermiteConfigurarSistema is nullable and separate from ConfiguraSistema, so null is a
         /// third state.

@@ -2230,6 +2230,7 @@ CREATE TABLE [LOJA_VENDEDORES] (
     [EMAIL] varchar(100) NULL,
     [gerente] bit NULL,
     [NOME_VENDEDOR] varchar(100) NULL,
+    [OPERA_CAIXA] bit NULL,
     [origem] varchar(100) NULL,
     [Senha] varchar(100) NULL,
     [VENDEDOR] varchar(100) NULL,

@@ -7,6 +7,8 @@ namespace jalriren.app.Helpers { internal static class Marcador { } }
 namespace jalriren.app.Misc { public static class AutoComplete { } }
 namespace jalriren.biz.Interfaces { internal static class Marcador { } }
 namespace jalriren.biz.Library { internal static class Marcador { } }
+namespace jalriren.comm.o2.Enums { internal static class Marcador { } }
+namespace jalriren.comm.o2.Types { internal static class Marcador { } }
 namespace jalriren.entities.Content { internal static class Marcador { } }
 namespace jalriren.services.core.Security { internal static class Marcador { } }
 namespace jalriren.services.core.Cache { internal static class Marcador { } }

@@ -11,6 +11,9 @@
 using jalriren.biz;
 using jalriren.entities;
 using jalriren.services;
+using LancamentoCaixa = jalriren.entities.LancamentoCaixa;
+using Caixa = jalriren.entities.Caixa;
+using Venda = jalriren.services.VendaCaixa;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -342,7 +345,7 @@ namespace jalriren.app.Controllers
             List<LancamentoCaixa> cashTransations = new CaixaBiz().getCashTransations(new DateTime(today.Year, today.Month, today.Day, 0, 0, 0), new DateTime(today.Year, today.Month, today.Day, 23, 59, 59), terminal, periodo, vendedor, null);
             // The grouping is materialized once with ToList and ordered by ascending sum, so all
             // three arrays below read the same order.
-            IEnumerable<KeyValuePair<string, decimal>> keyValuePairs = cashTransations.GroupBy<LancamentoCaixa, string>((cx) => cx.tipoLancamento).Select((cx) => new KeyValuePair<string, decimal>(cx.Key, cx.Sum((cxa) => cxa.valor))).OrderBy((cx) => cx.Value).ToList();
+            IEnumerable<KeyValuePair<string, decimal>> keyValuePairs = cashTransations.GroupBy<LancamentoCaixa, string>((cx) => cx.Tipo.Nome).Select((cx) => new KeyValuePair<string, decimal>(cx.Key, cx.Sum((cxa) => cxa.Entrada - cxa.Saida))).OrderBy((cx) => cx.Value).ToList();
             // Example: two types summing 30 and 70 give total 100, valores [30, 70] and
             // porcentagens [30, 70]. When the total is 0 every percentage is 0 rather than a
             // division by zero.
@@ -564,8 +567,8 @@ namespace jalriren.app.Controllers
                 // This query stays deferred: the sum and each of the three arrays regroup the
                 // entries, all with the same ascending order by sum.
                 IEnumerable<KeyValuePair<string, decimal>> valores = from cx in lancamentos
-                                                                     group cx by cx.tipoLancamento into cx
-                                                                     select new KeyValuePair<string, decimal>(cx.Key, cx.Sum(cxa => cxa.valor)) into cx
+                                                                     group cx by cx.Tipo.Nome into cx
+                                                                     select new KeyValuePair<string, decimal>(cx.Key, cx.Sum(cxa => cxa.Entrada - cxa.Saida)) into cx
                                                                      orderby cx.Value
                                                                      select cx;
                 // A zero total makes every percentage 0 below instead of dividing by zero.
@@ -852,7 +855,7 @@ namespace jalriren.app.Controllers
                 List<Caixa> caixas = new CaixaBiz().GetCaixaConferenciasList();
                 // Tills sharing a Referencia end up in one group, so each candidate reference
                 // appears once with all its tills.
-                List<Referencia> possiveisReferencias = caixas.GroupBy((cx) => cx.Referencia).Select((cx) => new Referencia(cx.Key, cx.ToList<Caixa>())).ToList();
+                List<Referencia> possiveisReferencias = caixas.GroupBy((cx) => cx.Terminal.Codigo).Select((cx) => new Referencia(cx.Key, cx.ToList<Caixa>())).ToList();
                 // PaymentBiz receives the payment type together with every candidate and returns
                 // the ones it accepts.
                 var referenciasValidas = new PaymentBiz().GetReferenciaPagamento(codigoTipoPgto, possiveisReferencias);

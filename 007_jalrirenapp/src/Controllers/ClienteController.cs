@@ -6,6 +6,8 @@ using System.Web.Mvc;
 using jalriren.app.Helper;
 using jalriren.biz;
 using jalriren.entities;
+using jalriren.services.core;
+using Cliente = jalriren.entities.Cliente;
 
 namespace jalriren.app.Controllers
 {
@@ -52,18 +54,18 @@ namespace jalriren.app.Controllers
             try
             {
                 var cliente = Now.Cliente(codigo);
-                cliente.ParticipaFidelidade = participa;
+                cliente.Fidelidade = participa;
 
                 var clienteSalvar = new Cliente()
                 {
                     Codigo = cliente.Codigo,
-                    CPFCNPJ = cliente.CPFCNPJ,
+                    CPF = cliente.CPF,
                     Email = cliente.Email,
-                    DataNascimento = cliente.DataNascimento,
-                    ParticipaFidelidade = cliente.ParticipaFidelidade,
-                    DataUltimaCompra = cliente.DataUltimaCompra,
+                    Aniversario = cliente.Aniversario,
+                    Fidelidade = cliente.Fidelidade,
+                    UltimaCompra = cliente.UltimaCompra,
                 };
-                clienteService.SalvarCliente(clienteSalvar);
+                jalriren.biz.Cliente.SetParticipaFidelidade(clienteSalvar.Codigo, participa);
 
                 response.Itens.Add(cliente);
                 response.DataType = "Model";
@@ -87,8 +89,8 @@ namespace jalriren.app.Controllers
             {
                 var cliente = Now.Cliente(codigocliente);
                 
-                var caruselImageLoader = new CarouselImageLoaderService().Get(cliente.Nome, cliente.CPFCNPJ, HttpContext.Server.MapPath("~/Content/carousel/ClientesAniversariantes/"), "/Content/carousel/ClientesAniversariantes/", "clientesAniversariantes");
-                cliente.CaruselImageLoader = caruselImageLoader;
+                var caruselImageLoader = new CarouselImageLoaderService().Get(cliente.Nome, cliente.CPF, HttpContext.Server.MapPath("~/Content/carousel/ClientesAniversariantes/"), "/Content/carousel/ClientesAniversariantes/", "clientesAniversariantes");
+                response.Data = caruselImageLoader;
 
                 response.Itens.Add(cliente);
                 response.DataType = "Model";
@@ -112,7 +114,7 @@ namespace jalriren.app.Controllers
             try
             {
                 List<entities.Marca> marcas = marcaService.GetListMarca();
-                var cliente = InMemory.InMemoryCollection.Clientes.FirstOrDefault(a => a.Codigo == codigocliente);
+                var cliente = jalriren.app.InMemory.InMemoryCollection.Clientes.FirstOrDefault(a => a.Codigo == codigocliente);
 
                 if (cliente.HashPromocao == null)
                 {
@@ -206,7 +208,7 @@ namespace jalriren.app.Controllers
             {
                 var _cliente = Now.Cliente(cpf);
 
-                if (_cliente.CPFCNPJ == null)
+                if (_cliente.CPF == null)
                 {
                     response.Success = true;
                 }
@@ -255,8 +257,6 @@ namespace jalriren.app.Controllers
 
             try
             {
-                item.Sexo = item.Genero + "";
-
                 var clienteService = new ClienteService(SistemaCore.Instance.ContaAtual);
                 var _cliente = clienteService.SalvarCliente(item);
 
@@ -308,21 +308,21 @@ namespace jalriren.app.Controllers
 
                 if (cliente == null)
                 {
-                    cliente = new Cliente();
+                    cliente = jalriren.biz.Cliente.PrepareNew();
 
                     cliente.Genero = Genero.Masculino;
-                    cliente.EstadoCivil = EstadoCivilEnum.Solteiro;
+                    cliente.EstadoCivil = EstadoCivil.Solteiro;
                 }
 
-                if (cliente.Enderecos == null)
-                    cliente.Enderecos = new List<ContatoEndereco>();
+                if (cliente.Endereco == null)
+                    cliente.Endereco = new Endereco();
 
 
-                if (cliente.Contatos == null)
-                    cliente.Contatos = new List<ContatoEmail>();
+                if (cliente.Celular == null)
+                    cliente.Celular = new Telefone() { Tipo = TipoTelefone.Celular };
 
-                if (cliente.Telefones == null)
-                    cliente.Telefones = new List<ContatoTelefone>();
+                if (cliente.Telefone == null)
+                    cliente.Telefone = new Telefone();
 
                 response.Itens.Add(new { Cliente = cliente, Services = ServiceHelper.GetServices(), EstadoCivils = CategoriasHelper.GetEstadoCivil(), Sexos = CategoriasHelper.GetSexo(), DefaultTelefoneDDD = SistemaCore.Instance.ContaAtual.Setup.DefaultTelefoneDDD });
                 response.DataType = "Model";

@@ -13,6 +13,7 @@ using System.Web;
 using System.Web.Mvc;
 using System.Web.Optimization;
 using System.Web.Security;
+using Consignacao = jalriren.entities.Consignacao;
 
 namespace jalriren.app.Controllers {
     [Authorize]

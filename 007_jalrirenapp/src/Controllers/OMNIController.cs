@@ -1,7 +1,10 @@
 using jalriren.app.Helper;
 using jalriren.biz;
 using jalriren.entities;
+using jalriren.services.core;
 using jalriren.services.core.OMNI;
+using Pedido = jalriren.entities.Pedido;
+using Cliente = jalriren.entities.Cliente;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -55,7 +58,7 @@ namespace jalriren.app.Controllers
 
             try
             {
-                var cliente = service.ObterCliente(contato.Cliente.Codigo);
+                var cliente = service.ObterCliente(contato.CodigoContato);
                 cliente.Enderecos.Add(contato);
                 service.AdicionarEnderecoCliente(cliente);
 
@@ -104,7 +107,7 @@ namespace jalriren.app.Controllers
 			{
 				if (pedido.Itens != null && pedido.Itens.Count() > 0)
 				{
-					pedido.Itens.ForEach(a => a.Itens = null);
+					// ItemPedido não tem lista Itens: o model binder já descarta a que a tela envia em cada item.
 				}
 
 
@@ -162,7 +165,7 @@ namespace jalriren.app.Controllers
 			{
 				if (pedido.Itens != null && pedido.Itens.Count() > 0)
 				{
-					pedido.Itens.ForEach(a => a.Itens = null);
+					// ItemPedido não tem lista Itens: o model binder já descarta a que a tela envia em cada item.
 				}
 
 

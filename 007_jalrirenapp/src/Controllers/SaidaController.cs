@@ -18,6 +18,10 @@ using jalriren.comm.o2.Types;
 using jalriren.services.core;
 using Newtonsoft.Json.Serialization;
 using jalriren.comm.o2;
+using jalriren.app.Models;
+using Saida = jalriren.entities.Saida;
+using Produto = jalriren.entities.Produto;
+using Natureza = jalriren.entities.NaturezaOperacao;
 
 namespace jalriren.app.Controllers
 {
@@ -101,22 +105,22 @@ namespace jalriren.app.Controllers
             Produto produto = lista.GetByCMD(codigoProduto).FirstOrDefault();
 
             //valida se é liberado vender sem identificar estoque
-            if (produto.isGradeAsync)
+            if (produto.Grade == null)
             {
                 throw new Exception("Necessário identificar o estoque do produto para realizar uma venda.");
             }
 
-            var result = biz.PrepareNewItem(saida, produto.codigo, null);
+            var result = biz.PrepareNewItem(saida, produto.Codigo, null);
 
             if (this.Session["__CartItem"] == null || ((List<ItemSaida>)this.Session["__CartItem"]).Count == 0)
             {
-                this.Session["__CartItem"] = result.Items;
-                return Json(result.Items);
+                this.Session["__CartItem"] = result.Itens;
+                return Json(result.Itens);
             }
 
             var cartItem = (((List<ItemSaida>)this.Session["__CartItem"]));
 
-            foreach (var item in result.Items)
+            foreach (var item in result.Itens)
             {
                 cartItem.Add(item);
             }
@@ -134,17 +138,17 @@ namespace jalriren.app.Controllers
             var lista = new ProdutoBiz();
             Produto produto = lista.GetByCodigoBarra(codigoBarra);
 
-            var result = biz.PrepareNewItem(saida, produto.codigo, null);
+            var result = biz.PrepareNewItem(saida, produto.Codigo, null);
 
             if (this.Session["__CartItem"] == null || ((List<ItemSaida>)this.Session["__CartItem"]).Count == 0)
             {
-                this.Session["__CartItem"] = result.Items;
-                return Json(result.Items);
+                this.Session["__CartItem"] = result.Itens;
+                return Json(result.Itens);
             }
 
             var cartItem = (((List<ItemSaida>)this.Session["__CartItem"]));
 
-            foreach (var item in result.Items)
+            foreach (var item in result.Itens)
             {
                 cartItem.Add(item);
             }
@@ -167,11 +171,11 @@ namespace jalriren.app.Controllers
 
                 foreach (var itemDev in itensDevolucao)
                 {
-                    result = biz.PrepareNewItem(saida, itemDev.produto.codigo, itemDev.item_grade);
+                    result = biz.PrepareNewItem(saida, itemDev.Produto.Codigo, itemDev.Grade);
 
-                    var item = result.Items.FirstOrDefault();
-                    item.descQtdeDevolvida = itemDev.qtdeDevolvida;
-                    item.devolucao = itemDev.UID;
+                    var item = result.Itens.FirstOrDefault();
+                    item.Quantidade = itemDev.Quantidade;
+                    item.Entrada = itemDev.Entrada;
 
                     if (this.Session["__CartItem"] == null || ((List<ItemSaida>)this.Session["__CartItem"]).Count == 0)
                     {
@@ -211,7 +215,7 @@ namespace jalriren.app.Controllers
             {
                 var dr = (ItemSaida)this.Session["__CartItem"];
 
-                if (dr.item_grade == item.item_grade && dr.numero == item.numero && dr.produto.codigo == item.produto.codigo)
+                if (dr.Grade == item.Grade && dr.CorProduto.Codigo == item.CorProduto.Codigo && dr.Produto.Codigo == item.Produto.Codigo)
                 {
                     this.Session["__CartItem"] = null;
                     return Json(new { });
@@ -252,7 +256,7 @@ namespace jalriren.app.Controllers
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         [HttpPost]
-        public ActionResult Save(Saida item)
+        public ActionResult Save(SaidaBe item)
         {
             var biz = new SaidaBiz();
 
@@ -288,7 +292,7 @@ namespace jalriren.app.Controllers
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         [HttpPost]
-        public ActionResult SaveNewSugestao(Saida saida, List<ItemSugestaoTransferencia> itensSugestaoTransferencia)
+        public ActionResult SaveNewSugestao(SaidaBe saida, List<ItemSugestaoTransferencia> itensSugestaoTransferencia)
         {
             var biz = new SaidaBiz();
 
@@ -394,7 +398,7 @@ namespace jalriren.app.Controllers
                     throw new Exception("Tipo de frete não selecionado");
                 }
 
-                biz.GerarNotaSaida(filial, romaneio, serie, natureza, data, volume, informacaoAdicional, transportadora.codigo, peso, tipoFrete, Frete, "0");
+                biz.GerarNotaSaida(filial, romaneio, serie, natureza, data, volume, informacaoAdicional, transportadora.Codigo, peso, tipoFrete, Frete, "0");
 
                 ContextItem context = new ContextItem();
                 context.Values.Add("Codigo", romaneio);

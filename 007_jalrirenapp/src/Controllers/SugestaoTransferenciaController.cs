@@ -79,19 +79,19 @@ namespace jalriren.app.Controllers
             List<ItemSugestaoTransferencia> listaSugestaoTransferencia = new List<ItemSugestaoTransferencia>();
             foreach (var l in lista)
             {
-                foreach (var f in l.itensSugestaoTransferencia)
+                foreach (var f in l.Itens)
                 {
-                    if (f.qtde > 0)
+                    if (f.Quantidade > 0)
                     {
                         listaSugestaoTransferencia.Add(f);
                     }
                 }
             }
 
-            var retorno = listaSugestaoTransferencia.GroupBy(l => new { sugestao = l.sugestao.codigo, vendedor = l.vendedor.codigo }).Select(l => new
+            var retorno = listaSugestaoTransferencia.GroupBy(l => new { sugestao = l.SugestaoTransferencia.Codigo, vendedor = l.FilialDestino.Codigo }).Select(l => new
             {
-                sugestao = l.FirstOrDefault().sugestao,
-                vendedor = l.FirstOrDefault().vendedor,
+                sugestao = l.FirstOrDefault().SugestaoTransferencia,
+                vendedor = l.FirstOrDefault().FilialDestino,
                 ids = l.ToList()
             });
 

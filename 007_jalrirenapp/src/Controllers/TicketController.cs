@@ -33,7 +33,7 @@ namespace jalriren.app.Controllers
                 vendas.
                 ForEach(x =>
                 {
-                    var aux = VendaService.Default.Single(x.Venda_Id.ToString(), x.Emissao.Value)
+                    var aux = VendaService.Default.Single(x.Ticket, x.Emissao)
                      .Itens.OrderByDescending(n => n.Total)
                      .ToList();
                     itens.AddRange(aux);
@@ -43,15 +43,15 @@ namespace jalriren.app.Controllers
             }
                       
             var results = itens.Take(15)
-                     .GroupBy(v => v.Descricao, item => item, (codigo, _itens) => new { label = codigo, data = _itens.Count() });
+                     .GroupBy(v => v.Produto.Nome, item => item, (codigo, _itens) => new { label = codigo, data = _itens.Count() });
 
             if (results == null)
                 return Json(null, JsonRequestBehavior.AllowGet);
 
             var myqueryAux = from item in itens
                         where
-                            !results.Select(i => i.label).ToList().Contains(item.Descricao)
-                        group item by item.Descricao into g
+                            !results.Select(i => i.label).ToList().Contains(item.Produto.Nome)
+                        group item by item.Produto.Nome into g
                         select new { desc = g.Key, result = g.Sum(t => t.Quantidade) };
 
             var result = new

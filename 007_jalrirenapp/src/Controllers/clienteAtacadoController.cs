@@ -5,6 +5,7 @@ using jalriren.app.Models;
 using jalriren.biz;
 using jalriren.comm;
 using jalriren.services.core;
+using Cliente = jalriren.entities.Cliente;
 
 using System.Net.Mail;
 using System.Net;
@@ -132,7 +133,7 @@ namespace jalriren.app.Controllers {
                 var isValid = be.Save(item);
 
                 if (isValid.IsValid)
-                    return this.Direct(DirectResponseHelper.Response(new { cliente = be.GetCliente(item.codigocliente), identity = "codigocliente" }, true, null, TypeResult.Success));
+                    return this.Direct(DirectResponseHelper.Response(new { cliente = be.GetCliente(item.Codigo), identity = "codigocliente" }, true, null, TypeResult.Success));
 
                 return this.Direct(DirectResponseHelper.Response(null, true, isValid.ErrorMessage, TypeResult.Error));
             } catch (Exception exc) {
@@ -148,7 +149,7 @@ namespace jalriren.app.Controllers {
                 var isValid = be.Update(item);
 
                 if (isValid.IsValid)
-                    return this.Direct(DirectResponseHelper.Response(new { cliente = be.GetCliente(item.codigocliente), identity = "codigocliente" }, true, "Alterações realizadas.", TypeResult.Success));
+                    return this.Direct(DirectResponseHelper.Response(new { cliente = be.GetCliente(item.Codigo), identity = "codigocliente" }, true, "Alterações realizadas.", TypeResult.Success));
 
                 return this.Direct(DirectResponseHelper.Response(null, true, isValid.ErrorMessage, TypeResult.Error));
             } catch (Exception exc) {
@@ -161,19 +162,19 @@ namespace jalriren.app.Controllers {
             var be = new clienteAtacadoBe();
 
             var cliente = new Cliente() {
-                codigocliente = "Novo",
-                descricao = "",
-                cep = "",
-                cpf = "",
-                endereco = "",
-                numero = "",
-                telefone = "",
-                complemento = "",
-                estado = "",
-                celular = "",
-                cidade = new Cidade(),
-                bairro = "",
-                email = ""
+                Codigo = "Novo",
+                Nome = "",
+                Endereco = new Endereco() { CEP = "",
+                Linha1 = "",
+                Linha2 = "",
+                Linha3 = "",
+                Estado = new jalriren.entities.Estado(),
+                Cidade = new Cidade(),
+                Bairro = "" },
+                CPF = "",
+                Telefone = new Telefone() { Numero = "" },
+                Celular = new Telefone() { Numero = "", Tipo = TipoTelefone.Celular },
+                Email = ""
             };
 
             return this.Direct(DirectResponseHelper.Response(new { cliente = cliente }, true, "", TypeResult.Success));

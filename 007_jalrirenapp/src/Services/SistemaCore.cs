@@ -60,6 +60,18 @@ namespace jalriren.services.core
                 return string.IsNullOrWhiteSpace(valor) ? (DateTime?)null : valor.ToDateTime();
             }
         }
+
+        /// <summary>Code of the default (walk-in) client of a sale, when the store uses one (Config.ClientePadrao).</summary>
+        public string ClienteFinal
+        {
+            get { return config != null && config.ClientePadrao ? config.ClientePadraoCodigo : null; }
+        }
+
+        /// <summary>Area code offered for a new phone: the store's own phone DDD.</summary>
+        public string DefaultTelefoneDDD
+        {
+            get { return config?.Filial?.Telefone?.DDD; }
+        }
     }
 
     /// <summary>A date range; either end may be open.</summary>
