@@ -45,6 +45,20 @@ namespace jalriren.tests
         static string Param(string parametro, string valor) =>
             $"delete from PARAMETROS where PARAMETRO = '{parametro}'; insert into PARAMETROS (PARAMETRO, VALOR_ATUAL) values ('{parametro}', '{valor}')";
 
+        // ---- sign-in of the web app: SecurityController.SignIn -> AutentificarBiz -> biz.Vendedor.Authenticate ----
+
+        [Fact]
+        public void SignIn_TakesTheSellersAccessKeyOnly()
+        {
+            OpenStore($"insert into LOJA_VENDEDORES (VENDEDOR, VENDEDOR_APELIDO, NOME_VENDEDOR, CODIGO_FILIAL, SENHA, DATA_ATIVACAO) values ('001001', 'ANA', 'ANA LIMA', '{Loja}', PWDENCRYPT('1234'), '2020-01-01')");
+            var autentificar = new jalriren.biz.support.AutentificarBiz();
+
+            var filial = autentificar.GetFilial("001001", "1234");
+            Assert.Equal("001001", filial.vendedor.codigo);
+            Assert.Equal("LOJA TESTE", filial.nome);
+            Assert.Throws<UnauthorizedAccessException>(() => autentificar.GetFilial("001001", "4321"));
+        }
+
         // ---- session start: Config.ValidProcedures / SetConfig ----
 
         [Fact]
