@@ -44,28 +44,6 @@ namespace jalriren.nativedata
             _mContext.Session["Payment"] = new Pagamento(this);
         }
 
-        #region query methods
-
-        /// <summary>Consulta com parâmetros (cada PairColumnValue vira @Column).</summary>
-        public TableControl SqlQuery(string commandtext, params PairColumnValue[] parametros)
-        {
-            return SqlQuery(commandtext, null, 0, 0, parametros, 0, 0, null);
-        }
-
-        /// <summary>Primeira coluna da primeira linha da consulta com parâmetros.</summary>
-        public string SqlQueryUniq(string commandtext, params PairColumnValue[] parametros)
-        {
-            return DataConnection.SqlQueryUniq(commandtext, parametros);
-        }
-
-        /// <summary>Executa o comando com parâmetros e devolve o número de linhas afetadas.</summary>
-        public int SqlExecute(string commandtext, params PairColumnValue[] parametros)
-        {
-            return SqlExecute(commandtext, parametros, 0, null, 0, 0);
-        }
-
-        #endregion query methods
-
         #region AcessoGerencial
 
         private string QueryVendedor
