@@ -39,6 +39,7 @@ stop_pid() { # name pidfile
 stop() {
     stop_pid nginx "$RUN_DIR/nginx.pid"
     stop_pid fastcgi-mono-server4 "$RUN_DIR/fastcgi.pid"
+    for f in "$RUN_DIR"/standin-*.pid; do [ -f "$f" ] && stop_pid "$(basename "$f" .pid)" "$f"; done
 }
 
 status() {
@@ -141,6 +142,14 @@ EOF
     echo $! > "$RUN_DIR/fastcgi.pid"
 
     nginx -e "$RUN_DIR/nginx-error.log" -c "$RUN_DIR/nginx.conf" -p "$RUN_DIR"
+
+    # Stand-ins of outside web services (stubs/*/bin/.../*.server.exe): each listens on this machine
+    # at the address of its own .exe.config, which the app's settings point at.
+    for exe in "$here"/stubs/*/bin/"$CONFIGURATION"/net48/*.server.exe; do
+        [ -f "$exe" ] || continue
+        name="$(basename "$exe" .exe)"
+        (cd "$(dirname "$exe")"; setsid mono "$exe" >"$RUN_DIR/standin-$name.log" 2>&1 </dev/null & echo $! > "$RUN_DIR/standin-$name.pid")
+    done
 
     wait_port "$FASTCGI_PORT" 30 || { echo "fastcgi-mono-server4 did not start: see $RUN_DIR/fastcgi.log" >&2; stop; exit 1; }
     wait_port "$PORT" 10 || { echo "nginx did not start: see $RUN_DIR/nginx-error.log" >&2; stop; exit 1; }
