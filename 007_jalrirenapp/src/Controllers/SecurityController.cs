@@ -84,6 +84,9 @@ namespace jalriren.app.Controllers
             }
 
             Session.RemoveAll();
+            // The store session of Session_Start goes with the user's values: opened again, for the seller signed in.
+            MvcApplication.StartContext();
+            jalriren.biz.Interface.CreateManager().UsuarioLogadoId = filial.vendedor.codigo;
 
             HttpContext.SignOut();
 
