@@ -1,7 +1,7 @@
 /*
  * Handles purchase requests for signed-in users: Index renders the view named after the action,
- * while the POST look-ups for one purchase, filtered pages, counts, pending items and pending
- * suppliers all return null, which MVC turns into an empty response.
+ * and the POST look-ups for one purchase, filtered pages, counts, pending items and pending
+ * suppliers answer JSON read through the store's data layer (ICompra).
  */
 using System;
 using System.Web;
@@ -29,13 +29,17 @@ namespace jalriren.app.Controllers
         [HttpPost]
         public ActionResult Get(string numero)
         {
-            return null;
+            var result = jalriren.biz.Interface.CreateCompra().Get(numero);
+
+            return Json(result);
         }
 
         [HttpPost]
         public ActionResult GetAll(string chaves, string numero, string filialOrigem, string terceiro, DateTime? emissaoDe, DateTime? emissaoAte,decimal? valorTotalDe,decimal? valorTotalAte, string sortExpression, int skip, int take)
         {
-            return null;
+            var result = jalriren.biz.Interface.CreateCompra().GetAll(chaves, numero, filialOrigem, terceiro, emissaoDe, emissaoAte, valorTotalDe, valorTotalAte, sortExpression, skip, take);
+
+            return Json(result);
         }
 
         /// <summary>
@@ -45,21 +49,27 @@ namespace jalriren.app.Controllers
         [HttpPost]
         public ActionResult Count(string chaves, string numero, string filialOrigem, string terceiro, DateTime? emissaoDe, DateTime? emissaoAte, decimal? valorTotalDe, decimal? valorTotalAte)
         {
-            return null;
+            var result = jalriren.biz.Interface.CreateCompra().Count(chaves, numero, filialOrigem, terceiro, emissaoDe, emissaoAte, valorTotalDe, valorTotalAte);
+
+            return Json(result);
         }
 
 
         [HttpPost]
         public ActionResult GetAllPendente(string codigoTerceiro, string numero)
         {
-            return null;
+            var result = jalriren.biz.Interface.CreateCompra().GetAllPendente(codigoTerceiro, numero);
+
+            return Json(result);
         }
 
 
         [HttpPost]
         public ActionResult GetAllFornecedorPendente()
         {
-            return null;
+            var result = jalriren.biz.Interface.CreateCompra().GetAllFornecedorPendente();
+
+            return Json(result);
         }
 
 

@@ -1,7 +1,7 @@
 /*
  * Exposes store and terminal settings, tax exceptions, payment methods, price tables and session
- * choices as MVC actions. Index renders its view; every other action returns null, so callers
- * receive an empty response body. The class-level Authorize demands a signed-in user except on
+ * choices as MVC actions. Index renders its view; the other actions answer JSON from jalriren.biz
+ * (Upload returns null: nothing shows what it receives). The class-level Authorize demands a signed-in user except on
  * Get, GetAllExcecao and UpdateExcecao, which AllowAnonymous opens to anyone.
  */
 using System;
@@ -45,14 +45,14 @@ namespace jalriren.app.Controllers
         [AllowAnonymous]
         public ActionResult Get(bool rebuild)
         {
-            return null;
+            return Json(jalriren.biz.Config.Get(rebuild));
         }
 
         [AllowAnonymous]
         [HttpPost]
         public ActionResult GetAllExcecao()
         {
-            return null;
+            return Json(jalriren.biz.ExcecaoImposto.GetAll());
         }
 
         /// <summary>
@@ -63,74 +63,96 @@ namespace jalriren.app.Controllers
         [AllowAnonymous]
         public ActionResult UpdateExcecao(jalriren.entities.ExcecaoImposto item)
         {
-            return null;
+            jalriren.biz.ExcecaoImposto.Update(item);
+            return Json(new { success = true });
         }
 
         [HttpPost]
         public ActionResult Save(jalriren.entities.Config item)
         {
-            return null;
+            return Json(jalriren.biz.Config.Save(item));
         }
 
         [HttpPost]
         public ActionResult GetValorCookie()
         {
-            return null;
+            return Json(TerminalDoCookie());
         }
 
         [HttpPost]
         public ActionResult SetarDescricao(jalriren.entities.Terminal item)
         {
-            return null;
+            var atual = jalriren.biz.Terminal.GetCurrent(item.Codigo);
+            jalriren.biz.Terminal.SaveConfigTerminal(item.Codigo, item.Descricao, atual?.Identificador);
+            return Json(new { success = true });
         }
 
         [HttpPost]
         public ActionResult SetarTerminal(jalriren.entities.Terminal item, bool forceSave)
         {
-            return null; 
+            // A terminal already registered on another device is taken over only when the user confirms (forceSave).
+            var atual = jalriren.biz.Terminal.GetCurrent(item.Codigo);
+            if (!string.IsNullOrWhiteSpace(atual?.Identificador) && !forceSave)
+                return Json(new { success = false, registrado = true, message = "Terminal já configurado em outro dispositivo." });
+
+            var identificador = Guid.NewGuid().ToString("N");
+            jalriren.biz.Terminal.SaveConfigTerminal(item.Codigo, item.Descricao ?? atual?.Descricao, identificador);
+            Response.Cookies.Add(new HttpCookie("Terminal", item.Codigo + "|" + identificador) { Expires = DateTime.Now.AddYears(10) });
+            return Json(new { success = true, terminal = new TerminalCookie { Codigo = item.Codigo, Identificador = identificador } });
         }
 
         [HttpPost]
         public ActionResult RemoverTerminal(jalriren.entities.Terminal item, bool forceSave)
         {
-            return null;
+            // Only this device's registration is removed, unless the user confirms (forceSave).
+            var atual = jalriren.biz.Terminal.GetCurrent(item.Codigo);
+            var cookie = TerminalDoCookie();
+            if (!string.IsNullOrWhiteSpace(atual?.Identificador) && atual.Identificador != cookie?.Identificador && !forceSave)
+                return Json(new { success = false, registrado = true, message = "Terminal configurado em outro dispositivo." });
+
+            jalriren.biz.Terminal.SaveConfigTerminal(item.Codigo, atual?.Descricao ?? item.Descricao, null);
+            if (cookie?.Codigo == item.Codigo)
+                Response.Cookies.Add(new HttpCookie("Terminal", "") { Expires = DateTime.Now.AddDays(-1) });
+            return Json(new { success = true });
         }
 
         [HttpPost]
         public ActionResult SaveOperacaoVendaOnSession(jalriren.entities.OperacaoVenda operacaoVenda)
         {
-            return null;
+            return Json(jalriren.biz.Config.SaveOperacaoVendaOnSession(operacaoVenda));
         }
 
         [HttpPost]
         public ActionResult SaveVendedorOnSession(jalriren.entities.Vendedor vendedor)
         {
-            return null;
+            return Json(jalriren.biz.Config.SaveVendedorOnSession(vendedor));
         }
 
         
         [HttpPost]
         public ActionResult SaveParametroLoja(ParametroLoja parametro)
         {
-            return null;
+            jalriren.biz.Config.SaveParametroLoja(parametro);
+            return Json(jalriren.biz.Config.GetParametroLoja(parametro.Parametro));
         }
 
         [HttpPost]
         public ActionResult GetParametroLoja(string parametro)
         {
-            return null;
+            return Json(jalriren.biz.Config.GetParametroLoja(parametro));
         }
 
         [HttpPost]
         public  ActionResult SaveParametro(string nome, object valor)
         {
-            return null;
+            jalriren.biz.Config.SaveParametro(nome, valor);
+            return Json(new { success = true });
         }
 
         [HttpPost]
         public ActionResult SaveTerminal(jalriren.entities.Terminal terminal)
         {
-            return null;
+            return Json(jalriren.biz.Terminal.Save(terminal));
         }
         
         [HttpPost]
@@ -145,12 +167,12 @@ namespace jalriren.app.Controllers
         /// </summary>
         public ActionResult GetAllFormasPGto()
         {
-            return null;
+            return Json(jalriren.biz.FormasPGTO.GetAll(), JsonRequestBehavior.AllowGet);
         }
 
         public ActionResult GetAllTabelasPreco()
         {
-            return null;
+            return Json(jalriren.biz.TabelaPreco.GetAll(), JsonRequestBehavior.AllowGet);
         }
 
         /// <summary>
@@ -158,24 +180,39 @@ namespace jalriren.app.Controllers
         /// </summary>
         public ActionResult UpdateStatusFormaPGTO(string codigo , bool statusnfe)
         {
-            return null;
+            jalriren.biz.FormasPGTO.UpdateStatusNFE(statusnfe, codigo);
+            return Json(new { success = true }, JsonRequestBehavior.AllowGet);
         }
 
 
         public ActionResult Abort(string key)
         {
-            return null;
+            // key: the TEF transaction of the queue that the terminal gives up.
+            jalriren.biz.TEF.AbortarTEF(key, true);
+            return Json(new { success = true }, JsonRequestBehavior.AllowGet);
         }
 
         public ActionResult GetAllTiposTerminal()
         {
-            return null;
+            return Json(jalriren.biz.Interface.CreateTipoTerminal().GetAll(), JsonRequestBehavior.AllowGet);
+        }
+
+        /// <summary>The terminal of this device: cookie "Terminal" = code|identifier, as the store config reads it.</summary>
+        private TerminalCookie TerminalDoCookie()
+        {
+            var valores = Request.Cookies["Terminal"]?.Value?.Split('|');
+            return valores?.Length == 2 ? new TerminalCookie { Codigo = valores[0], Identificador = valores[1] } : null;
         }
 
         [HttpPost]
         public ActionResult SaveConfigurationTerminal()
         {
-            return null;
+            // The terminal this device is registered as (its cookie), with its description.
+            var cookie = TerminalDoCookie();
+            if (cookie == null)
+                return Json(new { success = false, message = "Este dispositivo não está configurado como terminal." });
+            jalriren.biz.Terminal.SaveConfigTerminal(cookie.Codigo, jalriren.biz.Terminal.GetCurrent(cookie.Codigo)?.Descricao, cookie.Identificador);
+            return Json(new { success = true });
         }
     }
 }
