@@ -131,7 +131,10 @@ namespace jalriren.biz.VtexWS {
         [return: System.Xml.Serialization.XmlArrayAttribute(IsNullable=true)]
         public FreightStockKeepingUnitDTO[] FreightCalculateV3([System.Xml.Serialization.XmlArrayAttribute(IsNullable=true)] [System.Xml.Serialization.XmlArrayItemAttribute(Namespace="http://schemas.datacontract.org/2004/07/Vtex.Commerce.WebApps.AdminWcfService.Con" +
             "tracts")] FreightStockKeepingUnitContextDTO[] freightSkuContext, [System.Xml.Serialization.XmlElementAttribute(IsNullable=true)] string zipCode) {
-            return null;
+            object[] results = this.Invoke("FreightCalculateV3", new object[] {
+                        freightSkuContext,
+                        zipCode});
+            return ((FreightStockKeepingUnitDTO[])(results[0]));
         }
         
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

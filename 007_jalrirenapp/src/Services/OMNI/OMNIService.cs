@@ -120,9 +120,9 @@ namespace jalriren.services.core.OMNI
     }
 
     /// <summary>
-    /// Freight of an OMNI order, calculated by the e-commerce freight web service
-    /// (VTEX AdminWcfService FreightCalculateV3). That client is left out of the biz build, so
-    /// no freight can be calculated: the calculation is refused.
+    /// Freight of an OMNI order, calculated by the e-commerce admin web service
+    /// (biz.VtexWS.Service.FreightCalculateV3, at appSettings "VtexWS.Service") for the order's
+    /// items (their SKU: barcode, else product code, and quantity) and the delivery CEP.
     /// </summary>
     public class FreteService
     {
@@ -135,7 +135,37 @@ namespace jalriren.services.core.OMNI
 
         public RetornoCalculoFrete CalcularFrete(jalriren.entities.Pedido pedido, string cep)
         {
-            throw new BusinessException(string.Format("Não foi possível calcular o frete para o CEP '{0}': o serviço de frete do e-commerce não está disponível.", cep));
+            var cepNumeros = new string((cep ?? string.Empty).Where(char.IsDigit).ToArray());
+            if (cepNumeros.Length != 8)
+                throw new BusinessException(string.Format("CEP '{0}' inválido: informe os 8 dígitos do CEP de entrega.", cep));
+
+            var contexto = (pedido?.Itens ?? new List<jalriren.entities.ItemPedido>())
+                .Where(i => !i.Cancelado && i.Quantidade > 0 && (!string.IsNullOrWhiteSpace(i.CodigoBarras) || i.Produto?.Codigo != null))
+                .GroupBy(i => string.IsNullOrWhiteSpace(i.CodigoBarras) ? i.Produto.Codigo : i.CodigoBarras)
+                .Select(g => new jalriren.biz.VtexWS.FreightStockKeepingUnitContextDTO { StockKeepingUnitRefId = g.Key, Quantity = g.Sum(i => i.Quantidade), QuantitySpecified = true })
+                .ToArray();
+            if (contexto.Length == 0)
+                throw new BusinessException("Informe os produtos do pedido para calcular o frete.");
+
+            if (string.IsNullOrWhiteSpace(jalriren.biz.Settings.GetAppSetting("VtexWS.Service")))
+                throw new BusinessException("O endereço do serviço de frete do e-commerce (VtexWS.Service) não está configurado.");
+
+            var fretes = new jalriren.biz.VtexWS.Service().FreightCalculateV3(contexto, cepNumeros);
+            if (fretes == null || fretes.Length == 0)
+                throw new BusinessException(string.Format("O e-commerce não entrega no CEP '{0}'.", cep));
+
+            return new RetornoCalculoFrete
+            {
+                RetornoFrete = fretes.Select(f => new jalriren.entities.Frete
+                {
+                    ValorFrete = f.FreightValue ?? 0,
+                    TempoEntrega = f.DaysForFreightDelivery ?? 0,
+                    TipoFrete = f.FreightName,
+                    DadosAdicionais = f.StockKeepingUnitRefId
+                }).ToList(),
+                DetalhesFrete = string.Join("; ", fretes.GroupBy(f => f.FreightName).Select(g =>
+                    string.Format("{0}: R$ {1:N2} em até {2} dias", g.Key, g.Sum(f => f.FreightValue ?? 0), g.Max(f => f.DaysForFreightDelivery ?? 0))))
+            };
         }
     }
 
