@@ -251,93 +251,35 @@ namespace jalriren.tests
         }
 
         /// <summary>
-        /// The InvoiCy reception service (arecepcao.aspx) answering one call on this machine: the
-        /// code's fixed homolog address is sent to a local listener. Returns the SOAP request it got.
-        /// </summary>
-        private sealed class InvoiCyLocal : System.Net.IWebRequestCreate
-        {
-            private static readonly InvoiCyLocal Instancia = new InvoiCyLocal();
-            private static bool registrado;
-            private string destino;
-
-            public System.Net.WebRequest Create(Uri uri)
-            {
-                return System.Net.WebRequest.CreateHttp(destino + uri.PathAndQuery.TrimStart('/'));
-            }
-
-            public static System.Threading.Tasks.Task<string> Responder(int codigo, string descricao, string documento)
-            {
-                var porta = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-                porta.Start();
-                Instancia.destino = $"http://127.0.0.1:{((System.Net.IPEndPoint)porta.LocalEndpoint).Port}/";
-                porta.Stop();
-                if (!registrado)
-                    registrado = System.Net.WebRequest.RegisterPrefix("https://homolog.invoicy.com.br/", Instancia);
-                var listener = new System.Net.HttpListener();
-                listener.Prefixes.Add(Instancia.destino);
-                listener.Start();
-                return System.Threading.Tasks.Task.Run(() =>
-                {
-                    var contexto = listener.GetContext();
-                    string pedido;
-                    using (var leitor = new System.IO.StreamReader(contexto.Request.InputStream))
-                        pedido = leitor.ReadToEnd();
-                    var resposta = "<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>" +
-                                   "<recepcao.ExecuteResponse xmlns=\"InvoiCy\"><Invoicyretorno><Mensagem><MensagemItem>" +
-                                   $"<Codigo>{codigo}</Codigo><Descricao>{descricao}</Descricao>" +
-                                   (documento == null ? "" : "<Documentos><DocumentosItem><Documento>" + System.Security.SecurityElement.Escape(documento) + "</Documento></DocumentosItem></Documentos>") +
-                                   "</MensagemItem></Mensagem></Invoicyretorno></recepcao.ExecuteResponse></soap:Body></soap:Envelope>";
-                    var bytes = System.Text.Encoding.UTF8.GetBytes(resposta);
-                    contexto.Response.ContentType = "text/xml; charset=utf-8";
-                    contexto.Response.ContentLength64 = bytes.Length;
-                    contexto.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                    contexto.Response.Close();
-                    listener.Stop();
-                    return pedido;
-                });
-            }
-        }
-
-        private static string Md5(string texto)
-        {
-            using (var md5 = System.Security.Cryptography.MD5.Create())
-                return string.Concat(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(texto)).Select(b => b.ToString("x2")));
-        }
-
-        /// <summary>
-        /// EmissaoSAT.Vender: the NFC-e goes to InvoiCy signed with MD5(key + XML) (EmpCK); an authorised
-        /// reply (SitCodigo 100) gives the access key, the protocol and the QR code of the signed XML.
+        /// EmissaoSAT.Vender: the NFC-e goes to InvoiCy (the stand-in stubs/InvoiCy); an authorised reply
+        /// (SitCodigo 100) gives the access key of the note sent, the protocol and the QR code of the signed XML.
         /// </summary>
         [Fact]
-        public async System.Threading.Tasks.Task NFeMigrate_SendNFCe_LeAAutorizacao()
+        public void NFeMigrate_SendNFCe_LeAAutorizacao()
         {
-            const string chave = "35261261099008000141650010000000011000000015";
-            var assinado = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(
-                "<nfeProc xmlns=\"http://www.portalfiscal.inf.br/nfe\"><NFe><infNFe/><infNFeSupl><qrCode>https://www.homologacao.nfce.fazenda.sp.gov.br/qrcode?p=" + chave + "</qrCode></infNFeSupl></NFe></nfeProc>"));
-            var chamada = InvoiCyLocal.Responder(100, "Documento processado", "<Documento><DocModelo>65</DocModelo><DocNumero>1</DocNumero><DocSerie>1</DocSerie>" +
-                $"<DocChaAcesso>{chave}</DocChaAcesso><DocProtocolo>135260000000001</DocProtocolo><DocXMLBase64>{assinado}</DocXMLBase64>" +
-                "<Situacao><SitCodigo>100</SitCodigo><SitDescricao>Autorizado o uso da NF-e</SitDescricao></Situacao></Documento>");
-            var xml = "<Envio><ModeloDocumento>NFCe</ModeloDocumento><ide><nNF>1</nNF></ide></Envio>";
+            InvoiCyStandIn.Start();
+            var xml = "<Envio><ModeloDocumento>NFCe</ModeloDocumento><Versao>3.10</Versao><ide><cUF>35</cUF><mod>65</mod><serie>1</serie><nNF>1</nNF>" +
+                      "<dhEmi>2026-12-18T10:00:00</dhEmi><tpEmis>1</tpEmis><tpAmb>2</tpAmb></ide><emit><CNPJ_emit>11222333000181</CNPJ_emit></emit></Envio>";
 
             var retorno = NFeMigrate.SendNFCe(35, xml, "CHAVE-CLIENTE", "001", jalriren.entities.MigrateTipoAmbiente.Homologacao);
+            var repetida = NFeMigrate.SendNFCe(35, xml, "CHAVE-CLIENTE", "001", jalriren.entities.MigrateTipoAmbiente.Homologacao);
 
-            Assert.Contains("<EmpCK>" + Md5("CHAVE-CLIENTE" + xml) + "</EmpCK>", await chamada);
             Assert.Equal("100", retorno.CodigoSituacao);
-            Assert.Equal(chave, retorno.ChaveAcesso);
-            Assert.Equal("135260000000001", retorno.Protocolo);
-            Assert.Equal("https://www.homologacao.nfce.fazenda.sp.gov.br/qrcode?p=" + chave, retorno.QRCode);
+            Assert.Equal("3526121122233300018165001000000001100000001", retorno.ChaveAcesso.Substring(0, 43));
+            Assert.Matches("^13526[0-9]{10}$", retorno.Protocolo);
+            Assert.Equal("https://www.homologacao.nfce.fazenda.sp.gov.br/qrcode?p=" + retorno.ChaveAcesso, retorno.QRCode);
+            Assert.Equal("204", repetida.CodigoSituacao);
         }
 
         /// <summary>SendXmlSat: a CF-e handed to InvoiCy counts as sent when the reply starts with "100".</summary>
         [Fact]
-        public async System.Threading.Tasks.Task NFeMigrate_SendXMLCFE_DevolveCodigoEDescricao()
+        public void NFeMigrate_SendXMLCFE_DevolveCodigoEDescricao()
         {
-            var chamada = InvoiCyLocal.Responder(100, "Documento recebido", null);
-
+            var pasta = InvoiCyStandIn.Start();
             var retorno = NFeMigrate.SendXMLCFE("<CFe><infCFe Id=\"CFe1\"/></CFe>", "CHAVE-CLIENTE", "", jalriren.entities.MigrateTipoAmbiente.Homologacao, "61099008000141");
 
-            Assert.Contains("&lt;CFe&gt;", await chamada);
             Assert.Equal("100 - Documento recebido", retorno);
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(pasta, "CFe1.xml")));
         }
     }
 }
