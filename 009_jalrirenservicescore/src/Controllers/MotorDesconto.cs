@@ -35,6 +35,7 @@ namespace jalriren.services.core.Controllers
                     }
                     catch (Exception)
                     {
+                        dateValidate = null;
                         Console.WriteLine("Sua licença de utilização expirou. Para continuar solicite nova licença");
                         return;
                     }

@@ -47,6 +47,7 @@ namespace jalriren.services.core.Controllers
                 }
                 catch (Exception )
                 {
+                    dateValidate = null;
                     System.Console.WriteLine("Sua licença de utilização expirou. Para continuar solicite nova licença");
                     return;
                 }
