@@ -3,8 +3,9 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 export MONO_IOMAP=all
-# The SAT device stand-in (native library that Mono maps the vendor SAT libraries to).
+# The SAT device and printer stand-ins (native libraries that Mono maps the vendor SAT libraries and winspool.Drv to).
 mkdir -p stubs/SAT/bin && gcc -shared -fPIC -O2 -o stubs/SAT/bin/libsatstub.so stubs/SAT/satstub.c
+mkdir -p stubs/Printer/bin && gcc -shared -fPIC -O2 -o stubs/Printer/bin/libwinspoolstub.so stubs/Printer/winspoolstub.c
 dotnet build jalriren.slnx -nologo -v q
 log=$(mktemp)
 set +e

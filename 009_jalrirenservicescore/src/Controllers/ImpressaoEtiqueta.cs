@@ -89,7 +89,7 @@ namespace jalriren.services.core.Controllers {
                 return;
             }
 
-            var listaBase = new List<EtiquetaProduto>();
+            var listaBase = jalriren.biz.FilaImpressaoEtiquetaProduto.GetAllEtiquetas(impressora);
             if (listaBase.Count == 0) {
                 Console.WriteLine("Não foi registros para impressão.");
                 return;
