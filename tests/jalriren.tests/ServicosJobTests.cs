@@ -3,9 +3,8 @@ using System.IO;
 using System.Linq;
 using jalriren.biz;
 using jalriren.data;
-using jalriren.services.core.Controllers;
+using Servico = jalriren.services.core.Controllers;
 using Xunit;
-using NFeDevolucao = jalriren.services.core.Controllers.NFeDevolucao;
 
 namespace jalriren.tests
 {
@@ -23,13 +22,25 @@ namespace jalriren.tests
         {
             var manager = Interface.CreateManager(StoreContext.Open(false));
             StoreContext.SetAppSetting("Terminal.Impressao", "001");
+            StoreContext.SetAppSetting("Aplicacao.Nome", "jalriren.services.host");
             manager.SqlExecute($"delete from PARAMETROS where PARAMETRO = 'PKT_LOJA_VENDA'; insert into PARAMETROS (PARAMETRO, VALOR_ATUAL) values ('PKT_LOJA_VENDA', '{Loja}')");
             manager.SqlExecute($"insert into LOJAS_VAREJO (CODIGO_FILIAL, FILIAL) values ('{Loja}', 'LOJA TESTE')");
             manager.SqlExecute("insert into FILIAIS (FILIAL, COD_FILIAL, MATRIZ, CGC_CPF) values ('LOJA TESTE', '000001', 'LOJA TESTE', '12345678000199')");
+            manager.SqlExecute("insert into CADASTRO_CLI_FOR (NOME_CLIFOR, INATIVO, RAZAO_SOCIAL, RG_IE, ENDERECO, NUMERO, BAIRRO, CIDADE, UF, COD_MUNICIPIO_IBGE, CEP) " +
+                               "values ('LOJA TESTE', 0, 'LOJA TESTE LTDA', '111222333444', 'RUA A', '10', 'CENTRO', 'SAO PAULO', 'SP', '3550308', '01000000')");
             foreach (var comando in sql)
                 manager.SqlExecute(comando);
             manager.RecreateConfig();
             return manager;
+        }
+
+        /// <summary>The Windows printer of the terminal 001 for the services host (Loja_Terminais_Impressoras).</summary>
+        static string ImpressoraDoTerminal(string nome)
+        {
+            var impressora = NovaImpressora(nome);
+            Interface.CreateManager().SqlExecute("insert into Loja_Terminais_Impressoras (APLICACAO, CODIGO_FILIAL, CODIGO_IMPRESSORA, Impressora, TERMINAL) " +
+                                                 $"values ('jalriren.services.host', '{Loja}', '1', '{impressora}', '001')");
+            return impressora;
         }
 
         /// <summary>A printer name of this test alone, and the documents the spooler stand-in got for it.</summary>
@@ -37,7 +48,7 @@ namespace jalriren.tests
 
         static string[] Impressos(string impressora)
         {
-            var pasta = Path.Combine(Path.GetDirectoryName(typeof(RawPrinterHelper).Assembly.Location), "impressoras", impressora);
+            var pasta = Path.Combine(Path.GetDirectoryName(typeof(Servico.RawPrinterHelper).Assembly.Location), "impressoras", impressora);
             return Directory.Exists(pasta) ? Directory.GetFiles(pasta, "*.prn").OrderBy(a => a).Select(File.ReadAllText).ToArray() : new string[0];
         }
 
@@ -46,22 +57,22 @@ namespace jalriren.tests
         public void LicencaRecusada_ContinuaRecusadaACadaCiclo()
         {
             AbrirLoja();
-            MotorDesconto.dateValidate = null;
-            MotorDesconto.Start();
+            Servico.MotorDesconto.dateValidate = null;
+            Servico.MotorDesconto.Start();
             for (var ciclo = 0; ciclo < 2; ciclo++)
             {
-                MotorDesconto.Run();
-                Assert.Null(MotorDesconto.dateValidate);
+                Servico.MotorDesconto.Run();
+                Assert.Null(Servico.MotorDesconto.dateValidate);
             }
 
-            NFeDevolucao.dateValidate = NFeDevolucao.dateReValidate = null;
-            NFeDevolucaoProcessoEmissaoSAT.dateValidate = NFeDevolucaoProcessoEmissaoSAT.dateReValidate = null;
-            NFeDevolucao.Start(false);
-            NFeDevolucaoProcessoEmissaoSAT.Start();
-            Assert.Null(NFeDevolucao.dateValidate);
-            Assert.Null(NFeDevolucaoProcessoEmissaoSAT.dateValidate);
-            Assert.False(NFeDevolucao.ValidateLicense());
-            Assert.False(NFeDevolucaoProcessoEmissaoSAT.ValidateLicense());
+            Servico.NFeDevolucao.dateValidate = Servico.NFeDevolucao.dateReValidate = null;
+            Servico.NFeDevolucaoProcessoEmissaoSAT.dateValidate = Servico.NFeDevolucaoProcessoEmissaoSAT.dateReValidate = null;
+            Servico.NFeDevolucao.Start(false);
+            Servico.NFeDevolucaoProcessoEmissaoSAT.Start();
+            Assert.Null(Servico.NFeDevolucao.dateValidate);
+            Assert.Null(Servico.NFeDevolucaoProcessoEmissaoSAT.dateValidate);
+            Assert.False(Servico.NFeDevolucao.ValidateLicense());
+            Assert.False(Servico.NFeDevolucaoProcessoEmissaoSAT.ValidateLicense());
         }
 
         /// <summary>ImpressaoEtiqueta: the labels queued for the terminal reach the label printer, marked printed.</summary>
@@ -73,13 +84,58 @@ namespace jalriren.tests
                                     "values (newid(), '7890000000017', 'P100', 'AZUL', getdate(), 'M', 0, 59.9, 2, 0, '', 'CAMISETA BASICA', '001', 0)");
             StoreContext.SetAppSetting("Impressora.Etiquetas", impressora);
 
-            ImpressaoEtiqueta.Start();
-            ImpressaoEtiqueta.Run();
+            Servico.ImpressaoEtiqueta.Start();
+            Servico.ImpressaoEtiqueta.Run();
 
             var etiqueta = Assert.Single(Impressos(impressora));
             Assert.Contains("REF: P100", etiqueta);
             Assert.Equal(2, etiqueta.Split(new[] { "^FD>:7890000000017" }, StringSplitOptions.None).Length - 1);
             Assert.Equal(1, manager.SqlQuery("select StatusImpressao from PrintTag").DataTable.Rows[0][0].ToInt32());
+        }
+    
+        /// <summary>Consignacao: a reservation queued for printing reaches the terminal's printer with its items.</summary>
+        [Fact]
+        public void Consignacao_ImprimeAReservaNaImpressoraDoTerminal()
+        {
+            var manager = AbrirLoja(
+                "insert into CLIENTES_VAREJO (CODIGO_CLIENTE, CLIENTE_VAREJO) values ('C1', 'MARIA SILVA')",
+                "insert into LOJA_VENDEDORES (VENDEDOR, NOME_VENDEDOR, CODIGO_FILIAL) values ('V1', 'JOAO', '000001')",
+                "insert into PRODUTOS (PRODUTO, DESC_PRODUTO, GRADE) values ('P100', 'CAMISETA BASICA', 'PMG')",
+                "insert into PRODUTO_CORES (PRODUTO, COR_PRODUTO, DESC_COR_PRODUTO) values ('P100', 1, 'AZUL')",
+                "insert into PRODUTOS_TAMANHOS (GRADE, NUMERO_TAMANHOS, TAMANHO_1, TAMANHO_2, TAMANHO_3) values ('PMG', '3', 'P', 'M', 'G')",
+                "insert into LOJA_RESERVA (NUMERO_RESERVA, FILIAL, CODIGO_CLIENTE, VENDEDOR, RESPONSAVEL, TERMINAL, EMISSAO, PREVISAO_RETORNO) " +
+                "values ('R1', 'LOJA TESTE', 'C1', 'V1', 'MARIA', '001', '2026-12-18', '2026-12-25')",
+                "insert into LOJA_RESERVA_PRODUTO (NUMERO_RESERVA, FILIAL, PRODUTO, COR_PRODUTO, EN2) values ('R1', 'LOJA TESTE', 'P100', 1, '2')",
+                "insert into FILA_IMPRESSAO_RESERVA (ID, NUMERO_RESERVA, FILIAL, Impresso, Tipo, DATA) values (newid(), 'R1', 'LOJA TESTE', 0, '1', getdate())");
+            var impressora = ImpressoraDoTerminal("Reservas");
+
+            Servico.Consignacao.Start();
+            Servico.Consignacao.Run();
+
+            var slip = Assert.Single(Impressos(impressora));
+            Assert.Contains("Reserva: R1", slip);
+            Assert.Contains("Cliente: C1-MARIA SILVA", slip);
+            Assert.Matches(@"P100 +1 +M +2 *\r?\nCAMISETA BASICA +AZUL", slip);
+            Assert.True(manager.SqlQuery("select Impresso from FILA_IMPRESSAO_RESERVA").DataTable.Rows[0][0].ToBoolean());
+        }
+    
+        /// <summary>SendXmlSat: an authorised CF-e not yet sent goes to InvoiCy (the stand-in) and is marked sent.</summary>
+        [Fact]
+        public void SendXmlSat_EnviaOCFeAutorizadoAInvoiCy()
+        {
+            var pasta = InvoiCyStandIn.Start();
+            var id = "CFe35261212345678000199590009000010001234567890";
+            var manager = AbrirLoja(
+                "insert into CTB_ESPECIE_SERIE (ESPECIE_SERIE, NUMERO_MODELO_FISCAL) values ('CFE', '59')",
+                "insert into SERIES_NF (SERIE_NF, ESPECIE_SERIE) values ('900', 'CFE')",
+                "insert into LOJA_NOTA_FISCAL (CODIGO_FILIAL, NF_NUMERO, SERIE_NF, EMISSAO, STATUS_NFE, CFEEnviado, XML_NOTA) " +
+                $"values ('{Loja}', '000123', '900', getdate(), {(int)jalriren.entities.StatusNFE.Autorizada}, 0, '<CFe><infCFe Id=\"{id}\"><ide><nCFe>000123</nCFe></ide></infCFe></CFe>')");
+
+            Servico.SendXmlSat.Start();
+            Servico.SendXmlSat.Run();
+
+            Assert.Contains("<nCFe>000123</nCFe>", File.ReadAllText(Path.Combine(pasta, id + ".xml")));
+            Assert.Equal(1, manager.SqlQuery("select CFEEnviado from LOJA_NOTA_FISCAL").DataTable.Rows[0][0].ToInt32());
         }
     }
 }
