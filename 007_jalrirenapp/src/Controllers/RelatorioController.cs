@@ -12,6 +12,11 @@ namespace jalriren.app.Controllers
     using System.IO;
     using System.Text;
     using ClosedXML.Excel;
+    using Venda = jalriren.biz.Cacheable.VendaRelatorio;
+    using Pagamento = jalriren.biz.Cacheable.PagamentoRelatorio;
+    using ItemVenda = jalriren.biz.Cacheable.ItemVendaRelatorio;
+    using TipoPagamento = jalriren.biz.Cacheable.TipoPagamentoRelatorio;
+    using NotaContingencia = jalriren.biz.Cacheable.NotaContingencia;
 
     [Authorize]
     public class RelatorioController : Controller
@@ -1137,7 +1142,7 @@ namespace jalriren.app.Controllers
             }
             else
             {
-                return File(null, "nenhum arquivo");
+                return File(new byte[0], "nenhum arquivo");
             }
         }
     }
