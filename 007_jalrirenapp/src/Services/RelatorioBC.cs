@@ -55,9 +55,11 @@ namespace jalriren.biz.Cacheable
             get
             {
                 var manager = jalriren.biz.Interface.CreateManager(HttpContext.Current);
+                // IsGerente reads the seller of the session first (UsuarioLogadoId alone does not).
+                var gerente = manager.IsGerente;
                 var codigo = (HttpContext.Current.User as ClaimsPrincipal)?.FindFirst(ClaimTypes.SerialNumber)?.Value ?? manager.UsuarioLogadoId;
                 var vendedor = jalriren.biz.Vendedor.Get(codigo);
-                return new UsuarioOperante { Codigo = vendedor?.Codigo ?? codigo, Nome = vendedor?.Nome, IsGerente = manager.IsGerente };
+                return new UsuarioOperante { Codigo = vendedor?.Codigo ?? codigo, Nome = vendedor?.Nome, IsGerente = gerente };
             }
         }
 

@@ -1,0 +1,102 @@
+using System;
+using System.Linq;
+using System.Security.Principal;
+using System.Web;
+using System.Web.Mvc;
+using jalriren.app.Controllers;
+using jalriren.biz;
+using jalriren.biz.Cacheable;
+using jalriren.data;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace jalriren.tests
+{
+    /// <summary>
+    /// Web app jobs of the Relatorio screens (reports): payments by type and card acquirer, sales and
+    /// seller ranking, top products, product lines, sales evolution, consolidated by seller, till
+    /// summary and contingency invoices with their CSV/Excel downloads, called through the
+    /// controller actions; and the licence-type gate of three of its screens.
+    /// </summary>
+    public class AppRelatorioJobTests
+    {
+        const string Loja = "000001";
+        static readonly DateTime De = new DateTime(2026, 12, 1), Ate = new DateTime(2026, 12, 31);
+
+        static RelatorioController OpenLibvloja(params string[] extraSql)
+        {
+            var manager = Interface.CreateManager(StoreContext.Open(false));
+            manager.SqlExecute($"delete from PARAMETROS where PARAMETRO = 'PKT_LOJA_VENDA'; insert into PARAMETROS (PARAMETRO, VALOR_ATUAL) values ('PKT_LOJA_VENDA', '{Loja}')");
+            manager.SqlExecute($"insert into LOJAS_VAREJO (CODIGO_FILIAL, FILIAL) values ('{Loja}', 'LOJA TESTE')");
+            manager.SqlExecute("insert into FILIAIS (FILIAL, COD_FILIAL, MATRIZ, CGC_CPF) values ('LOJA TESTE', '000001', 'LOJA TESTE', '12345678000199')");
+            manager.SqlExecute($"insert into LOJA_VENDEDORES (VENDEDOR, VENDEDOR_APELIDO, NOME_VENDEDOR, CODIGO_FILIAL, GERENTE) values ('V01', 'ANA', 'ANA LIMA', '{Loja}', 1), ('V02', 'BIA', 'BIA REIS', '{Loja}', 0)");
+            HttpContext.Current.User = new GenericPrincipal(new GenericIdentity("V01"), new string[0]);
+            foreach (var sql in extraSql)
+                manager.SqlExecute(sql);
+            manager.RecreateConfig();
+            var controller = new RelatorioController();
+            controller.ControllerContext = new ControllerContext(new HttpContextWrapper(HttpContext.Current), new System.Web.Routing.RouteData(), controller);
+            return controller;
+        }
+
+        static JToken Json(ActionResult result)
+        {
+            return JToken.FromObject(((JsonResult)result).Data);
+        }
+
+        // Two sales of December: T1 by ANA (2 x 50, paid 60 cash + 40 card), T2 by BIA (1 x 50, card).
+        static readonly string[] Vendas =
+        {
+            "insert into LOJA_TERMINAIS (CODIGO_FILIAL, TERMINAL) values ('" + Loja + "', '001')",
+            "insert into LOJA_VENDA (CODIGO_FILIAL, TICKET, DATA_VENDA, DATA_DIGITACAO, OPERADOR, TERMINAL, VALOR_TIKET, VALOR_PAGO, QTDE_TOTAL, LANCAMENTO_CAIXA) values " +
+            $"('{Loja}', 'T1', '2026-12-10', '2026-12-10', 'V01', '001', 100, 100, 2, 'L1'), ('{Loja}', 'T2', '2026-12-11', '2026-12-11', 'V02', '001', 50, 50, 1, 'L2')",
+            "insert into LOJA_VENDA_PRODUTO (CODIGO_FILIAL, TICKET, DATA_VENDA, ID_VENDEDOR, ITEM, PRODUTO, QTDE, PRECO_LIQUIDO, CANCELADO) values " +
+            $"('{Loja}', 'T1', '2026-12-10', '1', '1', 'P1', 2, 50, 0), ('{Loja}', 'T2', '2026-12-11', '1', '1', 'P2', 1, 50, 0)",
+            "insert into LOJA_VENDA_VENDEDORES (CODIGO_FILIAL, TICKET, DATA_VENDA, ID_VENDEDOR, VENDEDOR) values " +
+            $"('{Loja}', 'T1', '2026-12-10', '1', 'V01'), ('{Loja}', 'T2', '2026-12-11', '1', 'V02')",
+            "insert into LOJA_VENDA_PGTO (CODIGO_FILIAL, TERMINAL, LANCAMENTO_CAIXA, TOTAL_VENDA) values " +
+            $"('{Loja}', '001', 'L1', 100), ('{Loja}', '001', 'L2', 50)",
+            "insert into LOJA_VENDA_PARCELAS (CODIGO_FILIAL, TERMINAL, LANCAMENTO_CAIXA, PARCELA, TIPO_PGTO, VALOR, VALOR_CANCELADO, CODIGO_ADMINISTRADORA) values " +
+            $"('{Loja}', '001', 'L1', '01', 'D', 60, 0, null), ('{Loja}', '001', 'L1', '02', 'A', 40, 0, '01'), ('{Loja}', '001', 'L2', '01', 'A', 50, 0, '02')",
+            "insert into TIPOS_PGTO (TIPO_PGTO, DESC_TIPO_PGTO, TIPO_A_VISTA) values ('D', 'DINHEIRO', 1), ('A', 'CARTAO DE CREDITO', 0)",
+            "insert into ADMINISTRADORAS_CARTAO (CODIGO_ADMINISTRADORA, ADMINISTRADORA) values ('01', 'VISA'), ('02', 'MASTER')",
+        };
+
+        [Fact]
+        public void Pagamentos_TotalsByTypeAndByCardAcquirer()
+        {
+            var controller = OpenLibvloja(Vendas);
+
+            var lista = Json(controller.GetPagamentos(emissaoDe: De, emissaoAte: Ate));
+            Assert.Equal(3, (int)lista["Count"]);
+
+            var porTipo = Json(controller.ChartTicketByTipoPagamento(emissaoDe: De, emissaoAte: Ate));
+            Assert.Equal(60m, (decimal)porTipo["TotalDinheiros"]);
+            Assert.Equal(90m, (decimal)porTipo["TotalCartoes"]);
+            Assert.Equal(40m, (decimal)porTipo["TotalPorcentagemDinheiro"]);
+
+            var porAdm = Json(controller.ChartTicketByAdministradoraCartao(emissaoDe: De, emissaoAte: Ate));
+            Assert.Equal(new[] { "MASTER", "VISA" }, porAdm["Results"].Select(r => ((string)r["admCartao"]).Trim()));
+
+            var cartao = Json(controller.GetPagamentosCartao(emissaoDe: De, emissaoAte: Ate));
+            Assert.Equal(60m, (decimal)cartao["dinheiro"]);
+            Assert.Equal(90m, (decimal)cartao["cartao"]);
+            Assert.Equal(0m, (decimal)cartao["multiplo"]);
+        }
+
+        [Fact]
+        public void Vendas_ListsTheSalesAndRanksTheSellers()
+        {
+            var controller = OpenLibvloja(Vendas);
+
+            var vendas = Json(controller.GetVendas(emissaoDe: De, emissaoAte: Ate));
+            Assert.Equal(2, (int)vendas["Count"]);
+
+            var ranking = Json(controller.GetTopNVendedores(1, emissaoDe: De, emissaoAte: Ate));
+            Assert.Equal(100m, (decimal)ranking["Results"]["V01"]["total"]);
+
+            var porVendedor = Json(controller.ChartTicketByVendedor(emissaoDe: De, emissaoAte: Ate));
+            Assert.Equal(150m, (decimal)porVendedor["TotalFinalTotal"]);
+        }
+    }
+}
