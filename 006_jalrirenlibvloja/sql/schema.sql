@@ -2173,6 +2173,7 @@ CREATE TABLE [LOJA_VENDA_PRODUTO] (
     [CODIGO_FILIAL] varchar(100) NULL,
     [COR_PRODUTO] int NULL,
     [DATA_VENDA] datetime NULL,
+    [DESCONTO_ITEM] numeric(14,2) NULL,
     [ID_LOJA_CF_SAT] varchar(100) NULL,
     [ID_VENDEDOR] varchar(100) NULL,
     [Item] varchar(100) NULL,
@@ -2181,6 +2182,7 @@ CREATE TABLE [LOJA_VENDA_PRODUTO] (
     [PRODUTO] varchar(100) NULL,
     [QTDE] int NULL,
     [QTDE_CANCELADA] int NULL,
+    [TAMANHO] int NULL,
     [TICKET] varchar(100) NULL
 );
 

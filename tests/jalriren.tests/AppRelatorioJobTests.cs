@@ -49,17 +49,19 @@ namespace jalriren.tests
         {
             "insert into LOJA_TERMINAIS (CODIGO_FILIAL, TERMINAL) values ('" + Loja + "', '001')",
             "insert into LOJA_VENDA (CODIGO_FILIAL, TICKET, DATA_VENDA, DATA_DIGITACAO, OPERADOR, TERMINAL, VALOR_TIKET, VALOR_PAGO, QTDE_TOTAL, LANCAMENTO_CAIXA) values " +
-            $"('{Loja}', 'T1', '2026-12-10', '2026-12-10', 'V01', '001', 100, 100, 2, 'L1'), ('{Loja}', 'T2', '2026-12-11', '2026-12-11', 'V02', '001', 50, 50, 1, 'L2')",
-            "insert into LOJA_VENDA_PRODUTO (CODIGO_FILIAL, TICKET, DATA_VENDA, ID_VENDEDOR, ITEM, PRODUTO, QTDE, PRECO_LIQUIDO, CANCELADO) values " +
-            $"('{Loja}', 'T1', '2026-12-10', '1', '1', 'P1', 2, 50, 0), ('{Loja}', 'T2', '2026-12-11', '1', '1', 'P2', 1, 50, 0)",
+            $"('{Loja}', 'T1', '2026-12-10 00:00:00.000', '2026-12-10 00:00:00.000', 'V01', '001', 100, 100, 2, 'L1'), ('{Loja}', 'T2', '2026-12-11 00:00:00.000', '2026-12-11 00:00:00.000', 'V02', '001', 50, 50, 1, 'L2')",
+            "insert into LOJA_VENDA_PRODUTO (CODIGO_FILIAL, TICKET, DATA_VENDA, ID_VENDEDOR, ITEM, PRODUTO, QTDE, PRECO_LIQUIDO, CANCELADO, COR_PRODUTO) values " +
+            $"('{Loja}', 'T1', '2026-12-10 00:00:00.000', '1', '1', 'P1', 2, 50, 0, 1), ('{Loja}', 'T2', '2026-12-11 00:00:00.000', '1', '1', 'P2', 1, 50, 0, 1)",
             "insert into LOJA_VENDA_VENDEDORES (CODIGO_FILIAL, TICKET, DATA_VENDA, ID_VENDEDOR, VENDEDOR) values " +
-            $"('{Loja}', 'T1', '2026-12-10', '1', 'V01'), ('{Loja}', 'T2', '2026-12-11', '1', 'V02')",
+            $"('{Loja}', 'T1', '2026-12-10 00:00:00.000', '1', 'V01'), ('{Loja}', 'T2', '2026-12-11 00:00:00.000', '1', 'V02')",
             "insert into LOJA_VENDA_PGTO (CODIGO_FILIAL, TERMINAL, LANCAMENTO_CAIXA, TOTAL_VENDA) values " +
             $"('{Loja}', '001', 'L1', 100), ('{Loja}', '001', 'L2', 50)",
             "insert into LOJA_VENDA_PARCELAS (CODIGO_FILIAL, TERMINAL, LANCAMENTO_CAIXA, PARCELA, TIPO_PGTO, VALOR, VALOR_CANCELADO, CODIGO_ADMINISTRADORA) values " +
             $"('{Loja}', '001', 'L1', '01', 'D', 60, 0, null), ('{Loja}', '001', 'L1', '02', 'A', 40, 0, '01'), ('{Loja}', '001', 'L2', '01', 'A', 50, 0, '02')",
             "insert into TIPOS_PGTO (TIPO_PGTO, DESC_TIPO_PGTO, TIPO_A_VISTA) values ('D', 'DINHEIRO', 1), ('A', 'CARTAO DE CREDITO', 0)",
             "insert into ADMINISTRADORAS_CARTAO (CODIGO_ADMINISTRADORA, ADMINISTRADORA) values ('01', 'VISA'), ('02', 'MASTER')",
+            "insert into PRODUTOS (PRODUTO, DESC_PRODUTO, LINHA) values ('P1', 'CAMISA', 'VERAO'), ('P2', 'CALCA', 'INVERNO')",
+            "insert into PRODUTO_CORES (PRODUTO, COR_PRODUTO, DESC_COR_PRODUTO) values ('P1', 1, 'AZUL'), ('P2', 1, 'AZUL')",
         };
 
         [Fact]
@@ -97,6 +99,73 @@ namespace jalriren.tests
 
             var porVendedor = Json(controller.ChartTicketByVendedor(emissaoDe: De, emissaoAte: Ate));
             Assert.Equal(150m, (decimal)porVendedor["TotalFinalTotal"]);
+        }
+        [Fact]
+        public void Produtos_RanksTheTopProductsOfTheSales()
+        {
+            var controller = OpenLibvloja(Vendas);
+
+            var top = Json(controller.GetTopNProdutos(1, emissaoDe: De, emissaoAte: Ate));
+            var produto = ((JObject)top["Results"]).Properties().Single();
+            Assert.Equal("P1 - CAMISA", produto.Name);
+            Assert.Equal(100m, (decimal)produto.Value["total"]);
+        }
+
+        [Fact]
+        public void Evolucao_GroupsTheSalesByDayAndBySeller()
+        {
+            var controller = OpenLibvloja(Vendas);
+
+            var porDia = Json(controller.ChartEvolucaoVendas(emissaoDe: De, emissaoAte: Ate));
+            Assert.Equal(150m, (decimal)porDia["ResultTotal"]);
+            Assert.Equal(2, (int)porDia["ResultQuantidade"]);
+
+            var porVendedor = Json(controller.ChartEvolucaoVendasByVendedor(emissaoDe: De, emissaoAte: Ate));
+            Assert.Equal(150m, (decimal)porVendedor["Month"]["Total"]);
+        }
+
+        // A printed NFC-e without its authorisation protocol: in contingency.
+        const string NotaContingenciaSql = "insert into LOJA_NOTA_FISCAL (CODIGO_FILIAL, NF_NUMERO, SERIE_NF, EMISSAO, NOTA_IMPRESSA, NOTA_CANCELADA, STATUS_NFE, CHAVE_NFE, VALOR_TOTAL) values " +
+            "('" + Loja + "', '000123', '1', '2026-12-10 00:00:00.000', 1, 0, 1, '35261212345678000199650010000001231000001234', 100)";
+
+        [Fact]
+        public void NotaContingencia_ListsTheNotesAndDownloadsThemAsCsvAndExcel()
+        {
+            var controller = OpenLibvloja(NotaContingenciaSql,
+                "insert into CADASTRO_CLI_FOR (NOME_CLIFOR) values ('LOJA TESTE')",
+                "insert into SERIES_NF (SERIE_NF, DESCRICAO) values ('1', 'NFC-E')");
+
+            var lista = Json(controller.GetAllNotaContingencia(De, Ate));
+            Assert.Equal(1, (int)lista["Count"]);
+            Assert.EndsWith("123", ((string)lista["Results"][0]["NumeroNotaFiscalEletronica"]).Trim());
+
+            var csv = (FileContentResult)controller.ExportarCSV(De, Ate);
+            Assert.EndsWith(".csv", csv.FileDownloadName);
+            Assert.Contains("35261212345678000199650010000001231000001234", System.Text.Encoding.UTF8.GetString(csv.FileContents));
+
+            var excel = (FileContentResult)controller.ExportarExcel(De, Ate);
+            Assert.EndsWith(".xlsx", excel.FileDownloadName);
+            using (var workbook = new ClosedXML.Excel.XLWorkbook(new System.IO.MemoryStream(excel.FileContents)))
+                Assert.EndsWith("123", workbook.Worksheet(1).Cell(2, 14).GetString().Trim());
+        }
+
+        [Fact]
+        public void LicenceType_ClosesThreeScreensUntilReadAndToShoppingStores()
+        {
+            var controller = OpenLibvloja();
+
+            // The licence stand-in refuses: the licence type cannot be read and the screen does not open.
+            Assert.Throws<LicenseException>(() => controller.NotaContingencia());
+            Assert.IsType<ViewResult>(controller.PagamentoPorTipo());
+
+            // The type a passed licence check leaves in the session: a shopping store is sent to the start page.
+            HttpContext.Current.Session["TipoLicenca"] = TipoLicenca.Shopping;
+            var redirect = (RedirectToRouteResult)controller.VendasDia();
+            Assert.Equal("Principal", redirect.RouteValues["controller"]);
+            Assert.Equal("Index", redirect.RouteValues["action"]);
+
+            HttpContext.Current.Session["TipoLicenca"] = TipoLicenca.Loja;
+            Assert.IsType<ViewResult>(controller.ValePresente());
         }
     }
 }
