@@ -2136,7 +2136,6 @@ CREATE TABLE [LOJA_VENDA_PARCELAS] (
     [PRECO_LIQUIDO] numeric(14,2) NULL,
     [QTDE] int NULL,
     [TERMINAL] varchar(100) NULL,
-    [TICKET] varchar(100) NULL,
     [TIPO_PGTO] varchar(100) NULL,
     [TROCO] numeric(14,2) NULL,
     [VALOR] numeric(14,2) NULL,
@@ -2224,7 +2223,6 @@ CREATE TABLE [LOJA_VENDA_VENDEDORES] (
 
 CREATE TABLE [LOJA_VENDEDORES] (
     [acesso_gerencial] bit NULL,
-    [Codigo] varchar(100) NULL,
     [CODIGO_FILIAL] varchar(100) NULL,
     [ConfiguraSistema] bit NULL,
     [DATA_ATIVACAO] datetime NULL,
@@ -2233,7 +2231,6 @@ CREATE TABLE [LOJA_VENDEDORES] (
     [gerente] bit NULL,
     [NOME_VENDEDOR] varchar(100) NULL,
     [OPERA_CAIXA] bit NULL,
-    [origem] varchar(100) NULL,
     [Senha] varchar(100) NULL,
     [VENDEDOR] varchar(100) NULL,
     [VENDEDOR_APELIDO] varchar(100) NULL

@@ -124,6 +124,40 @@ namespace jalriren.tests
             Assert.Equal(150m, (decimal)porVendedor["Month"]["Total"]);
         }
 
+        [Fact]
+        public void Linhas_TotalsTheOrderedItemsByProductLine()
+        {
+            var controller = OpenLibvloja(
+                "insert into PRODUTOS (PRODUTO, DESC_PRODUTO, LINHA) values ('P1', 'CAMISA', 'VERAO'), ('P2', 'CALCA', 'INVERNO')",
+                $"insert into LOJA_PEDIDO (CODIGO_FILIAL_ORIGEM, PEDIDO, DATA, VENDEDOR, VALOR_TOTAL, DESCONTO, CANCELADO, DIGITACAO_ENCERRADA) values ('{Loja}', 1, '2026-12-10 00:00:00.000', 'V01', 150, 0, 0, 1)",
+                $"insert into LOJA_PEDIDO_PRODUTO (CODIGO_FILIAL_ORIGEM, PEDIDO, PRODUTO, QTDE, PRECO_LIQUIDO, CANCELADO) values ('{Loja}', 1, 'P1', 2, 50, 0), ('{Loja}', 1, 'P2', 1, 50, 0)");
+
+            var linhas = Json(controller.GetLinhaProdutos(De, Ate));
+            Assert.Equal(new[] { "VERAO", "INVERNO" }, linhas["Results"].Select(l => ((string)l["linha"]).Trim()));
+            Assert.Equal(150m, (decimal)linhas["TotalLiquido"]);
+            Assert.Equal(3, (int)linhas["QuantidadeLiquida"]);
+        }
+
+        [Fact]
+        public void Consolidado_TotalsTheSalesBySeller()
+        {
+            var controller = OpenLibvloja(Vendas);
+
+            var consolidado = Json(controller.GetConsolidado(De, Ate));
+            Assert.Equal(150m, (decimal)consolidado["Total"]);
+            Assert.Equal(100m, (decimal)consolidado["NewPercentual"]);
+        }
+
+        [Fact]
+        public void ResumoCaixa_SummarisesTheTillOfTheRange()
+        {
+            var controller = OpenLibvloja(Vendas);
+
+            var resumo = Json(controller.GetResumoCaixa(De, Ate, "001"));
+            Assert.Equal(1, (int)resumo["Count"]);
+            Assert.Contains(Loja, (string)resumo["Results"][0]["Filial"]);
+        }
+
         // A printed NFC-e without its authorisation protocol: in contingency.
         const string NotaContingenciaSql = "insert into LOJA_NOTA_FISCAL (CODIGO_FILIAL, NF_NUMERO, SERIE_NF, EMISSAO, NOTA_IMPRESSA, NOTA_CANCELADA, STATUS_NFE, CHAVE_NFE, VALOR_TOTAL) values " +
             "('" + Loja + "', '000123', '1', '2026-12-10 00:00:00.000', 1, 0, 1, '35261212345678000199650010000001231000001234', 100)";
@@ -166,6 +200,54 @@ namespace jalriren.tests
 
             HttpContext.Current.Session["TipoLicenca"] = TipoLicenca.Loja;
             Assert.IsType<ViewResult>(controller.ValePresente());
+        }
+
+        // ---- The same reports on the system's own database (Nativo) ----
+
+        static RelatorioController OpenNativo(params string[] sql)
+        {
+            var manager = Interface.CreateManager(StoreContext.Open(true));
+            var loja = manager.Config.CodLoja;
+            var ana = Guid.NewGuid();
+            manager.SqlExecute($"insert into CContato (ID, Codigo, Nome) values ('{ana}', 1, 'ANA')");
+            manager.SqlExecute($"insert into CVendedor ([Contato.ID], [Contato.Codigo], [Contato.Nome], [Filial.CodigoLoja], PossuiAcessoGerencial) values ('{ana}', '1', 'ANA', '{loja}', 1)");
+            manager.SqlExecute($"insert into Seller (ID, Active) values ('{ana}', 1)");
+            HttpContext.Current.User = new GenericPrincipal(new GenericIdentity("1"), new string[0]);
+            foreach (var comando in sql)
+                manager.SqlExecute(comando.Replace("@loja", loja));
+            manager.RecreateConfig();
+            var controller = new RelatorioController();
+            controller.ControllerContext = new ControllerContext(new HttpContextWrapper(HttpContext.Current), new System.Web.Routing.RouteData(), controller);
+            return controller;
+        }
+
+        // Sale 10 of ANA: 2 x CAMISA (line VERAO) for 100, paid in cash.
+        static readonly string[] VendasNativo =
+        {
+            "insert into CVendaVarejo (ID, Codigo, Emissao, [Filial.CodigoLoja], [Terminal.Codigo], Status, ValorTotal, ValorSubtotal, ValorDesconto, ValorDescontoCondicaoPagamento, CoeficienteDesconto, [Vendedor.Contato.Codigo], [OperadorCaixa.Contato.Codigo]) " +
+            "values ('11111111-1111-1111-1111-111111111111', 10, '2026-12-10 10:00:00.000', '@loja', '1', 1, 100, 100, 0, 0, '1', '1', '1')",
+            "insert into CProduto (ID, Codigo, Nome, [Linha.Nome]) values ('22222222-2222-2222-2222-222222222222', 1, 'CAMISA', 'VERAO')",
+            "insert into CItemVendaVarejo (ID, [VendaVarejo.ID], [VendaVarejo.Codigo], [VendaVarejo.Emissao], [VendaVarejo.Filial.CodigoLoja], [SKU.Produto.ID], [SKU.Produto.Codigo], [SKU.Produto.Nome], Quantidade, PrecoLiquido, ValorTotal, IndicaCancelado, IndicaTroca, [Vendedor.Contato.Codigo], [Vendedor.Contato.Nome]) " +
+            "values (newid(), '11111111-1111-1111-1111-111111111111', '10', '2026-12-10 10:00:00.000', '@loja', '22222222-2222-2222-2222-222222222222', '1', 'CAMISA', 2, 50, 100, 0, 0, '1', 'ANA')",
+            "insert into CPagamentoVendaVarejo (ID, [VendaVarejo.ID], [VendaVarejo.Codigo], [VendaVarejo.Filial.CodigoLoja], Parcela, Tipo, Valor) values (newid(), '11111111-1111-1111-1111-111111111111', '10', '@loja', '1', 0, 100)",
+            "insert into CEnumTipoPagamento (Codigo, Nome) values (0, 'Dinheiro')",
+        };
+
+        [Fact]
+        public void Nativo_ReportsTheSalesPaymentsLinesAndSellerTotals()
+        {
+            var controller = OpenNativo(VendasNativo);
+
+            Assert.Equal(1, (int)Json(controller.GetVendas(emissaoDe: De, emissaoAte: Ate))["Count"]);
+            Assert.Equal(100m, (decimal)Json(controller.ChartTicketByTipoPagamento(emissaoDe: De, emissaoAte: Ate))["TotalDinheiros"]);
+
+            var linhas = Json(controller.GetLinhaProdutos(De, Ate));
+            Assert.Equal("VERAO", (string)linhas["Results"].Single()["linha"]);
+            Assert.Equal(100m, (decimal)linhas["TotalLiquido"]);
+
+            var consolidado = Json(controller.GetConsolidado(De, Ate));
+            Assert.Equal(100m, (decimal)consolidado["Total"]);
+            Assert.Equal(100m, (decimal)consolidado["Results"]["ANA"]["total"]);
         }
     }
 }
