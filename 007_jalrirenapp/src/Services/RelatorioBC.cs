@@ -99,7 +99,7 @@ namespace jalriren.biz.Cacheable
                     var manager = jalriren.biz.Interface.CreateManager(HttpContext.Current);
                     var licenca = new XmlDocument();
                     licenca.LoadXml(DSKLicense.Validator.Decriptar(manager.Config.GetSqlParam("PDV.Licenca")));
-                    var cnpj = jalriren.biz.Filial.Get()?.CNPJ.SomenteNumeros();
+                    var cnpj = jalriren.biz.Filial.Get()?.CNPJ?.SomenteNumeros();
                     var texto = licenca.GetElementsByTagName("filial").Cast<XmlNode>()
                         .Where(f => f["cnpj"]?.InnerText.SomenteNumeros() == cnpj)
                         .Select(f => f["tipo"]?.InnerText).FirstOrDefault();
@@ -188,6 +188,7 @@ namespace jalriren.biz.Cacheable
         public string Type { get { return GetType().Name; } }
         public string Ticket { get; set; }
         public string Terminal { get; set; }
+        /// <summary>The code of the sale's seller.</summary>
         public string CpfVendedor { get; set; }
         public decimal Total { get; set; }
         public TipoPagamentoRelatorio TipoPagamento { get; set; }
@@ -203,11 +204,9 @@ namespace jalriren.biz.Cacheable
 
     public class VendaBC : IDisposable
     {
-        readonly UsuarioOperante usuario;
-
+        /// <summary>The data layer narrows the sales to what the seller of the session may see.</summary>
         public VendaBC(UsuarioOperante usuario)
         {
-            this.usuario = usuario;
         }
 
         /// <summary>The sales of the filters (with the exchanges when troca), as report rows.</summary>
@@ -262,21 +261,21 @@ namespace jalriren.biz.Cacheable
                 : jalriren.biz.Venda.GetPagamentos(emissaoDe, emissaoAte, codigoTerminal, periodoFechamento, codigoVendedor);
             pagamentos = pagamentos.Where(p => !string.IsNullOrEmpty(p.Venda?.Ticket)).ToList();
 
-            Dictionary<string, entities.Venda> vendas = null;
-            if (chaves != null || cpf != null || ticket != null || totalDe != null || totalAte != null || status != null)
-                vendas = jalriren.biz.Venda.GetAll(chaves, cpf, status, emissaoDe, emissaoAte, totalDe, totalAte, ticket, codigoTerminal, periodoFechamento, codigoVendedor)
-                    .GroupBy(v => v.Ticket).ToDictionary(g => g.Key, g => g.First());
+            // The sales of the filters give each payment its seller.
+            var filtrado = chaves != null || cpf != null || ticket != null || totalDe != null || totalAte != null || status != null;
+            var vendas = jalriren.biz.Venda.GetAll(chaves, cpf, status, emissaoDe, emissaoAte, totalDe, totalAte, ticket, codigoTerminal, periodoFechamento, codigoVendedor)
+                .GroupBy(v => v.Ticket).ToDictionary(g => g.Key, g => g.First());
 
             var cartoesPorVenda = pagamentos.Where(EhCartao).GroupBy(p => p.Venda.Ticket).ToDictionary(g => g.Key, g => g.Count());
 
             return pagamentos
-                .Where(p => vendas == null || vendas.ContainsKey(p.Venda.Ticket))
+                .Where(p => !filtrado || vendas.ContainsKey(p.Venda.Ticket))
                 .Select(p =>
                 {
                     var linha = EhDinheiro(p) ? new PagamentoDinheiro() : new PagamentoRelatorio();
                     linha.Ticket = p.Venda.Ticket;
                     linha.Terminal = p.Venda.Terminal?.Codigo;
-                    linha.CpfVendedor = vendas != null ? vendas[p.Venda.Ticket].Vendedor?.Codigo : p.Venda.Vendedor?.Codigo;
+                    linha.CpfVendedor = vendas.TryGetValue(p.Venda.Ticket, out var venda) ? venda.Vendedor?.Codigo : null;
                     linha.Total = p.Valor - p.ValorCancelado;
                     linha.Status = p.ValorCancelado >= p.Valor && p.Valor > 0 ? StatusVenda.Cancelado : StatusVenda.Processada;
                     linha.AdministradoraCartao = EhCartao(p) ? p.Cartao.Administradora.Nome : null;
@@ -409,11 +408,9 @@ namespace jalriren.biz.Cacheable
 
     public class NotaContingenciaBC : IDisposable
     {
-        readonly UsuarioOperante usuario;
-
+        /// <summary>The notes are the store's, whoever the seller.</summary>
         public NotaContingenciaBC(UsuarioOperante usuario)
         {
-            this.usuario = usuario;
         }
 
         public List<NotaContingencia> Consultar(DateTime? emissaoDe, DateTime? emissaoAte)
