@@ -9,5 +9,11 @@ namespace jalriren.entities
 		public Tamanho Tamanho { get; set; }
 
 		public int Quantidade { get; set; }
+
+		public string CodigoBarra { get; set; }
+
+		public System.Collections.Generic.List<EstoqueProduto> EstoqueProduto { get; set; }
+
+		public System.Collections.Generic.List<extended.EstoqueFilial> Filiais { get; set; } = new System.Collections.Generic.List<extended.EstoqueFilial>();
 	}
 }

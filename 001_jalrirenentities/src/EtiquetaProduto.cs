@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace jalriren.entities
 {
@@ -46,5 +47,20 @@ namespace jalriren.entities
 		public string TipoTecido { get; set; }
 
 		public bool IndicaUsarReferenciaCodigo { get; set; }
+
+		public string CodigoBarraReferencia { get; set; }
+		public TabelaPreco TabelaPreco { get; set; }
+		public bool Estoque { get; set; }
+		public string Descricao { get; set; }
+		public decimal? PromocaoPreco { get; set; }
+		public DateTime? Periodoiniciotroca { get; set; }
+		public DateTime? Periodofimtroca { get; set; }
+		public string Print_Description { get; set; }
+		public List<CodigoBarra> CodigobarraList { get; set; }
+		public int ContadorEtiqueta { get; set; }
+		public decimal PrecoReferencia { get; set; }
+		public int Sequencia { get; set; }
+		public decimal PrecoPromocionalDe { get; set; }
+		public decimal PrecoPromocionalPor { get; set; }
 	}
 }

@@ -14,5 +14,6 @@ namespace jalriren.entities
         /// No initializer, so Tamanhos stays null until a caller assigns a list.
         /// </summary>
         public virtual List<Tamanho> Tamanhos { get; set; }
+        public Tamanho Tamanho { get; set; }
     }
 }

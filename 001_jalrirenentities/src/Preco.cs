@@ -29,5 +29,10 @@ namespace jalriren.entities
 		public double LimiteDesconto { get; set; }
 		public double PromocaoDesconto { get; set; }
 
+		/// <summary>
+		/// Each colour of the product with its price per size in this table.
+		/// </summary>
+		public System.Collections.Generic.List<extended.Cor> Cores { get; set; }
+
 	}
 }

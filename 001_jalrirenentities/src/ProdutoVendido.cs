@@ -9,5 +9,7 @@ namespace jalriren.entities
         public int Quantidade { get; set; }
         public double PrecoLiquido { get; set; }
         public double Total { get; set; }
+        public System.DateTime Data { get; set; }
+        public bool VendaDevolucao { get; set; }
     }
 }

@@ -15,5 +15,10 @@ namespace jalriren.entities
         public string Nome { get; set; }
 
         public string Moeda { get; set; }
+
+        /// <summary>
+        /// True for the store's own price table (the one its settings name).
+        /// </summary>
+        public bool Default { get; set; }
     }
 }

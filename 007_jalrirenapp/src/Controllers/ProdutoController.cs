@@ -105,7 +105,7 @@ namespace jalriren.app.Controllers
             if (!(string.IsNullOrWhiteSpace(codigo) || string.IsNullOrWhiteSpace(filial)))
             {
                 EstoqueService service = new EstoqueService();
-                EstoqueProduto res = service.GetByCodigoByFilial(codigo, filial, transito);
+                Produto res = service.GetByCodigoByFilial(codigo, filial, transito);
             
             return Json(res);
             }
@@ -202,8 +202,8 @@ namespace jalriren.app.Controllers
                 // per matching record, so two March records give two March points. A month with no
                 // sales yields a single point with Valor and Qtd set to 0, so every month is
                 // present. StrMes is the abbreviated month name in the server's current culture.
-                if (lista.Count(x => x.DataVenda.Month == d.Month) > 0)
-                    lista.Where(x => x.DataVenda.Month == d.Month).ToList().ForEach(x => result.Add(new DataChart
+                if (lista.Count(x => x.Mes == d.Month) > 0)
+                    lista.Where(x => x.Mes == d.Month).ToList().ForEach(x => result.Add(new DataChart
                     {
                         Mes = d.Month,
                         StrMes = d.ToString("MMM"),
@@ -246,7 +246,7 @@ namespace jalriren.app.Controllers
                                     
             if (barra != null)
             {
-                Preco res = service.GetByTabelaPrecoCodigo(barra.TabelaPreco.ID, barra.Produto.Codigo, barra.Tamanho.ID, barra.Cor.ID);
+                Preco res = service.GetByTabelaPrecoCodigo(barra.TabelaPreco.Codigo, barra.Produto.Codigo, barra.Tamanho.Posicao, barra.CorProduto.Codigo);
 #pragma warning disable 618
                 barra.BuscarReferencia();
 #pragma warning restore 618
@@ -266,7 +266,7 @@ namespace jalriren.app.Controllers
 
             if (barra != null)
             {
-                List<Cor> res = service.GetCorePrecoByTabelaPrecoProduto(barra.TabelaPreco.ID, barra.Produto.Codigo);
+                List<Cor> res = service.GetCorePrecoByTabelaPrecoProduto(barra.TabelaPreco.Codigo, barra.Produto.Codigo);
 
                 return Json(new { codigoBarra = barra, preco = res });
             }
@@ -308,11 +308,11 @@ namespace jalriren.app.Controllers
 
                 // Sizes holding less than one piece are dropped, and every remaining row has its
                 // CodigoBarra blanked before serialisation.
-                res = res.Where(a => a.Qtd >= 1).ToList();
+                res = res.Where(a => a.Quantidade >= 1).ToList();
                 res.ForEach(x => x.CodigoBarra = "");
                 // The total adds the Qtd of every EstoqueProduto under every kept size. For
                 // example, one size with branch rows of 2 and 1 plus another size with 4 gives 7.
-                int totalEstoque = res.Sum(a => a.EstoqueProduto.Sum(b => b.Qtd));
+                int totalEstoque = res.Sum(a => a.EstoqueProduto.Sum(b => b.Quantidade));
 
                 return Json(new { codigoBarra = barra, estoque = res, quantidade = totalEstoque });
             }
@@ -340,10 +340,10 @@ namespace jalriren.app.Controllers
                 // barcode.
                 if (barra.TabelaPreco.Default)
                 {
-                    res = res.Where(a => a.Qtd >= 1).ToList();
+                    res = res.Where(a => a.Quantidade >= 1).ToList();
                     res.ForEach(x => x.CodigoBarra = "");
                 }
-                int totalEstoque = res.Sum(a => a.EstoqueProduto.Sum(b => b.Qtd));
+                int totalEstoque = res.Sum(a => a.EstoqueProduto.Sum(b => b.Quantidade));
 
                 return Json(new { codigoBarra = barra, estoque = res, quantidade = totalEstoque });
             }
@@ -363,7 +363,7 @@ namespace jalriren.app.Controllers
 
             if (barra != null)
             {
-                var res = service.GetConsulta(barra.Produto.Codigo, barra.Cor.ID);
+                var res = service.GetConsulta(barra.Produto.Codigo, barra.CorProduto.Codigo);
                 // Json.NET serialises the result first, ignoring reference loops between entities,
                 // and Json then wraps that text. The client therefore receives a JSON string that
                 // must be parsed again. An unknown barcode yields null, which is an empty
@@ -382,7 +382,7 @@ namespace jalriren.app.Controllers
             var barra = GetBarraConsulta(codigoBarra);
             if (barra != null)
             {
-                var res = service.GetConsultaByTabelaPreco(barra.Produto.Codigo, barra.Cor.ID, tabelaPreco);
+                var res = service.GetConsultaByTabelaPreco(barra.Produto.Codigo, barra.CorProduto.Codigo, tabelaPreco);
                 // The objects go straight to Json, so the client gets a plain JSON object, unlike
                 // GetConsulta and GetConsultaByTabelaPrecoWithReferencia.
                 return Json(new { codigoBarra = barra, consulta = res });
@@ -402,7 +402,7 @@ namespace jalriren.app.Controllers
                 // BuscarReferencia must run before the service call, because barra.Referencia is
                 // passed to that call.
                 barra.BuscarReferencia();
-                var res = service.GetConsultaByTabelaPrecoWithReferencia(barra.Produto.Codigo, barra.Cor.ID, tabelaPreco, barra.Referencia);
+                var res = service.GetConsultaByTabelaPrecoWithReferencia(barra.Produto.Codigo, barra.CorProduto.Codigo, tabelaPreco, barra.Referencia);
                 return Json(JsonConvert.SerializeObject(new { codigoBarra = barra, consulta = res }, Newtonsoft.Json.Formatting.Indented,
                     new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore}));
             }
@@ -429,7 +429,7 @@ namespace jalriren.app.Controllers
             // Default flag of the first barcode found.
             if (!par.TrocaTabelaPreco)
             {
-                return Json(res.FirstOrDefault().Default);
+                return Json(res.FirstOrDefault().TabelaPreco.Default);
             }
 
             // Barcodes are grouped by price table. If there is only one group, that table is
@@ -469,7 +469,7 @@ namespace jalriren.app.Controllers
             var list = new List<CodigoBarra>();
             foreach (var it in itensConsulta)
             {
-                var barra = service.GetByCodigoProdutoTamanho(it.Produto, it.Cor, it.Tamanho);
+                var barra = service.GetByCodigoProdutoTamanho(it.Produto, it.CorProduto, it.Tamanho);
                 if (barra != null)
                 {
                     barra.BuscarReferencia();
@@ -497,7 +497,7 @@ namespace jalriren.app.Controllers
             var retorno =
                 (from s in
                     (from t in list
-                        group t by new {t.Grife.Nome, t.VendaDevolucao} into g
+                        group t by new {Nome = t.Produto.Grife, t.VendaDevolucao} into g
                         select new
                         {
                             nomeGrife = g.Key.Nome,
@@ -510,8 +510,8 @@ namespace jalriren.app.Controllers
                                     // value sum. The value sum is formatted as currency text in
                                     // the server's culture, so it is a string, not a number.
                                     dtsomvenda = c.Key.Date,
-                                    valor = c.Sum(v => v.Valor).ToString("C2"),
-                                    qtd = c.Sum(v => v.Qtd)
+                                    valor = c.Sum(v => v.Total).ToString("C2"),
+                                    qtd = c.Sum(v => v.Quantidade)
                                 })
                         })
                     group s by s.nomeGrife into f
@@ -577,7 +577,7 @@ namespace jalriren.app.Controllers
             var barras = barraService.GetByReferencia(referencia);
             // An empty tabelaPreco selects the default barcode; otherwise the barcode on the named
             // table is taken. If nothing matches, the action returns JSON null.
-            var barra = barras.FirstOrDefault(a => (a.Default && tabelaPreco == "") || (a.TabelaPreco.ID == tabelaPreco));
+            var barra = barras.FirstOrDefault(a => (a.TabelaPreco.Default && tabelaPreco == "") || (a.TabelaPreco.Codigo == tabelaPreco));
 
             if (barra == null)
             {
@@ -586,7 +586,7 @@ namespace jalriren.app.Controllers
 
             // All barcodes of the same product and colour are collected so the stock covers every
             // size. Each barcode's EstoqueFilial rows are then flattened into one list.
-            var production = barraService.GetAllByProdutoCor(barra.Produto, barra.Cor);
+            var production = barraService.GetAllByProdutoCor(barra.Produto, barra.CorProduto);
 
             var estoque = barraService.GetEstoqueAll(production);
 
@@ -603,7 +603,7 @@ namespace jalriren.app.Controllers
             // size M and branch B holding 1 of size G give the shop a valor of 3, with branch
             // totals of 2 and 1.
             var prods = from es in listEstoques
-                group es by es.Filial.Loja.Descricao
+                group es by es.Filial.Nome
                 into y
                 select new
                 {
@@ -678,7 +678,7 @@ namespace jalriren.app.Controllers
             // reference-barcode branch.
             if (Int64.TryParse(codigobarra, out codigoBarraLong))
             {
-                var codbarra = codigoBarraService.GetByCodigoProdutoCorByTabelaDoPreco(codigobarra);
+                var codbarra = codigoBarraService.GetByCodigoProdutoCor(codigobarra);
 
 
                 // A price table sent by the client takes precedence; the barcode's own table
@@ -689,7 +689,7 @@ namespace jalriren.app.Controllers
                 }
 
                 var itepreco = ProdutoService.GetPreco(
-                    new Preco { Tabela = tabelapreco, Produto = new Produto { Codigo = codbarra.Produto.Codigo } },
+                    new Preco { TabelaPreco = tabelapreco, Produto = codbarra.Produto.Codigo },
                     false);
 
                 // Quantity is 0 for an empty string and the parsed number otherwise; non-numeric
@@ -726,17 +726,17 @@ namespace jalriren.app.Controllers
                             {
 
                                 var produto = cb.Produto;
-                                var cor = cb.Cor;
+                                var cor = cb.CorProduto;
                                 var preco = ProdutoService.GetPreco(
-                                    new Preco { Tabela = p.TabelaPreco, Produto = produto }, false);
+                                    new Preco { TabelaPreco = p.TabelaPreco, Produto = produto.Codigo }, false);
                                 //a partir do preco, temos que pegar a cor do produto e trazer o valor dos tamanhos da cor;
                                 if (preco != null)
                                 {
                                     // The price for the label's table is narrowed to this
                                     // barcode's colour and then to its size, so tamanhos.Valor is
                                     // that size's price in the table.
-                                    var coreImprimir = preco.Cores.Where(c => c.Cor.ID == cb.Cor.ID).FirstOrDefault();
-                                    var tamanhos = coreImprimir.Precos.FirstOrDefault(e => e.Tamanho.ID == cb.Tamanho.ID);
+                                    var coreImprimir = preco.Cores.Where(c => c.ID == cb.CorProduto.Codigo).FirstOrDefault();
+                                    var tamanhos = coreImprimir.Precos.FirstOrDefault(e => e.Tamanho.Posicao == cb.Tamanho.Posicao);
 
                                     p.Periodoiniciotroca = periodoiniciotroca;
                                     p.Periodofimtroca = periodofimtroca;
@@ -811,10 +811,10 @@ namespace jalriren.app.Controllers
                                 // to twelve characters. This and CodigoBarra are overwritten for
                                 // each barcode, so the label keeps the last barcode's values.
                                 p.Print_Description = "#P#" +
-                                                      (cb.Cor.Codigo.Length > 12 ? cb.Cor.Codigo
-                                                          .Substring(0, 12) : cb.Cor.Codigo);
+                                                      (cb.CorProduto.Codigo.Length > 12 ? cb.CorProduto.Codigo
+                                                          .Substring(0, 12) : cb.CorProduto.Codigo);
 
-                                p.CodigoBarra = cb.ID;
+                                p.CodigoBarra = cb.Codigo;
 
                                 //Se estiver marcado para ser impresso a partir do estoque irá criar a etiqueta
                                 if (p.Estoque)
@@ -826,15 +826,15 @@ namespace jalriren.app.Controllers
                                         // The barcode's stock row sets the count. With a Qtd of 3
                                         // the copy is added three times; with a Qtd of 0 nothing
                                         // is added.
-                                        var ret = cb.Estoques.FirstOrDefault(e => e.CodigoBarra.ID == cb.ID);
+                                        var ret = cb.Estoques.FirstOrDefault(e => e.CodigoBarra == cb.Codigo);
 
                                         if (ret != null)
                                         {
-                                            if (ret.Qtd > 0)
+                                            if (ret.Quantidade > 0)
                                             {
-                                                var novaEtiqueta = p.getCopyEtiquetaProduto();
+                                                var novaEtiqueta = (EtiquetaProduto)p.Clone();
 
-                                                for (var i = 0; i < ret.Qtd; i++)
+                                                for (var i = 0; i < ret.Quantidade; i++)
                                                 {
                                                     novaEtiqueta.ContadorEtiqueta = 0;
 #pragma warning disable 612
@@ -851,18 +851,18 @@ namespace jalriren.app.Controllers
                                             // of a single piece on an empty branch, and exactly
                                             // one label is made. Its "de" price is the table price
                                             // and its "por" price is zero.
-                                            var c = new EstoqueTamanho() {Qtd = 1};
+                                            var c = new EstoqueTamanho() {Quantidade = 1};
                                             c.Filiais.Add(new EstoqueFilial() {Filial = new Filial()});
                                             cb.Estoques = new List<EstoqueTamanho> {c};
 
-                                            var novaEtiqueta = p.getCopyEtiquetaProduto();
-                                            novaEtiqueta.CodigoBarra = cb.ID;
+                                            var novaEtiqueta = (EtiquetaProduto)p.Clone();
+                                            novaEtiqueta.CodigoBarra = cb.Codigo;
 #pragma warning disable 612
                                             novaEtiqueta.PrecoReferencia = cb.PrecoVenda;
 #pragma warning restore 612
                                             novaEtiqueta.ContadorEtiqueta = 0;
                                             novaEtiqueta.Sequencia = cb.Sequencia;
-                                            novaEtiqueta.PrecoPromocionalDe = preco.Valor;
+                                            novaEtiqueta.PrecoPromocionalDe = preco.Preco1;
                                             novaEtiqueta.PrecoPromocionalPor = 0;
 
                                             returnlistaetiqueta.Add(novaEtiqueta);
@@ -907,7 +907,7 @@ namespace jalriren.app.Controllers
             // Handles a non-numeric code. tipoproduto and variacao must be bound, because their
             // IDs are read here.
             var listProd = codigoBarraPadraoService.GetProdutoByReduceFilter(nomeproduto,
-                codigobarra, tipoproduto.ID, variacao.ID, referencia);
+                codigobarra, tipoproduto.Codigo, variacao.Codigo, referencia);
 
 
             if (listProd != null && listProd.Count > 0)
@@ -924,16 +924,16 @@ namespace jalriren.app.Controllers
                     // When a label for this barcode already exists, its quantity grows by the
                     // requested amount. break then leaves the loop, so no later barcode in
                     // listProd is added.
-                    if (listaretorno.Exists(a => a.CodigoBarraReferencia == p.ID))
+                    if (listaretorno.Exists(a => a.CodigoBarraReferencia == p.Codigo))
                     {
-                        listaretorno.Single(a => a.CodigoBarraReferencia == p.ID).Quantidade +=
+                        listaretorno.Single(a => a.CodigoBarraReferencia == p.Codigo).Quantidade +=
                             Convert.ToInt32(quantidade == "" ? 0 : Convert.ToInt32(quantidade));
                         break;
                     }
 
                     listaretorno.Add(new EtiquetaProduto
                     {
-                        CodigoBarraReferencia = p.ID,
+                        CodigoBarraReferencia = p.Codigo,
                         Quantidade = Convert.ToInt32(quantidade == "" ? 0 : Convert.ToInt32(quantidade)),
                         TabelaPreco = tabelapreco,
                         Estoque = estoque,
@@ -959,19 +959,19 @@ namespace jalriren.app.Controllers
                     // quantity is the sum of queued quantities over all barcodes referencing the
                     // item; otherwise it is the item's own Qtd.
                     codigobarra = null;
-                    foreach (var item in rom.ItensRomaneio)
+                    foreach (var item in rom.Itens)
                     {
-                        codigobarra = item.CodigoBarra.ID;
+                        codigobarra = item.Produto.CodigosBarras.First().Codigo;
                         var codigosRomaneio = codigoBarraService
-                            .GetAllByCodigoReferenciado(item.CodigoBarra.ID);
+                            .GetAllByCodigoReferenciado(item.Produto.CodigosBarras.First().Codigo);
                         tabelapreco = codigosRomaneio.First().TabelaPreco;
 
                         if (estoque)
                             quantidade = codigosRomaneio
-                                .Sum(x => codigoBarraFilaService.GetByCodigoProdutoCor(x.ID).Qtd)
+                                .Sum(x => codigoBarraFilaService.GetByCodigoProdutoCor(x.Codigo).Qtd)
                                 .ToString();
                         else
-                            quantidade = item.Qtd.ToString();
+                            quantidade = item.Quantidade.ToString();
                     }
 
                     // These labels are never in stock mode, and they are returned without being
@@ -1039,7 +1039,7 @@ namespace jalriren.app.Controllers
         /// </summary>
         public FileResult DownloadEtiquetas()
         {
-            var FilePath = "\\Certificado.pdf";
+            var FilePath = Server.MapPath("~/Certificado.pdf");
             var contentType1 = "image/jpeg";
             string fileName1 = Path.GetFileName(FilePath);
             return File(FilePath, contentType1, fileName1);
