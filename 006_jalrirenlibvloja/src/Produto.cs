@@ -50,6 +50,7 @@ namespace jalriren.libvloja
                 Linha = item["linha"]?.ToString()?.TrimEnd(),
                 Grife = item["griffe"]?.ToString()?.TrimEnd(),
                 Fabricante = item["fabricante"]?.ToString()?.TrimEnd(),
+                ReferenciaFabricante = item["refer_fabricante"]?.ToString()?.TrimEnd(),
                 Revenda = item["revenda"]?.ToBooleanNullable(),
                 UrlFoto = item["path_foto"].ToString(),
                 Ativo = !item["INATIVO"].ToBoolean(),
