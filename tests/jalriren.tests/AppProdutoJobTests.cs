@@ -42,6 +42,8 @@ namespace jalriren.tests
                 Param("TerminalUnico", ".T."), Param("TerminalCorrente", "001"),
                 $"insert into LOJAS_VAREJO (CODIGO_FILIAL, FILIAL) values ('{Loja}', 'LOJA TESTE')",
                 "insert into FILIAIS (FILIAL, COD_FILIAL, MATRIZ, CGC_CPF) values ('LOJA TESTE', '000001', 'LOJA TESTE', '12345678000199')",
+                "insert into CADASTRO_CLI_FOR (CLIFOR, NOME_CLIFOR, RAZAO_SOCIAL, INATIVO, UF) values ('000001', 'LOJA TESTE', 'LOJA TESTE LTDA', 0, 'SP')",
+                "insert into PRODUTOS_TIPOS (TIPO_PRODUTO) values ('VESTUARIO')",
                 $"insert into LOJA_TERMINAIS (CODIGO_FILIAL, TERMINAL, CODIGO_IMPRESSORA, IMPRESSORA) values ('{Loja}', '001', 'IMP1', 'Balcao')",
                 $"insert into LOJA_VENDEDORES (VENDEDOR, VENDEDOR_APELIDO, NOME_VENDEDOR, CODIGO_FILIAL) values ('V01', 'ANA', 'ANA LIMA', '{Loja}')",
                 "insert into LOJA_OPERACOES_VENDA (OPERACAO_VENDA, CODIGO_TAB_PRECO) values ('01', 'VJ')",
@@ -97,8 +99,9 @@ namespace jalriren.tests
             Assert.Equal("P1", (string)lista.Single()["Codigo"]);
             Assert.Equal(1, (int)Json(controller.Count(null, "P1", null, null, null, null, null, null, null, null, null, null, null, null)));
 
-            var estoque = Json(controller.GetEstoqueGerente("P1", Loja, 0));
-            Assert.Equal(5, estoque["Estoques"].Sum(e => (int)e["Quantidade"]));
+            var estoque = Json(controller.GetAllEstoque(null, "P1", null, null, null, null, null, null, null, null, null, null, null, Loja, 1, null, 0, 10));
+            Assert.Equal(5, estoque.Single()["Estoques"].Sum(e => (int)e["Quantidade"]));
+            Assert.Equal(1, (int)Json(controller.CountEstoque(null, "P1", null, null, null, null, null, null, null, null, null, null, null, Loja, 1)));
             Assert.Contains(Json(controller.GetTipoProduto()), t => ((string)t["Codigo"])?.Trim() == "VESTUARIO" || ((string)t["Nome"])?.Trim() == "VESTUARIO");
         }
 

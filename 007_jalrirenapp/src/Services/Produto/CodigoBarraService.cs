@@ -58,7 +58,8 @@ namespace jalriren.services.service
 
         /// <summary>
         /// Fills each barcode's EstoqueFilial with the stock of its colour and size at every branch
-        /// that holds some.
+        /// that holds some (each row names the barcode by a copy without the rows, so that the answer
+        /// has no loop).
         /// </summary>
         public List<CodigoBarra> GetEstoqueAll(List<CodigoBarra> barras)
         {
@@ -67,7 +68,7 @@ namespace jalriren.services.service
                 barra.EstoqueFilial = filiais.Select(f => new EstoqueFilial
                 {
                     Filial = f,
-                    CodigoBarra = barra,
+                    CodigoBarra = new CodigoBarra { Codigo = barra.Codigo, Produto = barra.Produto, CorProduto = barra.CorProduto, Tamanho = barra.Tamanho },
                     Qtd = jalriren.biz.Estoque.GetAllByFilial(barra.Produto.Codigo, f.Codigo)
                         .Where(e => e.CorProduto?.Trim() == barra.CorProduto.Codigo)
                         .SelectMany(e => e.EstoqueTamanhos ?? new List<EstoqueTamanho>())
