@@ -318,7 +318,10 @@ CREATE TABLE [CEstoque] (
     [Filial.CodigoLoja] varchar(100) NULL,
     [Quantidade] int NULL,
     [UltimaSaida.Emissao] datetime NULL,
-    [Variante.Codigo] varchar(100) NULL
+    [Variante.Codigo] varchar(100) NULL,
+    [Produto.Codigo] varchar(100) NULL,
+    [UltimaEntrada.Emissao] datetime NULL,
+    [Variante.Nome] varchar(100) NULL
 );
 
 CREATE TABLE [CFilaImpressaoTroca] (
@@ -903,7 +906,10 @@ CREATE TABLE [CPedidoVarejo] (
 );
 
 CREATE TABLE [CPosicao] (
-    [ID] uniqueidentifier NULL DEFAULT (newid())
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Codigo] varchar(100) NULL,
+    [Nome] varchar(100) NULL,
+    [Grade.Codigo] varchar(100) NULL
 );
 
 CREATE TABLE [CPosicaoEntrada] (
@@ -958,13 +964,16 @@ CREATE TABLE [CPrecoProduto] (
 
 CREATE TABLE [CProduto] (
     [Ativo] bit NULL,
+    [CadastradoEm] datetime NULL,
     [Codigo] int NULL,
     [CodigoBarra] varchar(100) NULL,
     [codigoProduto] varchar(100) NULL,
+    [Colecao.Codigo] varchar(100) NULL,
     [Colecao.ID] uniqueidentifier NULL,
     [Colecao.Nome] varchar(100) NULL,
     [Composicao.Nome] varchar(100) NULL,
     [COR] varchar(100) NULL,
+    [Fabricacao.Fornecedor.Empresa.Nome] varchar(100) NULL,
     [Fabricacao.ReferenciaFabricante] varchar(100) NULL,
     [Fisco.NCM.Codigo] varchar(100) NULL,
     [GRADE] varchar(100) NULL,
@@ -974,6 +983,7 @@ CREATE TABLE [CProduto] (
     [Grupo.ID] uniqueidentifier NULL,
     [Grupo.Nome] varchar(100) NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [IndicaRevenda] bit NULL,
     [Linha.Nome] varchar(100) NULL,
     [MapaPrecoPosicao] varchar(100) NULL,
     [Marca.Nome] varchar(100) NULL,
@@ -986,6 +996,7 @@ CREATE TABLE [CProduto] (
     [Tipo.Nome] varchar(100) NULL,
     [Transito.Destinatario.CodigoLoja] varchar(100) NULL,
     [Unidade] varchar(100) NULL,
+    [Unidade.Nome] varchar(100) NULL,
     [VariacaoPreco] int NULL
 );
 
@@ -1177,7 +1188,11 @@ CREATE TABLE [CVariante] (
     [UnitPrice1] varchar(100) NULL,
     [UnitPrice2] varchar(100) NULL,
     [UnitPrice3] varchar(100) NULL,
-    [UnitPrice4] varchar(100) NULL
+    [UnitPrice4] varchar(100) NULL,
+    [Nome] varchar(100) NULL,
+    [Ativa] bit NULL,
+    [PeriodoVendas.Inicio] datetime NULL,
+    [PeriodoVendas.Termino] datetime NULL
 );
 
 CREATE TABLE [CVarianteBasica] (

@@ -66,6 +66,47 @@ namespace jalriren.tests
             return controller;
         }
 
+        /// <summary>The same store in the system's own database (product codes are numbers there): 4711 in sizes P/M/G of colour 10, price 59.90.</summary>
+        static ProdutoController OpenNativo()
+        {
+            var manager = Interface.CreateManager(StoreContext.Open(true));
+            Guid unidade = Guid.NewGuid(), preset = Guid.NewGuid(), tabela = Guid.NewGuid(), produto = Guid.NewGuid();
+            manager.SqlExecute($@"delete from [Parameter] where [Name] in ('POS.Filial.Codigo', 'POS.OperacaoVenda.Codigo');
+                insert into [Parameter] ([Name], [Value]) values ('POS.Filial.Codigo', '{Loja}'), ('POS.OperacaoVenda.Codigo', '01');
+                insert into [Object] (ID, Code, Name) values ('{unidade}', '{Loja}', 'LOJA TESTE'), ('{preset}', '01', 'VAREJO'), ('{tabela}', 'VJ', 'VAREJO'), ('{produto}', '4711', 'CAMISA');
+                insert into Product (ID, Code) values ('{produto}', '4711');
+                insert into ProductPrice (ProductID, PriceTableID, price1, discount, limitdiscount) values ('{produto}', '{tabela}', 59.90, 0, 0);
+                insert into BusinessUnit (ID, StoreCode, salepresetID) values ('{unidade}', '{Loja}', '{preset}');
+                insert into salepreset (ID, PriceTableID) values ('{preset}', '{tabela}');
+                insert into PriceTable (ID) values ('{tabela}');
+                insert into CTabelaPreco (ID, Codigo, Nome, Ativo) values ('{tabela}', 'VJ', 'VAREJO', 1);
+                insert into CProduto (ID, Codigo, Nome, [Fabricacao.ReferenciaFabricante], [Grade.Codigo], [Tipo.Nome], VariacaoPreco, Ativo) values ('{produto}', '4711', 'CAMISA', 'REFP1', 'PMG', 'VESTUARIO', 0, 1);
+                insert into CVariante (ID, Codigo, Nome, [Produto.Codigo], [Produto.ID], Ativa) values (newid(), '10', 'AZUL', '4711', '{produto}', 1);
+                insert into CPosicao (ID, Codigo, Nome, [Grade.Codigo]) values (newid(), '1', 'P', 'PMG'), (newid(), '2', 'M', 'PMG'), (newid(), '3', 'G', 'PMG');
+                insert into CCodigoBarra (Codigo, [SKU.ID], [SKU.Produto.ID], [SKU.Produto.Codigo], [SKU.Produto.Nome], [SKU.Variante.Codigo], [SKU.Variante.Nome], [SKU.Posicao.Codigo], [SKU.Posicao.Nome], Ativo) values
+                    ('7890001', newid(), '{produto}', '4711', 'CAMISA', '10', 'AZUL', 1, 'P', 1), ('7890002', newid(), '{produto}', '4711', 'CAMISA', '10', 'AZUL', 2, 'M', 1), ('7890003', newid(), '{produto}', '4711', 'CAMISA', '10', 'AZUL', 3, 'G', 1);
+                insert into CEstoque ([Filial.CodigoLoja], [Produto.Codigo], [Variante.Codigo], [Variante.Nome], Quantidade) values ('{Loja}', '4711', '10', 'AZUL', 5)");
+            manager.RecreateConfig();
+
+            var controller = new ProdutoController();
+            controller.ControllerContext = new ControllerContext(new SiteContext(HttpContext.Current), new System.Web.Routing.RouteData(), controller);
+            return controller;
+        }
+
+        [Fact]
+        public void Nativo_FindsViewsAndScansTheProduct()
+        {
+            var controller = OpenNativo();
+
+            Assert.Equal("4711", (string)Json(controller.GetAll(null, "4711", null, null, null, null, null, null, null, null, null, null, null, null, null, 0, 10)).Single()["Codigo"]);
+            Assert.Equal(1, (int)Json(controller.Count(null, "4711", null, null, null, null, null, null, null, null, null, null, null, null)));
+            Assert.Equal("4711", (string)Json(controller.Get("REFP1"))["Codigo"]);
+
+            var barra = Json(controller.GetCodigoBarra(Scan("7890002")));
+            Assert.Equal("M", (string)barra["Tamanho"]["Nome"]);
+            Assert.Equal(59.90m, (decimal)barra["Preco"]);
+        }
+
         /// <summary>The request as the site serves it: ~ is the web app's folder.</summary>
         class SiteContext : HttpContextWrapper
         {
