@@ -173,7 +173,8 @@ CREATE TABLE [CCodigoBarra] (
     [SKU.Variante.Codigo] varchar(100) NULL,
     [SKU.Variante.ID] uniqueidentifier NULL,
     [SKU.Variante.Nome] varchar(100) NULL,
-    [Tipo] int NULL
+    [Tipo] int NULL,
+    [SKU.Produto.Ativo] bit NULL
 );
 
 CREATE TABLE [CCodigoFiscalOperacao] (

@@ -48,7 +48,7 @@ namespace jalriren.tests
                 $"insert into LOJA_VENDEDORES (VENDEDOR, VENDEDOR_APELIDO, NOME_VENDEDOR, CODIGO_FILIAL) values ('V01', 'ANA', 'ANA LIMA', '{Loja}')",
                 "insert into LOJA_OPERACOES_VENDA (OPERACAO_VENDA, CODIGO_TAB_PRECO) values ('01', 'VJ')",
                 "insert into TABELAS_PRECO (CODIGO_TAB_PRECO, TABELA, MOEDA, ENVIA_LOJA_VAREJO, INATIVO) values ('VJ', 'VAREJO', 'R$', 1, 0), ('PR', 'PROMOCAO', 'R$', 1, 0)",
-                "insert into PRODUTOS (PRODUTO, DESC_PRODUTO, TECIDO, REFER_FABRICANTE, TIPO_PRODUTO, GRADE, INATIVO, VARIA_PRECO_COR, VARIA_PRECO_TAM, VARIA_CUSTO_COR, VARIA_CUSTO_TAM) values ('P1', 'CAMISA', 'MALHA', 'REFP1', 'VESTUARIO', 'PMG', 0, 0, 0, 0, 0)",
+                "insert into PRODUTOS (PRODUTO, DESC_PRODUTO, TECIDO, REFER_FABRICANTE, TIPO_PRODUTO, GRIFFE, GRADE, INATIVO, VARIA_PRECO_COR, VARIA_PRECO_TAM, VARIA_CUSTO_COR, VARIA_CUSTO_TAM) values ('P1', 'CAMISA', 'MALHA', 'REFP1', 'VESTUARIO', 'MARCA', 'PMG', 0, 0, 0, 0, 0)",
                 "insert into PRODUTOS_TAMANHOS (GRADE, TAMANHO_1, TAMANHO_2, TAMANHO_3) values ('PMG', 'P', 'M', 'G')",
                 "insert into PRODUTO_CORES (PRODUTO, COR_PRODUTO, DESC_COR_PRODUTO, COR) values ('P1', '10', 'AZUL', '10')",
                 "insert into PRODUTOS_BARRA (PRODUTO, COR_PRODUTO, TAMANHO, GRADE, CODIGO_BARRA) values ('P1', '10', 1, 'P', '7890001'), ('P1', '10', 2, 'M', '7890002'), ('P1', '10', 3, 'G', '7890003')",
@@ -83,8 +83,8 @@ namespace jalriren.tests
                 insert into CProduto (ID, Codigo, Nome, [Fabricacao.ReferenciaFabricante], [Grade.Codigo], [Tipo.Nome], VariacaoPreco, Ativo) values ('{produto}', '4711', 'CAMISA', 'REFP1', 'PMG', 'VESTUARIO', 0, 1);
                 insert into CVariante (ID, Codigo, Nome, [Produto.Codigo], [Produto.ID], Ativa) values (newid(), '10', 'AZUL', '4711', '{produto}', 1);
                 insert into CPosicao (ID, Codigo, Nome, [Grade.Codigo]) values (newid(), '1', 'P', 'PMG'), (newid(), '2', 'M', 'PMG'), (newid(), '3', 'G', 'PMG');
-                insert into CCodigoBarra (Codigo, [SKU.ID], [SKU.Produto.ID], [SKU.Produto.Codigo], [SKU.Produto.Nome], [SKU.Variante.Codigo], [SKU.Variante.Nome], [SKU.Posicao.Codigo], [SKU.Posicao.Nome], Ativo) values
-                    ('7890001', newid(), '{produto}', '4711', 'CAMISA', '10', 'AZUL', 1, 'P', 1), ('7890002', newid(), '{produto}', '4711', 'CAMISA', '10', 'AZUL', 2, 'M', 1), ('7890003', newid(), '{produto}', '4711', 'CAMISA', '10', 'AZUL', 3, 'G', 1);
+                insert into CCodigoBarra (Codigo, [SKU.ID], [SKU.Produto.ID], [SKU.Produto.Codigo], [SKU.Produto.Nome], [SKU.Variante.Codigo], [SKU.Variante.Nome], [SKU.Posicao.Codigo], [SKU.Posicao.Nome], Ativo, [SKU.Produto.Ativo]) values
+                    ('7890001', newid(), '{produto}', '4711', 'CAMISA', '10', 'AZUL', 1, 'P', 1, 1), ('7890002', newid(), '{produto}', '4711', 'CAMISA', '10', 'AZUL', 2, 'M', 1, 1), ('7890003', newid(), '{produto}', '4711', 'CAMISA', '10', 'AZUL', 3, 'G', 1, 1);
                 insert into CEstoque ([Filial.CodigoLoja], [Produto.Codigo], [Variante.Codigo], [Variante.Nome], Quantidade) values ('{Loja}', '4711', '10', 'AZUL', 5)");
             manager.RecreateConfig();
 
@@ -105,6 +105,22 @@ namespace jalriren.tests
             var barra = Json(controller.GetCodigoBarra(Scan("7890002")));
             Assert.Equal("M", (string)barra["Tamanho"]["Nome"]);
             Assert.Equal(59.90m, (decimal)barra["Preco"]);
+        }
+
+        [Fact]
+        public void Nativo_PricesAndConsultsTheScannedProductAndChartsItsSales()
+        {
+            var controller = OpenNativo();
+
+            var preco = Json(controller.GetPreco(Scan("7890002")));
+            Assert.True((bool)preco["codigoBarra"]["TabelaPreco"]["Default"]);
+            Assert.Equal(59.90m, (decimal)preco["preco"]["Cores"].Single()["Precos"].Single()["Valor"]);
+
+            var consulta = Json(controller.GetConsulta("7890002"));
+            Assert.Equal(new[] { "P", "M", "G" }, consulta["consulta"].Select(i => (string)i["Barra"]["Tamanho"]["Nome"]));
+            Assert.All(consulta["consulta"], i => Assert.Equal(59.90m, (decimal)i["Preco"]));
+
+            Assert.Equal(12, Json(controller.GetDataChartVendasAno("4711"))["data"].Count());
         }
 
         /// <summary>The request as the site serves it: ~ is the web app's folder.</summary>
@@ -222,13 +238,26 @@ namespace jalriren.tests
         // ---- 5. sales chart ----
 
         [Fact]
-        public void Chart_HasEveryMonthOfTheYear()
+        public void Sales_AreChartedPerMonthAndListedPerBrandAndDay()
         {
-            var controller = OpenLibvloja();
+            var hoje = DateTime.Today.ToString("yyyy-MM-dd HH:mm:ss.fff");
+            var controller = OpenLibvloja(
+                $"insert into LOJA_PEDIDO (PEDIDO, CODIGO_FILIAL_ORIGEM, DATA, CANCELADO, DIGITACAO_ENCERRADA) values (1, '{Loja}', '{hoje}', 0, 1)",
+                $"insert into LOJA_PEDIDO_PRODUTO (PEDIDO, CODIGO_FILIAL_ORIGEM, PRODUTO, COR_PRODUTO, TAMANHO, QTDE, PRECO_LIQUIDO, CANCELADO) values (1, '{Loja}', 'P1', '10', 2, 2, 59.90, 0)");
 
             var chart = Json(controller.GetDataChartVendasAno("P1"));
             Assert.Equal("0", (string)chart["code"]);
             Assert.Equal(Enumerable.Range(1, 12), chart["data"].Select(p => (int)p["Mes"]));
+            var mes = chart["data"].Single(p => (int)p["Mes"] == DateTime.Today.Month);
+            Assert.Equal(2, (int)mes["Qtd"]);
+            Assert.Equal(119.80m, (decimal)mes["Valor"]);
+
+            var vendidos = Json(controller.GetProdutoVendido(DateTime.Today, DateTime.Today, null, null, null, null, "P1", null));
+            var grife = vendidos.Single();
+            Assert.Equal("MARCA", (string)grife["grife"]);
+            var dia = grife["vendas"].Single()["data"].Single();
+            Assert.Equal(DateTime.Today, (DateTime)dia["dtsomvenda"]);
+            Assert.Equal(2, (int)dia["qtd"]);
         }
 
         // ---- 6. price labels: prepared, printed through the label print API, rendered ----
