@@ -72,5 +72,16 @@ namespace jalriren.entities {
 		public Entrada()
 		{
 		}
+
+		/// <summary>The carrier that brought the goods, and how the receipt is entered in the book.</summary>
+		public virtual Transportadora Transportadora { get; set; }
+
+		public virtual EnderecoLivro EnderecoLivro { get; set; }
+
+		/// <summary>When the goods arrived (planned delivery of the sizes received).</summary>
+		public virtual Evento Evento { get; set; }
+
+		/// <summary>The transit (transfer from another store) this receipt takes in.</summary>
+		public virtual Transito Transito { get; set; }
 	}
 }

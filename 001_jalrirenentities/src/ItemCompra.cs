@@ -31,5 +31,11 @@ namespace jalriren.entities
         /// Null when no delivery date is set.
         /// </summary>
         public DateTime? Entrega { get; set; }
+        /// <summary>The colour of the line (CorProduto) under the names the goods-in screens use, and its counted quantities.</summary>
+        public CorProduto Cor { get { return CorProduto; } set { CorProduto = value; } }
+        public string Codigo { get { return CorProduto?.Codigo; } set { (CorProduto = CorProduto ?? new CorProduto()).Codigo = value; } }
+        public List<Quantidade> Quantidades { get; set; }
+        /// <summary>Data of the product the goods-in screen keeps on the colour line (Produto.DAD).</summary>
+        public string DAD { get; set; }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace jalriren.entities
 {
@@ -48,5 +49,47 @@ namespace jalriren.entities
              this.Selecionado = true;
         } 
 
+
+       /// <summary>The size quantities (Tamanhos) under the other name the goods-in screens use.</summary>
+       public System.Collections.Generic.List<TamanhoEntrada> Itens { get { return Tamanhos; } set { Tamanhos = value; } }
+
+       /// <summary>The quantities counted for this line on the goods-in screen.</summary>
+       public System.Collections.Generic.List<Quantidade> Quantidades { get; set; }
+
+       /// <summary>A line received from a line in transit (transfer), size by size.</summary>
+       public ItemEntrada(ItemTransito item) : this()
+       {
+           Produto = item.Produto;
+           CorProduto = item.CorProduto;
+           EntregaPedido = item.EntregaPedido;
+           NumeroPedidoCompra = item.NumeroPedidoCompra;
+           Quantidade = item.Quantidade;
+           Preco1 = item.Preco1;
+           Preco2 = item.Preco2;
+           Preco3 = item.Preco3;
+           Preco4 = item.Preco4;
+           Valor = item.Valor;
+           CorSortidaTrocada = string.Empty;
+           Tamanhos = (item.Tamanhos ?? new List<TamanhoTransito>()).Select(t => new TamanhoEntrada { Tamanho = t.Tamanho, Quantidade = t.Quantidade }).ToList();
+       }
+
+       /// <summary>A line received from a purchase line (its quantities to deliver, at cost), size by size.</summary>
+       public ItemEntrada(ItemCompra item) : this()
+       {
+           Produto = item.Produto;
+           CorProduto = item.CorProduto;
+           EntregaPedido = item.Entrega;
+           NumeroPedido = item.Compra?.Numero;
+           NumeroPedidoCompra = item.Compra?.Numero;
+           ItemPedidoCompraLoja = item.Item;
+           Quantidade = item.QuantidadeEntregar;
+           Preco1 = item.Custo1;
+           Preco2 = item.Custo2;
+           Preco3 = item.Custo3;
+           Preco4 = item.Custo4;
+           Valor = item.Valor;
+           CorSortidaTrocada = string.Empty;
+           Tamanhos = (item.Tamanhos ?? new List<TamanhoCompra>()).Select(t => new TamanhoEntrada { Tamanho = t.Tamanho, Quantidade = t.QuantidadeEntregar }).ToList();
+       }
    }
 }

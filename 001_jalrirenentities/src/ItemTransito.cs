@@ -24,5 +24,7 @@ namespace jalriren.entities
         /// Null when the order has no delivery date.
         /// </summary>
         public DateTime? EntregaPedido { get; set; }
+        /// <summary>The colour of the line (CorProduto) under the name the goods-in screens use.</summary>
+        public CorProduto Cor { get { return CorProduto; } set { CorProduto = value; } }
     }
 }

@@ -198,5 +198,18 @@ namespace jalriren.entities {
 
             public string JustificativaContingencia { get; set; }
         }
+
+        /// <summary>The names the goods-in screens give the note's series, issue and movement dates and CFOP.</summary>
+        public string NroSerieNF { get { return Serie?.Codigo; } set { (Serie = Serie ?? new SerieNF()).Codigo = value; } }
+        public DateTime DataEmissao { get { return Emissao; } set { Emissao = value; } }
+        public DateTime? DataEntradaSaida { get { return DataMovimentacao; } set { DataMovimentacao = value; } }
+        public CFOP CFOP
+        {
+            get { return NaturezaOperacao?.CFOP == null ? null : new CFOP { Codigo = NaturezaOperacao.CFOP }; }
+            set { (NaturezaOperacao = NaturezaOperacao ?? new NaturezaOperacao()).CFOP = value?.Codigo; }
+        }
+
+        /// <summary>Kind of sale of the note (20: goods received from a supplier).</summary>
+        public int TipoVenda { get; set; }
     }
 }

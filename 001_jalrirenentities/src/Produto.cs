@@ -167,5 +167,56 @@ namespace jalriren.entities
         public Produto()
         {
         }
+
+        /// <summary>
+        /// The product's colours as lines of its size grid (goods in); filled by GetGradeMatrix.
+        /// </summary>
+        public virtual List<ItemCompra> Cores { get; set; }
+
+        /// <summary>The product has a size grid.</summary>
+        public bool PossuiTamanho { get { return Grade?.Tamanhos?.Count > 0; } }
+
+        /// <summary>Its quantities are kept size by size (a grid of more than one size).</summary>
+        public bool ControlaTamanho { get { return Grade?.Tamanhos?.Count > 1; } }
+
+        /// <summary>Lot control of the product (0: none).</summary>
+        public int IdControleLote { get; set; }
+
+        /// <summary>
+        /// Fills Cores: one line for each colour of the product, with a size of the grid for each size.
+        /// </summary>
+        public void GetGradeMatrix()
+        {
+            Cores = new List<ItemCompra>();
+            foreach (CorProduto cor in CoresProdutos ?? new List<CorProduto>())
+            {
+                ItemCompra linha = New(nameof(Cores));
+                linha.CorProduto = cor;
+                Cores.Add(linha);
+            }
+        }
+
+        /// <summary>
+        /// A new, empty element of the named list of the product (Cores: a colour line with the grid's sizes
+        /// and a quantity of each to count).
+        /// </summary>
+        public ItemCompra New(string lista)
+        {
+            if (lista != nameof(Cores))
+                throw new ArgumentException("Lista desconhecida: " + lista, nameof(lista));
+            var linha = new ItemCompra { Tamanhos = new List<TamanhoCompra>(), Quantidades = new List<Quantidade>() };
+            foreach (Tamanho tamanho in Grade?.Tamanhos ?? new List<Tamanho>())
+            {
+                linha.Tamanhos.Add(new TamanhoCompra { Tamanho = tamanho, Quantidades = new List<Quantidade>() });
+                linha.Quantidades.Add(new Quantidade { Tamanho = tamanho, EntradaSaida = EntradaSaida.Entrada, Ativo = true });
+            }
+            // Without a grid the count has one quantity with no size yet.
+            if (linha.Quantidades.Count == 0)
+                linha.Quantidades.Add(new Quantidade { EntradaSaida = EntradaSaida.Entrada, Ativo = true });
+            return linha;
+        }
+
+        /// <summary>Data the goods-in screen keeps with the product and hands on to its colour lines.</summary>
+        public string DAD { get; set; }
     }
 }

@@ -40,5 +40,11 @@ namespace jalriren.entities
             set { quantidadeEntregue = value; }
         }
         #endregion
+
+        /// <summary>The size's names as the goods-in screens use them (see Tamanho), and its quantities in a count.</summary>
+        public string Codigo { get { return tamanho?.Codigo; } set { (tamanho = tamanho ?? new Tamanho()).Codigo = value; } }
+        public string Descricao { get { return tamanho?.Descricao; } set { (tamanho = tamanho ?? new Tamanho()).Descricao = value; } }
+        public string TamanhoNCodigo { get { return tamanho?.TamanhoNCodigo; } set { (tamanho = tamanho ?? new Tamanho()).TamanhoNCodigo = value; } }
+        public System.Collections.Generic.List<Quantidade> Quantidades { get; set; }
     }
 }

@@ -35,4 +35,11 @@ public class TipoMovimentacao
 		get;
 		set;
 	}
+
+	/// <summary>How the movement takes the stock down.</summary>
+	public TipoBaixaOperacao TipoBaixaOperacao
+	{
+		get;
+		set;
+	}
 }

@@ -345,7 +345,7 @@ namespace jalriren.app.Controllers
 
             Entrada entrada = new Entrada();
             entrada.NotaFiscal = notaFiscal;
-            entrada.Itens = itensCompras;
+            entrada.Itens = itensCompras.Select(it => new ItemEntrada(it)).ToList();
 
             ProdutoClient pc = new ProdutoClient();
             entrada = pc.Calculate(entrada, Sessao.Usuario.Token);
