@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Security.Principal;
+using System.Web;
+using System.Web.Mvc;
+using jalriren.app.Controllers;
+using Interface = jalriren.biz.Interface;
+using jalriren.data;
+using jalriren.entities;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace jalriren.tests
+{
+    /// <summary>
+    /// Web app jobs of the Entrada (goods in) screen, called through the controller actions with the
+    /// signed-in session, on the store database (libvloja, and nativedata where its data layer holds them).
+    /// </summary>
+    public class AppEntradaJobTests
+    {
+        const string Loja = "000001";
+
+        static string Param(string parametro, string valor) =>
+            $"delete from PARAMETROS where PARAMETRO = '{parametro}'; insert into PARAMETROS (PARAMETRO, VALOR_ATUAL) values ('{parametro}', '{valor}')";
+
+        /// <summary>A libvloja store with product P1 (colour 10, sizes P M G, bar code of M), price table VJ and the entry types.</summary>
+        static EntradaController OpenLibvloja(params string[] extraSql)
+        {
+            var manager = Interface.CreateManager(StoreContext.Open(false));
+            foreach (var sql in new[]
+            {
+                Param("PKT_LOJA_VENDA", Loja), Param("PKT_LOJA_VENDEDOR", "V1"),
+                $"insert into LOJAS_VAREJO (CODIGO_FILIAL, FILIAL) values ('{Loja}', 'LOJA TESTE')",
+                "insert into FILIAIS (FILIAL, COD_FILIAL, MATRIZ, CGC_CPF) values ('LOJA TESTE', '000001', 'LOJA TESTE', '12345678000199')",
+                $"insert into LOJA_VENDEDORES (VENDEDOR, VENDEDOR_APELIDO, NOME_VENDEDOR, CODIGO_FILIAL) values ('V1', 'ANA', 'ANA LIMA', '{Loja}')",
+                "insert into PRODUTOS (PRODUTO, DESC_PRODUTO, GRADE, INATIVO, VARIA_PRECO_COR, VARIA_PRECO_TAM) values ('P1', 'CAMISA', 'PMG', 0, 0, 0)",
+                "insert into PRODUTO_CORES (PRODUTO, COR_PRODUTO, DESC_COR_PRODUTO, COR) values ('P1', '10', 'AZUL', '10')",
+                "insert into PRODUTOS_BARRA (PRODUTO, COR_PRODUTO, TAMANHO, GRADE, CODIGO_BARRA) values ('P1', '10', 2, 'M', '7890001')",
+                "insert into PRODUTOS_TAMANHOS (GRADE, TAMANHO_1, TAMANHO_2, TAMANHO_3) values ('PMG', 'P', 'M', 'G')",
+                "insert into PRODUTOS_PRECOS (PRODUTO, CODIGO_TAB_PRECO, PRECO1) values ('P1', 'VJ', 50)",
+                "insert into TABELAS_PRECO (CODIGO_TAB_PRECO, TABELA, MOEDA) values ('VJ', 'VAREJO', 'R$')",
+                "insert into LOJA_TIPOS_ENTRADA_SAIDA (TIPO_ENTRADA_SAIDA, DESC_TIPO_ENTRADA_SAIDA, INDICADOR_ENTRADA_SAIDA) values ('TR', 'TRANSFERENCIA', 'E'), ('CO', 'COMPRAS', 'E')",
+            }.Concat(extraSql))
+                manager.SqlExecute(sql);
+            manager.RecreateConfig();
+            HttpContext.Current.User = new GenericPrincipal(new GenericIdentity("V1"), new string[0]);
+            var controller = new EntradaController();
+            controller.ControllerContext = new ControllerContext(new HttpContextWrapper(HttpContext.Current), new System.Web.Routing.RouteData(), controller);
+            return controller;
+        }
+
+        static T Data<T>(ActionResult result, string name) => (T)((JsonResult)result).Data.GetType().GetProperty(name).GetValue(((JsonResult)result).Data);
+
+        // ---- 2. key in a receipt, 1. list and view it ----
+
+        [Fact]
+        public void KeysInAReceiptByBarCodeSavesItAndListsIt()
+        {
+            var controller = OpenLibvloja();
+
+            var entrada = Data<Entrada>(controller.PrepareNew(), "Entrada");
+            Assert.Equal(Loja, entrada.Filial.Codigo);
+            entrada.TabelaPreco = new TabelaPreco { Codigo = "VJ" };
+            entrada = Data<Entrada>(controller.PrepareNewItemByCodigoBarra(entrada, "7890001"), "Entrada");
+            var linha = Assert.Single(entrada.Itens);
+            Assert.Equal(new[] { 0, 1, 0 }, linha.Tamanhos.Select(t => t.Quantidade));
+            linha.Tamanhos[2].Quantidade = 2;   // two G counted by hand
+            entrada = Data<Entrada>(controller.Calculate(entrada), "Entrada");
+            Assert.Equal(3, entrada.Quantidade);
+            Assert.Equal(150m, entrada.Valor);
+
+            entrada.TipoMovimentacao = new TipoMovimentacao { Codigo = "CO" };
+            var salva = Data<Entrada>(controller.Save(entrada), "Entrada");
+            Assert.False(string.IsNullOrEmpty(salva.Codigo));
+
+            var lista = Data<List<Entrada>>(controller.GetAll(null, null, null, null, null, null, null, null, null, null, 0, 10), "Pedidos");
+            Assert.Equal(salva.Codigo, Assert.Single(lista).Codigo);
+            Assert.Equal(1, Data<int>(controller.Count(null, null, null, null, null, null, null, null, null), "Count"));
+        }
+    }
+}
