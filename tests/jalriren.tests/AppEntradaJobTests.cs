@@ -78,5 +78,45 @@ namespace jalriren.tests
             Assert.Equal(salva.Codigo, Assert.Single(lista).Codigo);
             Assert.Equal(1, Data<int>(controller.Count(null, null, null, null, null, null, null, null, null), "Count"));
         }
+    
+        // ---- 1. view a receipt and 4. the supplier's NF-e by key, through the back-office host (ArpApi stand-in) ----
+
+        static int PortaLivre()
+        {
+            var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            l.Start();
+            int porta = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return porta;
+        }
+
+        /// <summary>The ArpApi stand-in on a free port over the test's store database and NF-e folder, named in ArpApi.ServicesHost.</summary>
+        static stubs.arpapi.ArpApiServer StartArpApi(string pastaNFe)
+        {
+            int porta = PortaLivre();
+            var server = new stubs.arpapi.ArpApiServer($"http://127.0.0.1:{porta}/",
+                System.Configuration.ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString.Replace("|DataDirectory|", (string)AppDomain.CurrentDomain.GetData("DataDirectory") + System.IO.Path.DirectorySeparatorChar),
+                pastaNFe);
+            server.Start();
+            StoreContext.SetAppSetting("ArpApi.ServicesHost", $"127.0.0.1:{porta}/");
+            return server;
+        }
+
+        [Fact]
+        public void Get_ReadsTheReceiptFromTheBackOfficeHost()
+        {
+            var controller = OpenLibvloja(
+                "insert into LOJA_ENTRADAS (ROMANEIO_PRODUTO, FILIAL, EMISSAO, QTDE_TOTAL, VALOR_TOTAL, RESPONSAVEL, ENTRADA_CANCELADA) values ('E0001', 'LOJA TESTE', '2026-12-01', 3, 150, 'ANA', 0)",
+                "insert into LOJA_ENTRADAS_PRODUTO (ROMANEIO_PRODUTO, FILIAL, PRODUTO, COR_PRODUTO, QTDE_ENTRADA, PRECO1, VALOR) values ('E0001', 'LOJA TESTE', 'P1', 10, 3, 50, 150)");
+            var server = StartArpApi(System.IO.Path.GetTempPath());
+            try
+            {
+                var entrada = JObject.FromObject(((JsonResult)controller.Get("E0001")).Data)["PedidoCompra"];
+                Assert.Equal("E0001", (string)entrada["Codigo"]);
+                Assert.Equal(150m, (decimal)entrada["Valor"]);
+                Assert.Equal("P1", (string)entrada["Itens"].Single()["Produto"]["Codigo"]);
+            }
+            finally { server.Stop(); }
+        }
     }
 }
