@@ -79,6 +79,8 @@ start() {
     # Stand-ins of outside servers that the app loads by name (ADO.NET provider of web.config).
     for d in "$here"/stubs/*/bin/"$CONFIGURATION"/net48; do
         [ -d "$d" ] && cp -f "$d"/*.dll "$WEB_ROOT/bin/" 2>/dev/null || true
+        # ... and the request modules that some of them hold (web.config system.net/webRequestModules).
+        [ -d "$d" ] && cp -f "$d"/*.server.exe "$WEB_ROOT/bin/" 2>/dev/null || true
     done
     # Schemas a new stand-in database is made from (web.config's Schema=).
     cp -f "$here/005_jalrirennativedata/sql/schema.sql" "$WEB_ROOT/App_Data/nativedata.sql"
