@@ -50,8 +50,11 @@ namespace jalriren.entities
         } 
 
 
-       /// <summary>The size quantities (Tamanhos) under the other name the goods-in screens use.</summary>
-       public System.Collections.Generic.List<TamanhoEntrada> Itens { get { return Tamanhos; } set { Tamanhos = value; } }
+       /// <summary>
+       /// Sets the size quantities (Tamanhos) under the other name the goods-in screens use; write-only, so
+       /// that a line goes to the screen and comes back with one list of sizes.
+       /// </summary>
+       public System.Collections.Generic.List<TamanhoEntrada> Itens { set { Tamanhos = value; } }
 
        /// <summary>The quantities counted for this line on the goods-in screen.</summary>
        public System.Collections.Generic.List<Quantidade> Quantidades { get; set; }
