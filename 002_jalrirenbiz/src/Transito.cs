@@ -9,10 +9,16 @@ namespace jalriren.biz
     /// </summary>
     public static class Transito
     {
+        /// <summary>Um trânsito com seus itens (null se não existe).</summary>
         public static entities.Transito Get(string codigo)
         {
             data.ITransito data = Interface.CreateTransito();
-            return data.Get(codigo);
+            entities.Transito item = data.Get(codigo);
+
+            if (item != null)
+                item.Itens = data.GetItens(codigo);
+
+            return item;
         }
 
         public static entities.Transito GetByNF(string nfSaida, string nfTransfer)

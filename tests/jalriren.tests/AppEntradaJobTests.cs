@@ -6,6 +6,7 @@ using System.Web;
 using System.Web.Mvc;
 using jalriren.app.Controllers;
 using Interface = jalriren.biz.Interface;
+using biz = jalriren.biz;
 using jalriren.data;
 using jalriren.entities;
 using Newtonsoft.Json.Linq;
@@ -117,6 +118,42 @@ namespace jalriren.tests
                 Assert.Equal("P1", (string)entrada["Itens"].Single()["Produto"]["Codigo"]);
             }
             finally { server.Stop(); }
+        }
+    
+        // ---- 3. receive a transfer by blind count; 5. a cancelled receipt gives the transit back ----
+
+        const string TransitoT1 =
+            "insert into LOJA_TRANSITO (ROMANEIO_PRODUTO, FILIAL, FILIAL_ORIGEM, CODIGO_TAB_PRECO, TIPO_ENTRADA_SAIDA, NUMERO_NF_TRANSFERENCIA, ROMANEIO_NF_SAIDA, EMISSAO, QTDE_TOTAL, VALOR_TOTAL, LANCADO_LOJA) " +
+            "values ('T1', 'LOJA TESTE', 'LOJA DOIS', 'VJ', 'TR', '55', 'S1', '2026-12-10', 2, 100, 0)";
+        const string ItemTransitoT1 = "insert into LOJA_TRANSITO_PRODUTO (ROMANEIO_PRODUTO, FILIAL, PRODUTO, COR_PRODUTO, QTDE_SAIDA, PRECO1, VALOR, EN2) values ('T1', 'LOJA TESTE', 'P1', 10, 2, 50, 100, '2')";
+
+        [Fact]
+        public void BlindCountOfATransferNotesTheDifferencesClosesTheTransitAndACancelGivesItBack()
+        {
+            var controller = OpenLibvloja(TransitoT1, ItemTransitoT1, "insert into LOJAS_VAREJO (CODIGO_FILIAL, FILIAL) values ('000002', 'LOJA DOIS')");
+
+            // The product is scanned: a line of it with its colours' sizes to count.
+            var bipado = Assert.Single(Data<List<ItemTransito>>(controller.AddProdutoCegaEntrada("7890001", null, "VJ", new List<ItemTransito>(), "T1"), "Produtos"));
+            Assert.Equal("P1", bipado.Produto.Codigo);
+            Assert.Equal(new[] { "P", "M", "G" }, bipado.Produto.Cores.Single().Quantidades.Select(q => q.Tamanho.Nome));
+
+            // Counted: one M (two were sent) and one G (none was sent).
+            bipado.CorProduto = new CorProduto { Codigo = "10" };
+            bipado.Preco1 = 50;
+            bipado.Quantidade = 2;
+            bipado.Tamanhos = bipado.Produto.Grade.Tamanhos.Select(t => new TamanhoTransito { Tamanho = t, Quantidade = t.Nome == "P" ? 0 : 1 }).ToList();
+            var entrada = Data<Entrada>(controller.SaveNewTransferencia("T1", new List<ItemTransito> { bipado }), "Entrada");
+
+            Assert.Equal(2, entrada.Quantidade);
+            Assert.Contains("Tamanho: M \t Faltam 1 itens", entrada.Notas);
+            Assert.Contains("Tamanho: G \t Existem 1 a mais", entrada.Notas);
+            Assert.True(biz.Transito.Get("T1").IndicaLancamentoLoja);
+            Assert.Throws<BusinessException>(() => controller.SaveNewTransferencia("T1", new List<ItemTransito> { bipado }));
+
+            var cancelada = Data<Entrada>(controller.SetCancelada(entrada.Codigo), "Entrada");
+            Assert.True(cancelada.IndicaCancelada);
+            Assert.All(cancelada.Itens, i => Assert.Equal(0, i.Quantidade));
+            Assert.False(biz.Transito.Get("T1").IndicaLancamentoLoja);
         }
     }
 }
