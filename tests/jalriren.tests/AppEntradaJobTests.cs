@@ -155,5 +155,68 @@ namespace jalriren.tests
             Assert.All(cancelada.Itens, i => Assert.Equal(0, i.Quantidade));
             Assert.False(biz.Transito.Get("T1").IndicaLancamentoLoja);
         }
+    
+        // ---- 4. receive a purchase from the supplier's NF-e ----
+
+        /// <summary>The request the screen sends to CompareItens: the NF-e as the body, the lines (none changed) as parameters.</summary>
+        class NFePostada : HttpContextWrapper
+        {
+            readonly HttpRequestBase request;
+            public NFePostada(HttpContext context, string xml) : base(context) { request = new Pedido(xml); }
+            public override HttpRequestBase Request => request;
+
+            class Pedido : HttpRequestBase
+            {
+                readonly System.IO.Stream body;
+                public Pedido(string xml) { body = new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(xml)); }
+                public override System.IO.Stream InputStream => body;
+                public override System.Collections.Specialized.NameValueCollection Params => new System.Collections.Specialized.NameValueCollection { { "produtos", "[]" }, { "produtosAlterados", "[]" } };
+            }
+        }
+
+        const string Chave = "35261299888777000166550010000012341000012345";
+
+        [Fact]
+        public void Purchase_ReadsTheSuppliersNFeByKeyAndReceivesPartOfTheOrder()
+        {
+            var controller = OpenLibvloja(
+                "insert into CADASTRO_CLI_FOR (COD_CLIFOR, NOME_CLIFOR, CGC_CPF, INDICA_FORNECEDOR) values ('F1', 'CONFECCOES FORNECEDOR', '99888777000166', 1)",
+                $"insert into LOJA_COMPRA (PEDIDO, CODIGO_FILIAL_ENTREGA, COD_CLIFOR, EMISSAO, QTDE_ORIGINAL, QTDE_ENTREGAR, QTDE_ENTREGUE) values (7, '{Loja}', 'F1', '2026-12-01', 3, 3, 0)",
+                "insert into LOJA_COMPRA_PRODUTO (PEDIDO, ITEM_PEDIDO, PRODUTO, COR_PRODUTO, QTDE_ORIGINAL, QTDE_ENTREGAR, QTDE_ENTREGUE, CUSTO1, VALOR_ORIGINAL, VALOR_ENTREGAR, CO2, CE2) values (7, 1, 'P1', 10, 3, 3, 0, 30, 90, 90, 3, 0)");
+            var pasta = System.IO.Path.Combine((string)AppDomain.CurrentDomain.GetData("DataDirectory"), "nfe");
+            System.IO.Directory.CreateDirectory(pasta);
+            System.IO.File.Copy(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "nfe", Chave + "-nfe.xml"), System.IO.Path.Combine(pasta, Chave + "-nfe.xml"));
+            var server = StartArpApi(pasta);
+            string xml;
+            try
+            {
+                xml = Data<string>(controller.CheckXmlFile(Chave), "DadosConsultaChave");
+            }
+            finally { server.Stop(); }
+            Assert.Contains("<cProd>P1</cProd>", xml);
+
+            // The note's lines and the carrier of the supplier, and where the goods can be booked.
+            var itens = biz.Compra.GetItens("7");
+            controller.ControllerContext = new ControllerContext(new NFePostada(HttpContext.Current, xml), new System.Web.Routing.RouteData(), controller);
+            var conferencia = Data<List<TipoMovimentacao>>(controller.CompareItens(), "ClassificacoesDeposito");
+            Assert.Contains(conferencia, t => t.Nome == "COMPRAS");
+
+            // The product scanned (with its colours to count), two of the three M ordered come in.
+            var bipado = Data<ItemCompra>(controller.AddProdutoCegoCompra("P1", new List<ItemCompra>()), "ItemCompraProduto");
+            Assert.Equal("10", bipado.Produto.Cores.Single().Cor.Codigo);
+            var item = Assert.Single(itens);
+            item.Produto = bipado.Produto;
+            item.QuantidadeEntregar = 2;
+            item.Tamanhos.Single(t => t.Tamanho.Nome == "M").QuantidadeEntregar = 2;
+            var nota = new NotaFiscal { Numero = "1234", Serie = new SerieNF { Codigo = "1", Especie = new EspecieSerie { Codigo = "NFE" } }, NFE = new NotaFiscal.NFENotaFiscal { Chave = Chave }, DataEmissao = new DateTime(2026, 12, 15) };
+            var entrada = Data<Entrada>(controller.SaveNewCompras(nota, new List<ItemCompra> { item }), "Entrada");
+
+            Assert.Equal(2, entrada.Quantidade);
+            Assert.Equal(60m, entrada.Valor);
+            Assert.Equal("CO", entrada.TipoMovimentacao.Codigo);
+            var pedido = Assert.Single(biz.Compra.GetItens("7"));
+            Assert.Equal(2, pedido.QuantidadeEntregue);
+            Assert.Equal(1, pedido.QuantidadeEntregar);
+        }
     }
 }

@@ -72,12 +72,13 @@ namespace jalriren.comm
             return jalriren.biz.Entrada.Save(entrada);
         }
 
-        /// <summary>The purchase order line a receipt line delivers, with its quantities to deliver.</summary>
+        /// <summary>The purchase order line a receipt line delivers, with its product and its quantities to deliver.</summary>
         static ItemCompra ItemCompraEntregue(ItemEntrada item)
         {
             ItemCompra compra = jalriren.biz.Compra.GetItens(item.NumeroPedidoCompra).FirstOrDefault(i => i.Item == item.ItemPedidoCompraLoja);
             if (compra == null)
                 throw new BusinessException(string.Format("Item {0} do pedido de compra {1} não encontrado.", item.ItemPedidoCompraLoja, item.NumeroPedidoCompra));
+            compra.Produto = item.Produto;
             compra.QuantidadeEntregar = item.Quantidade;
             compra.ValorEntregar = item.Valor;
             compra.Tamanhos = item.Tamanhos.Select(t => new TamanhoCompra { Tamanho = t.Tamanho, QuantidadeEntregar = t.Quantidade }).ToList();
