@@ -205,5 +205,15 @@ namespace jalriren.entities
             get { return _tamanhos; }
             set { _tamanhos = value; }
         }
+
+        /// <summary>Names the dashboard reads: quantity, and the exchange items as their own product type.</summary>
+        public int Qtde => Quantidade;
+        public int ProdutoTipoId => (int)(Troca ? ProdutoTipoEnum.MetaTroca : ProdutoTipoEnum.Produto);
+    }
+
+    public enum ProdutoTipoEnum
+    {
+        Produto = 1,
+        MetaTroca = 2
     }
 }

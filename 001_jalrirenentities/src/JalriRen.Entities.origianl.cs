@@ -278,7 +278,10 @@ namespace jalriren.entities
 		EmEstoque = 5,
 		CANCELADO = Cancelado,
 		PENDENTE = Aberto,
-		FINALIZADO = Concluído
+		FINALIZADO = Concluído,
+		ABERTO = Aberto,
+		ORCAMENTO = Suspenso,
+		ABORTADO = Cancelado
 	}
 	public enum StatusRetornoCancelamento
 	{

@@ -843,6 +843,12 @@ namespace jalriren.entities
             }
         }
 
+        /// <summary>Names the dashboard reads: emission date, seller's name, total and items.</summary>
+        public DateTime? DataCriacao => Emissao;
+        public string NomeUsuario => Vendedor?.Nome;
+        public decimal? ValorTotal => Total;
+        public List<ItemPedido> ItensPedido => Itens ?? new List<ItemPedido>();
+
         #endregion
 
         #region Metodos

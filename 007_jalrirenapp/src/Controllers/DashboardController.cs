@@ -70,7 +70,7 @@ namespace jalriren.app.Controllers
                 if (pedidos.Count > 0)
                 {
                     // Todos os pedidos realizados com sucesso...
-                    var pedidosSucesso = pedidos.Where(p => p.Status == "FINALIZADO" || p.Status == "ABERTO" || p.Status == "ORCAMENTO").ToList();
+                    var pedidosSucesso = pedidos.Where(p => p.Status == StatusPedido.FINALIZADO || p.Status == StatusPedido.ABERTO || p.Status == StatusPedido.ORCAMENTO).ToList();
                     if (pedidosSucesso != null)
                     {
                         if (pedidosSucesso.Count > 0)
@@ -83,7 +83,7 @@ namespace jalriren.app.Controllers
                             // FINALIZADO, so open orders and quotes raise the count but add no
                             // value. Sum over nullable decimals skips orders whose ValorTotal is
                             // null.
-                            var valorTotalVendas = pedidosSucesso.Where(p => p.Status != "ABERTO" && p.Status != "ORCAMENTO").Sum(p => p.ValorTotal);
+                            var valorTotalVendas = pedidosSucesso.Where(p => p.Status != StatusPedido.ABERTO && p.Status != StatusPedido.ORCAMENTO).Sum(p => p.ValorTotal);
                             if (valorTotalVendas.HasValue)
                             {
                                 valorTotalAtendimentos = valorTotalVendas.Value;
@@ -105,7 +105,7 @@ namespace jalriren.app.Controllers
                     }
 
                     // Todos os pedidos abortados/cancelados...
-                    var pedidosAbortados = pedidos.Where(p => p.Status == "ABORTADO" || p.Status == "CANCELADO").ToList();
+                    var pedidosAbortados = pedidos.Where(p => p.Status == StatusPedido.ABORTADO || p.Status == StatusPedido.CANCELADO).ToList();
                     if (pedidosAbortados != null)
                     {
                         if (pedidosAbortados.Count > 0)
@@ -128,7 +128,7 @@ namespace jalriren.app.Controllers
                         // The average ticket divides the FINALIZADO value by the count of all
                         // served orders, open orders and quotes included. For example, 300.00 over
                         // 3 finalized orders plus 1 open order gives 75.00, not 100.00.
-                        var valorTotalComTroca = pedidosSucesso.Where(p => p.Status != "ABERTO" && p.Status != "ORCAMENTO").Sum(p => p.ValorTotal);
+                        var valorTotalComTroca = pedidosSucesso.Where(p => p.Status != StatusPedido.ABERTO && p.Status != StatusPedido.ORCAMENTO).Sum(p => p.ValorTotal);
                         var tempTM = (decimal)((valorTotalComTroca.HasValue ? valorTotalComTroca.Value : 0) / numeroAtendimentos);
                         // decimal.Round with two places uses banker's rounding by default, so
                         // 12.345 becomes 12.34 and 12.355 becomes 12.36.
@@ -178,7 +178,7 @@ namespace jalriren.app.Controllers
                 {
                     // GetPedidos...
                     var pedidosPorDatas =
-                      from p in pedidos.Where(p => p.Status == "FINALIZADO" || p.Status == "ABERTO" || p.Status == "ORCAMENTO")
+                      from p in pedidos.Where(p => p.Status == StatusPedido.FINALIZADO || p.Status == StatusPedido.ABERTO || p.Status == StatusPedido.ORCAMENTO)
                       group p by
                         new
                         {
@@ -199,7 +199,7 @@ namespace jalriren.app.Controllers
 
                     // GetPedidosCancelados...
                     var pedidosCanceladosPorDatas =
-                      from p in pedidos.Where(p => p.Status == "ABORTADO" || p.Status == "CANCELADO")
+                      from p in pedidos.Where(p => p.Status == StatusPedido.ABORTADO || p.Status == StatusPedido.CANCELADO)
                       group p by
                         new
                         {
@@ -292,7 +292,7 @@ namespace jalriren.app.Controllers
                 {
                     // GetPedidos...
                     var pedidosPorVendedores =
-                      from p in pedidos.Where(p => p.Status == "FINALIZADO" || p.Status == "ABERTO" || p.Status == "ORCAMENTO")
+                      from p in pedidos.Where(p => p.Status == StatusPedido.FINALIZADO || p.Status == StatusPedido.ABERTO || p.Status == StatusPedido.ORCAMENTO)
                       group p by p.NomeUsuario into g
                       orderby g.Count() descending
                       select new
@@ -367,7 +367,7 @@ namespace jalriren.app.Controllers
                 if (pedidos.Count > 0)
                 {
                     // Todos os pedidos realizados com sucesso...
-                    var pedidosSucesso = pedidos.Where(p => p.Status == "FINALIZADO" || p.Status == "ABERTO" || p.Status == "ORCAMENTO").ToList();
+                    var pedidosSucesso = pedidos.Where(p => p.Status == StatusPedido.FINALIZADO || p.Status == StatusPedido.ABERTO || p.Status == StatusPedido.ORCAMENTO).ToList();
                     if (pedidosSucesso != null)
                     {
                         if (pedidosSucesso.Count > 0)
@@ -376,7 +376,7 @@ namespace jalriren.app.Controllers
 
                             // As in the YTD totals, only FINALIZADO orders contribute value, while
                             // all three served statuses contribute to the count.
-                            var valorTotalVendas = pedidosSucesso.Where(p => p.Status != "ABERTO" && p.Status != "ORCAMENTO").Sum(p => p.ValorTotal);
+                            var valorTotalVendas = pedidosSucesso.Where(p => p.Status != StatusPedido.ABERTO && p.Status != StatusPedido.ORCAMENTO).Sum(p => p.ValorTotal);
                             if (valorTotalVendas.HasValue)
                             {
                                 valorTotalAtendimentos = valorTotalVendas.Value;
@@ -394,7 +394,7 @@ namespace jalriren.app.Controllers
                     }
 
                     // Todos os pedidos abortados/cancelados...
-                    var pedidosAbortados = pedidos.Where(p => p.Status == "ABORTADO" || p.Status == "CANCELADO").ToList();
+                    var pedidosAbortados = pedidos.Where(p => p.Status == StatusPedido.ABORTADO || p.Status == StatusPedido.CANCELADO).ToList();
                     if (pedidosAbortados != null)
                     {
                         if (pedidosAbortados.Count > 0)
@@ -414,7 +414,7 @@ namespace jalriren.app.Controllers
                     // Ticket médio...
                     if (numeroAtendimentos > 0)
                     {
-                        var valorTotalComTroca = pedidosSucesso.Where(p => p.Status != "ABERTO" && p.Status != "ORCAMENTO").Sum(p => p.ValorTotal);
+                        var valorTotalComTroca = pedidosSucesso.Where(p => p.Status != StatusPedido.ABERTO && p.Status != StatusPedido.ORCAMENTO).Sum(p => p.ValorTotal);
                         var tempTM = (decimal)((valorTotalComTroca.HasValue ? valorTotalComTroca.Value : 0) / numeroAtendimentos);
                         // Banker's rounding to two places, as in the YTD totals.
                         valorTicketMedioAtendimentos = decimal.Round(tempTM, 2);
@@ -482,7 +482,7 @@ namespace jalriren.app.Controllers
                 {
                     // GetPedidos...
                     var pedidosPorDatas =
-                      from p in pedidos.Where(p => p.Status == "FINALIZADO" || p.Status == "ABERTO" || p.Status == "ORCAMENTO")
+                      from p in pedidos.Where(p => p.Status == StatusPedido.FINALIZADO || p.Status == StatusPedido.ABERTO || p.Status == StatusPedido.ORCAMENTO)
                       group p by new { p.DataCriacao.Value.Year, p.DataCriacao.Value.Month }
                       into g
                       orderby g.Key.Year, g.Key.Month
@@ -510,7 +510,7 @@ namespace jalriren.app.Controllers
 
                     // GetPedidosCancelados...
                     var pedidosCanceladosPorDatas =
-                      from p in pedidos.Where(p => p.Status == "ABORTADO" || p.Status == "CANCELADO")
+                      from p in pedidos.Where(p => p.Status == StatusPedido.ABORTADO || p.Status == StatusPedido.CANCELADO)
                       group p by new { p.DataCriacao.Value.Year, p.DataCriacao.Value.Month }
                       into g
                       orderby g.Key.Year, g.Key.Month
@@ -625,7 +625,7 @@ namespace jalriren.app.Controllers
                 {
                     // GetPedidos...
                     var pedidosPorVendedores =
-                      from p in pedidos.Where(p => p.Status == "FINALIZADO" || p.Status == "ABERTO" || p.Status == "ORCAMENTO")
+                      from p in pedidos.Where(p => p.Status == StatusPedido.FINALIZADO || p.Status == StatusPedido.ABERTO || p.Status == StatusPedido.ORCAMENTO)
                       group p by p.NomeUsuario into g
                       orderby g.Count() descending
                       select new
@@ -963,7 +963,7 @@ namespace jalriren.app.Controllers
                 if (pedidos.Count > 0)
                 {
                     // Todos os pedidos realizados com sucesso...
-                    var pedidosSucesso = pedidos.Where(p => p.Status == "FINALIZADO" || p.Status == "ABERTO" || p.Status == "ORCAMENTO").ToList();
+                    var pedidosSucesso = pedidos.Where(p => p.Status == StatusPedido.FINALIZADO || p.Status == StatusPedido.ABERTO || p.Status == StatusPedido.ORCAMENTO).ToList();
                     if (pedidosSucesso != null)
                     {
                         if (pedidosSucesso.Count > 0)
@@ -972,7 +972,7 @@ namespace jalriren.app.Controllers
 
                             // Same status rules as the other totals: the three served statuses are
                             // counted, but only FINALIZADO adds value.
-                            var valorTotalVendas = pedidosSucesso.Where(p => p.Status != "ABERTO" && p.Status != "ORCAMENTO").Sum(p => p.ValorTotal);
+                            var valorTotalVendas = pedidosSucesso.Where(p => p.Status != StatusPedido.ABERTO && p.Status != StatusPedido.ORCAMENTO).Sum(p => p.ValorTotal);
                             if (valorTotalVendas.HasValue)
                             {
                                 valorTotalAtendimentos = valorTotalVendas.Value;
@@ -990,7 +990,7 @@ namespace jalriren.app.Controllers
                     }
 
                     // Todos os pedidos abortados/cancelados...
-                    var pedidosAbortados = pedidos.Where(p => p.Status == "ABORTADO" || p.Status == "CANCELADO").ToList();
+                    var pedidosAbortados = pedidos.Where(p => p.Status == StatusPedido.ABORTADO || p.Status == StatusPedido.CANCELADO).ToList();
                     if (pedidosAbortados != null)
                     {
                         if (pedidosAbortados.Count > 0)
@@ -1010,7 +1010,7 @@ namespace jalriren.app.Controllers
                     {
                         // The average ticket again divides finalized value by all served orders
                         // and is rounded with banker's rounding to two places.
-                        var valorTotalComTroca = pedidosSucesso.Where(p => p.Status != "ABERTO" && p.Status != "ORCAMENTO").Sum(p => p.ValorTotal);
+                        var valorTotalComTroca = pedidosSucesso.Where(p => p.Status != StatusPedido.ABERTO && p.Status != StatusPedido.ORCAMENTO).Sum(p => p.ValorTotal);
                         var tempTM = (decimal)((valorTotalComTroca.HasValue ? valorTotalComTroca.Value : 0) / numeroAtendimentos);
                         valorTicketMedioAtendimentos = decimal.Round(tempTM, 2);
                     }
@@ -1066,7 +1066,7 @@ namespace jalriren.app.Controllers
                 {
                     // GetPedidos...
                     var pedidosPorDatas = periodoIsDiaUnico ?
-                        from p in pedidos.Where(p => (p.Status == "FINALIZADO" || p.Status == "ABERTO" || p.Status == "ORCAMENTO")
+                        from p in pedidos.Where(p => (p.Status == StatusPedido.FINALIZADO || p.Status == StatusPedido.ABERTO || p.Status == StatusPedido.ORCAMENTO)
                         && p.DataCriacao.Value >= dtInicio && p.DataCriacao.Value <= dtFim)
                                               group p by new { p.DataCriacao.Value.Year, p.DataCriacao.Value.Month, p.DataCriacao.Value.Day }
                           into g
@@ -1084,7 +1084,7 @@ namespace jalriren.app.Controllers
                                                   Quantidade = g.Count()
                                               }
                         : from p in pedidos.Where(p =>
-                        (p.Status == "FINALIZADO" || p.Status == "ABERTO" || p.Status == "ORCAMENTO"))
+                        (p.Status == StatusPedido.FINALIZADO || p.Status == StatusPedido.ABERTO || p.Status == StatusPedido.ORCAMENTO))
                                               group p by new { p.DataCriacao.Value.Year, p.DataCriacao.Value.Month } into g
                                               orderby g.Key.Year, g.Key.Month
                                               select new
@@ -1097,7 +1097,7 @@ namespace jalriren.app.Controllers
 
                     // GetPedidosCancelados...
                     var pedidosCanceladosPorDatas = periodoIsDiaUnico ?
-                        from p in pedidos.Where(p => (p.Status == "ABORTADO" || p.Status == "CANCELADO") && p.DataCriacao.Value >= dtInicio && p.DataCriacao.Value <= dtFim)
+                        from p in pedidos.Where(p => (p.Status == StatusPedido.ABORTADO || p.Status == StatusPedido.CANCELADO) && p.DataCriacao.Value >= dtInicio && p.DataCriacao.Value <= dtFim)
                                                     group p by new { p.DataCriacao.Value.Year, p.DataCriacao.Value.Month, p.DataCriacao.Value.Day }
                           into g
                                                     orderby g.Key.Year, g.Key.Month, g.Key.Day
@@ -1109,7 +1109,7 @@ namespace jalriren.app.Controllers
                                                         Key = new { year = g.Key.Year, month = g.Key.Month, day = g.Key.Day },
                                                         Quantidade = g.Count()
                                                     }
-                        : from p in pedidos.Where(p => p.Status == "ABORTADO" || p.Status == "CANCELADO")
+                        : from p in pedidos.Where(p => p.Status == StatusPedido.ABORTADO || p.Status == StatusPedido.CANCELADO)
                                                     group p by new { p.DataCriacao.Value.Year, p.DataCriacao.Value.Month } into g
                                                     orderby g.Key.Year, g.Key.Month
                                                     select new
@@ -1228,13 +1228,13 @@ namespace jalriren.app.Controllers
                     {
                         // This branch ignores the dates and keeps every status except ABERTO and
                         // ORCAMENTO, aborted and cancelled orders included.
-                        pedidosFiltrados = pedidos.Where(p => p.Status != "ABERTO" && p.Status != "ORCAMENTO");
+                        pedidosFiltrados = pedidos.Where(p => p.Status != StatusPedido.ABERTO && p.Status != StatusPedido.ORCAMENTO);
                     }
                     else
                     {
                         // Comparing a nullable DataCriacao with the dates is false when it is
                         // null, so orders without a creation date are left out here.
-                        pedidosFiltrados = pedidos.Where(p => (p.Status == "FINALIZADO" || p.Status == "ABERTO" || p.Status == "ORCAMENTO") && p.DataCriacao >= dtInicio && p.DataCriacao <= dtFim);
+                        pedidosFiltrados = pedidos.Where(p => (p.Status == StatusPedido.FINALIZADO || p.Status == StatusPedido.ABERTO || p.Status == StatusPedido.ORCAMENTO) && p.DataCriacao >= dtInicio && p.DataCriacao <= dtFim);
                     }
 
                     // Sorting comes before grouping, and LINQ to Objects GroupBy keeps the order
