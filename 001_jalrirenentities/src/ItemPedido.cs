@@ -209,6 +209,31 @@ namespace jalriren.entities
         /// <summary>Names the dashboard reads: quantity, and the exchange items as their own product type.</summary>
         public int Qtde => Quantidade;
         public int ProdutoTipoId => (int)(Troca ? ProdutoTipoEnum.MetaTroca : ProdutoTipoEnum.Produto);
+
+        /// <summary>
+        /// What the promotion engine answers for the line: the unit discount (DescontoUnitario), the
+        /// promotional unit discount, whether each is authorised and the rule that gave it, the
+        /// promotions the line is eligible for, the one considered and the alerts; IsRemove when the
+        /// engine takes the line out (a gift no longer due), ItensWarning its warnings. Pedido is the
+        /// order of the line.
+        /// </summary>
+        public decimal Desconto
+        {
+            get { return DescontoUnitario; }
+            set { DescontoUnitario = value; }
+        }
+        public bool DescontoAutorizado { get; set; }
+        public string DescontoCodigoRegraVenda { get; set; }
+        public decimal DescontoPromocional { get; set; }
+        public bool DescontoPromocionalAutorizado { get; set; }
+        public string DescontoPromocionalCodigoRegraVenda { get; set; }
+        public List<string> PromocoesAlertas { get; set; }
+        public string PromocoesConsiderada { get; set; }
+        public List<string> PromocoesElegiveis { get; set; }
+        public List<string> PromocoesAlertasPromocao { get; set; }
+        public bool IsRemove { get; set; }
+        public List<string> ItensWarning { get; set; }
+        public Pedido Pedido { get; set; }
     }
 
     public enum ProdutoTipoEnum

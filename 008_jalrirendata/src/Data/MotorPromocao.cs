@@ -1400,7 +1400,7 @@ namespace jalriren.data.Data
             }
 
 
-            var teste = $@"DELETE FROM ItemCluster where ClusterID not in ({(syncMotorDesconto.ListMotorPromocaoCluster.Select(a => a.ID).ToList()).GetStringAsInClause()})";
+            var teste = $@"DELETE FROM ItemCluster where ClusterID not in ({(!syncMotorDesconto.ListMotorPromocaoCluster.Any() ? $"'{Guid.Empty}'" : (syncMotorDesconto.ListMotorPromocaoCluster.Select(a => a.ID).ToList()).GetStringAsInClause())})";
             this._manager.SqlExecute(teste);
             foreach (SyncMotorCluster syncMotorCluster in syncMotorDesconto.ListMotorPromocaoCluster)
             {
