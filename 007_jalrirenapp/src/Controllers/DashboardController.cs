@@ -4,7 +4,7 @@
  * totals, per-month or per-day series, and per-seller counts. Each public action follows the same
  * path. It first resolves the terminal code with IsTerminalVenda, which must run before any fetch.
  * It then picks a date window (fixed YTD, 30 days, or GetDateByPeriodo for chosen periods),
- * fetches, filters by status string, groups, and serializes through comm.CrossCutting.Json.Result.
+ * fetches, filters by status, groups, and serializes through comm.CrossCutting.Json.Result.
  * No state is shared between requests: every action builds fresh lists and fresh helper objects.
  */
 using System;
