@@ -10,27 +10,30 @@ CREATE TABLE [ACESSO_TERMINAL] (
     [ID] uniqueidentifier NULL DEFAULT (newid())
 );
 
-CREATE TABLE [Administradoras] (
-    [AceitaParcelamento] varchar(100) NULL,
-    [CodigoBandeira] varchar(100) NULL,
-    [CodigoOperadora] varchar(100) NULL,
-    [CodigoRede] varchar(100) NULL,
-    [CriadoEm] datetime NULL,
-    [ID] uniqueidentifier NULL DEFAULT (newid()),
-    [TipoCartao] varchar(100) NULL
-);
-
-CREATE TABLE [Administradoras_Cartao] (
-    [ACEITA_PARCELAMENTO] varchar(100) NULL,
-    [ADMINISTRADORA] varchar(100) NULL,
+CREATE TABLE [ADMINISTRADORAS_CARTAO] (
+    [ACEITA_PARCELAMENTO] bit NULL,
+    [ADMINISTRADORA] varchar(25) NULL,
     [Cartao_Pre_Parcelas] int NULL,
-    [CODIGO_ADMINISTRADORA] varchar(100) NULL,
-    [COD_CREDENCIADORA] varchar(100) NULL,
-    [COD_REDE_CONTROLADORA] varchar(100) NULL,
+    [CODIGO_ADMINISTRADORA] varchar(25) NULL,
+    [CodigoBandeira] varchar(25) NULL,
+    [CodigoOperadora] varchar(25) NULL,
+    [CodigoRede] varchar(25) NULL,
+    [COD_CREDENCIADORA] varchar(25) NULL,
+    [COD_REDE_CONTROLADORA] varchar(25) NULL,
+    [CriadoEm] datetime NULL,
+    [ID] uniqueidentifier NULL,
     [INATIVO] bit NULL,
-    [LX_COD_ADMINISTRADORA] varchar(100) NULL,
+    [LX_COD_ADMINISTRADORA] varchar(25) NULL,
     [Tipo_Cartao] int NULL
 );
+
+-- The card operators kept by the store (OperadoraCartao): the same store as ADMINISTRADORAS_CARTAO, under the
+-- names the operator screen writes (a view over the table takes its INSERTs).
+GO
+CREATE VIEW [Administradoras] AS
+    SELECT ID, CodigoOperadora, CodigoRede, CodigoBandeira, Tipo_Cartao AS TipoCartao, ACEITA_PARCELAMENTO AS AceitaParcelamento, CriadoEm
+        FROM [ADMINISTRADORAS_CARTAO]
+GO
 
 CREATE TABLE [ADMINISTRADORA_TIPONSU] (
     [CODIGO_ADMINISTRADORA] varchar(100) NULL,
@@ -321,7 +324,7 @@ CREATE TABLE [CTB_LX_TIPO_OPERACAO] (
 );
 
 CREATE TABLE [ESTOQUE_PRODUTOS] (
-    [COR_PRODUTO] int NULL,
+    [COR_PRODUTO] varchar(10) NULL,
     [DATA_PARA_TRANSFERENCIA] datetime NULL,
     [ES1] varchar(100) NULL,
     [ES10] varchar(100) NULL,
@@ -379,7 +382,7 @@ CREATE TABLE [ESTOQUE_PRODUTOS] (
 );
 
 CREATE TABLE [ESTOQUE_SUGESTAO_PRODUTO] (
-    [COR_PRODUTO] int NULL,
+    [COR_PRODUTO] varchar(10) NULL,
     [DATA_EMISSAO_SAIDA] datetime NULL,
     [DESC_SUGESTAO] varchar(100) NULL,
     [FILIAL] varchar(100) NULL,
@@ -617,7 +620,7 @@ CREATE TABLE [INVENTARIO_CONFIGURACAO] (
 
 CREATE TABLE [INVENTARIO_PRODUTO] (
     [CODIGO_INVENTARIO] varchar(100) NULL,
-    [COR_PRODUTO] int NULL,
+    [COR_PRODUTO] varchar(10) NULL,
     [EN1] varchar(100) NULL,
     [EN10] varchar(100) NULL,
     [EN11] varchar(100) NULL,
@@ -1060,7 +1063,7 @@ CREATE TABLE [LOJA_COMPRA_PRODUTO] (
     [CO7] varchar(100) NULL,
     [CO8] varchar(100) NULL,
     [CO9] varchar(100) NULL,
-    [COR_PRODUTO] int NULL,
+    [COR_PRODUTO] varchar(10) NULL,
     [CUSTO1] numeric(14,2) NULL,
     [CUSTO2] numeric(14,2) NULL,
     [CUSTO3] numeric(14,2) NULL,
@@ -1079,7 +1082,7 @@ CREATE TABLE [LOJA_COMPRA_PRODUTO] (
 
 CREATE TABLE [LOJA_CONSUMIVEL_PRODUTO] (
     [CODIGO_ITEM] varchar(100) NULL,
-    [COR_PRODUTO] int NULL,
+    [COR_PRODUTO] varchar(10) NULL,
     [DATA_PARA_TRANSFERENCIA] datetime NULL,
     [DESCONTO] numeric(14,2) NULL,
     [EN1] varchar(100) NULL,
@@ -1179,7 +1182,7 @@ CREATE TABLE [LOJA_ENTRADAS] (
 );
 
 CREATE TABLE [LOJA_ENTRADAS_PRODUTO] (
-    [COR_PRODUTO] int NULL,
+    [COR_PRODUTO] varchar(10) NULL,
     [COR_SORTIDA_TROCADA] varchar(100) NULL,
     [DATA_PARA_TRANSFERENCIA] datetime NULL,
     [EN1] varchar(100) NULL,
@@ -1629,7 +1632,7 @@ CREATE TABLE [LOJA_PEDIDO_PRODUTO] (
     [CODIGO_BARRA] varchar(100) NULL,
     [CODIGO_FILIAL_ORIGEM] varchar(100) NULL,
     [COR] varchar(100) NULL,
-    [COR_PRODUTO] int NULL,
+    [COR_PRODUTO] varchar(10) NULL,
     [CUSTO] numeric(14,2) NULL,
     [DATA_INCLUSAO] datetime NULL,
     [DATA_PARA_TRANSFERENCIA] datetime NULL,
@@ -1657,7 +1660,7 @@ CREATE TABLE [LOJA_PEDIDO_PRODUTO_OMNI] (
     [CANCELADO] bit NULL,
     [CODIGO_BARRA] varchar(100) NULL,
     [CODIGO_FILIAL_ORIGEM] varchar(100) NULL,
-    [COR_PRODUTO] int NULL,
+    [COR_PRODUTO] varchar(10) NULL,
     [CUSTO] numeric(14,2) NULL,
     [DATA_PARA_TRANSFERENCIA] datetime NULL,
     [DESCONTO_ITEM] numeric(14,2) NULL,
@@ -1745,7 +1748,7 @@ CREATE TABLE [LOJA_RESERVA] (
 );
 
 CREATE TABLE [LOJA_RESERVA_PRODUTO] (
-    [COR_PRODUTO] int NULL,
+    [COR_PRODUTO] varchar(10) NULL,
     [EN1] varchar(100) NULL,
     [EN10] varchar(100) NULL,
     [EN11] varchar(100) NULL,
@@ -1836,7 +1839,7 @@ CREATE TABLE [LOJA_SAIDAS] (
 );
 
 CREATE TABLE [LOJA_SAIDAS_ORIGEM] (
-    [COR_PRODUTO] int NULL,
+    [COR_PRODUTO] varchar(10) NULL,
     [EN1] int NULL,
     [EN10] int NULL,
     [EN11] int NULL,
@@ -1894,7 +1897,7 @@ CREATE TABLE [LOJA_SAIDAS_ORIGEM] (
 );
 
 CREATE TABLE [LOJA_SAIDAS_PRODUTO] (
-    [COR_PRODUTO] int NULL,
+    [COR_PRODUTO] varchar(10) NULL,
     [COR_SORTIDA_TROCADA] varchar(100) NULL,
     [DATA_PARA_TRANSFERENCIA] datetime NULL,
     [EN1] int NULL,
@@ -1990,10 +1993,12 @@ CREATE TABLE [LOJA_TIPOS_ENTRADA_SAIDA] (
 
 CREATE TABLE [LOJA_TRANSITO] (
     [CGC_FORNECEDOR] varchar(100) NULL,
+    [CHAVE_NFE] varchar(44) NULL,
     [CODIGO_TAB_PRECO] varchar(100) NULL,
     [DESC_TIPO_ENTRADA_SAIDA] varchar(100) NULL,
     [EMISSAO] datetime NULL,
-    [FATOR_PRECO] int NULL,
+    [ENTRADA_POR] int NULL,
+    [FATOR_PRECO] numeric(9,6) NULL,
     [FILIAL] varchar(100) NULL,
     [FILIAL_ORIGEM] varchar(100) NULL,
     [FORNECEDOR] varchar(100) NULL,
@@ -2010,7 +2015,7 @@ CREATE TABLE [LOJA_TRANSITO] (
 );
 
 CREATE TABLE [LOJA_TRANSITO_PRODUTO] (
-    [COR_PRODUTO] int NULL,
+    [COR_PRODUTO] varchar(10) NULL,
     [EN1] varchar(100) NULL,
     [EN10] varchar(100) NULL,
     [EN11] varchar(100) NULL,
@@ -2124,7 +2129,6 @@ CREATE TABLE [LOJA_VENDA_PARCELAS] (
     [CONTA_CORRENTE] varchar(100) NULL,
     [COTACAO] varchar(100) NULL,
     [DATA_PARA_TRANSFERENCIA] datetime NULL,
-    [DATA_VENDA] datetime NULL,
     [ID_PLANO_FINANCIAMENTO] varchar(100) NULL,
     [ID_VENDEDOR] varchar(100) NULL,
     [LANCAMENTO_CAIXA] varchar(100) NULL,
@@ -2136,7 +2140,6 @@ CREATE TABLE [LOJA_VENDA_PARCELAS] (
     [PRECO_LIQUIDO] numeric(14,2) NULL,
     [QTDE] int NULL,
     [TERMINAL] varchar(100) NULL,
-    [TICKET] varchar(100) NULL,
     [TIPO_PGTO] varchar(100) NULL,
     [TROCO] numeric(14,2) NULL,
     [VALOR] numeric(14,2) NULL,
@@ -2171,7 +2174,7 @@ CREATE TABLE [LOJA_VENDA_PRODUTO] (
     [CANCELADO] bit NULL,
     [CODIGO_BARRA] varchar(100) NULL,
     [CODIGO_FILIAL] varchar(100) NULL,
-    [COR_PRODUTO] int NULL,
+    [COR_PRODUTO] varchar(10) NULL,
     [DATA_VENDA] datetime NULL,
     [ID_LOJA_CF_SAT] varchar(100) NULL,
     [ID_VENDEDOR] varchar(100) NULL,
@@ -2188,7 +2191,7 @@ CREATE TABLE [LOJA_VENDA_TROCA] (
     [CHAVE_NFE_REFERENCIADA] varchar(100) NULL,
     [CODIGO_BARRA] varchar(100) NULL,
     [CODIGO_FILIAL] varchar(100) NULL,
-    [COR_PRODUTO] int NULL,
+    [COR_PRODUTO] varchar(10) NULL,
     [DATA_VENDA] datetime NULL,
     [ID_VENDEDOR] varchar(100) NULL,
     [Impresso] bit NULL,
@@ -2402,6 +2405,7 @@ CREATE TABLE [PRODUTOS] (
     [CUSTO_REPOSICAO2] numeric(14,2) NULL,
     [CUSTO_REPOSICAO3] numeric(14,2) NULL,
     [CUSTO_REPOSICAO4] numeric(14,2) NULL,
+    [DATA_CADASTRAMENTO] datetime NULL,
     [DESC_PRODUTO] varchar(100) NULL,
     [EP] varchar(100) NULL,
     [FABRICANTE] varchar(100) NULL,
@@ -2431,7 +2435,7 @@ CREATE TABLE [PRODUTOS] (
 
 CREATE TABLE [PRODUTOS_BARRA] (
     [CODIGO_BARRA] varchar(100) NULL,
-    [COR_PRODUTO] int NULL,
+    [COR_PRODUTO] varchar(10) NULL,
     [GRADE] varchar(100) NULL,
     [INATIVO] bit NULL,
     [PRODUTO] varchar(100) NULL,
@@ -2463,7 +2467,7 @@ CREATE TABLE [PRODUTOS_PRECOS] (
 
 CREATE TABLE [PRODUTOS_PRECO_COR] (
     [CODIGO_TAB_PRECO] varchar(100) NULL,
-    [COR_PRODUTO] int NULL,
+    [COR_PRODUTO] varchar(10) NULL,
     [PRECO1] numeric(14,2) NULL,
     [PRECO2] numeric(14,2) NULL,
     [PRECO3] numeric(14,2) NULL,
@@ -2534,7 +2538,7 @@ CREATE TABLE [PRODUTOS_TAMANHOS] (
 
 CREATE TABLE [PRODUTO_CORES] (
     [COR] varchar(100) NULL,
-    [COR_PRODUTO] int NULL,
+    [COR_PRODUTO] varchar(10) NULL,
     [CUSTO_REPOSICAO1] numeric(14,2) NULL,
     [CUSTO_REPOSICAO2] numeric(14,2) NULL,
     [CUSTO_REPOSICAO3] numeric(14,2) NULL,
@@ -2693,7 +2697,7 @@ CREATE TABLE [TIPOS_PGTO] (
 );
 
 CREATE TABLE [Transito] (
-    [COR_PRODUTO] int NULL,
+    [COR_PRODUTO] varchar(10) NULL,
     [EN1] varchar(100) NULL,
     [EN10] varchar(100) NULL,
     [EN11] varchar(100) NULL,
@@ -2772,6 +2776,23 @@ CREATE TABLE [W_LJ_TRANSITO_PRODUTO_PENDENTE] (
     [FILIAL] varchar(100) NULL,
     [PRODUTO] varchar(100) NULL
 );
+
+-- SQL functions of the ERP that the layer calls, with plain bodies worked out from their callers.
+GO
+-- The next cash entry code (char(7)) of the store's terminal: cash entries and the sales' payments share the series.
+CREATE FUNCTION [dbo].[fn_GetNextPaymentSequence] (@CODIGO_FILIAL varchar(6), @TERMINAL varchar(3), @DATA datetime)
+RETURNS char(7)
+AS
+BEGIN
+    DECLARE @ULTIMO int
+    SELECT @ULTIMO = MAX(CONVERT(int, L.LANCAMENTO_CAIXA))
+        FROM (SELECT LANCAMENTO_CAIXA FROM [LOJA_CAIXA_LANCAMENTOS] WHERE CODIGO_FILIAL = @CODIGO_FILIAL AND TERMINAL = @TERMINAL
+              UNION ALL
+              SELECT LANCAMENTO_CAIXA FROM [LOJA_VENDA_PGTO] WHERE CODIGO_FILIAL = @CODIGO_FILIAL AND TERMINAL = @TERMINAL) L
+        WHERE ISNUMERIC(L.LANCAMENTO_CAIXA) = 1
+    RETURN RIGHT('0000000' + CONVERT(varchar(7), ISNULL(@ULTIMO, 0) + 1), 7)
+END
+GO
 
 -- Stored procedures of the ERP that the layer calls and Config.ValidProcedures requires (OBJECT_ID(name, 'P')).
 -- Their bodies are not in this repository: each stops with an error naming it, except SP_GETNEXTFISCALNUMBER,

@@ -449,8 +449,8 @@ namespace jalriren.libvloja
                         CodigoOperadora = item["CodigoOperadora"]?.ToString().TrimEnd(),
                         CodigoRede = item["CodigoRede"]?.ToString().TrimEnd(),
                         CodigoBandeira = item["CodigoBandeira"]?.ToString().TrimEnd(),
-                        TipoCartao = item["INDICADOR_CFOP"].ToInt32(0),
-                        AceitaParcelamento = item["INDICADOR_CFOP"].ToBoolean(),
+                        TipoCartao = item["Tipo_Cartao"].ToInt32(0),
+                        AceitaParcelamento = item["ACEITA_PARCELAMENTO"].ToBoolean(),
                         CriadoEm = item["CriadoEm"].ToDateTime()
                     }).ToList();
         }

@@ -120,7 +120,7 @@ namespace jalriren.libvloja
                                                 from loja_venda_troca lvt
                                                     inner join loja_venda lv on lv.codigo_filial = lvt.codigo_filial and lvt.ticket = lv.ticket 
                                                     inner join loja_terminais lt on lt.terminal = lv.terminal and lt.codigo_filial = lv.codigo_filial
-                                                where impresso = 0 and ticket = '{0}' and codigo_filial = '{1}' and data_venda = '{2} 'and item = '{3}'", Escapar(ticket.Ticket), Escapar(_manager.Config.CodLoja), ticket.Datapedido);
+                                                where lvt.impresso = 0 and lvt.ticket = '{0}' and lvt.codigo_filial = '{1}' and lvt.data_venda = '{2} 'and lvt.item = '{3}'", Escapar(ticket.Ticket), Escapar(_manager.Config.CodLoja), ticket.Datapedido);
             return ConvertDataTicketTroca(_manager.SqlQuery(query).DataTable).FirstOrDefault();
         }
 

@@ -224,6 +224,11 @@ namespace jalriren.stubs.sqlserver
         static string Str(object v) { return v == null || v is DBNull ? null : Text(v, null); }
 
         // ---- SQLite functions ------------------------------------------------------------------------
+        [ThreadStatic] internal static StandInConnection Current;   // the connection of the batch running, for tsql_udf
+
+        [SqliteFunction(Name = "tsql_udf", Arguments = -1, FuncType = FunctionType.Scalar)]
+        public class Udf : SqliteFunction { public override object Invoke(object[] a) { return TSqlBatch.CallFunction(Current, Str(a[0]), a.Skip(1).ToArray()); } }
+
         [SqliteFunction(Name = "getdate", Arguments = 0, FuncType = FunctionType.Scalar)]
         public class GetDate : SqliteFunction { public override object Invoke(object[] a) { return FormatDate(DateTime.Now); } }
 
@@ -247,6 +252,22 @@ namespace jalriren.stubs.sqlserver
 
         [SqliteFunction(Name = "tsql_sub", Arguments = 2, FuncType = FunctionType.Scalar)]
         public class TSub : SqliteFunction { public override object Invoke(object[] a) { return Sub(a[0], a[1]); } }
+
+        // T-SQL '/': whole numbers divide as integers; with a decimal operand (decimal: the translator's reading of the
+        // operand types) the quotient keeps 6 decimals, the scale SQL Server gives it once its precision passes 38
+        [SqliteFunction(Name = "tsql_div", Arguments = 3, FuncType = FunctionType.Scalar)]
+        public class TDiv : SqliteFunction
+        {
+            public override object Invoke(object[] a)
+            {
+                if (a[0] == null || a[1] == null || a[0] is DBNull || a[1] is DBNull) return null;
+                object x = Number(a[0]), y = Number(a[1]);
+                if (Convert.ToDouble(y) == 0) return null;
+                if (Int(a[2]) == 0) return x is long && y is long ? (object)((long)x / (long)y) : Convert.ToDouble(x) / Convert.ToDouble(y);
+                var q = Convert.ToDecimal(x, Inv) / Convert.ToDecimal(y, Inv);
+                return (double)(Math.Truncate(q * 1000000m) / 1000000m);
+            }
+        }
 
         static DateTime Add(string part, double n, DateTime d)
         {

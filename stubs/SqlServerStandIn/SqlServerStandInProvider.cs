@@ -7,7 +7,8 @@
 // given, Initial Catalog, User ID, Password, Workstation ID, ...) are accepted and ignored.
 // When the file does not exist yet and Schema names a T-SQL script, the script is run on the new file.
 // Stored procedures that a script creates (CREATE PROCEDURE) are kept as text in the table sys_procedures and
-// run by EXEC; OBJECT_ID(name[, 'P']) and sys.objects see them.
+// run by EXEC; OBJECT_ID(name[, 'P']) and sys.objects see them. Scalar functions (CREATE FUNCTION) are kept in
+// sys_functions and run where a query calls them (dbo.name(...)).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -95,11 +96,13 @@ namespace jalriren.stubs.sqlserver
                 "CREATE TABLE IF NOT EXISTS sys_extended_properties (class int DEFAULT 0, major_id int DEFAULT 0, minor_id int DEFAULT 0, name varchar(128) COLLATE TSQL_CI, value varchar(7500));" +
                 // stored procedures of the schema script (CREATE PROCEDURE): their T-SQL text, run by EXEC (TSqlBatch.RunProcedure)
                 "CREATE TABLE IF NOT EXISTS sys_procedures (name varchar(128) COLLATE TSQL_CI PRIMARY KEY, definition text);" +
+                // scalar SQL functions of the schema script (CREATE FUNCTION): their T-SQL text, run by their calls (TSqlBatch.CallFunction)
+                "CREATE TABLE IF NOT EXISTS sys_functions (name varchar(128) COLLATE TSQL_CI PRIMARY KEY, definition text);" +
                 "CREATE TEMP VIEW IF NOT EXISTS sys_tables AS SELECT name COLLATE TSQL_CI AS name, rowid AS object_id FROM main.sqlite_master WHERE type = 'table';" +
                 "CREATE TEMP VIEW IF NOT EXISTS sys_views AS SELECT name COLLATE TSQL_CI AS name, rowid AS object_id FROM main.sqlite_master WHERE type = 'view';" +
                 "CREATE TEMP VIEW IF NOT EXISTS sys_columns AS SELECT p.name COLLATE TSQL_CI AS name, m.rowid AS object_id FROM main.sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type IN ('table','view');" +
                 "CREATE TEMP VIEW IF NOT EXISTS sys_objects AS SELECT name COLLATE TSQL_CI AS name, rowid AS object_id, rowid AS id, CASE type WHEN 'table' THEN 'U' WHEN 'view' THEN 'V' ELSE 'X' END AS xtype, CASE type WHEN 'table' THEN 'U' WHEN 'view' THEN 'V' ELSE 'X' END AS type FROM main.sqlite_master" +
-                " UNION ALL SELECT name, -rowid, -rowid, 'P', 'P' FROM main.sys_procedures;" +
+                " UNION ALL SELECT name, -rowid, -rowid, 'P', 'P' FROM main.sys_procedures UNION ALL SELECT name, -1000000 - rowid, -1000000 - rowid, 'FN', 'FN' FROM main.sys_functions;" +
                 "CREATE TEMP VIEW IF NOT EXISTS sysobjects AS SELECT * FROM sys_objects;");
             if (novo && !string.IsNullOrEmpty(schema)) RunScript(File.ReadAllText(schema));
         }

@@ -34,12 +34,14 @@ namespace jalriren.stubs.sqlserver
         public readonly List<DataTable> Results = new List<DataTable>();
         public int RowsAffected;
         TSqlTranslator tr;
+        object returnValue;
         static readonly bool Trace = Environment.GetEnvironmentVariable("SQLSERVERSTANDIN_TRACE") == "1";
         static readonly Regex ParamRef = new Regex(@"@[\w@#$]+");
 
         public TSqlBatch(StandInConnection cn, IEnumerable<DbParameter> parameters)
         {
             this.cn = cn;
+            SqlFunctions.Current = cn;
             if (parameters != null)
                 foreach (var p in parameters)
                     vars[(p.ParameterName.StartsWith("@") ? p.ParameterName : "@" + p.ParameterName).ToLowerInvariant()] = p.Value;
@@ -110,7 +112,9 @@ namespace jalriren.stubs.sqlserver
                     return;
                 case BreakStatement _: throw new BreakSignal();
                 case ContinueStatement _: throw new ContinueSignal();
-                case ReturnStatement _: throw new ReturnSignal();
+                case ReturnStatement rs:
+                    if (rs.Expression != null) returnValue = Eval(rs.Expression);
+                    throw new ReturnSignal();
                 case TryCatchStatement t:
                     try { foreach (var x in t.TryStatements.Statements) Exec(x); }
                     catch (Exception e) when (!(e is ReturnSignal || e is BreakSignal || e is ContinueSignal))
@@ -205,6 +209,18 @@ namespace jalriren.stubs.sqlserver
                         Raw("DELETE FROM sys_procedures WHERE name = @n; INSERT INTO sys_procedures (name, definition) VALUES (@n, @v)", name, text);
                         return;
                     }
+                case FunctionStatementBody fn:   // CREATE FUNCTION (scalar): kept as text, run by its calls (CallFunction)
+                    {
+                        var text = string.Concat(Enumerable.Range(fn.FirstTokenIndex, fn.LastTokenIndex - fn.FirstTokenIndex + 1).Select(i => fn.ScriptTokenStream[i].Text));
+                        if (!(fn.ReturnType is ScalarFunctionReturnType)) throw Unsupported("table-valued function " + fn.Name.BaseIdentifier.Value);
+                        Raw("DELETE FROM sys_functions WHERE name = @n; INSERT INTO sys_functions (name, definition) VALUES (@n, @v)", fn.Name.BaseIdentifier.Value, text);
+                        return;
+                    }
+                case CreateViewStatement cv:
+                    Dml(tr.Emit(s));
+                    cn.ColumnTypes = null;
+                    InsertableView(cv);
+                    return;
                 case DropProcedureStatement dp:
                     foreach (var o in dp.Objects)
                     {
@@ -219,6 +235,21 @@ namespace jalriren.stubs.sqlserver
             if (typeName.StartsWith("Set") || s is PredicateSetStatement || s is UseStatement) return;
             Dml(tr.Emit(s));
             if (typeName.Contains("Table") || typeName.Contains("View") || typeName.StartsWith("Drop")) cn.ColumnTypes = null;
+        }
+
+        // A view of plain columns of one table takes INSERTs into that table, as on SQL Server (SQLite: an INSTEAD OF trigger)
+        void InsertableView(CreateViewStatement cv)
+        {
+            var qs = cv.SelectStatement.QueryExpression as QuerySpecification;
+            var table = qs?.FromClause?.TableReferences.Count == 1 ? qs.FromClause.TableReferences[0] as NamedTableReference : null;
+            if (table == null || qs.WhereClause != null || qs.GroupByClause != null || qs.UniqueRowFilter == UniqueRowFilter.Distinct) return;
+            var cols = qs.SelectElements.Select(e => e as SelectScalarExpression).ToList();
+            if (cols.Any(c => !(c?.Expression is ColumnReferenceExpression))) return;
+            var name = cv.SchemaObjectName.BaseIdentifier.Value;
+            var baseCols = cols.Select(c => ((ColumnReferenceExpression)c.Expression).MultiPartIdentifier.Identifiers.Last().Value).ToList();
+            var viewCols = cols.Select((c, i) => cv.Columns.Count > i ? cv.Columns[i].Value : c.ColumnName?.Value ?? baseCols[i]).ToList();
+            Dml("CREATE TRIGGER [" + name + "_insert] INSTEAD OF INSERT ON [" + name + "] BEGIN INSERT INTO [" + table.SchemaObject.BaseIdentifier.Value + "] ("
+                + string.Join(", ", baseCols.Select(c => "[" + c + "]")) + ") VALUES (" + string.Join(", ", viewCols.Select(c => "NEW.[" + c + "]")) + "); END");
         }
 
         Cursor GetCursor(CursorId id)
@@ -438,6 +469,46 @@ namespace jalriren.stubs.sqlserver
             foreach (var o in outputs) vars[o.Item2] = Coerce(o.Item2, child.vars[o.Item1]);
         }
 
+        // A call of a scalar function kept by CREATE FUNCTION (tsql_udf in SQLite): its parameters take the
+        // arguments, its body runs as a batch of its own and RETURN gives the value, as the declared return type.
+        internal static object CallFunction(StandInConnection cn, string name, object[] args)
+        {
+            string definition = null;
+            if (cn != null && cn.Inner != null)
+                using (var c = cn.Inner.CreateCommand())
+                {
+                    c.CommandText = "SELECT definition FROM sys_functions WHERE name = @n";
+                    c.Parameters.Add(new SqliteParameter("@n", name ?? ""));
+                    definition = c.ExecuteScalar() as string;
+                }
+            if (definition == null)
+                throw new NotSupportedException("SqlServerStandIn: SQL function dbo." + name + " is not in the repository and is not emulated.");
+            IList<ParseError> errors;
+            var script = new TSql160Parser(true).Parse(new StringReader(definition), out errors) as TSqlScript;
+            if (errors.Count > 0)
+                throw new StandInSqlException("SqlServerStandIn: function '" + name + "' does not parse: " + errors[0].Message);
+            var body = script.Batches.SelectMany(b => b.Statements).OfType<FunctionStatementBody>().First();
+            var child = new TSqlBatch(cn, null);
+            child.tr = new TSqlTranslator(script.ScriptTokenStream, cn.GetColumnTypes());
+            script.Accept(child.tr);
+            if (args.Length != body.Parameters.Count)
+                throw new StandInSqlException("An insufficient number of arguments were supplied for the procedure or function dbo." + name + ".");
+            for (int i = 0; i < args.Length; i++)
+            {
+                var n = body.Parameters[i].VariableName.Value.ToLowerInvariant();
+                child.varTypes[n] = TSqlTranslator.TypeText(body.Parameters[i].DataType);
+                child.vars[n] = child.Coerce(n, args[i] is DBNull ? null : args[i]);
+            }
+            try
+            {
+                foreach (var x in body.StatementList.Statements) child.Exec(x);
+            }
+            catch (ReturnSignal) { }
+            finally { SqlFunctions.Current = cn; }
+            var v = child.returnValue;
+            return Bind(v == null ? null : SqlFunctions.ConvertTo(TSqlTranslator.TypeText(((ScalarFunctionReturnType)body.ReturnType).DataType), v, null));
+        }
+
         void Raw(string sql, object n, object v)
         {
             using (var c = cn.Inner.CreateCommand())
@@ -466,7 +537,7 @@ namespace jalriren.stubs.sqlserver
             return SqlFunctions.ConvertTo(type, v, null);
         }
 
-        static object Bind(object v)
+        internal static object Bind(object v)
         {
             if (v == null || v is DBNull) return DBNull.Value;
             if (v is DateTime) return SqlFunctions.FormatDate((DateTime)v);

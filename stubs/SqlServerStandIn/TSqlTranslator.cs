@@ -23,13 +23,13 @@ namespace jalriren.stubs.sqlserver
         static readonly HashSet<string> SqliteKeywords = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
             { "LIMIT", "OFFSET", "GLOB", "REGEXP", "NOTNULL", "INDEXED", "TEMP", "VACUUM", "PRAGMA", "RETURNING", "ATTACH", "DETACH", "ISNULL" };
 
-        // user SQL functions the code calls whose bodies are not in the repository and whose result is not plain from the callers
-        static readonly HashSet<string> MissingFunctions = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
-            { "GetNewCodigoLancamentoCaixa", "fn_GetNextPaymentSequence", "fx_cambio", "FX_REPLACE_CARACTER_ESPECIAL_NFE", "fn_InvoiceTaxExpt", "FN_TAXEXCEPTION" };
+        // SQL functions called dbo.name(...) that the stand-in itself gives (SqlFunctions); any other is a user function (tsql_udf)
+        static readonly HashSet<string> BuiltInUserFunctions = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "validagtin" };
 
         static readonly Regex DateTimeLiteral = new Regex(@"^'\d{8} \d\d:\d\d(:\d\d(\.\d{1,3})?)?'$");
         static readonly Regex IsoTLiteral = new Regex(@"^'\d{4}-\d\d-\d\dT\d\d:\d\d(:\d\d(\.\d{1,7})?)?'$");
         static readonly Regex DateLiteral = new Regex(@"^'\d{8}'$");
+        static readonly Regex IsoDateLiteral = new Regex(@"^'\d{4}-\d\d-\d\d( \d\d:\d\d(:\d\d(\.\d{1,7})?)?)?'$");
 
         public TSqlTranslator(IList<TSqlParserToken> tokens, Dictionary<string, string> columnTypes)
         {
@@ -170,9 +170,9 @@ namespace jalriren.stubs.sqlserver
             if (node.CallTarget != null) Blank(node.CallTarget.FirstTokenIndex, node.FunctionName.FirstTokenIndex - 1);
             int n = node.FunctionName.FirstTokenIndex;
             var name = node.FunctionName.Value.ToUpperInvariant();
-            if (MissingFunctions.Contains(name))
+            if (node.CallTarget is MultiPartIdentifierCallTarget && !BuiltInUserFunctions.Contains(name))
             {
-                Replace(node, () => { throw new NotSupportedException("SqlServerStandIn: SQL function dbo." + node.FunctionName.Value + " is not in the repository and is not emulated."); });
+                Replace(node, () => "tsql_udf('" + node.FunctionName.Value + "'" + string.Concat(node.Parameters.Select(x => ", " + Emit(x))) + ")");
                 return;
             }
             switch (name)
@@ -236,6 +236,35 @@ namespace jalriren.stubs.sqlserver
                 Replace(node, () => "tsql_add(" + Emit(node.FirstExpression) + ", " + Emit(node.SecondExpression) + ")");
             else if (node.BinaryExpressionType == BinaryExpressionType.Subtract)
                 Replace(node, () => "tsql_sub(" + Emit(node.FirstExpression) + ", " + Emit(node.SecondExpression) + ")");
+            else if (node.BinaryExpressionType == BinaryExpressionType.Divide)
+                Replace(node, () => "tsql_div(" + Emit(node.FirstExpression) + ", " + Emit(node.SecondExpression) + ", " + (IsDecimal(node.FirstExpression) || IsDecimal(node.SecondExpression) ? 1 : 0) + ")");
+        }
+
+        // whether SQL Server types the expression decimal/money/float: SQLite keeps 200.00 of a decimal column as the integer 200
+        bool IsDecimal(ScalarExpression e)
+        {
+            switch (e)
+            {
+                case NumericLiteral _: case RealLiteral _: case MoneyLiteral _: return true;
+                case ParenthesisExpression p: return IsDecimal(p.Expression);
+                case UnaryExpression u: return IsDecimal(u.Expression);
+                case BinaryExpression b: return IsDecimal(b.FirstExpression) || IsDecimal(b.SecondExpression);
+                case CastCall c: return DecimalType(TypeText(c.DataType));
+                case ConvertCall c: return DecimalType(TypeText(c.DataType));
+                case NullIfExpression n: return IsDecimal(n.FirstExpression);
+                case CoalesceExpression c: return c.Expressions.Any(IsDecimal);
+                case FunctionCall f: return f.Parameters.Count > 0 && !string.Equals(f.FunctionName.Value, "COUNT", StringComparison.OrdinalIgnoreCase) && IsDecimal(f.Parameters[0]);
+                case ColumnReferenceExpression c:
+                    string type;
+                    return c.MultiPartIdentifier != null && columnTypes != null && columnTypes.TryGetValue(c.MultiPartIdentifier.Identifiers.Last().Value, out type) && DecimalType(type);
+                default: return false;
+            }
+        }
+
+        static bool DecimalType(string type)
+        {
+            type = type.ToLowerInvariant();
+            return type.StartsWith("decimal") || type.StartsWith("numeric") || type.Contains("money") || type.StartsWith("float") || type.StartsWith("real");
         }
 
         public override void Visit(SelectScalarExpression node)
@@ -279,7 +308,23 @@ namespace jalriren.stubs.sqlserver
         readonly HashSet<UnqualifiedJoin> applied = new HashSet<UnqualifiedJoin>();
         static readonly HashSet<string> Aggregates = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "SUM", "COUNT", "MAX", "MIN", "AVG", "COUNT_BIG" };
 
-        public override void Visit(QuerySpecification node) { Apply(node.FromClause, node); TopToLimit(node); }
+        public override void Visit(QuerySpecification node) { Apply(node.FromClause, node); TopToLimit(node); OrderByOutputNames(node); }
+
+        // ORDER BY name: SQL Server takes the select-list column of that name (t.name without an alias too)
+        // before the FROM tables' columns; SQLite looks at AS aliases only, and finds t.name ambiguous
+        void OrderByOutputNames(QuerySpecification node)
+        {
+            if (node.OrderByClause == null) return;
+            foreach (var o in node.OrderByClause.OrderByElements)
+            {
+                var ids = (o.Expression as ColumnReferenceExpression)?.MultiPartIdentifier?.Identifiers;
+                if (ids == null || ids.Count != 1) continue;
+                var col = node.SelectElements.OfType<SelectScalarExpression>().FirstOrDefault(e => e.ColumnName == null
+                    && (e.Expression as ColumnReferenceExpression)?.MultiPartIdentifier?.Identifiers.Count > 1
+                    && string.Equals(((ColumnReferenceExpression)e.Expression).MultiPartIdentifier.Identifiers.Last().Value, ids[0].Value, StringComparison.OrdinalIgnoreCase));
+                if (col != null) Replace(o.Expression, () => Emit(col.Expression));
+            }
+        }
         public override void Visit(UpdateSpecification node) { Apply(node.FromClause, node); }
         public override void Visit(DeleteSpecification node) { Apply(node.FromClause, node); }
 
@@ -387,6 +432,11 @@ namespace jalriren.stubs.sqlserver
             if (type.Contains("date") && DateLiteral.IsMatch(text[i]))
             {
                 try { text[i] = IsoLiteral(text[i]); } catch (FormatException) { }
+            }
+            else if (type.Contains("date") && IsoDateLiteral.IsMatch(text[i]))   // 'yyyy-MM-dd[ HH:mm[:ss]]': the datetime, as stored
+            {
+                var d = SqlFunctions.ParseDate(text[i].Trim('\''));
+                if (d != null) text[i] = "'" + SqlFunctions.FormatDate(d.Value) + "'";
             }
             else if (type == "bit" && (string.Equals(lit.Value, "true", StringComparison.OrdinalIgnoreCase) || string.Equals(lit.Value, "false", StringComparison.OrdinalIgnoreCase)))
                 text[i] = string.Equals(lit.Value, "true", StringComparison.OrdinalIgnoreCase) ? "1" : "0";
