@@ -49,5 +49,24 @@ namespace jalriren.tests
             Assert.Equal(50m, LancamentoCaixa.Get("0000002", Terminal).Entrada);
             Assert.False(LancamentoCaixa.CheckCaixaAberto(Terminal, DateTime.Today));
         }
+
+        [Fact]
+        public void Saida_NoteIsMadeWithTheNextNumberOfTheSeries_ItsItemsAndTotals_WaitingToBeSent()
+        {
+            var manager = OpenStore(
+                "insert into CADASTRO_CLI_FOR (CLIFOR, NOME_CLIFOR, INATIVO) values ('000002', 'LOJA DOIS', 0)",
+                "insert into PRODUTOS (PRODUTO, DESC_PRODUTO, UNIDADE, CLASSIF_FISCAL) values ('P1', 'CAMISA', 'UN', '61091000'), ('P2', 'CALCA', 'UN', '62034200')",
+                "insert into LOJA_SAIDAS (ROMANEIO_PRODUTO, FILIAL, FILIAL_DESTINO, EMISSAO, QTDE_TOTAL, VALOR_TOTAL, SAIDA_ENCERRADA, SAIDA_CANCELADA) values ('R1', 'LOJA TESTE', 'LOJA DOIS', '2026-12-18', 3, 219.70, 1, 0)",
+                "insert into LOJA_SAIDAS_PRODUTO (ROMANEIO_PRODUTO, FILIAL, PRODUTO, COR_PRODUTO, QTDE_SAIDA, PRECO1, VALOR) values ('R1', 'LOJA TESTE', 'P1', '01', 2, 59.90, 119.80), ('R1', 'LOJA TESTE', 'P2', '02', 1, 99.90, 99.90)",
+                $"insert into LOJA_NOTA_FISCAL (CODIGO_FILIAL, NF_NUMERO, SERIE_NF, STATUS_NFE) values ('{Loja}', '41', '1', 5), ('000002', '90', '1', 5)");
+
+            var saida = Saida.GerarNotaSaida("LOJA TESTE", "R1", "1", "5152", DateTime.Today, "2", "", new entities.Transportadora { Codigo = "T1" }, 1.5m, "1", 0m);
+
+            Assert.Equal("42", saida.NotaFiscal.Numero);
+            var nota = manager.SqlQuery($"select QTDE_TOTAL, VALOR_TOTAL, STATUS_NFE, COD_CLIFOR from LOJA_NOTA_FISCAL where CODIGO_FILIAL = '{Loja}' and NF_NUMERO = '42' and SERIE_NF = '1'").DataTable.Rows[0];
+            Assert.Equal(new object[] { 3, 219.70m, "1", "000002" }, new[] { nota[0], nota[1], nota[2].ToString(), nota[3] });
+            var itens = manager.SqlQuery("select ITEM_IMPRESSAO, CODIGO_ITEM, QTDE_ITEM, PRECO_UNITARIO from LOJA_NOTA_FISCAL_ITEM where NF_NUMERO = '42' order by ITEM_IMPRESSAO").DataTable.Rows;
+            Assert.Equal(new[] { "0001 P1 2 59.90", "0002 P2 1 99.90" }, itens.Cast<System.Data.DataRow>().Select(r => $"{r[0]} {r[1]} {r[2]} {Convert.ToDecimal(r[3]).ToString(System.Globalization.CultureInfo.InvariantCulture)}"));
+        }
     }
 }
