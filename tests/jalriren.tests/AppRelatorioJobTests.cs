@@ -101,6 +101,19 @@ namespace jalriren.tests
             Assert.Equal(150m, (decimal)porVendedor["TotalFinalTotal"]);
         }
         [Fact]
+        public void Restricoes_ASellerSeesOnlyHisOwnSalesAndPaymentsWhenTheStoreSaysSo()
+        {
+            var controller = OpenLibvloja(Vendas.Concat(new[] { "delete from PARAMETROS where PARAMETRO = 'VendedorVenda'; insert into PARAMETROS (PARAMETRO, VALOR_ATUAL) values ('VendedorVenda', '.T.')" }).ToArray());
+            HttpContext.Current.User = new GenericPrincipal(new GenericIdentity("V02"), new string[0]);
+
+            var vendas = Json(controller.GetVendas(emissaoDe: De, emissaoAte: Ate, restricoes: true));
+            Assert.Equal("T2", (string)vendas["Results"].Single()["CodigoTicket"]);
+
+            var pagamentos = Json(controller.GetPagamentos(emissaoDe: De, emissaoAte: Ate, restricoes: true));
+            Assert.Equal(new[] { "T2" }, pagamentos["Results"].Select(p => (string)p["Ticket"]).Distinct());
+        }
+
+        [Fact]
         public void Produtos_RanksTheTopProductsOfTheSales()
         {
             var controller = OpenLibvloja(Vendas);
