@@ -218,5 +218,58 @@ namespace jalriren.tests
             Assert.Equal(2, pedido.QuantidadeEntregue);
             Assert.Equal(1, pedido.QuantidadeEntregar);
         }
+    
+        [Fact]
+        public void Purchase_CountsALineSizeBySizeInTheWorkspace()
+        {
+            var controller = OpenLibvloja("insert into PRODUTO_CORES (PRODUTO, COR_PRODUTO, DESC_COR_PRODUTO, COR) values ('P1', '20', 'VERDE', '20')");
+            // A line for each colour of the product scanned.
+            var produtos = new[] { "10", "20" }.Select(codigo =>
+            {
+                var linha = Data<ItemCompra>(controller.AddProdutoCegoCompra("P1", new List<ItemCompra>()), "ItemCompraProduto");
+                linha.Cor = new Cor { Codigo = codigo };
+                return linha;
+            }).ToList();
+
+            // The line of colour 20 with a size of the grid for each to count (all nought yet).
+            var aberta = Assert.Single(Data<List<ItemCompra>>(controller.GetLinhaProduto("P1", "20", produtos), "Produtos"));
+            var cor = aberta.Produto.Cores.Single(c => c.Cor.Codigo == "20");
+            Assert.Equal(new[] { "P", "M", "G" }, cor.Tamanhos.Select(t => t.Descricao));
+            Assert.All(cor.Tamanhos, t => Assert.Equal(0, t.Quantidade));
+
+            // The screen sends the line back with two M of colour 20 counted.
+            var alterada = Newtonsoft.Json.JsonConvert.DeserializeObject<ItemCompra>(Newtonsoft.Json.JsonConvert.SerializeObject(aberta));
+            alterada.Produto.Cores.Single(c => c.Cor.Codigo == "20").Tamanhos.Single(t => t.Descricao == "M").Quantidade = 2;
+            Assert.Equal(2, Data<decimal>(controller.SetLinhaProduto(new List<ItemCompra> { alterada }, null), "TotalItens"));
+
+            var compra = Data<List<ItemCompra>>(controller.SetItensCompra(null), "Itens").Single(l => l.Cor.Codigo == "20");
+            Assert.Equal(2, compra.Produto.Cores.Single(c => c.Cor.Codigo == "20").Tamanhos.Single(t => t.Descricao == "M").Quantidade);
+        }
+
+        // ---- 5. checked and closed receipts; 6. series and returnable items; 7. the workspace ----
+
+        [Fact]
+        public void ACheckedReceiptIsNotCancelledAndTheWorkspaceIsReset()
+        {
+            var controller = OpenLibvloja(
+                "insert into LOJA_ENTRADAS (ROMANEIO_PRODUTO, FILIAL, CODIGO_TAB_PRECO, EMISSAO, QTDE_TOTAL, VALOR_TOTAL, SERIE_NF_ENTRADA, ENTRADA_CONFERIDA, ENTRADA_ENCERRADA, ENTRADA_CANCELADA) values ('E0001', 'LOJA TESTE', 'VJ', '2026-12-01', 3, 150, '1', 0, 0, 0)",
+                "insert into LOJA_ENTRADAS_PRODUTO (ROMANEIO_PRODUTO, FILIAL, PRODUTO, COR_PRODUTO, QTDE_ENTRADA, PRECO1, VALOR, EN2) values ('E0001', 'LOJA TESTE', 'P1', 10, 3, 50, 150, '3')",
+                "insert into SERIES_NF (SERIE_NF, DESCRICAO, UTILIZA_NA_ENTRADA) values ('1', 'SERIE 1', '1'), ('2', 'SAIDAS', '0')");
+
+            Assert.True(Data<Entrada>(controller.SetConferida("E0001"), "Entrada").IndicaConferida);
+            var depois = Data<Entrada>(controller.SetCancelada("E0001"), "Entrada");
+            Assert.False(depois.IndicaCancelada);
+            Assert.Equal(3, depois.Itens.Single().Quantidade);
+            Assert.True(Data<Entrada>(controller.SetEncerrada("E0001"), "Entrada").IndicaEncerrada);
+
+            Assert.Equal("1", Assert.Single(Data<List<SerieNF>>(controller.GetAllSerieEntrada(), "Series")).Codigo);
+            Assert.Equal("", Data<string>(controller.GetItensParaDevolucao(null, null, "E0001", 0, 10), "Itens"));   // as written
+
+            controller.Session["produtos"] = new List<ItemCompra>();
+            controller.Session["currentProductTrans"] = new ItemTransito();
+            controller.RemoveSession();
+            Assert.Null(controller.Session["produtos"]);
+            Assert.Null(controller.Session["currentProductTrans"]);
+        }
     }
 }
