@@ -121,7 +121,7 @@ namespace jalriren.stubs.arpapi
         }
 
         /// <summary>
-        /// The receipt of that code as JSON: from the ERP's tables (LOJA_ENTRADAS and its lines) or, in a
+        /// The receipt of that code as JSON: from the ERP's tables (LOJA_ENTRADAS and its lines) or else, in a
         /// database of the system's own, from CEntrada; null when there is none.
         /// </summary>
         string Entrada(string codigo)
@@ -131,12 +131,10 @@ namespace jalriren.stubs.arpapi
                 connection.ConnectionString = connectionString;
                 connection.Open();
                 object entrada;
-                if (TemTabela(connection, "LOJA_ENTRADAS"))
+                var erp = TemTabela(connection, "LOJA_ENTRADAS") ? Query(connection, "select * from LOJA_ENTRADAS where ROMANEIO_PRODUTO = @codigo", codigo) : null;
+                if (erp != null && erp.Rows.Count > 0)
                 {
-                    var cab = Query(connection, "select * from LOJA_ENTRADAS where ROMANEIO_PRODUTO = @codigo", codigo);
-                    if (cab.Rows.Count == 0)
-                        return null;
-                    var a = cab.Rows[0];
+                    var a = erp.Rows[0];
                     var itens = Query(connection, "select PRODUTO, COR_PRODUTO, QTDE_ENTRADA, PRECO1, VALOR from LOJA_ENTRADAS_PRODUTO where ROMANEIO_PRODUTO = @codigo", codigo);
                     entrada = new
                     {
@@ -166,8 +164,8 @@ namespace jalriren.stubs.arpapi
                 }
                 else
                 {
-                    var cab = Query(connection, "select * from CEntrada where Codigo = @codigo", codigo);
-                    if (cab.Rows.Count == 0)
+                    var cab = TemTabela(connection, "CEntrada") ? Query(connection, "select * from CEntrada where cast(Codigo as varchar(100)) = @codigo", codigo) : null;
+                    if (cab == null || cab.Rows.Count == 0)
                         return null;
                     var a = cab.Rows[0];
                     entrada = new

@@ -271,5 +271,33 @@ namespace jalriren.tests
             Assert.Null(controller.Session["produtos"]);
             Assert.Null(controller.Session["currentProductTrans"]);
         }
+    
+        // ---- 1. list and view receipts in the system's own database (nativedata) ----
+
+        [Fact]
+        public void Nativedata_ListsTheStoresReceiptsAndViewsOneThroughTheBackOfficeHost()
+        {
+            var manager = Interface.CreateManager(StoreContext.Open(true));
+            var loja = manager.Config.CodLoja;
+            manager.SqlExecute($@"insert into CEntrada (Codigo, [Destinatario.Empresa.Codigo], [Destinatario.CodigoLoja], EMISSAO, ModificadoEm, Quantidade, ValorTotal, STATUS, [TabelaPreco.Codigo], IndicaTransferencia)
+                values (1, '{loja}', '{loja}', '2026-12-01', '2026-12-01', 2, 100, 0, 'VJ', 0),
+                       (2, '{loja}', '{loja}', '2026-12-02', '2026-12-02', 5, 250, 0, 'VJ', 0),
+                       (3, 'OUTRA', 'OUTRA', '2026-12-03', '2026-12-03', 1, 10, 0, 'VJ', 0)");
+            var controller = new EntradaController();
+            controller.ControllerContext = new ControllerContext(new HttpContextWrapper(HttpContext.Current), new System.Web.Routing.RouteData(), controller);
+
+            var lista = Data<List<Entrada>>(controller.GetAll(null, null, null, null, null, null, null, null, null, null, 0, 10), "Pedidos");
+            Assert.Equal(new[] { "2", "1" }, lista.Select(e => e.Codigo));
+            Assert.Equal(2, Data<int>(controller.Count(null, null, null, null, null, null, null, null, null), "Count"));
+
+            var server = StartArpApi(System.IO.Path.GetTempPath());
+            try
+            {
+                var entrada = JObject.FromObject(((JsonResult)controller.Get("2")).Data)["PedidoCompra"];
+                Assert.Equal(250m, (decimal)entrada["Valor"]);
+                Assert.Equal(5, (int)entrada["Quantidade"]);
+            }
+            finally { server.Stop(); }
+        }
     }
 }
