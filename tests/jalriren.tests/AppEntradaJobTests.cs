@@ -51,7 +51,8 @@ namespace jalriren.tests
             return controller;
         }
 
-        static T Data<T>(ActionResult result, string name) => (T)((JsonResult)result).Data.GetType().GetProperty(name).GetValue(((JsonResult)result).Data);
+        static T Data<T>(ActionResult result, string name) => Data<T>(((JsonResult)result).Data, name);
+        static T Data<T>(object data, string name) => (T)data.GetType().GetProperty(name).GetValue(data);
 
         // ---- 2. key in a receipt, 1. list and view it ----
 
@@ -71,6 +72,13 @@ namespace jalriren.tests
             Assert.Equal(3, entrada.Quantidade);
             Assert.Equal(150m, entrada.Valor);
 
+            // The same product keyed in by code, its carrier named: the line's quantities to count, size by size.
+            entrada.Transportadora = new Transportadora { Codigo = "T01", Nome = "TRANSPORTES" };
+            var porCodigo = Data<Entrada>(controller.PrepareNewItem(entrada, "P1"), "Entrada");
+            Assert.Equal("T01 - TRANSPORTES", porCodigo.EnderecoLivro.Descricao);
+            Assert.Equal(new[] { 0, 1, 2 }, porCodigo.Itens.Single().Quantidades.Select(q => q.Quantidade));
+
+            Assert.True(Data<bool>(Data<object>(controller.AlteratipoMoovimentacao(new TipoMovimentacao { Codigo = "CO", Nome = "COMPRAS" }), "Obj"), "success"));
             entrada.TipoMovimentacao = new TipoMovimentacao { Codigo = "CO" };
             var salva = Data<Entrada>(controller.Save(entrada), "Entrada");
             Assert.False(string.IsNullOrEmpty(salva.Codigo));
