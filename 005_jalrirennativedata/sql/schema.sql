@@ -173,7 +173,8 @@ CREATE TABLE [CCodigoBarra] (
     [SKU.Variante.Codigo] varchar(100) NULL,
     [SKU.Variante.ID] uniqueidentifier NULL,
     [SKU.Variante.Nome] varchar(100) NULL,
-    [Tipo] int NULL
+    [Tipo] int NULL,
+    [SKU.Produto.Ativo] bit NULL
 );
 
 CREATE TABLE [CCodigoFiscalOperacao] (
@@ -318,7 +319,10 @@ CREATE TABLE [CEstoque] (
     [Filial.CodigoLoja] varchar(100) NULL,
     [Quantidade] int NULL,
     [UltimaSaida.Emissao] datetime NULL,
-    [Variante.Codigo] varchar(100) NULL
+    [Variante.Codigo] varchar(100) NULL,
+    [Produto.Codigo] varchar(100) NULL,
+    [UltimaEntrada.Emissao] datetime NULL,
+    [Variante.Nome] varchar(100) NULL
 );
 
 CREATE TABLE [CFilaImpressaoTroca] (
@@ -903,7 +907,10 @@ CREATE TABLE [CPedidoVarejo] (
 );
 
 CREATE TABLE [CPosicao] (
-    [ID] uniqueidentifier NULL DEFAULT (newid())
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Codigo] varchar(100) NULL,
+    [Nome] varchar(100) NULL,
+    [Grade.Codigo] varchar(100) NULL
 );
 
 CREATE TABLE [CPosicaoEntrada] (
@@ -958,13 +965,16 @@ CREATE TABLE [CPrecoProduto] (
 
 CREATE TABLE [CProduto] (
     [Ativo] bit NULL,
+    [CadastradoEm] datetime NULL,
     [Codigo] int NULL,
     [CodigoBarra] varchar(100) NULL,
     [codigoProduto] varchar(100) NULL,
+    [Colecao.Codigo] varchar(100) NULL,
     [Colecao.ID] uniqueidentifier NULL,
     [Colecao.Nome] varchar(100) NULL,
     [Composicao.Nome] varchar(100) NULL,
     [COR] varchar(100) NULL,
+    [Fabricacao.Fornecedor.Empresa.Nome] varchar(100) NULL,
     [Fabricacao.ReferenciaFabricante] varchar(100) NULL,
     [Fisco.NCM.Codigo] varchar(100) NULL,
     [GRADE] varchar(100) NULL,
@@ -974,6 +984,7 @@ CREATE TABLE [CProduto] (
     [Grupo.ID] uniqueidentifier NULL,
     [Grupo.Nome] varchar(100) NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [IndicaRevenda] bit NULL,
     [Linha.Nome] varchar(100) NULL,
     [MapaPrecoPosicao] varchar(100) NULL,
     [Marca.Nome] varchar(100) NULL,
@@ -986,6 +997,7 @@ CREATE TABLE [CProduto] (
     [Tipo.Nome] varchar(100) NULL,
     [Transito.Destinatario.CodigoLoja] varchar(100) NULL,
     [Unidade] varchar(100) NULL,
+    [Unidade.Nome] varchar(100) NULL,
     [VariacaoPreco] int NULL
 );
 
@@ -1177,7 +1189,11 @@ CREATE TABLE [CVariante] (
     [UnitPrice1] varchar(100) NULL,
     [UnitPrice2] varchar(100) NULL,
     [UnitPrice3] varchar(100) NULL,
-    [UnitPrice4] varchar(100) NULL
+    [UnitPrice4] varchar(100) NULL,
+    [Nome] varchar(100) NULL,
+    [Ativa] bit NULL,
+    [PeriodoVendas.Inicio] datetime NULL,
+    [PeriodoVendas.Termino] datetime NULL
 );
 
 CREATE TABLE [CVarianteBasica] (
@@ -1186,20 +1202,39 @@ CREATE TABLE [CVarianteBasica] (
 
 CREATE TABLE [CVendaVarejo] (
     [Cliente.Contato.Codigo] varchar(100) NULL,
+    [Cliente.Contato.CPF] varchar(100) NULL,
     [Cliente.Contato.ID] uniqueidentifier NULL,
     [Cliente.Contato.Nome] varchar(100) NULL,
     [Codigo] int NULL,
     [CoeficienteDesconto] varchar(100) NULL,
+    [CondicaoPagamento.Codigo] varchar(100) NULL,
+    [CondicaoPagamento.ID] uniqueidentifier NULL,
+    [CondicaoPagamento.Nome] varchar(100) NULL,
     [CriadoEm] datetime NULL,
     [EMISSAO] datetime NULL,
     [Filial.CodigoLoja] varchar(100) NULL,
+    [Filial.Empresa.ID] uniqueidentifier NULL,
+    [Filial.Empresa.Nome] varchar(100) NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
     [IndicaConsumivel] bit NULL,
     [InicioEm] datetime NULL,
     [NotaFiscal.Codigo] varchar(100) NULL,
     [NotaFiscal.ID] uniqueidentifier NULL,
+    [NotaFiscal.Sefaz.Chave] varchar(100) NULL,
+    [NotaFiscal.Sefaz.DataAutorizacao] datetime NULL,
+    [NotaFiscal.Sefaz.ProtocoloAutorizacao] varchar(100) NULL,
+    [NotaFiscal.Sefaz.Status] varchar(100) NULL,
     [NotaFiscal.Serie.Codigo] varchar(100) NULL,
+    [NotaFiscal.Serie.Especie.Codigo] varchar(100) NULL,
+    [NotaFiscal.Serie.Especie.ID] uniqueidentifier NULL,
+    [NotaFiscal.Serie.Especie.Nome] varchar(100) NULL,
+    [NotaFiscal.Serie.Especie.NumeroModeloFiscal] varchar(100) NULL,
+    [NotaFiscal.Serie.Nome] varchar(100) NULL,
     [NotaReferenciada.ID] uniqueidentifier NULL,
+    [NotasCupomDesconto] varchar(100) NULL,
+    [OperacaoVenda.Codigo] varchar(100) NULL,
+    [OperacaoVenda.ID] uniqueidentifier NULL,
+    [OperacaoVenda.Nome] varchar(100) NULL,
     [OperadorCaixa.Contato.Codigo] varchar(100) NULL,
     [PedidoVarejo.Codigo] varchar(100) NULL,
     [PedidoVarejo.ID] uniqueidentifier NULL,
@@ -1207,6 +1242,9 @@ CREATE TABLE [CVendaVarejo] (
     [QuantidadeTroca] int NULL,
     [QuantidadeVenda] int NULL,
     [STATUS] int NULL,
+    [TabelaPreco.Codigo] varchar(100) NULL,
+    [TabelaPreco.ID] uniqueidentifier NULL,
+    [TabelaPreco.Nome] varchar(100) NULL,
     [Terminal.Codigo] varchar(100) NULL,
     [Terminal.CodigoImpressora] varchar(100) NULL,
     [Terminal.ID] uniqueidentifier NULL,
