@@ -17,6 +17,7 @@ using System.Web.Mvc;
 using jalriren.entities;
 using jalriren.services.service;
 using jalriren.entities.extended;
+using Cor = jalriren.entities.extended.Cor;
 using Newtonsoft.Json;
 using System.Xml;
 using System.IO;

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using jalriren.entities;
 using jalriren.entities.extended;
+using Cor = jalriren.entities.extended.Cor;
 
 namespace jalriren.services.service
 {
