@@ -51,7 +51,8 @@ namespace jalriren.tests
             return controller;
         }
 
-        static T Data<T>(ActionResult result, string name) => (T)((JsonResult)result).Data.GetType().GetProperty(name).GetValue(((JsonResult)result).Data);
+        static T Data<T>(ActionResult result, string name) => Data<T>(((JsonResult)result).Data, name);
+        static T Data<T>(object data, string name) => (T)data.GetType().GetProperty(name).GetValue(data);
 
         // ---- 2. key in a receipt, 1. list and view it ----
 
@@ -71,6 +72,13 @@ namespace jalriren.tests
             Assert.Equal(3, entrada.Quantidade);
             Assert.Equal(150m, entrada.Valor);
 
+            // The same product keyed in by code, its carrier named: the line's quantities to count, size by size.
+            entrada.Transportadora = new Transportadora { Codigo = "T01", Nome = "TRANSPORTES" };
+            var porCodigo = Data<Entrada>(controller.PrepareNewItem(entrada, "P1"), "Entrada");
+            Assert.Equal("T01 - TRANSPORTES", porCodigo.EnderecoLivro.Descricao);
+            Assert.Equal(new[] { 0, 1, 2 }, porCodigo.Itens.Single().Quantidades.Select(q => q.Quantidade));
+
+            Assert.True(Data<bool>(Data<object>(controller.AlteratipoMoovimentacao(new TipoMovimentacao { Codigo = "CO", Nome = "COMPRAS" }), "Obj"), "success"));
             entrada.TipoMovimentacao = new TipoMovimentacao { Codigo = "CO" };
             var salva = Data<Entrada>(controller.Save(entrada), "Entrada");
             Assert.False(string.IsNullOrEmpty(salva.Codigo));
@@ -217,6 +225,87 @@ namespace jalriren.tests
             var pedido = Assert.Single(biz.Compra.GetItens("7"));
             Assert.Equal(2, pedido.QuantidadeEntregue);
             Assert.Equal(1, pedido.QuantidadeEntregar);
+        }
+    
+        [Fact]
+        public void Purchase_CountsALineSizeBySizeInTheWorkspace()
+        {
+            var controller = OpenLibvloja("insert into PRODUTO_CORES (PRODUTO, COR_PRODUTO, DESC_COR_PRODUTO, COR) values ('P1', '20', 'VERDE', '20')");
+            // A line for each colour of the product scanned.
+            var produtos = new[] { "10", "20" }.Select(codigo =>
+            {
+                var linha = Data<ItemCompra>(controller.AddProdutoCegoCompra("P1", new List<ItemCompra>()), "ItemCompraProduto");
+                linha.Cor = new Cor { Codigo = codigo };
+                return linha;
+            }).ToList();
+
+            // The line of colour 20 with a size of the grid for each to count (all nought yet).
+            var aberta = Assert.Single(Data<List<ItemCompra>>(controller.GetLinhaProduto("P1", "20", produtos), "Produtos"));
+            var cor = aberta.Produto.Cores.Single(c => c.Cor.Codigo == "20");
+            Assert.Equal(new[] { "P", "M", "G" }, cor.Tamanhos.Select(t => t.Descricao));
+            Assert.All(cor.Tamanhos, t => Assert.Equal(0, t.Quantidade));
+
+            // The screen sends the line back with two M of colour 20 counted.
+            var alterada = Newtonsoft.Json.JsonConvert.DeserializeObject<ItemCompra>(Newtonsoft.Json.JsonConvert.SerializeObject(aberta));
+            alterada.Produto.Cores.Single(c => c.Cor.Codigo == "20").Tamanhos.Single(t => t.Descricao == "M").Quantidade = 2;
+            Assert.Equal(2, Data<decimal>(controller.SetLinhaProduto(new List<ItemCompra> { alterada }, null), "TotalItens"));
+
+            var compra = Data<List<ItemCompra>>(controller.SetItensCompra(null), "Itens").Single(l => l.Cor.Codigo == "20");
+            Assert.Equal(2, compra.Produto.Cores.Single(c => c.Cor.Codigo == "20").Tamanhos.Single(t => t.Descricao == "M").Quantidade);
+        }
+
+        // ---- 5. checked and closed receipts; 6. series and returnable items; 7. the workspace ----
+
+        [Fact]
+        public void ACheckedReceiptIsNotCancelledAndTheWorkspaceIsReset()
+        {
+            var controller = OpenLibvloja(
+                "insert into LOJA_ENTRADAS (ROMANEIO_PRODUTO, FILIAL, CODIGO_TAB_PRECO, EMISSAO, QTDE_TOTAL, VALOR_TOTAL, SERIE_NF_ENTRADA, ENTRADA_CONFERIDA, ENTRADA_ENCERRADA, ENTRADA_CANCELADA) values ('E0001', 'LOJA TESTE', 'VJ', '2026-12-01', 3, 150, '1', 0, 0, 0)",
+                "insert into LOJA_ENTRADAS_PRODUTO (ROMANEIO_PRODUTO, FILIAL, PRODUTO, COR_PRODUTO, QTDE_ENTRADA, PRECO1, VALOR, EN2) values ('E0001', 'LOJA TESTE', 'P1', 10, 3, 50, 150, '3')",
+                "insert into SERIES_NF (SERIE_NF, DESCRICAO, UTILIZA_NA_ENTRADA) values ('1', 'SERIE 1', '1'), ('2', 'SAIDAS', '0')");
+
+            Assert.True(Data<Entrada>(controller.SetConferida("E0001"), "Entrada").IndicaConferida);
+            var depois = Data<Entrada>(controller.SetCancelada("E0001"), "Entrada");
+            Assert.False(depois.IndicaCancelada);
+            Assert.Equal(3, depois.Itens.Single().Quantidade);
+            Assert.True(Data<Entrada>(controller.SetEncerrada("E0001"), "Entrada").IndicaEncerrada);
+
+            Assert.Equal("1", Assert.Single(Data<List<SerieNF>>(controller.GetAllSerieEntrada(), "Series")).Codigo);
+            Assert.Equal("", Data<string>(controller.GetItensParaDevolucao(null, null, "E0001", 0, 10), "Itens"));   // as written
+
+            controller.Session["produtos"] = new List<ItemCompra>();
+            controller.Session["currentProductTrans"] = new ItemTransito();
+            controller.RemoveSession();
+            Assert.Null(controller.Session["produtos"]);
+            Assert.Null(controller.Session["currentProductTrans"]);
+        }
+    
+        // ---- 1. list and view receipts in the system's own database (nativedata) ----
+
+        [Fact]
+        public void Nativedata_ListsTheStoresReceiptsAndViewsOneThroughTheBackOfficeHost()
+        {
+            var manager = Interface.CreateManager(StoreContext.Open(true));
+            var loja = manager.Config.CodLoja;
+            manager.SqlExecute($@"insert into CEntrada (Codigo, [Destinatario.Empresa.Codigo], [Destinatario.CodigoLoja], EMISSAO, ModificadoEm, Quantidade, ValorTotal, STATUS, [TabelaPreco.Codigo], IndicaTransferencia)
+                values (1, '{loja}', '{loja}', '2026-12-01', '2026-12-01', 2, 100, 0, 'VJ', 0),
+                       (2, '{loja}', '{loja}', '2026-12-02', '2026-12-02', 5, 250, 0, 'VJ', 0),
+                       (3, 'OUTRA', 'OUTRA', '2026-12-03', '2026-12-03', 1, 10, 0, 'VJ', 0)");
+            var controller = new EntradaController();
+            controller.ControllerContext = new ControllerContext(new HttpContextWrapper(HttpContext.Current), new System.Web.Routing.RouteData(), controller);
+
+            var lista = Data<List<Entrada>>(controller.GetAll(null, null, null, null, null, null, null, null, null, null, 0, 10), "Pedidos");
+            Assert.Equal(new[] { "2", "1" }, lista.Select(e => e.Codigo));
+            Assert.Equal(2, Data<int>(controller.Count(null, null, null, null, null, null, null, null, null), "Count"));
+
+            var server = StartArpApi(System.IO.Path.GetTempPath());
+            try
+            {
+                var entrada = JObject.FromObject(((JsonResult)controller.Get("2")).Data)["PedidoCompra"];
+                Assert.Equal(250m, (decimal)entrada["Valor"]);
+                Assert.Equal(5, (int)entrada["Quantidade"]);
+            }
+            finally { server.Stop(); }
         }
     }
 }
