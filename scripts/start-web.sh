@@ -39,7 +39,7 @@ stop_pid() { # name pidfile
 stop() {
     stop_pid nginx "$RUN_DIR/nginx.pid"
     stop_pid fastcgi-mono-server4 "$RUN_DIR/fastcgi.pid"
-    for f in "$RUN_DIR"/standin-*.pid; do [ -f "$f" ] && stop_pid "$(basename "$f" .pid)" "$f"; done
+    for f in "$RUN_DIR"/standin-*.pid; do [ -f "$f" ] || continue; stop_pid "$(basename "$f" .pid)" "$f"; done
 }
 
 status() {
