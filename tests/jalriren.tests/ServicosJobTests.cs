@@ -137,5 +137,48 @@ namespace jalriren.tests
             Assert.Contains("<nCFe>000123</nCFe>", File.ReadAllText(Path.Combine(pasta, id + ".xml")));
             Assert.Equal(1, manager.SqlQuery("select CFEEnviado from LOJA_NOTA_FISCAL").DataTable.Rows[0][0].ToInt32());
         }
+    
+        /// <summary>ImpressaoTEF: the card receipts of a closed order reach the terminal's printer, once.</summary>
+        [Fact]
+        public void ImpressaoTEF_ImprimeOsCuponsDoCartao()
+        {
+            var manager = AbrirLoja(
+                $"insert into LOJA_PEDIDO (PEDIDO, CODIGO_FILIAL_ORIGEM, TERMINAL, SUSPENSO, CANCELADO, DIGITACAO_ENCERRADA) values (77, '{Loja}', '001', 0, 0, 1)",
+                $"insert into TEF_QUEUE (ID, PEDIDO, TERMINAL, CODIGO_FILIAL_ORIGEM, PROCESSADO, RESULTADO, REIMPRIMIR, TIPO_PAGAMENTO, PARCELAS, VALOR, DATA, CUPOM_CLIENTE, CUPOM_LOJA) " +
+                $"values ('{Guid.NewGuid()}', 77, '001', '{Loja}', 1, 'APROVADA', 1, 'C', 1, 10, getdate(), 'VIA CLIENTE NSU 123', 'VIA LOJA NSU 123')");
+            var impressora = ImpressoraDoTerminal("Recibos");
+            Servico.ImpressaoTEF.dateValidate = DateTime.Now.AddDays(1);
+
+            Servico.ImpressaoTEF.Start();
+            Servico.ImpressaoTEF.Run();
+
+            var cupons = Impressos(impressora);
+            Assert.Equal(2, cupons.Length);
+            Assert.Contains("VIA CLIENTE NSU 123", cupons[0]);
+            Assert.Contains("VIA LOJA NSU 123", cupons[1]);
+        }
+    
+        /// <summary>SlipValeProduto: the gift voucher sold in an order is printed with its value and code, and marked printed.</summary>
+        [Fact]
+        public void SlipValeProduto_ImprimeOValePresenteDoPedido()
+        {
+            var manager = AbrirLoja(
+                "insert into CLIENTES_VAREJO (CODIGO_CLIENTE, CLIENTE_VAREJO, APELIDO) values ('C1', 'MARIA SILVA', 'MARIA')",
+                $"insert into LOJA_TERMINAIS (CODIGO_FILIAL, TERMINAL) values ('{Loja}', '001')",
+                $"insert into LOJA_PEDIDO (PEDIDO, CODIGO_FILIAL_ORIGEM, TERMINAL, CODIGO_CLIENTE, DATA, CANCELADO, DIGITACAO_ENCERRADA) values (88, '{Loja}', '001', 'C1', '2026-12-18', 0, 1)",
+                $"insert into LOJA_PEDIDO_PRODUTO (PEDIDO, CODIGO_FILIAL_ORIGEM, ValeProduto, ValeImpresso, NUMERO_VALE_PRODUTO, PRECO_LIQUIDO) values (88, '{Loja}', 1, 0, 'VP0001', 50)",
+                "insert into LJ_VALE_PRODUTO (NUMERO_TITULO, CHAVE_RETAGUARDA) values ('VP0001', 'K-0001')");
+            var impressora = ImpressoraDoTerminal("Vales");
+            Servico.SlipValeProduto.dateValidate = DateTime.Now.AddDays(1);
+
+            Servico.SlipValeProduto.Start();
+            Servico.SlipValeProduto.Run();
+
+            var vale = Assert.Single(Impressos(impressora));
+            Assert.Contains("VALOR DO VALE PRESENTE: R$ 50", vale);
+            Assert.Contains("VP0001", vale);
+            Assert.Contains("CLIENTE: MARIA", vale);
+            Assert.NotEqual(0, manager.SqlQuery("select ValeImpresso from LOJA_PEDIDO_PRODUTO").DataTable.Rows[0][0].ToInt32());
+        }
     }
 }
