@@ -15,6 +15,7 @@ namespace jalriren.entities
 
         public TicketSuspenso()
         {
+            ItensTicket = new List<ItemTicketSuspenso>();
         }
 
         public List<ItemTicketSuspenso> ItensTicket { get; set; }

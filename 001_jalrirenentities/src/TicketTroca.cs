@@ -14,11 +14,9 @@ namespace jalriren.entities
 
         public TicketTroca()
         {
+            ItensTicket = new List<ItemTicketTroca>();
         }
 
-        /// <summary>
-        /// Left null by the constructor; callers must assign a list before adding items.
-        /// </summary>
         public List<ItemTicketTroca> ItensTicket { get; set; }
         public string Vendedor { get; set; }
         public string Filial { get; set; }

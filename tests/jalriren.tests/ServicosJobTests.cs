@@ -180,5 +180,32 @@ namespace jalriren.tests
             Assert.Contains("CLIENTE: MARIA", vale);
             Assert.NotEqual(0, manager.SqlQuery("select ValeImpresso from LOJA_PEDIDO_PRODUTO").DataTable.Rows[0][0].ToInt32());
         }
+    
+        /// <summary>SlipPreVenda: a suspended order (pre-sale) is printed with its products and marked printed.</summary>
+        [Fact]
+        public void SlipPreVenda_ImprimeAPreVendaSuspensa()
+        {
+            var manager = AbrirLoja(
+                "insert into CLIENTES_VAREJO (CODIGO_CLIENTE, CLIENTE_VAREJO, CPF_CGC) values ('C1', 'MARIA SILVA', '')",
+                $"insert into LOJA_TERMINAIS (CODIGO_FILIAL, TERMINAL) values ('{Loja}', '001')",
+                "insert into PRODUTOS (PRODUTO, DESC_PRODUTO, GRADE) values ('P100', 'CAMISETA BASICA', 'PMG')",
+                "insert into PRODUTO_CORES (PRODUTO, COR_PRODUTO, DESC_COR_PRODUTO) values ('P100', 1, 'AZUL')",
+                "insert into PRODUTOS_TAMANHOS (GRADE, NUMERO_TAMANHOS, TAMANHO_1, TAMANHO_2, TAMANHO_3) values ('PMG', '3', 'P', 'M', 'G')",
+                "insert into PRODUTOS_BARRA (PRODUTO, COR_PRODUTO, TAMANHO, GRADE, CODIGO_BARRA) values ('P100', 1, 2, 'M', '7890000000017')",
+                $"insert into LOJA_PEDIDO (PEDIDO, CODIGO_FILIAL_ORIGEM, TERMINAL, CODIGO_CLIENTE, SUSPENSO, SEQUENCIAL_PRE_VENDA, VENDEDOR) values (99, '{Loja}', '001', 'C1', '1', '555', 'V1')",
+                $"insert into LOJA_PEDIDO_PRODUTO (PEDIDO, CODIGO_FILIAL_ORIGEM, PRODUTO, COR_PRODUTO, TAMANHO, QTDE, PRECO_LIQUIDO, DATA_INCLUSAO, IMPRESSO) values (99, '{Loja}', 'P100', 1, 2, -2, 59.9, getdate(), 0)");
+            var impressora = ImpressoraDoTerminal("PreVenda");
+            Servico.SlipPreVenda.dateValidate = DateTime.Now.AddDays(1);
+
+            Servico.SlipPreVenda.Start();
+            Servico.SlipPreVenda.Run();
+
+            var slip = Assert.Single(Impressos(impressora));
+            Assert.Contains("ORCAMENTO", slip);
+            Assert.Contains("Nome: MARIA SILVA", slip);
+            Assert.Contains("CAMISETA BASICA", slip);
+            Assert.Matches(@"VALOR A PAGAR +119[.,]80", slip);
+            Assert.Equal(1, manager.SqlQuery("select IMPRESSO from LOJA_PEDIDO_PRODUTO").DataTable.Rows[0][0].ToInt32());
+        }
     }
 }
