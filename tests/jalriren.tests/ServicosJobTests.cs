@@ -207,5 +207,28 @@ namespace jalriren.tests
             Assert.Matches(@"VALOR A PAGAR +119[.,]80", slip);
             Assert.Equal(1, manager.SqlQuery("select IMPRESSO from LOJA_PEDIDO_PRODUTO").DataTable.Rows[0][0].ToInt32());
         }
+    
+        /// <summary>Troca: the exchange slip of a sale's returned items reaches the terminal's printer (LOJA_TERMINAIS).</summary>
+        [Fact]
+        public void Troca_ImprimeOSlipDaTrocaNaImpressoraDoTerminal()
+        {
+            var impressora = NovaImpressora("Trocas");
+            var manager = AbrirLoja(
+                "insert into CLIENTES_VAREJO (CODIGO_CLIENTE, CLIENTE_VAREJO, CPF_CGC) values ('C1', 'MARIA SILVA', '')",
+                $"insert into LOJA_TERMINAIS (CODIGO_FILIAL, TERMINAL, IMPRESSORA, CODIGO_IMPRESSORA) values ('{Loja}', '001', '{impressora}', '1')",
+                "insert into PRODUTOS (PRODUTO, DESC_PRODUTO, GRADE) values ('P100', 'CAMISETA BASICA', 'PMG')",
+                "insert into PRODUTO_CORES (PRODUTO, COR, COR_PRODUTO, DESC_COR_PRODUTO) values ('P100', '1', 1, 'AZUL')",
+                $"insert into LOJA_VENDA (CODIGO_FILIAL, TICKET, DATA_VENDA, TERMINAL, CODIGO_CLIENTE, DATA_DIGITACAO) values ('{Loja}', 'T9', '20261218', '001', 'C1', getdate())",
+                $"insert into LOJA_VENDA_TROCA (CODIGO_FILIAL, TICKET, DATA_VENDA, ITEM, PRODUTO, COR_PRODUTO, TAMANHO, QTDE, PRECO_LIQUIDO, IMPRESSO) values ('{Loja}', 'T9', '20261218', '001', 'P100', '1', 2, 1, 59.9, 0)");
+            Servico.Troca.dateValidate = DateTime.Now.AddDays(1);
+
+            Servico.Troca.Start();
+            Servico.Troca.Run();
+
+            var slip = Assert.Single(Impressos(impressora));
+            Assert.Contains("TICKET :    T9", slip);
+            Assert.Matches(@"P100 +2 +1 +59[.,]90", slip);
+            Assert.Equal(1, manager.SqlQuery("select IMPRESSO from LOJA_VENDA_TROCA").DataTable.Rows[0][0].ToInt32());
+        }
     }
 }
