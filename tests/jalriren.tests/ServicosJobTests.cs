@@ -26,8 +26,8 @@ namespace jalriren.tests
             manager.SqlExecute($"delete from PARAMETROS where PARAMETRO = 'PKT_LOJA_VENDA'; insert into PARAMETROS (PARAMETRO, VALOR_ATUAL) values ('PKT_LOJA_VENDA', '{Loja}')");
             manager.SqlExecute($"insert into LOJAS_VAREJO (CODIGO_FILIAL, FILIAL) values ('{Loja}', 'LOJA TESTE')");
             manager.SqlExecute("insert into FILIAIS (FILIAL, COD_FILIAL, MATRIZ, CGC_CPF) values ('LOJA TESTE', '000001', 'LOJA TESTE', '12345678000199')");
-            manager.SqlExecute("insert into CADASTRO_CLI_FOR (NOME_CLIFOR, INATIVO, RAZAO_SOCIAL, RG_IE, ENDERECO, NUMERO, BAIRRO, CIDADE, UF, COD_MUNICIPIO_IBGE, CEP) " +
-                               "values ('LOJA TESTE', 0, 'LOJA TESTE LTDA', '111222333444', 'RUA A', '10', 'CENTRO', 'SAO PAULO', 'SP', '3550308', '01000000')");
+            manager.SqlExecute("insert into CADASTRO_CLI_FOR (CLIFOR, COD_CLIFOR, NOME_CLIFOR, INATIVO, RAZAO_SOCIAL, RG_IE, ENDERECO, NUMERO, BAIRRO, CIDADE, UF, COD_MUNICIPIO_IBGE, CEP) " +
+                               "values ('000001', '000001', 'LOJA TESTE', 0, 'LOJA TESTE LTDA', '111222333444', 'RUA A', '10', 'CENTRO', 'SAO PAULO', 'SP', '3550308', '01000000')");
             foreach (var comando in sql)
                 manager.SqlExecute(comando);
             manager.RecreateConfig();
@@ -229,6 +229,29 @@ namespace jalriren.tests
             Assert.Contains("TICKET :    T9", slip);
             Assert.Matches(@"P100 +2 +1 +59[.,]90", slip);
             Assert.Equal(1, manager.SqlQuery("select IMPRESSO from LOJA_VENDA_TROCA").DataTable.Rows[0][0].ToInt32());
+        }
+    
+        /// <summary>SlipFechamentoCaixa: a cash register closing is printed with its amounts per payment type, and marked printed.</summary>
+        [Fact]
+        public void SlipFechamentoCaixa_ImprimeOFechamentoDoCaixa()
+        {
+            var fechamento = Guid.NewGuid();
+            var manager = AbrirLoja(
+                "insert into LOJA_VENDEDORES (VENDEDOR, NOME_VENDEDOR, CODIGO_FILIAL) values ('V1', 'JOAO', '000001')",
+                $"insert into LOJA_TERMINAIS (CODIGO_FILIAL, TERMINAL) values ('{Loja}', '001')",
+                "insert into TIPOS_PGTO (TIPO_PGTO, DESC_TIPO_PGTO) values ('D', 'DINHEIRO')",
+                $"insert into FECHAMENTO_CAIXA (ID, CODIGO_FILIAL, TERMINAL, OPERADOR, inicio, Fim, Impresso, tentativas, aceite) values ('{fechamento}', '{Loja}', '001', 'V1', '20261218 08:00', '20261218 18:00', 0, 1, 1)",
+                $"insert into fechamento_caixa_valores (ID, id_fechamento_caixa, TIPO_PGTO, valor_contabilizado, valor_em_caixa, divergencia) values (newid(), '{fechamento}', 'D', 150, 140, '-10')");
+            var impressora = ImpressoraDoTerminal("Caixa");
+            Servico.SlipFechamentoCaixa.dateValidate = DateTime.Now.AddDays(1);
+
+            Servico.SlipFechamentoCaixa.Start();
+            Servico.SlipFechamentoCaixa.Run();
+
+            var slip = Assert.Single(Impressos(impressora));
+            Assert.Matches(@"DINHEIRO +\S*150[.,]00 +\S*140[.,]00", slip);
+            Assert.Contains("USUARIO: JOAO", slip);
+            Assert.True(manager.SqlQuery("select Impresso from FECHAMENTO_CAIXA").DataTable.Rows[0][0].ToBoolean());
         }
     }
 }
