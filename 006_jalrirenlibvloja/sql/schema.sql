@@ -509,8 +509,8 @@ CREATE TABLE [FilaImpressaoPinCode] (
 
 CREATE TABLE [FilaImpressaoTroca] (
     [codigoFilial] varchar(100) NULL,
-    [ImpressaoMultiplosItens] varchar(100) NULL,
-    [ImpressaoPedido] varchar(100) NULL,
+    [ImpressaoMultiplosItens] bit NULL,
+    [ImpressaoPedido] bit NULL,
     [Impresso] bit NULL,
     [TERMINAL] varchar(100) NULL,
     [TICKET] varchar(100) NULL

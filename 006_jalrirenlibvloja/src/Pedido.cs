@@ -51,6 +51,7 @@ namespace jalriren.libvloja
                 Status = item["STATUS"].ToEnum(entities.StatusPedido.Aberto),
                 TipoPedido = item["TIPO_PEDIDO"].ToEnum(entities.TipoPedido.Loja),
                 Terminal = item["TERMINAL"]?.ToString()?.TrimEnd(),
+                TerminalPedido = new entities.Terminal { Codigo = item["TERMINAL"]?.ToString()?.TrimEnd() },
                 Qtde = item["QTDE_VENDA"].ToInt32(),
                 QtdeTroca = item["QTDE_TROCA"].ToInt32(),
                 ValorTroca = item["VALOR_TROCA"].ToDecimal(),

@@ -253,5 +253,28 @@ namespace jalriren.tests
             Assert.Contains("USUARIO: JOAO", slip);
             Assert.True(manager.SqlQuery("select Impresso from FECHAMENTO_CAIXA").DataTable.Rows[0][0].ToBoolean());
         }
+    
+        /// <summary>SlipPreTroca: the gift (exchange) slip of an order queued for printing lists the order's products.</summary>
+        [Fact]
+        public void SlipPreTroca_ImprimeOCupomDeTrocaDoPedido()
+        {
+            var manager = AbrirLoja(
+                $"insert into LOJA_TERMINAIS (CODIGO_FILIAL, TERMINAL) values ('{Loja}', '001')",
+                "insert into PRODUTOS (PRODUTO, DESC_PRODUTO, GRADE) values ('P100', 'CAMISETA BASICA', 'PMG')",
+                "insert into PRODUTO_CORES (PRODUTO, COR_PRODUTO, DESC_COR_PRODUTO) values ('P100', 1, 'AZUL')",
+                $"insert into LOJA_PEDIDO (PEDIDO, CODIGO_FILIAL_ORIGEM, TERMINAL, DATA, DATA_DIGITACAO, CANCELADO, DIGITACAO_ENCERRADA) values (66, '{Loja}', '001', getdate(), getdate(), 0, 1)",
+                $"insert into LOJA_PEDIDO_PRODUTO (PEDIDO, CODIGO_FILIAL_ORIGEM, ITEM, PRODUTO, COR_PRODUTO, TAMANHO, QTDE, PRECO_LIQUIDO, CANCELADO) values (66, '{Loja}', '001', 'P100', 1, 2, 1, 59.9, 0)",
+                $"insert into FilaImpressaoTroca (codigoFilial, TICKET, TERMINAL, ImpressaoPedido, ImpressaoMultiplosItens, Impresso) values ('{Loja}', '66', '001', 1, 0, 0)");
+            var impressora = ImpressoraDoTerminal("Presentes");
+            Servico.SlipPreTroca.dateValidate = DateTime.Now.AddDays(1);
+
+            Servico.SlipPreTroca.Start();
+            Servico.SlipPreTroca.Run();
+
+            var slip = Impressos(impressora).First();
+            Assert.Contains("Ticket: 66", slip);
+            Assert.Matches(@"P100 +CAMISETA BASICA +1", slip);
+            Assert.True(manager.SqlQuery("select Impresso from FilaImpressaoTroca").DataTable.Rows[0][0].ToBoolean());
+        }
     }
 }
