@@ -1,12 +1,13 @@
 using System;
 using System.IO;
+using System.Net;
 using jalriren.stubs.invoicy;
 
 namespace jalriren.tests
 {
     /// <summary>
     /// The InvoiCy stand-in (stubs/InvoiCy) for the tests: one server of this process on a free port, with
-    /// its documents in a new folder; the App.config's webRequestModules send the fixed InvoiCy hosts to it.
+    /// its documents in a new folder, and its IWebRequestCreate for the fixed InvoiCy hosts.
     /// </summary>
     public static class InvoiCyStandIn
     {
@@ -18,7 +19,7 @@ namespace jalriren.tests
         private static string Iniciar()
         {
             // Mono's System.Web puts its web.config reader in place of the process's configuration on its first
-            // use (a SOAP proxy is one); made to happen here, the test's App.config with its webRequestModules is put back.
+            // use (a SOAP proxy is one); made to happen here, the test's App.config is put back.
             var configSystem = typeof(System.Configuration.ConfigurationManager).GetField("configSystem", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
             var propria = configSystem.GetValue(null);
             new jalriren.biz.InvoicyRecepcao.recepcao().Dispose();
@@ -35,6 +36,11 @@ namespace jalriren.tests
                 {
                     new InvoiCyServer(porta, dir, "https://www.homologacao.nfce.fazenda.sp.gov.br/qrcode").Start();
                     InvoiCyWebRequestCreate.Endereco = $"http://127.0.0.1:{porta}/";
+                    // As the services host's App.config does (webRequestModules): the InvoiCy hosts fixed in
+                    // NFeMigrate go to the stand-in. Registered in code here, since the configuration may be
+                    // System.Web's (a store context being made) when WebRequest first reads it.
+                    WebRequest.RegisterPrefix("https://homolog.invoicy.com.br/", new InvoiCyWebRequestCreate());
+                    WebRequest.RegisterPrefix("https://consultahomolog.invoicy.com.br/", new InvoiCyWebRequestCreate());
                     return dir;
                 }
                 catch (System.Net.HttpListenerException) when (tentativa < 5)
