@@ -26,8 +26,8 @@ namespace jalriren.tests
             manager.SqlExecute($"delete from PARAMETROS where PARAMETRO = 'PKT_LOJA_VENDA'; insert into PARAMETROS (PARAMETRO, VALOR_ATUAL) values ('PKT_LOJA_VENDA', '{Loja}')");
             manager.SqlExecute($"insert into LOJAS_VAREJO (CODIGO_FILIAL, FILIAL) values ('{Loja}', 'LOJA TESTE')");
             manager.SqlExecute("insert into FILIAIS (FILIAL, COD_FILIAL, MATRIZ, CGC_CPF) values ('LOJA TESTE', '000001', 'LOJA TESTE', '12345678000199')");
-            manager.SqlExecute("insert into CADASTRO_CLI_FOR (NOME_CLIFOR, INATIVO, RAZAO_SOCIAL, RG_IE, ENDERECO, NUMERO, BAIRRO, CIDADE, UF, COD_MUNICIPIO_IBGE, CEP) " +
-                               "values ('LOJA TESTE', 0, 'LOJA TESTE LTDA', '111222333444', 'RUA A', '10', 'CENTRO', 'SAO PAULO', 'SP', '3550308', '01000000')");
+            manager.SqlExecute("insert into CADASTRO_CLI_FOR (CLIFOR, COD_CLIFOR, NOME_CLIFOR, INATIVO, RAZAO_SOCIAL, RG_IE, ENDERECO, NUMERO, BAIRRO, CIDADE, UF, COD_MUNICIPIO_IBGE, CEP) " +
+                               "values ('000001', '000001', 'LOJA TESTE', 0, 'LOJA TESTE LTDA', '111222333444', 'RUA A', '10', 'CENTRO', 'SAO PAULO', 'SP', '3550308', '01000000')");
             foreach (var comando in sql)
                 manager.SqlExecute(comando);
             manager.RecreateConfig();
@@ -136,6 +136,145 @@ namespace jalriren.tests
 
             Assert.Contains("<nCFe>000123</nCFe>", File.ReadAllText(Path.Combine(pasta, id + ".xml")));
             Assert.Equal(1, manager.SqlQuery("select CFEEnviado from LOJA_NOTA_FISCAL").DataTable.Rows[0][0].ToInt32());
+        }
+    
+        /// <summary>ImpressaoTEF: the card receipts of a closed order reach the terminal's printer, once.</summary>
+        [Fact]
+        public void ImpressaoTEF_ImprimeOsCuponsDoCartao()
+        {
+            var manager = AbrirLoja(
+                $"insert into LOJA_PEDIDO (PEDIDO, CODIGO_FILIAL_ORIGEM, TERMINAL, SUSPENSO, CANCELADO, DIGITACAO_ENCERRADA) values (77, '{Loja}', '001', 0, 0, 1)",
+                $"insert into TEF_QUEUE (ID, PEDIDO, TERMINAL, CODIGO_FILIAL_ORIGEM, PROCESSADO, RESULTADO, REIMPRIMIR, TIPO_PAGAMENTO, PARCELAS, VALOR, DATA, CUPOM_CLIENTE, CUPOM_LOJA) " +
+                $"values ('{Guid.NewGuid()}', 77, '001', '{Loja}', 1, 'APROVADA', 1, 'C', 1, 10, getdate(), 'VIA CLIENTE NSU 123', 'VIA LOJA NSU 123')");
+            var impressora = ImpressoraDoTerminal("Recibos");
+            Servico.ImpressaoTEF.dateValidate = DateTime.Now.AddDays(1);
+
+            Servico.ImpressaoTEF.Start();
+            Servico.ImpressaoTEF.Run();
+
+            var cupons = Impressos(impressora);
+            Assert.Equal(2, cupons.Length);
+            Assert.Contains("VIA CLIENTE NSU 123", cupons[0]);
+            Assert.Contains("VIA LOJA NSU 123", cupons[1]);
+        }
+    
+        /// <summary>SlipValeProduto: the gift voucher sold in an order is printed with its value and code, and marked printed.</summary>
+        [Fact]
+        public void SlipValeProduto_ImprimeOValePresenteDoPedido()
+        {
+            var manager = AbrirLoja(
+                "insert into CLIENTES_VAREJO (CODIGO_CLIENTE, CLIENTE_VAREJO, APELIDO) values ('C1', 'MARIA SILVA', 'MARIA')",
+                $"insert into LOJA_TERMINAIS (CODIGO_FILIAL, TERMINAL) values ('{Loja}', '001')",
+                $"insert into LOJA_PEDIDO (PEDIDO, CODIGO_FILIAL_ORIGEM, TERMINAL, CODIGO_CLIENTE, DATA, CANCELADO, DIGITACAO_ENCERRADA) values (88, '{Loja}', '001', 'C1', '2026-12-18', 0, 1)",
+                $"insert into LOJA_PEDIDO_PRODUTO (PEDIDO, CODIGO_FILIAL_ORIGEM, ValeProduto, ValeImpresso, NUMERO_VALE_PRODUTO, PRECO_LIQUIDO) values (88, '{Loja}', 1, 0, 'VP0001', 50)",
+                "insert into LJ_VALE_PRODUTO (NUMERO_TITULO, CHAVE_RETAGUARDA) values ('VP0001', 'K-0001')");
+            var impressora = ImpressoraDoTerminal("Vales");
+            Servico.SlipValeProduto.dateValidate = DateTime.Now.AddDays(1);
+
+            Servico.SlipValeProduto.Start();
+            Servico.SlipValeProduto.Run();
+
+            var vale = Assert.Single(Impressos(impressora));
+            Assert.Contains("VALOR DO VALE PRESENTE: R$ 50", vale);
+            Assert.Contains("VP0001", vale);
+            Assert.Contains("CLIENTE: MARIA", vale);
+            Assert.NotEqual(0, manager.SqlQuery("select ValeImpresso from LOJA_PEDIDO_PRODUTO").DataTable.Rows[0][0].ToInt32());
+        }
+    
+        /// <summary>SlipPreVenda: a suspended order (pre-sale) is printed with its products and marked printed.</summary>
+        [Fact]
+        public void SlipPreVenda_ImprimeAPreVendaSuspensa()
+        {
+            var manager = AbrirLoja(
+                "insert into CLIENTES_VAREJO (CODIGO_CLIENTE, CLIENTE_VAREJO, CPF_CGC) values ('C1', 'MARIA SILVA', '')",
+                $"insert into LOJA_TERMINAIS (CODIGO_FILIAL, TERMINAL) values ('{Loja}', '001')",
+                "insert into PRODUTOS (PRODUTO, DESC_PRODUTO, GRADE) values ('P100', 'CAMISETA BASICA', 'PMG')",
+                "insert into PRODUTO_CORES (PRODUTO, COR_PRODUTO, DESC_COR_PRODUTO) values ('P100', 1, 'AZUL')",
+                "insert into PRODUTOS_TAMANHOS (GRADE, NUMERO_TAMANHOS, TAMANHO_1, TAMANHO_2, TAMANHO_3) values ('PMG', '3', 'P', 'M', 'G')",
+                "insert into PRODUTOS_BARRA (PRODUTO, COR_PRODUTO, TAMANHO, GRADE, CODIGO_BARRA) values ('P100', 1, 2, 'M', '7890000000017')",
+                $"insert into LOJA_PEDIDO (PEDIDO, CODIGO_FILIAL_ORIGEM, TERMINAL, CODIGO_CLIENTE, SUSPENSO, SEQUENCIAL_PRE_VENDA, VENDEDOR) values (99, '{Loja}', '001', 'C1', '1', '555', 'V1')",
+                $"insert into LOJA_PEDIDO_PRODUTO (PEDIDO, CODIGO_FILIAL_ORIGEM, PRODUTO, COR_PRODUTO, TAMANHO, QTDE, PRECO_LIQUIDO, DATA_INCLUSAO, IMPRESSO) values (99, '{Loja}', 'P100', 1, 2, -2, 59.9, getdate(), 0)");
+            var impressora = ImpressoraDoTerminal("PreVenda");
+            Servico.SlipPreVenda.dateValidate = DateTime.Now.AddDays(1);
+
+            Servico.SlipPreVenda.Start();
+            Servico.SlipPreVenda.Run();
+
+            var slip = Assert.Single(Impressos(impressora));
+            Assert.Contains("ORCAMENTO", slip);
+            Assert.Contains("Nome: MARIA SILVA", slip);
+            Assert.Contains("CAMISETA BASICA", slip);
+            Assert.Matches(@"VALOR A PAGAR +119[.,]80", slip);
+            Assert.Equal(1, manager.SqlQuery("select IMPRESSO from LOJA_PEDIDO_PRODUTO").DataTable.Rows[0][0].ToInt32());
+        }
+    
+        /// <summary>Troca: the exchange slip of a sale's returned items reaches the terminal's printer (LOJA_TERMINAIS).</summary>
+        [Fact]
+        public void Troca_ImprimeOSlipDaTrocaNaImpressoraDoTerminal()
+        {
+            var impressora = NovaImpressora("Trocas");
+            var manager = AbrirLoja(
+                "insert into CLIENTES_VAREJO (CODIGO_CLIENTE, CLIENTE_VAREJO, CPF_CGC) values ('C1', 'MARIA SILVA', '')",
+                $"insert into LOJA_TERMINAIS (CODIGO_FILIAL, TERMINAL, IMPRESSORA, CODIGO_IMPRESSORA) values ('{Loja}', '001', '{impressora}', '1')",
+                "insert into PRODUTOS (PRODUTO, DESC_PRODUTO, GRADE) values ('P100', 'CAMISETA BASICA', 'PMG')",
+                "insert into PRODUTO_CORES (PRODUTO, COR, COR_PRODUTO, DESC_COR_PRODUTO) values ('P100', '1', 1, 'AZUL')",
+                $"insert into LOJA_VENDA (CODIGO_FILIAL, TICKET, DATA_VENDA, TERMINAL, CODIGO_CLIENTE, DATA_DIGITACAO) values ('{Loja}', 'T9', '20261218', '001', 'C1', getdate())",
+                $"insert into LOJA_VENDA_TROCA (CODIGO_FILIAL, TICKET, DATA_VENDA, ITEM, PRODUTO, COR_PRODUTO, TAMANHO, QTDE, PRECO_LIQUIDO, IMPRESSO) values ('{Loja}', 'T9', '20261218', '001', 'P100', '1', 2, 1, 59.9, 0)");
+            Servico.Troca.dateValidate = DateTime.Now.AddDays(1);
+
+            Servico.Troca.Start();
+            Servico.Troca.Run();
+
+            var slip = Assert.Single(Impressos(impressora));
+            Assert.Contains("TICKET :    T9", slip);
+            Assert.Matches(@"P100 +2 +1 +59[.,]90", slip);
+            Assert.Equal(1, manager.SqlQuery("select IMPRESSO from LOJA_VENDA_TROCA").DataTable.Rows[0][0].ToInt32());
+        }
+    
+        /// <summary>SlipFechamentoCaixa: a cash register closing is printed with its amounts per payment type, and marked printed.</summary>
+        [Fact]
+        public void SlipFechamentoCaixa_ImprimeOFechamentoDoCaixa()
+        {
+            var fechamento = Guid.NewGuid();
+            var manager = AbrirLoja(
+                "insert into LOJA_VENDEDORES (VENDEDOR, NOME_VENDEDOR, CODIGO_FILIAL) values ('V1', 'JOAO', '000001')",
+                $"insert into LOJA_TERMINAIS (CODIGO_FILIAL, TERMINAL) values ('{Loja}', '001')",
+                "insert into TIPOS_PGTO (TIPO_PGTO, DESC_TIPO_PGTO) values ('D', 'DINHEIRO')",
+                $"insert into FECHAMENTO_CAIXA (ID, CODIGO_FILIAL, TERMINAL, OPERADOR, inicio, Fim, Impresso, tentativas, aceite) values ('{fechamento}', '{Loja}', '001', 'V1', '20261218 08:00', '20261218 18:00', 0, 1, 1)",
+                $"insert into fechamento_caixa_valores (ID, id_fechamento_caixa, TIPO_PGTO, valor_contabilizado, valor_em_caixa, divergencia) values (newid(), '{fechamento}', 'D', 150, 140, '-10')");
+            var impressora = ImpressoraDoTerminal("Caixa");
+            Servico.SlipFechamentoCaixa.dateValidate = DateTime.Now.AddDays(1);
+
+            Servico.SlipFechamentoCaixa.Start();
+            Servico.SlipFechamentoCaixa.Run();
+
+            var slip = Assert.Single(Impressos(impressora));
+            Assert.Matches(@"DINHEIRO +\S*150[.,]00 +\S*140[.,]00", slip);
+            Assert.Contains("USUARIO: JOAO", slip);
+            Assert.True(manager.SqlQuery("select Impresso from FECHAMENTO_CAIXA").DataTable.Rows[0][0].ToBoolean());
+        }
+    
+        /// <summary>SlipPreTroca: the gift (exchange) slip of an order queued for printing lists the order's products.</summary>
+        [Fact]
+        public void SlipPreTroca_ImprimeOCupomDeTrocaDoPedido()
+        {
+            var manager = AbrirLoja(
+                $"insert into LOJA_TERMINAIS (CODIGO_FILIAL, TERMINAL) values ('{Loja}', '001')",
+                "insert into PRODUTOS (PRODUTO, DESC_PRODUTO, GRADE) values ('P100', 'CAMISETA BASICA', 'PMG')",
+                "insert into PRODUTO_CORES (PRODUTO, COR_PRODUTO, DESC_COR_PRODUTO) values ('P100', 1, 'AZUL')",
+                $"insert into LOJA_PEDIDO (PEDIDO, CODIGO_FILIAL_ORIGEM, TERMINAL, DATA, DATA_DIGITACAO, CANCELADO, DIGITACAO_ENCERRADA) values (66, '{Loja}', '001', getdate(), getdate(), 0, 1)",
+                $"insert into LOJA_PEDIDO_PRODUTO (PEDIDO, CODIGO_FILIAL_ORIGEM, ITEM, PRODUTO, COR_PRODUTO, TAMANHO, QTDE, PRECO_LIQUIDO, CANCELADO) values (66, '{Loja}', '001', 'P100', 1, 2, 1, 59.9, 0)",
+                $"insert into FilaImpressaoTroca (codigoFilial, TICKET, TERMINAL, ImpressaoPedido, ImpressaoMultiplosItens, Impresso) values ('{Loja}', '66', '001', 1, 0, 0)");
+            var impressora = ImpressoraDoTerminal("Presentes");
+            Servico.SlipPreTroca.dateValidate = DateTime.Now.AddDays(1);
+
+            Servico.SlipPreTroca.Start();
+            Servico.SlipPreTroca.Run();
+
+            var slip = Impressos(impressora).First();
+            Assert.Contains("Ticket: 66", slip);
+            Assert.Matches(@"P100 +CAMISETA BASICA +1", slip);
+            Assert.True(manager.SqlQuery("select Impresso from FilaImpressaoTroca").DataTable.Rows[0][0].ToBoolean());
         }
     }
 }
