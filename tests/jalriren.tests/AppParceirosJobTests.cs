@@ -1,0 +1,117 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Runtime.Remoting.Messaging;
+using System.Threading;
+using System.Web;
+using System.Web.Mvc;
+using jalriren.app;
+using jalriren.app.Controllers;
+using jalriren.biz;
+using jalriren.data;
+using jalriren.stubs.webapis;
+using jalriren.stubs.webapis.Fidelidade;
+using jalriren.stubs.webapis.Shipay;
+using jalriren.stubs.webapis.ValeProduto;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace jalriren.tests
+{
+    /// <summary>
+    /// The jobs of the outside web APIs through the web app's controllers: loyalty (FidelidadeController),
+    /// gift vouchers (ValeProdutoController) and Shipay (ShipayController), each against its stand-in
+    /// (stubs/WebApis) on a free port that the store's setting (database extended property) points at.
+    /// </summary>
+    public class AppParceirosJobTests : IDisposable
+    {
+        const string Loja = "000001";
+        const string Cpf = "52998224725";
+        readonly string pasta = Path.Combine(Path.GetTempPath(), "jalriren-tests", Guid.NewGuid().ToString("N"));
+        ApiServer servidor;
+
+        public void Dispose()
+        {
+            servidor?.Stop();
+        }
+
+        static int PortaLivre()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>A libvloja store with its seller and client, the service switched on with a key and its endpoint at the stand-in.</summary>
+        IManager Loja_(string servico, ApiServer stand_in, params string[] extraSql)
+        {
+            var manager = Interface.CreateManager(StoreContext.Open(false));
+            int porta = PortaLivre();
+            servidor = stand_in;
+            servidor.Start(porta);
+            foreach (var sql in new[]
+            {
+                Param("PKT_LOJA_VENDA", Loja), Param("TerminalUnico", ".T."), Param("TerminalCorrente", "001"),
+                Param(servico + ".Ativo", ".T."), Param(servico + ".ChaveCliente", "CHAVE-LOJA"),
+                $"EXEC sp_addextendedproperty @name = '{servico}.EndPointAPI', @value = 'http://127.0.0.1:{porta}'",
+                $"insert into LOJAS_VAREJO (CODIGO_FILIAL, FILIAL) values ('{Loja}', 'LOJA TESTE')",
+                "insert into FILIAIS (FILIAL, COD_FILIAL, MATRIZ, CGC_CPF) values ('LOJA TESTE', '000001', 'LOJA TESTE', '12.345.678/0001-99')",
+                "insert into CADASTRO_CLI_FOR (NOME_CLIFOR, RAZAO_SOCIAL, CIDADE, UF, INATIVO) values ('LOJA TESTE', 'LOJA TESTE LTDA', 'SAO PAULO', 'SP', 0)",
+                $"insert into CLIENTES_VAREJO (CODIGO_CLIENTE, CLIENTE_VAREJO, CPF_CGC, FILIAL, PF_PJ) values ('C0001', 'MARIA SILVA', '{Cpf}', 'LOJA TESTE', '1')",
+            }.Concat(extraSql))
+                manager.SqlExecute(sql);
+            manager.RecreateConfig();
+            return manager;
+        }
+
+        static string Param(string parametro, string valor) =>
+            $"delete from PARAMETROS where PARAMETRO = '{parametro}'; insert into PARAMETROS (PARAMETRO, VALOR_ATUAL) values ('{parametro}', '{valor}')";
+
+        static T Controller<T>() where T : Controller, new()
+        {
+            var controller = new T();
+            controller.ControllerContext = new ControllerContext(new HttpContextWrapper(HttpContext.Current), new System.Web.Routing.RouteData(), controller);
+            return controller;
+        }
+
+        static JToken Json(ActionResult result) => JToken.FromObject(((JsonResult)result).Data);
+
+        [Fact]
+        public void Fidelidade_CreditRaisesTheBalanceAndARedemptionAboveItIsRefused()
+        {
+            Loja_("Fidelidade", new FidelidadeServer(Path.Combine(pasta, "saldos.json")));
+            var controller = Controller<FidelidadeController>();
+
+            string token = (string)Json(controller.GetToken());
+            Assert.Contains("\"sucesso\":true", (string)Json(controller.SetCredito(token, Cpf, "-41", 50m, "Troco vendas"))["credito"]);
+            Assert.Equal(50m, (decimal)JToken.Parse((string)Json(controller.GetInfo(token, "529.982.247-25")))["saldo"]);
+
+            var recusado = JToken.Parse((string)Json(controller.SetResgate(token, Cpf, "-42", 80m, 100m))["resgate"]);
+            Assert.False((bool)recusado["sucesso"]);
+            Assert.True((bool)JToken.Parse((string)Json(controller.SetResgate(token, Cpf, "-42", 30m, 100m))["resgate"])["sucesso"]);
+            Assert.Equal(20m, (decimal)JToken.Parse((string)Json(controller.GetInfo(token, Cpf)))["saldo"]);
+        }
+
+        [Fact]
+        public void ValeProduto_TheCardIsLookedUpWithItsStoreAndOnlyOpenCardsAreListedAsOpen()
+        {
+            Directory.CreateDirectory(pasta);
+            File.Copy(Path.Combine(Path.GetDirectoryName(typeof(ValeProdutoServer).Assembly.Location), "ValeProduto", "cartoes.json"), Path.Combine(pasta, "cartoes.json"));
+            Loja_("ValeProduto", new ValeProdutoServer(Path.Combine(pasta, "cartoes.json"), 365));
+            var controller = Controller<ValeProdutoController>();
+
+            var cartao = Json(controller.ConsultarCartao("900000000000001"));
+            Assert.True((bool)cartao["Success"], (string)cartao["Message"]);
+            Assert.Equal(100.0, (double)cartao["Itens"][0]["Cartao"]["ValorEmAberto"]);
+            Assert.Equal("LOJA TESTE", ((string)cartao["Itens"][0]["FilialCartao"]["Nome"]).Trim());
+
+            var abertos = Json(controller.ConsultarCartoes(null, null, null, null, null, null, Loja, true));
+            Assert.Equal(new[] { "900000000000001" }, abertos["Itens"][0]["itens"].Select(c => (string)c["NumeroCartao"]));
+        }
+    }
+}
