@@ -12,6 +12,7 @@ using jalriren.app;
 using jalriren.app.Controllers;
 using jalriren.biz;
 using jalriren.data;
+using jalriren.entities;
 using jalriren.stubs.webapis;
 using jalriren.stubs.webapis.Fidelidade;
 using jalriren.stubs.webapis.Shipay;
@@ -112,6 +113,66 @@ namespace jalriren.tests
 
             var abertos = Json(controller.ConsultarCartoes(null, null, null, null, null, null, Loja, true));
             Assert.Equal(new[] { "900000000000001" }, abertos["Itens"][0]["itens"].Select(c => (string)c["NumeroCartao"]));
+        }
+
+        /// <summary>The web app's request start, as the host runs it before the controller's action.</summary>
+        class Aplicacao : MvcApplication
+        {
+            public void AntesDaAcao() => Application_PreRequestHandlerExecute();
+        }
+
+        /// <summary>
+        /// Runs an async action of the web app as its host does: the request's context set by the app's
+        /// request start, the awaits of the action continuing on other threads (no synchronization context).
+        /// </summary>
+        static JToken Executar(Func<System.Threading.Tasks.Task<ActionResult>> acao)
+        {
+            var contexto = SynchronizationContext.Current;
+            var pedido = HttpContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            try
+            {
+                new Aplicacao().AntesDaAcao();
+                return Json(acao().GetAwaiter().GetResult());
+            }
+            finally
+            {
+                // The request ends: its context is the thread's own again (the host sets it per request).
+                CallContext.FreeNamedDataSlot("c");
+                HttpContext.Current = pedido;
+                SynchronizationContext.SetSynchronizationContext(contexto);
+            }
+        }
+
+        [Fact]
+        public void Shipay_OrderIsMadePendingThenPaidThroughTheWalletAndAnotherIsCancelled()
+        {
+            var manager = Loja_("Shipay", new ShipayServer(Path.Combine(pasta, "pedidos.json"), new[] { "pix" }),
+                Param("PKT_LOJA_VENDEDOR", "V1"), Param("PKT_LOJA_OPERACAO", "01"), Param("PermiteVendaSemCliente", ".T."),
+                $"insert into LOJA_VENDEDORES (VENDEDOR, VENDEDOR_APELIDO, NOME_VENDEDOR, CODIGO_FILIAL) values ('V1', 'ANA', 'ANA LIMA', '{Loja}')",
+                "insert into LOJA_OPERACOES_VENDA (OPERACAO_VENDA, CODIGO_TAB_PRECO) values ('01', 'VJ')",
+                "insert into TABELAS_PRECO (CODIGO_TAB_PRECO, TABELA, MOEDA) values ('VJ', 'VAREJO', 'R$')",
+                "insert into SEQUENCIAIS (TABELA_COLUNA, SEQUENCIA, TAMANHO) values ('LOJA_PEDIDO.PEDIDOPOCKET', '000041', 6)");
+            var vendedor = new entities.Vendedor { Codigo = "V1", Nome = "ANA" };
+            string pedido = biz.Pedido.Save(new entities.Pedido { Vendedor = vendedor, Operador = vendedor }).Numero;
+            var controller = Controller<ShipayController>();
+
+            var ordem = Executar(() => controller.ExecuteOrder(pedido, 35m, "pix", Cpf));
+            Assert.True((bool)ordem["Success"], (string)ordem["Message"]);
+            var resposta = ordem["Itens"][0]["response"];
+            Assert.Equal(ShipayStatusResult.pending, ordem["Itens"][0]["statusPay"].ToObject<ShipayStatusResult>());
+            string orderId = (string)resposta["order_id"], shipayId = (string)resposta["shipay_id"];
+            Assert.Equal(ShipayStatusResult.pending, Executar(() => controller.GetStatusShiPay(orderId, pedido, 35m, "pix", shipayId)).ToObject<ShipayStatusResult>());
+
+            // The buyer pays in the wallet: the stand-in's own route.
+            using (var http = new HttpClient())
+                http.PostAsync(manager.Config.Shipay.EndPointAPI + "/pagar/" + orderId, new StringContent("")).Result.EnsureSuccessStatusCode();
+            Assert.Equal(ShipayStatusResult.approved, Executar(() => controller.GetStatusShiPay(orderId, pedido, 35m, "pix", shipayId)).ToObject<ShipayStatusResult>());
+
+            // Another charge of the order, dropped: the pending one is cancelled at Shipay.
+            string outra = (string)Executar(() => controller.ExecuteOrder(pedido, 10m, "pix", Cpf))["Itens"][0]["response"]["order_id"];
+            Assert.Empty(Executar(() => controller.CancelIgnoredOrder(outra, pedido))["Messages"]);   // the action tells no success, only errors
+            Assert.Equal("cancelled", (string)JObject.Parse(File.ReadAllText(Path.Combine(pasta, "pedidos.json")))[outra]["status"]);
         }
     }
 }
