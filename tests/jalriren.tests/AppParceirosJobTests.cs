@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
-using System.Runtime.Remoting.Messaging;
 using System.Threading;
 using System.Web;
 using System.Web.Mvc;
@@ -115,15 +114,9 @@ namespace jalriren.tests
             Assert.Equal(new[] { "900000000000001" }, abertos["Itens"][0]["itens"].Select(c => (string)c["NumeroCartao"]));
         }
 
-        /// <summary>The web app's request start, as the host runs it before the controller's action.</summary>
-        class Aplicacao : MvcApplication
-        {
-            public void AntesDaAcao() => Application_PreRequestHandlerExecute();
-        }
-
         /// <summary>
-        /// Runs an async action of the web app as its host does: the request's context set by the app's
-        /// request start, the awaits of the action continuing on other threads (no synchronization context).
+        /// Runs an async action of the web app as its host does: the awaits of the action continue on other
+        /// threads, which see the request's context only through what the app's action filter sets.
         /// </summary>
         static JToken Executar(Func<System.Threading.Tasks.Task<ActionResult>> acao)
         {
@@ -132,13 +125,15 @@ namespace jalriren.tests
             SynchronizationContext.SetSynchronizationContext(null);
             try
             {
-                new Aplicacao().AntesDaAcao();
-                return Json(acao().GetAwaiter().GetResult());
+                var filtro = new RequestContextFilter();
+                filtro.OnActionExecuting(new ActionExecutingContext { ActionDescriptor = new System.Web.Mvc.Async.TaskAsyncActionDescriptor(
+                    typeof(ShipayController).GetMethod("ExecuteOrder"), "ExecuteOrder", new System.Web.Mvc.Async.ReflectedAsyncControllerDescriptor(typeof(ShipayController))) });
+                var resultado = acao().GetAwaiter().GetResult();
+                filtro.OnActionExecuted(null);
+                return Json(resultado);
             }
             finally
             {
-                // The request ends: its context is the thread's own again (the host sets it per request).
-                CallContext.FreeNamedDataSlot("c");
                 HttpContext.Current = pedido;
                 SynchronizationContext.SetSynchronizationContext(contexto);
             }
