@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -116,19 +115,28 @@ namespace jalriren.tests
         }
 
         /// <summary>
-        /// Runs an async action of the web app as its host does: the app's request hook runs first, then the
-        /// awaits of the action continue on other threads, with no synchronization context.
+        /// Runs an async action of the web app as its host does: the awaits of the action continue on other
+        /// threads, which see the request's context only through what the app's action filter sets.
         /// </summary>
         static JToken Executar(Func<System.Threading.Tasks.Task<ActionResult>> acao)
         {
+            var contexto = SynchronizationContext.Current;
             var pedido = HttpContext.Current;
-            return System.Threading.Tasks.Task.Run(() =>
+            SynchronizationContext.SetSynchronizationContext(null);
+            try
+            {
+                var filtro = new RequestContextFilter();
+                filtro.OnActionExecuting(new ActionExecutingContext { ActionDescriptor = new System.Web.Mvc.Async.TaskAsyncActionDescriptor(
+                    typeof(ShipayController).GetMethod("ExecuteOrder"), "ExecuteOrder", new System.Web.Mvc.Async.ReflectedAsyncControllerDescriptor(typeof(ShipayController))) });
+                var resultado = acao().GetAwaiter().GetResult();
+                filtro.OnActionExecuted(null);
+                return Json(resultado);
+            }
+            finally
             {
                 HttpContext.Current = pedido;
-                typeof(jalriren.app.MvcApplication).GetMethod("Application_PreRequestHandlerExecute", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .Invoke(new jalriren.app.MvcApplication(), null);
-                return Json(acao().GetAwaiter().GetResult());
-            }).Result;
+                SynchronizationContext.SetSynchronizationContext(contexto);
+            }
         }
 
         [Fact]
