@@ -2795,6 +2795,31 @@ BEGIN
 END
 GO
 
+-- The rate of a tax (@ID_IMPOSTO, 1 = ICMS) for a fiscal classification sold by a store to a customer. No table of this
+-- schema ties an exception to a classification, customer or store, so it is the tax's own rate.
+CREATE FUNCTION [dbo].[FN_TAXEXCEPTION] (@CLASSIF_FISCAL varchar(10), @CLIFOR varchar(6), @FILIAL varchar(25), @ID_IMPOSTO int, @DATA datetime)
+RETURNS numeric(14,2)
+AS
+BEGIN
+    RETURN (SELECT ALIQUOTA FROM [CTB_LX_IMPOSTO_TIPO] WHERE ID_IMPOSTO = @ID_IMPOSTO)
+END
+GO
+-- A text as the NF-e takes it: accented letters and cedilla become plain letters.
+CREATE FUNCTION [dbo].[FX_REPLACE_CARACTER_ESPECIAL_NFE] (@TIPO int, @TEXTO varchar(8000))
+RETURNS varchar(8000)
+AS
+BEGIN
+    DECLARE @DE nvarchar(60), @PARA varchar(60), @I int
+    SELECT @DE = N'áàâãäéèêëíìîïóòôõöúùûüçñÁÀÂÃÄÉÈÊËÍÌÎÏÓÒÔÕÖÚÙÛÜÇÑ', @PARA = 'aaaaaeeeeiiiiooooouuuucnAAAAAEEEEIIIIOOOOOUUUUCN', @I = 1
+    WHILE @I <= LEN(@DE)
+    BEGIN
+        SET @TEXTO = REPLACE(@TEXTO, SUBSTRING(@DE, @I, 1), SUBSTRING(@PARA, @I, 1))
+        SET @I = @I + 1
+    END
+    RETURN @TEXTO
+END
+GO
+
 -- Stored procedures of the ERP that the layer calls and Config.ValidProcedures requires (OBJECT_ID(name, 'P')).
 -- Their bodies are not in this repository: each stops with an error naming it, except SP_GETNEXTFISCALNUMBER,
 -- whose work (the next invoice number of the store and series) is plain. Parameters as the callers pass them.
