@@ -2821,8 +2821,9 @@ END
 GO
 
 -- Stored procedures of the ERP that the layer calls and Config.ValidProcedures requires (OBJECT_ID(name, 'P')).
--- Their bodies are not in this repository: each stops with an error naming it, except SP_GETNEXTFISCALNUMBER,
--- whose work (the next invoice number of the store and series) is plain. Parameters as the callers pass them.
+-- Those whose work follows from their callers have plain bodies (SP_GETNEXTFISCALNUMBER: the next invoice number of
+-- the store and series; the notes made from a movement; the complementary note); the others stop with an error naming
+-- them. Parameters as the callers pass them.
 GO
 CREATE PROCEDURE [SP_GETNEXTFISCALNUMBER] @FILIAL varchar(25), @SERIE_NF varchar(6)
 AS
