@@ -276,5 +276,45 @@ namespace jalriren.tests
             Assert.Matches(@"P100 +CAMISETA BASICA +1", slip);
             Assert.True(manager.SqlQuery("select Impresso from FilaImpressaoTroca").DataTable.Rows[0][0].ToBoolean());
         }
+        /// <summary>ImpressaoEtiquetaAPI: a label plan queued at the label print API (the stand-in) reaches the label printer, and the API marks it printed.</summary>
+        [Fact]
+        public void ImpressaoEtiquetaAPI_ImprimeOPlanoPendenteDaApi()
+        {
+            var livre = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            livre.Start();
+            var porta = ((System.Net.IPEndPoint)livre.LocalEndpoint).Port;
+            livre.Stop();
+            var pasta = Path.Combine(Path.GetTempPath(), "jalriren-tests", Guid.NewGuid().ToString("N"));
+            var api = new jalriren.stubs.etiquetaapi.EtiquetaApiServer(porta, Path.Combine(pasta, "planos"), Path.Combine(pasta, "impressas"));
+            api.Start();
+            try
+            {
+                var impressora = NovaImpressora("EtiquetasAPI");
+                AbrirLoja();
+                StoreContext.SetAppSetting("Impressora.URLAPI", $"http://127.0.0.1:{porta}/");
+                StoreContext.SetAppSetting("Impressora.impressoraID", Guid.NewGuid().ToString());
+                StoreContext.SetAppSetting("Impressora.Etiquetas", impressora);
+                var plano = new CoreEtiqueta<jalriren.entities.PlanoImpressaoEtiqueta, jalriren.entities.PlanoImpressaoEtiqueta>().Post(new jalriren.entities.PlanoImpressaoEtiqueta
+                {
+                    Nome = "VITRINE",
+                    Etiquetas = new System.Collections.Generic.List<jalriren.entities.EtiquetaProduto>
+                    {
+                        new jalriren.entities.EtiquetaProduto { CodigoBarra = "7890000000017", CodigoProduto = "P100", NomeProduto = "CAMISETA BASICA", Cor = "AZUL", Grade = "M", Preco = 59.9m, Quantidade = 2 }
+                    }
+                }, "/Etiqueta/Imprimir");
+
+                Servico.ImpressaoEtiquetaAPI.Start();
+                Servico.ImpressaoEtiquetaAPI.Run();
+
+                var etiquetas = Assert.Single(Impressos(impressora));
+                Assert.Equal(2, etiquetas.Split(new[] { "A7890000000017" }, StringSplitOptions.None).Length - 1);
+                Assert.Contains("CAMISETA BASICA", etiquetas);
+                Assert.Contains("\"Impresso\": true", File.ReadAllText(Path.Combine(pasta, "planos", plano.ID + ".json")));
+            }
+            finally
+            {
+                api.Stop();
+            }
+        }
     }
 }
