@@ -230,7 +230,8 @@ namespace jalriren.libvloja
                 Produto = new entities.Produto
                 {
                     Codigo = item["PRODUTO"]?.ToString()?.TrimEnd(),
-                    Nome = item["DESC_PRODUTO"]?.ToString()?.TrimEnd()
+                    Nome = item["DESC_PRODUTO"]?.ToString()?.TrimEnd(),
+                    Unidade = item["UNIDADE"]?.ToString()?.TrimEnd()
                 },
                 Cor = item["COR_PRODUTO"]?.ToString()?.Trim(),
                 DescricaoCor = item["DESC_COR_PRODUTO"]?.ToString()?.Trim(),
@@ -261,7 +262,7 @@ namespace jalriren.libvloja
         /// <summary>Itens do pedido @PEDIDO da loja @CODIGO_FILIAL_LOJA (parâmetros de ParametrosItens).</summary>
         private string GetQueryItens(string tabela, bool omni)
         {
-            return $@"select a.PEDIDO, a.ITEM, a.CODIGO_BARRA, a.PRODUTO, p.DESC_PRODUTO, a.COR_PRODUTO, pc.DESC_COR_PRODUTO, a.TAMANHO,
+            return $@"select a.PEDIDO, a.ITEM, a.CODIGO_BARRA, a.PRODUTO, p.DESC_PRODUTO, p.UNIDADE, a.COR_PRODUTO, pc.DESC_COR_PRODUTO, a.TAMANHO,
                         GRADE = (select top 1 pb.GRADE from PRODUTOS_BARRA pb where pb.PRODUTO = a.PRODUTO and pb.COR_PRODUTO = a.COR_PRODUTO and pb.TAMANHO = a.TAMANHO),
                         a.QTDE, a.PRECO_LIQUIDO, DESCONTO_ITEM = isnull(a.DESCONTO_ITEM, 0), a.CANCELADO,
                         VALEPRODUTO = {(omni ? "0" : "isnull(a.VALEPRODUTO, 0)")}, NUMERO_VALE_PRODUTO = {(omni ? "null" : "a.NUMERO_VALE_PRODUTO")},
@@ -440,13 +441,18 @@ namespace jalriren.libvloja
 
         public List<entities.Pedido> GetPedidosImpressaoOMNI(string terminal)
         {
+            var terminais = (terminal ?? "").Split(',').Select(t => t.Trim().Trim('\'')).Where(t => t.Length > 0).Select((t, i) => new PairColumnValue("TERMINAL" + i, t)).ToList();
             var query = $@"select * from ({GetQuery()}) as sub
                     where sub.PEDIDO_OMNI is not null and isnull(sub.IMPRESSO_OMNI, 0) = 0
-                        {(string.IsNullOrWhiteSpace(terminal) ? "" : "and sub.TERMINAL = @TERMINAL")}";
+                        {(terminais.Count == 0 ? "" : "and sub.TERMINAL in (" + string.Join(", ", terminais.Select(t => t.ParameterName)) + ")")}";
 
-            var pedidos = ConvertData(_manager.SqlQuery(query, Loja, new PairColumnValue("TERMINAL", terminal)));
+            var pedidos = ConvertData(_manager.SqlQuery(query, terminais.Concat(new[] { Loja }).ToArray()));
             foreach (var pedido in pedidos)
+            {
                 pedido.Itens = GetItens(pedido.Numero);
+                if (pedido.Cliente != null)
+                    pedido.Cliente.Endereco = new Cliente(_manager).Get(pedido.Cliente.Codigo)?.Endereco;
+            }
             return pedidos;
         }
 

@@ -316,5 +316,27 @@ namespace jalriren.tests
                 api.Stop();
             }
         }
+        /// <summary>ImpressaoSlipOMNI: an online order of the terminal is printed with its site items and the customer's address, and marked printed; another terminal's order waits.</summary>
+        [Fact]
+        public void ImpressaoSlipOMNI_ImprimeOPedidoOnlineDoTerminal()
+        {
+            var manager = AbrirLoja(
+                "insert into CLIENTES_VAREJO (CODIGO_CLIENTE, CLIENTE_VAREJO, CPF_CGC, ENDERECO, BAIRRO, CIDADE, UF) values ('C1', 'MARIA SILVA', '12345678909', 'RUA DAS FLORES', 'CENTRO', 'CAMPINAS', 'SP')",
+                "insert into PRODUTOS (PRODUTO, DESC_PRODUTO, GRADE, UNIDADE) values ('P100', 'CAMISETA BASICA', 'PMG', 'UN')",
+                $"insert into LOJA_PEDIDO (PEDIDO, CODIGO_FILIAL_ORIGEM, TERMINAL, CODIGO_CLIENTE, PEDIDO_OMNI, IMPRESSO_OMNI, DATA, DATA_DIGITACAO) values (31, '{Loja}', '001', 'C1', 'V-100', 0, getdate(), getdate())",
+                $"insert into LOJA_PEDIDO (PEDIDO, CODIGO_FILIAL_ORIGEM, TERMINAL, CODIGO_CLIENTE, PEDIDO_OMNI, IMPRESSO_OMNI, DATA, DATA_DIGITACAO) values (32, '{Loja}', '002', 'C1', 'V-101', 0, getdate(), getdate())",
+                $"insert into LOJA_PEDIDO_PRODUTO_OMNI (PEDIDO, CODIGO_FILIAL_ORIGEM, ITEM, PRODUTO, COR_PRODUTO, TAMANHO, QTDE, PRECO_LIQUIDO, DESCONTO_ITEM, CANCELADO) values (31, '{Loja}', '001', 'P100', '1', 2, 2, 59.9, 0, 0)");
+            var impressora = ImpressoraDoTerminal("Omni");
+
+            Servico.ImpressaoSlipOMNI.Start();
+            Servico.ImpressaoSlipOMNI.Run();
+
+            var slip = string.Concat(Impressos(impressora));
+            Assert.Contains("Pedido Site: V-100", slip);
+            Assert.Contains("P100 CAMISETA BASICA", slip);
+            Assert.Matches(@"2 +UN +59[.,]90? +119[.,]80?", slip);
+            Assert.Contains("RUA DAS FLORES,CENTRO,CAMPINAS-SP", slip);
+            Assert.Equal("31", manager.SqlQueryUniq("select PEDIDO from LOJA_PEDIDO where IMPRESSO_OMNI = 1"));
+        }
     }
 }

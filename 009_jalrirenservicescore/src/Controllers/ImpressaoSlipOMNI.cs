@@ -27,6 +27,7 @@ namespace jalriren.services.core.Controllers
 
             foreach (Pedido pedido in pedidos)
             {
+                pedido.TerminalPedido.Impressora = jalriren.biz.Terminal.GetTerminalImpressora(pedido.TerminalPedido.Codigo, Settings.Aplicacao.AplicationName)?.Impressora;
                 ImprimirSlipOMNI(pedido);
                 jalriren.biz.Pedido.SetImpressoOMNI(pedido.Numero, pedido.Filial.Codigo);
             }
