@@ -338,5 +338,32 @@ namespace jalriren.tests
             Assert.Contains("RUA DAS FLORES,CENTRO,CAMPINAS-SP", slip);
             Assert.Equal("31", manager.SqlQueryUniq("select PEDIDO from LOJA_PEDIDO where IMPRESSO_OMNI = 1"));
         }
+        /// <summary>ImpressaoNFCe: the receipt (DANFE) of an authorised NFC-e of the terminal reaches its printer with the note's lines, and the note is marked printed.</summary>
+        [Fact]
+        public void ImpressaoNFCe_ImprimeODanfeDaNotaAutorizada()
+        {
+            Directory.CreateDirectory("c:/temp");   // Run notes its steps under c:\temp
+            var impressora = NovaImpressora("NFCe");
+            var chave = "35261212345678000199650010000004561000004561";
+            var manager = AbrirLoja(
+                "insert into CTB_ESPECIE_SERIE (ESPECIE_SERIE, NUMERO_MODELO_FISCAL) values ('NFCE', '65')",
+                "insert into SERIES_NF (SERIE_NF, ESPECIE_SERIE, DESCRICAO) values ('65', 'NFCE', 'NFCE 65')",
+                $"insert into LOJA_TERMINAIS (CODIGO_FILIAL, TERMINAL, IMPRESSORA, CODIGO_IMPRESSORA) values ('{Loja}', '001', '{impressora}', '1')",
+                $"insert into LOJA_VENDA_PGTO (CODIGO_FILIAL, TERMINAL, LANCAMENTO_CAIXA, NUMERO_FISCAL_VENDA, SERIE_NF_SAIDA) values ('{Loja}', '001', '000456', '000456', '65')",
+                "insert into LOJA_NOTA_FISCAL (CODIGO_FILIAL, NF_NUMERO, SERIE_NF, EMISSAO, STATUS_NFE, CHAVE_NFE, DATA_AUTORIZACAO_NFE, PROTOCOLO_AUTORIZACAO_NFE, NOTA_IMPRESSA, NOTA_CANCELADA, QTDE_TOTAL, VALOR_TOTAL) " +
+                $"values ('{Loja}', '000456', '65', getdate(), {(int)jalriren.entities.StatusNFE.Autorizada}, '{chave}', getdate(), '135260000000001', 0, 0, 2, 119.8)",
+                "insert into LOJA_NOTA_FISCAL_ITEM (CODIGO_FILIAL, NF_NUMERO, SERIE_NF, ITEM_IMPRESSAO, CODIGO_ITEM, Referencia, DESCRICAO_ITEM, UNIDADE, QTDE_ITEM, PRECO_UNITARIO, VALOR_ITEM, DESCONTO_ITEM) " +
+                $"values ('{Loja}', '000456', '65', '001', '7890000000017', 'P100', 'CAMISETA BASICA', 'UN', 2, 59.9, 119.8, 0)");
+            Servico.ImpressaoNFCe.dateValidate = DateTime.Now.AddDays(1);
+
+            Servico.ImpressaoNFCe.Start();
+            Servico.ImpressaoNFCe.Run();
+
+            var danfe = string.Concat(Impressos(impressora));
+            Assert.Contains("DA NOTA FISCAL DE CONSUMIDOR ELETRONICA", danfe);
+            Assert.Contains("CAMISETA BASICA", danfe);
+            Assert.Contains(chave, danfe);
+            Assert.Equal(1, manager.SqlQuery("select NOTA_IMPRESSA from LOJA_NOTA_FISCAL").DataTable.Rows[0][0].ToInt32());
+        }
     }
 }
