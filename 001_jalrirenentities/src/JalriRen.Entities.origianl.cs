@@ -229,7 +229,7 @@ namespace jalriren.entities
 		Contingencia = Aguardando_envio,
 		Cancelamento = Aguardando_envio_de_cancelamento,
 		Cancelada = Nota_cancelada,
-		CanceladaComValor = Nota_cancelada,
+		CanceladaComValor = Autorizada,   // what the emission service records on "100 - Autorizado o uso"
 		Inutilizado = Documento_inutilizado,
 		Denegado = Uso_denegado,
 		Denegada = Uso_denegado,

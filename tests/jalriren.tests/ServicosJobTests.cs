@@ -365,5 +365,38 @@ namespace jalriren.tests
             Assert.Contains(chave, danfe);
             Assert.Equal(1, manager.SqlQuery("select NOTA_IMPRESSA from LOJA_NOTA_FISCAL").DataTable.Rows[0][0].ToInt32());
         }
+        /// <summary>EmissaoSAT: a sale's pending NFC-e is sent to InvoiCy (the stand-in) and marked authorised with the key and protocol it answers.</summary>
+        [Fact]
+        public void EmissaoSAT_EmiteANotaPendenteEAMarcaAutorizada()
+        {
+            InvoiCyStandIn.Start();
+            var manager = AbrirLoja(
+                "insert into LCF_LX_UF (ID_UF, UF) values (35, 'SP')",
+                "insert into LCF_LX_MUNICIPIO (ID_UF, DESC_MUNICIPIO, COD_MUNICIPIO_IBGE) values (35, 'SAO PAULO', '3550308')",
+                "insert into CTB_ESPECIE_SERIE (ESPECIE_SERIE, NUMERO_MODELO_FISCAL) values ('NFCE', '65')",
+                "insert into SERIES_NF (SERIE_NF, ESPECIE_SERIE, DESCRICAO) values ('65', 'NFCE', 'NFCE 65')",
+                "insert into TIPOS_PGTO (TIPO_PGTO, DESC_TIPO_PGTO) values ('D', 'DINHEIRO')",
+                $"insert into LOJA_TERMINAIS (CODIGO_FILIAL, TERMINAL) values ('{Loja}', '001')",
+                $"insert into LOJA_VENDA (CODIGO_FILIAL, TICKET, TERMINAL, LANCAMENTO_CAIXA, DATA_VENDA, DATA_DIGITACAO) values ('{Loja}', 'T7', '001', '000789', '20261218', getdate())",
+                $"insert into LOJA_VENDA_PGTO (CODIGO_FILIAL, TERMINAL, LANCAMENTO_CAIXA, NUMERO_FISCAL_VENDA, SERIE_NF_SAIDA) values ('{Loja}', '001', '000789', '000789', '65')",
+                $"insert into LOJA_VENDA_PARCELAS (CODIGO_FILIAL, TERMINAL, LANCAMENTO_CAIXA, PARCELA, TIPO_PGTO, VALOR, Vencimento) values ('{Loja}', '001', '000789', '01', 'D', 119.8, '20261218')",
+                "insert into LOJA_NOTA_FISCAL (CODIGO_FILIAL, NF_NUMERO, SERIE_NF, EMISSAO, STATUS_NFE, NOTA_IMPRESSA, NOTA_CANCELADA, QTDE_TOTAL, VALOR_TOTAL, VALOR_TOTAL_ITENS, NATUREZA_OPERACAO_CODIGO, INDICA_CONSUMIDOR_FINAL) " +
+                $"values ('{Loja}', '000789', '65', getdate(), 1, 0, 0, 2, 119.8, 119.8, '5102', 1)",
+                "insert into LOJA_NOTA_FISCAL_ITEM (CODIGO_FILIAL, NF_NUMERO, SERIE_NF, ITEM_IMPRESSAO, CODIGO_ITEM, Referencia, DESCRICAO_ITEM, UNIDADE, QTDE_ITEM, PRECO_UNITARIO, VALOR_ITEM, DESCONTO_ITEM, CLASSIF_FISCAL, CODIGO_FISCAL_OPERACAO, TRIBUT_ICMS, TRIBUT_ORIGEM) " +
+                $"values ('{Loja}', '000789', '65', '001', '7890000000017', 'P100', 'CAMISETA BASICA', 'UN', 2, 59.9, 119.8, 0, '61091000', '5102', '00', '0')",
+                "insert into LOJA_NOTA_FISCAL_IMPOSTO (CODIGO_FILIAL, NF_NUMERO, SERIE_NF, ITEM_IMPRESSAO, SUB_ITEM_TAMANHO, ID_IMPOSTO, BASE_IMPOSTO, TAXA_IMPOSTO, VALOR_IMPOSTO) " +
+                $"values ('{Loja}', '000789', '65', '001', 1, 1, 119.8, 18, 21.56)");
+            StoreContext.SetAppSetting("Terminal.Emissao", "001");
+            StoreContext.SetAppSetting("LayoutXmlNFCe", "1");
+            Servico.EmissaoSAT.dateValidate = DateTime.Now.AddDays(1);
+
+            Servico.EmissaoSAT.Start(true);
+            Servico.EmissaoSAT.Run(true);
+
+            var nota = manager.SqlQuery("select STATUS_NFE, CHAVE_NFE, PROTOCOLO_AUTORIZACAO_NFE from LOJA_NOTA_FISCAL").DataTable.Rows[0];
+            Assert.Equal((int)jalriren.entities.StatusNFE.Autorizada, nota[0].ToInt32());
+            Assert.Matches(@"^352612\d{14}65065000000789\d{10}$", nota[1].ToString());
+            Assert.Matches("^13526[0-9]{10}$", nota[2].ToString());
+        }
     }
 }
