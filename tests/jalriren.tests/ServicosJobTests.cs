@@ -390,8 +390,8 @@ namespace jalriren.tests
             StoreContext.SetAppSetting("LayoutXmlNFCe", "1");
             Servico.EmissaoSAT.dateValidate = DateTime.Now.AddDays(1);
 
-            Servico.EmissaoSAT.Start(true);
-            Servico.EmissaoSAT.Run(true);
+            Servico.EmissaoSAT.Start(false);
+            Servico.EmissaoSAT.Run(false);
 
             var nota = manager.SqlQuery("select STATUS_NFE, CHAVE_NFE, PROTOCOLO_AUTORIZACAO_NFE from LOJA_NOTA_FISCAL").DataTable.Rows[0];
             Assert.Equal((int)jalriren.entities.StatusNFE.Autorizada, nota[0].ToInt32());
