@@ -276,5 +276,127 @@ namespace jalriren.tests
             Assert.Matches(@"P100 +CAMISETA BASICA +1", slip);
             Assert.True(manager.SqlQuery("select Impresso from FilaImpressaoTroca").DataTable.Rows[0][0].ToBoolean());
         }
+        /// <summary>ImpressaoEtiquetaAPI: a label plan queued at the label print API (the stand-in) reaches the label printer, and the API marks it printed.</summary>
+        [Fact]
+        public void ImpressaoEtiquetaAPI_ImprimeOPlanoPendenteDaApi()
+        {
+            var livre = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            livre.Start();
+            var porta = ((System.Net.IPEndPoint)livre.LocalEndpoint).Port;
+            livre.Stop();
+            var pasta = Path.Combine(Path.GetTempPath(), "jalriren-tests", Guid.NewGuid().ToString("N"));
+            var api = new jalriren.stubs.etiquetaapi.EtiquetaApiServer(porta, Path.Combine(pasta, "planos"), Path.Combine(pasta, "impressas"));
+            api.Start();
+            try
+            {
+                var impressora = NovaImpressora("EtiquetasAPI");
+                AbrirLoja();
+                StoreContext.SetAppSetting("Impressora.URLAPI", $"http://127.0.0.1:{porta}/");
+                StoreContext.SetAppSetting("Impressora.impressoraID", Guid.NewGuid().ToString());
+                StoreContext.SetAppSetting("Impressora.Etiquetas", impressora);
+                var plano = new CoreEtiqueta<jalriren.entities.PlanoImpressaoEtiqueta, jalriren.entities.PlanoImpressaoEtiqueta>().Post(new jalriren.entities.PlanoImpressaoEtiqueta
+                {
+                    Nome = "VITRINE",
+                    Etiquetas = new System.Collections.Generic.List<jalriren.entities.EtiquetaProduto>
+                    {
+                        new jalriren.entities.EtiquetaProduto { CodigoBarra = "7890000000017", CodigoProduto = "P100", NomeProduto = "CAMISETA BASICA", Cor = "AZUL", Grade = "M", Preco = 59.9m, Quantidade = 2 }
+                    }
+                }, "/Etiqueta/Imprimir");
+
+                Servico.ImpressaoEtiquetaAPI.Start();
+                Servico.ImpressaoEtiquetaAPI.Run();
+
+                var etiquetas = Assert.Single(Impressos(impressora));
+                Assert.Equal(2, etiquetas.Split(new[] { "A7890000000017" }, StringSplitOptions.None).Length - 1);
+                Assert.Contains("CAMISETA BASICA", etiquetas);
+                Assert.Contains("\"Impresso\": true", File.ReadAllText(Path.Combine(pasta, "planos", plano.ID + ".json")));
+            }
+            finally
+            {
+                api.Stop();
+            }
+        }
+        /// <summary>ImpressaoSlipOMNI: an online order of the terminal is printed with its site items and the customer's address, and marked printed; another terminal's order waits.</summary>
+        [Fact]
+        public void ImpressaoSlipOMNI_ImprimeOPedidoOnlineDoTerminal()
+        {
+            var manager = AbrirLoja(
+                "insert into CLIENTES_VAREJO (CODIGO_CLIENTE, CLIENTE_VAREJO, CPF_CGC, ENDERECO, BAIRRO, CIDADE, UF) values ('C1', 'MARIA SILVA', '12345678909', 'RUA DAS FLORES', 'CENTRO', 'CAMPINAS', 'SP')",
+                "insert into PRODUTOS (PRODUTO, DESC_PRODUTO, GRADE, UNIDADE) values ('P100', 'CAMISETA BASICA', 'PMG', 'UN')",
+                $"insert into LOJA_PEDIDO (PEDIDO, CODIGO_FILIAL_ORIGEM, TERMINAL, CODIGO_CLIENTE, PEDIDO_OMNI, IMPRESSO_OMNI, DATA, DATA_DIGITACAO) values (31, '{Loja}', '001', 'C1', 'V-100', 0, getdate(), getdate())",
+                $"insert into LOJA_PEDIDO (PEDIDO, CODIGO_FILIAL_ORIGEM, TERMINAL, CODIGO_CLIENTE, PEDIDO_OMNI, IMPRESSO_OMNI, DATA, DATA_DIGITACAO) values (32, '{Loja}', '002', 'C1', 'V-101', 0, getdate(), getdate())",
+                $"insert into LOJA_PEDIDO_PRODUTO_OMNI (PEDIDO, CODIGO_FILIAL_ORIGEM, ITEM, PRODUTO, COR_PRODUTO, TAMANHO, QTDE, PRECO_LIQUIDO, DESCONTO_ITEM, CANCELADO) values (31, '{Loja}', '001', 'P100', '1', 2, 2, 59.9, 0, 0)");
+            var impressora = ImpressoraDoTerminal("Omni");
+
+            Servico.ImpressaoSlipOMNI.Start();
+            Servico.ImpressaoSlipOMNI.Run();
+
+            var slip = string.Concat(Impressos(impressora));
+            Assert.Contains("Pedido Site: V-100", slip);
+            Assert.Contains("P100 CAMISETA BASICA", slip);
+            Assert.Matches(@"2 +UN +59[.,]90? +119[.,]80?", slip);
+            Assert.Contains("RUA DAS FLORES,CENTRO,CAMPINAS-SP", slip);
+            Assert.Equal("31", manager.SqlQueryUniq("select PEDIDO from LOJA_PEDIDO where IMPRESSO_OMNI = 1"));
+        }
+        /// <summary>ImpressaoNFCe: the receipt (DANFE) of an authorised NFC-e of the terminal reaches its printer with the note's lines, and the note is marked printed.</summary>
+        [Fact]
+        public void ImpressaoNFCe_ImprimeODanfeDaNotaAutorizada()
+        {
+            Directory.CreateDirectory("c:/temp");   // Run notes its steps under c:\temp
+            var impressora = NovaImpressora("NFCe");
+            var chave = "35261212345678000199650010000004561000004561";
+            var manager = AbrirLoja(
+                "insert into CTB_ESPECIE_SERIE (ESPECIE_SERIE, NUMERO_MODELO_FISCAL) values ('NFCE', '65')",
+                "insert into SERIES_NF (SERIE_NF, ESPECIE_SERIE, DESCRICAO) values ('65', 'NFCE', 'NFCE 65')",
+                $"insert into LOJA_TERMINAIS (CODIGO_FILIAL, TERMINAL, IMPRESSORA, CODIGO_IMPRESSORA) values ('{Loja}', '001', '{impressora}', '1')",
+                $"insert into LOJA_VENDA_PGTO (CODIGO_FILIAL, TERMINAL, LANCAMENTO_CAIXA, NUMERO_FISCAL_VENDA, SERIE_NF_SAIDA) values ('{Loja}', '001', '000456', '000456', '65')",
+                "insert into LOJA_NOTA_FISCAL (CODIGO_FILIAL, NF_NUMERO, SERIE_NF, EMISSAO, STATUS_NFE, CHAVE_NFE, DATA_AUTORIZACAO_NFE, PROTOCOLO_AUTORIZACAO_NFE, NOTA_IMPRESSA, NOTA_CANCELADA, QTDE_TOTAL, VALOR_TOTAL) " +
+                $"values ('{Loja}', '000456', '65', getdate(), {(int)jalriren.entities.StatusNFE.Autorizada}, '{chave}', getdate(), '135260000000001', 0, 0, 2, 119.8)",
+                "insert into LOJA_NOTA_FISCAL_ITEM (CODIGO_FILIAL, NF_NUMERO, SERIE_NF, ITEM_IMPRESSAO, CODIGO_ITEM, Referencia, DESCRICAO_ITEM, UNIDADE, QTDE_ITEM, PRECO_UNITARIO, VALOR_ITEM, DESCONTO_ITEM) " +
+                $"values ('{Loja}', '000456', '65', '001', '7890000000017', 'P100', 'CAMISETA BASICA', 'UN', 2, 59.9, 119.8, 0)");
+            Servico.ImpressaoNFCe.dateValidate = DateTime.Now.AddDays(1);
+
+            Servico.ImpressaoNFCe.Start();
+            Servico.ImpressaoNFCe.Run();
+
+            var danfe = string.Concat(Impressos(impressora));
+            Assert.Contains("DA NOTA FISCAL DE CONSUMIDOR ELETRONICA", danfe);
+            Assert.Contains("CAMISETA BASICA", danfe);
+            Assert.Contains(chave, danfe);
+            Assert.Equal(1, manager.SqlQuery("select NOTA_IMPRESSA from LOJA_NOTA_FISCAL").DataTable.Rows[0][0].ToInt32());
+        }
+        /// <summary>EmissaoSAT: a sale's pending NFC-e is sent to InvoiCy (the stand-in) and marked authorised with the key and protocol it answers.</summary>
+        [Fact]
+        public void EmissaoSAT_EmiteANotaPendenteEAMarcaAutorizada()
+        {
+            InvoiCyStandIn.Start();
+            var manager = AbrirLoja(
+                "insert into LCF_LX_UF (ID_UF, UF) values (35, 'SP')",
+                "insert into LCF_LX_MUNICIPIO (ID_UF, DESC_MUNICIPIO, COD_MUNICIPIO_IBGE) values (35, 'SAO PAULO', '3550308')",
+                "insert into CTB_ESPECIE_SERIE (ESPECIE_SERIE, NUMERO_MODELO_FISCAL) values ('NFCE', '65')",
+                "insert into SERIES_NF (SERIE_NF, ESPECIE_SERIE, DESCRICAO) values ('65', 'NFCE', 'NFCE 65')",
+                "insert into TIPOS_PGTO (TIPO_PGTO, DESC_TIPO_PGTO) values ('D', 'DINHEIRO')",
+                $"insert into LOJA_TERMINAIS (CODIGO_FILIAL, TERMINAL) values ('{Loja}', '001')",
+                $"insert into LOJA_VENDA (CODIGO_FILIAL, TICKET, TERMINAL, LANCAMENTO_CAIXA, DATA_VENDA, DATA_DIGITACAO) values ('{Loja}', 'T7', '001', '000789', '20261218', getdate())",
+                $"insert into LOJA_VENDA_PGTO (CODIGO_FILIAL, TERMINAL, LANCAMENTO_CAIXA, NUMERO_FISCAL_VENDA, SERIE_NF_SAIDA) values ('{Loja}', '001', '000789', '000789', '65')",
+                $"insert into LOJA_VENDA_PARCELAS (CODIGO_FILIAL, TERMINAL, LANCAMENTO_CAIXA, PARCELA, TIPO_PGTO, VALOR, Vencimento) values ('{Loja}', '001', '000789', '01', 'D', 119.8, '20261218')",
+                "insert into LOJA_NOTA_FISCAL (CODIGO_FILIAL, NF_NUMERO, SERIE_NF, EMISSAO, STATUS_NFE, NOTA_IMPRESSA, NOTA_CANCELADA, QTDE_TOTAL, VALOR_TOTAL, VALOR_TOTAL_ITENS, NATUREZA_OPERACAO_CODIGO, INDICA_CONSUMIDOR_FINAL) " +
+                $"values ('{Loja}', '000789', '65', getdate(), 1, 0, 0, 2, 119.8, 119.8, '5102', 1)",
+                "insert into LOJA_NOTA_FISCAL_ITEM (CODIGO_FILIAL, NF_NUMERO, SERIE_NF, ITEM_IMPRESSAO, CODIGO_ITEM, Referencia, DESCRICAO_ITEM, UNIDADE, QTDE_ITEM, PRECO_UNITARIO, VALOR_ITEM, DESCONTO_ITEM, CLASSIF_FISCAL, CODIGO_FISCAL_OPERACAO, TRIBUT_ICMS, TRIBUT_ORIGEM) " +
+                $"values ('{Loja}', '000789', '65', '001', '7890000000017', 'P100', 'CAMISETA BASICA', 'UN', 2, 59.9, 119.8, 0, '61091000', '5102', '00', '0')",
+                "insert into LOJA_NOTA_FISCAL_IMPOSTO (CODIGO_FILIAL, NF_NUMERO, SERIE_NF, ITEM_IMPRESSAO, SUB_ITEM_TAMANHO, ID_IMPOSTO, BASE_IMPOSTO, TAXA_IMPOSTO, VALOR_IMPOSTO) " +
+                $"values ('{Loja}', '000789', '65', '001', 1, 1, 119.8, 18, 21.56)");
+            StoreContext.SetAppSetting("Terminal.Emissao", "001");
+            StoreContext.SetAppSetting("LayoutXmlNFCe", "1");
+            Servico.EmissaoSAT.dateValidate = DateTime.Now.AddDays(1);
+
+            Servico.EmissaoSAT.Start(false);
+            Servico.EmissaoSAT.Run(false);
+
+            var nota = manager.SqlQuery("select STATUS_NFE, CHAVE_NFE, PROTOCOLO_AUTORIZACAO_NFE from LOJA_NOTA_FISCAL").DataTable.Rows[0];
+            Assert.Equal((int)jalriren.entities.StatusNFE.Autorizada, nota[0].ToInt32());
+            Assert.Matches(@"^352612\d{14}65065000000789\d{10}$", nota[1].ToString());
+            Assert.Matches("^13526[0-9]{10}$", nota[2].ToString());
+        }
     }
 }
