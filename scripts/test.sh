@@ -6,6 +6,8 @@ export MONO_IOMAP=all
 # The SAT device and printer stand-ins (native libraries that Mono maps the vendor SAT libraries and winspool.Drv to).
 mkdir -p stubs/SAT/bin && gcc -shared -fPIC -O2 -o stubs/SAT/bin/libsatstub.so stubs/SAT/satstub.c
 mkdir -p stubs/Printer/bin && gcc -shared -fPIC -O2 -o stubs/Printer/bin/libwinspoolstub.so stubs/Printer/winspoolstub.c
+mkdir -p stubs/SiTef/bin && gcc -shared -fPIC -O2 -o stubs/SiTef/bin/libsitefstub.so stubs/SiTef/sitefstub.c
+mkdir -p stubs/PayGo/bin && gcc -shared -fPIC -O2 -o stubs/PayGo/bin/libpaygostub.so stubs/PayGo/paygostub.c
 dotnet build jalriren.slnx -nologo -v q
 log=$(mktemp)
 set +e
