@@ -161,6 +161,7 @@ int ContinuaFuncaoSiTefInterativo(int *comando, int *tipo, short *minimo, short 
         passo = -1; /* done, waiting for FinalizaFuncaoSiTefInterativo */
         *comando = 0;
         *tipo = 0;
+        *buffer = 0;
         return 0;
     }
 }
