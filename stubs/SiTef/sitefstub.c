@@ -139,7 +139,8 @@ int ContinuaFuncaoSiTefInterativo(int *comando, int *tipo, short *minimo, short 
         snprintf(linha, sizeof linha, "%d", nsu);
         return mostrar(comando, tipo, buffer, 0, 134, linha);
     case 5:
-        if (!venda) { passo++; p++; } else {
+        if (!venda) passo++; /* a cancellation has no authorisation code: the date comes now, the card name next */
+        else {
             snprintf(linha, sizeof linha, "%06d", nsu % 1000000);
             return mostrar(comando, tipo, buffer, 0, 135, linha);
         }
