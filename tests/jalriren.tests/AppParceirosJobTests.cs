@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using System.Web;
 using System.Web.Mvc;
@@ -115,28 +116,22 @@ namespace jalriren.tests
         }
 
         /// <summary>
-        /// Runs an async action of the web app as its host does: the awaits of the action continue on other
-        /// threads, which see the request's context only through what the app's action filter sets.
+        /// Runs an async action of the web app as its host does: on a thread of the pool that holds the request's
+        /// context, between the app's own hooks before the action and at the request's end; the awaits of the action continue on other
+        /// threads, with no synchronization context.
         /// </summary>
         static JToken Executar(Func<System.Threading.Tasks.Task<ActionResult>> acao)
         {
-            var contexto = SynchronizationContext.Current;
             var pedido = HttpContext.Current;
-            SynchronizationContext.SetSynchronizationContext(null);
-            try
-            {
-                var filtro = new RequestContextFilter();
-                filtro.OnActionExecuting(new ActionExecutingContext { ActionDescriptor = new System.Web.Mvc.Async.TaskAsyncActionDescriptor(
-                    typeof(ShipayController).GetMethod("ExecuteOrder"), "ExecuteOrder", new System.Web.Mvc.Async.ReflectedAsyncControllerDescriptor(typeof(ShipayController))) });
-                var resultado = acao().GetAwaiter().GetResult();
-                filtro.OnActionExecuted(null);
-                return Json(resultado);
-            }
-            finally
+            var aplicacao = new MvcApplication();
+            Action<string> evento = nome => typeof(MvcApplication).GetMethod(nome, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(aplicacao, null);
+            return System.Threading.Tasks.Task.Run(() =>
             {
                 HttpContext.Current = pedido;
-                SynchronizationContext.SetSynchronizationContext(contexto);
-            }
+                evento("Application_PreRequestHandlerExecute");
+                try { return Json(acao().GetAwaiter().GetResult()); }
+                finally { evento("Application_EndRequest"); }
+            }).Result;
         }
 
         [Fact]
