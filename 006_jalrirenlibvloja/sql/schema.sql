@@ -2240,6 +2240,12 @@ CREATE TABLE [LOJA_VENDEDORES] (
     [VENDEDOR_APELIDO] varchar(100) NULL
 );
 
+CREATE TABLE [MOEDAS_COTACAO] (
+    [COTACAO] numeric(14,6) NULL,
+    [DATA] datetime NULL,
+    [MOEDA] varchar(100) NULL
+);
+
 CREATE TABLE [MotorPromocao] (
     [Aniversario] bit NULL,
     [Ativo] bit NULL,
@@ -2820,6 +2826,40 @@ BEGIN
 END
 GO
 
+-- The rate of a currency on a date, as the payments take it (Pagamento.InsertParcela keeps it as COTACAO and the value in
+-- that currency as VALOR_MOEDA = value / (rate / 100)): the value in reais of 100 units of the currency, from its last
+-- quote up to that date (MOEDAS_COTACAO: the value of one unit); the real (R$), the currency of the store's values, is 100.
+-- The callers pass @TIPO 1 and @VALOR null.
+CREATE FUNCTION [dbo].[fx_cambio] (@TIPO int, @MOEDA varchar(6), @DATA datetime, @VALOR numeric(14,2))
+RETURNS numeric(14,4)
+AS
+BEGIN
+    IF RTRIM(@MOEDA) = 'R$'
+        RETURN 100
+    RETURN (SELECT TOP 1 COTACAO * 100 FROM [MOEDAS_COTACAO] WHERE MOEDA = @MOEDA AND DATA <= @DATA ORDER BY DATA DESC)
+END
+GO
+-- The tax exception (CTB_EXCECAO_IMPOSTO) of an item the store puts on a note: no table of this schema holds the rules that
+-- tie an exception to an operation, customer or product, so it is the exception the store last gave that product on its
+-- notes of that nature of operation up to that date, unless the caller names one (@ID_EXCECAO_IMPOSTO); none, NULL (the
+-- item takes the taxes of its classification).
+CREATE FUNCTION [dbo].[fn_InvoiceTaxExpt] (@TIPO_OPERACAO int, @CODIGO_CLIENTE varchar(14), @INDICADOR_CFOP varchar(2), @ENTRADA_SAIDA char(1),
+    @FILIAL varchar(25), @DATA datetime, @TRIBUT_ORIGEM varchar(2), @NATUREZA_OPERACAO varchar(10), @PRODUTO varchar(20), @NOME_CLIENTE varchar(40),
+    @TIPO_ITEM char(1), @OPERACAO_FISCAL varchar(15), @CODIGO_FILIAL varchar(6), @ID_EXCECAO_IMPOSTO int = NULL)
+RETURNS int
+AS
+BEGIN
+    IF @ID_EXCECAO_IMPOSTO IS NOT NULL   -- an exception the caller names stands
+        RETURN @ID_EXCECAO_IMPOSTO
+    RETURN (SELECT TOP 1 I.ID_EXCECAO_IMPOSTO
+        FROM [LOJA_NOTA_FISCAL_ITEM] I
+            JOIN [LOJA_NOTA_FISCAL] N ON N.CODIGO_FILIAL = I.CODIGO_FILIAL AND N.NF_NUMERO = I.NF_NUMERO AND N.SERIE_NF = I.SERIE_NF
+            JOIN [CTB_EXCECAO_IMPOSTO] E ON E.ID_EXCECAO_IMPOSTO = I.ID_EXCECAO_IMPOSTO
+        WHERE I.CODIGO_FILIAL = @CODIGO_FILIAL AND I.CODIGO_ITEM = @PRODUTO AND N.NATUREZA_OPERACAO_CODIGO = @NATUREZA_OPERACAO
+            AND ISNULL(N.NOTA_CANCELADA, 0) = 0 AND (@DATA IS NULL OR N.EMISSAO <= @DATA)
+        ORDER BY N.EMISSAO DESC, N.DATA_HORA_EMISSAO DESC)
+END
+GO
 -- Stored procedures of the ERP that the layer calls and Config.ValidProcedures requires (OBJECT_ID(name, 'P')).
 -- Those whose work follows from their callers have plain bodies (SP_GETNEXTFISCALNUMBER: the next invoice number of
 -- the store and series; the notes made from a movement; the complementary note); the others stop with an error naming
@@ -2834,13 +2874,181 @@ BEGIN
         WHERE LV.FILIAL = @FILIAL AND NF.SERIE_NF = @SERIE_NF
 END
 GO
-CREATE PROCEDURE [GERAR_NFE_SEFAZ] @NF_NUMERO varchar(15), @SERIE_NF varchar(6), @CODIGO_FILIAL varchar(6), @TIPO int, @REFERENCIAS varchar(8000) = NULL
+-- The NF-e of a note of the store, as the callers send it to InvoiCy (NFeMigrate): the Envio document that the biz layer
+-- also builds (NotaFiscal.GerarXMLEnvio), made from the note as it is kept: ide (its number, series, model and nature),
+-- emit (the store), dest (the customer, or the partner of a movement), the items with their ICMS, PIS and COFINS, the
+-- totals, the freight and the additional information. @FILIAL is the store's code or name, @TIPO the kind of emission
+-- (tpEmis, 1 normal), @REFERENCIAS the access keys of the notes it refers to (NFref), with or without commas.
+CREATE PROCEDURE [GERAR_NFE_SEFAZ] @NF_NUMERO varchar(15), @SERIE_NF varchar(6), @FILIAL varchar(25), @TIPO int, @REFERENCIAS varchar(8000) = NULL
 AS
-    RAISERROR('GERAR_NFE_SEFAZ: procedure da retaguarda (XML da NF-e) sem corpo nesta base.', 16, 1)
+BEGIN
+    DECLARE @CODIGO_FILIAL varchar(6), @MODELO varchar(2), @SERIE varchar(6), @NUMERO varchar(15), @UF varchar(2), @MUNICIPIO varchar(7),
+        @CNPJ varchar(20), @AMBIENTE varchar(1), @CRT varchar(1), @FUSO int, @XML varchar(max), @DEST varchar(max), @DOC varchar(20),
+        @CFOP varchar(10), @ITENS varchar(max), @CHAVES varchar(8000), @REFS varchar(max),
+        @ITEM varchar(8), @SUB int, @PRODUTO varchar(20), @DESCRICAO varchar(200), @NCM varchar(10), @CFOP_ITEM varchar(10), @UNIDADE varchar(10),
+        @QTDE numeric(14,4), @PRECO numeric(14,2), @DESCONTO numeric(14,2), @CST varchar(3),
+        @ICMS_BASE numeric(14,2), @ICMS_TAXA numeric(14,4), @ICMS_VALOR numeric(14,2), @PIS_BASE numeric(14,2), @PIS_TAXA numeric(14,4), @PIS_VALOR numeric(14,2),
+        @COFINS_BASE numeric(14,2), @COFINS_TAXA numeric(14,4), @COFINS_VALOR numeric(14,2),
+        @T_BASE numeric(14,2), @T_ICMS numeric(14,2), @T_PIS numeric(14,2), @T_COFINS numeric(14,2), @T_PROD numeric(14,2)
+
+    SELECT @CODIGO_FILIAL = NF.CODIGO_FILIAL FROM [LOJA_NOTA_FISCAL] NF
+        WHERE NF.NF_NUMERO = @NF_NUMERO AND NF.SERIE_NF = @SERIE_NF
+            AND (NF.CODIGO_FILIAL = @FILIAL OR NF.CODIGO_FILIAL = (SELECT LV.CODIGO_FILIAL FROM [LOJAS_VAREJO] LV WHERE LV.FILIAL = @FILIAL))
+    IF @CODIGO_FILIAL IS NULL
+        RAISERROR('GERAR_NFE_SEFAZ: nota %s série %s da loja %s não encontrada.', 16, 1, @NF_NUMERO, @SERIE_NF, @FILIAL)
+
+    -- the store (emit): its partner record (CADASTRO_CLI_FOR of the store's name), CNPJ and IBGE codes of its city and state
+    SELECT @CNPJ = REPLACE(REPLACE(REPLACE(RTRIM(ISNULL(NULLIF(D.CGC_CPF, ''), (SELECT F.CGC_CPF FROM [FILIAIS] F WHERE F.COD_FILIAL = C.CODIGO_FILIAL))), '.', ''), '/', ''), '-', ''),
+            @MUNICIPIO = ISNULL(NULLIF(RTRIM(D.COD_MUNICIPIO_IBGE), ''), (SELECT MAX(M.COD_MUNICIPIO_IBGE) FROM [LCF_LX_MUNICIPIO] M JOIN [LCF_LX_UF] U ON U.ID_UF = M.ID_UF
+                WHERE U.UF = RTRIM(D.UF) AND M.DESC_MUNICIPIO = dbo.FX_REPLACE_CARACTER_ESPECIAL_NFE(0, D.CIDADE)))
+        FROM [LOJAS_VAREJO] C LEFT JOIN [CADASTRO_CLI_FOR] D ON D.NOME_CLIFOR = C.FILIAL
+        WHERE C.CODIGO_FILIAL = @CODIGO_FILIAL
+    IF ISNULL(@CNPJ, '') = ''
+        RAISERROR('GERAR_NFE_SEFAZ: a loja %s não tem CNPJ.', 16, 1, @CODIGO_FILIAL)
+    SET @UF = LEFT(@MUNICIPIO, 2)
+    SELECT @AMBIENTE = CASE WHEN RTRIM(VALOR_ATUAL) = '1' THEN '1' ELSE '2' END FROM [PARAMETROS] WHERE PARAMETRO = 'Migrate.TipoAmbiente'
+    SELECT @CRT = CASE WHEN RTRIM(VALOR_ATUAL) IN ('1', '2', '3') THEN RTRIM(VALOR_ATUAL) ELSE '3' END FROM [PARAMETROS] WHERE PARAMETRO = 'Migrate.CRT'
+    SELECT @AMBIENTE = ISNULL(@AMBIENTE, '2'), @CRT = ISNULL(@CRT, '3'), @FUSO = DATEDIFF(minute, GETUTCDATE(), GETDATE())
+
+    SELECT @MODELO = ISNULL(G.NUMERO_MODELO_FISCAL, NF.NUMERO_MODELO_FISCAL),
+            @SERIE = ISNULL(NULLIF(RTRIM(S.COD_SERIE_SINTEGRA), ''), RTRIM(NF.SERIE_NF)),
+            @NUMERO = RTRIM(NF.NF_NUMERO), @CFOP = RTRIM(NF.NATUREZA_OPERACAO_CODIGO)
+        FROM [LOJA_NOTA_FISCAL] NF
+            LEFT JOIN [SERIES_NF] S ON S.SERIE_NF = NF.SERIE_NF
+            LEFT JOIN [CTB_ESPECIE_SERIE] G ON G.ESPECIE_SERIE = S.ESPECIE_SERIE
+        WHERE NF.CODIGO_FILIAL = @CODIGO_FILIAL AND NF.NF_NUMERO = @NF_NUMERO AND NF.SERIE_NF = @SERIE_NF
+    IF ISNUMERIC(@SERIE) = 1 SET @SERIE = CONVERT(varchar(6), CONVERT(int, @SERIE))
+    IF ISNUMERIC(@NUMERO) = 1 SET @NUMERO = CONVERT(varchar(15), CONVERT(int, @NUMERO))
+
+    -- the notes referred to: access keys of 44 digits
+    SELECT @REFS = '', @CHAVES = REPLACE(REPLACE(ISNULL(@REFERENCIAS, ''), ',', ''), ' ', '')
+    WHILE LEN(@CHAVES) >= 44
+    BEGIN
+        SET @REFS = @REFS + '<NFRefItem><refNFe>' + LEFT(@CHAVES, 44) + '</refNFe></NFRefItem>'
+        SET @CHAVES = SUBSTRING(@CHAVES, 45, 8000)
+    END
+    IF @REFS <> '' SET @REFS = '<NFRef>' + @REFS + '</NFRef>'
+
+    SELECT @XML = '<Envio><ModeloDocumento>' + CASE WHEN @MODELO = '55' THEN 'NFe' ELSE 'NFCe' END + '</ModeloDocumento><Versao>4.00</Versao>'
+            + '<ide><cUF>' + ISNULL(@UF, '') + '</cUF><natOp>' + ISNULL(dbo.FX_REPLACE_CARACTER_ESPECIAL_NFE(0, RTRIM(N.NATUREZA_OPERACAO)), @CFOP) + '</natOp>'
+            + '<mod>' + ISNULL(@MODELO, '') + '</mod><serie>' + @SERIE + '</serie><nNF>' + @NUMERO + '</nNF>'
+            + '<dhEmi>' + REPLACE(CONVERT(varchar(19), GETDATE(), 120), ' ', 'T') + '</dhEmi>'
+            + '<fusoHorario>' + CASE WHEN @FUSO < 0 THEN '-' ELSE '+' END + RIGHT('0' + CONVERT(varchar(2), ABS(@FUSO) / 60), 2) + ':' + RIGHT('0' + CONVERT(varchar(2), ABS(@FUSO) % 60), 2) + '</fusoHorario>'
+            + '<tpNf>' + CASE WHEN O.INDICA_ENTRADA_SAIDA = 'E' THEN '0' ELSE '1' END + '</tpNf><idDest>1</idDest>'
+            + '<indFinal>' + CASE WHEN NF.INDICA_CONSUMIDOR_FINAL = 1 THEN '1' ELSE '0' END + '</indFinal><indPres>1</indPres>'
+            + '<cMunFg>' + ISNULL(@MUNICIPIO, '') + '</cMunFg><tpImp>' + CASE WHEN @MODELO = '55' THEN '1' ELSE '4' END + '</tpImp>'
+            + '<tpEmis>' + CONVERT(varchar(2), ISNULL(@TIPO, 1)) + '</tpEmis><tpAmb>' + @AMBIENTE + '</tpAmb>'
+            + '<finNFe>' + ISNULL(NULLIF(RTRIM(NF.FIN_EMISSAO_NFE), ''), '1') + '</finNFe>' + @REFS + '</ide>'
+            + '<emit><CNPJ_emit>' + @CNPJ + '</CNPJ_emit><xNome>' + ISNULL(dbo.FX_REPLACE_CARACTER_ESPECIAL_NFE(0, RTRIM(ISNULL(NULLIF(D.RAZAO_SOCIAL, ''), C.FILIAL))), '') + '</xNome>'
+            + '<xFant>' + ISNULL(dbo.FX_REPLACE_CARACTER_ESPECIAL_NFE(0, RTRIM(C.FILIAL)), '') + '</xFant><IE>' + ISNULL(REPLACE(REPLACE(RTRIM(D.RG_IE), '.', ''), '-', ''), '') + '</IE><CRT>' + @CRT + '</CRT>'
+            + CASE WHEN ISNULL(D.ENDERECO, '') = '' THEN '' ELSE '<enderEmit><xLgr>' + dbo.FX_REPLACE_CARACTER_ESPECIAL_NFE(0, RTRIM(D.ENDERECO)) + '</xLgr>'
+                + '<nro>' + ISNULL(RTRIM(D.Numero), 'SN') + '</nro>' + CASE WHEN ISNULL(D.COMPLEMENTO, '') = '' THEN '' ELSE '<xCpl>' + dbo.FX_REPLACE_CARACTER_ESPECIAL_NFE(0, RTRIM(D.COMPLEMENTO)) + '</xCpl>' END
+                + '<xBairro>' + ISNULL(dbo.FX_REPLACE_CARACTER_ESPECIAL_NFE(0, RTRIM(D.BAIRRO)), '') + '</xBairro><cMun>' + ISNULL(@MUNICIPIO, '') + '</cMun>'
+                + '<xMun>' + ISNULL(dbo.FX_REPLACE_CARACTER_ESPECIAL_NFE(0, RTRIM(D.CIDADE)), '') + '</xMun><UF>' + ISNULL(RTRIM(D.UF), '') + '</UF>'
+                + '<CEP>' + ISNULL(REPLACE(RTRIM(D.CEP), '-', ''), '') + '</CEP><cPais>1058</cPais><xPais>BRASIL</xPais>'
+                + CASE WHEN ISNULL(D.TELEFONE1, '') = '' THEN '' ELSE '<fone>' + ISNULL(RTRIM(D.DDD1), '') + RTRIM(D.TELEFONE1) + '</fone>' END + '</enderEmit>' END
+            + '</emit>'
+        FROM [LOJA_NOTA_FISCAL] NF
+            JOIN [LOJAS_VAREJO] C ON C.CODIGO_FILIAL = NF.CODIGO_FILIAL
+            LEFT JOIN [CADASTRO_CLI_FOR] D ON D.NOME_CLIFOR = C.FILIAL
+            LEFT JOIN [LOJAS_NATUREZA_OPERACAO] N ON N.NATUREZA_OPERACAO_CODIGO = NF.NATUREZA_OPERACAO_CODIGO
+            LEFT JOIN [CTB_LX_TIPO_OPERACAO] O ON O.CTB_TIPO_OPERACAO = N.CTB_TIPO_OPERACAO
+        WHERE NF.CODIGO_FILIAL = @CODIGO_FILIAL AND NF.NF_NUMERO = @NF_NUMERO AND NF.SERIE_NF = @SERIE_NF
+
+    -- dest: the customer of a sale, or the partner (COD_CLIFOR) of a movement; in homologation its name is the one SEFAZ asks for
+    SELECT @DOC = REPLACE(REPLACE(REPLACE(RTRIM(ISNULL(B.CPF_CGC, K.CGC_CPF)), '.', ''), '/', ''), '-', ''),
+            @DEST = '<xNome_dest>' + CASE WHEN @AMBIENTE = '2' THEN 'NF-E EMITIDA EM AMBIENTE DE HOMOLOGACAO - SEM VALOR FISCAL'
+                    ELSE ISNULL(dbo.FX_REPLACE_CARACTER_ESPECIAL_NFE(0, RTRIM(ISNULL(B.CLIENTE_VAREJO, ISNULL(NULLIF(K.RAZAO_SOCIAL, ''), K.NOME_CLIFOR)))), '') END
+                + '</xNome_dest><indIEDest>9</indIEDest>'
+                + CASE WHEN ISNULL(ISNULL(B.ENDERECO, K.ENDERECO), '') = '' THEN '' ELSE '<enderDest><xLgr_dest>' + dbo.FX_REPLACE_CARACTER_ESPECIAL_NFE(0, RTRIM(ISNULL(B.ENDERECO, K.ENDERECO))) + '</xLgr_dest>'
+                    + '<nro_dest>' + ISNULL(RTRIM(ISNULL(B.Numero, K.Numero)), 'SN') + '</nro_dest><xBairro_dest>' + ISNULL(dbo.FX_REPLACE_CARACTER_ESPECIAL_NFE(0, RTRIM(ISNULL(B.BAIRRO, K.BAIRRO))), '') + '</xBairro_dest>'
+                    + '<xMun_dest>' + ISNULL(dbo.FX_REPLACE_CARACTER_ESPECIAL_NFE(0, RTRIM(ISNULL(B.CIDADE, K.CIDADE))), '') + '</xMun_dest><UF_dest>' + ISNULL(RTRIM(ISNULL(B.UF, K.UF)), '') + '</UF_dest>'
+                    + '<CEP_dest>' + ISNULL(REPLACE(RTRIM(ISNULL(B.CEP, K.CEP)), '-', ''), '') + '</CEP_dest><cPais_dest>1058</cPais_dest><xPais_dest>BRASIL</xPais_dest></enderDest>' END
+        FROM [LOJA_NOTA_FISCAL] NF
+            LEFT JOIN [CLIENTES_VAREJO] B ON B.CODIGO_CLIENTE = NF.CODIGO_CLIENTE
+            LEFT JOIN [CADASTRO_CLI_FOR] K ON K.CLIFOR = NF.COD_CLIFOR
+        WHERE NF.CODIGO_FILIAL = @CODIGO_FILIAL AND NF.NF_NUMERO = @NF_NUMERO AND NF.SERIE_NF = @SERIE_NF
+    IF ISNULL(@DOC, '') <> ''
+        SET @XML = @XML + '<dest>' + CASE WHEN LEN(@DOC) = 11 THEN '<CPF_dest>' + @DOC + '</CPF_dest>' ELSE '<CNPJ_dest>' + @DOC + '</CNPJ_dest>' END + @DEST + '</dest>'
+
+    -- the items, each with its taxes (LOJA_NOTA_FISCAL_IMPOSTO by the tax's technical name)
+    SELECT @ITENS = '', @T_BASE = 0, @T_ICMS = 0, @T_PIS = 0, @T_COFINS = 0, @T_PROD = 0
+    DECLARE ITENS CURSOR FOR
+        SELECT I.ITEM_IMPRESSAO, ISNULL(I.SUB_ITEM_TAMANHO, 0), RTRIM(I.CODIGO_ITEM), RTRIM(I.DESCRICAO_ITEM), RTRIM(ISNULL(I.CLASSIF_FISCAL, P.CLASSIF_FISCAL)),
+                ISNULL(NULLIF(RTRIM(I.CODIGO_FISCAL_OPERACAO), ''), @CFOP), RTRIM(ISNULL(I.UNIDADE, P.UNIDADE)), I.QTDE_ITEM, I.PRECO_UNITARIO, ISNULL(I.DESCONTO_ITEM, 0),
+                ISNULL(NULLIF(RTRIM(I.TRIBUT_ICMS), ''), ISNULL(E.SITUACAO_TRIBUTARIA, '00'))
+            FROM [LOJA_NOTA_FISCAL_ITEM] I
+                LEFT JOIN [PRODUTOS] P ON P.PRODUTO = I.CODIGO_ITEM
+                LEFT JOIN [CTB_EXCECAO_IMPOSTO_ITEM] E ON E.ID_EXCECAO_IMPOSTO = I.ID_EXCECAO_IMPOSTO AND E.ID_IMPOSTO = 1
+            WHERE I.CODIGO_FILIAL = @CODIGO_FILIAL AND I.NF_NUMERO = @NF_NUMERO AND I.SERIE_NF = @SERIE_NF
+            ORDER BY I.ITEM_IMPRESSAO, I.SUB_ITEM_TAMANHO
+    OPEN ITENS
+    FETCH NEXT FROM ITENS INTO @ITEM, @SUB, @PRODUTO, @DESCRICAO, @NCM, @CFOP_ITEM, @UNIDADE, @QTDE, @PRECO, @DESCONTO, @CST
+    WHILE @@FETCH_STATUS = 0
+    BEGIN
+        SELECT @ICMS_BASE = NULL, @ICMS_TAXA = NULL, @ICMS_VALOR = NULL, @PIS_BASE = NULL, @PIS_TAXA = NULL, @PIS_VALOR = NULL,
+            @COFINS_BASE = NULL, @COFINS_TAXA = NULL, @COFINS_VALOR = NULL
+        SELECT @ICMS_BASE = X.BASE_IMPOSTO, @ICMS_TAXA = X.TAXA_IMPOSTO, @ICMS_VALOR = X.VALOR_IMPOSTO
+            FROM [LOJA_NOTA_FISCAL_IMPOSTO] X JOIN [CTB_LX_IMPOSTO_TIPO] T ON T.ID_IMPOSTO = X.ID_IMPOSTO
+            WHERE X.CODIGO_FILIAL = @CODIGO_FILIAL AND X.NF_NUMERO = @NF_NUMERO AND X.SERIE_NF = @SERIE_NF AND X.ITEM_IMPRESSAO = @ITEM
+                AND ISNULL(X.SUB_ITEM_TAMANHO, 0) = @SUB AND RTRIM(ISNULL(T.nome_tecnico, T.IMPOSTO)) = 'ICMS'
+        SELECT @PIS_BASE = X.BASE_IMPOSTO, @PIS_TAXA = X.TAXA_IMPOSTO, @PIS_VALOR = X.VALOR_IMPOSTO
+            FROM [LOJA_NOTA_FISCAL_IMPOSTO] X JOIN [CTB_LX_IMPOSTO_TIPO] T ON T.ID_IMPOSTO = X.ID_IMPOSTO
+            WHERE X.CODIGO_FILIAL = @CODIGO_FILIAL AND X.NF_NUMERO = @NF_NUMERO AND X.SERIE_NF = @SERIE_NF AND X.ITEM_IMPRESSAO = @ITEM
+                AND ISNULL(X.SUB_ITEM_TAMANHO, 0) = @SUB AND RTRIM(ISNULL(T.nome_tecnico, T.IMPOSTO)) = 'PIS'
+        SELECT @COFINS_BASE = X.BASE_IMPOSTO, @COFINS_TAXA = X.TAXA_IMPOSTO, @COFINS_VALOR = X.VALOR_IMPOSTO
+            FROM [LOJA_NOTA_FISCAL_IMPOSTO] X JOIN [CTB_LX_IMPOSTO_TIPO] T ON T.ID_IMPOSTO = X.ID_IMPOSTO
+            WHERE X.CODIGO_FILIAL = @CODIGO_FILIAL AND X.NF_NUMERO = @NF_NUMERO AND X.SERIE_NF = @SERIE_NF AND X.ITEM_IMPRESSAO = @ITEM
+                AND ISNULL(X.SUB_ITEM_TAMANHO, 0) = @SUB AND RTRIM(ISNULL(T.nome_tecnico, T.IMPOSTO)) = 'COFINS'
+        IF @CST NOT IN ('00', '10', '20', '30', '70', '90')   -- no ICMS shown under this tax situation
+            SELECT @ICMS_BASE = 0, @ICMS_TAXA = 0, @ICMS_VALOR = 0
+
+        SET @ITENS = @ITENS + '<detItem><prod><cProd>' + ISNULL(@PRODUTO, '0') + '</cProd>'
+            + '<xProd>' + CASE WHEN @AMBIENTE = '2' THEN 'NOTA FISCAL EMITIDA EM AMBIENTE DE HOMOLOGACAO - SEM VALOR FISCAL' ELSE ISNULL(dbo.FX_REPLACE_CARACTER_ESPECIAL_NFE(0, @DESCRICAO), '') END + '</xProd>'
+            + '<NCM>' + ISNULL(@NCM, '') + '</NCM><CFOP>' + ISNULL(@CFOP_ITEM, '') + '</CFOP><uCOM>' + ISNULL(@UNIDADE, '') + '</uCOM>'
+            + '<qCOM>' + LTRIM(STR(@QTDE, 18, 4)) + '</qCOM><vUnCom>' + LTRIM(STR(@PRECO, 18, 2)) + '</vUnCom><vProd>' + LTRIM(STR(@QTDE * @PRECO, 18, 2)) + '</vProd>'
+            + '<uTrib>' + ISNULL(@UNIDADE, '') + '</uTrib><qTrib>' + LTRIM(STR(@QTDE, 18, 4)) + '</qTrib><vUnTrib>' + LTRIM(STR(@PRECO, 18, 2)) + '</vUnTrib>'
+            + '<vSeg>0.00</vSeg><vDesc>' + LTRIM(STR(@DESCONTO, 18, 2)) + '</vDesc><indTot>1</indTot><nTipoItem>0</nTipoItem></prod><imposto>'
+            + '<ICMS><orig>0</orig><CST>' + @CST + '</CST><modBC>3</modBC><vBC>' + LTRIM(STR(ISNULL(@ICMS_BASE, 0), 18, 2)) + '</vBC>'
+            + '<pICMS>' + LTRIM(STR(ISNULL(@ICMS_TAXA, 0), 18, 4)) + '</pICMS><vICMS_icms>' + LTRIM(STR(ISNULL(@ICMS_VALOR, 0), 18, 2)) + '</vICMS_icms></ICMS>'
+            + CASE WHEN @PIS_BASE IS NULL THEN '<PIS><CST_pis>07</CST_pis></PIS>' ELSE '<PIS><CST_pis>01</CST_pis><vBC_pis>' + LTRIM(STR(@PIS_BASE, 18, 2)) + '</vBC_pis>'
+                + '<pPIS>' + LTRIM(STR(ISNULL(@PIS_TAXA, 0), 18, 4)) + '</pPIS><vPIS>' + LTRIM(STR(ISNULL(@PIS_VALOR, 0), 18, 2)) + '</vPIS></PIS>' END
+            + CASE WHEN @COFINS_BASE IS NULL THEN '<COFINS><CST_cofins>07</CST_cofins></COFINS>' ELSE '<COFINS><CST_cofins>01</CST_cofins><vBC_cofins>' + LTRIM(STR(@COFINS_BASE, 18, 2)) + '</vBC_cofins>'
+                + '<pCOFINS>' + LTRIM(STR(ISNULL(@COFINS_TAXA, 0), 18, 4)) + '</pCOFINS><vCOFINS>' + LTRIM(STR(ISNULL(@COFINS_VALOR, 0), 18, 2)) + '</vCOFINS></COFINS>' END
+            + '<CSTIPI><CST_IPI>53</CST_IPI></CSTIPI></imposto></detItem>'
+        SELECT @T_BASE = @T_BASE + ISNULL(@ICMS_BASE, 0), @T_ICMS = @T_ICMS + ISNULL(@ICMS_VALOR, 0), @T_PIS = @T_PIS + ISNULL(@PIS_VALOR, 0),
+            @T_COFINS = @T_COFINS + ISNULL(@COFINS_VALOR, 0), @T_PROD = @T_PROD + @QTDE * @PRECO
+        FETCH NEXT FROM ITENS INTO @ITEM, @SUB, @PRODUTO, @DESCRICAO, @NCM, @CFOP_ITEM, @UNIDADE, @QTDE, @PRECO, @DESCONTO, @CST
+    END
+    CLOSE ITENS
+    DEALLOCATE ITENS
+
+    SELECT @XML = @XML + '<det>' + @ITENS + '</det><total><ICMStot><vBC_ttlnfe>' + LTRIM(STR(@T_BASE, 18, 2)) + '</vBC_ttlnfe>'
+            + '<vICMS_ttlnfe>' + LTRIM(STR(@T_ICMS, 18, 2)) + '</vICMS_ttlnfe><vICMSDeson_ttlnfe>0.00</vICMSDeson_ttlnfe><vBCST_ttlnfe>0.00</vBCST_ttlnfe><vST_ttlnfe>0.00</vST_ttlnfe>'
+            + '<vProd_ttlnfe>' + LTRIM(STR(@T_PROD, 18, 2)) + '</vProd_ttlnfe><vFrete_ttlnfe>' + LTRIM(STR(ISNULL(NF.FRETE, 0), 18, 2)) + '</vFrete_ttlnfe>'
+            + '<vSeg_ttlnfe>' + LTRIM(STR(ISNULL(NF.SEGURO, 0), 18, 2)) + '</vSeg_ttlnfe><vDesc_ttlnfe>' + LTRIM(STR(ISNULL(NF.DESCONTO, 0), 18, 2)) + '</vDesc_ttlnfe><vII_ttlnfe>0</vII_ttlnfe>'
+            + '<vIPI_ttlnfe>0.00</vIPI_ttlnfe><vPIS_ttlnfe>' + LTRIM(STR(@T_PIS, 18, 2)) + '</vPIS_ttlnfe><vCOFINS_ttlnfe>' + LTRIM(STR(@T_COFINS, 18, 2)) + '</vCOFINS_ttlnfe>'
+            + '<vOutro>' + LTRIM(STR(ISNULL(NF.ENCARGO, 0), 18, 2)) + '</vOutro><vNF>' + LTRIM(STR(ISNULL(NF.VALOR_TOTAL, 0), 18, 2)) + '</vNF></ICMStot></total>'
+            + '<transp><modFrete>' + ISNULL(NULLIF(RTRIM(NF.FRETE_A_PAGAR), ''), '9') + '</modFrete></transp>'
+            + '<infAdic><infCpl>' + ISNULL(dbo.FX_REPLACE_CARACTER_ESPECIAL_NFE(0, RTRIM(NF.INFORMACAO_COMPLEMENTAR)), '') + '</infCpl></infAdic></Envio>'
+        FROM [LOJA_NOTA_FISCAL] NF
+        WHERE NF.CODIGO_FILIAL = @CODIGO_FILIAL AND NF.NF_NUMERO = @NF_NUMERO AND NF.SERIE_NF = @SERIE_NF
+    SELECT @XML
+END
 GO
+-- The NF-e of a note sent again (a rejected note, or one SEFAZ does not know): the note of that number and series, of
+-- the store the database works for when several stores have it, made again by GERAR_NFE_SEFAZ with the keys it refers to.
 CREATE PROCEDURE [REENVIAR_NOTA] @NF_NUMERO varchar(15), @SERIE_NF varchar(6), @REFERENCIAS varchar(8000) = NULL
 AS
-    RAISERROR('REENVIAR_NOTA: procedure da retaguarda (XML da NF-e) sem corpo nesta base.', 16, 1)
+BEGIN
+    DECLARE @CODIGO_FILIAL varchar(6)
+    SELECT TOP 1 @CODIGO_FILIAL = CODIGO_FILIAL FROM [LOJA_NOTA_FISCAL]
+        WHERE NF_NUMERO = @NF_NUMERO AND SERIE_NF = @SERIE_NF
+        ORDER BY CASE WHEN CODIGO_FILIAL = (SELECT VALOR_ATUAL FROM [PARAMETROS] WHERE PARAMETRO = 'PKT_LOJA_VENDA') THEN 0 ELSE 1 END
+    IF @CODIGO_FILIAL IS NULL
+        RAISERROR('REENVIAR_NOTA: nota %s série %s não encontrada.', 16, 1, @NF_NUMERO, @SERIE_NF)
+    EXEC [GERAR_NFE_SEFAZ] @NF_NUMERO, @SERIE_NF, @CODIGO_FILIAL, 1, @REFERENCIAS
+END
 GO
 CREATE PROCEDURE [LX_GERAR_NFE_VENDA] @CODIGO_FILIAL varchar(6), @TICKET varchar(8), @DATA_VENDA varchar(30), @TIPO int,
     @TRANSPORTADORA varchar(25) = NULL, @VOLUMES int = NULL, @PESO numeric(14,3) = NULL, @TIPO_FRETE varchar(10) = NULL,

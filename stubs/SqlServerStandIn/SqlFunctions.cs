@@ -229,6 +229,12 @@ namespace jalriren.stubs.sqlserver
         [SqliteFunction(Name = "tsql_udf", Arguments = -1, FuncType = FunctionType.Scalar)]
         public class Udf : SqliteFunction { public override object Invoke(object[] a) { return TSqlBatch.CallFunction(Current, Str(a[0]), a.Skip(1).ToArray()); } }
 
+        // DEFAULT given as an argument of a user function: a mark that CallFunction replaces with the parameter's default
+        internal const string DefaultArgument = "\u0001DEFAULT\u0001";
+
+        [SqliteFunction(Name = "tsql_default", Arguments = 0, FuncType = FunctionType.Scalar)]
+        public class DefaultArg : SqliteFunction { public override object Invoke(object[] a) { return DefaultArgument; } }
+
         [SqliteFunction(Name = "getdate", Arguments = 0, FuncType = FunctionType.Scalar)]
         public class GetDate : SqliteFunction { public override object Invoke(object[] a) { return FormatDate(DateTime.Now); } }
 
@@ -247,8 +253,8 @@ namespace jalriren.stubs.sqlserver
             }
         }
 
-        [SqliteFunction(Name = "tsql_add", Arguments = 2, FuncType = FunctionType.Scalar)]
-        public class TAdd : SqliteFunction { public override object Invoke(object[] a) { return Add(a[0], a[1]); } }
+        [SqliteFunction(Name = "tsql_add", Arguments = -1, FuncType = FunctionType.Scalar)]
+        public class TAdd : SqliteFunction { public override object Invoke(object[] a) { return a.Skip(1).Aggregate(a[0], Add); } }
 
         [SqliteFunction(Name = "tsql_sub", Arguments = 2, FuncType = FunctionType.Scalar)]
         public class TSub : SqliteFunction { public override object Invoke(object[] a) { return Sub(a[0], a[1]); } }

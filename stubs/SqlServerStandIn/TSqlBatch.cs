@@ -497,7 +497,14 @@ namespace jalriren.stubs.sqlserver
             {
                 var n = body.Parameters[i].VariableName.Value.ToLowerInvariant();
                 child.varTypes[n] = TSqlTranslator.TypeText(body.Parameters[i].DataType);
-                child.vars[n] = child.Coerce(n, args[i] is DBNull ? null : args[i]);
+                var arg = args[i] is DBNull ? null : args[i];
+                if (arg as string == SqlFunctions.DefaultArgument)
+                {
+                    if (body.Parameters[i].Value == null)
+                        throw new StandInSqlException("Procedure or function '" + name + "' expects parameter '" + body.Parameters[i].VariableName.Value + "', which was not supplied.");
+                    arg = child.Eval(body.Parameters[i].Value);
+                }
+                child.vars[n] = child.Coerce(n, arg);
             }
             try
             {

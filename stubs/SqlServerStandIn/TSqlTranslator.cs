@@ -172,7 +172,8 @@ namespace jalriren.stubs.sqlserver
             var name = node.FunctionName.Value.ToUpperInvariant();
             if (node.CallTarget is MultiPartIdentifierCallTarget && !BuiltInUserFunctions.Contains(name))
             {
-                Replace(node, () => "tsql_udf('" + node.FunctionName.Value + "'" + string.Concat(node.Parameters.Select(x => ", " + Emit(x))) + ")");
+                // DEFAULT as an argument: the function's own default for that parameter (tsql_default, taken by CallFunction)
+                Replace(node, () => "tsql_udf('" + node.FunctionName.Value + "'" + string.Concat(node.Parameters.Select(x => ", " + (x is DefaultLiteral ? "tsql_default()" : Emit(x)))) + ")");
                 return;
             }
             switch (name)
@@ -233,7 +234,19 @@ namespace jalriren.stubs.sqlserver
         public override void Visit(BinaryExpression node)
         {
             if (node.BinaryExpressionType == BinaryExpressionType.Add)
-                Replace(node, () => "tsql_add(" + Emit(node.FirstExpression) + ", " + Emit(node.SecondExpression) + ")");
+            {
+                // a + b + c ...: one tsql_add of the terms, added left to right (a call in a call for each '+' of a long
+                // text overflows SQLite's parser stack)
+                var terms = new List<ScalarExpression> { node.SecondExpression };
+                var left = node.FirstExpression;
+                for (var b = left as BinaryExpression; b != null && b.BinaryExpressionType == BinaryExpressionType.Add; b = left as BinaryExpression)
+                {
+                    terms.Insert(0, b.SecondExpression);
+                    left = b.FirstExpression;
+                }
+                terms.Insert(0, left);
+                Replace(node, () => "tsql_add(" + string.Join(", ", terms.Select(Emit)) + ")");
+            }
             else if (node.BinaryExpressionType == BinaryExpressionType.Subtract)
                 Replace(node, () => "tsql_sub(" + Emit(node.FirstExpression) + ", " + Emit(node.SecondExpression) + ")");
             else if (node.BinaryExpressionType == BinaryExpressionType.Divide)
