@@ -2939,8 +2939,8 @@ BEGIN
             + '<cMunFg>' + ISNULL(@MUNICIPIO, '') + '</cMunFg><tpImp>' + CASE WHEN @MODELO = '55' THEN '1' ELSE '4' END + '</tpImp>'
             + '<tpEmis>' + CONVERT(varchar(2), ISNULL(@TIPO, 1)) + '</tpEmis><tpAmb>' + @AMBIENTE + '</tpAmb>'
             + '<finNFe>' + ISNULL(NULLIF(RTRIM(NF.FIN_EMISSAO_NFE), ''), '1') + '</finNFe>' + @REFS + '</ide>'
-            + '<emit><CNPJ_emit>' + @CNPJ + '</CNPJ_emit><xNome>' + ISNULL(dbo.FX_REPLACE_CARACTER_ESPECIAL_NFE(0, RTRIM(ISNULL(NULLIF(D.RAZAO_SOCIAL, ''), C.FILIAL))), '') + '</xNome>'
-            + '<xFant>' + ISNULL(dbo.FX_REPLACE_CARACTER_ESPECIAL_NFE(0, RTRIM(C.FILIAL)), '') + '</xFant><IE>' + ISNULL(REPLACE(REPLACE(RTRIM(D.RG_IE), '.', ''), '-', ''), '') + '</IE><CRT>' + @CRT + '</CRT>'
+            + '<emit><CNPJ_emit>' + @CNPJ + '</CNPJ_emit><xNome>' + ISNULL(REPLACE(REPLACE(REPLACE(dbo.FX_REPLACE_CARACTER_ESPECIAL_NFE(0, RTRIM(ISNULL(NULLIF(D.RAZAO_SOCIAL, ''), C.FILIAL))), '&', '&amp;'), '<', '&lt;'), '>', '&gt;'), '') + '</xNome>'
+            + '<xFant>' + ISNULL(REPLACE(REPLACE(REPLACE(dbo.FX_REPLACE_CARACTER_ESPECIAL_NFE(0, RTRIM(C.FILIAL)), '&', '&amp;'), '<', '&lt;'), '>', '&gt;'), '') + '</xFant><IE>' + ISNULL(REPLACE(REPLACE(RTRIM(D.RG_IE), '.', ''), '-', ''), '') + '</IE><CRT>' + @CRT + '</CRT>'
             + CASE WHEN ISNULL(D.ENDERECO, '') = '' THEN '' ELSE '<enderEmit><xLgr>' + dbo.FX_REPLACE_CARACTER_ESPECIAL_NFE(0, RTRIM(D.ENDERECO)) + '</xLgr>'
                 + '<nro>' + ISNULL(RTRIM(D.Numero), 'SN') + '</nro>' + CASE WHEN ISNULL(D.COMPLEMENTO, '') = '' THEN '' ELSE '<xCpl>' + dbo.FX_REPLACE_CARACTER_ESPECIAL_NFE(0, RTRIM(D.COMPLEMENTO)) + '</xCpl>' END
                 + '<xBairro>' + ISNULL(dbo.FX_REPLACE_CARACTER_ESPECIAL_NFE(0, RTRIM(D.BAIRRO)), '') + '</xBairro><cMun>' + ISNULL(@MUNICIPIO, '') + '</cMun>'
@@ -2958,7 +2958,7 @@ BEGIN
     -- dest: the customer of a sale, or the partner (COD_CLIFOR) of a movement; in homologation its name is the one SEFAZ asks for
     SELECT @DOC = REPLACE(REPLACE(REPLACE(RTRIM(ISNULL(B.CPF_CGC, K.CGC_CPF)), '.', ''), '/', ''), '-', ''),
             @DEST = '<xNome_dest>' + CASE WHEN @AMBIENTE = '2' THEN 'NF-E EMITIDA EM AMBIENTE DE HOMOLOGACAO - SEM VALOR FISCAL'
-                    ELSE ISNULL(dbo.FX_REPLACE_CARACTER_ESPECIAL_NFE(0, RTRIM(ISNULL(B.CLIENTE_VAREJO, ISNULL(NULLIF(K.RAZAO_SOCIAL, ''), K.NOME_CLIFOR)))), '') END
+                    ELSE ISNULL(REPLACE(REPLACE(REPLACE(dbo.FX_REPLACE_CARACTER_ESPECIAL_NFE(0, RTRIM(ISNULL(B.CLIENTE_VAREJO, ISNULL(NULLIF(K.RAZAO_SOCIAL, ''), K.NOME_CLIFOR)))), '&', '&amp;'), '<', '&lt;'), '>', '&gt;'), '') END
                 + '</xNome_dest><indIEDest>9</indIEDest>'
                 + CASE WHEN ISNULL(ISNULL(B.ENDERECO, K.ENDERECO), '') = '' THEN '' ELSE '<enderDest><xLgr_dest>' + dbo.FX_REPLACE_CARACTER_ESPECIAL_NFE(0, RTRIM(ISNULL(B.ENDERECO, K.ENDERECO))) + '</xLgr_dest>'
                     + '<nro_dest>' + ISNULL(RTRIM(ISNULL(B.Numero, K.Numero)), 'SN') + '</nro_dest><xBairro_dest>' + ISNULL(dbo.FX_REPLACE_CARACTER_ESPECIAL_NFE(0, RTRIM(ISNULL(B.BAIRRO, K.BAIRRO))), '') + '</xBairro_dest>'
@@ -2986,6 +2986,7 @@ BEGIN
     FETCH NEXT FROM ITENS INTO @ITEM, @SUB, @PRODUTO, @DESCRICAO, @NCM, @CFOP_ITEM, @UNIDADE, @QTDE, @PRECO, @DESCONTO, @CST
     WHILE @@FETCH_STATUS = 0
     BEGIN
+        SET @DESCRICAO = REPLACE(REPLACE(REPLACE(@DESCRICAO, '&', '&amp;'), '<', '&lt;'), '>', '&gt;')   -- texts typed in the store, as XML text
         SELECT @ICMS_BASE = NULL, @ICMS_TAXA = NULL, @ICMS_VALOR = NULL, @PIS_BASE = NULL, @PIS_TAXA = NULL, @PIS_VALOR = NULL,
             @COFINS_BASE = NULL, @COFINS_TAXA = NULL, @COFINS_VALOR = NULL
         SELECT @ICMS_BASE = X.BASE_IMPOSTO, @ICMS_TAXA = X.TAXA_IMPOSTO, @ICMS_VALOR = X.VALOR_IMPOSTO
@@ -3030,7 +3031,7 @@ BEGIN
             + '<vIPI_ttlnfe>0.00</vIPI_ttlnfe><vPIS_ttlnfe>' + LTRIM(STR(@T_PIS, 18, 2)) + '</vPIS_ttlnfe><vCOFINS_ttlnfe>' + LTRIM(STR(@T_COFINS, 18, 2)) + '</vCOFINS_ttlnfe>'
             + '<vOutro>' + LTRIM(STR(ISNULL(NF.ENCARGO, 0), 18, 2)) + '</vOutro><vNF>' + LTRIM(STR(ISNULL(NF.VALOR_TOTAL, 0), 18, 2)) + '</vNF></ICMStot></total>'
             + '<transp><modFrete>' + ISNULL(NULLIF(RTRIM(NF.FRETE_A_PAGAR), ''), '9') + '</modFrete></transp>'
-            + '<infAdic><infCpl>' + ISNULL(dbo.FX_REPLACE_CARACTER_ESPECIAL_NFE(0, RTRIM(NF.INFORMACAO_COMPLEMENTAR)), '') + '</infCpl></infAdic></Envio>'
+            + '<infAdic><infCpl>' + ISNULL(REPLACE(REPLACE(REPLACE(dbo.FX_REPLACE_CARACTER_ESPECIAL_NFE(0, RTRIM(NF.INFORMACAO_COMPLEMENTAR)), '&', '&amp;'), '<', '&lt;'), '>', '&gt;'), '') + '</infCpl></infAdic></Envio>'
         FROM [LOJA_NOTA_FISCAL] NF
         WHERE NF.CODIGO_FILIAL = @CODIGO_FILIAL AND NF.NF_NUMERO = @NF_NUMERO AND NF.SERIE_NF = @SERIE_NF
     SELECT @XML

@@ -26,7 +26,7 @@ namespace jalriren.tests
             manager.SqlExecute($"insert into LOJAS_VAREJO (CODIGO_FILIAL, FILIAL) values ('{Loja}', 'LOJA TESTE')");
             manager.SqlExecute($"insert into FILIAIS (FILIAL, COD_FILIAL, MATRIZ, CGC_CPF, CLIFOR) values ('LOJA TESTE', '{Loja}', 'LOJA TESTE', '{Cnpj}', '{Loja}')");
             manager.SqlExecute("insert into CADASTRO_CLI_FOR (CLIFOR, NOME_CLIFOR, RAZAO_SOCIAL, CGC_CPF, RG_IE, ENDERECO, Numero, BAIRRO, CIDADE, UF, CEP, COD_MUNICIPIO_IBGE, INATIVO) " +
-                               $"values ('{Loja}', 'LOJA TESTE', 'LOJA TESTE LTDA', '12.345.678/0001-99', '111.222.333', 'RUA DAS FLORES', '10', 'CENTRO', 'SÃO PAULO', 'SP', '01001-000', '3550308', 0)");
+                               $"values ('{Loja}', 'LOJA TESTE', 'LOJA TESTE & CIA LTDA', '12.345.678/0001-99', '111.222.333', 'RUA DAS FLORES', '10', 'CENTRO', 'SÃO PAULO', 'SP', '01001-000', '3550308', 0)");
             manager.SqlExecute("insert into CADASTRO_CLI_FOR (CLIFOR, NOME_CLIFOR, CGC_CPF, INATIVO) values ('000002', 'LOJA DOIS', '98765432000110', 0)");
             manager.SqlExecute("insert into CTB_ESPECIE_SERIE (ESPECIE_SERIE, NUMERO_MODELO_FISCAL) values ('NFE', '55')");
             manager.SqlExecute("insert into SERIES_NF (SERIE_NF, ESPECIE_SERIE) values ('1', 'NFE')");
@@ -78,7 +78,7 @@ namespace jalriren.tests
             Assert.StartsWith($"35{DateTime.Now:yyMM}{Cnpj}55001000000043", enviada.NFE.Chave);
             var envio = Enviado(pasta, enviada.NFE.Chave);
             Assert.Contains("<finNFe>2</finNFe><NFRef><NFRefItem><refNFe>" + origem + "</refNFe></NFRefItem></NFRef>", envio);
-            Assert.Contains("<xNome>LOJA TESTE LTDA</xNome>", envio);
+            Assert.Contains("<xNome>LOJA TESTE &amp; CIA LTDA</xNome>", envio);
             Assert.Contains("<CNPJ_dest>98765432000110</CNPJ_dest>", envio);
             Assert.Contains("<vBC>10.00</vBC><pICMS>18.0000</pICMS><vICMS_icms>1.80</vICMS_icms>", envio);
         }
