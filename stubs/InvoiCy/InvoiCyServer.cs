@@ -3,7 +3,8 @@
  * https://consultahomolog.invoicy.com.br/aconsultadocumentos.aspx) that jalriren.biz.NFeMigrate calls
  * through its SOAP proxies (InvoicyRecepcao.recepcao, InvoicyConsulta.consultadocumentos).
  * Reception: an NFC-e / NF-e (Envio) is authorised with the access key made from its own ide/emit
- * fields, a protocol number counted up and the XML back in DocXMLBase64; a number already authorised
+ * fields, a protocol number counted up, the XML back in DocXMLBase64 and a plain DANFE PDF in
+ * DocPDFBase64; a number already authorised
  * is refused as a duplicate (204); a Cancelamento cancels a stored note (101); a CF-e is kept (100).
  * Query (Consulta): the stored note of the key, or of the CNPJ, series and number asked for.
  * Each note is kept as a file in the data folder, the last protocol number in "protocolo.txt".
@@ -172,10 +173,31 @@ namespace jalriren.stubs.invoicy
                 (situacao == "101" ? $"<Eventos><EventosItem><DocEveXML>{nota.InnerText}</DocEveXML></EventosItem></Eventos>" : "") + "</Documento>");
         }
 
+        /// <summary>The authorised note's DANFE: a plain one-page PDF of its number, key and protocol (lines of ASCII text).</summary>
+        private static string Danfe(params string[] linhas)
+        {
+            var texto = string.Join(" ", linhas.Select((l, i) => $"BT /F1 11 Tf 40 {800 - 16 * i} Td ({l}) Tj ET"));
+            var objetos = new[] { "<< /Type /Catalog /Pages 2 0 R >>", "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
+                "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] /Resources << /Font << /F1 5 0 R >> >> /Contents 4 0 R >>",
+                $"<< /Length {texto.Length} >>\nstream\n{texto}\nendstream", "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>" };
+            var pdf = new StringBuilder("%PDF-1.4\n");
+            var posicoes = new System.Collections.Generic.List<int>();
+            for (var i = 0; i < objetos.Length; i++)
+            {
+                posicoes.Add(pdf.Length);
+                pdf.Append($"{i + 1} 0 obj\n{objetos[i]}\nendobj\n");
+            }
+            var xref = pdf.Length;
+            pdf.Append($"xref\n0 {objetos.Length + 1}\n0000000000 65535 f \n").Append(string.Concat(posicoes.Select(p => $"{p:D10} 00000 n \n")));
+            pdf.Append($"trailer\n<< /Size {objetos.Length + 1} /Root 1 0 R >>\nstartxref\n{xref}\n%%EOF\n");
+            return Convert.ToBase64String(Encoding.ASCII.GetBytes(pdf.ToString()));
+        }
+
         private static string Situacao(string modelo, string numero, string serie, string chave, string protocolo, string xmlBase64, string codigo, string descricao)
         {
             return $"<Documento><DocModelo>{modelo}</DocModelo><DocNumero>{numero}</DocNumero><DocSerie>{serie}</DocSerie><DocChaAcesso>{chave}</DocChaAcesso>" +
-                   $"<DocProtocolo>{protocolo}</DocProtocolo><DocXMLBase64>{xmlBase64}</DocXMLBase64><Situacao><SitCodigo>{codigo}</SitCodigo><SitDescricao>{Escape(descricao)}</SitDescricao></Situacao></Documento>";
+                   $"<DocProtocolo>{protocolo}</DocProtocolo><DocXMLBase64>{xmlBase64}</DocXMLBase64>" +
+                   $"<DocPDFBase64>{(codigo == "100" ? Danfe($"Modelo {modelo} Numero {numero} Serie {serie}", "Chave de acesso " + chave, "Protocolo " + protocolo) : "")}</DocPDFBase64><Situacao><SitCodigo>{codigo}</SitCodigo><SitDescricao>{Escape(descricao)}</SitDescricao></Situacao></Documento>";
         }
 
         private XmlElement Nota(string cnpj, string modelo, string serie, string numero)
