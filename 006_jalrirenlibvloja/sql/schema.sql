@@ -588,7 +588,7 @@ CREATE TABLE [FLASH_PARAMETER] (
 CREATE TABLE [InstanciaServico] (
     [caminhoFisico] varchar(100) NULL,
     [configuracao] varchar(100) NULL,
-    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [ID] int IDENTITY(1,1) NOT NULL,
     [Maquina] varchar(100) NULL,
     [servico] varchar(100) NULL
 );
@@ -2101,7 +2101,7 @@ CREATE TABLE [LOJA_VENDA] (
     [OPERACAO_VENDA] varchar(100) NULL,
     [OPERADOR] varchar(100) NULL,
     [PEDIDO] int NULL,
-    [pendente_emissao_nf_dev] varchar(100) NULL,
+    [pendente_emissao_nf_dev] bit NULL,
     [PERIODO_FECHAMENTO] varchar(100) NULL,
     [QTDE_TOTAL] int NULL,
     [qtde_troca_total] numeric(14,2) NULL,
@@ -2195,6 +2195,7 @@ CREATE TABLE [LOJA_VENDA_TROCA] (
     [CODIGO_FILIAL] varchar(100) NULL,
     [COR_PRODUTO] varchar(10) NULL,
     [DATA_VENDA] datetime NULL,
+    [DESCONTO_ITEM] numeric(14,2) NULL,
     [ID_VENDEDOR] varchar(100) NULL,
     [Impresso] bit NULL,
     [Item] varchar(100) NULL,
@@ -2203,7 +2204,7 @@ CREATE TABLE [LOJA_VENDA_TROCA] (
     [OBS] varchar(100) NULL,
     [PDF_BASE64] varchar(100) NULL,
     [PDF_FILE] varchar(100) NULL,
-    [pendente_emissao_nf_dev] varchar(100) NULL,
+    [pendente_emissao_nf_dev] bit NULL,
     [PRECO_LIQUIDO] numeric(14,2) NULL,
     [PRODUTO] varchar(100) NULL,
     [QTDE] int NULL,

@@ -5,6 +5,7 @@
  * Reception: an NFC-e / NF-e (Envio) is authorised with the access key made from its own ide/emit
  * fields, a protocol number counted up and the XML back in DocXMLBase64; a number already authorised
  * is refused as a duplicate (204); a Cancelamento cancels a stored note (101); a CF-e is kept (100).
+ * An authorised note comes back with its DANFE (DocPDFBase64, a one-page PDF).
  * Query (Consulta): the stored note of the key, or of the CNPJ, series and number asked for.
  * Each note is kept as a file in the data folder, the last protocol number in "protocolo.txt".
  */
@@ -175,7 +176,30 @@ namespace jalriren.stubs.invoicy
         private static string Situacao(string modelo, string numero, string serie, string chave, string protocolo, string xmlBase64, string codigo, string descricao)
         {
             return $"<Documento><DocModelo>{modelo}</DocModelo><DocNumero>{numero}</DocNumero><DocSerie>{serie}</DocSerie><DocChaAcesso>{chave}</DocChaAcesso>" +
-                   $"<DocProtocolo>{protocolo}</DocProtocolo><DocXMLBase64>{xmlBase64}</DocXMLBase64><Situacao><SitCodigo>{codigo}</SitCodigo><SitDescricao>{Escape(descricao)}</SitDescricao></Situacao></Documento>";
+                   $"<DocProtocolo>{protocolo}</DocProtocolo><DocXMLBase64>{xmlBase64}</DocXMLBase64>" +
+                   (xmlBase64 == null ? "" : $"<DocPDFBase64>{Danfe(modelo, numero, serie, chave, protocolo)}</DocPDFBase64>") + $"<Situacao><SitCodigo>{codigo}</SitCodigo><SitDescricao>{Escape(descricao)}</SitDescricao></Situacao></Documento>";
+        }
+
+        /// <summary>The DANFE of an authorised note, as InvoiCy returns it (DocPDFBase64): a one-page PDF naming the note, its key and protocol.</summary>
+        private static string Danfe(string modelo, string numero, string serie, string chave, string protocolo)
+        {
+            var linhas = new[] { modelo == "55" ? "DANFE - NF-e" : "DANFE NFC-e", $"Numero {numero} Serie {serie}", "Chave de acesso " + chave, "Protocolo de autorizacao " + protocolo };
+            var texto = "BT /F1 12 Tf 40 800 Td " + string.Join(" 0 -18 Td ", linhas.Select(l => "(" + l + ") Tj")) + " ET";
+            var objetos = new[] { "<</Type/Catalog/Pages 2 0 R>>", "<</Type/Pages/Kids[3 0 R]/Count 1>>",
+                "<</Type/Page/Parent 2 0 R/MediaBox[0 0 595 842]/Resources<</Font<</F1 4 0 R>>>>/Contents 5 0 R>>",
+                "<</Type/Font/Subtype/Type1/BaseFont/Helvetica>>", $"<</Length {texto.Length}>>\nstream\n{texto}\nendstream" };
+            var pdf = new StringBuilder("%PDF-1.4\n");
+            var posicoes = new int[objetos.Length];
+            for (int i = 0; i < objetos.Length; i++)
+            {
+                posicoes[i] = pdf.Length;
+                pdf.Append($"{i + 1} 0 obj\n{objetos[i]}\nendobj\n");
+            }
+            var xref = pdf.Length;
+            pdf.Append($"xref\n0 {objetos.Length + 1}\n0000000000 65535 f \n");
+            foreach (var p in posicoes) pdf.Append(p.ToString("D10") + " 00000 n \n");
+            pdf.Append($"trailer\n<</Size {objetos.Length + 1}/Root 1 0 R>>\nstartxref\n{xref}\n%%EOF\n");
+            return Convert.ToBase64String(Encoding.ASCII.GetBytes(pdf.ToString()));
         }
 
         private XmlElement Nota(string cnpj, string modelo, string serie, string numero)
