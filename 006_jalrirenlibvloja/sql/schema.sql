@@ -588,7 +588,7 @@ CREATE TABLE [FLASH_PARAMETER] (
 CREATE TABLE [InstanciaServico] (
     [caminhoFisico] varchar(100) NULL,
     [configuracao] varchar(100) NULL,
-    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [ID] int IDENTITY(1,1) NOT NULL,
     [Maquina] varchar(100) NULL,
     [servico] varchar(100) NULL
 );
@@ -2101,7 +2101,7 @@ CREATE TABLE [LOJA_VENDA] (
     [OPERACAO_VENDA] varchar(100) NULL,
     [OPERADOR] varchar(100) NULL,
     [PEDIDO] int NULL,
-    [pendente_emissao_nf_dev] varchar(100) NULL,
+    [pendente_emissao_nf_dev] bit NULL,
     [PERIODO_FECHAMENTO] varchar(100) NULL,
     [QTDE_TOTAL] int NULL,
     [qtde_troca_total] numeric(14,2) NULL,
@@ -2195,6 +2195,7 @@ CREATE TABLE [LOJA_VENDA_TROCA] (
     [CODIGO_FILIAL] varchar(100) NULL,
     [COR_PRODUTO] varchar(10) NULL,
     [DATA_VENDA] datetime NULL,
+    [DESCONTO_ITEM] numeric(14,2) NULL,
     [ID_VENDEDOR] varchar(100) NULL,
     [Impresso] bit NULL,
     [Item] varchar(100) NULL,
@@ -2203,7 +2204,7 @@ CREATE TABLE [LOJA_VENDA_TROCA] (
     [OBS] varchar(100) NULL,
     [PDF_BASE64] varchar(100) NULL,
     [PDF_FILE] varchar(100) NULL,
-    [pendente_emissao_nf_dev] varchar(100) NULL,
+    [pendente_emissao_nf_dev] bit NULL,
     [PRECO_LIQUIDO] numeric(14,2) NULL,
     [PRODUTO] varchar(100) NULL,
     [QTDE] int NULL,
@@ -3051,19 +3052,144 @@ BEGIN
     EXEC [GERAR_NFE_SEFAZ] @NF_NUMERO, @SERIE_NF, @CODIGO_FILIAL, 1, @REFERENCIAS
 END
 GO
+-- The NF-e of a sale (ticket of a store and day): the sale's items and totals, in the store's NF-e series of a sale
+-- (parameter SeriePj) with the next number, referring to the sale's own note (or the one @nfNumero names), waiting to be
+-- sent (STATUS_NFE 1); the sale's payment then names it (NF_Numero_Referencia). The caller passes @TIPO 2.
 CREATE PROCEDURE [LX_GERAR_NFE_VENDA] @CODIGO_FILIAL varchar(6), @TICKET varchar(8), @DATA_VENDA varchar(30), @TIPO int,
     @TRANSPORTADORA varchar(25) = NULL, @VOLUMES int = NULL, @PESO numeric(14,3) = NULL, @TIPO_FRETE varchar(10) = NULL,
     @INFORMACAO_ADICIONAL varchar(8000) = NULL, @nfNumero varchar(15) = NULL
 AS
-    RAISERROR('LX_GERAR_NFE_VENDA: procedure da retaguarda (NF-e de venda) sem corpo nesta base.', 16, 1)
+BEGIN
+    DECLARE @DATA datetime, @TERMINAL varchar(3), @LANCAMENTO varchar(7), @SERIE_NF varchar(6), @NATUREZA varchar(10), @NF_NUMERO varchar(15),
+        @NF_ORIGEM varchar(15), @SERIE_ORIGEM varchar(6)
+    SET @DATA = CONVERT(datetime, @DATA_VENDA)
+    SELECT @TERMINAL = TERMINAL, @LANCAMENTO = LANCAMENTO_CAIXA FROM [LOJA_VENDA] WHERE CODIGO_FILIAL = @CODIGO_FILIAL AND TICKET = @TICKET AND DATA_VENDA = @DATA
+    IF @LANCAMENTO IS NULL
+        RAISERROR('LX_GERAR_NFE_VENDA: venda %s de %s da loja %s não encontrada.', 16, 1, @TICKET, @DATA_VENDA, @CODIGO_FILIAL)
+    IF EXISTS (SELECT 1 FROM [LOJA_VENDA_PGTO] WHERE CODIGO_FILIAL = @CODIGO_FILIAL AND TERMINAL = @TERMINAL AND LANCAMENTO_CAIXA = @LANCAMENTO AND ISNULL(NF_Numero_Referencia, '') <> '')
+        RAISERROR('LX_GERAR_NFE_VENDA: a venda %s já tem NF-e.', 16, 1, @TICKET)
+    -- the series and nature of the store's NF-e of a sale (parameters SeriePj, NaturezaVendaNFe)
+    SELECT @SERIE_NF = RTRIM(VALOR_ATUAL) FROM [PARAMETROS] WHERE PARAMETRO = 'SeriePj'
+    SELECT @NATUREZA = RTRIM(VALOR_ATUAL) FROM [PARAMETROS] WHERE PARAMETRO = 'NaturezaVendaNFe'
+    IF ISNULL(@SERIE_NF, '') = ''
+        RAISERROR('LX_GERAR_NFE_VENDA: parâmetro SeriePj (série da NF-e de venda) sem valor.', 16, 1)
+    -- the sale's own note (NFC-e), or the one the caller names, is the note referred to
+    SELECT @NF_ORIGEM = ISNULL(@nfNumero, NUMERO_FISCAL_VENDA), @SERIE_ORIGEM = SERIE_NF_SAIDA
+        FROM [LOJA_VENDA_PGTO] WHERE CODIGO_FILIAL = @CODIGO_FILIAL AND TERMINAL = @TERMINAL AND LANCAMENTO_CAIXA = @LANCAMENTO
+    -- the next number of the store's series, as SP_GETNEXTFISCALNUMBER gives it
+    SELECT @NF_NUMERO = CONVERT(varchar(15), ISNULL(MAX(CASE WHEN ISNUMERIC(NF_NUMERO) = 1 THEN CONVERT(int, NF_NUMERO) END), 0) + 1)
+        FROM [LOJA_NOTA_FISCAL] WHERE CODIGO_FILIAL = @CODIGO_FILIAL AND SERIE_NF = @SERIE_NF
+
+    BEGIN TRANSACTION
+    INSERT INTO [LOJA_NOTA_FISCAL_ITEM] (CODIGO_FILIAL, NF_NUMERO, SERIE_NF, ITEM_IMPRESSAO, SUB_ITEM_TAMANHO, CODIGO_ITEM, Referencia, CODIGO_BARRA, DESCRICAO_ITEM,
+            UNIDADE, CLASSIF_FISCAL, CODIGO_FISCAL_OPERACAO, TRIBUT_ICMS, QTDE_ITEM, PRECO_UNITARIO, VALOR_ITEM, DESCONTO_ITEM)
+        SELECT @CODIGO_FILIAL, @NF_NUMERO, @SERIE_NF, RIGHT('0000' + CONVERT(varchar(4), ROW_NUMBER() OVER (ORDER BY B.Item)), 4), 0,
+                B.PRODUTO, B.COR_PRODUTO, B.CODIGO_BARRA, P.DESC_PRODUTO, P.UNIDADE, P.CLASSIF_FISCAL, @NATUREZA, P.TRIBUT_ICMS,
+                B.QTDE - ISNULL(B.QTDE_CANCELADA, 0), B.PRECO_LIQUIDO, (B.QTDE - ISNULL(B.QTDE_CANCELADA, 0)) * B.PRECO_LIQUIDO, ISNULL(B.DESCONTO_ITEM, 0)
+            FROM [LOJA_VENDA_PRODUTO] B LEFT JOIN [PRODUTOS] P ON P.PRODUTO = B.PRODUTO
+            WHERE B.CODIGO_FILIAL = @CODIGO_FILIAL AND B.TICKET = @TICKET AND B.DATA_VENDA = @DATA AND B.QTDE - ISNULL(B.QTDE_CANCELADA, 0) > 0
+    INSERT INTO [LOJA_NOTA_FISCAL] (CODIGO_FILIAL, NF_NUMERO, SERIE_NF, EMISSAO, DATA_HORA_EMISSAO, NATUREZA_OPERACAO_CODIGO, NUMERO_MODELO_FISCAL,
+            CODIGO_CLIENTE, TERMINAL, TRANSPORTADORA, VOLUMES, PESO_BRUTO, PESO_LIQUIDO, FRETE_A_PAGAR, FRETE, INFORMACAO_COMPLEMENTAR,
+            FIN_EMISSAO_NFE, NF_NUMERO_REFERENCIADA, SERIE_NF_REFERENCIADA, CHAVE_NFE_REF, INDICA_CONSUMIDOR_FINAL,
+            QTDE_TOTAL, VALOR_TOTAL_ITENS, VALOR_TOTAL, DESCONTO, ENCARGO, STATUS_NFE, NOTA_CANCELADA, NOTA_IMPRESSA, GERADO_PROCEDURE)
+        SELECT @CODIGO_FILIAL, @NF_NUMERO, @SERIE_NF, CONVERT(date, GETDATE()), GETDATE(), @NATUREZA,
+                (SELECT G.NUMERO_MODELO_FISCAL FROM [SERIES_NF] F JOIN [CTB_ESPECIE_SERIE] G ON G.ESPECIE_SERIE = F.ESPECIE_SERIE WHERE F.SERIE_NF = @SERIE_NF),
+                A.CODIGO_CLIENTE, A.TERMINAL, @TRANSPORTADORA, @VOLUMES, @PESO, @PESO, @TIPO_FRETE, 0, @INFORMACAO_ADICIONAL,
+                '1', @NF_ORIGEM, @SERIE_ORIGEM,
+                (SELECT O.CHAVE_NFE FROM [LOJA_NOTA_FISCAL] O WHERE O.CODIGO_FILIAL = @CODIGO_FILIAL AND O.NF_NUMERO = @NF_ORIGEM AND O.SERIE_NF = @SERIE_ORIGEM), 1,
+                I.QTDE, I.VALOR, I.VALOR - ISNULL(A.DESCONTO, 0) + ISNULL(A.ACRESCIMO, 0), ISNULL(A.DESCONTO, 0), ISNULL(A.ACRESCIMO, 0),
+                1, 0, 0, 1   -- STATUS_NFE 1: not sent yet
+            FROM [LOJA_VENDA] A,
+                (SELECT ISNULL(SUM(QTDE_ITEM), 0) AS QTDE, ISNULL(SUM(VALOR_ITEM), 0) AS VALOR FROM [LOJA_NOTA_FISCAL_ITEM]
+                    WHERE CODIGO_FILIAL = @CODIGO_FILIAL AND NF_NUMERO = @NF_NUMERO AND SERIE_NF = @SERIE_NF) I
+            WHERE A.CODIGO_FILIAL = @CODIGO_FILIAL AND A.TICKET = @TICKET AND A.DATA_VENDA = @DATA
+    UPDATE [LOJA_VENDA_PGTO] SET NF_Numero_Referencia = @NF_NUMERO, Serie_NF_Referencia = @SERIE_NF
+        WHERE CODIGO_FILIAL = @CODIGO_FILIAL AND TERMINAL = @TERMINAL AND LANCAMENTO_CAIXA = @LANCAMENTO
+    COMMIT TRANSACTION
+    SELECT @NF_NUMERO
+END
 GO
+-- The note of a consumable (CONSUMIVEL): its lines as items with their taxes (as LX_CONSUMIVEL_IMPOSTOS gives them), the
+-- next number of its series, waiting to be sent (STATUS_NFE 1), a return referring to the keys in @NOTAS; the consumable
+-- then names its note and the number is returned.
 CREATE PROCEDURE [LX_GERAR_NFE_CONSUMIVEL] @ID_CONSUMIVEL varchar(40), @NOTAS varchar(8000) = NULL
 AS
-    RAISERROR('LX_GERAR_NFE_CONSUMIVEL: procedure da retaguarda (NF-e de consumível) sem corpo nesta base.', 16, 1)
+BEGIN
+    DECLARE @CODIGO_FILIAL varchar(6), @SERIE_NF varchar(6), @NF_NUMERO varchar(15)
+    SELECT @CODIGO_FILIAL = L.CODIGO_FILIAL, @SERIE_NF = C.SERIE_NF FROM [CONSUMIVEL] C JOIN [LOJAS_VAREJO] L ON L.FILIAL = C.FILIAL WHERE C.ID = @ID_CONSUMIVEL
+    IF @CODIGO_FILIAL IS NULL
+        RAISERROR('LX_GERAR_NFE_CONSUMIVEL: consumível %s não encontrado.', 16, 1, @ID_CONSUMIVEL)
+    IF EXISTS (SELECT 1 FROM [CONSUMIVEL] WHERE ID = @ID_CONSUMIVEL AND ISNULL(NF_NUMERO, '') <> '')
+        RAISERROR('LX_GERAR_NFE_CONSUMIVEL: o consumível %s já tem nota.', 16, 1, @ID_CONSUMIVEL)
+    IF ISNULL(@SERIE_NF, '') = ''
+        RAISERROR('LX_GERAR_NFE_CONSUMIVEL: o consumível %s não tem série.', 16, 1, @ID_CONSUMIVEL)
+    -- the next number of the store's series, as SP_GETNEXTFISCALNUMBER gives it
+    SELECT @NF_NUMERO = CONVERT(varchar(15), ISNULL(MAX(CASE WHEN ISNUMERIC(NF_NUMERO) = 1 THEN CONVERT(int, NF_NUMERO) END), 0) + 1)
+        FROM [LOJA_NOTA_FISCAL] WHERE CODIGO_FILIAL = @CODIGO_FILIAL AND SERIE_NF = @SERIE_NF
+
+    BEGIN TRANSACTION
+    INSERT INTO [LOJA_NOTA_FISCAL_ITEM] (CODIGO_FILIAL, NF_NUMERO, SERIE_NF, ITEM_IMPRESSAO, SUB_ITEM_TAMANHO, CODIGO_ITEM, Referencia, DESCRICAO_ITEM, UNIDADE,
+            CLASSIF_FISCAL, CODIGO_FISCAL_OPERACAO, PESO, QTDE_ITEM, PRECO_UNITARIO, VALOR_ITEM, DESCONTO_ITEM)
+        SELECT @CODIGO_FILIAL, @NF_NUMERO, @SERIE_NF, X.ITEM_IMPRESSAO, 0, X.CODIGO, X.COR_PRODUTO, X.DESCRICAO, X.UNIDADE,
+                X.CLASSIF_FISCAL, C.NATUREZA, X.PESO, X.QTDE, X.PRECO, X.VALOR, X.DESCONTO
+            FROM [CONSUMIVEL] C, (SELECT RIGHT('0000' + CONVERT(varchar(4), ROW_NUMBER() OVER (ORDER BY B.CODIGO_ITEM, B.PRODUTO, B.COR_PRODUTO)), 4) AS ITEM_IMPRESSAO,
+                    ISNULL(NULLIF(B.PRODUTO, ''), B.CODIGO_ITEM) AS CODIGO, B.COR_PRODUTO, P.DESC_PRODUTO AS DESCRICAO, ISNULL(P.UNIDADE, F.UNIDADE) AS UNIDADE,
+                    ISNULL(P.CLASSIF_FISCAL, F.CLASSIF_FISCAL) AS CLASSIF_FISCAL, B.PESO, B.QTDE_SAIDA AS QTDE, ISNULL(B.PRECO1, B.VALOR / NULLIF(B.QTDE_SAIDA, 0)) AS PRECO,
+                    ISNULL(B.VALOR, B.QTDE_SAIDA * B.PRECO1) AS VALOR, ISNULL(B.DESCONTO, 0) AS DESCONTO
+                FROM [LOJA_CONSUMIVEL_PRODUTO] B LEFT JOIN [PRODUTOS] P ON P.PRODUTO = B.PRODUTO LEFT JOIN [CADASTRO_ITEM_FISCAL] F ON F.CODIGO_ITEM = B.CODIGO_ITEM
+                WHERE B.ID_CONSUMIVEL = @ID_CONSUMIVEL AND B.QTDE_SAIDA > 0) X
+            WHERE C.ID = @ID_CONSUMIVEL
+    INSERT INTO [LOJA_NOTA_FISCAL_IMPOSTO] (CODIGO_FILIAL, NF_NUMERO, SERIE_NF, ITEM_IMPRESSAO, SUB_ITEM_TAMANHO, CODIGO_ITEM, ID_IMPOSTO, TAXA_IMPOSTO, INCIDENCIA,
+            BASE_IMPOSTO, VALOR_IMPOSTO)
+        SELECT @CODIGO_FILIAL, @NF_NUMERO, @SERIE_NF, item_impressao, sub_item_tamanho, codigo, id_imposto, taxa_imposto, incidencia, base_imposto, valor_imposto
+            FROM (SELECT I.ITEM_IMPRESSAO AS item_impressao, I.SUB_ITEM_TAMANHO AS sub_item_tamanho, I.CODIGO_ITEM AS codigo, T.ID_IMPOSTO AS id_imposto, 1 AS incidencia,
+                    dbo.FN_TAXEXCEPTION(I.CLASSIF_FISCAL, C.FOR_CLI_ATACADO_DESTINATARIO, C.FILIAL, T.ID_IMPOSTO, C.EMISSAO) AS taxa_imposto,
+                    I.VALOR_ITEM - I.DESCONTO_ITEM AS base_imposto,
+                    ROUND((I.VALOR_ITEM - I.DESCONTO_ITEM) * dbo.FN_TAXEXCEPTION(I.CLASSIF_FISCAL, C.FOR_CLI_ATACADO_DESTINATARIO, C.FILIAL, T.ID_IMPOSTO, C.EMISSAO) / 100, 2) AS valor_imposto
+                FROM [LOJA_NOTA_FISCAL_ITEM] I, [CONSUMIVEL] C, [CTB_LX_IMPOSTO_TIPO] T
+                WHERE I.CODIGO_FILIAL = @CODIGO_FILIAL AND I.NF_NUMERO = @NF_NUMERO AND I.SERIE_NF = @SERIE_NF AND C.ID = @ID_CONSUMIVEL) X
+            WHERE taxa_imposto > 0
+    INSERT INTO [LOJA_NOTA_FISCAL] (CODIGO_FILIAL, NF_NUMERO, SERIE_NF, EMISSAO, DATA_HORA_EMISSAO, NATUREZA_OPERACAO_CODIGO, NUMERO_MODELO_FISCAL,
+            CODIGO_CLIENTE, COD_CLIFOR, TRANSPORTADORA, VOLUMES, PESO_BRUTO, PESO_LIQUIDO, FRETE_A_PAGAR, FRETE, INFORMACAO_COMPLEMENTAR, INDICA_PRESENCA_COMPRADOR,
+            FIN_EMISSAO_NFE, CHAVE_NFE_REF, QTDE_TOTAL, VALOR_TOTAL_ITENS, VALOR_TOTAL, DESCONTO, ENCARGO, STATUS_NFE, NOTA_CANCELADA, NOTA_IMPRESSA, GERADO_PROCEDURE)
+        SELECT @CODIGO_FILIAL, @NF_NUMERO, @SERIE_NF, CONVERT(date, GETDATE()), GETDATE(), C.NATUREZA,
+                (SELECT G.NUMERO_MODELO_FISCAL FROM [SERIES_NF] F JOIN [CTB_ESPECIE_SERIE] G ON G.ESPECIE_SERIE = F.ESPECIE_SERIE WHERE F.SERIE_NF = @SERIE_NF),
+                C.CLIENTE_VAREJO_DESTINATARIO,
+                ISNULL(C.FOR_CLI_ATACADO_DESTINATARIO, (SELECT K.CLIFOR FROM [CADASTRO_CLI_FOR] K JOIN [LOJAS_VAREJO] D ON D.FILIAL = K.NOME_CLIFOR WHERE D.CODIGO_FILIAL = C.FILIAL_DESTINATARIO)),
+                C.TRANSPORTADORA, C.VOLUMES, C.PESO, C.PESO, C.TIPO_FRETE, ISNULL(C.FRETE, 0), C.OBS, C.IndicaPresencial,
+                -- a return (operation of type D) refers to the notes named (@NOTAS, access keys)
+                CASE WHEN O.TIPO_OPERACAO = 'D' THEN '4' ELSE '1' END, @NOTAS,
+                I.QTDE, I.VALOR, I.VALOR - I.DESCONTO + ISNULL(C.FRETE, 0), I.DESCONTO, 0, 1, 0, 0, 1   -- STATUS_NFE 1: not sent yet
+            FROM [CONSUMIVEL] C
+                LEFT JOIN [LOJAS_NATUREZA_OPERACAO] N ON N.NATUREZA_OPERACAO_CODIGO = C.NATUREZA
+                LEFT JOIN [CTB_LX_TIPO_OPERACAO] O ON O.CTB_TIPO_OPERACAO = N.CTB_TIPO_OPERACAO,
+                (SELECT ISNULL(SUM(QTDE_ITEM), 0) AS QTDE, ISNULL(SUM(VALOR_ITEM), 0) AS VALOR, ISNULL(SUM(DESCONTO_ITEM), 0) AS DESCONTO FROM [LOJA_NOTA_FISCAL_ITEM]
+                    WHERE CODIGO_FILIAL = @CODIGO_FILIAL AND NF_NUMERO = @NF_NUMERO AND SERIE_NF = @SERIE_NF) I
+            WHERE C.ID = @ID_CONSUMIVEL
+    UPDATE [CONSUMIVEL] SET NF_NUMERO = @NF_NUMERO WHERE ID = @ID_CONSUMIVEL
+    COMMIT TRANSACTION
+    SELECT @NF_NUMERO
+END
 GO
+-- The taxes of a consumable's items: each tax with a rate for the item's classification (FN_TAXEXCEPTION) on its value.
 CREATE PROCEDURE [LX_CONSUMIVEL_IMPOSTOS] @ID_CONSUMIVEL varchar(40)
 AS
-    RAISERROR('LX_CONSUMIVEL_IMPOSTOS: procedure da retaguarda (impostos do consumível) sem corpo nesta base.', 16, 1)
+BEGIN
+    SELECT codigo, nome_imposto, item_impressao, sub_item_tamanho, id_imposto, taxa_imposto, incidencia,
+            ROUND(base_imposto * taxa_imposto / 100, 2) AS valor_imposto, base_imposto
+        FROM (SELECT X.CODIGO AS codigo, T.IMPOSTO AS nome_imposto, X.ITEM_IMPRESSAO AS item_impressao, 0 AS sub_item_tamanho, T.ID_IMPOSTO AS id_imposto,
+                dbo.FN_TAXEXCEPTION(X.CLASSIF_FISCAL, C.FOR_CLI_ATACADO_DESTINATARIO, C.FILIAL, T.ID_IMPOSTO, C.EMISSAO) AS taxa_imposto, 1 AS incidencia,
+                X.VALOR - X.DESCONTO AS base_imposto
+            FROM [CONSUMIVEL] C, [CTB_LX_IMPOSTO_TIPO] T,
+                (SELECT RIGHT('0000' + CONVERT(varchar(4), ROW_NUMBER() OVER (ORDER BY B.CODIGO_ITEM, B.PRODUTO, B.COR_PRODUTO)), 4) AS ITEM_IMPRESSAO,
+                        ISNULL(NULLIF(B.PRODUTO, ''), B.CODIGO_ITEM) AS CODIGO, ISNULL(P.CLASSIF_FISCAL, F.CLASSIF_FISCAL) AS CLASSIF_FISCAL,
+                        ISNULL(B.VALOR, B.QTDE_SAIDA * B.PRECO1) AS VALOR, ISNULL(B.DESCONTO, 0) AS DESCONTO
+                    FROM [LOJA_CONSUMIVEL_PRODUTO] B LEFT JOIN [PRODUTOS] P ON P.PRODUTO = B.PRODUTO LEFT JOIN [CADASTRO_ITEM_FISCAL] F ON F.CODIGO_ITEM = B.CODIGO_ITEM
+                    WHERE B.ID_CONSUMIVEL = @ID_CONSUMIVEL AND B.QTDE_SAIDA > 0) X
+            WHERE C.ID = @ID_CONSUMIVEL) I
+        WHERE taxa_imposto > 0
+        ORDER BY item_impressao, id_imposto
+END
 GO
 -- The notes the store makes from a movement: the header from the movement, its lines as items, the next number of
 -- the store's series, waiting to be sent (STATUS_NFE 1); the movement then names its note.
@@ -3172,9 +3298,76 @@ BEGIN
 
 END
 GO
+-- The note of the goods a ticket took back (LOJA_VENDA_TROCA): the items returned, in the store's series of return notes
+-- (parameter SerieNFETroca) with the next number, referring to the notes of the sales they came from, waiting to be sent;
+-- the return then names its note, and the note's XML (GERAR_NFE_SEFAZ) is returned. A return with its note keeps it.
 CREATE PROCEDURE [GERAR_NFE_DEVOLUCAO] @ticket varchar(8), @codigo_filial varchar(6), @data_venda varchar(30), @item varchar(8000) = NULL
 AS
-    RAISERROR('GERAR_NFE_DEVOLUCAO: procedure da retaguarda (NF-e de devolução) sem corpo nesta base.', 16, 1)
+BEGIN
+    DECLARE @DATA datetime, @POR_ITEM int, @SERIE_NF varchar(6), @NATUREZA varchar(10), @NF_NUMERO varchar(15), @REFERENCIAS varchar(8000), @CHAVE varchar(100)
+    SET @DATA = CONVERT(datetime, @data_venda)
+    -- one note for each item returned (parameter NFETrocaPorItem) or one for all the items the ticket took back
+    SELECT @POR_ITEM = CASE WHEN RTRIM(VALOR_ATUAL) = '.T.' THEN 1 ELSE 0 END FROM [PARAMETROS] WHERE PARAMETRO = 'NFETrocaPorItem'
+    SET @POR_ITEM = ISNULL(@POR_ITEM, 0)
+    IF NOT EXISTS (SELECT 1 FROM [LOJA_VENDA_TROCA] WHERE CODIGO_FILIAL = @codigo_filial AND TICKET = @ticket AND DATA_VENDA = @DATA
+            AND (@POR_ITEM = 0 OR Item = @item) AND QTDE > 0 AND ISNULL(QTDE_CANCELADA, 0) = 0)
+        RAISERROR('GERAR_NFE_DEVOLUCAO: troca do ticket %s de %s da loja %s não encontrada.', 16, 1, @ticket, @data_venda, @codigo_filial)
+    -- a return that has its note (sent again) keeps it
+    SELECT @NF_NUMERO = MAX(NF_NUMERO_TROCA), @SERIE_NF = MAX(SERIE_NF_TROCA) FROM [LOJA_VENDA_TROCA]
+        WHERE CODIGO_FILIAL = @codigo_filial AND TICKET = @ticket AND DATA_VENDA = @DATA AND (@POR_ITEM = 0 OR Item = @item) AND QTDE > 0 AND ISNULL(QTDE_CANCELADA, 0) = 0
+    IF ISNULL(@NF_NUMERO, '') = ''
+    BEGIN
+        -- the series and nature of the store's return notes (parameters SerieNFETroca, NaturezaTrocaNFe)
+        SELECT @SERIE_NF = RTRIM(VALOR_ATUAL) FROM [PARAMETROS] WHERE PARAMETRO = 'SerieNFETroca'
+        SELECT @NATUREZA = RTRIM(VALOR_ATUAL) FROM [PARAMETROS] WHERE PARAMETRO = 'NaturezaTrocaNFe'
+        IF ISNULL(@SERIE_NF, '') = ''
+            RAISERROR('GERAR_NFE_DEVOLUCAO: parâmetro SerieNFETroca (série da nota de troca) sem valor.', 16, 1)
+        -- the next number of the store's series, as SP_GETNEXTFISCALNUMBER gives it
+        SELECT @NF_NUMERO = CONVERT(varchar(15), ISNULL(MAX(CASE WHEN ISNUMERIC(NF_NUMERO) = 1 THEN CONVERT(int, NF_NUMERO) END), 0) + 1)
+            FROM [LOJA_NOTA_FISCAL] WHERE CODIGO_FILIAL = @codigo_filial AND SERIE_NF = @SERIE_NF
+
+        BEGIN TRANSACTION
+        INSERT INTO [LOJA_NOTA_FISCAL_ITEM] (CODIGO_FILIAL, NF_NUMERO, SERIE_NF, ITEM_IMPRESSAO, SUB_ITEM_TAMANHO, CODIGO_ITEM, Referencia, CODIGO_BARRA, DESCRICAO_ITEM,
+                UNIDADE, CLASSIF_FISCAL, CODIGO_FISCAL_OPERACAO, TRIBUT_ICMS, QTDE_ITEM, PRECO_UNITARIO, VALOR_ITEM, DESCONTO_ITEM)
+            SELECT @codigo_filial, @NF_NUMERO, @SERIE_NF, RIGHT('0000' + CONVERT(varchar(4), ROW_NUMBER() OVER (ORDER BY T.Item)), 4), 0,
+                    T.PRODUTO, T.COR_PRODUTO, T.CODIGO_BARRA, P.DESC_PRODUTO, P.UNIDADE, P.CLASSIF_FISCAL, @NATUREZA, P.TRIBUT_ICMS,
+                    T.QTDE, T.PRECO_LIQUIDO, T.QTDE * T.PRECO_LIQUIDO, 0
+                FROM [LOJA_VENDA_TROCA] T LEFT JOIN [PRODUTOS] P ON P.PRODUTO = T.PRODUTO
+                WHERE T.CODIGO_FILIAL = @codigo_filial AND T.TICKET = @ticket AND T.DATA_VENDA = @DATA AND (@POR_ITEM = 0 OR T.Item = @item)
+                    AND T.QTDE > 0 AND ISNULL(T.QTDE_CANCELADA, 0) = 0
+        -- the notes of the sales the goods came back from (their access keys)
+        INSERT INTO [LOJA_NOTA_FISCAL_REFERENCIADA_ITEM] (CHAVE_NFE_REF, CODIGO_FILIAL, NF_NUMERO, SERIE_NF)
+            SELECT DISTINCT CHAVE_NFE_REFERENCIADA, @codigo_filial, @NF_NUMERO, @SERIE_NF FROM [LOJA_VENDA_TROCA]
+                WHERE CODIGO_FILIAL = @codigo_filial AND TICKET = @ticket AND DATA_VENDA = @DATA AND (@POR_ITEM = 0 OR Item = @item)
+                    AND QTDE > 0 AND ISNULL(QTDE_CANCELADA, 0) = 0 AND ISNULL(CHAVE_NFE_REFERENCIADA, '') <> ''
+        INSERT INTO [LOJA_NOTA_FISCAL] (CODIGO_FILIAL, NF_NUMERO, SERIE_NF, EMISSAO, DATA_HORA_EMISSAO, NATUREZA_OPERACAO_CODIGO, NUMERO_MODELO_FISCAL,
+                CODIGO_CLIENTE, TERMINAL, FRETE_A_PAGAR, FRETE, FIN_EMISSAO_NFE, CHAVE_NFE_REF, INDICA_CONSUMIDOR_FINAL,
+                QTDE_TOTAL, VALOR_TOTAL_ITENS, VALOR_TOTAL, DESCONTO, ENCARGO, STATUS_NFE, NOTA_CANCELADA, NOTA_IMPRESSA, GERADO_PROCEDURE)
+            SELECT @codigo_filial, @NF_NUMERO, @SERIE_NF, CONVERT(date, GETDATE()), GETDATE(), @NATUREZA,
+                    (SELECT G.NUMERO_MODELO_FISCAL FROM [SERIES_NF] F JOIN [CTB_ESPECIE_SERIE] G ON G.ESPECIE_SERIE = F.ESPECIE_SERIE WHERE F.SERIE_NF = @SERIE_NF),
+                    (SELECT V.CODIGO_CLIENTE FROM [LOJA_VENDA] V WHERE V.CODIGO_FILIAL = @codigo_filial AND V.TICKET = @ticket AND V.DATA_VENDA = @DATA),
+                    (SELECT V.TERMINAL FROM [LOJA_VENDA] V WHERE V.CODIGO_FILIAL = @codigo_filial AND V.TICKET = @ticket AND V.DATA_VENDA = @DATA),
+                    '9', 0, '4',   -- FIN_EMISSAO_NFE 4: return of goods
+                    (SELECT MIN(R.CHAVE_NFE_REF) FROM [LOJA_NOTA_FISCAL_REFERENCIADA_ITEM] R WHERE R.CODIGO_FILIAL = @codigo_filial AND R.NF_NUMERO = @NF_NUMERO AND R.SERIE_NF = @SERIE_NF), 1,
+                    ISNULL(SUM(QTDE_ITEM), 0), ISNULL(SUM(VALOR_ITEM), 0), ISNULL(SUM(VALOR_ITEM), 0), 0, 0, 1, 0, 0, 1   -- STATUS_NFE 1: not sent yet
+                FROM [LOJA_NOTA_FISCAL_ITEM] WHERE CODIGO_FILIAL = @codigo_filial AND NF_NUMERO = @NF_NUMERO AND SERIE_NF = @SERIE_NF
+        UPDATE [LOJA_VENDA_TROCA] SET NF_NUMERO_TROCA = @NF_NUMERO, SERIE_NF_TROCA = @SERIE_NF
+            WHERE CODIGO_FILIAL = @codigo_filial AND TICKET = @ticket AND DATA_VENDA = @DATA AND (@POR_ITEM = 0 OR Item = @item)
+                AND QTDE > 0 AND ISNULL(QTDE_CANCELADA, 0) = 0
+        COMMIT TRANSACTION
+    END
+
+    -- the XML of the note (GERAR_NFE_SEFAZ), with the keys of the notes it refers to
+    SELECT @REFERENCIAS = '', @CHAVE = MIN(CHAVE_NFE_REF) FROM [LOJA_NOTA_FISCAL_REFERENCIADA_ITEM]
+        WHERE CODIGO_FILIAL = @codigo_filial AND NF_NUMERO = @NF_NUMERO AND SERIE_NF = @SERIE_NF
+    WHILE @CHAVE IS NOT NULL
+    BEGIN
+        SET @REFERENCIAS = @REFERENCIAS + CASE WHEN @REFERENCIAS = '' THEN '' ELSE ',' END + RTRIM(@CHAVE)
+        SELECT @CHAVE = MIN(CHAVE_NFE_REF) FROM [LOJA_NOTA_FISCAL_REFERENCIADA_ITEM]
+            WHERE CODIGO_FILIAL = @codigo_filial AND NF_NUMERO = @NF_NUMERO AND SERIE_NF = @SERIE_NF AND CHAVE_NFE_REF > @CHAVE
+    END
+    EXEC [GERAR_NFE_SEFAZ] @NF_NUMERO, @SERIE_NF, @codigo_filial, 1, @REFERENCIAS
+END
 GO
 -- A complementary note of an approved note: LX_PREPARE_NF_COMPLEMENTAR opens it with the origin's items and their taxes,
 -- quantities and values at zero for the user to key in the complement (SaveItens, SaveImposto); LX_GERAR_NF_COMPLEMENTAR
