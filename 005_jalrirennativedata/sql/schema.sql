@@ -41,7 +41,7 @@ CREATE TABLE [Address] (
     [State] varchar(100) NULL,
     [StateFederalCode] varchar(100) NULL,
     [TELEPHONE] varchar(100) NULL,
-    [TypeCode] varchar(100) NULL
+    [TypeCode] int NULL
 );
 
 CREATE TABLE [BarCode] (
@@ -60,7 +60,6 @@ CREATE TABLE [BusinessPartner] (
 );
 
 CREATE TABLE [BusinessUnit] (
-    [Code] varchar(100) NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
     [migrate.chavecliente] varchar(100) NULL,
     [salepresetID] uniqueidentifier NULL,
@@ -126,7 +125,7 @@ CREATE TABLE [CashRegisterEntry] (
     [BusinessUnitID] uniqueidentifier NULL,
     [CancelledAmount] numeric(14,2) NULL,
     [CancelledOn] datetime NULL,
-    [CancelledReason] datetime NULL,
+    [CancelledReason] varchar(100) NULL,
     [CashRegisterEntryTypeID] uniqueidentifier NULL,
     [CashRegisterID] uniqueidentifier NULL,
     [Code] varchar(100) NULL,
@@ -209,65 +208,10 @@ CREATE TABLE [CConsumidor] (
     [Contato.Telefones.Celular.Numero] varchar(100) NULL
 );
 
-CREATE TABLE [CContato] (
-    [Ativo] bit NULL,
-    [Cargo] varchar(100) NULL,
-    [Cliente.Ativo] bit NULL,
-    [Cliente.Filial.Nome] varchar(100) NULL,
-    [Cliente.TipoCliente.Nome] varchar(100) NULL,
-    [Cliente.Vendedor.Codigo] varchar(100) NULL,
-    [Cliente.Vendedor.Nome] varchar(100) NULL,
-    [Codigo] int NULL,
-    [CPF] varchar(100) NULL,
-    [CriadoEm] datetime NULL,
-    [EMAIL] varchar(100) NULL,
-    [EnderecoCobranca.Bairro] varchar(100) NULL,
-    [EnderecoCobranca.CEP] varchar(100) NULL,
-    [EnderecoCobranca.Cidade.Nome] varchar(100) NULL,
-    [EnderecoCobranca.Estado.Nome] varchar(100) NULL,
-    [EnderecoCobranca.ID] uniqueidentifier NULL,
-    [EnderecoCobranca.Linha1] varchar(100) NULL,
-    [EnderecoCobranca.Linha2] varchar(100) NULL,
-    [EnderecoCobranca.Linha3] varchar(100) NULL,
-    [EnderecoCobranca.Pais] varchar(100) NULL,
-    [EstadoCivil] varchar(100) NULL,
-    [Genero] varchar(100) NULL,
-    [ID] uniqueidentifier NULL DEFAULT (newid()),
-    [IndicaCliente] bit NULL,
-    [IndicaEmpresa] bit NULL,
-    [IndicaVendedor] bit NULL,
-    [Nascimento] varchar(100) NULL,
-    [Nome] varchar(100) NULL,
-    [NomeCompleto] varchar(100) NULL,
-    [OBS] varchar(100) NULL,
-    [RG] varchar(100) NULL,
-    [SellerID] uniqueidentifier NULL,
-    [SentOn] datetime NULL,
-    [STATUS] int NULL,
-    [Telefones.Celular.DDD] varchar(100) NULL,
-    [Telefones.Celular.Numero] varchar(100) NULL,
-    [Telefones.Comercial.DDD] varchar(100) NULL,
-    [Telefones.Comercial.Numero] varchar(100) NULL,
-    [Telefones.Fax.DDD] varchar(100) NULL,
-    [Telefones.Fax.Numero] varchar(100) NULL,
-    [Telefones.Outro.DDD] varchar(100) NULL,
-    [Telefones.Outro.Numero] varchar(100) NULL,
-    [Telefones.Residencial.DDD] varchar(100) NULL,
-    [Telefones.Residencial.Numero] varchar(100) NULL,
-    [userid] uniqueidentifier NULL,
-    [Vendedor.Ativo] bit NULL,
-    [Vendedor.Filial.CodigoLoja] varchar(100) NULL
-);
-
 CREATE TABLE [CControleLembrancaSenha] (
     [ID] uniqueidentifier NULL DEFAULT (newid()),
     [STATUS] int NULL,
     [Vendedor.ID] uniqueidentifier NULL
-);
-
-CREATE TABLE [CEmpresa] (
-    [Codigo] int NULL,
-    [ID] uniqueidentifier NULL DEFAULT (newid())
 );
 
 CREATE TABLE [CEntrada] (
@@ -318,7 +262,10 @@ CREATE TABLE [CEstoque] (
     [Filial.CodigoLoja] varchar(100) NULL,
     [Quantidade] int NULL,
     [UltimaSaida.Emissao] datetime NULL,
-    [Variante.Codigo] varchar(100) NULL
+    [Variante.Codigo] varchar(100) NULL,
+    [Variante.Nome] varchar(100) NULL,
+    [Produto.Codigo] varchar(100) NULL,
+    [UltimaEntrada.Emissao] datetime NULL
 );
 
 CREATE TABLE [CFilaImpressaoTroca] (
@@ -362,29 +309,6 @@ CREATE TABLE [CFilaTefCancelamento] (
     [PROCESSADO] varchar(100) NULL,
     [tefrelacionado.id] uniqueidentifier NULL,
     [Terminal.Codigo] varchar(100) NULL
-);
-
-CREATE TABLE [CFilial] (
-    [CodigoLoja] varchar(100) NULL,
-    [Empresa.CNPJ] varchar(100) NULL,
-    [Empresa.Codigo] varchar(100) NULL,
-    [Empresa.EnderecoCobranca.Bairro] varchar(100) NULL,
-    [Empresa.EnderecoCobranca.Cidade.Nome] varchar(100) NULL,
-    [Empresa.EnderecoEntrega.CEP] varchar(100) NULL,
-    [Empresa.EnderecoEntrega.Cidade.CodigoIBGE] varchar(100) NULL,
-    [Empresa.EnderecoEntrega.Estado.CodigoIBGE] varchar(100) NULL,
-    [Empresa.EnderecoEntrega.Estado.Sigla] varchar(100) NULL,
-    [Empresa.EnderecoEntrega.Linha1] varchar(100) NULL,
-    [Empresa.EnderecoEntrega.Linha2] varchar(100) NULL,
-    [Empresa.EnderecoEntrega.Linha3] varchar(100) NULL,
-    [Empresa.ID] uniqueidentifier NULL,
-    [Empresa.InscricaoEstadual] varchar(100) NULL,
-    [Empresa.Matriz.Nome] varchar(100) NULL,
-    [Empresa.Nome] varchar(100) NULL,
-    [Empresa.RazaoSocial] varchar(100) NULL,
-    [Empresa.Telefones.Telefone.DDD] varchar(100) NULL,
-    [Empresa.Telefones.Telefone.Numero] varchar(100) NULL,
-    [indicaloja] bit NULL
 );
 
 CREATE TABLE [CGrade] (
@@ -546,20 +470,6 @@ CREATE TABLE [CItemVendaVarejo] (
     [Vendedor.Contato.Nome] varchar(100) NULL
 );
 
-CREATE TABLE [CLancamentoCaixa] (
-    [EMISSAO] datetime NULL,
-    [Filial.CodigoLoja] varchar(100) NULL,
-    [Filial.Empresa.ID] uniqueidentifier NULL,
-    [ID] uniqueidentifier NULL DEFAULT (newid()),
-    [LancadoEm] datetime NULL,
-    [PeriodoFechamento] varchar(100) NULL,
-    [Terminal.Codigo] varchar(100) NULL,
-    [Terminal.ID] uniqueidentifier NULL,
-    [TerminoEm] datetime NULL,
-    [TipoLancamentoCaixa.Codigo] varchar(100) NULL,
-    [VALOR] numeric(14,2) NULL
-);
-
 CREATE TABLE [class] (
     [codemask] varchar(100) NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
@@ -622,7 +532,14 @@ CREATE TABLE [CNotaFiscal] (
     [Sefaz.Inutilizacao.Motivo] varchar(100) NULL,
     [Sefaz.Status] varchar(100) NULL,
     [Serie.Codigo] varchar(100) NULL,
-    [Serie.ID] uniqueidentifier NULL
+    [Serie.ID] uniqueidentifier NULL,
+    [Serie.Nome] varchar(100) NULL,
+    [Serie.Especie.ID] uniqueidentifier NULL,
+    [Serie.Especie.Codigo] varchar(100) NULL,
+    [Serie.Especie.Nome] varchar(100) NULL,
+    [Serie.Especie.NumeroModeloFiscal] varchar(100) NULL,
+    [Sefaz.ProtocoloAutorizacao] varchar(100) NULL,
+    [Sefaz.DataAutorizacao] datetime NULL
 );
 
 CREATE TABLE [CNotificacaoNotaFiscal] (
@@ -719,11 +636,11 @@ CREATE TABLE [Contact] (
     [DEPARTMENT] varchar(100) NULL,
     [DOCUMENTIDENTITY] varchar(100) NULL,
     [EMAIL] varchar(100) NULL,
-    [FAMILYSTATUSCODE] varchar(100) NULL,
+    [FAMILYSTATUSCODE] int NULL,
     [FAX] varchar(100) NULL,
     [FederalIdentity] varchar(100) NULL,
     [FullName] varchar(100) NULL,
-    [GENDERCODE] varchar(100) NULL,
+    [GENDERCODE] int NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
     [ISCOMPANY] bit NULL,
     [ISCUSTOMER] bit NULL,
@@ -1060,47 +977,6 @@ CREATE TABLE [CTB_LX_IMPOSTO_TIPO] (
     [IMPOSTO] varchar(100) NULL
 );
 
-CREATE TABLE [CTerminal] (
-    [BillToID] uniqueidentifier NULL,
-    [BusinessUnitID] uniqueidentifier NULL,
-    [CancelledQtty] numeric(14,2) NULL,
-    [CardMessage] varchar(100) NULL,
-    [CashRegisterID] uniqueidentifier NULL,
-    [ChangeAmount] numeric(14,2) NULL,
-    [ChangeQtty] numeric(14,2) NULL,
-    [Codigo] int NULL,
-    [CriadaEm] datetime NULL,
-    [CustomerID] uniqueidentifier NULL,
-    [DateOfIssue] varchar(100) NULL,
-    [Discharged] varchar(100) NULL,
-    [DiscountRate] numeric(14,2) NULL,
-    [Filial.CodigoFilial] varchar(100) NULL,
-    [Filial.CodigoLoja] varchar(100) NULL,
-    [ID] uniqueidentifier NULL DEFAULT (newid()),
-    [Impressora.Codigo] varchar(100) NULL,
-    [Impressora.Nome] varchar(100) NULL,
-    [IP] varchar(100) NULL,
-    [IsAutoNumber] bit NULL,
-    [PaidAmount] numeric(14,2) NULL,
-    [PaymentTermID] uniqueidentifier NULL,
-    [Period] varchar(100) NULL,
-    [SellerID] uniqueidentifier NULL,
-    [shipToID] uniqueidentifier NULL,
-    [StartedOn] datetime NULL,
-    [StatusCode] varchar(100) NULL,
-    [Subtotal] numeric(14,2) NULL,
-    [TERMINAL] varchar(100) NULL,
-    [Terminal.ID] uniqueidentifier NULL,
-    [Texto] varchar(100) NULL,
-    [Tipo] int NULL,
-    [Total] numeric(14,2) NULL,
-    [TotalDiscount] varchar(100) NULL,
-    [totalfreight] varchar(100) NULL,
-    [TotalQtty] numeric(14,2) NULL,
-    [trackingcode] varchar(100) NULL,
-    [TypeCode] varchar(100) NULL
-);
-
 CREATE TABLE [CTerminalAplicativoImpressao] (
     [Aplicativo] varchar(100) NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
@@ -1120,7 +996,7 @@ CREATE TABLE [CTipoEntradaSaida] (
 
 CREATE TABLE [CTipoLancamentoCaixa] (
     [Ativo] bit NULL,
-    [Codigo] int NULL,
+    [Codigo] varchar(8) NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
     [Nome] varchar(100) NULL,
     [TipoMovimentacao] int NULL
@@ -1151,7 +1027,8 @@ CREATE TABLE [customer] (
     [ISPACKINGDENIED] bit NULL,
     [NOCREDIT] varchar(100) NULL,
     [Password] varchar(100) NULL,
-    [USERNAME] varchar(100) NULL
+    [USERNAME] varchar(100) NULL,
+    [SellerID] uniqueidentifier NULL
 );
 
 CREATE TABLE [CVariante] (
@@ -1182,61 +1059,6 @@ CREATE TABLE [CVariante] (
 
 CREATE TABLE [CVarianteBasica] (
     [Nome] varchar(100) NULL
-);
-
-CREATE TABLE [CVendaVarejo] (
-    [Cliente.Contato.Codigo] varchar(100) NULL,
-    [Cliente.Contato.ID] uniqueidentifier NULL,
-    [Cliente.Contato.Nome] varchar(100) NULL,
-    [Codigo] int NULL,
-    [CoeficienteDesconto] varchar(100) NULL,
-    [CriadoEm] datetime NULL,
-    [EMISSAO] datetime NULL,
-    [Filial.CodigoLoja] varchar(100) NULL,
-    [ID] uniqueidentifier NULL DEFAULT (newid()),
-    [IndicaConsumivel] bit NULL,
-    [InicioEm] datetime NULL,
-    [NotaFiscal.Codigo] varchar(100) NULL,
-    [NotaFiscal.ID] uniqueidentifier NULL,
-    [NotaFiscal.Serie.Codigo] varchar(100) NULL,
-    [NotaReferenciada.ID] uniqueidentifier NULL,
-    [OperadorCaixa.Contato.Codigo] varchar(100) NULL,
-    [PedidoVarejo.Codigo] varchar(100) NULL,
-    [PedidoVarejo.ID] uniqueidentifier NULL,
-    [PeriodoFechamento] varchar(100) NULL,
-    [QuantidadeTroca] int NULL,
-    [QuantidadeVenda] int NULL,
-    [STATUS] int NULL,
-    [Terminal.Codigo] varchar(100) NULL,
-    [Terminal.CodigoImpressora] varchar(100) NULL,
-    [Terminal.ID] uniqueidentifier NULL,
-    [Terminal.IP] varchar(100) NULL,
-    [Terminal.NomeImpressora] varchar(100) NULL,
-    [TerminoEm] datetime NULL,
-    [ValorDesconto] numeric(14,2) NULL,
-    [ValorDescontoCondicaoPagamento] numeric(14,2) NULL,
-    [ValorSubtotal] numeric(14,2) NULL,
-    [ValorTotal] numeric(14,2) NULL,
-    [ValorTroca] numeric(14,2) NULL,
-    [VendaVarejo.ID] uniqueidentifier NULL,
-    [Vendedor.Contato.Codigo] varchar(100) NULL
-);
-
-CREATE TABLE [CVendedor] (
-    [CashRegisterID] uniqueidentifier NULL,
-    [Contato.Codigo] varchar(100) NULL,
-    [Contato.CPF] varchar(100) NULL,
-    [Contato.ID] uniqueidentifier NULL,
-    [Contato.Nome] varchar(100) NULL,
-    [Contato.RG] varchar(100) NULL,
-    [Filial.CodigoLoja] varchar(100) NULL,
-    [filial.empresa.id] uniqueidentifier NULL,
-    [Filial.Empresa.Nome] varchar(100) NULL,
-    [OperatorUserID] uniqueidentifier NULL,
-    [PossuiAcessoGerencial] bit NULL,
-    [Processed] bit NULL,
-    [Result] varchar(100) NULL,
-    [StartOn] datetime NULL
 );
 
 CREATE TABLE [FECHAMENTO_CAIXA] (
@@ -1717,7 +1539,8 @@ CREATE TABLE [LOJA_VENDA_PARCELAS] (
 CREATE TABLE [LOJA_VENDEDORES] (
     [CODIGO_FILIAL] varchar(100) NULL,
     [NOME_VENDEDOR] varchar(100) NULL,
-    [VENDEDOR] varchar(100) NULL
+    [VENDEDOR] varchar(100) NULL,
+    [VENDEDOR_APELIDO] varchar(100) NULL
 );
 
 CREATE TABLE [MotorPromocao] (
@@ -1847,7 +1670,6 @@ CREATE TABLE [Object] (
     [IndicaTransferencia] bit NULL,
     [invoicecode] varchar(100) NULL,
     [InvoiceeDocKey] varchar(100) NULL,
-    [InvoiceSerieCode] varchar(100) NULL,
     [InvoiceSerieModelNumber] varchar(100) NULL,
     [lastfollowupid] uniqueidentifier NULL,
     [ManagerID] uniqueidentifier NULL,
@@ -2292,7 +2114,7 @@ CREATE TABLE [RetailTicket] (
     [BusinessUnitID] uniqueidentifier NULL,
     [CancelledQtty] numeric(14,2) NULL,
     [CustomerID] uniqueidentifier NULL,
-    [DateOfIssue] varchar(100) NULL,
+    [DateOfIssue] datetime NULL,
     [FinishedOn] datetime NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
     [InvoiceID] uniqueidentifier NULL,
@@ -2301,7 +2123,24 @@ CREATE TABLE [RetailTicket] (
     [StatusCode] varchar(100) NULL,
     [StockIOID] uniqueidentifier NULL,
     [StockIOTrocaID] uniqueidentifier NULL,
-    [TotalQtty] numeric(14,2) NULL
+    [TotalQtty] numeric(14,2) NULL,
+    [CashRegisterID] uniqueidentifier NULL,
+    [Period] varchar(8) NULL,
+    [OperatorID] uniqueidentifier NULL,
+    [RetailOrderID] uniqueidentifier NULL,
+    [PaymentTermID] uniqueidentifier NULL,
+    [PriceTableID] uniqueidentifier NULL,
+    [SalePresetID] uniqueidentifier NULL,
+    [ReferencedInvoiceID] uniqueidentifier NULL,
+    [Subtotal] numeric(14,2) NULL,
+    [TotalAmount] numeric(14,2) NULL,
+    [DiscountAmount] numeric(14,2) NULL,
+    [IncreaseAmount] numeric(14,2) NULL,
+    [PaymentTermDiscountAmount] numeric(14,2) NULL,
+    [ChangeAmount] numeric(14,2) NULL,
+    [DiscountRate] numeric(14,6) NULL,
+    [ChangeQtty] numeric(14,2) NULL,
+    [DiscountSlips] varchar(250) NULL
 );
 
 CREATE TABLE [RetailTicketItem] (
@@ -2459,7 +2298,7 @@ CREATE TABLE [salepreset] (
 
 CREATE TABLE [Seller] (
     [Active] bit NULL,
-    [AllowsConfiguration] varchar(100) NULL,
+    [AllowsConfiguration] bit NULL,
     [Amount] numeric(14,2) NULL,
     [BarCode] varchar(100) NULL,
     [BusinessUnitID] uniqueidentifier NULL,
@@ -2486,7 +2325,8 @@ CREATE TABLE [Seller] (
     [StatusCode] varchar(100) NULL,
     [TypeCode] varchar(100) NULL,
     [UnitDiscount] varchar(100) NULL,
-    [UnitPrice] numeric(14,2) NULL
+    [UnitPrice] numeric(14,2) NULL,
+    [IsCashier] bit NULL
 );
 
 CREATE TABLE [SequenciaNotaFiscal] (
@@ -2696,3 +2536,156 @@ CREATE TABLE [user] (
     [EMAIL] varchar(100) NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid())
 );
+
+-- ---- Views: the C* objects the layer reads, over the tables it writes ------------------------------
+-- Every record is an [Object] (ID, Code, Name); a store is a BusinessUnit whose BusinessPartner (the
+-- company) has the same ID; contacts (Contact), clients (Customer) and sellers (Seller, [user]) share the
+-- ID of their Object; a terminal is a CashRegister of a store; a ticket is a RetailTicket.
+
+GO
+CREATE VIEW [CFilial] AS
+SELECT bu.[ID] AS [ID], o.[Code] AS [CodigoLoja], o.[Name] AS [Nome], cast(1 as bit) AS [indicaloja],
+    bu.[ID] AS [Empresa.ID], o.[Code] AS [Empresa.Codigo], o.[Name] AS [Empresa.Nome], bp.[FullName] AS [Empresa.RazaoSocial],
+    bp.[FederalIdentity] AS [Empresa.CNPJ], bp.[RegionalIdentity] AS [Empresa.InscricaoEstadual], mo.[Name] AS [Empresa.Matriz.Nome],
+    ad.[Line1] AS [Empresa.EnderecoEntrega.Linha1], ad.[LINE2] AS [Empresa.EnderecoEntrega.Linha2], ad.[LINE3] AS [Empresa.EnderecoEntrega.Linha3],
+    ad.[PostalCode] AS [Empresa.EnderecoEntrega.CEP], ad.[CityFederalCode] AS [Empresa.EnderecoEntrega.Cidade.CodigoIBGE],
+    ad.[StateFederalCode] AS [Empresa.EnderecoEntrega.Estado.CodigoIBGE], ad.[State] AS [Empresa.EnderecoEntrega.Estado.Sigla],
+    ad.[Region] AS [Empresa.EnderecoCobranca.Bairro], ad.[City] AS [Empresa.EnderecoCobranca.Cidade.Nome],
+    ad.[CONTACTNAME] AS [Empresa.Telefones.Telefone.DDD], ad.[TELEPHONE] AS [Empresa.Telefones.Telefone.Numero]
+FROM [BusinessUnit] bu
+    JOIN [Object] o ON o.[ID] = bu.[ID]
+    LEFT JOIN [BusinessPartner] bp ON bp.[ID] = bu.[ID]
+    LEFT JOIN [Object] mo ON mo.[ID] = bp.[BackofficeID]
+    LEFT JOIN [Address] ad ON ad.[ID] = bp.[shipToID];
+
+GO
+CREATE VIEW [CEmpresa] AS
+SELECT bp.[ID], o.[Code] AS [Codigo], o.[Name] AS [Nome], bp.[FullName] AS [RazaoSocial], bp.[FederalIdentity] AS [CNPJ]
+FROM [BusinessPartner] bp
+    JOIN [Object] o ON o.[ID] = bp.[ID];
+
+GO
+CREATE VIEW [CContato] AS
+SELECT o.[ID], o.[Code] AS [Codigo], o.[Name] AS [Nome], coalesce(c.[FullName], o.[Name]) AS [NomeCompleto], o.[Active] AS [Ativo], o.[CreatedOn] AS [CriadoEm],
+    c.[FederalIdentity] AS [CPF], c.[DocumentIdentity] AS [RG], c.[BIRTHDATE] AS [Nascimento], coalesce(u.[EMAIL], c.[EMAIL]) AS [Email],
+    c.[FAMILYSTATUSCODE] AS [EstadoCivil], c.[GENDERCODE] AS [Genero], c.[Notes] AS [OBS], c.[JOBTITLE] AS [Cargo], c.[ISCOMPANY] AS [IndicaEmpresa],
+    cast(case when cu.[ID] is null then 0 else 1 end as bit) AS [IndicaCliente],
+    cast(case when s.[ID] is null then 0 else 1 end as bit) AS [IndicaVendedor],
+    cu.[Active] AS [Cliente.Ativo], cbo.[Name] AS [Cliente.Filial.Nome], cto.[Name] AS [Cliente.TipoCliente.Nome],
+    cso.[Code] AS [Cliente.Vendedor.Codigo], cso.[Name] AS [Cliente.Vendedor.Nome],
+    s.[Active] AS [Vendedor.Ativo], s.[AllowsConfiguration] AS [Vendedor.PossuiAcessoGerencial], s.[IsCashier] AS [Vendedor.IndicaCaixa],
+    s.[BusinessUnitID] AS [Vendedor.Filial.Empresa.ID], sbo.[Code] AS [Vendedor.Filial.CodigoLoja], sbo.[Name] AS [Vendedor.Filial.Empresa.Nome],
+    c.[BillToID] AS [EnderecoCobranca.ID], ad.[Line1] AS [EnderecoCobranca.Linha1], ad.[LINE2] AS [EnderecoCobranca.Linha2], ad.[LINE3] AS [EnderecoCobranca.Linha3],
+    ad.[Region] AS [EnderecoCobranca.Bairro], ad.[PostalCode] AS [EnderecoCobranca.CEP], ad.[City] AS [EnderecoCobranca.Cidade.Nome],
+    ad.[State] AS [EnderecoCobranca.Estado.Nome], ad.[COUNTRY] AS [EnderecoCobranca.Pais],
+    c.[AREACODE1] AS [Telefones.Comercial.DDD], c.[TELEPHONE1] AS [Telefones.Comercial.Numero],
+    c.[AREACODE2] AS [Telefones.Residencial.DDD], c.[TELEPHONE2] AS [Telefones.Residencial.Numero],
+    c.[AREACODE3] AS [Telefones.Outro.DDD], c.[TELEPHONE3] AS [Telefones.Outro.Numero],
+    c.[AREACODEFAX] AS [Telefones.Fax.DDD], c.[FAX] AS [Telefones.Fax.Numero],
+    c.[AREACODEMOBILE] AS [Telefones.Celular.DDD], c.[MOBILEPHONE] AS [Telefones.Celular.Numero]
+FROM [Object] o
+    LEFT JOIN [Contact] c ON c.[ID] = o.[ID]
+    LEFT JOIN [customer] cu ON cu.[ID] = o.[ID]
+    LEFT JOIN [Seller] s ON s.[ID] = o.[ID]
+    LEFT JOIN [user] u ON u.[ID] = o.[ID]
+    LEFT JOIN [Object] cbo ON cbo.[ID] = cu.[BusinessUnitID]
+    LEFT JOIN [Object] cto ON cto.[ID] = cu.[CUSTOMERTYPEID]
+    LEFT JOIN [Object] cso ON cso.[ID] = cu.[SellerID]
+    LEFT JOIN [Object] sbo ON sbo.[ID] = s.[BusinessUnitID]
+    LEFT JOIN [Address] ad ON ad.[ID] = c.[BillToID]
+WHERE c.[ID] IS NOT NULL OR cu.[ID] IS NOT NULL OR s.[ID] IS NOT NULL;
+
+GO
+CREATE VIEW [CVendedor] AS
+SELECT s.[ID], s.[ID] AS [Contato.ID], o.[Code] AS [Contato.Codigo], o.[Name] AS [Contato.Nome], coalesce(c.[FullName], o.[Name]) AS [Contato.NomeCompleto],
+    c.[FederalIdentity] AS [Contato.CPF], c.[DocumentIdentity] AS [Contato.RG], s.[Active] AS [Ativo],
+    s.[AllowsConfiguration] AS [PossuiAcessoGerencial], s.[IsCashier] AS [IndicaCaixa],
+    s.[BusinessUnitID] AS [Filial.Empresa.ID], bo.[Code] AS [Filial.CodigoLoja], bo.[Name] AS [Filial.Empresa.Nome]
+FROM [Seller] s
+    JOIN [Object] o ON o.[ID] = s.[ID]
+    LEFT JOIN [Contact] c ON c.[ID] = s.[ID]
+    LEFT JOIN [Object] bo ON bo.[ID] = s.[BusinessUnitID];
+
+GO
+CREATE VIEW [CTerminal] AS
+SELECT a.[ID], a.[Code] AS [Codigo], a.[IP], a.[BusinessUnitID] AS [Filial.Empresa.ID], bo.[Code] AS [Filial.CodigoLoja], bo.[Code] AS [Filial.CodigoFilial],
+    a.[PrinterCode] AS [Impressora.Codigo], a.[PrinterName] AS [Impressora.Nome],
+    a.[IsCustomerTerminal] AS [IndicaTerminalConsultaCliente], a.[IsProductTerminal] AS [IndicaTerminalConsultaProduto], a.[IsPresaleTerminal] AS [IndicaTerminalPreVenda]
+FROM [CashRegister] a
+    LEFT JOIN [Object] bo ON bo.[ID] = a.[BusinessUnitID];
+
+GO
+CREATE VIEW [CLancamentoCaixa] AS
+SELECT a.[ID], a.[Code] AS [Codigo], a.[Date] AS [Emissao], a.[EntryOn] AS [LancadoEm], a.[Period] AS [PeriodoFechamento], a.[History] AS [Historico],
+    cast(abs(a.[Amount]) as numeric(14,2)) AS [Valor],
+    a.[BusinessUnitID] AS [Filial.Empresa.ID], bo.[Code] AS [Filial.CodigoLoja], bo.[Name] AS [Filial.Empresa.Nome],
+    a.[CashRegisterID] AS [Terminal.ID], t.[Code] AS [Terminal.Codigo], t.[IP] AS [Terminal.IP],
+    a.[SellerID] AS [OperadorCaixa.Contato.ID], so.[Code] AS [OperadorCaixa.Contato.Codigo], so.[Name] AS [OperadorCaixa.Contato.Nome],
+    s.[BusinessUnitID] AS [OperadorCaixa.Filial.Empresa.ID], sbo.[Code] AS [OperadorCaixa.Filial.CodigoLoja], sbo.[Name] AS [OperadorCaixa.Filial.Empresa.Nome],
+    a.[CashRegisterEntryTypeID] AS [TipoLancamentoCaixa.ID], tp.[Codigo] AS [TipoLancamentoCaixa.Codigo], tp.[Nome] AS [TipoLancamentoCaixa.Nome],
+    tp.[TipoMovimentacao] AS [TipoLancamentoCaixa.TipoMovimentacao], tp.[Ativo] AS [TipoLancamentoCaixa.Ativo],
+    a.[CancelledOn] AS [Cancelamento.Em], a.[CancelledAmount] AS [Cancelamento.Valor], a.[CancelledReason] AS [Cancelamento.Motivo]
+FROM [CashRegisterEntry] a
+    LEFT JOIN [Object] bo ON bo.[ID] = a.[BusinessUnitID]
+    LEFT JOIN [CashRegister] t ON t.[ID] = a.[CashRegisterID]
+    LEFT JOIN [Seller] s ON s.[ID] = a.[SellerID]
+    LEFT JOIN [Object] so ON so.[ID] = a.[SellerID]
+    LEFT JOIN [Object] sbo ON sbo.[ID] = s.[BusinessUnitID]
+    LEFT JOIN [CTipoLancamentoCaixa] tp ON tp.[ID] = a.[CashRegisterEntryTypeID];
+
+GO
+CREATE VIEW [CVendaVarejo] AS
+SELECT a.[ID], a.[ID] AS [VendaVarejo.ID], o.[Code] AS [Codigo], a.[DateOfIssue] AS [Emissao], a.[StartedOn] AS [InicioEm], a.[FinishedOn] AS [TerminoEm],
+    o.[CreatedOn] AS [CriadoEm], a.[Period] AS [PeriodoFechamento], a.[StatusCode] AS [Status],
+    a.[TotalQtty] AS [QuantidadeVenda], a.[ChangeQtty] AS [QuantidadeTroca], a.[CancelledQtty] AS [QuantidadeCancelada],
+    a.[Subtotal] AS [ValorSubtotal], a.[TotalAmount] AS [ValorTotal], a.[DiscountAmount] AS [ValorDesconto], a.[IncreaseAmount] AS [ValorAcrescimo],
+    a.[PaymentTermDiscountAmount] AS [ValorDescontoCondicaoPagamento], a.[ChangeAmount] AS [ValorTroca], a.[DiscountRate] AS [CoeficienteDesconto],
+    a.[DiscountSlips] AS [NotasCupomDesconto], cast(0 as bit) AS [IndicaConsumivel],
+    a.[BusinessUnitID] AS [Filial.Empresa.ID], bo.[Code] AS [Filial.CodigoLoja], bo.[Name] AS [Filial.Empresa.Nome],
+    a.[CashRegisterID] AS [Terminal.ID], t.[Code] AS [Terminal.Codigo], t.[IP] AS [Terminal.IP], t.[PrinterCode] AS [Terminal.CodigoImpressora], t.[PrinterName] AS [Terminal.NomeImpressora],
+    a.[CustomerID] AS [Cliente.Contato.ID], co.[Code] AS [Cliente.Contato.Codigo], co.[Name] AS [Cliente.Contato.Nome], cc.[FederalIdentity] AS [Cliente.Contato.CPF],
+    a.[SellerID] AS [Vendedor.Contato.ID], so.[Code] AS [Vendedor.Contato.Codigo], so.[Name] AS [Vendedor.Contato.Nome],
+    a.[OperatorID] AS [OperadorCaixa.Contato.ID], oo.[Code] AS [OperadorCaixa.Contato.Codigo], oo.[Name] AS [OperadorCaixa.Contato.Nome],
+    a.[PaymentTermID] AS [CondicaoPagamento.ID], po.[Code] AS [CondicaoPagamento.Codigo], po.[Name] AS [CondicaoPagamento.Nome],
+    a.[PriceTableID] AS [TabelaPreco.ID], pto.[Code] AS [TabelaPreco.Codigo], pto.[Name] AS [TabelaPreco.Nome],
+    a.[SalePresetID] AS [OperacaoVenda.ID], spo.[Code] AS [OperacaoVenda.Codigo], spo.[Name] AS [OperacaoVenda.Nome],
+    a.[RetailOrderID] AS [PedidoVarejo.ID], ro.[Code] AS [PedidoVarejo.Codigo],
+    a.[InvoiceID] AS [NotaFiscal.ID], nf.[Codigo] AS [NotaFiscal.Codigo], nf.[Serie.Codigo] AS [NotaFiscal.Serie.Codigo], nf.[Serie.Nome] AS [NotaFiscal.Serie.Nome],
+    nf.[Serie.Especie.ID] AS [NotaFiscal.Serie.Especie.ID], nf.[Serie.Especie.Codigo] AS [NotaFiscal.Serie.Especie.Codigo],
+    nf.[Serie.Especie.Nome] AS [NotaFiscal.Serie.Especie.Nome], nf.[Serie.Especie.NumeroModeloFiscal] AS [NotaFiscal.Serie.Especie.NumeroModeloFiscal],
+    nf.[SAT.NumeroEquipamento] AS [NotaFiscal.SAT.NumeroEquipamento], nf.[Sefaz.Chave] AS [NotaFiscal.Sefaz.Chave],
+    nf.[Sefaz.ProtocoloAutorizacao] AS [NotaFiscal.Sefaz.ProtocoloAutorizacao], nf.[Sefaz.DataAutorizacao] AS [NotaFiscal.Sefaz.DataAutorizacao], nf.[Sefaz.Status] AS [NotaFiscal.Sefaz.Status],
+    a.[ReferencedInvoiceID] AS [NotaReferenciada.ID], nr.[Codigo] AS [NotaReferenciada.Codigo], nr.[Serie.Codigo] AS [NotaReferenciada.Serie.Codigo]
+FROM [RetailTicket] a
+    JOIN [Object] o ON o.[ID] = a.[ID]
+    LEFT JOIN [Object] bo ON bo.[ID] = a.[BusinessUnitID]
+    LEFT JOIN [CashRegister] t ON t.[ID] = a.[CashRegisterID]
+    LEFT JOIN [Object] co ON co.[ID] = a.[CustomerID]
+    LEFT JOIN [Contact] cc ON cc.[ID] = a.[CustomerID]
+    LEFT JOIN [Object] so ON so.[ID] = a.[SellerID]
+    LEFT JOIN [Object] oo ON oo.[ID] = a.[OperatorID]
+    LEFT JOIN [Object] po ON po.[ID] = a.[PaymentTermID]
+    LEFT JOIN [Object] pto ON pto.[ID] = a.[PriceTableID]
+    LEFT JOIN [Object] spo ON spo.[ID] = a.[SalePresetID]
+    LEFT JOIN [Object] ro ON ro.[ID] = a.[RetailOrderID]
+    LEFT JOIN [CNotaFiscal] nf ON nf.[ID] = a.[InvoiceID]
+    LEFT JOIN [CNotaFiscal] nr ON nr.[ID] = a.[ReferencedInvoiceID];
+GO
+
+-- ---- Functions and procedures that the layer calls ----------------------------------------------
+
+-- The next cash entry code of the store's terminal ('000001', '000002' ...): LancamentoCaixa.GetNewCodigo
+-- (record, open, close) and the automatic closing; an entry is found again by terminal and code.
+CREATE FUNCTION [dbo].[GetNewCodigoLancamentoCaixa] (@codigoFilial varchar(8), @codigoTerminal varchar(8), @emissao datetime)
+RETURNS varchar(8)
+AS
+BEGIN
+    DECLARE @ultimo int
+    SELECT @ultimo = max(convert(int, a.[Code]))
+        FROM [CashRegisterEntry] a
+            JOIN [CashRegister] t ON t.[ID] = a.[CashRegisterID]
+            JOIN [Object] b ON b.[ID] = t.[BusinessUnitID]
+        WHERE b.[Code] = @codigoFilial AND t.[Code] = @codigoTerminal
+    RETURN right('000000' + convert(varchar(8), isnull(@ultimo, 0) + 1), 6)
+END
+GO

@@ -275,9 +275,9 @@ namespace jalriren.nativedata
             reserva.ValorTotal = reserva.Itens?.Sum(a => a.Valor) ?? Decimal.Zero;
 
             string codVendedor = new Vendedor().Get(_manager.Context.User.Identity.Name)?.Codigo;
-            string codBusinessunit = _manager.SqlQueryUniq("select id from businessunit a join object a1 on a1.id = a.id where code = '" + _manager.Config.CodLoja + "'");
+            string codBusinessunit = _manager.SqlQueryUniq("select a.id from businessunit a join object a1 on a1.id = a.id where code = '" + _manager.Config.CodLoja + "'");
             string codConsignmentType = _manager.SqlQueryUniq(string.Format(@"select id from consignmenttype a where typecode = '{0}'", reserva.TipoReserva));
-            string codPriceTable = _manager.SqlQueryUniq("select id from PriceTable a join object a1 on a1.id = a.id where code = '" + reserva.TabelaPreco.Codigo?.Replace("'", "''") + "'");
+            string codPriceTable = _manager.SqlQueryUniq("select a.id from PriceTable a join object a1 on a1.id = a.id where code = '" + reserva.TabelaPreco.Codigo?.Replace("'", "''") + "'");
 
             dq.AddColumnItem(new PairColumnValue("ID", reserva.ID));
             dq.AddColumnItem(new PairColumnValue("BusinessUnitID", codBusinessunit));

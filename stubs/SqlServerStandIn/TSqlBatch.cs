@@ -33,6 +33,8 @@ namespace jalriren.stubs.sqlserver
         readonly Dictionary<string, Cursor> cursors = new Dictionary<string, Cursor>(StringComparer.OrdinalIgnoreCase);
         public readonly List<DataTable> Results = new List<DataTable>();
         public int RowsAffected;
+        object returnValue;
+        int functionCalls;
         TSqlTranslator tr;
         static readonly bool Trace = Environment.GetEnvironmentVariable("SQLSERVERSTANDIN_TRACE") == "1";
         static readonly Regex ParamRef = new Regex(@"@[\w@#$]+");
@@ -54,7 +56,7 @@ namespace jalriren.stubs.sqlserver
             if (errors.Count > 0)
                 throw new StandInSqlException(string.Format("Incorrect syntax near line {0}, column {1}: {2}", errors[0].Line, errors[0].Column, errors[0].Message));
             var saved = tr;
-            tr = new TSqlTranslator(script.ScriptTokenStream, cn.GetColumnTypes());
+            tr = new TSqlTranslator(script.ScriptTokenStream, cn.GetColumnTypes()) { UserFunction = CallFunction };
             script.Accept(tr);
             try
             {
@@ -110,7 +112,9 @@ namespace jalriren.stubs.sqlserver
                     return;
                 case BreakStatement _: throw new BreakSignal();
                 case ContinueStatement _: throw new ContinueSignal();
-                case ReturnStatement _: throw new ReturnSignal();
+                case ReturnStatement r:
+                    returnValue = r.Expression != null ? Eval(r.Expression) : null;
+                    throw new ReturnSignal();
                 case TryCatchStatement t:
                     try { foreach (var x in t.TryStatements.Statements) Exec(x); }
                     catch (Exception e) when (!(e is ReturnSignal || e is BreakSignal || e is ContinueSignal))
@@ -205,6 +209,19 @@ namespace jalriren.stubs.sqlserver
                         Raw("DELETE FROM sys_procedures WHERE name = @n; INSERT INTO sys_procedures (name, definition) VALUES (@n, @v)", name, text);
                         return;
                     }
+                case FunctionStatementBody fn:   // CREATE / ALTER FUNCTION (scalar): kept as text with the procedures, run where it is called
+                    {
+                        if (!(fn.ReturnType is ScalarFunctionReturnType)) throw Unsupported("table-valued function");
+                        var text = string.Concat(Enumerable.Range(fn.FirstTokenIndex, fn.LastTokenIndex - fn.FirstTokenIndex + 1).Select(i => fn.ScriptTokenStream[i].Text));
+                        var name = fn.Name.BaseIdentifier.Value;
+                        if (fn is CreateFunctionStatement && ProcedureText(name) != null)
+                            throw new StandInSqlException("There is already an object named '" + name + "' in the database.");
+                        Raw("DELETE FROM sys_procedures WHERE name = @n; INSERT INTO sys_procedures (name, definition) VALUES (@n, @v)", name, text);
+                        return;
+                    }
+                case DropFunctionStatement df:
+                    foreach (var o in df.Objects) Raw("DELETE FROM sys_procedures WHERE name = @n", o.BaseIdentifier.Value, null);
+                    return;
                 case DropProcedureStatement dp:
                     foreach (var o in dp.Objects)
                     {
@@ -403,7 +420,7 @@ namespace jalriren.stubs.sqlserver
                 throw new StandInSqlException("SqlServerStandIn: procedure '" + name + "' does not parse: " + errors[0].Message);
             var body = script.Batches.SelectMany(b => b.Statements).OfType<ProcedureStatementBody>().First();
             var child = new TSqlBatch(cn, null);
-            child.tr = new TSqlTranslator(script.ScriptTokenStream, cn.GetColumnTypes());
+            child.tr = new TSqlTranslator(script.ScriptTokenStream, cn.GetColumnTypes()) { UserFunction = child.CallFunction };
             script.Accept(child.tr);
             var declared = body.Parameters.ToList();
             if (arguments.Count(a => a.Variable == null) > declared.Count)
@@ -436,6 +453,43 @@ namespace jalriren.stubs.sqlserver
             RowsAffected += child.RowsAffected;
             vars["@__rowcount"] = child.vars["@__rowcount"];
             foreach (var o in outputs) vars[o.Item2] = Coerce(o.Item2, child.vars[o.Item1]);
+        }
+
+        // A call of a scalar function of the schema script: its arguments are worked out first (values of the
+        // statement: literals, variables, sub-queries), its body runs as a batch of its own, and the call is
+        // replaced by a parameter holding what RETURN gave.
+        string CallFunction(FunctionCall call)
+        {
+            var name = call.FunctionName.Value;
+            var definition = ProcedureText(name);
+            if (definition == null)
+                throw new NotSupportedException("SqlServerStandIn: SQL function dbo." + name + " is not in the repository and is not emulated.");
+            IList<ParseError> errors;
+            var script = new TSql160Parser(true).Parse(new StringReader(definition), out errors) as TSqlScript;
+            if (errors.Count > 0)
+                throw new StandInSqlException("SqlServerStandIn: function '" + name + "' does not parse: " + errors[0].Message);
+            var body = script.Batches.SelectMany(b => b.Statements).OfType<FunctionStatementBody>().First();
+            if (call.Parameters.Count != body.Parameters.Count)
+                throw new StandInSqlException("An insufficient number of arguments were supplied for the procedure or function " + name + ".");
+            var child = new TSqlBatch(cn, null);
+            child.tr = new TSqlTranslator(script.ScriptTokenStream, cn.GetColumnTypes()) { UserFunction = child.CallFunction };
+            script.Accept(child.tr);
+            for (int i = 0; i < body.Parameters.Count; i++)
+            {
+                var n = body.Parameters[i].VariableName.Value.ToLowerInvariant();
+                child.varTypes[n] = TSqlTranslator.TypeText(body.Parameters[i].DataType);
+                child.vars[n] = child.Coerce(n, Eval(call.Parameters[i]));
+            }
+            try
+            {
+                if (body.StatementList != null)
+                    foreach (var x in body.StatementList.Statements) child.Exec(x);
+            }
+            catch (ReturnSignal) { }
+            var p = "@__fn" + (++functionCalls);
+            var type = TSqlTranslator.TypeText((body.ReturnType as ScalarFunctionReturnType)?.DataType);
+            vars[p] = child.returnValue == null ? null : SqlFunctions.ConvertTo(type, child.returnValue, null);
+            return p;
         }
 
         void Raw(string sql, object n, object v)

@@ -31,6 +31,9 @@ namespace jalriren.stubs.sqlserver
         static readonly Regex IsoTLiteral = new Regex(@"^'\d{4}-\d\d-\d\dT\d\d:\d\d(:\d\d(\.\d{1,7})?)?'$");
         static readonly Regex DateLiteral = new Regex(@"^'\d{8}'$");
 
+        // runs a call of a user scalar function and gives the SQL text of its value (set by TSqlBatch)
+        public Func<FunctionCall, string> UserFunction;
+
         public TSqlTranslator(IList<TSqlParserToken> tokens, Dictionary<string, string> columnTypes)
         {
             toks = tokens;
@@ -170,9 +173,14 @@ namespace jalriren.stubs.sqlserver
             if (node.CallTarget != null) Blank(node.CallTarget.FirstTokenIndex, node.FunctionName.FirstTokenIndex - 1);
             int n = node.FunctionName.FirstTokenIndex;
             var name = node.FunctionName.Value.ToUpperInvariant();
-            if (MissingFunctions.Contains(name))
+            if (MissingFunctions.Contains(name) || node.CallTarget is MultiPartIdentifierCallTarget)
             {
-                Replace(node, () => { throw new NotSupportedException("SqlServerStandIn: SQL function dbo." + node.FunctionName.Value + " is not in the repository and is not emulated."); });
+                // dbo.F(...): a scalar function of the schema script (CREATE FUNCTION), run by the batch
+                Replace(node, () =>
+                {
+                    if (UserFunction == null) throw new NotSupportedException("SqlServerStandIn: SQL function dbo." + node.FunctionName.Value + " is not in the repository and is not emulated.");
+                    return UserFunction(node);
+                });
                 return;
             }
             switch (name)
@@ -236,6 +244,16 @@ namespace jalriren.stubs.sqlserver
                 Replace(node, () => "tsql_add(" + Emit(node.FirstExpression) + ", " + Emit(node.SecondExpression) + ")");
             else if (node.BinaryExpressionType == BinaryExpressionType.Subtract)
                 Replace(node, () => "tsql_sub(" + Emit(node.FirstExpression) + ", " + Emit(node.SecondExpression) + ")");
+        }
+
+        // ~ on a bit column gives 0 / 1 on SQL Server (SQLite's ~ is the integer complement: -1 / -2)
+        public override void Visit(UnaryExpression node)
+        {
+            var col = node.Expression as ColumnReferenceExpression;
+            string type;
+            if (node.UnaryExpressionType == UnaryExpressionType.BitwiseNot && col?.MultiPartIdentifier != null && columnTypes != null
+                && columnTypes.TryGetValue(col.MultiPartIdentifier.Identifiers.Last().Value, out type) && string.Equals(type, "bit", StringComparison.OrdinalIgnoreCase))
+                Replace(node, () => "(1 - (" + Emit(node.Expression) + "))");
         }
 
         public override void Visit(SelectScalarExpression node)

@@ -144,7 +144,7 @@ namespace jalriren.tests
                     Guid pedido = Guid.NewGuid(), loja = Guid.NewGuid(), caixa = Guid.NewGuid();
                     manager.SqlExecute($"insert into [Object] (ID, Code) values ('{pedido}', '{terminal}'), ('{loja}', 'LOJA1')");
                     manager.SqlExecute($"insert into RetailOrder (ID) values ('{pedido}')");
-                    manager.SqlExecute($"insert into BusinessUnit (ID, Code) values ('{loja}', 'LOJA1')");
+                    manager.SqlExecute($"insert into BusinessUnit (ID) values ('{loja}')");
                     manager.SqlExecute($"insert into CashRegister (ID, Code) values ('{caixa}', '{terminal}')");
                     manager.SqlExecute("insert into TEFQueue (ID, RetailOrderID, BusinessUnitID, CashRegisterID, TypeCode, Amount, NSUSITEF, StartOn, Processed) " +
                                        $"values ('{tef}', '{pedido}', '{loja}', '{caixa}', '3', 10, '123', getdate(), 1)");

@@ -57,11 +57,14 @@ namespace jalriren.tests
         {
             var manager = Open();
             var loja = manager.Config.CodLoja;
-            manager.SqlExecute("insert into CTerminal (ID, Codigo, IP, [Filial.CodigoLoja], [Impressora.Codigo], [Impressora.Nome]) values (newid(), 3, '10.0.0.3', @loja, '1', 'EPSON')", new PairColumnValue("@loja", loja));
+            Guid loja1 = Guid.NewGuid(), outra = Guid.NewGuid();
+            manager.SqlExecute("insert into [Object] (ID, Code) values (@loja1, @loja), (@outra, 'OUTRA'); insert into BusinessUnit (ID) values (@loja1), (@outra)",
+                new PairColumnValue("@loja1", loja1), new PairColumnValue("@outra", outra), new PairColumnValue("@loja", loja));
+            manager.SqlExecute("insert into CashRegister (ID, Code, IP, BusinessUnitID, PrinterCode, PrinterName) values (newid(), '3', '10.0.0.3', @loja1, '1', 'EPSON')", new PairColumnValue("@loja1", loja1));
             var terminal = biz.Terminal.Get("3");
             Assert.Equal("10.0.0.3", terminal.IP);
             Assert.Equal("EPSON", terminal.Impressora);
-            manager.SqlExecute("insert into CTerminal (ID, Codigo, IP, [Filial.CodigoLoja]) values (newid(), 1, '10.0.0.1', @loja), (newid(), 2, '10.0.0.2', 'OUTRA')", new PairColumnValue("@loja", loja));
+            manager.SqlExecute("insert into CashRegister (ID, Code, IP, BusinessUnitID) values (newid(), '1', '10.0.0.1', @loja1), (newid(), '2', '10.0.0.2', @outra)", new PairColumnValue("@loja1", loja1), new PairColumnValue("@outra", outra));
             Assert.Equal(new[] { "1", "3" }, biz.Terminal.GetAll().Select(t => t.Codigo));
             Assert.Equal("3", biz.Terminal.GetAll(null, null, 1, 1).Single().Codigo);
 
@@ -315,9 +318,10 @@ namespace jalriren.tests
             Guid venda = Guid.NewGuid(), nota = Guid.NewGuid(), contato = Guid.NewGuid(), promocao = Guid.NewGuid();
             manager.SqlExecute(@"insert into PromocaoPedido (ID, PEDIDO, CODIGO_FILIAL_ORIGEM, Desconto, IdPromocao) values (newid(), 15, '000001', 12.5, @promocao), (newid(), 15, '000002', 1, @promocao);
                 insert into CPedidoVarejo (ID, Codigo, [Filial.CodigoLoja], STATUS, [VendaVarejo.ID], [Cliente.Contato.ID]) values (newid(), 15, '000001', 2, @venda, @contato);
-                insert into CVendaVarejo (ID, [NotaFiscal.ID]) values (@venda, @nota);
+                insert into [Object] (ID, Code) values (@venda, '15'), (@contato, 'C1');
+                insert into RetailTicket (ID, InvoiceID) values (@venda, @nota);
                 insert into CNotaFiscal (ID, Codigo, [Serie.Codigo], [Emitente.Filial.CodigoLoja], Emissao) values (@nota, 1234, '1', '000001', '2026-03-01');
-                insert into CContato (ID, CPF) values (@contato, '12345678909')",
+                insert into Contact (ID, FederalIdentity) values (@contato, '12345678909')",
                 new PairColumnValue("@venda", venda), new PairColumnValue("@nota", nota), new PairColumnValue("@contato", contato), new PairColumnValue("@promocao", promocao));
 
             var promocaoNota = biz.MotorPromocao.GetMotorPromocaoNotaFiscal("000001", "1234", "1").Single();

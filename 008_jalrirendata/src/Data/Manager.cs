@@ -258,13 +258,13 @@ namespace jalriren.data.Data
         {
             get
             {
-                if (Context.Session["UsuarioLogadoId"].ToString() != "" && Context.Session["UsuarioLogadoId"].ToString() != null)
+                if (string.IsNullOrEmpty(Context.Session["UsuarioLogadoId"] as string))
                 {
                     Vendedor vendedor = GetUsuario(Context.User.Identity.Name);
-                    IsGerente = vendedor.IndicaGerente;
-                    UsuarioLogadoId = vendedor.Codigo;
+                    IsGerente = vendedor?.IndicaGerente ?? false;
+                    UsuarioLogadoId = vendedor?.Codigo;
                 }
-                return Context.Session["UsuarioLogadoId"].ToString();
+                return Context.Session["UsuarioLogadoId"] as string;
             }
             set
             {
