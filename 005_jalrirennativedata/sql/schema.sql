@@ -934,12 +934,6 @@ CREATE TABLE [CSaida] (
     [ValorTotal] numeric(14,2) NULL
 );
 
-CREATE TABLE [CSerieNF] (
-    [Codigo] int NULL,
-    [ID] uniqueidentifier NULL DEFAULT (newid()),
-    [Nome] varchar(100) NULL
-);
-
 CREATE TABLE [CSKU] (
     [BusinessUnitID] uniqueidentifier NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
@@ -1270,7 +1264,13 @@ CREATE TABLE [InvoiceCancellationQueue] (
 
 CREATE TABLE [InvoiceItem] (
     [ID] uniqueidentifier NULL DEFAULT (newid()),
-    [InvoiceID] uniqueidentifier NULL
+    [InvoiceID] uniqueidentifier NULL,
+    [Sequence] int NULL,
+    [SKUID] uniqueidentifier NULL,
+    [ProductVariantID] uniqueidentifier NULL,
+    [Quantity] numeric(14,3) NULL,
+    [UnitPrice] numeric(14,2) NULL,
+    [Amount] numeric(14,2) NULL
 );
 
 CREATE TABLE [InvoiceReference] (
@@ -2565,6 +2565,12 @@ FROM [BusinessPartner] bp
     JOIN [Object] o ON o.[ID] = bp.[ID];
 
 GO
+CREATE VIEW [CSerieNF] AS
+SELECT s.[ID], o.[Code] AS [Codigo], o.[Name] AS [Nome]
+FROM [invoiceserie] s
+    JOIN [Object] o ON o.[ID] = s.[ID];
+
+GO
 CREATE VIEW [CContato] AS
 SELECT o.[ID], o.[Code] AS [Codigo], o.[Name] AS [Nome], coalesce(c.[FullName], o.[Name]) AS [NomeCompleto], o.[Active] AS [Ativo], o.[CreatedOn] AS [CriadoEm],
     c.[FederalIdentity] AS [CPF], c.[DocumentIdentity] AS [RG], c.[BIRTHDATE] AS [Nascimento], coalesce(u.[EMAIL], c.[EMAIL]) AS [Email],
@@ -2687,5 +2693,73 @@ BEGIN
             JOIN [Object] b ON b.[ID] = t.[BusinessUnitID]
         WHERE b.[Code] = @codigoFilial AND t.[Code] = @codigoTerminal
     RETURN right('000000' + convert(varchar(8), isnull(@ultimo, 0) + 1), 6)
+END
+GO
+
+-- The note of a consignment (sending, or return of what came back): the next number of the series for the
+-- store's company (SequenciaNotaFiscal, as NotaFiscal.GetNextNumeroNota keeps it), the consignment's items
+-- and totals, waiting to be sent (eDocStatusCode 2); the consignment then points at it (sendinginvoiceid /
+-- returninvoiceid), which Consignacao.Get reads as numero_nf / serie_nf. Gives the note's ID.
+CREATE PROCEDURE [dbo].[GenerateNotaFiscalConsignacao]
+    @consignmentID uniqueidentifier, @serie varchar(10), @natureza varchar(10), @transportadora uniqueidentifier = NULL,
+    @peso numeric(14,3) = 0, @tipoFrete varchar(10) = NULL, @volumes int = 0, @retorno bit = 0
+AS
+BEGIN
+    DECLARE @empresaID uniqueidentifier, @clienteID uniqueidentifier, @serieNFID uniqueidentifier, @sequenciaID uniqueidentifier,
+        @numero int, @notaID uniqueidentifier
+    SELECT @empresaID = [BusinessUnitID], @clienteID = [CustomerID] FROM [Consignment] WHERE [ID] = @consignmentID
+    IF @empresaID IS NULL
+    BEGIN
+        RAISERROR('Consignação não encontrada.', 16, 1)
+        RETURN
+    END
+    SELECT TOP 1 @serieNFID = [ID] FROM [CSerieNF] WHERE [Codigo] = @serie
+    IF @serieNFID IS NULL
+    BEGIN
+        RAISERROR('Série de nota fiscal não encontrada.', 16, 1)
+        RETURN
+    END
+
+    SELECT @sequenciaID = [ID], @numero = [Ultima] + 1
+        FROM [SequenciaNotaFiscal] WHERE [Filial.Empresa.ID] = @empresaID AND [SerieNF.ID] = @serieNFID
+    IF @sequenciaID IS NULL
+    BEGIN
+        SET @numero = 1
+        INSERT INTO [SequenciaNotaFiscal] ([ID], [Filial.Empresa.ID], [SerieNF.ID], [Ultima], [Ativa]) VALUES (newid(), @empresaID, @serieNFID, @numero, 1)
+    END
+    ELSE
+        UPDATE [SequenciaNotaFiscal] SET [Ultima] = @numero WHERE [ID] = @sequenciaID
+
+    SET @notaID = newid()
+    INSERT INTO [Object] ([ID], [Code], [Name], [CreatedOn])
+        VALUES (@notaID, convert(varchar(16), @numero), CASE WHEN @retorno = 1 THEN 'Retorno de consignação' ELSE 'Remessa em consignação' END, getdate())
+    INSERT INTO [Invoice] ([ID], [InvoiceSerieID], [InvoiceSerieCode], [DateOfIssue], [MovementDate], [CustomerID],
+            [BusinessPartnerOriginID], [BusinessPartnerDestinationID], [TaxOperationID], [IOTypeCode], [Quantity], [ItensAmount], [Amount],
+            [VolumeQuantity], [IsCancelled], [IsDraft], [IsPrinted], [eDocStatusCode])
+        SELECT @notaID, @serieNFID, @serie, getdate(), getdate(), @clienteID,
+            CASE WHEN @retorno = 1 THEN @clienteID ELSE @empresaID END, CASE WHEN @retorno = 1 THEN @empresaID ELSE @clienteID END,
+            (SELECT TOP 1 [ID] FROM [CNaturezaOperacao] WHERE [Codigo] = @natureza), CASE WHEN @retorno = 1 THEN 'E' ELSE 'S' END,
+            (SELECT sum([Quantity]) FROM [consignmentitem] WHERE [consignmentid] = @consignmentID),
+            (SELECT sum([Amount]) FROM [consignmentitem] WHERE [consignmentid] = @consignmentID),
+            (SELECT sum([Amount]) FROM [consignmentitem] WHERE [consignmentid] = @consignmentID),
+            @volumes, 0, 0, 0, 2
+    INSERT INTO [InvoiceItem] ([ID], [InvoiceID], [Sequence], [SKUID], [ProductVariantID], [Quantity], [UnitPrice], [Amount])
+        SELECT newid(), @notaID, row_number() OVER (ORDER BY [ID]), [SKUID], [ProductVariantID], [Quantity], [UnitPrice], [Amount]
+            FROM [consignmentitem] WHERE [consignmentid] = @consignmentID
+
+    IF @retorno = 1
+        UPDATE [Consignment] SET [returninvoiceid] = @notaID WHERE [ID] = @consignmentID
+    ELSE
+        UPDATE [Consignment] SET [sendinginvoiceid] = @notaID WHERE [ID] = @consignmentID
+    SELECT @notaID
+END
+GO
+
+CREATE PROCEDURE [dbo].[GenerateNotaFiscalConsignacaoRetorno]
+    @consignmentID uniqueidentifier, @serie varchar(10), @natureza varchar(10), @transportadora uniqueidentifier = NULL,
+    @peso numeric(14,3) = 0, @tipoFrete varchar(10) = NULL, @volumes int = 0
+AS
+BEGIN
+    EXEC [dbo].[GenerateNotaFiscalConsignacao] @consignmentID, @serie, @natureza, @transportadora, @peso, @tipoFrete, @volumes, 1
 END
 GO

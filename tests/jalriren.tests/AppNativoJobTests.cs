@@ -20,7 +20,7 @@ namespace jalriren.tests
     public class AppNativoJobTests
     {
         const string Loja = "000001";
-        static readonly Guid LojaID = Guid.NewGuid(), Ana = Guid.NewGuid(), Bia = Guid.NewGuid(), Caixa = Guid.NewGuid();
+        internal static readonly Guid LojaID = Guid.NewGuid(), Ana = Guid.NewGuid(), Bia = Guid.NewGuid(), Caixa = Guid.NewGuid();
 
         /// <summary>The store 000001 with its terminal 001 and two sellers (001002 a manager and cashier, key 1234).</summary>
         internal static jalriren.nativedata.Manager OpenStore()
