@@ -172,7 +172,8 @@ CREATE TABLE [CCodigoBarra] (
     [SKU.Variante.Codigo] varchar(100) NULL,
     [SKU.Variante.ID] uniqueidentifier NULL,
     [SKU.Variante.Nome] varchar(100) NULL,
-    [Tipo] int NULL
+    [Tipo] int NULL,
+    [SKU.Produto.Ativo] bit NULL
 );
 
 CREATE TABLE [CCodigoFiscalOperacao] (
@@ -820,7 +821,10 @@ CREATE TABLE [CPedidoVarejo] (
 );
 
 CREATE TABLE [CPosicao] (
-    [ID] uniqueidentifier NULL DEFAULT (newid())
+    [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [Codigo] varchar(100) NULL,
+    [Nome] varchar(100) NULL,
+    [Grade.Codigo] varchar(100) NULL
 );
 
 CREATE TABLE [CPosicaoEntrada] (
@@ -875,13 +879,16 @@ CREATE TABLE [CPrecoProduto] (
 
 CREATE TABLE [CProduto] (
     [Ativo] bit NULL,
+    [CadastradoEm] datetime NULL,
     [Codigo] int NULL,
     [CodigoBarra] varchar(100) NULL,
     [codigoProduto] varchar(100) NULL,
+    [Colecao.Codigo] varchar(100) NULL,
     [Colecao.ID] uniqueidentifier NULL,
     [Colecao.Nome] varchar(100) NULL,
     [Composicao.Nome] varchar(100) NULL,
     [COR] varchar(100) NULL,
+    [Fabricacao.Fornecedor.Empresa.Nome] varchar(100) NULL,
     [Fabricacao.ReferenciaFabricante] varchar(100) NULL,
     [Fisco.NCM.Codigo] varchar(100) NULL,
     [GRADE] varchar(100) NULL,
@@ -891,6 +898,7 @@ CREATE TABLE [CProduto] (
     [Grupo.ID] uniqueidentifier NULL,
     [Grupo.Nome] varchar(100) NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
+    [IndicaRevenda] bit NULL,
     [Linha.Nome] varchar(100) NULL,
     [MapaPrecoPosicao] varchar(100) NULL,
     [Marca.Nome] varchar(100) NULL,
@@ -903,6 +911,7 @@ CREATE TABLE [CProduto] (
     [Tipo.Nome] varchar(100) NULL,
     [Transito.Destinatario.CodigoLoja] varchar(100) NULL,
     [Unidade] varchar(100) NULL,
+    [Unidade.Nome] varchar(100) NULL,
     [VariacaoPreco] int NULL
 );
 
@@ -1048,7 +1057,11 @@ CREATE TABLE [CVariante] (
     [UnitPrice1] varchar(100) NULL,
     [UnitPrice2] varchar(100) NULL,
     [UnitPrice3] varchar(100) NULL,
-    [UnitPrice4] varchar(100) NULL
+    [UnitPrice4] varchar(100) NULL,
+    [Nome] varchar(100) NULL,
+    [Ativa] bit NULL,
+    [PeriodoVendas.Inicio] datetime NULL,
+    [PeriodoVendas.Termino] datetime NULL
 );
 
 CREATE TABLE [CVarianteBasica] (
