@@ -40,9 +40,10 @@ namespace jalriren.tests
             if (nativo)
             {
                 var loja = manager.Config.CodLoja;
-                manager.SqlExecute($@"insert into CContato (ID, NomeCompleto) values ('00000000-0000-0000-0000-0000000000a1', 'ANA LIMA');
-                    insert into Seller (ID, Active) values ('00000000-0000-0000-0000-0000000000a1', 1);
-                    insert into CVendedor ([Contato.ID], [Contato.Codigo], [Contato.Nome], [Filial.CodigoLoja], PossuiAcessoGerencial) values ('00000000-0000-0000-0000-0000000000a1', 'V01', 'ANA', '{loja}', 0)");
+                manager.SqlExecute($@"insert into [Object] (ID, Code, Name) values ('00000000-0000-0000-0000-0000000000b1', '{loja}', 'LOJA TESTE'), ('00000000-0000-0000-0000-0000000000a1', 'V01', 'ANA');
+                    insert into BusinessUnit (ID) values ('00000000-0000-0000-0000-0000000000b1');
+                    insert into Contact (ID, FullName) values ('00000000-0000-0000-0000-0000000000a1', 'ANA LIMA');
+                    insert into Seller (ID, BusinessUnitID, Active, AllowsConfiguration) values ('00000000-0000-0000-0000-0000000000a1', '00000000-0000-0000-0000-0000000000b1', 1, 0)");
                 manager.SqlExecute($@"insert into CPedidoVarejo (ID, Codigo, [Filial.CodigoLoja], Emissao, Status, ValorTotal) values
                     (newid(), 1, '{loja}', '{hoje}', 1, 100), (newid(), 2, '{loja}', '{hoje}', 0, 40), (newid(), 3, '{loja}', '{hoje}', 2, 30), (newid(), 4, '{loja}', '{antigo}', 1, 500)");
             }

@@ -221,10 +221,9 @@ namespace jalriren.tests
         {
             var manager = Interface.CreateManager(StoreContext.Open(true));
             var loja = manager.Config.CodLoja;
-            var ana = Guid.NewGuid();
-            manager.SqlExecute($"insert into CContato (ID, Codigo, Nome) values ('{ana}', 1, 'ANA')");
-            manager.SqlExecute($"insert into CVendedor ([Contato.ID], [Contato.Codigo], [Contato.Nome], [Filial.CodigoLoja], PossuiAcessoGerencial) values ('{ana}', '1', 'ANA', '{loja}', 1)");
-            manager.SqlExecute($"insert into Seller (ID, Active) values ('{ana}', 1)");
+            manager.SqlExecute($@"insert into [Object] (ID, Code, Name) values ('{LojaNativo}', '{loja}', 'LOJA TESTE'), ('{AnaNativo}', '1', 'ANA');
+                insert into BusinessUnit (ID) values ('{LojaNativo}');
+                insert into Seller (ID, BusinessUnitID, Active, AllowsConfiguration) values ('{AnaNativo}', '{LojaNativo}', 1, 1)");
             HttpContext.Current.User = new GenericPrincipal(new GenericIdentity("1"), new string[0]);
             foreach (var comando in sql)
                 manager.SqlExecute(comando.Replace("@loja", loja));
@@ -234,11 +233,15 @@ namespace jalriren.tests
             return controller;
         }
 
-        // Sale 10 of ANA: 2 x CAMISA (line VERAO) for 100, paid in cash.
+        static readonly Guid LojaNativo = Guid.NewGuid(), AnaNativo = Guid.NewGuid();
+
+        // Sale 10 of ANA at terminal 1: 2 x CAMISA (line VERAO) for 100, paid in cash.
         static readonly string[] VendasNativo =
         {
-            "insert into CVendaVarejo (ID, Codigo, Emissao, [Filial.CodigoLoja], [Terminal.Codigo], Status, ValorTotal, ValorSubtotal, ValorDesconto, ValorDescontoCondicaoPagamento, CoeficienteDesconto, [Vendedor.Contato.Codigo], [OperadorCaixa.Contato.Codigo]) " +
-            "values ('11111111-1111-1111-1111-111111111111', 10, '2026-12-10 10:00:00.000', '@loja', '1', 1, 100, 100, 0, 0, '1', '1', '1')",
+            $"insert into CashRegister (ID, Code, BusinessUnitID) values ('33333333-3333-3333-3333-333333333333', '1', '{LojaNativo}')",
+            "insert into [Object] (ID, Code) values ('11111111-1111-1111-1111-111111111111', '10')",
+            "insert into RetailTicket (ID, DateOfIssue, BusinessUnitID, CashRegisterID, StatusCode, TotalAmount, Subtotal, DiscountAmount, PaymentTermDiscountAmount, DiscountRate, SellerID, OperatorID) " +
+            $"values ('11111111-1111-1111-1111-111111111111', '2026-12-10 10:00:00.000', '{LojaNativo}', '33333333-3333-3333-3333-333333333333', '1', 100, 100, 0, 0, 1, '{AnaNativo}', '{AnaNativo}')",
             "insert into CProduto (ID, Codigo, Nome, [Linha.Nome]) values ('22222222-2222-2222-2222-222222222222', 1, 'CAMISA', 'VERAO')",
             "insert into CItemVendaVarejo (ID, [VendaVarejo.ID], [VendaVarejo.Codigo], [VendaVarejo.Emissao], [VendaVarejo.Filial.CodigoLoja], [SKU.Produto.ID], [SKU.Produto.Codigo], [SKU.Produto.Nome], Quantidade, PrecoLiquido, ValorTotal, IndicaCancelado, IndicaTroca, [Vendedor.Contato.Codigo], [Vendedor.Contato.Nome]) " +
             "values (newid(), '11111111-1111-1111-1111-111111111111', '10', '2026-12-10 10:00:00.000', '@loja', '22222222-2222-2222-2222-222222222222', '1', 'CAMISA', 2, 50, 100, 0, 0, '1', 'ANA')",

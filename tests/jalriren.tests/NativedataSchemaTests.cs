@@ -19,9 +19,6 @@ namespace jalriren.tests
         public NativedataSchemaTests(ITestOutputHelper output) { this.output = output; }
 
         static readonly Regex Placeholder = new Regex(@"\{\?.*?\?\}|\{\d+(:[^}]*)?\}", RegexOptions.Singleline);
-        // ORDER BY on names of the select list, which SQL Server resolves to the select-list aliases: a difference of
-        // the stand-in mended apart (its own test), not of the schema
-        static readonly string[] OrderByAliases = { "005_jalrirennativedata/src/Caixa.cs:263-291 [sql]" };
         static readonly Regex SchemaError = new Regex(@"no such (table|column)|ambiguous column name|does not belong to table", RegexOptions.IgnoreCase);
 
         [Fact]
@@ -36,7 +33,6 @@ namespace jalriren.tests
             {
                 var sql = parts[i + 1];
                 // a value put inside quotes runs as '20260101' (a number, a date, a text); SQL put together by the code (outside quotes) can't be run as it stands
-                if (OrderByAliases.Contains(parts[i])) continue;
                 if (Placeholder.Matches(sql).Cast<Match>().Any(m => sql.Substring(0, m.Index).Count(c => c == '\'') % 2 == 0)) { skipped++; continue; }
                 run++;
                 try { manager.SqlQuery(Placeholder.Replace(sql, "20260101")); }
