@@ -1262,7 +1262,11 @@ CREATE TABLE [Invoice] (
     [SKU.Variante.Codigo] varchar(100) NULL,
     [TaxOperationID] uniqueidentifier NULL,
     [TaxOperationTypeID] uniqueidentifier NULL,
-    [VolumeQuantity] varchar(100) NULL
+    [VolumeQuantity] varchar(100) NULL,
+    [GrossWeight] numeric(14,3) NULL,
+    [Carrier] varchar(100) NULL,
+    [FreightTypeCode] varchar(10) NULL,
+    [IsBuyerPresent] bit NULL
 );
 
 CREATE TABLE [InvoiceCancellationQueue] (
@@ -2774,5 +2778,300 @@ CREATE PROCEDURE [dbo].[GenerateNotaFiscalConsignacaoRetorno]
 AS
 BEGIN
     EXEC [dbo].[GenerateNotaFiscalConsignacao] @consignmentID, @serie, @natureza, @transportadora, @peso, @tipoFrete, @volumes, 1
+END
+GO
+
+-- ---- Notes of the retail sales -------------------------------------------------------------------
+
+-- The next number of a series for the store's company, kept in SequenciaNotaFiscal as NotaFiscal.GetNextNumeroNota keeps it.
+CREATE PROCEDURE [dbo].[GetNextNumeroNotaFiscal] @empresaID uniqueidentifier, @serieNFID uniqueidentifier, @numero int OUTPUT
+AS
+BEGIN
+    DECLARE @sequenciaID uniqueidentifier
+    SELECT @sequenciaID = [ID], @numero = [Ultima] + 1
+        FROM [SequenciaNotaFiscal] WHERE [Filial.Empresa.ID] = @empresaID AND [SerieNF.ID] = @serieNFID
+    IF @sequenciaID IS NULL
+    BEGIN
+        SET @numero = 1
+        INSERT INTO [SequenciaNotaFiscal] ([ID], [Filial.Empresa.ID], [SerieNF.ID], [Ultima], [Ativa]) VALUES (newid(), @empresaID, @serieNFID, @numero, 1)
+    END
+    ELSE
+        UPDATE [SequenciaNotaFiscal] SET [Ultima] = @numero WHERE [ID] = @sequenciaID
+END
+GO
+
+-- The note of a retail sale (RetailTicket): an NF-e (@tipoEmissaoNFe 1: the store's series for companies, parameter
+-- POS.SeriePj, and its sale nature POS.NaturezaVendaNFe) or the consumer's NFC-e (0: POS.SerieNFNFCe), with the series'
+-- next number, the sale's items that were not cancelled, its totals and the freight, volumes, weight, carrier and
+-- additional information given; not sent yet (eDocStatusCode 1). The sale's own note (@notaDaVenda 1, GenerateVendaVarejo)
+-- is its InvoiceID; else the note refers to the sale (ReferencedInvoiceID, CVendaVarejo's NotaReferenciada.ID, which
+-- NotaFiscal.EmitirNotaReferencia reads) and to the key of the sale's note. Gives the note's ID.
+CREATE PROCEDURE [dbo].[GenerateNotaFiscalVendaVarejo]
+    @vendaVarejoID uniqueidentifier, @tipoEmissaoNFe int = 0, @volumes int = 0, @peso numeric(14,3) = 0, @transportadora varchar(100) = NULL,
+    @tipoFrete varchar(10) = NULL, @InformacaoAdicional varchar(max) = NULL, @indicaPresencial bit = 1, @frete numeric(14,2) = 0, @notaDaVenda bit = 0
+AS
+BEGIN
+    DECLARE @empresaID uniqueidentifier, @clienteID uniqueidentifier, @serie varchar(10), @serieNFID uniqueidentifier, @modelo varchar(10),
+        @numero int, @notaID uniqueidentifier
+    SELECT @empresaID = [BusinessUnitID], @clienteID = [CustomerID] FROM [RetailTicket] WHERE [ID] = @vendaVarejoID
+    IF @empresaID IS NULL
+    BEGIN
+        RAISERROR('Venda não encontrada.', 16, 1)
+        RETURN
+    END
+    SELECT @serie = [Value] FROM [Parameter] WHERE [Name] = CASE WHEN @tipoEmissaoNFe = 1 THEN 'POS.SeriePj' ELSE 'POS.SerieNFNFCe' END
+    SELECT TOP 1 @serieNFID = s.[ID], @modelo = k.[ModelNumber]
+        FROM [CSerieNF] s
+            JOIN [invoiceserie] i ON i.[ID] = s.[ID]
+            LEFT JOIN [KindSerie] k ON k.[ID] = i.[kindserieid]
+        WHERE s.[Codigo] = @serie
+    IF @serieNFID IS NULL
+    BEGIN
+        RAISERROR('Série de nota fiscal não encontrada.', 16, 1)
+        RETURN
+    END
+    EXEC [dbo].[GetNextNumeroNotaFiscal] @empresaID, @serieNFID, @numero OUTPUT
+
+    SET @notaID = newid()
+    INSERT INTO [Object] ([ID], [Code], [Name], [CreatedOn])
+        SELECT @notaID, convert(varchar(16), @numero), 'Venda ' + o.[Code], getdate() FROM [Object] o WHERE o.[ID] = @vendaVarejoID
+    INSERT INTO [Invoice] ([ID], [InvoiceSerieID], [InvoiceSerieCode], [ModelNumber], [DateOfIssue], [MovementDate], [CustomerID],
+            [BusinessPartnerOriginID], [BusinessPartnerDestinationID], [TaxOperationID], [IOTypeCode], [Quantity], [ItensAmount], [DiscountAmount],
+            [FreightAmount], [Amount], [VolumeQuantity], [GrossWeight], [Carrier], [FreightTypeCode], [IsBuyerPresent], [Notes], [RetailTicket],
+            [IsConsumer], [IsCancelled], [IsDraft], [IsPrinted], [eDocStatusCode])
+        SELECT @notaID, @serieNFID, @serie, coalesce(@modelo, CASE WHEN @tipoEmissaoNFe = 1 THEN '55' ELSE '65' END), getdate(), getdate(), @clienteID,
+            @empresaID, @clienteID,
+            CASE WHEN @tipoEmissaoNFe = 1 THEN (SELECT TOP 1 n.[ID] FROM [CNaturezaOperacao] n JOIN [Parameter] p ON p.[Value] = n.[Codigo] WHERE p.[Name] = 'POS.NaturezaVendaNFe') END,
+            'S', (SELECT sum([Qtty]) FROM [RetailTicketItem] WHERE [RetailTicketID] = @vendaVarejoID AND isnull([IsCancelled], 0) = 0),
+            (SELECT sum([Amount]) FROM [RetailTicketItem] WHERE [RetailTicketID] = @vendaVarejoID AND isnull([IsCancelled], 0) = 0),
+            isnull(v.[DiscountAmount], 0), isnull(@frete, 0), isnull(v.[TotalAmount], 0) + isnull(@frete, 0), @volumes, @peso, nullif(@transportadora, ''),
+            @tipoFrete, @indicaPresencial, nullif(@InformacaoAdicional, ''), o.[Code],
+            CASE WHEN @tipoEmissaoNFe = 1 THEN 0 ELSE 1 END, 0, 0, 0, 1
+            FROM [RetailTicket] v JOIN [Object] o ON o.[ID] = v.[ID] WHERE v.[ID] = @vendaVarejoID
+    INSERT INTO [InvoiceItem] ([ID], [InvoiceID], [Sequence], [SKUID], [ProductVariantID], [Quantity], [UnitPrice], [Amount])
+        SELECT newid(), @notaID, row_number() OVER (ORDER BY convert(int, i.[Sequence]), i.[ID]), i.[SKUID], s.[ProductVariantID], i.[Qtty], i.[UnitPrice], i.[Amount]
+            FROM [RetailTicketItem] i LEFT JOIN [SKU] s ON s.[ID] = i.[SKUID]
+            WHERE i.[RetailTicketID] = @vendaVarejoID AND isnull(i.[IsCancelled], 0) = 0
+
+    IF @notaDaVenda = 1
+        UPDATE [RetailTicket] SET [InvoiceID] = @notaID WHERE [ID] = @vendaVarejoID
+    ELSE
+    BEGIN
+        INSERT INTO [InvoiceReference] ([InvoiceID], [InvoiceKey])
+            SELECT @notaID, n.[eDocKey] FROM [RetailTicket] v JOIN [Invoice] n ON n.[ID] = v.[InvoiceID] WHERE v.[ID] = @vendaVarejoID AND n.[eDocKey] IS NOT NULL
+        UPDATE [RetailTicket] SET [ReferencedInvoiceID] = @notaID WHERE [ID] = @vendaVarejoID
+    END
+    SELECT @notaID
+END
+GO
+
+-- An order (RetailOrder) turned into a sale: the ticket (code given, else the order's own number) with the order's
+-- customer, sellers, terminal, terms, items, payments and totals, finished (status 1); the order then points at it
+-- (RetailTicketID), and the sale gets its note (GenerateNotaFiscalVendaVarejo, @tipoEmissaoNFe 1 an NF-e, else the
+-- consumer's NFC-e). Callers: Pedido.GenerateTicket (web app's sale) and Pedido.FaturarPedido (OMNI's invoicing).
+CREATE PROCEDURE [dbo].[GenerateVendaVarejo]
+    @pedidoVarejoID uniqueidentifier, @codigo varchar(20) = NULL, @tipoEmissaoNFe int = 0, @transportadora varchar(100) = NULL, @volumes int = 0,
+    @peso numeric(14,3) = 0, @tipoFrete varchar(10) = NULL, @InformacaoAdicional varchar(max) = NULL, @indicaPresencial bit = 1, @frete numeric(14,2) = 0
+AS
+BEGIN
+    DECLARE @vendaID uniqueidentifier, @pedido varchar(100), @vendido uniqueidentifier
+    SELECT @pedido = o.[Code], @vendido = p.[RetailTicketID] FROM [RetailOrder] p JOIN [Object] o ON o.[ID] = p.[ID] WHERE p.[ID] = @pedidoVarejoID
+    IF @pedido IS NULL
+    BEGIN
+        RAISERROR('Pedido não encontrado.', 16, 1)
+        RETURN
+    END
+    IF @vendido IS NOT NULL
+    BEGIN
+        RAISERROR('O pedido %s já foi faturado.', 16, 1, @pedido)
+        RETURN
+    END
+
+    SET @vendaID = newid()
+    INSERT INTO [Object] ([ID], [Code], [Name], [CreatedOn]) VALUES (@vendaID, coalesce(nullif(@codigo, ''), @pedido), coalesce(nullif(@codigo, ''), @pedido), getdate())
+    INSERT INTO [RetailTicket] ([ID], [BusinessUnitID], [CashRegisterID], [CustomerID], [SellerID], [OperatorID], [PaymentTermID], [PriceTableID],
+            [SalePresetID], [RetailOrderID], [DateOfIssue], [StartedOn], [FinishedOn], [Period], [StatusCode], [TotalQtty], [CancelledQtty], [ChangeQtty],
+            [Subtotal], [DiscountAmount], [ChangeAmount], [DiscountRate], [TotalAmount])
+        SELECT @vendaID, [BusinessUnitID], [CashRegisterID], [CustomerID], [SellerID], [OperatorID], [PaymentTermID], [PriceTableID],
+            [salepresetID], [ID], getdate(), [StartedOn], getdate(), [Period], '1', [TotalQtty], [CancelledQtty], [ChangeQtty],
+            [Subtotal], convert(numeric(14,2), [TotalDiscount]), [ChangeAmount], [DiscountRate], coalesce([ValorTotal], [Total])
+            FROM [RetailOrder] WHERE [ID] = @pedidoVarejoID
+    INSERT INTO [RetailTicketItem] ([ID], [RetailTicketID], [Sequence], [SKUID], [SellerID], [Qtty], [UnitPrice], [Amount], [IsCancelled], [IsChanged])
+        SELECT newid(), @vendaID, [Sequence], [SKUID], [SellerID], [Qtty], [UnitPrice], [Amount], [IsCancelled], [IsChanged]
+            FROM [RetailOrderItem] WHERE [RetailOrderID] = @pedidoVarejoID
+    INSERT INTO [RetailTicketPayment] ([RetailTicketID], [Sequence], [Amount])
+        SELECT @vendaID, [Sequence], [Amount] FROM [RetailOrderPayment] WHERE [RetailOrderID] = @pedidoVarejoID
+    UPDATE [RetailOrder] SET [RetailTicketID] = @vendaID, [FinishedOn] = getdate() WHERE [ID] = @pedidoVarejoID
+
+    EXEC [dbo].[GenerateNotaFiscalVendaVarejo] @vendaID, @tipoEmissaoNFe, @volumes, @peso, @transportadora, @tipoFrete, @InformacaoAdicional,
+        @indicaPresencial, @frete, 1
+END
+GO
+
+-- A note put to be sent as an NFC-e (eDocStatusCode 2, which the emission service takes), e.g. when the SAT device
+-- failed or for the note just made for a sale: a consumer note becomes model 65; with a new series it takes that
+-- series' next number. Gives the note's ID.
+CREATE PROCEDURE [dbo].[ConvertNotaFiscalEmissaoNFCe] @notaFiscalID uniqueidentifier, @serieNova varchar(10) = NULL
+AS
+BEGIN
+    DECLARE @empresaID uniqueidentifier, @serieNFID uniqueidentifier, @numero int
+    SELECT @empresaID = [BusinessPartnerOriginID] FROM [Invoice] WHERE [ID] = @notaFiscalID
+    IF @@ROWCOUNT = 0
+    BEGIN
+        RAISERROR('Nota fiscal não encontrada.', 16, 1)
+        RETURN
+    END
+    IF nullif(@serieNova, '') IS NOT NULL
+    BEGIN
+        SELECT TOP 1 @serieNFID = [ID] FROM [CSerieNF] WHERE [Codigo] = @serieNova
+        IF @serieNFID IS NULL
+        BEGIN
+            RAISERROR('Série de nota fiscal não encontrada.', 16, 1)
+            RETURN
+        END
+        EXEC [dbo].[GetNextNumeroNotaFiscal] @empresaID, @serieNFID, @numero OUTPUT
+        UPDATE [Object] SET [Code] = convert(varchar(16), @numero) WHERE [ID] = @notaFiscalID
+        UPDATE [Invoice] SET [InvoiceSerieID] = @serieNFID, [InvoiceSerieCode] = @serieNova WHERE [ID] = @notaFiscalID
+    END
+    UPDATE [Invoice] SET
+            [ModelNumber] = CASE WHEN [IsConsumer] = 1 THEN '65' ELSE [ModelNumber] END,
+            [SATEquipmentNumber] = NULL, [IsDraft] = 0, [IsPrinted] = 0, [eDocStatusCode] = 2
+        WHERE [ID] = @notaFiscalID
+    SELECT @notaFiscalID
+END
+GO
+
+-- The note issued by the SAT device as a CF-e (NotaFiscal.UpdateNFESAT, after the emission service recorded its
+-- authorisation): it takes the CF-e's number, the store's SAT series (POS.SerieNFSAT), model 59, the device's number,
+-- the QR code and the CF-e's XML; the service then finds it by that number and series.
+CREATE PROCEDURE [dbo].[ConvertNotaFiscalEmissaoCFeSAT]
+    @notaFiscalID uniqueidentifier, @numeroCFeSAT varchar(20), @numeroEquipamentoCFeSAT varchar(100), @QRCode varchar(max) = NULL, @xmlBase64 varchar(max) = NULL
+AS
+BEGIN
+    DECLARE @serie varchar(10), @serieNFID uniqueidentifier
+    IF NOT EXISTS (SELECT 1 FROM [Invoice] WHERE [ID] = @notaFiscalID)
+    BEGIN
+        RAISERROR('Nota fiscal não encontrada.', 16, 1)
+        RETURN
+    END
+    SELECT @serie = nullif([Value], '') FROM [Parameter] WHERE [Name] = 'POS.SerieNFSAT'
+    SELECT TOP 1 @serieNFID = [ID] FROM [CSerieNF] WHERE [Codigo] = @serie
+    UPDATE [Object] SET [Code] = @numeroCFeSAT WHERE [ID] = @notaFiscalID
+    UPDATE [Invoice] SET
+            [InvoiceSerieCode] = coalesce(@serie, [InvoiceSerieCode]), [InvoiceSerieID] = coalesce(@serieNFID, [InvoiceSerieID]), [ModelNumber] = '59',
+            [SATEquipmentNumber] = @numeroEquipamentoCFeSAT, [eDocQRCode] = coalesce(nullif(@QRCode, ''), [eDocQRCode]),
+            [eDocXmlContentBase64] = coalesce(nullif(@xmlBase64, ''), [eDocXmlContentBase64]), [IsConsumer] = 1, [IsDraft] = 0
+        WHERE [ID] = @notaFiscalID
+END
+GO
+
+-- A rejected note sent again (NotaFiscal.ReemitirNota): the notes of that number and series (of the access keys
+-- given, comma-separated, where given) that are neither authorised nor cancelled wait to be sent again. Gives how many.
+CREATE PROCEDURE [dbo].[ReenviarNotaFiscal] @numero varchar(20), @serie varchar(10), @chaves varchar(max) = NULL
+AS
+BEGIN
+    UPDATE a SET [eDocStatusCode] = 2, [IsPrinted] = 0
+        FROM [Invoice] a
+            JOIN [Object] o ON o.[ID] = a.[ID]
+        WHERE o.[Code] = @numero AND a.[InvoiceSerieCode] = @serie
+            AND isnull(a.[IsCancelled], 0) = 0 AND isnull(a.[eDocStatusCode], 0) <> 5
+            AND (@chaves IS NULL OR a.[eDocKey] IS NULL OR charindex(a.[eDocKey], @chaves) > 0)
+    SELECT @@ROWCOUNT
+END
+GO
+
+-- Text put inside an XML element.
+CREATE FUNCTION [dbo].[XmlTexto] (@texto varchar(max))
+RETURNS varchar(max)
+AS
+BEGIN
+    RETURN replace(replace(replace(isnull(@texto, ''), '&', '&amp;'), '<', '&lt;'), '>', '&gt;')
+END
+GO
+
+-- The NF-e's XML of a note of the store (by its code or name) to be sent to SEFAZ (NotaFiscal.EmitirNota,
+-- EmitirNotaDevolucao, EmitirNotaComplementar): identification, issuer, recipient, items, totals, transport and
+-- additional information, with the access keys it refers to (@referencia and the note's references). The note's state
+-- stays as it is: the caller records what the gateway answers. Gives the XML when @retornaXml is 1.
+CREATE PROCEDURE [dbo].[GERAR_NFE_SEFAZ]
+    @numero varchar(20), @serie varchar(10), @filial varchar(100), @retornaXml int = 1, @referencia varchar(100) = NULL
+AS
+BEGIN
+    DECLARE @notaID uniqueidentifier, @xml varchar(max), @itens varchar(max) = '', @refs varchar(max) = '', @item int, @codigo varchar(100),
+        @nome varchar(250), @quantidade numeric(14,3), @preco numeric(14,2), @valor numeric(14,2), @chave varchar(100)
+    SELECT TOP 1 @notaID = a.[ID]
+        FROM [Invoice] a
+            JOIN [Object] o ON o.[ID] = a.[ID]
+            JOIN [Object] e ON e.[ID] = a.[BusinessPartnerOriginID]
+        WHERE o.[Code] = @numero AND a.[InvoiceSerieCode] = @serie AND (e.[Code] = @filial OR e.[Name] = @filial)
+    IF @notaID IS NULL
+    BEGIN
+        RAISERROR('Nota fiscal %s série %s não encontrada na filial %s.', 16, 1, @numero, @serie, @filial)
+        RETURN
+    END
+
+    DECLARE itens CURSOR FOR
+        SELECT i.[Sequence], coalesce(po.[Code], so.[Code]), coalesce(po.[Name], so.[Name]), i.[Quantity], i.[UnitPrice], i.[Amount]
+            FROM [InvoiceItem] i
+                LEFT JOIN [SKU] s ON s.[ID] = i.[SKUID]
+                LEFT JOIN [Object] po ON po.[ID] = s.[ProductID]
+                LEFT JOIN [Object] so ON so.[ID] = i.[SKUID]
+            WHERE i.[InvoiceID] = @notaID
+            ORDER BY i.[Sequence]
+    OPEN itens
+    FETCH NEXT FROM itens INTO @item, @codigo, @nome, @quantidade, @preco, @valor
+    WHILE @@FETCH_STATUS = 0
+    BEGIN
+        SET @itens = @itens + '<det nItem="' + convert(varchar(10), @item) + '"><prod><cProd>' + dbo.XmlTexto(@codigo) + '</cProd><xProd>' + dbo.XmlTexto(@nome)
+            + '</xProd><qCom>' + convert(varchar(20), @quantidade) + '</qCom><vUnCom>' + convert(varchar(20), @preco) + '</vUnCom><vProd>'
+            + convert(varchar(20), @valor) + '</vProd></prod></det>'
+        FETCH NEXT FROM itens INTO @item, @codigo, @nome, @quantidade, @preco, @valor
+    END
+    CLOSE itens
+    DEALLOCATE itens
+
+    DECLARE referencias CURSOR FOR
+        SELECT [InvoiceKey] FROM [InvoiceReference] WHERE [InvoiceID] = @notaID AND [InvoiceKey] <> isnull(@referencia, '')
+    OPEN referencias
+    FETCH NEXT FROM referencias INTO @chave
+    WHILE @@FETCH_STATUS = 0
+    BEGIN
+        SET @refs = @refs + '<NFref><refNFe>' + @chave + '</refNFe></NFref>'
+        FETCH NEXT FROM referencias INTO @chave
+    END
+    CLOSE referencias
+    DEALLOCATE referencias
+    IF nullif(@referencia, '') IS NOT NULL
+        SET @refs = '<NFref><refNFe>' + @referencia + '</refNFe></NFref>' + @refs
+
+    SELECT @xml = '<NFe xmlns="http://www.portalfiscal.inf.br/nfe"><infNFe versao="4.00"><ide><cUF>' + isnull(ea.[StateFederalCode], '')
+            + '</cUF><cNF>' + right('00000000' + o.[Code], 8) + '</cNF><natOp>' + dbo.XmlTexto(o.[Name]) + '</natOp><mod>'
+            + isnull(a.[ModelNumber], '55') + '</mod><serie>' + a.[InvoiceSerieCode] + '</serie><nNF>' + o.[Code] + '</nNF><dhEmi>'
+            + convert(varchar(19), convert(datetime, a.[DateOfIssue]), 126) + '</dhEmi><tpNF>' + CASE WHEN a.[IOTypeCode] = 'E' THEN '0' ELSE '1' END
+            + '</tpNF><tpEmis>1</tpEmis><finNFe>1</finNFe><indFinal>' + CASE WHEN a.[IsConsumer] = 1 THEN '1' ELSE '0' END + '</indFinal><indPres>'
+            + CASE WHEN isnull(a.[IsBuyerPresent], 1) = 1 THEN '1' ELSE '0' END + '</indPres>' + @refs + '</ide><emit><CNPJ>' + isnull(ep.[FederalIdentity], '')
+            + '</CNPJ><xNome>' + dbo.XmlTexto(coalesce(ep.[FullName], e.[Name])) + '</xNome><IE>' + isnull(ep.[RegionalIdentity], '') + '</IE></emit>'
+            + CASE WHEN a.[BusinessPartnerDestinationID] IS NULL THEN '' ELSE '<dest>'
+                + CASE WHEN len(isnull(dc.[FederalIdentity], dp.[FederalIdentity])) > 11 THEN '<CNPJ>' ELSE '<CPF>' END + isnull(dc.[FederalIdentity], isnull(dp.[FederalIdentity], ''))
+                + CASE WHEN len(isnull(dc.[FederalIdentity], dp.[FederalIdentity])) > 11 THEN '</CNPJ>' ELSE '</CPF>' END
+                + '<xNome>' + dbo.XmlTexto(coalesce(dc.[FullName], dp.[FullName], d.[Name])) + '</xNome></dest>' END
+            + @itens + '<total><ICMSTot><vProd>' + convert(varchar(20), isnull(a.[ItensAmount], 0)) + '</vProd><vFrete>' + convert(varchar(20), isnull(a.[FreightAmount], 0))
+            + '</vFrete><vDesc>' + convert(varchar(20), isnull(a.[DiscountAmount], 0)) + '</vDesc><vNF>' + convert(varchar(20), isnull(a.[Amount], 0))
+            + '</vNF></ICMSTot></total><transp><modFrete>' + isnull(a.[FreightTypeCode], '9') + '</modFrete>'
+            + CASE WHEN a.[Carrier] IS NULL THEN '' ELSE '<transporta><xNome>' + dbo.XmlTexto(a.[Carrier]) + '</xNome></transporta>' END
+            + '<vol><qVol>' + isnull(a.[VolumeQuantity], '0') + '</qVol><pesoB>' + convert(varchar(20), isnull(a.[GrossWeight], 0)) + '</pesoB></vol></transp>'
+            + CASE WHEN a.[Notes] IS NULL THEN '' ELSE '<infAdic><infCpl>' + dbo.XmlTexto(a.[Notes]) + '</infCpl></infAdic>' END
+            + '</infNFe></NFe>'
+        FROM [Invoice] a
+            JOIN [Object] o ON o.[ID] = a.[ID]
+            JOIN [Object] e ON e.[ID] = a.[BusinessPartnerOriginID]
+            LEFT JOIN [BusinessPartner] ep ON ep.[ID] = a.[BusinessPartnerOriginID]
+            LEFT JOIN [Address] ea ON ea.[ID] = ep.[shipToID]
+            LEFT JOIN [Object] d ON d.[ID] = a.[BusinessPartnerDestinationID]
+            LEFT JOIN [Contact] dc ON dc.[ID] = a.[BusinessPartnerDestinationID]
+            LEFT JOIN [BusinessPartner] dp ON dp.[ID] = a.[BusinessPartnerDestinationID]
+        WHERE a.[ID] = @notaID
+    IF @retornaXml = 1
+        SELECT @xml
 END
 GO

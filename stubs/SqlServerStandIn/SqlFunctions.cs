@@ -119,6 +119,7 @@ namespace jalriren.stubs.sqlserver
                     case 23: return d.ToString("yyyy-MM-dd", Inv);
                     case 104: return d.ToString("dd.MM.yyyy", Inv);
                     case 101: return d.ToString("MM/dd/yyyy", Inv);
+                    case 126: return d.ToString("yyyy-MM-ddTHH:mm:ss.FFF", Inv);
                     default: return FormatDate(d);
                 }
             }
@@ -247,8 +248,8 @@ namespace jalriren.stubs.sqlserver
             }
         }
 
-        [SqliteFunction(Name = "tsql_add", Arguments = 2, FuncType = FunctionType.Scalar)]
-        public class TAdd : SqliteFunction { public override object Invoke(object[] a) { return Add(a[0], a[1]); } }
+        [SqliteFunction(Name = "tsql_add", Arguments = -1, FuncType = FunctionType.Scalar)]
+        public class TAdd : SqliteFunction { public override object Invoke(object[] a) { return a.Skip(1).Aggregate(a[0], Add); } }
 
         [SqliteFunction(Name = "tsql_sub", Arguments = 2, FuncType = FunctionType.Scalar)]
         public class TSub : SqliteFunction { public override object Invoke(object[] a) { return Sub(a[0], a[1]); } }

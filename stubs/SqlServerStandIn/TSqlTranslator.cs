@@ -236,11 +236,20 @@ namespace jalriren.stubs.sqlserver
         public override void Visit(BinaryExpression node)
         {
             if (node.BinaryExpressionType == BinaryExpressionType.Add)
-                Replace(node, () => "tsql_add(" + Emit(node.FirstExpression) + ", " + Emit(node.SecondExpression) + ")");
+                Replace(node, () => "tsql_add(" + string.Join(", ", AddOperands(node).Select(x => Emit(x))) + ")");
             else if (node.BinaryExpressionType == BinaryExpressionType.Subtract)
                 Replace(node, () => "tsql_sub(" + Emit(node.FirstExpression) + ", " + Emit(node.SecondExpression) + ")");
             else if (node.BinaryExpressionType == BinaryExpressionType.Divide)
                 Replace(node, () => "tsql_div(" + Emit(node.FirstExpression) + ", " + Emit(node.SecondExpression) + ", " + (IsDecimal(node.FirstExpression) || IsDecimal(node.SecondExpression) ? 1 : 0) + ")");
+        }
+
+        // a + b + c ...: one call with every operand, added from left to right; nested calls of a long text put together
+        // overflow SQLite's parser
+        static IEnumerable<ScalarExpression> AddOperands(ScalarExpression e)
+        {
+            var b = e as BinaryExpression;
+            if (b == null || b.BinaryExpressionType != BinaryExpressionType.Add) return new[] { e };
+            return AddOperands(b.FirstExpression).Concat(new[] { b.SecondExpression });
         }
 
         // whether SQL Server types the expression decimal/money/float: SQLite keeps 200.00 of a decimal column as the integer 200
