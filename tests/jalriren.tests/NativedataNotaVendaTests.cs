@@ -60,5 +60,37 @@ namespace jalriren.tests
             Assert.True(Interface.CreateNotaFiscal().ReemitirNota("8", "2", "000001").Item2);
             Assert.Equal(2, manager.SqlQueryUniq("select eDocStatusCode from Invoice where ID = @id", new PairColumnValue("@id", nota["ID"])).ToInt32());
         }
+        [Fact]
+        public void PedidoFaturado_BecomesAFinishedSaleWithItsNFCeOnce()
+        {
+            var manager = AppNativoJobTests.OpenStore();
+            Guid pedido = Guid.NewGuid(), serie = Guid.NewGuid(), sku = Guid.NewGuid();
+            // Order 21 of ANA: 2 x 50 and 1 x 50, paid 150; the store's NFC-e series is 65 (the parameter's default).
+            // The order is found by the caller in CPedidoVarejo, which this schema still keeps as a table.
+            manager.SqlExecute(@"insert into [Object] (ID, Code, Name) values (@pedido, '21', '21'), (@serie, '65', 'NFC-E');
+                insert into invoiceserie (ID) values (@serie);
+                insert into RetailOrder (ID, BusinessUnitID, CashRegisterID, SellerID, OperatorID, TotalQtty, Subtotal, ValorTotal) values (@pedido, @loja, @caixa, @ana, @ana, 3, 150, 150);
+                insert into RetailOrderItem (ID, RetailOrderID, Sequence, SKUID, SellerID, Qtty, UnitPrice, Amount, IsCancelled) values
+                    (newid(), @pedido, '1', @sku, @ana, 2, 50, 100, 0), (newid(), @pedido, '2', @sku, @ana, 1, 50, 50, 0);
+                insert into RetailOrderPayment (ID, RetailOrderID, Sequence, Amount) values (newid(), @pedido, '1', 150);
+                insert into CPedidoVarejo (ID, Codigo, [Filial.CodigoLoja]) values (@pedido, 21, '000001')",
+                new PairColumnValue("@pedido", pedido), new PairColumnValue("@serie", serie), new PairColumnValue("@sku", sku),
+                new PairColumnValue("@loja", AppNativoJobTests.LojaID), new PairColumnValue("@caixa", AppNativoJobTests.Caixa), new PairColumnValue("@ana", AppNativoJobTests.Ana));
+            var pedidos = Interface.CreatePedido();
+
+            pedidos.GenerateTicket("21", "001", "", 0, null, 0, 0m, 9, null, true, 0m);
+
+            var venda = manager.SqlQuery("select Status, ValorTotal, [Vendedor.Contato.Codigo], [NotaFiscal.ID] from CVendaVarejo where Codigo = '21'").DataTable.Rows[0];
+            Assert.Equal("1", venda["Status"].ToString());
+            Assert.Equal(150m, Convert.ToDecimal(venda["ValorTotal"]));
+            Assert.Equal("001002", venda["Vendedor.Contato.Codigo"]);
+            var nota = manager.SqlQuery("select o.Code, a.InvoiceSerieCode, a.ModelNumber, a.IsConsumer, a.Amount, a.eDocStatusCode from Invoice a join [Object] o on o.ID = a.ID where a.ID = @id",
+                new PairColumnValue("@id", venda["NotaFiscal.ID"])).DataTable.Rows[0];
+            Assert.Equal(new object[] { "1", "65", "65", true, 150m, 1 }, new object[] { nota["Code"], nota["InvoiceSerieCode"], nota["ModelNumber"],
+                Convert.ToBoolean(nota["IsConsumer"]), Convert.ToDecimal(nota["Amount"]), Convert.ToInt32(nota["eDocStatusCode"]) });
+            Assert.Equal(2, manager.SqlQueryUniq("select count(0) from InvoiceItem where InvoiceID = @id", new PairColumnValue("@id", venda["NotaFiscal.ID"])).ToInt32());
+
+            Assert.Contains("já foi faturado", Assert.ThrowsAny<Exception>(() => pedidos.GenerateTicket("21", "001", "", 0, null, 0, 0m, 9, null, true, 0m)).Message);
+        }
     }
 }
