@@ -3,8 +3,9 @@
 -- Seeded from a static scan of the layer's SQL; keys, indexes and most defaults are left out.
 -- Where a bare column in a join could belong to several tables, it was placed in one of them.
 -- The C* objects (CPedidoVarejo, CVendaVarejo ...) are views over the English-named tables in the
--- product database; their definitions are not in the repository, so they are declared here as tables
--- with the dotted column names the layer reads.
+-- product database; their definitions are not in the repository. Those over what the layer writes (CFilial,
+-- CEmpresa, CSerieNF, CNotaFiscal, CContato, CVendedor, CTerminal, CLancamentoCaixa, CVendaVarejo) are views at
+-- the end of this script; the others are still declared as tables with the dotted column names the layer reads.
 -- The tables and columns of the later code (authorisation log, card operators, correction letters,
 -- ConfigTerminal, print queues of pin codes and of reservations/consignments, promotion engine, OMNI orders
 -- and pin code in RetailOrder ...) were added by hand from their queries, with the types the code reads.
@@ -509,38 +510,6 @@ CREATE TABLE [CNaturezaOperacao] (
     [GrupoFiscalOperacao.ID] uniqueidentifier NULL,
     [GrupoFiscalOperacao.TipoMovimentacao] varchar(100) NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid())
-);
-
-CREATE TABLE [CNotaFiscal] (
-    [Codigo] int NULL,
-    [DataMovimentacao] datetime NULL,
-    [Emissao] datetime NULL,
-    [Emitente.Codigo] varchar(100) NULL,
-    [Emitente.EnderecoCobranca.Estado.Sigla] varchar(100) NULL,
-    [Emitente.Filial.CodigoLoja] varchar(100) NULL,
-    [Emitente.ID] uniqueidentifier NULL,
-    [Emitente.Nome] varchar(100) NULL,
-    [ID] uniqueidentifier NULL DEFAULT (newid()),
-    [IndicaCancelada] bit NULL,
-    [IndicaConsumidor] bit NULL,
-    [IndicaImpressa] bit NULL,
-    [NumeroModeloFiscal] varchar(100) NULL,
-    [SAT.NumeroEquipamento] varchar(100) NULL,
-    [SAT.QuantidadeFalhas] int NULL,
-    [Sefaz.Chave] varchar(100) NULL,
-    [sefaz.finalidade] varchar(100) NULL,
-    [Sefaz.Inutilizacao.Data] datetime NULL,
-    [Sefaz.Inutilizacao.Motivo] varchar(100) NULL,
-    [Sefaz.Status] varchar(100) NULL,
-    [Serie.Codigo] varchar(100) NULL,
-    [Serie.ID] uniqueidentifier NULL,
-    [Serie.Nome] varchar(100) NULL,
-    [Serie.Especie.ID] uniqueidentifier NULL,
-    [Serie.Especie.Codigo] varchar(100) NULL,
-    [Serie.Especie.Nome] varchar(100) NULL,
-    [Serie.Especie.NumeroModeloFiscal] varchar(100) NULL,
-    [Sefaz.ProtocoloAutorizacao] varchar(100) NULL,
-    [Sefaz.DataAutorizacao] datetime NULL
 );
 
 CREATE TABLE [CNotificacaoNotaFiscal] (
@@ -1266,7 +1235,8 @@ CREATE TABLE [Invoice] (
     [GrossWeight] numeric(14,3) NULL,
     [Carrier] varchar(100) NULL,
     [FreightTypeCode] varchar(10) NULL,
-    [IsBuyerPresent] bit NULL
+    [IsBuyerPresent] bit NULL,
+    [SAT.QuantidadeFalhas] int NULL
 );
 
 CREATE TABLE [InvoiceCancellationQueue] (
@@ -2588,6 +2558,69 @@ FROM [invoiceserie] s
     JOIN [Object] o ON o.[ID] = s.[ID];
 
 GO
+CREATE VIEW [CNotaFiscal] AS
+SELECT a.[ID], o.[Code] AS [Codigo], a.[MovementDate] AS [DataMovimentacao], convert(datetime, a.[DateOfIssue]) AS [Emissao],
+    a.[InvoiceSerieID] AS [Serie.ID], a.[InvoiceSerieCode] AS [Serie.Codigo], so.[Name] AS [Serie.Nome], s.[kindserieid] AS [Serie.Especie.ID],
+    ko.[Code] AS [Serie.Especie.Codigo], ko.[Name] AS [Serie.Especie.Nome], k.[ModelNumber] AS [Serie.Especie.NumeroModeloFiscal],
+    coalesce(a.[ModelNumber], k.[ModelNumber]) AS [NumeroModeloFiscal],
+    a.[BusinessPartnerOriginID] AS [Emitente.ID], eo.[Code] AS [Emitente.Codigo], eo.[Name] AS [Emitente.Nome], eo.[Code] AS [Emitente.Filial.CodigoLoja],
+    ep.[FullName] AS [Emitente.RazaoSocial], ep.[FederalIdentity] AS [Emitente.CNPJ], ep.[RegionalIdentity] AS [Emitente.InscricaoEstadual],
+    ea.[Line1] AS [Emitente.EnderecoCobranca.Linha1], ea.[LINE2] AS [Emitente.EnderecoCobranca.Linha2], ea.[LINE3] AS [Emitente.EnderecoCobranca.Linha3],
+    ea.[Region] AS [Emitente.EnderecoCobranca.Bairro], ea.[PostalCode] AS [Emitente.EnderecoCobranca.CEP],
+    ea.[CityFederalCode] AS [Emitente.EnderecoCobranca.Cidade.CodigoIBGE], ea.[City] AS [Emitente.EnderecoCobranca.Cidade.Nome],
+    ea.[StateFederalCode] AS [Emitente.EnderecoCobranca.Estado.CodigoIBGE], ea.[State] AS [Emitente.EnderecoCobranca.Estado.Sigla],
+    a.[CustomerID] AS [Consumidor.ID], co.[Code] AS [Consumidor.Codigo], co.[Name] AS [Consumidor.Nome], coalesce(cc.[FullName], co.[Name]) AS [Consumidor.NomeCompleto],
+    cc.[FederalIdentity] AS [Consumidor.CPF], cc.[DocumentIdentity] AS [Consumidor.RG], cc.[EMAIL] AS [Consumidor.Email],
+    cast(case when cc.[ISCOMPANY] = 1 then 0 else 1 end as bit) AS [Consumidor.PessoaFisica],
+    ca.[Line1] AS [Consumidor.EnderecoCobranca.Linha1], ca.[LINE2] AS [Consumidor.EnderecoCobranca.Linha2], ca.[LINE3] AS [Consumidor.EnderecoCobranca.Linha3],
+    ca.[Region] AS [Consumidor.EnderecoCobranca.Bairro], ca.[PostalCode] AS [Consumidor.EnderecoCobranca.CEP],
+    ca.[CityFederalCode] AS [Consumidor.EnderecoCobranca.Cidade.CodigoIBGE], ca.[City] AS [Consumidor.EnderecoCobranca.Cidade.Nome],
+    ca.[StateFederalCode] AS [Consumidor.EnderecoCobranca.Estado.CodigoIBGE], ca.[State] AS [Consumidor.EnderecoCobranca.Estado.Sigla],
+    cc.[FederalIdentity] AS [CPF],
+    a.[BusinessPartnerDestinationID] AS [Destinatario.ID], dd.[Code] AS [Destinatario.Codigo], dd.[Name] AS [Destinatario.Nome],
+    dp.[FederalIdentity] AS [Destinatario.CNPJ], dp.[RegionalIdentity] AS [Destinatario.InscricaoEstadual], dp.[FullName] AS [Destinatario.RazaoSocial],
+    da.[Line1] AS [Destinatario.EnderecoCobranca.Linha1], da.[LINE2] AS [Destinatario.EnderecoCobranca.Linha2], da.[LINE3] AS [Destinatario.EnderecoCobranca.Linha3],
+    da.[Region] AS [Destinatario.EnderecoCobranca.Bairro], da.[PostalCode] AS [Destinatario.EnderecoCobranca.CEP],
+    da.[CityFederalCode] AS [Destinatario.EnderecoCobranca.Cidade.CodigoIBGE], da.[City] AS [Destinatario.EnderecoCobranca.Cidade.Nome],
+    da.[StateFederalCode] AS [Destinatario.EnderecoCobranca.Estado.CodigoIBGE], da.[State] AS [Destinatario.EnderecoCobranca.Estado.Sigla],
+    a.[TaxOperationID] AS [NaturezaOperacao.ID], n.[Codigo] AS [NaturezaOperacao.Codigo], o.[Name] AS [NaturezaOperacao.Nome],
+    case when a.[IOTypeCode] = 'E' then 0 else 1 end AS [TipoMovimentacao],
+    a.[eDocKey] AS [Sefaz.Chave], a.[eDocStatusCode] AS [Sefaz.Status], a.[eDocIssuanceTypeCode] AS [Sefaz.TipoEmissao], a.[eDocQRCode] AS [Sefaz.QRCode],
+    a.[eDocAuthorizationTicket] AS [Sefaz.ProtocoloAutorizacao], a.[eDocAuthorizationDate] AS [Sefaz.DataAutorizacao],
+    a.[eDocCancellationTicket] AS [Sefaz.Cancelamento.Protocolo], (select max(q.[Justification]) from [InvoiceCancellationQueue] q where q.[InvoiceID] = a.[ID]) AS [Sefaz.Cancelamento.Motivo], a.[eDocCancellationDate] AS [DataCancelamento],
+    cast(null as varchar(100)) AS [sefaz.finalidade],
+    a.[Sefaz.Inutilizacao.Data], a.[Sefaz.Inutilizacao.Motivo],
+    a.[SATEquipmentNumber] AS [SAT.NumeroEquipamento], a.[SAT.QuantidadeFalhas],
+    a.[IsCancelled] AS [IndicaCancelada], a.[IsConsumer] AS [IndicaConsumidor], a.[IsPrinted] AS [IndicaImpressa], a.[IsBuyerPresent] AS [IndicaPresencaComprador],
+    cast(0 as bit) AS [IndicaConsumivel], a.[Notes] AS [Notas], a.[OriginCode] AS [Origem],
+    convert(int, a.[VolumeQuantity]) AS [Volume.Quantidade], cast(null as varchar(100)) AS [Volume.Marca], cast(null as varchar(100)) AS [Volume.Tipo],
+    a.[GrossWeight] AS [Peso.Bruto], cast(null as numeric(14,3)) AS [Peso.Liquido], a.[FreightTypeCode] AS [TipoFrete],
+    cast(null as varchar(100)) AS [Transportadora.Empresa.Codigo], a.[Carrier] AS [Transportadora.Empresa.Nome], cast(null as varchar(100)) AS [Transportadora.Empresa.CNPJ],
+    cast(null as varchar(100)) AS [Transportadora.Empresa.IE], cast(null as varchar(100)) AS [Transportadora.EnderecoCobranca.CEP],
+    cast(null as varchar(100)) AS [Transportadora.EnderecoCobranca.Linha1], cast(null as varchar(100)) AS [Transportadora.EnderecoCobranca.Linha2],
+    cast(null as varchar(100)) AS [Transportadora.EnderecoCobranca.Linha3], cast(null as varchar(100)) AS [Transportadora.EnderecoCobranca.Bairro],
+    cast(null as varchar(100)) AS [Transportadora.EnderecoCobranca.Cidade.Nome], cast(null as varchar(100)) AS [Transportadora.EnderecoCobranca.Cidade.CodigoIBGE],
+    cast(null as varchar(100)) AS [Transportadora.EnderecoCobranca.Estado.Sigla], cast(null as varchar(100)) AS [Transportadora.EnderecoCobranca.Estado.CodigoIBGE],
+    convert(numeric(14,3), a.[Quantity]) AS [Quantidade], a.[ItensAmount] AS [ValorItens], a.[DiscountAmount] AS [ValorDesconto], a.[ChargeAmount] AS [ValorEncargo],
+    a.[FreightAmount] AS [ValorFrete], a.[InsuranceAmount] AS [ValorSeguro], a.[Amount] AS [ValorTotal]
+FROM [Invoice] a
+    JOIN [Object] o ON o.[ID] = a.[ID]
+    LEFT JOIN [Object] so ON so.[ID] = a.[InvoiceSerieID]
+    LEFT JOIN [invoiceserie] s ON s.[ID] = a.[InvoiceSerieID]
+    LEFT JOIN [Object] ko ON ko.[ID] = s.[kindserieid]
+    LEFT JOIN [KindSerie] k ON k.[ID] = s.[kindserieid]
+    LEFT JOIN [Object] eo ON eo.[ID] = a.[BusinessPartnerOriginID]
+    LEFT JOIN [BusinessPartner] ep ON ep.[ID] = a.[BusinessPartnerOriginID]
+    LEFT JOIN [Address] ea ON ea.[ID] = ep.[shipToID]
+    LEFT JOIN [Object] co ON co.[ID] = a.[CustomerID]
+    LEFT JOIN [Contact] cc ON cc.[ID] = a.[CustomerID]
+    LEFT JOIN [Address] ca ON ca.[ID] = cc.[BillToID]
+    LEFT JOIN [Object] dd ON dd.[ID] = a.[BusinessPartnerDestinationID]
+    LEFT JOIN [BusinessPartner] dp ON dp.[ID] = a.[BusinessPartnerDestinationID]
+    LEFT JOIN [Address] da ON da.[ID] = dp.[shipToID]
+    LEFT JOIN [CNaturezaOperacao] n ON n.[ID] = a.[TaxOperationID];
+
+GO
 CREATE VIEW [CContato] AS
 SELECT o.[ID], o.[Code] AS [Codigo], o.[Name] AS [Nome], coalesce(c.[FullName], o.[Name]) AS [NomeCompleto], o.[Active] AS [Ativo], o.[CreatedOn] AS [CriadoEm],
     c.[FederalIdentity] AS [CPF], c.[DocumentIdentity] AS [RG], c.[BIRTHDATE] AS [Nascimento], coalesce(u.[EMAIL], c.[EMAIL]) AS [Email],
@@ -2663,7 +2696,7 @@ SELECT a.[ID], a.[ID] AS [VendaVarejo.ID], o.[Code] AS [Codigo], a.[DateOfIssue]
     a.[TotalQtty] AS [QuantidadeVenda], a.[ChangeQtty] AS [QuantidadeTroca], a.[CancelledQtty] AS [QuantidadeCancelada],
     a.[Subtotal] AS [ValorSubtotal], a.[TotalAmount] AS [ValorTotal], a.[DiscountAmount] AS [ValorDesconto], a.[IncreaseAmount] AS [ValorAcrescimo],
     a.[PaymentTermDiscountAmount] AS [ValorDescontoCondicaoPagamento], a.[ChangeAmount] AS [ValorTroca], a.[DiscountRate] AS [CoeficienteDesconto],
-    a.[DiscountSlips] AS [NotasCupomDesconto], cast(0 as bit) AS [IndicaConsumivel],
+    a.[DiscountSlips] AS [NotasCupomDesconto],
     a.[BusinessUnitID] AS [Filial.Empresa.ID], bo.[Code] AS [Filial.CodigoLoja], bo.[Name] AS [Filial.Empresa.Nome],
     a.[CashRegisterID] AS [Terminal.ID], t.[Code] AS [Terminal.Codigo], t.[IP] AS [Terminal.IP], t.[PrinterCode] AS [Terminal.CodigoImpressora], t.[PrinterName] AS [Terminal.NomeImpressora],
     a.[CustomerID] AS [Cliente.Contato.ID], co.[Code] AS [Cliente.Contato.Codigo], co.[Name] AS [Cliente.Contato.Nome], cc.[FederalIdentity] AS [Cliente.Contato.CPF],

@@ -315,14 +315,15 @@ namespace jalriren.tests
         public void MotorPromocao_FindsThePromotionOfTheCancelledSaleByItsInvoice()
         {
             var manager = Open();
-            Guid venda = Guid.NewGuid(), nota = Guid.NewGuid(), contato = Guid.NewGuid(), promocao = Guid.NewGuid();
+            Guid venda = Guid.NewGuid(), nota = Guid.NewGuid(), contato = Guid.NewGuid(), promocao = Guid.NewGuid(), loja = Guid.NewGuid();
             manager.SqlExecute(@"insert into PromocaoPedido (ID, PEDIDO, CODIGO_FILIAL_ORIGEM, Desconto, IdPromocao) values (newid(), 15, '000001', 12.5, @promocao), (newid(), 15, '000002', 1, @promocao);
                 insert into CPedidoVarejo (ID, Codigo, [Filial.CodigoLoja], STATUS, [VendaVarejo.ID], [Cliente.Contato.ID]) values (newid(), 15, '000001', 2, @venda, @contato);
-                insert into [Object] (ID, Code) values (@venda, '15'), (@contato, 'C1');
+                insert into [Object] (ID, Code) values (@venda, '15'), (@contato, 'C1'), (@nota, '1234'), (@loja, '000001');
                 insert into RetailTicket (ID, InvoiceID) values (@venda, @nota);
-                insert into CNotaFiscal (ID, Codigo, [Serie.Codigo], [Emitente.Filial.CodigoLoja], Emissao) values (@nota, 1234, '1', '000001', '2026-03-01');
+                insert into Invoice (ID, InvoiceSerieCode, BusinessPartnerOriginID, DateOfIssue) values (@nota, '1', @loja, '2026-03-01');
                 insert into Contact (ID, FederalIdentity) values (@contato, '12345678909')",
-                new PairColumnValue("@venda", venda), new PairColumnValue("@nota", nota), new PairColumnValue("@contato", contato), new PairColumnValue("@promocao", promocao));
+                new PairColumnValue("@venda", venda), new PairColumnValue("@nota", nota), new PairColumnValue("@contato", contato), new PairColumnValue("@promocao", promocao),
+                new PairColumnValue("@loja", loja));
 
             var promocaoNota = biz.MotorPromocao.GetMotorPromocaoNotaFiscal("000001", "1234", "1").Single();
             Assert.Equal(promocao, promocaoNota.IdPromocao);
@@ -406,12 +407,12 @@ namespace jalriren.tests
         {
             var manager = Open();
             var loja = manager.Config.CodLoja;
-            Guid nota = Guid.NewGuid();
+            Guid nota = Guid.NewGuid(), lojaID = Guid.NewGuid();
             manager.SqlExecute(@"insert into CSaida (codigo, [Emitente.Empresa.Codigo], IndicaDevolucao, Status, [NotaFiscal.Codigo], [NotaFiscal.Serie.Codigo], emissao) values
                     ('S1', @loja, 0, '0', '555', '1', '2026-03-01'), ('S2', @loja, 0, '0', null, null, '2026-03-01');
-                insert into Invoice (ID) values (@nota);
-                insert into CNotaFiscal (ID, Codigo, [Serie.Codigo], [Emitente.Filial.CodigoLoja]) values (@nota, 555, '1', @loja)",
-                new PairColumnValue("@loja", loja), new PairColumnValue("@nota", nota));
+                insert into [Object] (ID, Code) values (@nota, '555'), (@lojaID, @loja);
+                insert into Invoice (ID, InvoiceSerieCode, BusinessPartnerOriginID) values (@nota, '1', @lojaID)",
+                new PairColumnValue("@loja", loja), new PairColumnValue("@nota", nota), new PairColumnValue("@lojaID", lojaID));
 
             biz.Saida.UpdatePdfSaida("JVBERi0x", "S1", loja);
             Assert.Equal("JVBERi0x", manager.SqlQueryUniq("select f.ContentBase64 from [File] f join Invoice i on i.eDocPdfID = f.ID where i.ID = @id", new PairColumnValue("@id", nota)));

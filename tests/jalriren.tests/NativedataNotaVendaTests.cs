@@ -61,20 +61,20 @@ namespace jalriren.tests
             Assert.Equal(2, manager.SqlQueryUniq("select eDocStatusCode from Invoice where ID = @id", new PairColumnValue("@id", nota["ID"])).ToInt32());
         }
         [Fact]
-        public void PedidoFaturado_BecomesAFinishedSaleWithItsNFCeOnce()
+        public void PedidoFaturado_BecomesAFinishedSaleWithItsNFCeOnceWhichTheSATIssuesAsCFe()
         {
             var manager = AppNativoJobTests.OpenStore();
-            Guid pedido = Guid.NewGuid(), serie = Guid.NewGuid(), sku = Guid.NewGuid();
-            // Order 21 of ANA: 2 x 50 and 1 x 50, paid 150; the store's NFC-e series is 65 (the parameter's default).
+            Guid pedido = Guid.NewGuid(), serie = Guid.NewGuid(), sat = Guid.NewGuid(), sku = Guid.NewGuid();
+            // Order 21 of ANA: 2 x 50 and 1 x 50, paid 150; the store's NFC-e series is 65 and its SAT series 59 (the parameters' defaults).
             // The order is found by the caller in CPedidoVarejo, which this schema still keeps as a table.
-            manager.SqlExecute(@"insert into [Object] (ID, Code, Name) values (@pedido, '21', '21'), (@serie, '65', 'NFC-E');
-                insert into invoiceserie (ID) values (@serie);
+            manager.SqlExecute(@"insert into [Object] (ID, Code, Name) values (@pedido, '21', '21'), (@serie, '65', 'NFC-E'), (@sat, '59', 'SAT');
+                insert into invoiceserie (ID) values (@serie), (@sat);
                 insert into RetailOrder (ID, BusinessUnitID, CashRegisterID, SellerID, OperatorID, TotalQtty, Subtotal, ValorTotal) values (@pedido, @loja, @caixa, @ana, @ana, 3, 150, 150);
                 insert into RetailOrderItem (ID, RetailOrderID, Sequence, SKUID, SellerID, Qtty, UnitPrice, Amount, IsCancelled) values
                     (newid(), @pedido, '1', @sku, @ana, 2, 50, 100, 0), (newid(), @pedido, '2', @sku, @ana, 1, 50, 50, 0);
                 insert into RetailOrderPayment (ID, RetailOrderID, Sequence, Amount) values (newid(), @pedido, '1', 150);
                 insert into CPedidoVarejo (ID, Codigo, [Filial.CodigoLoja]) values (@pedido, 21, '000001')",
-                new PairColumnValue("@pedido", pedido), new PairColumnValue("@serie", serie), new PairColumnValue("@sku", sku),
+                new PairColumnValue("@pedido", pedido), new PairColumnValue("@serie", serie), new PairColumnValue("@sat", sat), new PairColumnValue("@sku", sku),
                 new PairColumnValue("@loja", AppNativoJobTests.LojaID), new PairColumnValue("@caixa", AppNativoJobTests.Caixa), new PairColumnValue("@ana", AppNativoJobTests.Ana));
             var pedidos = Interface.CreatePedido();
 
@@ -91,6 +91,11 @@ namespace jalriren.tests
             Assert.Equal(2, manager.SqlQueryUniq("select count(0) from InvoiceItem where InvoiceID = @id", new PairColumnValue("@id", venda["NotaFiscal.ID"])).ToInt32());
 
             Assert.Contains("já foi faturado", Assert.ThrowsAny<Exception>(() => pedidos.GenerateTicket("21", "001", "", 0, null, 0, 0m, 9, null, true, 0m)).Message);
+
+            // The SAT device issues the note as CF-e 000123: the note takes the CF-e's number, the SAT series and the device's number.
+            biz.NotaFiscal.UpdateNFESAT("000001", "1", "65", "000123", "<CFe/>", "900001");
+            var cfe = Interface.CreateNotaFiscal().Get("000123", "59");
+            Assert.Equal(new object[] { "59", "900001", 150m, "001" }, new object[] { cfe.NumeroModeloFiscal, cfe.IDCFSAT, cfe.Valor, cfe.Terminal.Codigo });
         }
     }
 }
