@@ -3,8 +3,9 @@
 -- Seeded from a static scan of the layer's SQL; keys, indexes and most defaults are left out.
 -- Where a bare column in a join could belong to several tables, it was placed in one of them.
 -- The C* objects (CPedidoVarejo, CVendaVarejo ...) are views over the English-named tables in the
--- product database; their definitions are not in the repository, so they are declared here as tables
--- with the dotted column names the layer reads.
+-- product database; their definitions are not in the repository. Those over what the layer writes (CFilial,
+-- CEmpresa, CSerieNF, CNotaFiscal, CContato, CVendedor, CTerminal, CLancamentoCaixa, CVendaVarejo) are views at
+-- the end of this script; the others are still declared as tables with the dotted column names the layer reads.
 -- The tables and columns of the later code (authorisation log, card operators, correction letters,
 -- ConfigTerminal, print queues of pin codes and of reservations/consignments, promotion engine, OMNI orders
 -- and pin code in RetailOrder ...) were added by hand from their queries, with the types the code reads.
@@ -41,7 +42,7 @@ CREATE TABLE [Address] (
     [State] varchar(100) NULL,
     [StateFederalCode] varchar(100) NULL,
     [TELEPHONE] varchar(100) NULL,
-    [TypeCode] varchar(100) NULL
+    [TypeCode] int NULL
 );
 
 CREATE TABLE [BarCode] (
@@ -60,7 +61,6 @@ CREATE TABLE [BusinessPartner] (
 );
 
 CREATE TABLE [BusinessUnit] (
-    [Code] varchar(100) NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
     [migrate.chavecliente] varchar(100) NULL,
     [salepresetID] uniqueidentifier NULL,
@@ -126,7 +126,7 @@ CREATE TABLE [CashRegisterEntry] (
     [BusinessUnitID] uniqueidentifier NULL,
     [CancelledAmount] numeric(14,2) NULL,
     [CancelledOn] datetime NULL,
-    [CancelledReason] datetime NULL,
+    [CancelledReason] varchar(100) NULL,
     [CashRegisterEntryTypeID] uniqueidentifier NULL,
     [CashRegisterID] uniqueidentifier NULL,
     [Code] varchar(100) NULL,
@@ -210,65 +210,10 @@ CREATE TABLE [CConsumidor] (
     [Contato.Telefones.Celular.Numero] varchar(100) NULL
 );
 
-CREATE TABLE [CContato] (
-    [Ativo] bit NULL,
-    [Cargo] varchar(100) NULL,
-    [Cliente.Ativo] bit NULL,
-    [Cliente.Filial.Nome] varchar(100) NULL,
-    [Cliente.TipoCliente.Nome] varchar(100) NULL,
-    [Cliente.Vendedor.Codigo] varchar(100) NULL,
-    [Cliente.Vendedor.Nome] varchar(100) NULL,
-    [Codigo] int NULL,
-    [CPF] varchar(100) NULL,
-    [CriadoEm] datetime NULL,
-    [EMAIL] varchar(100) NULL,
-    [EnderecoCobranca.Bairro] varchar(100) NULL,
-    [EnderecoCobranca.CEP] varchar(100) NULL,
-    [EnderecoCobranca.Cidade.Nome] varchar(100) NULL,
-    [EnderecoCobranca.Estado.Nome] varchar(100) NULL,
-    [EnderecoCobranca.ID] uniqueidentifier NULL,
-    [EnderecoCobranca.Linha1] varchar(100) NULL,
-    [EnderecoCobranca.Linha2] varchar(100) NULL,
-    [EnderecoCobranca.Linha3] varchar(100) NULL,
-    [EnderecoCobranca.Pais] varchar(100) NULL,
-    [EstadoCivil] varchar(100) NULL,
-    [Genero] varchar(100) NULL,
-    [ID] uniqueidentifier NULL DEFAULT (newid()),
-    [IndicaCliente] bit NULL,
-    [IndicaEmpresa] bit NULL,
-    [IndicaVendedor] bit NULL,
-    [Nascimento] varchar(100) NULL,
-    [Nome] varchar(100) NULL,
-    [NomeCompleto] varchar(100) NULL,
-    [OBS] varchar(100) NULL,
-    [RG] varchar(100) NULL,
-    [SellerID] uniqueidentifier NULL,
-    [SentOn] datetime NULL,
-    [STATUS] int NULL,
-    [Telefones.Celular.DDD] varchar(100) NULL,
-    [Telefones.Celular.Numero] varchar(100) NULL,
-    [Telefones.Comercial.DDD] varchar(100) NULL,
-    [Telefones.Comercial.Numero] varchar(100) NULL,
-    [Telefones.Fax.DDD] varchar(100) NULL,
-    [Telefones.Fax.Numero] varchar(100) NULL,
-    [Telefones.Outro.DDD] varchar(100) NULL,
-    [Telefones.Outro.Numero] varchar(100) NULL,
-    [Telefones.Residencial.DDD] varchar(100) NULL,
-    [Telefones.Residencial.Numero] varchar(100) NULL,
-    [userid] uniqueidentifier NULL,
-    [Vendedor.Ativo] bit NULL,
-    [Vendedor.Filial.CodigoLoja] varchar(100) NULL
-);
-
 CREATE TABLE [CControleLembrancaSenha] (
     [ID] uniqueidentifier NULL DEFAULT (newid()),
     [STATUS] int NULL,
     [Vendedor.ID] uniqueidentifier NULL
-);
-
-CREATE TABLE [CEmpresa] (
-    [Codigo] int NULL,
-    [ID] uniqueidentifier NULL DEFAULT (newid())
 );
 
 CREATE TABLE [CEntrada] (
@@ -320,9 +265,9 @@ CREATE TABLE [CEstoque] (
     [Quantidade] int NULL,
     [UltimaSaida.Emissao] datetime NULL,
     [Variante.Codigo] varchar(100) NULL,
+    [Variante.Nome] varchar(100) NULL,
     [Produto.Codigo] varchar(100) NULL,
-    [UltimaEntrada.Emissao] datetime NULL,
-    [Variante.Nome] varchar(100) NULL
+    [UltimaEntrada.Emissao] datetime NULL
 );
 
 CREATE TABLE [CFilaImpressaoTroca] (
@@ -366,29 +311,6 @@ CREATE TABLE [CFilaTefCancelamento] (
     [PROCESSADO] varchar(100) NULL,
     [tefrelacionado.id] uniqueidentifier NULL,
     [Terminal.Codigo] varchar(100) NULL
-);
-
-CREATE TABLE [CFilial] (
-    [CodigoLoja] varchar(100) NULL,
-    [Empresa.CNPJ] varchar(100) NULL,
-    [Empresa.Codigo] varchar(100) NULL,
-    [Empresa.EnderecoCobranca.Bairro] varchar(100) NULL,
-    [Empresa.EnderecoCobranca.Cidade.Nome] varchar(100) NULL,
-    [Empresa.EnderecoEntrega.CEP] varchar(100) NULL,
-    [Empresa.EnderecoEntrega.Cidade.CodigoIBGE] varchar(100) NULL,
-    [Empresa.EnderecoEntrega.Estado.CodigoIBGE] varchar(100) NULL,
-    [Empresa.EnderecoEntrega.Estado.Sigla] varchar(100) NULL,
-    [Empresa.EnderecoEntrega.Linha1] varchar(100) NULL,
-    [Empresa.EnderecoEntrega.Linha2] varchar(100) NULL,
-    [Empresa.EnderecoEntrega.Linha3] varchar(100) NULL,
-    [Empresa.ID] uniqueidentifier NULL,
-    [Empresa.InscricaoEstadual] varchar(100) NULL,
-    [Empresa.Matriz.Nome] varchar(100) NULL,
-    [Empresa.Nome] varchar(100) NULL,
-    [Empresa.RazaoSocial] varchar(100) NULL,
-    [Empresa.Telefones.Telefone.DDD] varchar(100) NULL,
-    [Empresa.Telefones.Telefone.Numero] varchar(100) NULL,
-    [indicaloja] bit NULL
 );
 
 CREATE TABLE [CGrade] (
@@ -550,20 +472,6 @@ CREATE TABLE [CItemVendaVarejo] (
     [Vendedor.Contato.Nome] varchar(100) NULL
 );
 
-CREATE TABLE [CLancamentoCaixa] (
-    [EMISSAO] datetime NULL,
-    [Filial.CodigoLoja] varchar(100) NULL,
-    [Filial.Empresa.ID] uniqueidentifier NULL,
-    [ID] uniqueidentifier NULL DEFAULT (newid()),
-    [LancadoEm] datetime NULL,
-    [PeriodoFechamento] varchar(100) NULL,
-    [Terminal.Codigo] varchar(100) NULL,
-    [Terminal.ID] uniqueidentifier NULL,
-    [TerminoEm] datetime NULL,
-    [TipoLancamentoCaixa.Codigo] varchar(100) NULL,
-    [VALOR] numeric(14,2) NULL
-);
-
 CREATE TABLE [class] (
     [codemask] varchar(100) NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
@@ -602,31 +510,6 @@ CREATE TABLE [CNaturezaOperacao] (
     [GrupoFiscalOperacao.ID] uniqueidentifier NULL,
     [GrupoFiscalOperacao.TipoMovimentacao] varchar(100) NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid())
-);
-
-CREATE TABLE [CNotaFiscal] (
-    [Codigo] int NULL,
-    [DataMovimentacao] datetime NULL,
-    [Emissao] datetime NULL,
-    [Emitente.Codigo] varchar(100) NULL,
-    [Emitente.EnderecoCobranca.Estado.Sigla] varchar(100) NULL,
-    [Emitente.Filial.CodigoLoja] varchar(100) NULL,
-    [Emitente.ID] uniqueidentifier NULL,
-    [Emitente.Nome] varchar(100) NULL,
-    [ID] uniqueidentifier NULL DEFAULT (newid()),
-    [IndicaCancelada] bit NULL,
-    [IndicaConsumidor] bit NULL,
-    [IndicaImpressa] bit NULL,
-    [NumeroModeloFiscal] varchar(100) NULL,
-    [SAT.NumeroEquipamento] varchar(100) NULL,
-    [SAT.QuantidadeFalhas] int NULL,
-    [Sefaz.Chave] varchar(100) NULL,
-    [sefaz.finalidade] varchar(100) NULL,
-    [Sefaz.Inutilizacao.Data] datetime NULL,
-    [Sefaz.Inutilizacao.Motivo] varchar(100) NULL,
-    [Sefaz.Status] varchar(100) NULL,
-    [Serie.Codigo] varchar(100) NULL,
-    [Serie.ID] uniqueidentifier NULL
 );
 
 CREATE TABLE [CNotificacaoNotaFiscal] (
@@ -723,11 +606,11 @@ CREATE TABLE [Contact] (
     [DEPARTMENT] varchar(100) NULL,
     [DOCUMENTIDENTITY] varchar(100) NULL,
     [EMAIL] varchar(100) NULL,
-    [FAMILYSTATUSCODE] varchar(100) NULL,
+    [FAMILYSTATUSCODE] int NULL,
     [FAX] varchar(100) NULL,
     [FederalIdentity] varchar(100) NULL,
     [FullName] varchar(100) NULL,
-    [GENDERCODE] varchar(100) NULL,
+    [GENDERCODE] int NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
     [ISCOMPANY] bit NULL,
     [ISCUSTOMER] bit NULL,
@@ -1029,12 +912,6 @@ CREATE TABLE [CSaida] (
     [ValorTotal] numeric(14,2) NULL
 );
 
-CREATE TABLE [CSerieNF] (
-    [Codigo] int NULL,
-    [ID] uniqueidentifier NULL DEFAULT (newid()),
-    [Nome] varchar(100) NULL
-);
-
 CREATE TABLE [CSKU] (
     [BusinessUnitID] uniqueidentifier NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
@@ -1072,47 +949,6 @@ CREATE TABLE [CTB_LX_IMPOSTO_TIPO] (
     [IMPOSTO] varchar(100) NULL
 );
 
-CREATE TABLE [CTerminal] (
-    [BillToID] uniqueidentifier NULL,
-    [BusinessUnitID] uniqueidentifier NULL,
-    [CancelledQtty] numeric(14,2) NULL,
-    [CardMessage] varchar(100) NULL,
-    [CashRegisterID] uniqueidentifier NULL,
-    [ChangeAmount] numeric(14,2) NULL,
-    [ChangeQtty] numeric(14,2) NULL,
-    [Codigo] int NULL,
-    [CriadaEm] datetime NULL,
-    [CustomerID] uniqueidentifier NULL,
-    [DateOfIssue] varchar(100) NULL,
-    [Discharged] varchar(100) NULL,
-    [DiscountRate] numeric(14,2) NULL,
-    [Filial.CodigoFilial] varchar(100) NULL,
-    [Filial.CodigoLoja] varchar(100) NULL,
-    [ID] uniqueidentifier NULL DEFAULT (newid()),
-    [Impressora.Codigo] varchar(100) NULL,
-    [Impressora.Nome] varchar(100) NULL,
-    [IP] varchar(100) NULL,
-    [IsAutoNumber] bit NULL,
-    [PaidAmount] numeric(14,2) NULL,
-    [PaymentTermID] uniqueidentifier NULL,
-    [Period] varchar(100) NULL,
-    [SellerID] uniqueidentifier NULL,
-    [shipToID] uniqueidentifier NULL,
-    [StartedOn] datetime NULL,
-    [StatusCode] varchar(100) NULL,
-    [Subtotal] numeric(14,2) NULL,
-    [TERMINAL] varchar(100) NULL,
-    [Terminal.ID] uniqueidentifier NULL,
-    [Texto] varchar(100) NULL,
-    [Tipo] int NULL,
-    [Total] numeric(14,2) NULL,
-    [TotalDiscount] varchar(100) NULL,
-    [totalfreight] varchar(100) NULL,
-    [TotalQtty] numeric(14,2) NULL,
-    [trackingcode] varchar(100) NULL,
-    [TypeCode] varchar(100) NULL
-);
-
 CREATE TABLE [CTerminalAplicativoImpressao] (
     [Aplicativo] varchar(100) NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
@@ -1132,7 +968,7 @@ CREATE TABLE [CTipoEntradaSaida] (
 
 CREATE TABLE [CTipoLancamentoCaixa] (
     [Ativo] bit NULL,
-    [Codigo] int NULL,
+    [Codigo] varchar(8) NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
     [Nome] varchar(100) NULL,
     [TipoMovimentacao] int NULL
@@ -1163,7 +999,8 @@ CREATE TABLE [customer] (
     [ISPACKINGDENIED] bit NULL,
     [NOCREDIT] varchar(100) NULL,
     [Password] varchar(100) NULL,
-    [USERNAME] varchar(100) NULL
+    [USERNAME] varchar(100) NULL,
+    [SellerID] uniqueidentifier NULL
 );
 
 CREATE TABLE [CVariante] (
@@ -1198,83 +1035,6 @@ CREATE TABLE [CVariante] (
 
 CREATE TABLE [CVarianteBasica] (
     [Nome] varchar(100) NULL
-);
-
-CREATE TABLE [CVendaVarejo] (
-    [Cliente.Contato.Codigo] varchar(100) NULL,
-    [Cliente.Contato.CPF] varchar(100) NULL,
-    [Cliente.Contato.ID] uniqueidentifier NULL,
-    [Cliente.Contato.Nome] varchar(100) NULL,
-    [Codigo] int NULL,
-    [CoeficienteDesconto] varchar(100) NULL,
-    [CondicaoPagamento.Codigo] varchar(100) NULL,
-    [CondicaoPagamento.ID] uniqueidentifier NULL,
-    [CondicaoPagamento.Nome] varchar(100) NULL,
-    [CriadoEm] datetime NULL,
-    [EMISSAO] datetime NULL,
-    [Filial.CodigoLoja] varchar(100) NULL,
-    [Filial.Empresa.ID] uniqueidentifier NULL,
-    [Filial.Empresa.Nome] varchar(100) NULL,
-    [ID] uniqueidentifier NULL DEFAULT (newid()),
-    [IndicaConsumivel] bit NULL,
-    [InicioEm] datetime NULL,
-    [NotaFiscal.Codigo] varchar(100) NULL,
-    [NotaFiscal.ID] uniqueidentifier NULL,
-    [NotaFiscal.Sefaz.Chave] varchar(100) NULL,
-    [NotaFiscal.Sefaz.DataAutorizacao] datetime NULL,
-    [NotaFiscal.Sefaz.ProtocoloAutorizacao] varchar(100) NULL,
-    [NotaFiscal.Sefaz.Status] varchar(100) NULL,
-    [NotaFiscal.Serie.Codigo] varchar(100) NULL,
-    [NotaFiscal.Serie.Especie.Codigo] varchar(100) NULL,
-    [NotaFiscal.Serie.Especie.ID] uniqueidentifier NULL,
-    [NotaFiscal.Serie.Especie.Nome] varchar(100) NULL,
-    [NotaFiscal.Serie.Especie.NumeroModeloFiscal] varchar(100) NULL,
-    [NotaFiscal.Serie.Nome] varchar(100) NULL,
-    [NotaReferenciada.ID] uniqueidentifier NULL,
-    [NotasCupomDesconto] varchar(100) NULL,
-    [OperacaoVenda.Codigo] varchar(100) NULL,
-    [OperacaoVenda.ID] uniqueidentifier NULL,
-    [OperacaoVenda.Nome] varchar(100) NULL,
-    [OperadorCaixa.Contato.Codigo] varchar(100) NULL,
-    [PedidoVarejo.Codigo] varchar(100) NULL,
-    [PedidoVarejo.ID] uniqueidentifier NULL,
-    [PeriodoFechamento] varchar(100) NULL,
-    [QuantidadeTroca] int NULL,
-    [QuantidadeVenda] int NULL,
-    [STATUS] int NULL,
-    [TabelaPreco.Codigo] varchar(100) NULL,
-    [TabelaPreco.ID] uniqueidentifier NULL,
-    [TabelaPreco.Nome] varchar(100) NULL,
-    [Terminal.Codigo] varchar(100) NULL,
-    [Terminal.CodigoImpressora] varchar(100) NULL,
-    [Terminal.ID] uniqueidentifier NULL,
-    [Terminal.IP] varchar(100) NULL,
-    [Terminal.NomeImpressora] varchar(100) NULL,
-    [TerminoEm] datetime NULL,
-    [ValorDesconto] numeric(14,2) NULL,
-    [ValorDescontoCondicaoPagamento] numeric(14,2) NULL,
-    [ValorSubtotal] numeric(14,2) NULL,
-    [ValorTotal] numeric(14,2) NULL,
-    [ValorTroca] numeric(14,2) NULL,
-    [VendaVarejo.ID] uniqueidentifier NULL,
-    [Vendedor.Contato.Codigo] varchar(100) NULL
-);
-
-CREATE TABLE [CVendedor] (
-    [CashRegisterID] uniqueidentifier NULL,
-    [Contato.Codigo] varchar(100) NULL,
-    [Contato.CPF] varchar(100) NULL,
-    [Contato.ID] uniqueidentifier NULL,
-    [Contato.Nome] varchar(100) NULL,
-    [Contato.RG] varchar(100) NULL,
-    [Filial.CodigoLoja] varchar(100) NULL,
-    [filial.empresa.id] uniqueidentifier NULL,
-    [Filial.Empresa.Nome] varchar(100) NULL,
-    [OperatorUserID] uniqueidentifier NULL,
-    [PossuiAcessoGerencial] bit NULL,
-    [Processed] bit NULL,
-    [Result] varchar(100) NULL,
-    [StartOn] datetime NULL
 );
 
 CREATE TABLE [FECHAMENTO_CAIXA] (
@@ -1471,7 +1231,12 @@ CREATE TABLE [Invoice] (
     [SKU.Variante.Codigo] varchar(100) NULL,
     [TaxOperationID] uniqueidentifier NULL,
     [TaxOperationTypeID] uniqueidentifier NULL,
-    [VolumeQuantity] varchar(100) NULL
+    [VolumeQuantity] varchar(100) NULL,
+    [GrossWeight] numeric(14,3) NULL,
+    [Carrier] varchar(100) NULL,
+    [FreightTypeCode] varchar(10) NULL,
+    [IsBuyerPresent] bit NULL,
+    [SAT.QuantidadeFalhas] int NULL
 );
 
 CREATE TABLE [InvoiceCancellationQueue] (
@@ -1486,7 +1251,13 @@ CREATE TABLE [InvoiceCancellationQueue] (
 
 CREATE TABLE [InvoiceItem] (
     [ID] uniqueidentifier NULL DEFAULT (newid()),
-    [InvoiceID] uniqueidentifier NULL
+    [InvoiceID] uniqueidentifier NULL,
+    [Sequence] int NULL,
+    [SKUID] uniqueidentifier NULL,
+    [ProductVariantID] uniqueidentifier NULL,
+    [Quantity] numeric(14,3) NULL,
+    [UnitPrice] numeric(14,2) NULL,
+    [Amount] numeric(14,2) NULL
 );
 
 CREATE TABLE [InvoiceReference] (
@@ -1755,7 +1526,8 @@ CREATE TABLE [LOJA_VENDA_PARCELAS] (
 CREATE TABLE [LOJA_VENDEDORES] (
     [CODIGO_FILIAL] varchar(100) NULL,
     [NOME_VENDEDOR] varchar(100) NULL,
-    [VENDEDOR] varchar(100) NULL
+    [VENDEDOR] varchar(100) NULL,
+    [VENDEDOR_APELIDO] varchar(100) NULL
 );
 
 CREATE TABLE [MotorPromocao] (
@@ -1885,7 +1657,6 @@ CREATE TABLE [Object] (
     [IndicaTransferencia] bit NULL,
     [invoicecode] varchar(100) NULL,
     [InvoiceeDocKey] varchar(100) NULL,
-    [InvoiceSerieCode] varchar(100) NULL,
     [InvoiceSerieModelNumber] varchar(100) NULL,
     [lastfollowupid] uniqueidentifier NULL,
     [ManagerID] uniqueidentifier NULL,
@@ -2330,7 +2101,7 @@ CREATE TABLE [RetailTicket] (
     [BusinessUnitID] uniqueidentifier NULL,
     [CancelledQtty] numeric(14,2) NULL,
     [CustomerID] uniqueidentifier NULL,
-    [DateOfIssue] varchar(100) NULL,
+    [DateOfIssue] datetime NULL,
     [FinishedOn] datetime NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid()),
     [InvoiceID] uniqueidentifier NULL,
@@ -2339,7 +2110,24 @@ CREATE TABLE [RetailTicket] (
     [StatusCode] varchar(100) NULL,
     [StockIOID] uniqueidentifier NULL,
     [StockIOTrocaID] uniqueidentifier NULL,
-    [TotalQtty] numeric(14,2) NULL
+    [TotalQtty] numeric(14,2) NULL,
+    [CashRegisterID] uniqueidentifier NULL,
+    [Period] varchar(8) NULL,
+    [OperatorID] uniqueidentifier NULL,
+    [RetailOrderID] uniqueidentifier NULL,
+    [PaymentTermID] uniqueidentifier NULL,
+    [PriceTableID] uniqueidentifier NULL,
+    [SalePresetID] uniqueidentifier NULL,
+    [ReferencedInvoiceID] uniqueidentifier NULL,
+    [Subtotal] numeric(14,2) NULL,
+    [TotalAmount] numeric(14,2) NULL,
+    [DiscountAmount] numeric(14,2) NULL,
+    [IncreaseAmount] numeric(14,2) NULL,
+    [PaymentTermDiscountAmount] numeric(14,2) NULL,
+    [ChangeAmount] numeric(14,2) NULL,
+    [DiscountRate] numeric(14,6) NULL,
+    [ChangeQtty] numeric(14,2) NULL,
+    [DiscountSlips] varchar(250) NULL
 );
 
 CREATE TABLE [RetailTicketItem] (
@@ -2497,7 +2285,7 @@ CREATE TABLE [salepreset] (
 
 CREATE TABLE [Seller] (
     [Active] bit NULL,
-    [AllowsConfiguration] varchar(100) NULL,
+    [AllowsConfiguration] bit NULL,
     [Amount] numeric(14,2) NULL,
     [BarCode] varchar(100) NULL,
     [BusinessUnitID] uniqueidentifier NULL,
@@ -2524,7 +2312,8 @@ CREATE TABLE [Seller] (
     [StatusCode] varchar(100) NULL,
     [TypeCode] varchar(100) NULL,
     [UnitDiscount] varchar(100) NULL,
-    [UnitPrice] numeric(14,2) NULL
+    [UnitPrice] numeric(14,2) NULL,
+    [IsCashier] bit NULL
 );
 
 CREATE TABLE [SequenciaNotaFiscal] (
@@ -2734,3 +2523,588 @@ CREATE TABLE [user] (
     [EMAIL] varchar(100) NULL,
     [ID] uniqueidentifier NULL DEFAULT (newid())
 );
+
+-- ---- Views: the C* objects the layer reads, over the tables it writes ------------------------------
+-- Every record is an [Object] (ID, Code, Name); a store is a BusinessUnit whose BusinessPartner (the
+-- company) has the same ID; contacts (Contact), clients (Customer) and sellers (Seller, [user]) share the
+-- ID of their Object; a terminal is a CashRegister of a store; a ticket is a RetailTicket.
+
+GO
+CREATE VIEW [CFilial] AS
+SELECT bu.[ID] AS [ID], o.[Code] AS [CodigoLoja], o.[Name] AS [Nome], cast(1 as bit) AS [indicaloja],
+    bu.[ID] AS [Empresa.ID], o.[Code] AS [Empresa.Codigo], o.[Name] AS [Empresa.Nome], bp.[FullName] AS [Empresa.RazaoSocial],
+    bp.[FederalIdentity] AS [Empresa.CNPJ], bp.[RegionalIdentity] AS [Empresa.InscricaoEstadual], mo.[Name] AS [Empresa.Matriz.Nome],
+    ad.[Line1] AS [Empresa.EnderecoEntrega.Linha1], ad.[LINE2] AS [Empresa.EnderecoEntrega.Linha2], ad.[LINE3] AS [Empresa.EnderecoEntrega.Linha3],
+    ad.[PostalCode] AS [Empresa.EnderecoEntrega.CEP], ad.[CityFederalCode] AS [Empresa.EnderecoEntrega.Cidade.CodigoIBGE],
+    ad.[StateFederalCode] AS [Empresa.EnderecoEntrega.Estado.CodigoIBGE], ad.[State] AS [Empresa.EnderecoEntrega.Estado.Sigla],
+    ad.[Region] AS [Empresa.EnderecoCobranca.Bairro], ad.[City] AS [Empresa.EnderecoCobranca.Cidade.Nome],
+    ad.[CONTACTNAME] AS [Empresa.Telefones.Telefone.DDD], ad.[TELEPHONE] AS [Empresa.Telefones.Telefone.Numero]
+FROM [BusinessUnit] bu
+    JOIN [Object] o ON o.[ID] = bu.[ID]
+    LEFT JOIN [BusinessPartner] bp ON bp.[ID] = bu.[ID]
+    LEFT JOIN [Object] mo ON mo.[ID] = bp.[BackofficeID]
+    LEFT JOIN [Address] ad ON ad.[ID] = bp.[shipToID];
+
+GO
+CREATE VIEW [CEmpresa] AS
+SELECT bp.[ID], o.[Code] AS [Codigo], o.[Name] AS [Nome], bp.[FullName] AS [RazaoSocial], bp.[FederalIdentity] AS [CNPJ]
+FROM [BusinessPartner] bp
+    JOIN [Object] o ON o.[ID] = bp.[ID];
+
+GO
+CREATE VIEW [CSerieNF] AS
+SELECT s.[ID], o.[Code] AS [Codigo], o.[Name] AS [Nome]
+FROM [invoiceserie] s
+    JOIN [Object] o ON o.[ID] = s.[ID];
+
+GO
+CREATE VIEW [CNotaFiscal] AS
+SELECT a.[ID], o.[Code] AS [Codigo], a.[MovementDate] AS [DataMovimentacao], convert(datetime, a.[DateOfIssue]) AS [Emissao],
+    a.[InvoiceSerieID] AS [Serie.ID], a.[InvoiceSerieCode] AS [Serie.Codigo], so.[Name] AS [Serie.Nome], s.[kindserieid] AS [Serie.Especie.ID],
+    ko.[Code] AS [Serie.Especie.Codigo], ko.[Name] AS [Serie.Especie.Nome], k.[ModelNumber] AS [Serie.Especie.NumeroModeloFiscal],
+    coalesce(a.[ModelNumber], k.[ModelNumber]) AS [NumeroModeloFiscal],
+    a.[BusinessPartnerOriginID] AS [Emitente.ID], eo.[Code] AS [Emitente.Codigo], eo.[Name] AS [Emitente.Nome], eo.[Code] AS [Emitente.Filial.CodigoLoja],
+    ep.[FullName] AS [Emitente.RazaoSocial], ep.[FederalIdentity] AS [Emitente.CNPJ], ep.[RegionalIdentity] AS [Emitente.InscricaoEstadual],
+    ea.[Line1] AS [Emitente.EnderecoCobranca.Linha1], ea.[LINE2] AS [Emitente.EnderecoCobranca.Linha2], ea.[LINE3] AS [Emitente.EnderecoCobranca.Linha3],
+    ea.[Region] AS [Emitente.EnderecoCobranca.Bairro], ea.[PostalCode] AS [Emitente.EnderecoCobranca.CEP],
+    ea.[CityFederalCode] AS [Emitente.EnderecoCobranca.Cidade.CodigoIBGE], ea.[City] AS [Emitente.EnderecoCobranca.Cidade.Nome],
+    ea.[StateFederalCode] AS [Emitente.EnderecoCobranca.Estado.CodigoIBGE], ea.[State] AS [Emitente.EnderecoCobranca.Estado.Sigla],
+    a.[CustomerID] AS [Consumidor.ID], co.[Code] AS [Consumidor.Codigo], co.[Name] AS [Consumidor.Nome], coalesce(cc.[FullName], co.[Name]) AS [Consumidor.NomeCompleto],
+    cc.[FederalIdentity] AS [Consumidor.CPF], cc.[DocumentIdentity] AS [Consumidor.RG], cc.[EMAIL] AS [Consumidor.Email],
+    cast(case when cc.[ISCOMPANY] = 1 then 0 else 1 end as bit) AS [Consumidor.PessoaFisica],
+    ca.[Line1] AS [Consumidor.EnderecoCobranca.Linha1], ca.[LINE2] AS [Consumidor.EnderecoCobranca.Linha2], ca.[LINE3] AS [Consumidor.EnderecoCobranca.Linha3],
+    ca.[Region] AS [Consumidor.EnderecoCobranca.Bairro], ca.[PostalCode] AS [Consumidor.EnderecoCobranca.CEP],
+    ca.[CityFederalCode] AS [Consumidor.EnderecoCobranca.Cidade.CodigoIBGE], ca.[City] AS [Consumidor.EnderecoCobranca.Cidade.Nome],
+    ca.[StateFederalCode] AS [Consumidor.EnderecoCobranca.Estado.CodigoIBGE], ca.[State] AS [Consumidor.EnderecoCobranca.Estado.Sigla],
+    cc.[FederalIdentity] AS [CPF],
+    a.[BusinessPartnerDestinationID] AS [Destinatario.ID], dd.[Code] AS [Destinatario.Codigo], dd.[Name] AS [Destinatario.Nome],
+    dp.[FederalIdentity] AS [Destinatario.CNPJ], dp.[RegionalIdentity] AS [Destinatario.InscricaoEstadual], dp.[FullName] AS [Destinatario.RazaoSocial],
+    da.[Line1] AS [Destinatario.EnderecoCobranca.Linha1], da.[LINE2] AS [Destinatario.EnderecoCobranca.Linha2], da.[LINE3] AS [Destinatario.EnderecoCobranca.Linha3],
+    da.[Region] AS [Destinatario.EnderecoCobranca.Bairro], da.[PostalCode] AS [Destinatario.EnderecoCobranca.CEP],
+    da.[CityFederalCode] AS [Destinatario.EnderecoCobranca.Cidade.CodigoIBGE], da.[City] AS [Destinatario.EnderecoCobranca.Cidade.Nome],
+    da.[StateFederalCode] AS [Destinatario.EnderecoCobranca.Estado.CodigoIBGE], da.[State] AS [Destinatario.EnderecoCobranca.Estado.Sigla],
+    a.[TaxOperationID] AS [NaturezaOperacao.ID], n.[Codigo] AS [NaturezaOperacao.Codigo], o.[Name] AS [NaturezaOperacao.Nome],
+    case when a.[IOTypeCode] = 'E' then 0 else 1 end AS [TipoMovimentacao],
+    a.[eDocKey] AS [Sefaz.Chave], a.[eDocStatusCode] AS [Sefaz.Status], a.[eDocIssuanceTypeCode] AS [Sefaz.TipoEmissao], a.[eDocQRCode] AS [Sefaz.QRCode],
+    a.[eDocAuthorizationTicket] AS [Sefaz.ProtocoloAutorizacao], a.[eDocAuthorizationDate] AS [Sefaz.DataAutorizacao],
+    a.[eDocCancellationTicket] AS [Sefaz.Cancelamento.Protocolo], (select max(q.[Justification]) from [InvoiceCancellationQueue] q where q.[InvoiceID] = a.[ID]) AS [Sefaz.Cancelamento.Motivo], a.[eDocCancellationDate] AS [DataCancelamento],
+    cast(null as varchar(100)) AS [sefaz.finalidade],
+    a.[Sefaz.Inutilizacao.Data], a.[Sefaz.Inutilizacao.Motivo],
+    a.[SATEquipmentNumber] AS [SAT.NumeroEquipamento], a.[SAT.QuantidadeFalhas],
+    a.[IsCancelled] AS [IndicaCancelada], a.[IsConsumer] AS [IndicaConsumidor], a.[IsPrinted] AS [IndicaImpressa], a.[IsBuyerPresent] AS [IndicaPresencaComprador],
+    cast(0 as bit) AS [IndicaConsumivel], a.[Notes] AS [Notas], a.[OriginCode] AS [Origem],
+    convert(int, a.[VolumeQuantity]) AS [Volume.Quantidade], cast(null as varchar(100)) AS [Volume.Marca], cast(null as varchar(100)) AS [Volume.Tipo],
+    a.[GrossWeight] AS [Peso.Bruto], cast(null as numeric(14,3)) AS [Peso.Liquido], a.[FreightTypeCode] AS [TipoFrete],
+    cast(null as varchar(100)) AS [Transportadora.Empresa.Codigo], a.[Carrier] AS [Transportadora.Empresa.Nome], cast(null as varchar(100)) AS [Transportadora.Empresa.CNPJ],
+    cast(null as varchar(100)) AS [Transportadora.Empresa.IE], cast(null as varchar(100)) AS [Transportadora.EnderecoCobranca.CEP],
+    cast(null as varchar(100)) AS [Transportadora.EnderecoCobranca.Linha1], cast(null as varchar(100)) AS [Transportadora.EnderecoCobranca.Linha2],
+    cast(null as varchar(100)) AS [Transportadora.EnderecoCobranca.Linha3], cast(null as varchar(100)) AS [Transportadora.EnderecoCobranca.Bairro],
+    cast(null as varchar(100)) AS [Transportadora.EnderecoCobranca.Cidade.Nome], cast(null as varchar(100)) AS [Transportadora.EnderecoCobranca.Cidade.CodigoIBGE],
+    cast(null as varchar(100)) AS [Transportadora.EnderecoCobranca.Estado.Sigla], cast(null as varchar(100)) AS [Transportadora.EnderecoCobranca.Estado.CodigoIBGE],
+    convert(numeric(14,3), a.[Quantity]) AS [Quantidade], a.[ItensAmount] AS [ValorItens], a.[DiscountAmount] AS [ValorDesconto], a.[ChargeAmount] AS [ValorEncargo],
+    a.[FreightAmount] AS [ValorFrete], a.[InsuranceAmount] AS [ValorSeguro], a.[Amount] AS [ValorTotal]
+FROM [Invoice] a
+    JOIN [Object] o ON o.[ID] = a.[ID]
+    LEFT JOIN [Object] so ON so.[ID] = a.[InvoiceSerieID]
+    LEFT JOIN [invoiceserie] s ON s.[ID] = a.[InvoiceSerieID]
+    LEFT JOIN [Object] ko ON ko.[ID] = s.[kindserieid]
+    LEFT JOIN [KindSerie] k ON k.[ID] = s.[kindserieid]
+    LEFT JOIN [Object] eo ON eo.[ID] = a.[BusinessPartnerOriginID]
+    LEFT JOIN [BusinessPartner] ep ON ep.[ID] = a.[BusinessPartnerOriginID]
+    LEFT JOIN [Address] ea ON ea.[ID] = ep.[shipToID]
+    LEFT JOIN [Object] co ON co.[ID] = a.[CustomerID]
+    LEFT JOIN [Contact] cc ON cc.[ID] = a.[CustomerID]
+    LEFT JOIN [Address] ca ON ca.[ID] = cc.[BillToID]
+    LEFT JOIN [Object] dd ON dd.[ID] = a.[BusinessPartnerDestinationID]
+    LEFT JOIN [BusinessPartner] dp ON dp.[ID] = a.[BusinessPartnerDestinationID]
+    LEFT JOIN [Address] da ON da.[ID] = dp.[shipToID]
+    LEFT JOIN [CNaturezaOperacao] n ON n.[ID] = a.[TaxOperationID];
+
+GO
+CREATE VIEW [CContato] AS
+SELECT o.[ID], o.[Code] AS [Codigo], o.[Name] AS [Nome], coalesce(c.[FullName], o.[Name]) AS [NomeCompleto], o.[Active] AS [Ativo], o.[CreatedOn] AS [CriadoEm],
+    c.[FederalIdentity] AS [CPF], c.[DocumentIdentity] AS [RG], c.[BIRTHDATE] AS [Nascimento], coalesce(u.[EMAIL], c.[EMAIL]) AS [Email],
+    c.[FAMILYSTATUSCODE] AS [EstadoCivil], c.[GENDERCODE] AS [Genero], c.[Notes] AS [OBS], c.[JOBTITLE] AS [Cargo], c.[ISCOMPANY] AS [IndicaEmpresa],
+    cast(case when cu.[ID] is null then 0 else 1 end as bit) AS [IndicaCliente],
+    cast(case when s.[ID] is null then 0 else 1 end as bit) AS [IndicaVendedor],
+    cu.[Active] AS [Cliente.Ativo], cbo.[Name] AS [Cliente.Filial.Nome], cto.[Name] AS [Cliente.TipoCliente.Nome],
+    cso.[Code] AS [Cliente.Vendedor.Codigo], cso.[Name] AS [Cliente.Vendedor.Nome],
+    s.[Active] AS [Vendedor.Ativo], s.[AllowsConfiguration] AS [Vendedor.PossuiAcessoGerencial], s.[IsCashier] AS [Vendedor.IndicaCaixa],
+    s.[BusinessUnitID] AS [Vendedor.Filial.Empresa.ID], sbo.[Code] AS [Vendedor.Filial.CodigoLoja], sbo.[Name] AS [Vendedor.Filial.Empresa.Nome],
+    c.[BillToID] AS [EnderecoCobranca.ID], ad.[Line1] AS [EnderecoCobranca.Linha1], ad.[LINE2] AS [EnderecoCobranca.Linha2], ad.[LINE3] AS [EnderecoCobranca.Linha3],
+    ad.[Region] AS [EnderecoCobranca.Bairro], ad.[PostalCode] AS [EnderecoCobranca.CEP], ad.[City] AS [EnderecoCobranca.Cidade.Nome],
+    ad.[State] AS [EnderecoCobranca.Estado.Nome], ad.[COUNTRY] AS [EnderecoCobranca.Pais],
+    c.[AREACODE1] AS [Telefones.Comercial.DDD], c.[TELEPHONE1] AS [Telefones.Comercial.Numero],
+    c.[AREACODE2] AS [Telefones.Residencial.DDD], c.[TELEPHONE2] AS [Telefones.Residencial.Numero],
+    c.[AREACODE3] AS [Telefones.Outro.DDD], c.[TELEPHONE3] AS [Telefones.Outro.Numero],
+    c.[AREACODEFAX] AS [Telefones.Fax.DDD], c.[FAX] AS [Telefones.Fax.Numero],
+    c.[AREACODEMOBILE] AS [Telefones.Celular.DDD], c.[MOBILEPHONE] AS [Telefones.Celular.Numero]
+FROM [Object] o
+    LEFT JOIN [Contact] c ON c.[ID] = o.[ID]
+    LEFT JOIN [customer] cu ON cu.[ID] = o.[ID]
+    LEFT JOIN [Seller] s ON s.[ID] = o.[ID]
+    LEFT JOIN [user] u ON u.[ID] = o.[ID]
+    LEFT JOIN [Object] cbo ON cbo.[ID] = cu.[BusinessUnitID]
+    LEFT JOIN [Object] cto ON cto.[ID] = cu.[CUSTOMERTYPEID]
+    LEFT JOIN [Object] cso ON cso.[ID] = cu.[SellerID]
+    LEFT JOIN [Object] sbo ON sbo.[ID] = s.[BusinessUnitID]
+    LEFT JOIN [Address] ad ON ad.[ID] = c.[BillToID]
+WHERE c.[ID] IS NOT NULL OR cu.[ID] IS NOT NULL OR s.[ID] IS NOT NULL;
+
+GO
+CREATE VIEW [CVendedor] AS
+SELECT s.[ID], s.[ID] AS [Contato.ID], o.[Code] AS [Contato.Codigo], o.[Name] AS [Contato.Nome], coalesce(c.[FullName], o.[Name]) AS [Contato.NomeCompleto],
+    c.[FederalIdentity] AS [Contato.CPF], c.[DocumentIdentity] AS [Contato.RG], s.[Active] AS [Ativo],
+    s.[AllowsConfiguration] AS [PossuiAcessoGerencial], s.[IsCashier] AS [IndicaCaixa],
+    s.[BusinessUnitID] AS [Filial.Empresa.ID], bo.[Code] AS [Filial.CodigoLoja], bo.[Name] AS [Filial.Empresa.Nome]
+FROM [Seller] s
+    JOIN [Object] o ON o.[ID] = s.[ID]
+    LEFT JOIN [Contact] c ON c.[ID] = s.[ID]
+    LEFT JOIN [Object] bo ON bo.[ID] = s.[BusinessUnitID];
+
+GO
+CREATE VIEW [CTerminal] AS
+SELECT a.[ID], a.[Code] AS [Codigo], a.[IP], a.[BusinessUnitID] AS [Filial.Empresa.ID], bo.[Code] AS [Filial.CodigoLoja], bo.[Code] AS [Filial.CodigoFilial],
+    a.[PrinterCode] AS [Impressora.Codigo], a.[PrinterName] AS [Impressora.Nome],
+    a.[IsCustomerTerminal] AS [IndicaTerminalConsultaCliente], a.[IsProductTerminal] AS [IndicaTerminalConsultaProduto], a.[IsPresaleTerminal] AS [IndicaTerminalPreVenda]
+FROM [CashRegister] a
+    LEFT JOIN [Object] bo ON bo.[ID] = a.[BusinessUnitID];
+
+GO
+CREATE VIEW [CLancamentoCaixa] AS
+SELECT a.[ID], a.[Code] AS [Codigo], a.[Date] AS [Emissao], a.[EntryOn] AS [LancadoEm], a.[Period] AS [PeriodoFechamento], a.[History] AS [Historico],
+    cast(abs(a.[Amount]) as numeric(14,2)) AS [Valor],
+    a.[BusinessUnitID] AS [Filial.Empresa.ID], bo.[Code] AS [Filial.CodigoLoja], bo.[Name] AS [Filial.Empresa.Nome],
+    a.[CashRegisterID] AS [Terminal.ID], t.[Code] AS [Terminal.Codigo], t.[IP] AS [Terminal.IP],
+    a.[SellerID] AS [OperadorCaixa.Contato.ID], so.[Code] AS [OperadorCaixa.Contato.Codigo], so.[Name] AS [OperadorCaixa.Contato.Nome],
+    s.[BusinessUnitID] AS [OperadorCaixa.Filial.Empresa.ID], sbo.[Code] AS [OperadorCaixa.Filial.CodigoLoja], sbo.[Name] AS [OperadorCaixa.Filial.Empresa.Nome],
+    a.[CashRegisterEntryTypeID] AS [TipoLancamentoCaixa.ID], tp.[Codigo] AS [TipoLancamentoCaixa.Codigo], tp.[Nome] AS [TipoLancamentoCaixa.Nome],
+    tp.[TipoMovimentacao] AS [TipoLancamentoCaixa.TipoMovimentacao], tp.[Ativo] AS [TipoLancamentoCaixa.Ativo],
+    a.[CancelledOn] AS [Cancelamento.Em], a.[CancelledAmount] AS [Cancelamento.Valor], a.[CancelledReason] AS [Cancelamento.Motivo]
+FROM [CashRegisterEntry] a
+    LEFT JOIN [Object] bo ON bo.[ID] = a.[BusinessUnitID]
+    LEFT JOIN [CashRegister] t ON t.[ID] = a.[CashRegisterID]
+    LEFT JOIN [Seller] s ON s.[ID] = a.[SellerID]
+    LEFT JOIN [Object] so ON so.[ID] = a.[SellerID]
+    LEFT JOIN [Object] sbo ON sbo.[ID] = s.[BusinessUnitID]
+    LEFT JOIN [CTipoLancamentoCaixa] tp ON tp.[ID] = a.[CashRegisterEntryTypeID];
+
+GO
+CREATE VIEW [CVendaVarejo] AS
+SELECT a.[ID], a.[ID] AS [VendaVarejo.ID], o.[Code] AS [Codigo], a.[DateOfIssue] AS [Emissao], a.[StartedOn] AS [InicioEm], a.[FinishedOn] AS [TerminoEm],
+    o.[CreatedOn] AS [CriadoEm], a.[Period] AS [PeriodoFechamento], a.[StatusCode] AS [Status],
+    a.[TotalQtty] AS [QuantidadeVenda], a.[ChangeQtty] AS [QuantidadeTroca], a.[CancelledQtty] AS [QuantidadeCancelada],
+    a.[Subtotal] AS [ValorSubtotal], a.[TotalAmount] AS [ValorTotal], a.[DiscountAmount] AS [ValorDesconto], a.[IncreaseAmount] AS [ValorAcrescimo],
+    a.[PaymentTermDiscountAmount] AS [ValorDescontoCondicaoPagamento], a.[ChangeAmount] AS [ValorTroca], a.[DiscountRate] AS [CoeficienteDesconto],
+    a.[DiscountSlips] AS [NotasCupomDesconto],
+    a.[BusinessUnitID] AS [Filial.Empresa.ID], bo.[Code] AS [Filial.CodigoLoja], bo.[Name] AS [Filial.Empresa.Nome],
+    a.[CashRegisterID] AS [Terminal.ID], t.[Code] AS [Terminal.Codigo], t.[IP] AS [Terminal.IP], t.[PrinterCode] AS [Terminal.CodigoImpressora], t.[PrinterName] AS [Terminal.NomeImpressora],
+    a.[CustomerID] AS [Cliente.Contato.ID], co.[Code] AS [Cliente.Contato.Codigo], co.[Name] AS [Cliente.Contato.Nome], cc.[FederalIdentity] AS [Cliente.Contato.CPF],
+    a.[SellerID] AS [Vendedor.Contato.ID], so.[Code] AS [Vendedor.Contato.Codigo], so.[Name] AS [Vendedor.Contato.Nome],
+    a.[OperatorID] AS [OperadorCaixa.Contato.ID], oo.[Code] AS [OperadorCaixa.Contato.Codigo], oo.[Name] AS [OperadorCaixa.Contato.Nome],
+    a.[PaymentTermID] AS [CondicaoPagamento.ID], po.[Code] AS [CondicaoPagamento.Codigo], po.[Name] AS [CondicaoPagamento.Nome],
+    a.[PriceTableID] AS [TabelaPreco.ID], pto.[Code] AS [TabelaPreco.Codigo], pto.[Name] AS [TabelaPreco.Nome],
+    a.[SalePresetID] AS [OperacaoVenda.ID], spo.[Code] AS [OperacaoVenda.Codigo], spo.[Name] AS [OperacaoVenda.Nome],
+    a.[RetailOrderID] AS [PedidoVarejo.ID], ro.[Code] AS [PedidoVarejo.Codigo],
+    a.[InvoiceID] AS [NotaFiscal.ID], nf.[Codigo] AS [NotaFiscal.Codigo], nf.[Serie.Codigo] AS [NotaFiscal.Serie.Codigo], nf.[Serie.Nome] AS [NotaFiscal.Serie.Nome],
+    nf.[Serie.Especie.ID] AS [NotaFiscal.Serie.Especie.ID], nf.[Serie.Especie.Codigo] AS [NotaFiscal.Serie.Especie.Codigo],
+    nf.[Serie.Especie.Nome] AS [NotaFiscal.Serie.Especie.Nome], nf.[Serie.Especie.NumeroModeloFiscal] AS [NotaFiscal.Serie.Especie.NumeroModeloFiscal],
+    nf.[SAT.NumeroEquipamento] AS [NotaFiscal.SAT.NumeroEquipamento], nf.[Sefaz.Chave] AS [NotaFiscal.Sefaz.Chave],
+    nf.[Sefaz.ProtocoloAutorizacao] AS [NotaFiscal.Sefaz.ProtocoloAutorizacao], nf.[Sefaz.DataAutorizacao] AS [NotaFiscal.Sefaz.DataAutorizacao], nf.[Sefaz.Status] AS [NotaFiscal.Sefaz.Status],
+    a.[ReferencedInvoiceID] AS [NotaReferenciada.ID], nr.[Codigo] AS [NotaReferenciada.Codigo], nr.[Serie.Codigo] AS [NotaReferenciada.Serie.Codigo]
+FROM [RetailTicket] a
+    JOIN [Object] o ON o.[ID] = a.[ID]
+    LEFT JOIN [Object] bo ON bo.[ID] = a.[BusinessUnitID]
+    LEFT JOIN [CashRegister] t ON t.[ID] = a.[CashRegisterID]
+    LEFT JOIN [Object] co ON co.[ID] = a.[CustomerID]
+    LEFT JOIN [Contact] cc ON cc.[ID] = a.[CustomerID]
+    LEFT JOIN [Object] so ON so.[ID] = a.[SellerID]
+    LEFT JOIN [Object] oo ON oo.[ID] = a.[OperatorID]
+    LEFT JOIN [Object] po ON po.[ID] = a.[PaymentTermID]
+    LEFT JOIN [Object] pto ON pto.[ID] = a.[PriceTableID]
+    LEFT JOIN [Object] spo ON spo.[ID] = a.[SalePresetID]
+    LEFT JOIN [Object] ro ON ro.[ID] = a.[RetailOrderID]
+    LEFT JOIN [CNotaFiscal] nf ON nf.[ID] = a.[InvoiceID]
+    LEFT JOIN [CNotaFiscal] nr ON nr.[ID] = a.[ReferencedInvoiceID];
+GO
+
+-- ---- Functions and procedures that the layer calls ----------------------------------------------
+
+-- The next cash entry code of the store's terminal ('000001', '000002' ...): LancamentoCaixa.GetNewCodigo
+-- (record, open, close) and the automatic closing; an entry is found again by terminal and code.
+CREATE FUNCTION [dbo].[GetNewCodigoLancamentoCaixa] (@codigoFilial varchar(8), @codigoTerminal varchar(8), @emissao datetime)
+RETURNS varchar(8)
+AS
+BEGIN
+    DECLARE @ultimo int
+    SELECT @ultimo = max(convert(int, a.[Code]))
+        FROM [CashRegisterEntry] a
+            JOIN [CashRegister] t ON t.[ID] = a.[CashRegisterID]
+            JOIN [Object] b ON b.[ID] = t.[BusinessUnitID]
+        WHERE b.[Code] = @codigoFilial AND t.[Code] = @codigoTerminal
+    RETURN right('000000' + convert(varchar(8), isnull(@ultimo, 0) + 1), 6)
+END
+GO
+
+-- The note of a consignment (sending, or return of what came back): the next number of the series for the
+-- store's company (SequenciaNotaFiscal, as NotaFiscal.GetNextNumeroNota keeps it), the consignment's items
+-- and totals, waiting to be sent (eDocStatusCode 2); the consignment then points at it (sendinginvoiceid /
+-- returninvoiceid), which Consignacao.Get reads as numero_nf / serie_nf. Gives the note's ID.
+CREATE PROCEDURE [dbo].[GenerateNotaFiscalConsignacao]
+    @consignmentID uniqueidentifier, @serie varchar(10), @natureza varchar(10), @transportadora uniqueidentifier = NULL,
+    @peso numeric(14,3) = 0, @tipoFrete varchar(10) = NULL, @volumes int = 0, @retorno bit = 0
+AS
+BEGIN
+    DECLARE @empresaID uniqueidentifier, @clienteID uniqueidentifier, @serieNFID uniqueidentifier, @sequenciaID uniqueidentifier,
+        @numero int, @notaID uniqueidentifier
+    SELECT @empresaID = [BusinessUnitID], @clienteID = [CustomerID] FROM [Consignment] WHERE [ID] = @consignmentID
+    IF @empresaID IS NULL
+    BEGIN
+        RAISERROR('Consignação não encontrada.', 16, 1)
+        RETURN
+    END
+    SELECT TOP 1 @serieNFID = [ID] FROM [CSerieNF] WHERE [Codigo] = @serie
+    IF @serieNFID IS NULL
+    BEGIN
+        RAISERROR('Série de nota fiscal não encontrada.', 16, 1)
+        RETURN
+    END
+
+    SELECT @sequenciaID = [ID], @numero = [Ultima] + 1
+        FROM [SequenciaNotaFiscal] WHERE [Filial.Empresa.ID] = @empresaID AND [SerieNF.ID] = @serieNFID
+    IF @sequenciaID IS NULL
+    BEGIN
+        SET @numero = 1
+        INSERT INTO [SequenciaNotaFiscal] ([ID], [Filial.Empresa.ID], [SerieNF.ID], [Ultima], [Ativa]) VALUES (newid(), @empresaID, @serieNFID, @numero, 1)
+    END
+    ELSE
+        UPDATE [SequenciaNotaFiscal] SET [Ultima] = @numero WHERE [ID] = @sequenciaID
+
+    SET @notaID = newid()
+    INSERT INTO [Object] ([ID], [Code], [Name], [CreatedOn])
+        VALUES (@notaID, convert(varchar(16), @numero), CASE WHEN @retorno = 1 THEN 'Retorno de consignação' ELSE 'Remessa em consignação' END, getdate())
+    INSERT INTO [Invoice] ([ID], [InvoiceSerieID], [InvoiceSerieCode], [DateOfIssue], [MovementDate], [CustomerID],
+            [BusinessPartnerOriginID], [BusinessPartnerDestinationID], [TaxOperationID], [IOTypeCode], [Quantity], [ItensAmount], [Amount],
+            [VolumeQuantity], [IsCancelled], [IsDraft], [IsPrinted], [eDocStatusCode])
+        SELECT @notaID, @serieNFID, @serie, getdate(), getdate(), @clienteID,
+            CASE WHEN @retorno = 1 THEN @clienteID ELSE @empresaID END, CASE WHEN @retorno = 1 THEN @empresaID ELSE @clienteID END,
+            (SELECT TOP 1 [ID] FROM [CNaturezaOperacao] WHERE [Codigo] = @natureza), CASE WHEN @retorno = 1 THEN 'E' ELSE 'S' END,
+            (SELECT sum([Quantity]) FROM [consignmentitem] WHERE [consignmentid] = @consignmentID),
+            (SELECT sum([Amount]) FROM [consignmentitem] WHERE [consignmentid] = @consignmentID),
+            (SELECT sum([Amount]) FROM [consignmentitem] WHERE [consignmentid] = @consignmentID),
+            @volumes, 0, 0, 0, 2
+    INSERT INTO [InvoiceItem] ([ID], [InvoiceID], [Sequence], [SKUID], [ProductVariantID], [Quantity], [UnitPrice], [Amount])
+        SELECT newid(), @notaID, row_number() OVER (ORDER BY [ID]), [SKUID], [ProductVariantID], [Quantity], [UnitPrice], [Amount]
+            FROM [consignmentitem] WHERE [consignmentid] = @consignmentID
+
+    IF @retorno = 1
+        UPDATE [Consignment] SET [returninvoiceid] = @notaID WHERE [ID] = @consignmentID
+    ELSE
+        UPDATE [Consignment] SET [sendinginvoiceid] = @notaID WHERE [ID] = @consignmentID
+    SELECT @notaID
+END
+GO
+
+CREATE PROCEDURE [dbo].[GenerateNotaFiscalConsignacaoRetorno]
+    @consignmentID uniqueidentifier, @serie varchar(10), @natureza varchar(10), @transportadora uniqueidentifier = NULL,
+    @peso numeric(14,3) = 0, @tipoFrete varchar(10) = NULL, @volumes int = 0
+AS
+BEGIN
+    EXEC [dbo].[GenerateNotaFiscalConsignacao] @consignmentID, @serie, @natureza, @transportadora, @peso, @tipoFrete, @volumes, 1
+END
+GO
+
+-- ---- Notes of the retail sales -------------------------------------------------------------------
+
+-- The next number of a series for the store's company, kept in SequenciaNotaFiscal as NotaFiscal.GetNextNumeroNota keeps it.
+CREATE PROCEDURE [dbo].[GetNextNumeroNotaFiscal] @empresaID uniqueidentifier, @serieNFID uniqueidentifier, @numero int OUTPUT
+AS
+BEGIN
+    DECLARE @sequenciaID uniqueidentifier
+    SELECT @sequenciaID = [ID], @numero = [Ultima] + 1
+        FROM [SequenciaNotaFiscal] WHERE [Filial.Empresa.ID] = @empresaID AND [SerieNF.ID] = @serieNFID
+    IF @sequenciaID IS NULL
+    BEGIN
+        SET @numero = 1
+        INSERT INTO [SequenciaNotaFiscal] ([ID], [Filial.Empresa.ID], [SerieNF.ID], [Ultima], [Ativa]) VALUES (newid(), @empresaID, @serieNFID, @numero, 1)
+    END
+    ELSE
+        UPDATE [SequenciaNotaFiscal] SET [Ultima] = @numero WHERE [ID] = @sequenciaID
+END
+GO
+
+-- The note of a retail sale (RetailTicket): an NF-e (@tipoEmissaoNFe 1: the store's series for companies, parameter
+-- POS.SeriePj, and its sale nature POS.NaturezaVendaNFe) or the consumer's NFC-e (0: POS.SerieNFNFCe), with the series'
+-- next number, the sale's items that were not cancelled, its totals and the freight, volumes, weight, carrier and
+-- additional information given; not sent yet (eDocStatusCode 1). The sale's own note (@notaDaVenda 1, GenerateVendaVarejo)
+-- is its InvoiceID; else the note refers to the sale (ReferencedInvoiceID, CVendaVarejo's NotaReferenciada.ID, which
+-- NotaFiscal.EmitirNotaReferencia reads) and to the key of the sale's note. Gives the note's ID.
+CREATE PROCEDURE [dbo].[GenerateNotaFiscalVendaVarejo]
+    @vendaVarejoID uniqueidentifier, @tipoEmissaoNFe int = 0, @volumes int = 0, @peso numeric(14,3) = 0, @transportadora varchar(100) = NULL,
+    @tipoFrete varchar(10) = NULL, @InformacaoAdicional varchar(max) = NULL, @indicaPresencial bit = 1, @frete numeric(14,2) = 0, @notaDaVenda bit = 0
+AS
+BEGIN
+    DECLARE @empresaID uniqueidentifier, @clienteID uniqueidentifier, @serie varchar(10), @serieNFID uniqueidentifier, @modelo varchar(10),
+        @numero int, @notaID uniqueidentifier
+    SELECT @empresaID = [BusinessUnitID], @clienteID = [CustomerID] FROM [RetailTicket] WHERE [ID] = @vendaVarejoID
+    IF @empresaID IS NULL
+    BEGIN
+        RAISERROR('Venda não encontrada.', 16, 1)
+        RETURN
+    END
+    SELECT @serie = [Value] FROM [Parameter] WHERE [Name] = CASE WHEN @tipoEmissaoNFe = 1 THEN 'POS.SeriePj' ELSE 'POS.SerieNFNFCe' END
+    SELECT TOP 1 @serieNFID = s.[ID], @modelo = k.[ModelNumber]
+        FROM [CSerieNF] s
+            JOIN [invoiceserie] i ON i.[ID] = s.[ID]
+            LEFT JOIN [KindSerie] k ON k.[ID] = i.[kindserieid]
+        WHERE s.[Codigo] = @serie
+    IF @serieNFID IS NULL
+    BEGIN
+        RAISERROR('Série de nota fiscal não encontrada.', 16, 1)
+        RETURN
+    END
+    EXEC [dbo].[GetNextNumeroNotaFiscal] @empresaID, @serieNFID, @numero OUTPUT
+
+    SET @notaID = newid()
+    INSERT INTO [Object] ([ID], [Code], [Name], [CreatedOn])
+        SELECT @notaID, convert(varchar(16), @numero), 'Venda ' + o.[Code], getdate() FROM [Object] o WHERE o.[ID] = @vendaVarejoID
+    INSERT INTO [Invoice] ([ID], [InvoiceSerieID], [InvoiceSerieCode], [ModelNumber], [DateOfIssue], [MovementDate], [CustomerID],
+            [BusinessPartnerOriginID], [BusinessPartnerDestinationID], [TaxOperationID], [IOTypeCode], [Quantity], [ItensAmount], [DiscountAmount],
+            [FreightAmount], [Amount], [VolumeQuantity], [GrossWeight], [Carrier], [FreightTypeCode], [IsBuyerPresent], [Notes], [RetailTicket],
+            [IsConsumer], [IsCancelled], [IsDraft], [IsPrinted], [eDocStatusCode])
+        SELECT @notaID, @serieNFID, @serie, coalesce(@modelo, CASE WHEN @tipoEmissaoNFe = 1 THEN '55' ELSE '65' END), getdate(), getdate(), @clienteID,
+            @empresaID, @clienteID,
+            CASE WHEN @tipoEmissaoNFe = 1 THEN (SELECT TOP 1 n.[ID] FROM [CNaturezaOperacao] n JOIN [Parameter] p ON p.[Value] = n.[Codigo] WHERE p.[Name] = 'POS.NaturezaVendaNFe') END,
+            'S', (SELECT sum([Qtty]) FROM [RetailTicketItem] WHERE [RetailTicketID] = @vendaVarejoID AND isnull([IsCancelled], 0) = 0),
+            (SELECT sum([Amount]) FROM [RetailTicketItem] WHERE [RetailTicketID] = @vendaVarejoID AND isnull([IsCancelled], 0) = 0),
+            isnull(v.[DiscountAmount], 0), isnull(@frete, 0), isnull(v.[TotalAmount], 0) + isnull(@frete, 0), @volumes, @peso, nullif(@transportadora, ''),
+            @tipoFrete, @indicaPresencial, nullif(@InformacaoAdicional, ''), o.[Code],
+            CASE WHEN @tipoEmissaoNFe = 1 THEN 0 ELSE 1 END, 0, 0, 0, 1
+            FROM [RetailTicket] v JOIN [Object] o ON o.[ID] = v.[ID] WHERE v.[ID] = @vendaVarejoID
+    INSERT INTO [InvoiceItem] ([ID], [InvoiceID], [Sequence], [SKUID], [ProductVariantID], [Quantity], [UnitPrice], [Amount])
+        SELECT newid(), @notaID, row_number() OVER (ORDER BY convert(int, i.[Sequence]), i.[ID]), i.[SKUID], s.[ProductVariantID], i.[Qtty], i.[UnitPrice], i.[Amount]
+            FROM [RetailTicketItem] i LEFT JOIN [SKU] s ON s.[ID] = i.[SKUID]
+            WHERE i.[RetailTicketID] = @vendaVarejoID AND isnull(i.[IsCancelled], 0) = 0
+
+    IF @notaDaVenda = 1
+        UPDATE [RetailTicket] SET [InvoiceID] = @notaID WHERE [ID] = @vendaVarejoID
+    ELSE
+    BEGIN
+        INSERT INTO [InvoiceReference] ([InvoiceID], [InvoiceKey])
+            SELECT @notaID, n.[eDocKey] FROM [RetailTicket] v JOIN [Invoice] n ON n.[ID] = v.[InvoiceID] WHERE v.[ID] = @vendaVarejoID AND n.[eDocKey] IS NOT NULL
+        UPDATE [RetailTicket] SET [ReferencedInvoiceID] = @notaID WHERE [ID] = @vendaVarejoID
+    END
+    SELECT @notaID
+END
+GO
+
+-- An order (RetailOrder) turned into a sale: the ticket (code given, else the order's own number) with the order's
+-- customer, sellers, terminal, terms, items, payments and totals, finished (status 1); the order then points at it
+-- (RetailTicketID), and the sale gets its note (GenerateNotaFiscalVendaVarejo, @tipoEmissaoNFe 1 an NF-e, else the
+-- consumer's NFC-e). Callers: Pedido.GenerateTicket (web app's sale) and Pedido.FaturarPedido (OMNI's invoicing).
+CREATE PROCEDURE [dbo].[GenerateVendaVarejo]
+    @pedidoVarejoID uniqueidentifier, @codigo varchar(20) = NULL, @tipoEmissaoNFe int = 0, @transportadora varchar(100) = NULL, @volumes int = 0,
+    @peso numeric(14,3) = 0, @tipoFrete varchar(10) = NULL, @InformacaoAdicional varchar(max) = NULL, @indicaPresencial bit = 1, @frete numeric(14,2) = 0
+AS
+BEGIN
+    DECLARE @vendaID uniqueidentifier, @pedido varchar(100), @vendido uniqueidentifier
+    SELECT @pedido = o.[Code], @vendido = p.[RetailTicketID] FROM [RetailOrder] p JOIN [Object] o ON o.[ID] = p.[ID] WHERE p.[ID] = @pedidoVarejoID
+    IF @pedido IS NULL
+    BEGIN
+        RAISERROR('Pedido não encontrado.', 16, 1)
+        RETURN
+    END
+    IF @vendido IS NOT NULL
+    BEGIN
+        RAISERROR('O pedido %s já foi faturado.', 16, 1, @pedido)
+        RETURN
+    END
+
+    SET @vendaID = newid()
+    INSERT INTO [Object] ([ID], [Code], [Name], [CreatedOn]) VALUES (@vendaID, coalesce(nullif(@codigo, ''), @pedido), coalesce(nullif(@codigo, ''), @pedido), getdate())
+    INSERT INTO [RetailTicket] ([ID], [BusinessUnitID], [CashRegisterID], [CustomerID], [SellerID], [OperatorID], [PaymentTermID], [PriceTableID],
+            [SalePresetID], [RetailOrderID], [DateOfIssue], [StartedOn], [FinishedOn], [Period], [StatusCode], [TotalQtty], [CancelledQtty], [ChangeQtty],
+            [Subtotal], [DiscountAmount], [ChangeAmount], [DiscountRate], [TotalAmount])
+        SELECT @vendaID, [BusinessUnitID], [CashRegisterID], [CustomerID], [SellerID], [OperatorID], [PaymentTermID], [PriceTableID],
+            [salepresetID], [ID], getdate(), [StartedOn], getdate(), [Period], '1', [TotalQtty], [CancelledQtty], [ChangeQtty],
+            [Subtotal], convert(numeric(14,2), [TotalDiscount]), [ChangeAmount], [DiscountRate], coalesce([ValorTotal], [Total])
+            FROM [RetailOrder] WHERE [ID] = @pedidoVarejoID
+    INSERT INTO [RetailTicketItem] ([ID], [RetailTicketID], [Sequence], [SKUID], [SellerID], [Qtty], [UnitPrice], [Amount], [IsCancelled], [IsChanged])
+        SELECT newid(), @vendaID, [Sequence], [SKUID], [SellerID], [Qtty], [UnitPrice], [Amount], [IsCancelled], [IsChanged]
+            FROM [RetailOrderItem] WHERE [RetailOrderID] = @pedidoVarejoID
+    INSERT INTO [RetailTicketPayment] ([RetailTicketID], [Sequence], [Amount])
+        SELECT @vendaID, [Sequence], [Amount] FROM [RetailOrderPayment] WHERE [RetailOrderID] = @pedidoVarejoID
+    UPDATE [RetailOrder] SET [RetailTicketID] = @vendaID, [FinishedOn] = getdate() WHERE [ID] = @pedidoVarejoID
+
+    EXEC [dbo].[GenerateNotaFiscalVendaVarejo] @vendaID, @tipoEmissaoNFe, @volumes, @peso, @transportadora, @tipoFrete, @InformacaoAdicional,
+        @indicaPresencial, @frete, 1
+END
+GO
+
+-- A note put to be sent as an NFC-e (eDocStatusCode 2, which the emission service takes), e.g. when the SAT device
+-- failed or for the note just made for a sale: a consumer note becomes model 65; with a new series it takes that
+-- series' next number. Gives the note's ID.
+CREATE PROCEDURE [dbo].[ConvertNotaFiscalEmissaoNFCe] @notaFiscalID uniqueidentifier, @serieNova varchar(10) = NULL
+AS
+BEGIN
+    DECLARE @empresaID uniqueidentifier, @serieNFID uniqueidentifier, @numero int
+    SELECT @empresaID = [BusinessPartnerOriginID] FROM [Invoice] WHERE [ID] = @notaFiscalID
+    IF @@ROWCOUNT = 0
+    BEGIN
+        RAISERROR('Nota fiscal não encontrada.', 16, 1)
+        RETURN
+    END
+    IF nullif(@serieNova, '') IS NOT NULL
+    BEGIN
+        SELECT TOP 1 @serieNFID = [ID] FROM [CSerieNF] WHERE [Codigo] = @serieNova
+        IF @serieNFID IS NULL
+        BEGIN
+            RAISERROR('Série de nota fiscal não encontrada.', 16, 1)
+            RETURN
+        END
+        EXEC [dbo].[GetNextNumeroNotaFiscal] @empresaID, @serieNFID, @numero OUTPUT
+        UPDATE [Object] SET [Code] = convert(varchar(16), @numero) WHERE [ID] = @notaFiscalID
+        UPDATE [Invoice] SET [InvoiceSerieID] = @serieNFID, [InvoiceSerieCode] = @serieNova WHERE [ID] = @notaFiscalID
+    END
+    UPDATE [Invoice] SET
+            [ModelNumber] = CASE WHEN [IsConsumer] = 1 THEN '65' ELSE [ModelNumber] END,
+            [SATEquipmentNumber] = NULL, [IsDraft] = 0, [IsPrinted] = 0, [eDocStatusCode] = 2
+        WHERE [ID] = @notaFiscalID
+    SELECT @notaFiscalID
+END
+GO
+
+-- The note issued by the SAT device as a CF-e (NotaFiscal.UpdateNFESAT, after the emission service recorded its
+-- authorisation): it takes the CF-e's number, the store's SAT series (POS.SerieNFSAT), model 59, the device's number,
+-- the QR code and the CF-e's XML; the service then finds it by that number and series.
+CREATE PROCEDURE [dbo].[ConvertNotaFiscalEmissaoCFeSAT]
+    @notaFiscalID uniqueidentifier, @numeroCFeSAT varchar(20), @numeroEquipamentoCFeSAT varchar(100), @QRCode varchar(max) = NULL, @xmlBase64 varchar(max) = NULL
+AS
+BEGIN
+    DECLARE @serie varchar(10), @serieNFID uniqueidentifier
+    IF NOT EXISTS (SELECT 1 FROM [Invoice] WHERE [ID] = @notaFiscalID)
+    BEGIN
+        RAISERROR('Nota fiscal não encontrada.', 16, 1)
+        RETURN
+    END
+    SELECT @serie = nullif([Value], '') FROM [Parameter] WHERE [Name] = 'POS.SerieNFSAT'
+    SELECT TOP 1 @serieNFID = [ID] FROM [CSerieNF] WHERE [Codigo] = @serie
+    UPDATE [Object] SET [Code] = @numeroCFeSAT WHERE [ID] = @notaFiscalID
+    UPDATE [Invoice] SET
+            [InvoiceSerieCode] = coalesce(@serie, [InvoiceSerieCode]), [InvoiceSerieID] = coalesce(@serieNFID, [InvoiceSerieID]), [ModelNumber] = '59',
+            [SATEquipmentNumber] = @numeroEquipamentoCFeSAT, [eDocQRCode] = coalesce(nullif(@QRCode, ''), [eDocQRCode]),
+            [eDocXmlContentBase64] = coalesce(nullif(@xmlBase64, ''), [eDocXmlContentBase64]), [IsConsumer] = 1, [IsDraft] = 0
+        WHERE [ID] = @notaFiscalID
+END
+GO
+
+-- A rejected note sent again (NotaFiscal.ReemitirNota): the notes of that number and series (of the access keys
+-- given, comma-separated, where given) that are neither authorised nor cancelled wait to be sent again. Gives how many.
+CREATE PROCEDURE [dbo].[ReenviarNotaFiscal] @numero varchar(20), @serie varchar(10), @chaves varchar(max) = NULL
+AS
+BEGIN
+    UPDATE a SET [eDocStatusCode] = 2, [IsPrinted] = 0
+        FROM [Invoice] a
+            JOIN [Object] o ON o.[ID] = a.[ID]
+        WHERE o.[Code] = @numero AND a.[InvoiceSerieCode] = @serie
+            AND isnull(a.[IsCancelled], 0) = 0 AND isnull(a.[eDocStatusCode], 0) <> 5
+            AND (@chaves IS NULL OR a.[eDocKey] IS NULL OR charindex(a.[eDocKey], @chaves) > 0)
+    SELECT @@ROWCOUNT
+END
+GO
+
+-- Text put inside an XML element.
+CREATE FUNCTION [dbo].[XmlTexto] (@texto varchar(max))
+RETURNS varchar(max)
+AS
+BEGIN
+    RETURN replace(replace(replace(isnull(@texto, ''), '&', '&amp;'), '<', '&lt;'), '>', '&gt;')
+END
+GO
+
+-- The NF-e's XML of a note of the store (by its code or name) to be sent to SEFAZ (NotaFiscal.EmitirNota,
+-- EmitirNotaDevolucao, EmitirNotaComplementar): identification, issuer, recipient, items, totals, transport and
+-- additional information, with the access keys it refers to (@referencia and the note's references). The note's state
+-- stays as it is: the caller records what the gateway answers. Gives the XML when @retornaXml is 1.
+CREATE PROCEDURE [dbo].[GERAR_NFE_SEFAZ]
+    @numero varchar(20), @serie varchar(10), @filial varchar(100), @retornaXml int = 1, @referencia varchar(100) = NULL
+AS
+BEGIN
+    DECLARE @notaID uniqueidentifier, @xml varchar(max), @itens varchar(max) = '', @refs varchar(max) = '', @item int, @codigo varchar(100),
+        @nome varchar(250), @quantidade numeric(14,3), @preco numeric(14,2), @valor numeric(14,2), @chave varchar(100)
+    SELECT TOP 1 @notaID = a.[ID]
+        FROM [Invoice] a
+            JOIN [Object] o ON o.[ID] = a.[ID]
+            JOIN [Object] e ON e.[ID] = a.[BusinessPartnerOriginID]
+        WHERE o.[Code] = @numero AND a.[InvoiceSerieCode] = @serie AND (e.[Code] = @filial OR e.[Name] = @filial)
+    IF @notaID IS NULL
+    BEGIN
+        RAISERROR('Nota fiscal %s série %s não encontrada na filial %s.', 16, 1, @numero, @serie, @filial)
+        RETURN
+    END
+
+    DECLARE itens CURSOR FOR
+        SELECT i.[Sequence], coalesce(po.[Code], so.[Code]), coalesce(po.[Name], so.[Name]), i.[Quantity], i.[UnitPrice], i.[Amount]
+            FROM [InvoiceItem] i
+                LEFT JOIN [SKU] s ON s.[ID] = i.[SKUID]
+                LEFT JOIN [Object] po ON po.[ID] = s.[ProductID]
+                LEFT JOIN [Object] so ON so.[ID] = i.[SKUID]
+            WHERE i.[InvoiceID] = @notaID
+            ORDER BY i.[Sequence]
+    OPEN itens
+    FETCH NEXT FROM itens INTO @item, @codigo, @nome, @quantidade, @preco, @valor
+    WHILE @@FETCH_STATUS = 0
+    BEGIN
+        SET @itens = @itens + '<det nItem="' + convert(varchar(10), @item) + '"><prod><cProd>' + dbo.XmlTexto(@codigo) + '</cProd><xProd>' + dbo.XmlTexto(@nome)
+            + '</xProd><qCom>' + convert(varchar(20), @quantidade) + '</qCom><vUnCom>' + convert(varchar(20), @preco) + '</vUnCom><vProd>'
+            + convert(varchar(20), @valor) + '</vProd></prod></det>'
+        FETCH NEXT FROM itens INTO @item, @codigo, @nome, @quantidade, @preco, @valor
+    END
+    CLOSE itens
+    DEALLOCATE itens
+
+    DECLARE referencias CURSOR FOR
+        SELECT [InvoiceKey] FROM [InvoiceReference] WHERE [InvoiceID] = @notaID AND [InvoiceKey] <> isnull(@referencia, '')
+    OPEN referencias
+    FETCH NEXT FROM referencias INTO @chave
+    WHILE @@FETCH_STATUS = 0
+    BEGIN
+        SET @refs = @refs + '<NFref><refNFe>' + @chave + '</refNFe></NFref>'
+        FETCH NEXT FROM referencias INTO @chave
+    END
+    CLOSE referencias
+    DEALLOCATE referencias
+    IF nullif(@referencia, '') IS NOT NULL
+        SET @refs = '<NFref><refNFe>' + @referencia + '</refNFe></NFref>' + @refs
+
+    SELECT @xml = '<NFe xmlns="http://www.portalfiscal.inf.br/nfe"><infNFe versao="4.00"><ide><cUF>' + isnull(ea.[StateFederalCode], '')
+            + '</cUF><cNF>' + right('00000000' + o.[Code], 8) + '</cNF><natOp>' + dbo.XmlTexto(o.[Name]) + '</natOp><mod>'
+            + isnull(a.[ModelNumber], '55') + '</mod><serie>' + a.[InvoiceSerieCode] + '</serie><nNF>' + o.[Code] + '</nNF><dhEmi>'
+            + convert(varchar(19), convert(datetime, a.[DateOfIssue]), 126) + '</dhEmi><tpNF>' + CASE WHEN a.[IOTypeCode] = 'E' THEN '0' ELSE '1' END
+            + '</tpNF><tpEmis>1</tpEmis><finNFe>1</finNFe><indFinal>' + CASE WHEN a.[IsConsumer] = 1 THEN '1' ELSE '0' END + '</indFinal><indPres>'
+            + CASE WHEN isnull(a.[IsBuyerPresent], 1) = 1 THEN '1' ELSE '0' END + '</indPres>' + @refs + '</ide><emit><CNPJ>' + isnull(ep.[FederalIdentity], '')
+            + '</CNPJ><xNome>' + dbo.XmlTexto(coalesce(ep.[FullName], e.[Name])) + '</xNome><IE>' + isnull(ep.[RegionalIdentity], '') + '</IE></emit>'
+            + CASE WHEN a.[BusinessPartnerDestinationID] IS NULL THEN '' ELSE '<dest>'
+                + CASE WHEN len(isnull(dc.[FederalIdentity], dp.[FederalIdentity])) > 11 THEN '<CNPJ>' ELSE '<CPF>' END + isnull(dc.[FederalIdentity], isnull(dp.[FederalIdentity], ''))
+                + CASE WHEN len(isnull(dc.[FederalIdentity], dp.[FederalIdentity])) > 11 THEN '</CNPJ>' ELSE '</CPF>' END
+                + '<xNome>' + dbo.XmlTexto(coalesce(dc.[FullName], dp.[FullName], d.[Name])) + '</xNome></dest>' END
+            + @itens + '<total><ICMSTot><vProd>' + convert(varchar(20), isnull(a.[ItensAmount], 0)) + '</vProd><vFrete>' + convert(varchar(20), isnull(a.[FreightAmount], 0))
+            + '</vFrete><vDesc>' + convert(varchar(20), isnull(a.[DiscountAmount], 0)) + '</vDesc><vNF>' + convert(varchar(20), isnull(a.[Amount], 0))
+            + '</vNF></ICMSTot></total><transp><modFrete>' + isnull(a.[FreightTypeCode], '9') + '</modFrete>'
+            + CASE WHEN a.[Carrier] IS NULL THEN '' ELSE '<transporta><xNome>' + dbo.XmlTexto(a.[Carrier]) + '</xNome></transporta>' END
+            + '<vol><qVol>' + isnull(a.[VolumeQuantity], '0') + '</qVol><pesoB>' + convert(varchar(20), isnull(a.[GrossWeight], 0)) + '</pesoB></vol></transp>'
+            + CASE WHEN a.[Notes] IS NULL THEN '' ELSE '<infAdic><infCpl>' + dbo.XmlTexto(a.[Notes]) + '</infCpl></infAdic>' END
+            + '</infNFe></NFe>'
+        FROM [Invoice] a
+            JOIN [Object] o ON o.[ID] = a.[ID]
+            JOIN [Object] e ON e.[ID] = a.[BusinessPartnerOriginID]
+            LEFT JOIN [BusinessPartner] ep ON ep.[ID] = a.[BusinessPartnerOriginID]
+            LEFT JOIN [Address] ea ON ea.[ID] = ep.[shipToID]
+            LEFT JOIN [Object] d ON d.[ID] = a.[BusinessPartnerDestinationID]
+            LEFT JOIN [Contact] dc ON dc.[ID] = a.[BusinessPartnerDestinationID]
+            LEFT JOIN [BusinessPartner] dp ON dp.[ID] = a.[BusinessPartnerDestinationID]
+        WHERE a.[ID] = @notaID
+    IF @retornaXml = 1
+        SELECT @xml
+END
+GO

@@ -119,6 +119,7 @@ namespace jalriren.stubs.sqlserver
                     case 23: return d.ToString("yyyy-MM-dd", Inv);
                     case 104: return d.ToString("dd.MM.yyyy", Inv);
                     case 101: return d.ToString("MM/dd/yyyy", Inv);
+                    case 126: return d.ToString("yyyy-MM-ddTHH:mm:ss.FFF", Inv);
                     default: return FormatDate(d);
                 }
             }

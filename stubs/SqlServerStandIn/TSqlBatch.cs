@@ -33,8 +33,9 @@ namespace jalriren.stubs.sqlserver
         readonly Dictionary<string, Cursor> cursors = new Dictionary<string, Cursor>(StringComparer.OrdinalIgnoreCase);
         public readonly List<DataTable> Results = new List<DataTable>();
         public int RowsAffected;
-        TSqlTranslator tr;
         object returnValue;
+        int functionCalls;
+        TSqlTranslator tr;
         static readonly bool Trace = Environment.GetEnvironmentVariable("SQLSERVERSTANDIN_TRACE") == "1";
         static readonly Regex ParamRef = new Regex(@"@[\w@#$]+");
 

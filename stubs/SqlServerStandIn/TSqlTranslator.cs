@@ -31,6 +31,9 @@ namespace jalriren.stubs.sqlserver
         static readonly Regex DateLiteral = new Regex(@"^'\d{8}'$");
         static readonly Regex IsoDateLiteral = new Regex(@"^'\d{4}-\d\d-\d\d( \d\d:\d\d(:\d\d(\.\d{1,7})?)?)?'$");
 
+        // runs a call of a user scalar function and gives the SQL text of its value (set by TSqlBatch)
+        public Func<FunctionCall, string> UserFunction;
+
         public TSqlTranslator(IList<TSqlParserToken> tokens, Dictionary<string, string> columnTypes)
         {
             toks = tokens;
@@ -172,8 +175,7 @@ namespace jalriren.stubs.sqlserver
             var name = node.FunctionName.Value.ToUpperInvariant();
             if (node.CallTarget is MultiPartIdentifierCallTarget && !BuiltInUserFunctions.Contains(name))
             {
-                // DEFAULT as an argument: the function's own default for that parameter (tsql_default, taken by CallFunction)
-                Replace(node, () => "tsql_udf('" + node.FunctionName.Value + "'" + string.Concat(node.Parameters.Select(x => ", " + (x is DefaultLiteral ? "tsql_default()" : Emit(x)))) + ")");
+                Replace(node, () => "tsql_udf('" + node.FunctionName.Value + "'" + string.Concat(node.Parameters.Select(x => ", " + Emit(x))) + ")");
                 return;
             }
             switch (name)
@@ -234,23 +236,20 @@ namespace jalriren.stubs.sqlserver
         public override void Visit(BinaryExpression node)
         {
             if (node.BinaryExpressionType == BinaryExpressionType.Add)
-            {
-                // a + b + c ...: one tsql_add of the terms, added left to right (a call in a call for each '+' of a long
-                // text overflows SQLite's parser stack)
-                var terms = new List<ScalarExpression> { node.SecondExpression };
-                var left = node.FirstExpression;
-                for (var b = left as BinaryExpression; b != null && b.BinaryExpressionType == BinaryExpressionType.Add; b = left as BinaryExpression)
-                {
-                    terms.Insert(0, b.SecondExpression);
-                    left = b.FirstExpression;
-                }
-                terms.Insert(0, left);
-                Replace(node, () => "tsql_add(" + string.Join(", ", terms.Select(Emit)) + ")");
-            }
+                Replace(node, () => "tsql_add(" + string.Join(", ", AddOperands(node).Select(x => Emit(x))) + ")");
             else if (node.BinaryExpressionType == BinaryExpressionType.Subtract)
                 Replace(node, () => "tsql_sub(" + Emit(node.FirstExpression) + ", " + Emit(node.SecondExpression) + ")");
             else if (node.BinaryExpressionType == BinaryExpressionType.Divide)
                 Replace(node, () => "tsql_div(" + Emit(node.FirstExpression) + ", " + Emit(node.SecondExpression) + ", " + (IsDecimal(node.FirstExpression) || IsDecimal(node.SecondExpression) ? 1 : 0) + ")");
+        }
+
+        // a + b + c ...: one call with every operand, added from left to right; nested calls of a long text put together
+        // overflow SQLite's parser
+        static IEnumerable<ScalarExpression> AddOperands(ScalarExpression e)
+        {
+            var b = e as BinaryExpression;
+            if (b == null || b.BinaryExpressionType != BinaryExpressionType.Add) return new[] { e };
+            return AddOperands(b.FirstExpression).Concat(new[] { b.SecondExpression });
         }
 
         // whether SQL Server types the expression decimal/money/float: SQLite keeps 200.00 of a decimal column as the integer 200
@@ -278,6 +277,16 @@ namespace jalriren.stubs.sqlserver
         {
             type = type.ToLowerInvariant();
             return type.StartsWith("decimal") || type.StartsWith("numeric") || type.Contains("money") || type.StartsWith("float") || type.StartsWith("real");
+        }
+
+        // ~ on a bit column gives 0 / 1 on SQL Server (SQLite's ~ is the integer complement: -1 / -2)
+        public override void Visit(UnaryExpression node)
+        {
+            var col = node.Expression as ColumnReferenceExpression;
+            string type;
+            if (node.UnaryExpressionType == UnaryExpressionType.BitwiseNot && col?.MultiPartIdentifier != null && columnTypes != null
+                && columnTypes.TryGetValue(col.MultiPartIdentifier.Identifiers.Last().Value, out type) && string.Equals(type, "bit", StringComparison.OrdinalIgnoreCase))
+                Replace(node, () => "(1 - (" + Emit(node.Expression) + "))");
         }
 
         public override void Visit(SelectScalarExpression node)
