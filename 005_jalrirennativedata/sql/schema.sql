@@ -2776,3 +2776,430 @@ BEGIN
     EXEC [dbo].[GenerateNotaFiscalConsignacao] @consignmentID, @serie, @natureza, @transportadora, @peso, @tipoFrete, @volumes, 1
 END
 GO
+
+-- ---- Stock movements (romaneios) and the notes of goods-out, goods-in and returns ----------------
+-- A romaneio is a StockIO (an [Object] coded as its document) with one StockIOItem per SKU and its quantity in
+-- StockIOSKU; a goods-out (SaleInvoice), goods-in (PurchaseInvoice) or sale (RetailTicket) points at it by StockIOID
+-- (a sale's returned items by StockIOTrocaID). StockIOPosting keeps what each romaneio has put into the store's stock
+-- (CPosicaoEstoque per SKU, CEstoque per product and colour), so that adjusting it again moves only the difference.
+CREATE TABLE [StockIOPosting] (
+    [StockIOID] uniqueidentifier NULL,
+    [SKUID] uniqueidentifier NULL,
+    [Qtty] int NULL
+);
+GO
+
+-- Brings the store's stock to what the romaneio now holds: its quantities out of (goods-out, sale) or into (goods-in,
+-- returned items, transit) the stock, nothing once cancelled (StatusCode 0, or its quantities zeroed by
+-- Romaneio.CancelRomaneio); less what it had already moved.
+CREATE PROCEDURE [dbo].[AdjustEstoqueRomaneio] @stockIOID uniqueidentifier
+AS
+BEGIN
+    DECLARE @lojaID uniqueidentifier, @loja varchar(100), @data datetime, @sinal int, @ativo int, @skuID uniqueidentifier, @quantidade int,
+        @produto varchar(100), @cor varchar(100), @corNome varchar(100), @posicao varchar(100), @posicaoNome varchar(100)
+    SELECT @lojaID = [BusinessUnitID], @data = coalesce([Date], getdate()), @ativo = CASE WHEN [StatusCode] = '0' THEN 0 ELSE 1 END
+        FROM [StockIO] WHERE [ID] = @stockIOID
+    IF @lojaID IS NULL
+    BEGIN
+        RAISERROR('Romaneio não encontrado.', 16, 1)
+        RETURN
+    END
+    SELECT @loja = [Code] FROM [Object] WHERE [ID] = @lojaID
+    SET @sinal = CASE WHEN EXISTS (SELECT 1 FROM [PurchaseInvoice] WHERE [StockIOID] = @stockIOID)
+        OR EXISTS (SELECT 1 FROM [RetailTicket] WHERE [StockIOTrocaID] = @stockIOID)
+        OR EXISTS (SELECT 1 FROM [TransitStore] WHERE [StockIOID] = @stockIOID) THEN 1 ELSE -1 END
+
+    DECLARE movimentos CURSOR FOR
+        SELECT m.[SKUID], sum(m.[Qtty]) FROM (
+                SELECT i.[SKUID], s.[Qtty] * @sinal * @ativo AS [Qtty]
+                    FROM [StockIOItem] i JOIN [StockIOSKU] s ON s.[StockIOItemID] = i.[ID]
+                    WHERE i.[StockIOID] = @stockIOID
+                UNION ALL
+                SELECT [SKUID], -[Qtty] FROM [StockIOPosting] WHERE [StockIOID] = @stockIOID) m
+            GROUP BY m.[SKUID]
+            HAVING sum(m.[Qtty]) <> 0
+    OPEN movimentos
+    FETCH NEXT FROM movimentos INTO @skuID, @quantidade
+    WHILE @@FETCH_STATUS = 0
+    BEGIN
+        SELECT @produto = NULL, @cor = NULL, @corNome = NULL, @posicao = NULL, @posicaoNome = NULL
+        SELECT @produto = coalesce(po.[Code], p.[Code]), @cor = v.[Code], @corNome = v.[Name], @posicao = g.[Code], @posicaoNome = g.[Name]
+            FROM [SKU] k
+                LEFT JOIN [Product] p ON p.[ID] = k.[ProductID]
+                LEFT JOIN [Object] po ON po.[ID] = k.[ProductID]
+                LEFT JOIN [ProductVariant] v ON v.[ID] = k.[ProductVariantID]
+                LEFT JOIN [GridOfProductItem] g ON g.[ID] = k.[GridOfProductItemID]
+            WHERE k.[ID] = @skuID
+
+        UPDATE [CPosicaoEstoque] SET [Quantidade] = coalesce([Quantidade], 0) + @quantidade, [AtualizadoEm] = getdate()
+            WHERE [Estoque.Filial.CodigoLoja] = @loja AND [SKU.ID] = @skuID
+        IF @@ROWCOUNT = 0
+            INSERT INTO [CPosicaoEstoque] ([Estoque.Filial.CodigoLoja], [Estoque.Produto.Codigo], [Estoque.Variante.Codigo], [SKU.ID],
+                    [SKU.Produto.Codigo], [SKU.Variante.Codigo], [SKU.Posicao.Codigo], [SKU.Posicao.Nome], [Quantidade], [AtualizadoEm])
+                VALUES (@loja, @produto, @cor, @skuID, @produto, @cor, @posicao, @posicaoNome, @quantidade, getdate())
+
+        UPDATE [CEstoque] SET [Quantidade] = coalesce([Quantidade], 0) + @quantidade,
+                [UltimaEntrada.Emissao] = CASE WHEN @sinal = 1 THEN @data ELSE [UltimaEntrada.Emissao] END,
+                [UltimaSaida.Emissao] = CASE WHEN @sinal = -1 THEN @data ELSE [UltimaSaida.Emissao] END
+            WHERE [Filial.CodigoLoja] = @loja AND [Produto.Codigo] = @produto AND [Variante.Codigo] = @cor
+        IF @@ROWCOUNT = 0
+            INSERT INTO [CEstoque] ([Filial.CodigoLoja], [Produto.Codigo], [Variante.Codigo], [Variante.Nome], [Quantidade], [UltimaEntrada.Emissao], [UltimaSaida.Emissao])
+                VALUES (@loja, @produto, @cor, @corNome, @quantidade, CASE WHEN @sinal = 1 THEN @data END, CASE WHEN @sinal = -1 THEN @data END)
+
+        FETCH NEXT FROM movimentos INTO @skuID, @quantidade
+    END
+    CLOSE movimentos
+    DEALLOCATE movimentos
+
+    DELETE FROM [StockIOPosting] WHERE [StockIOID] = @stockIOID
+    INSERT INTO [StockIOPosting] ([StockIOID], [SKUID], [Qtty])
+        SELECT @stockIOID, i.[SKUID], sum(s.[Qtty]) * @sinal * @ativo
+            FROM [StockIOItem] i JOIN [StockIOSKU] s ON s.[StockIOItemID] = i.[ID]
+            WHERE i.[StockIOID] = @stockIOID
+            GROUP BY i.[SKUID]
+END
+GO
+
+-- The romaneio of a document: a new one (coded as the document), or the one it has, emptied to be written again; in
+-- force (StatusCode 1). The caller writes its StockIOItem rows (SKU, quantity, price) and closes it with CloseRomaneio.
+CREATE PROCEDURE [dbo].[OpenRomaneio]
+    @romaneioID uniqueidentifier OUTPUT, @lojaID uniqueidentifier, @codigo varchar(100), @nome varchar(100), @data datetime = NULL, @notaID uniqueidentifier = NULL
+AS
+BEGIN
+    IF @romaneioID IS NULL
+    BEGIN
+        SET @romaneioID = newid()
+        INSERT INTO [Object] ([ID], [Code], [Name], [CreatedOn]) VALUES (@romaneioID, @codigo, @nome, getdate())
+        INSERT INTO [StockIO] ([ID], [BusinessUnitID], [Date], [InvoiceID], [StatusCode], [TotalQtty], [Total])
+            VALUES (@romaneioID, @lojaID, coalesce(@data, getdate()), @notaID, '1', 0, 0)
+    END
+    ELSE
+    BEGIN
+        DELETE FROM [StockIOSKU] WHERE [StockIOItemID] IN (SELECT [ID] FROM [StockIOItem] WHERE [StockIOID] = @romaneioID)
+        DELETE FROM [StockIOItem] WHERE [StockIOID] = @romaneioID
+        UPDATE [StockIO] SET [StatusCode] = '1', [InvoiceID] = coalesce(@notaID, [InvoiceID]) WHERE [ID] = @romaneioID
+    END
+END
+GO
+
+-- The quantities and totals of the romaneio's items, and the stock adjusted to them.
+CREATE PROCEDURE [dbo].[CloseRomaneio] @romaneioID uniqueidentifier
+AS
+BEGIN
+    INSERT INTO [StockIOSKU] ([StockIOItemID], [Qtty]) SELECT [ID], [Qtty] FROM [StockIOItem] WHERE [StockIOID] = @romaneioID
+    UPDATE [StockIO] SET
+            [TotalQtty] = (SELECT coalesce(sum([Qtty]), 0) FROM [StockIOItem] WHERE [StockIOID] = @romaneioID),
+            [Total] = (SELECT coalesce(sum([Total]), 0) FROM [StockIOItem] WHERE [StockIOID] = @romaneioID)
+        WHERE [ID] = @romaneioID
+    EXEC [dbo].[AdjustEstoqueRomaneio] @romaneioID
+END
+GO
+
+-- A goods-out closed (Saida.SetEncerrada): its romaneio from the sizes of its items (SaleInvoiceSKU), out of the
+-- sending store's stock.
+CREATE PROCEDURE [dbo].[GenerateRomaneioSaidaPOS] @saidaID uniqueidentifier
+AS
+BEGIN
+    DECLARE @lojaID uniqueidentifier, @romaneioID uniqueidentifier, @codigo varchar(100), @data datetime, @notaID uniqueidentifier
+    SELECT @lojaID = a.[BusinessUnitOriginID], @romaneioID = a.[StockIOID], @data = a.[Date], @notaID = a.[InvoiceID], @codigo = o.[Code]
+        FROM [SaleInvoice] a JOIN [Object] o ON o.[ID] = a.[ID]
+        WHERE a.[ID] = @saidaID
+    IF @lojaID IS NULL
+    BEGIN
+        RAISERROR('Saída não encontrada.', 16, 1)
+        RETURN
+    END
+    EXEC [dbo].[OpenRomaneio] @romaneioID OUTPUT, @lojaID, @codigo, 'Romaneio de saída', @data, @notaID
+    INSERT INTO [StockIOItem] ([ID], [StockIOID], [SKUID], [Qtty], [Price], [Amount], [Total])
+        SELECT newid(), @romaneioID, s.[SKUID], s.[Qtty], convert(numeric(14,2), i.[UnitPrice1]),
+                s.[Qtty] * convert(numeric(14,2), i.[UnitPrice1]), s.[Qtty] * convert(numeric(14,2), i.[UnitPrice1])
+            FROM [SaleInvoiceItem] i JOIN [SaleInvoiceSKU] s ON s.[SaleInvoiceItemID] = i.[ID]
+            WHERE i.[SaleInvoiceID] = @saidaID AND s.[SKUID] IS NOT NULL AND s.[Qtty] > 0
+    UPDATE [SaleInvoice] SET [StockIOID] = @romaneioID WHERE [ID] = @saidaID
+    EXEC [dbo].[CloseRomaneio] @romaneioID
+END
+GO
+
+-- A goods-in closed (Entrada.SetEncerrada): its romaneio from the sizes of its items (PurchaseInvoiceSKU), into the
+-- receiving store's stock.
+CREATE PROCEDURE [dbo].[GenerateRomaneioEntradaPOS] @entradaID uniqueidentifier
+AS
+BEGIN
+    DECLARE @lojaID uniqueidentifier, @romaneioID uniqueidentifier, @codigo varchar(100), @data datetime, @notaID uniqueidentifier
+    SELECT @lojaID = a.[BusinessUnitDestinationID], @romaneioID = a.[StockIOID], @data = a.[Date], @notaID = a.[InvoiceID], @codigo = o.[Code]
+        FROM [PurchaseInvoice] a JOIN [Object] o ON o.[ID] = a.[ID]
+        WHERE a.[ID] = @entradaID
+    IF @lojaID IS NULL
+    BEGIN
+        RAISERROR('Entrada não encontrada.', 16, 1)
+        RETURN
+    END
+    EXEC [dbo].[OpenRomaneio] @romaneioID OUTPUT, @lojaID, @codigo, 'Romaneio de entrada', @data, @notaID
+    INSERT INTO [StockIOItem] ([ID], [StockIOID], [SKUID], [Qtty], [Price], [Amount], [Total], [PurchaseInvoiceItemID])
+        SELECT newid(), @romaneioID, s.[SKUID], s.[Qtty], convert(numeric(14,2), i.[UnitPrice1]),
+                s.[Qtty] * convert(numeric(14,2), i.[UnitPrice1]), s.[Qtty] * convert(numeric(14,2), i.[UnitPrice1]), i.[ID]
+            FROM [PurchaseInvoiceItem] i JOIN [PurchaseInvoiceSKU] s ON s.[PurchaseInvoiceItemID] = i.[ID]
+            WHERE i.[PurchaseInvoiceID] = @entradaID AND s.[SKUID] IS NOT NULL AND s.[Qtty] > 0
+    UPDATE [PurchaseInvoice] SET [StockIOID] = @romaneioID WHERE [ID] = @entradaID
+    EXEC [dbo].[CloseRomaneio] @romaneioID
+END
+GO
+
+-- A sale (RetailTicket): the romaneio of what it sold, out of the store's stock (StockIOID), and the one of the items
+-- the client brought back (IsChanged), into it (StockIOTrocaID); cancelled items move nothing.
+CREATE PROCEDURE [dbo].[GenerateRomaneioVendaVarejo] @vendaID uniqueidentifier
+AS
+BEGIN
+    DECLARE @lojaID uniqueidentifier, @romaneioID uniqueidentifier, @trocaID uniqueidentifier, @codigo varchar(100), @data datetime, @notaID uniqueidentifier
+    SELECT @lojaID = a.[BusinessUnitID], @romaneioID = a.[StockIOID], @trocaID = a.[StockIOTrocaID], @data = a.[DateOfIssue], @notaID = a.[InvoiceID], @codigo = o.[Code]
+        FROM [RetailTicket] a JOIN [Object] o ON o.[ID] = a.[ID]
+        WHERE a.[ID] = @vendaID
+    IF @lojaID IS NULL
+    BEGIN
+        RAISERROR('Venda não encontrada.', 16, 1)
+        RETURN
+    END
+    IF @romaneioID IS NOT NULL OR EXISTS (SELECT 1 FROM [RetailTicketItem] WHERE [RetailTicketID] = @vendaID AND coalesce([IsChanged], 0) = 0)
+    BEGIN
+        EXEC [dbo].[OpenRomaneio] @romaneioID OUTPUT, @lojaID, @codigo, 'Romaneio de venda', @data, @notaID
+        INSERT INTO [StockIOItem] ([ID], [StockIOID], [SKUID], [Qtty], [Price], [Amount], [Total])
+            SELECT newid(), @romaneioID, [SKUID], [Qtty], [UnitPrice], [Amount], [Amount]
+                FROM [RetailTicketItem]
+                WHERE [RetailTicketID] = @vendaID AND coalesce([IsChanged], 0) = 0 AND coalesce([IsCancelled], 0) = 0 AND [SKUID] IS NOT NULL AND [Qtty] > 0
+        UPDATE [RetailTicket] SET [StockIOID] = @romaneioID WHERE [ID] = @vendaID
+        EXEC [dbo].[CloseRomaneio] @romaneioID
+    END
+    IF @trocaID IS NOT NULL OR EXISTS (SELECT 1 FROM [RetailTicketItem] WHERE [RetailTicketID] = @vendaID AND [IsChanged] = 1)
+    BEGIN
+        EXEC [dbo].[OpenRomaneio] @trocaID OUTPUT, @lojaID, @codigo, 'Romaneio de troca', @data, NULL
+        INSERT INTO [StockIOItem] ([ID], [StockIOID], [SKUID], [Qtty], [Price], [Amount], [Total])
+            SELECT newid(), @trocaID, [SKUID], [Qtty], [UnitPrice], [Amount], [Amount]
+                FROM [RetailTicketItem]
+                WHERE [RetailTicketID] = @vendaID AND [IsChanged] = 1 AND coalesce([IsCancelled], 0) = 0 AND [SKUID] IS NOT NULL AND [Qtty] > 0
+        UPDATE [RetailTicket] SET [StockIOTrocaID] = @trocaID WHERE [ID] = @vendaID
+        EXEC [dbo].[CloseRomaneio] @trocaID
+    END
+END
+GO
+
+-- A note of the store's company, waiting to be sent (eDocStatusCode 2), with the next number of the series
+-- (SequenciaNotaFiscal, as GenerateNotaFiscalConsignacao takes it); the caller writes its items and totals
+-- (TotalizeNotaFiscal).
+CREATE PROCEDURE [dbo].[InsertNotaFiscal]
+    @notaID uniqueidentifier OUTPUT, @empresaID uniqueidentifier, @serie varchar(10), @natureza varchar(10), @entrada bit,
+    @origemID uniqueidentifier, @destinoID uniqueidentifier, @clienteID uniqueidentifier, @nome varchar(100),
+    @frete numeric(14,2) = 0, @volumes varchar(10) = NULL, @notas varchar(max) = NULL
+AS
+BEGIN
+    DECLARE @serieNFID uniqueidentifier, @sequenciaID uniqueidentifier, @numero int
+    SELECT TOP 1 @serieNFID = [ID] FROM [CSerieNF] WHERE [Codigo] = @serie
+    IF @serieNFID IS NULL
+    BEGIN
+        RAISERROR('Série de nota fiscal não encontrada.', 16, 1)
+        RETURN
+    END
+    SELECT @sequenciaID = [ID], @numero = [Ultima] + 1
+        FROM [SequenciaNotaFiscal] WHERE [Filial.Empresa.ID] = @empresaID AND [SerieNF.ID] = @serieNFID
+    IF @sequenciaID IS NULL
+    BEGIN
+        SET @numero = 1
+        INSERT INTO [SequenciaNotaFiscal] ([ID], [Filial.Empresa.ID], [SerieNF.ID], [Ultima], [Ativa]) VALUES (newid(), @empresaID, @serieNFID, @numero, 1)
+    END
+    ELSE
+        UPDATE [SequenciaNotaFiscal] SET [Ultima] = @numero WHERE [ID] = @sequenciaID
+
+    SET @notaID = newid()
+    INSERT INTO [Object] ([ID], [Code], [Name], [CreatedOn]) VALUES (@notaID, convert(varchar(16), @numero), @nome, getdate())
+    INSERT INTO [Invoice] ([ID], [InvoiceSerieID], [InvoiceSerieCode], [DateOfIssue], [MovementDate], [CustomerID],
+            [BusinessPartnerOriginID], [BusinessPartnerDestinationID], [TaxOperationID], [IOTypeCode], [FreightAmount], [VolumeQuantity], [Notes],
+            [IsCancelled], [IsDraft], [IsPrinted], [eDocStatusCode])
+        VALUES (@notaID, @serieNFID, @serie, getdate(), getdate(), @clienteID, @origemID, @destinoID,
+            (SELECT TOP 1 [ID] FROM [CNaturezaOperacao] WHERE [Codigo] = @natureza), CASE WHEN @entrada = 1 THEN 'E' ELSE 'S' END,
+            coalesce(@frete, 0), coalesce(nullif(@volumes, ''), '0'), @notas, 0, 0, 0, 2)
+END
+GO
+
+CREATE PROCEDURE [dbo].[TotalizeNotaFiscal] @notaID uniqueidentifier
+AS
+BEGIN
+    UPDATE [Invoice] SET
+            [Quantity] = (SELECT convert(int, coalesce(sum([Quantity]), 0)) FROM [InvoiceItem] WHERE [InvoiceID] = @notaID),
+            [ItensAmount] = (SELECT coalesce(sum([Amount]), 0) FROM [InvoiceItem] WHERE [InvoiceID] = @notaID),
+            [Amount] = (SELECT coalesce(sum([Amount]), 0) FROM [InvoiceItem] WHERE [InvoiceID] = @notaID) + coalesce([FreightAmount], 0)
+        WHERE [ID] = @notaID
+END
+GO
+
+-- The note of a goods-out (Saida.GerarNotaSaida: transfer to another store, return to a supplier) or of a consumable
+-- sent (Consumivel.GerarNotaConsumivel): from the sending store to the destination (store, supplier or client), the
+-- items by size (SaleInvoiceSKU, else the item), freight and volumes; the goods-out (and its romaneio) then point at
+-- it. A goods-out with a note not cancelled gets no second one. Gives the note's ID.
+CREATE PROCEDURE [dbo].[GenerateNotaFiscalTransferencia]
+    @saidaID uniqueidentifier, @serie varchar(10), @natureza varchar(10), @transportadora varchar(36) = NULL, @pesoBruto varchar(20) = NULL,
+    @pesoLiquido varchar(20) = NULL, @tipoFrete varchar(10) = NULL, @volumes varchar(10) = NULL, @informacaoAdicional varchar(max) = NULL,
+    @frete varchar(20) = NULL, @indicaPresencial varchar(10) = NULL, @consumivel bit = 0
+AS
+BEGIN
+    DECLARE @lojaID uniqueidentifier, @destinoID uniqueidentifier, @clienteID uniqueidentifier, @notaAtualID uniqueidentifier, @notaID uniqueidentifier
+    SELECT @lojaID = [BusinessUnitOriginID], @destinoID = coalesce([BusinessPartnerDestinationID], [CONSUMERID]), @clienteID = [CONSUMERID],
+            @notaAtualID = [InvoiceID]
+        FROM [SaleInvoice] WHERE [ID] = @saidaID
+    IF @lojaID IS NULL
+    BEGIN
+        RAISERROR('Saída não encontrada.', 16, 1)
+        RETURN
+    END
+    IF EXISTS (SELECT 1 FROM [Invoice] WHERE [ID] = @notaAtualID AND coalesce([IsCancelled], 0) = 0)
+    BEGIN
+        RAISERROR('A saída já tem nota fiscal.', 16, 1)
+        RETURN
+    END
+    EXEC [dbo].[InsertNotaFiscal] @notaID OUTPUT, @lojaID, @serie, @natureza, 0, @lojaID, @destinoID, @clienteID, 'Nota fiscal de saída',
+        @frete, @volumes, @informacaoAdicional
+    INSERT INTO [InvoiceItem] ([ID], [InvoiceID], [Sequence], [SKUID], [ProductVariantID], [Quantity], [UnitPrice], [Amount])
+        SELECT newid(), @notaID, row_number() OVER (ORDER BY i.[ID], s.[ID]), s.[SKUID], i.[ProductVariantID], coalesce(s.[Qtty], i.[Qtty]),
+                convert(numeric(14,2), i.[UnitPrice1]), coalesce(s.[Qtty], i.[Qtty]) * convert(numeric(14,2), i.[UnitPrice1])
+            FROM [SaleInvoiceItem] i LEFT JOIN [SaleInvoiceSKU] s ON s.[SaleInvoiceItemID] = i.[ID]
+            WHERE i.[SaleInvoiceID] = @saidaID AND coalesce(s.[Qtty], i.[Qtty]) > 0
+    EXEC [dbo].[TotalizeNotaFiscal] @notaID
+    UPDATE [SaleInvoice] SET [InvoiceID] = @notaID, [invoicecode] = (SELECT [Code] FROM [Object] WHERE [ID] = @notaID), [InvoiceSerieCode] = @serie,
+            [SHIPPERID] = coalesce(convert(uniqueidentifier, nullif(@transportadora, '')), [SHIPPERID])
+        WHERE [ID] = @saidaID
+    UPDATE [StockIO] SET [InvoiceID] = @notaID WHERE [ID] = (SELECT [StockIOID] FROM [SaleInvoice] WHERE [ID] = @saidaID)
+    SELECT @notaID
+END
+GO
+
+-- The note of a consumable received (Consumivel.GerarNotaConsumivel, a PurchaseInvoice): the store issues it (the
+-- store is BusinessPartnerOriginID there, else BusinessUnitDestinationID), from the other party into the store.
+CREATE PROCEDURE [dbo].[GenerateNotaFiscalEntrada]
+    @entradaID uniqueidentifier, @serie varchar(10), @natureza varchar(10), @transportadora varchar(36) = NULL, @pesoBruto varchar(20) = NULL,
+    @pesoLiquido varchar(20) = NULL, @tipoFrete varchar(10) = NULL, @volumes varchar(10) = NULL, @informacaoAdicional varchar(max) = NULL,
+    @frete varchar(20) = NULL, @indicaPresencial varchar(10) = NULL, @consumivel bit = 0
+AS
+BEGIN
+    DECLARE @lojaID uniqueidentifier, @origemID uniqueidentifier, @clienteID uniqueidentifier, @notaAtualID uniqueidentifier, @notaID uniqueidentifier
+    SELECT @lojaID = CASE WHEN bu.[ID] IS NOT NULL THEN a.[BusinessPartnerOriginID] ELSE a.[BusinessUnitDestinationID] END,
+            @origemID = coalesce(CASE WHEN bu.[ID] IS NOT NULL THEN a.[BusinessUnitDestinationID] ELSE a.[BusinessPartnerOriginID] END, a.[CONSUMERID]),
+            @clienteID = a.[CONSUMERID], @notaAtualID = a.[InvoiceID]
+        FROM [PurchaseInvoice] a LEFT JOIN [BusinessUnit] bu ON bu.[ID] = a.[BusinessPartnerOriginID]
+        WHERE a.[ID] = @entradaID
+    IF @lojaID IS NULL
+    BEGIN
+        RAISERROR('Entrada não encontrada.', 16, 1)
+        RETURN
+    END
+    IF EXISTS (SELECT 1 FROM [Invoice] WHERE [ID] = @notaAtualID AND coalesce([IsCancelled], 0) = 0)
+    BEGIN
+        RAISERROR('A entrada já tem nota fiscal.', 16, 1)
+        RETURN
+    END
+    EXEC [dbo].[InsertNotaFiscal] @notaID OUTPUT, @lojaID, @serie, @natureza, 1, @origemID, @lojaID, @clienteID, 'Nota fiscal de entrada',
+        @frete, @volumes, @informacaoAdicional
+    INSERT INTO [InvoiceItem] ([ID], [InvoiceID], [Sequence], [SKUID], [ProductVariantID], [Quantity], [UnitPrice], [Amount])
+        SELECT newid(), @notaID, row_number() OVER (ORDER BY i.[ID], s.[ID]), s.[SKUID], i.[ProductVariantID], coalesce(s.[Qtty], i.[Qtty]),
+                convert(numeric(14,2), i.[UnitPrice1]), coalesce(s.[Qtty], i.[Qtty]) * convert(numeric(14,2), i.[UnitPrice1])
+            FROM [PurchaseInvoiceItem] i LEFT JOIN [PurchaseInvoiceSKU] s ON s.[PurchaseInvoiceItemID] = i.[ID]
+            WHERE i.[PurchaseInvoiceID] = @entradaID AND coalesce(s.[Qtty], i.[Qtty]) > 0
+    EXEC [dbo].[TotalizeNotaFiscal] @notaID
+    UPDATE [PurchaseInvoice] SET [InvoiceID] = @notaID, [invoicecode] = (SELECT [Code] FROM [Object] WHERE [ID] = @notaID), [InvoiceSerieCode] = @serie,
+            [SHIPPERID] = coalesce(convert(uniqueidentifier, nullif(@transportadora, '')), [SHIPPERID])
+        WHERE [ID] = @entradaID
+    UPDATE [StockIO] SET [InvoiceID] = @notaID WHERE [ID] = (SELECT [StockIOID] FROM [PurchaseInvoice] WHERE [ID] = @entradaID)
+    SELECT @notaID
+END
+GO
+
+-- The return note of items a client brought back (NFeDevolucao.EmitirNota): @ItemTrocaID is the returned item
+-- (RetailTicketItem, POS.NFETrocaPorItem) or the sale (RetailTicket) whose returned items go together. From the client
+-- into the store, series POS.SerieNFETroca and nature POS.NaturezaTrocaNFe, referring to the keys of the sale notes
+-- the items came from (changedkeyreferenced); the items then point at it (ChangedInvoiceID). Items that have their
+-- note already give that one (it is sent again). Gives the note's ID.
+CREATE PROCEDURE [dbo].[GenerateNotaFiscalVendaTroca] @ItemTrocaID uniqueidentifier
+AS
+BEGIN
+    DECLARE @vendaID uniqueidentifier, @lojaID uniqueidentifier, @clienteID uniqueidentifier, @notaID uniqueidentifier,
+        @serie varchar(10), @natureza varchar(10)
+    SELECT @vendaID = [RetailTicketID] FROM [RetailTicketItem] WHERE [ID] = @ItemTrocaID
+    SELECT @lojaID = [BusinessUnitID], @clienteID = [CustomerID] FROM [RetailTicket] WHERE [ID] = coalesce(@vendaID, @ItemTrocaID)
+    IF @lojaID IS NULL
+    BEGIN
+        RAISERROR('Venda não encontrada.', 16, 1)
+        RETURN
+    END
+    SELECT TOP 1 @notaID = [ChangedInvoiceID] FROM [RetailTicketItem]
+        WHERE ([ID] = @ItemTrocaID OR [RetailTicketID] = @ItemTrocaID) AND [IsChanged] = 1 AND coalesce([IsCancelled], 0) = 0 AND [ChangedInvoiceID] IS NOT NULL
+    IF @notaID IS NOT NULL
+    BEGIN
+        SELECT @notaID
+        RETURN
+    END
+    IF NOT EXISTS (SELECT 1 FROM [RetailTicketItem] WHERE ([ID] = @ItemTrocaID OR [RetailTicketID] = @ItemTrocaID) AND [IsChanged] = 1 AND coalesce([IsCancelled], 0) = 0)
+    BEGIN
+        RAISERROR('Nenhum item trocado para a nota de devolução.', 16, 1)
+        RETURN
+    END
+    SELECT @serie = [Value] FROM [Parameter] WHERE [Name] = 'POS.SerieNFETroca'
+    SELECT @natureza = [Value] FROM [Parameter] WHERE [Name] = 'POS.NaturezaTrocaNFe'
+    EXEC [dbo].[InsertNotaFiscal] @notaID OUTPUT, @lojaID, @serie, @natureza, 1, @clienteID, @lojaID, @clienteID, 'Devolução de venda'
+    INSERT INTO [InvoiceItem] ([ID], [InvoiceID], [Sequence], [SKUID], [ProductVariantID], [Quantity], [UnitPrice], [Amount])
+        SELECT newid(), @notaID, row_number() OVER (ORDER BY t.[Sequence], t.[ID]), t.[SKUID], k.[ProductVariantID], t.[Qtty], t.[UnitPrice],
+                coalesce(t.[Amount], t.[Qtty] * t.[UnitPrice])
+            FROM [RetailTicketItem] t LEFT JOIN [SKU] k ON k.[ID] = t.[SKUID]
+            WHERE (t.[ID] = @ItemTrocaID OR t.[RetailTicketID] = @ItemTrocaID) AND t.[IsChanged] = 1 AND coalesce(t.[IsCancelled], 0) = 0
+    INSERT INTO [InvoiceReference] ([InvoiceID], [InvoiceKey])
+        SELECT DISTINCT @notaID, [changedkeyreferenced] FROM [RetailTicketItem]
+            WHERE ([ID] = @ItemTrocaID OR [RetailTicketID] = @ItemTrocaID) AND [IsChanged] = 1 AND coalesce([IsCancelled], 0) = 0
+                AND coalesce([changedkeyreferenced], '') <> ''
+    UPDATE [RetailTicketItem] SET [ChangedInvoiceID] = @notaID
+        WHERE ([ID] = @ItemTrocaID OR [RetailTicketID] = @ItemTrocaID) AND [IsChanged] = 1 AND coalesce([IsCancelled], 0) = 0
+    EXEC [dbo].[TotalizeNotaFiscal] @notaID
+    SELECT @notaID
+END
+GO
+
+-- A consignment closed with what stayed with the client (Consignacao.ConverterConsignacao, Reserva.ConverterReserva):
+-- its items become a pre-sale order (RetailOrder, TipoPedido.PreVenda, Concluído: waiting at the cash register) of the
+-- consignment's store, client, seller and price table, numbered as Pedido.GetNextPed numbers the store's orders (the
+-- sequence and code mask of the orders' class). Gives the order's number; nothing stayed, no order.
+CREATE PROCEDURE [dbo].[ConvertConsignment] @consignmentID uniqueidentifier
+AS
+BEGIN
+    DECLARE @lojaID uniqueidentifier, @clienteID uniqueidentifier, @vendedorID uniqueidentifier, @tabelaID uniqueidentifier,
+        @pedidoID uniqueidentifier, @codigo varchar(36), @sequencia int, @mascara varchar(36), @digitos int
+    SELECT @lojaID = [BusinessUnitID], @clienteID = [CustomerID], @vendedorID = [SellerID], @tabelaID = [PriceTableID]
+        FROM [Consignment] WHERE [ID] = @consignmentID
+    IF @lojaID IS NULL
+    BEGIN
+        RAISERROR('Consignação não encontrada.', 16, 1)
+        RETURN
+    END
+    IF NOT EXISTS (SELECT 1 FROM [consignmentitem] WHERE [consignmentid] = @consignmentID AND [Quantity] > 0)
+        RETURN
+
+    SELECT @sequencia = coalesce([Sequence], 0) + 1, @mascara = [codemask] FROM [class] WHERE [ID] = '836653D2-EB85-4731-A1CD-D2F6F1869B3F'
+    IF @sequencia IS NULL
+        SELECT @sequencia = coalesce(max(convert(int, o.[Code])), 0) + 1
+            FROM [RetailOrder] r JOIN [Object] o ON o.[ID] = r.[ID] WHERE isnumeric(o.[Code]) = 1
+    ELSE
+        UPDATE [class] SET [Sequence] = @sequencia WHERE [ID] = '836653D2-EB85-4731-A1CD-D2F6F1869B3F'
+    -- the mask's zeros after the index ('{0:00000000}'): as many digits; no mask, eight
+    SET @digitos = CASE WHEN @mascara IS NULL THEN 8 ELSE len(@mascara) - len(replace(@mascara, '0', '')) - 1 END
+    SET @codigo = CASE WHEN @digitos > 0 THEN right(replicate('0', @digitos) + convert(varchar(12), @sequencia), @digitos) ELSE convert(varchar(12), @sequencia) END
+
+    SET @pedidoID = newid()
+    INSERT INTO [Object] ([ID], [ClassID], [Code], [Name], [Description], [CreatedOn], [ModifiedOn])
+        VALUES (@pedidoID, '836653D2-EB85-4731-A1CD-D2F6F1869B3F', @codigo, @codigo, 'Consignação ' + (SELECT [Code] FROM [Object] WHERE [ID] = @consignmentID), getdate(), getdate())
+    INSERT INTO [RetailOrder] ([ID], [TypeCode], [BusinessUnitID], [CustomerID], [SellerID], [PriceTableID], [TotalQtty], [CancelledQtty],
+            [Subtotal], [Total], [TotalDiscount], [DiscountRate], [ChangeQtty], [ChangeAmount], [PaidAmount], [StatusCode], [StartedOn], [DateOfIssue], [IsAutoNumber])
+        SELECT @pedidoID, '7', @lojaID, @clienteID, @vendedorID, @tabelaID, sum([Quantity]), 0,
+                sum([Amount]), sum([Amount]), '0', 0, 0, 0, 0, '1', getdate(), convert(varchar(10), getdate(), 120), 1
+            FROM [consignmentitem] WHERE [consignmentid] = @consignmentID AND [Quantity] > 0
+    INSERT INTO [RetailOrderItem] ([ID], [RetailOrderID], [Sequence], [SKUID], [Qtty], [UnitPrice], [NetPrice], [Amount], [SellerID],
+            [DiscountRate], [IsCancelled], [IsChanged])
+        SELECT newid(), @pedidoID, convert(varchar(10), row_number() OVER (ORDER BY [ID])), [SKUID], [Quantity], [UnitPrice], [UnitPrice], [Amount], @vendedorID,
+                0, 0, 0
+            FROM [consignmentitem] WHERE [consignmentid] = @consignmentID AND [Quantity] > 0
+    SELECT @codigo
+END
+GO
