@@ -338,7 +338,15 @@ CREATE TABLE [CImposto] (
 
 CREATE TABLE [CImpostoItemNotaFiscal] (
     [Imposto.ID] uniqueidentifier NULL,
-    [Item.ID] uniqueidentifier NULL
+    [Item.ID] uniqueidentifier NULL,
+    [Imposto.Codigo] int NULL,
+    [Imposto.Nome] varchar(100) NULL,
+    [BaseCalculo] numeric(14,2) NULL,
+    [Aliquota] numeric(14,2) NULL,
+    [AliquotaBase] numeric(14,2) NULL,
+    [PercentualReducaoAliquota] numeric(14,2) NULL,
+    [Valor] numeric(14,2) NULL,
+    [SituacaoTributaria.Codigo] varchar(100) NULL
 );
 
 CREATE TABLE [citemcomposicaoimposto] (
@@ -3201,5 +3209,28 @@ BEGIN
                 0, 0, 0
             FROM [consignmentitem] WHERE [consignmentid] = @consignmentID AND [Quantity] > 0
     SELECT @codigo
+END
+GO
+
+-- The taxes of the items of a consumable's note (Consumivel.GetImpostoValores): @consumivelID is the consumable
+-- (SaleInvoice or PurchaseInvoice) or its note; each tax of each item (CImpostoItemNotaFiscal of its CItemNotaFiscal),
+-- the item by print sequence and size position, with its rate (the item's, else the tax's standard one), base and value.
+CREATE PROCEDURE [dbo].[LX_CONSUMIVEL_IMPOSTOS] @consumivelID uniqueidentifier
+AS
+BEGIN
+    DECLARE @notaID uniqueidentifier
+    SELECT @notaID = [InvoiceID] FROM [SaleInvoice] WHERE [ID] = @consumivelID
+    IF @notaID IS NULL
+        SELECT @notaID = [InvoiceID] FROM [PurchaseInvoice] WHERE [ID] = @consumivelID
+    SET @notaID = coalesce(@notaID, @consumivelID)
+    SELECT b.[NotaFiscal.Codigo] AS [codigo], a.[Imposto.Nome] AS [nome_imposto], b.[Sequencia] AS [item_impressao],
+            b.[Posicao.Codigo] AS [sub_item_tamanho], a.[Imposto.Codigo] AS [id_imposto],
+            coalesce(nullif(a.[AliquotaBase], 0), a.[Aliquota], c.[AliquotaPadrao]) AS [taxa_imposto],
+            CASE WHEN coalesce(a.[Valor], 0) > 0 THEN 1 ELSE 0 END AS [incidencia], a.[Valor] AS [valor_imposto], a.[BaseCalculo] AS [base_imposto]
+        FROM [CImpostoItemNotaFiscal] a
+            JOIN [CItemNotaFiscal] b ON b.[ID] = a.[Item.ID]
+            LEFT JOIN [CImposto] c ON c.[ID] = a.[Imposto.ID]
+        WHERE b.[NotaFiscal.ID] = @notaID
+        ORDER BY b.[Sequencia], b.[Posicao.Codigo], a.[Imposto.Codigo]
 END
 GO
