@@ -175,7 +175,8 @@ namespace jalriren.stubs.sqlserver
             var name = node.FunctionName.Value.ToUpperInvariant();
             if (node.CallTarget is MultiPartIdentifierCallTarget && !BuiltInUserFunctions.Contains(name))
             {
-                Replace(node, () => "tsql_udf('" + node.FunctionName.Value + "'" + string.Concat(node.Parameters.Select(x => ", " + Emit(x))) + ")");
+                // DEFAULT as an argument: the function's own default for that parameter (tsql_default, taken by CallFunction)
+                Replace(node, () => "tsql_udf('" + node.FunctionName.Value + "'" + string.Concat(node.Parameters.Select(x => ", " + (x is DefaultLiteral ? "tsql_default()" : Emit(x)))) + ")");
                 return;
             }
             switch (name)
