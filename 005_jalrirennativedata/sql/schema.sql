@@ -4,7 +4,7 @@
 -- Where a bare column in a join could belong to several tables, it was placed in one of them.
 -- The C* objects (CPedidoVarejo, CVendaVarejo ...) are views over the English-named tables in the
 -- product database; their definitions are not in the repository. Those over what the layer writes (CFilial,
--- CEmpresa, CSerieNF, CNotaFiscal, CContato, CVendedor, CTerminal, CLancamentoCaixa, CVendaVarejo) are views at
+-- CEmpresa, CSerieNF, CNotaFiscal, CItemNotaFiscal, CContato, CVendedor, CTerminal, CLancamentoCaixa, CVendaVarejo) are views at
 -- the end of this script; the others are still declared as tables with the dotted column names the layer reads.
 -- The tables and columns of the later code (authorisation log, card operators, correction letters,
 -- ConfigTerminal, print queues of pin codes and of reservations/consignments, promotion engine, OMNI orders
@@ -382,20 +382,6 @@ CREATE TABLE [CItemEntrada] (
 
 CREATE TABLE [citeminventario] (
     [Inventario.id] uniqueidentifier NULL
-);
-
-CREATE TABLE [CItemNotaFiscal] (
-    [ComposicaoImposto.ID] uniqueidentifier NULL,
-    [Fisco.NCM.Codigo] varchar(100) NULL,
-    [ID] uniqueidentifier NULL DEFAULT (newid()),
-    [NotaFiscal.Codigo] varchar(100) NULL,
-    [NotaFiscal.Emitente.Filial.CodigoLoja] varchar(100) NULL,
-    [NotaFiscal.ID] uniqueidentifier NULL,
-    [NotaFiscal.Serie.Codigo] varchar(100) NULL,
-    [Posicao.Codigo] int NULL,
-    [Referencia] varchar(100) NULL,
-    [Sequencia] int NULL,
-    [Variante.Codigo] varchar(100) NULL
 );
 
 CREATE TABLE [CItemPedidoVarejo] (
@@ -2627,6 +2613,29 @@ FROM [Invoice] a
     LEFT JOIN [BusinessPartner] dp ON dp.[ID] = a.[BusinessPartnerDestinationID]
     LEFT JOIN [Address] da ON da.[ID] = dp.[shipToID]
     LEFT JOIN [CNaturezaOperacao] n ON n.[ID] = a.[TaxOperationID];
+
+GO
+CREATE VIEW [CItemNotaFiscal] AS
+SELECT i.[ID], i.[InvoiceID] AS [NotaFiscal.ID], no.[Code] AS [NotaFiscal.Codigo], a.[InvoiceSerieCode] AS [NotaFiscal.Serie.Codigo],
+    eo.[Code] AS [NotaFiscal.Emitente.Filial.CodigoLoja], i.[Sequence] AS [Sequencia], convert(int, g.[Code]) AS [Posicao.Codigo],
+    coalesce(po.[Code], p.[Code]) AS [Codigo], coalesce(cp.[Nome], po.[Name]) AS [Nome], coalesce(po.[Code], p.[Code]) AS [Referencia],
+    v.[Code] AS [Variante.Codigo], convert(varchar(10), n.[Codigo]) AS [CFOP], cp.[Unidade.Nome],
+    cast(null as uniqueidentifier) AS [ComposicaoImposto.ID], cast(null as varchar(100)) AS [ComposicaoImposto.Codigo],
+    cp.[Fisco.NCM.Codigo], cast(null as varchar(100)) AS [Fisco.SubstituicaoTributaria.Codigo], cast(null as varchar(100)) AS [Fisco.SituacaoTributaria.Codigo],
+    cast(null as varchar(100)) AS [SituacaoTributariaIBSCBS], cast(null as varchar(100)) AS [ClassificacaoTributariaIBSCBS],
+    (select max(r.[InvoiceKey]) from [InvoiceReference] r where r.[InvoiceID] = i.[InvoiceID]) AS [SEFAZ.ChaveNotaReferenciada],
+    i.[Quantity] AS [Quantidade], i.[UnitPrice] AS [PrecoLiquido], cast(0 as numeric(14,2)) AS [DescontoUnitario], i.[Amount] AS [ValorTotal]
+FROM [InvoiceItem] i
+    JOIN [Invoice] a ON a.[ID] = i.[InvoiceID]
+    JOIN [Object] no ON no.[ID] = a.[ID]
+    LEFT JOIN [Object] eo ON eo.[ID] = a.[BusinessPartnerOriginID]
+    LEFT JOIN [CNaturezaOperacao] n ON n.[ID] = a.[TaxOperationID]
+    LEFT JOIN [SKU] s ON s.[ID] = i.[SKUID]
+    LEFT JOIN [Product] p ON p.[ID] = s.[ProductID]
+    LEFT JOIN [Object] po ON po.[ID] = s.[ProductID]
+    LEFT JOIN [CProduto] cp ON cp.[ID] = s.[ProductID]
+    LEFT JOIN [ProductVariant] v ON v.[ID] = coalesce(i.[ProductVariantID], s.[ProductVariantID])
+    LEFT JOIN [GridOfProductItem] g ON g.[ID] = s.[GridOfProductItemID];
 
 GO
 CREATE VIEW [CContato] AS
