@@ -4,7 +4,7 @@
 -- Where a bare column in a join could belong to several tables, it was placed in one of them.
 -- The C* objects (CPedidoVarejo, CVendaVarejo ...) are views over the English-named tables in the
 -- product database; their definitions are not in the repository. Those over what the layer writes (CFilial,
--- CEmpresa, CSerieNF, CNotaFiscal, CItemNotaFiscal, CContato, CVendedor, CTerminal, CLancamentoCaixa, CVendaVarejo) are views at
+-- CEmpresa, CSerieNF, CNotaFiscal, CItemNotaFiscal, CContato, CVendedor, CTerminal, CLancamentoCaixa, CVendaVarejo, CSaida) are views at
 -- the end of this script; the others are still declared as tables with the dotted column names the layer reads.
 -- The tables and columns of the later code (authorisation log, card operators, correction letters,
 -- ConfigTerminal, print queues of pin codes and of reservations/consignments, promotion engine, OMNI orders
@@ -876,34 +876,6 @@ CREATE TABLE [CProduto] (
     [Unidade] varchar(100) NULL,
     [Unidade.Nome] varchar(100) NULL,
     [VariacaoPreco] int NULL
-);
-
-CREATE TABLE [CSaida] (
-    [Codigo] int NULL,
-    [DESCRICAO] varchar(100) NULL,
-    [Destinatario.Codigo] varchar(100) NULL,
-    [Destinatario.Nome] varchar(100) NULL,
-    [EMISSAO] datetime NULL,
-    [Emitente.CodigoLoja] varchar(100) NULL,
-    [Emitente.empresa.codigo] varchar(100) NULL,
-    [Emitente.empresa.nome] varchar(100) NULL,
-    [ID] uniqueidentifier NULL DEFAULT (newid()),
-    [IndicaDevolucao] bit NULL,
-    [ModificadoEm] datetime NULL,
-    [NotaFiscal.Codigo] varchar(100) NULL,
-    [NotaFiscal.Sefaz.Chave] varchar(100) NULL,
-    [NotaFiscal.Sefaz.Status] varchar(100) NULL,
-    [NotaFiscal.Serie.Codigo] varchar(100) NULL,
-    [Quantidade] int NULL,
-    [RESPONSAVEL] varchar(100) NULL,
-    [Romaneio.Codigo] varchar(100) NULL,
-    [Romaneio.ID] uniqueidentifier NULL,
-    [STATUS] int NULL,
-    [TabelaPreco.Codigo] varchar(100) NULL,
-    [TabelaPreco.Nome] varchar(100) NULL,
-    [TipoEntradaSaida.Codigo] varchar(100) NULL,
-    [TipoEntradaSaida.Descricao] varchar(100) NULL,
-    [ValorTotal] numeric(14,2) NULL
 );
 
 CREATE TABLE [CSKU] (
@@ -2636,6 +2608,24 @@ FROM [InvoiceItem] i
     LEFT JOIN [CProduto] cp ON cp.[ID] = s.[ProductID]
     LEFT JOIN [ProductVariant] v ON v.[ID] = coalesce(i.[ProductVariantID], s.[ProductVariantID])
     LEFT JOIN [GridOfProductItem] g ON g.[ID] = s.[GridOfProductItemID];
+
+GO
+CREATE VIEW [CSaida] AS
+SELECT a.[ID], o.[Code] AS [Codigo], o.[Description] AS [DESCRICAO], o.[ModifiedOn] AS [ModificadoEm], a.[Date] AS [EMISSAO],
+    bo.[Code] AS [Emitente.CodigoLoja], bo.[Code] AS [Emitente.Empresa.Codigo], bo.[Name] AS [Emitente.Empresa.Nome],
+    do.[Code] AS [Destinatario.Codigo], do.[Name] AS [Destinatario.Nome], a.[IndicaDevolucao], a.[RESPONSAVEL],
+    convert(int, coalesce(a.[StatusMovimentacao], 0)) AS [STATUS], convert(int, a.[TotalQtty]) AS [Quantidade], a.[Total] AS [ValorTotal],
+    nf.[Codigo] AS [NotaFiscal.Codigo], nf.[Serie.Codigo] AS [NotaFiscal.Serie.Codigo], nf.[Sefaz.Chave] AS [NotaFiscal.Sefaz.Chave], nf.[Sefaz.Status] AS [NotaFiscal.Sefaz.Status],
+    a.[StockIOID] AS [Romaneio.ID], ro.[Code] AS [Romaneio.Codigo], pto.[Code] AS [TabelaPreco.Codigo], pto.[Name] AS [TabelaPreco.Nome],
+    mo.[Code] AS [TipoEntradaSaida.Codigo], mo.[Name] AS [TipoEntradaSaida.Descricao]
+FROM [SaleInvoice] a
+    JOIN [Object] o ON o.[ID] = a.[ID]
+    LEFT JOIN [Object] bo ON bo.[ID] = a.[BusinessUnitOriginID]
+    LEFT JOIN [Object] do ON do.[ID] = a.[BusinessPartnerDestinationID]
+    LEFT JOIN [CNotaFiscal] nf ON nf.[ID] = a.[InvoiceID]
+    LEFT JOIN [Object] ro ON ro.[ID] = a.[StockIOID]
+    LEFT JOIN [Object] pto ON pto.[ID] = a.[PriceTableID]
+    LEFT JOIN [Object] mo ON mo.[ID] = a.[MovementTypeID];
 
 GO
 CREATE VIEW [CContato] AS

@@ -30,11 +30,14 @@ namespace jalriren.tests
         {
             var manager = Interface.CreateManager(StoreContext.Open(true));
             var loja = manager.Config.CodLoja;
-            manager.SqlExecute($@"insert into CSaida (ID, Codigo, [Emitente.empresa.codigo], [Emitente.empresa.nome], IndicaDevolucao, EMISSAO, ModificadoEm, STATUS, Quantidade, ValorTotal)
-                values (newid(), 1, '{loja}', 'LOJA', 0, '2026-12-01', '2026-12-01', 0, 1, 10),
-                       (newid(), 2, '{loja}', 'LOJA', 0, '2026-12-02', '2026-12-02', 0, 2, 20),
-                       (newid(), 3, '{loja}', 'LOJA', 0, '2026-12-03', '2026-12-03', 0, 3, 30),
-                       (newid(), 4, 'OUTRA', 'OUTRA', 0, '2026-12-04', '2026-12-04', 0, 4, 40)");
+            Guid lojaID = Guid.NewGuid(), outra = Guid.NewGuid(), s1 = Guid.NewGuid(), s2 = Guid.NewGuid(), s3 = Guid.NewGuid(), s4 = Guid.NewGuid();
+            manager.SqlExecute($@"insert into [Object] (ID, Code, Name, ModifiedOn) values ('{lojaID}', '{loja}', 'LOJA', null), ('{outra}', 'OUTRA', 'OUTRA', null),
+                    ('{s1}', '1', 'Saida 1', '2026-12-01'), ('{s2}', '2', 'Saida 2', '2026-12-02'), ('{s3}', '3', 'Saida 3', '2026-12-03'), ('{s4}', '4', 'Saida 4', '2026-12-04');
+                insert into SaleInvoice (ID, BusinessUnitOriginID, IndicaDevolucao, [Date], StatusMovimentacao, TotalQtty, Total)
+                values ('{s1}', '{lojaID}', 0, '2026-12-01', 0, 1, 10),
+                       ('{s2}', '{lojaID}', 0, '2026-12-02', 0, 2, 20),
+                       ('{s3}', '{lojaID}', 0, '2026-12-03', 0, 3, 30),
+                       ('{s4}', '{outra}', 0, '2026-12-04', 0, 4, 40)");
             var controller = new SaidaController();
 
             // Second page of two, newest first: only the oldest movement of this store is left.

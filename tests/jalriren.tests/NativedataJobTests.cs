@@ -407,12 +407,13 @@ namespace jalriren.tests
         {
             var manager = Open();
             var loja = manager.Config.CodLoja;
-            Guid nota = Guid.NewGuid(), lojaID = Guid.NewGuid();
-            manager.SqlExecute(@"insert into CSaida (codigo, [Emitente.Empresa.Codigo], IndicaDevolucao, Status, [NotaFiscal.Codigo], [NotaFiscal.Serie.Codigo], emissao) values
-                    ('S1', @loja, 0, '0', '555', '1', '2026-03-01'), ('S2', @loja, 0, '0', null, null, '2026-03-01');
-                insert into [Object] (ID, Code) values (@nota, '555'), (@lojaID, @loja);
+            Guid nota = Guid.NewGuid(), lojaID = Guid.NewGuid(), s1 = Guid.NewGuid(), s2 = Guid.NewGuid();
+            manager.SqlExecute(@"insert into [Object] (ID, Code) values (@nota, '555'), (@lojaID, @loja), (@s1, 'S1'), (@s2, 'S2');
+                insert into SaleInvoice (ID, BusinessUnitOriginID, IndicaDevolucao, StatusMovimentacao, InvoiceID, [Date]) values
+                    (@s1, @lojaID, 0, '0', @nota, '2026-03-01'), (@s2, @lojaID, 0, '0', null, '2026-03-01');
                 insert into Invoice (ID, InvoiceSerieCode, BusinessPartnerOriginID) values (@nota, '1', @lojaID)",
-                new PairColumnValue("@loja", loja), new PairColumnValue("@nota", nota), new PairColumnValue("@lojaID", lojaID));
+                new PairColumnValue("@loja", loja), new PairColumnValue("@nota", nota), new PairColumnValue("@lojaID", lojaID),
+                new PairColumnValue("@s1", s1), new PairColumnValue("@s2", s2));
 
             biz.Saida.UpdatePdfSaida("JVBERi0x", "S1", loja);
             Assert.Equal("JVBERi0x", manager.SqlQueryUniq("select f.ContentBase64 from [File] f join Invoice i on i.eDocPdfID = f.ID where i.ID = @id", new PairColumnValue("@id", nota)));

@@ -62,9 +62,6 @@ namespace jalriren.tests
                 Saida = saida, Produto = new entities.Produto { Codigo = "1001" }, CorProduto = new CorProduto { Codigo = "01" }, Quantidade = 3, Preco1 = 50,
                 Tamanhos = new List<TamanhoSaida> { new TamanhoSaida { Tamanho = new entities.Tamanho { Posicao = 1, Nome = "P" }, Quantidade = 3 } }
             });
-            // The goods-out as the layer lists it (CSaida) with the ID it was saved under.
-            manager.SqlExecute(@"insert into CSaida (ID, Codigo, [Emitente.CodigoLoja], [Emitente.empresa.codigo], [Emitente.empresa.nome], IndicaDevolucao, EMISSAO, STATUS, Quantidade, ValorTotal)
-                select a.ID, '501', '000001', '000001', 'LOJA TESTE', 0, getdate(), 0, 3, 150 from SaleInvoice a join [Object] o on o.ID = a.ID where o.Code = '501'");
         }
 
         [Fact]
