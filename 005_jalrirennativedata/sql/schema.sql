@@ -4,7 +4,7 @@
 -- Where a bare column in a join could belong to several tables, it was placed in one of them.
 -- The C* objects (CPedidoVarejo, CVendaVarejo ...) are views over the English-named tables in the
 -- product database; their definitions are not in the repository. Those over what the layer writes (CFilial,
--- CEmpresa, CSerieNF, CNotaFiscal, CItemNotaFiscal, CContato, CVendedor, CTerminal, CLancamentoCaixa, CVendaVarejo, CSaida) are views at
+-- CEmpresa, CSerieNF, CNotaFiscal, CItemNotaFiscal, CContato, CVendedor, CTerminal, CLancamentoCaixa, CVendaVarejo, CSaida, CEntrada) are views at
 -- the end of this script; the others are still declared as tables with the dotted column names the layer reads.
 -- The tables and columns of the later code (authorisation log, card operators, correction letters,
 -- ConfigTerminal, print queues of pin codes and of reservations/consignments, promotion engine, OMNI orders
@@ -214,39 +214,6 @@ CREATE TABLE [CControleLembrancaSenha] (
     [ID] uniqueidentifier NULL DEFAULT (newid()),
     [STATUS] int NULL,
     [Vendedor.ID] uniqueidentifier NULL
-);
-
-CREATE TABLE [CEntrada] (
-    [Codigo] int NULL,
-    [Destinatario.CodigoLoja] varchar(100) NULL,
-    [Destinatario.Empresa.Codigo] varchar(100) NULL,
-    [Destinatario.Empresa.Nome] varchar(100) NULL,
-    [EMISSAO] datetime NULL,
-    [Emitente.Codigo] varchar(100) NULL,
-    [Emitente.Nome] varchar(100) NULL,
-    [ID] uniqueidentifier NULL DEFAULT (newid()),
-    [IndicaDevolucao] bit NULL,
-    [IndicaTransferencia] bit NULL,
-    [ModificadoEm] datetime NULL,
-    [NotaFiscal.Codigo] varchar(100) NULL,
-    [NotaFiscal.Sefaz.Chave] varchar(100) NULL,
-    [NotaFiscal.Sefaz.Status] varchar(100) NULL,
-    [NotaFiscal.Serie.Codigo] varchar(100) NULL,
-    [NotaFiscal.Serie.Especie.NumeroModeloFiscal] varchar(100) NULL,
-    [Notas] varchar(100) NULL,
-    [Quantidade] int NULL,
-    [RESPONSAVEL] varchar(100) NULL,
-    [Romaneio.ID] uniqueidentifier NULL,
-    [SaidaReferenciada.Codigo] varchar(100) NULL,
-    [STATUS] int NULL,
-    [SugestaoNotaFiscal.ChaveAcesso] varchar(100) NULL,
-    [SugestaoNotaFiscal.Codigo] varchar(100) NULL,
-    [SugestaoNotaFiscal.CodigoSerie] varchar(100) NULL,
-    [SugestaoNotaFiscal.NumeroModeloFiscal] varchar(100) NULL,
-    [TabelaPreco.Codigo] varchar(100) NULL,
-    [TipoEntradaSaida.Codigo] varchar(100) NULL,
-    [TipoEntradaSaida.Nome] varchar(100) NULL,
-    [ValorTotal] numeric(14,2) NULL
 );
 
 CREATE TABLE [CEnumTipoPagamento] (
@@ -2624,6 +2591,27 @@ FROM [SaleInvoice] a
     LEFT JOIN [Object] do ON do.[ID] = a.[BusinessPartnerDestinationID]
     LEFT JOIN [CNotaFiscal] nf ON nf.[ID] = a.[InvoiceID]
     LEFT JOIN [Object] ro ON ro.[ID] = a.[StockIOID]
+    LEFT JOIN [Object] pto ON pto.[ID] = a.[PriceTableID]
+    LEFT JOIN [Object] mo ON mo.[ID] = a.[MovementTypeID];
+
+GO
+CREATE VIEW [CEntrada] AS
+SELECT a.[ID], o.[Code] AS [Codigo], o.[ModifiedOn] AS [ModificadoEm], a.[Date] AS [EMISSAO],
+    coalesce(bu.[StoreCode], bo.[Code]) AS [Destinatario.CodigoLoja], coalesce(bu.[StoreCode], bo.[Code]) AS [Destinatario.Empresa.Codigo], bo.[Name] AS [Destinatario.Empresa.Nome],
+    eo.[Code] AS [Emitente.Codigo], eo.[Name] AS [Emitente.Nome], a.[IndicaDevolucao], a.[IndicaTransferencia], a.[Notes] AS [Notas], a.[RESPONSAVEL],
+    convert(int, coalesce(a.[StatusMovimentacao], 0)) AS [STATUS], convert(int, a.[TotalQtty]) AS [Quantidade], a.[Total] AS [ValorTotal],
+    nf.[Codigo] AS [NotaFiscal.Codigo], nf.[Serie.Codigo] AS [NotaFiscal.Serie.Codigo], nf.[Serie.Especie.NumeroModeloFiscal] AS [NotaFiscal.Serie.Especie.NumeroModeloFiscal],
+    nf.[Sefaz.Chave] AS [NotaFiscal.Sefaz.Chave], nf.[Sefaz.Status] AS [NotaFiscal.Sefaz.Status],
+    a.[invoicecode] AS [SugestaoNotaFiscal.Codigo], a.[InvoiceSerieCode] AS [SugestaoNotaFiscal.CodigoSerie],
+    a.[InvoiceSerieModelNumber] AS [SugestaoNotaFiscal.NumeroModeloFiscal], a.[InvoiceeDocKey] AS [SugestaoNotaFiscal.ChaveAcesso],
+    a.[SaleInvoiceCode] AS [SaidaReferenciada.Codigo], a.[StockIOID] AS [Romaneio.ID], pto.[Code] AS [TabelaPreco.Codigo],
+    mo.[Code] AS [TipoEntradaSaida.Codigo], mo.[Name] AS [TipoEntradaSaida.Nome]
+FROM [PurchaseInvoice] a
+    JOIN [Object] o ON o.[ID] = a.[ID]
+    LEFT JOIN [BusinessUnit] bu ON bu.[ID] = a.[BusinessUnitDestinationID]
+    LEFT JOIN [Object] bo ON bo.[ID] = a.[BusinessUnitDestinationID]
+    LEFT JOIN [Object] eo ON eo.[ID] = a.[BusinessPartnerOriginID]
+    LEFT JOIN [CNotaFiscal] nf ON nf.[ID] = a.[InvoiceID]
     LEFT JOIN [Object] pto ON pto.[ID] = a.[PriceTableID]
     LEFT JOIN [Object] mo ON mo.[ID] = a.[MovementTypeID];
 

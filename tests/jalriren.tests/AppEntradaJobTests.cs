@@ -287,10 +287,14 @@ namespace jalriren.tests
         {
             var manager = Interface.CreateManager(StoreContext.Open(true));
             var loja = manager.Config.CodLoja;
-            manager.SqlExecute($@"insert into CEntrada (Codigo, [Destinatario.Empresa.Codigo], [Destinatario.CodigoLoja], EMISSAO, ModificadoEm, Quantidade, ValorTotal, STATUS, [TabelaPreco.Codigo], IndicaTransferencia)
-                values (1, '{loja}', '{loja}', '2026-12-01', '2026-12-01', 2, 100, 0, 'VJ', 0),
-                       (2, '{loja}', '{loja}', '2026-12-02', '2026-12-02', 5, 250, 0, 'VJ', 0),
-                       (3, 'OUTRA', 'OUTRA', '2026-12-03', '2026-12-03', 1, 10, 0, 'VJ', 0)");
+            Guid lojaID = Guid.NewGuid(), outra = Guid.NewGuid(), tabela = Guid.NewGuid(), e1 = Guid.NewGuid(), e2 = Guid.NewGuid(), e3 = Guid.NewGuid();
+            manager.SqlExecute($@"insert into [Object] (ID, Code, Name, ModifiedOn) values ('{lojaID}', '{loja}', 'LOJA', null), ('{outra}', 'OUTRA', 'OUTRA', null), ('{tabela}', 'VJ', 'VAREJO', null),
+                    ('{e1}', '1', 'Entradas 1', '2026-12-01'), ('{e2}', '2', 'Entradas 2', '2026-12-02'), ('{e3}', '3', 'Entradas 3', '2026-12-03');
+                insert into BusinessUnit (ID, StoreCode) values ('{lojaID}', '{loja}'), ('{outra}', 'OUTRA');
+                insert into PurchaseInvoice (ID, BusinessUnitDestinationID, [Date], TotalQtty, Total, StatusMovimentacao, PriceTableID, IndicaTransferencia)
+                values ('{e1}', '{lojaID}', '2026-12-01', 2, 100, 0, '{tabela}', 0),
+                       ('{e2}', '{lojaID}', '2026-12-02', 5, 250, 0, '{tabela}', 0),
+                       ('{e3}', '{outra}', '2026-12-03', 1, 10, 0, '{tabela}', 0)");
             var controller = new EntradaController();
             controller.ControllerContext = new ControllerContext(new HttpContextWrapper(HttpContext.Current), new System.Web.Routing.RouteData(), controller);
 
