@@ -4,7 +4,7 @@
 -- Where a bare column in a join could belong to several tables, it was placed in one of them.
 -- The C* objects (CPedidoVarejo, CVendaVarejo ...) are views over the English-named tables in the
 -- product database; their definitions are not in the repository. Those over what the layer writes (CFilial,
--- CEmpresa, CSerieNF, CNotaFiscal, CContato, CVendedor, CTerminal, CLancamentoCaixa, CVendaVarejo) are views at
+-- CEmpresa, CSerieNF, CNotaFiscal, CItemNotaFiscal, CContato, CVendedor, CTerminal, CLancamentoCaixa, CVendaVarejo, CSaida, CEntrada) are views at
 -- the end of this script; the others are still declared as tables with the dotted column names the layer reads.
 -- The tables and columns of the later code (authorisation log, card operators, correction letters,
 -- ConfigTerminal, print queues of pin codes and of reservations/consignments, promotion engine, OMNI orders
@@ -216,39 +216,6 @@ CREATE TABLE [CControleLembrancaSenha] (
     [Vendedor.ID] uniqueidentifier NULL
 );
 
-CREATE TABLE [CEntrada] (
-    [Codigo] int NULL,
-    [Destinatario.CodigoLoja] varchar(100) NULL,
-    [Destinatario.Empresa.Codigo] varchar(100) NULL,
-    [Destinatario.Empresa.Nome] varchar(100) NULL,
-    [EMISSAO] datetime NULL,
-    [Emitente.Codigo] varchar(100) NULL,
-    [Emitente.Nome] varchar(100) NULL,
-    [ID] uniqueidentifier NULL DEFAULT (newid()),
-    [IndicaDevolucao] bit NULL,
-    [IndicaTransferencia] bit NULL,
-    [ModificadoEm] datetime NULL,
-    [NotaFiscal.Codigo] varchar(100) NULL,
-    [NotaFiscal.Sefaz.Chave] varchar(100) NULL,
-    [NotaFiscal.Sefaz.Status] varchar(100) NULL,
-    [NotaFiscal.Serie.Codigo] varchar(100) NULL,
-    [NotaFiscal.Serie.Especie.NumeroModeloFiscal] varchar(100) NULL,
-    [Notas] varchar(100) NULL,
-    [Quantidade] int NULL,
-    [RESPONSAVEL] varchar(100) NULL,
-    [Romaneio.ID] uniqueidentifier NULL,
-    [SaidaReferenciada.Codigo] varchar(100) NULL,
-    [STATUS] int NULL,
-    [SugestaoNotaFiscal.ChaveAcesso] varchar(100) NULL,
-    [SugestaoNotaFiscal.Codigo] varchar(100) NULL,
-    [SugestaoNotaFiscal.CodigoSerie] varchar(100) NULL,
-    [SugestaoNotaFiscal.NumeroModeloFiscal] varchar(100) NULL,
-    [TabelaPreco.Codigo] varchar(100) NULL,
-    [TipoEntradaSaida.Codigo] varchar(100) NULL,
-    [TipoEntradaSaida.Nome] varchar(100) NULL,
-    [ValorTotal] numeric(14,2) NULL
-);
-
 CREATE TABLE [CEnumTipoPagamento] (
     [Codigo] int NULL,
     [Nome] varchar(100) NULL
@@ -382,20 +349,6 @@ CREATE TABLE [CItemEntrada] (
 
 CREATE TABLE [citeminventario] (
     [Inventario.id] uniqueidentifier NULL
-);
-
-CREATE TABLE [CItemNotaFiscal] (
-    [ComposicaoImposto.ID] uniqueidentifier NULL,
-    [Fisco.NCM.Codigo] varchar(100) NULL,
-    [ID] uniqueidentifier NULL DEFAULT (newid()),
-    [NotaFiscal.Codigo] varchar(100) NULL,
-    [NotaFiscal.Emitente.Filial.CodigoLoja] varchar(100) NULL,
-    [NotaFiscal.ID] uniqueidentifier NULL,
-    [NotaFiscal.Serie.Codigo] varchar(100) NULL,
-    [Posicao.Codigo] int NULL,
-    [Referencia] varchar(100) NULL,
-    [Sequencia] int NULL,
-    [Variante.Codigo] varchar(100) NULL
 );
 
 CREATE TABLE [CItemPedidoVarejo] (
@@ -890,34 +843,6 @@ CREATE TABLE [CProduto] (
     [Unidade] varchar(100) NULL,
     [Unidade.Nome] varchar(100) NULL,
     [VariacaoPreco] int NULL
-);
-
-CREATE TABLE [CSaida] (
-    [Codigo] int NULL,
-    [DESCRICAO] varchar(100) NULL,
-    [Destinatario.Codigo] varchar(100) NULL,
-    [Destinatario.Nome] varchar(100) NULL,
-    [EMISSAO] datetime NULL,
-    [Emitente.CodigoLoja] varchar(100) NULL,
-    [Emitente.empresa.codigo] varchar(100) NULL,
-    [Emitente.empresa.nome] varchar(100) NULL,
-    [ID] uniqueidentifier NULL DEFAULT (newid()),
-    [IndicaDevolucao] bit NULL,
-    [ModificadoEm] datetime NULL,
-    [NotaFiscal.Codigo] varchar(100) NULL,
-    [NotaFiscal.Sefaz.Chave] varchar(100) NULL,
-    [NotaFiscal.Sefaz.Status] varchar(100) NULL,
-    [NotaFiscal.Serie.Codigo] varchar(100) NULL,
-    [Quantidade] int NULL,
-    [RESPONSAVEL] varchar(100) NULL,
-    [Romaneio.Codigo] varchar(100) NULL,
-    [Romaneio.ID] uniqueidentifier NULL,
-    [STATUS] int NULL,
-    [TabelaPreco.Codigo] varchar(100) NULL,
-    [TabelaPreco.Nome] varchar(100) NULL,
-    [TipoEntradaSaida.Codigo] varchar(100) NULL,
-    [TipoEntradaSaida.Descricao] varchar(100) NULL,
-    [ValorTotal] numeric(14,2) NULL
 );
 
 CREATE TABLE [CSKU] (
@@ -2627,6 +2552,68 @@ FROM [Invoice] a
     LEFT JOIN [BusinessPartner] dp ON dp.[ID] = a.[BusinessPartnerDestinationID]
     LEFT JOIN [Address] da ON da.[ID] = dp.[shipToID]
     LEFT JOIN [CNaturezaOperacao] n ON n.[ID] = a.[TaxOperationID];
+
+GO
+CREATE VIEW [CItemNotaFiscal] AS
+SELECT i.[ID], i.[InvoiceID] AS [NotaFiscal.ID], no.[Code] AS [NotaFiscal.Codigo], a.[InvoiceSerieCode] AS [NotaFiscal.Serie.Codigo],
+    eo.[Code] AS [NotaFiscal.Emitente.Filial.CodigoLoja], i.[Sequence] AS [Sequencia], convert(int, g.[Code]) AS [Posicao.Codigo],
+    coalesce(po.[Code], p.[Code]) AS [Codigo], coalesce(cp.[Nome], po.[Name]) AS [Nome], coalesce(po.[Code], p.[Code]) AS [Referencia],
+    v.[Code] AS [Variante.Codigo], convert(varchar(10), n.[Codigo]) AS [CFOP], cp.[Unidade.Nome],
+    cast(null as uniqueidentifier) AS [ComposicaoImposto.ID], cast(null as varchar(100)) AS [ComposicaoImposto.Codigo],
+    cp.[Fisco.NCM.Codigo], cast(null as varchar(100)) AS [Fisco.SubstituicaoTributaria.Codigo], cast(null as varchar(100)) AS [Fisco.SituacaoTributaria.Codigo],
+    cast(null as varchar(100)) AS [SituacaoTributariaIBSCBS], cast(null as varchar(100)) AS [ClassificacaoTributariaIBSCBS],
+    (select max(r.[InvoiceKey]) from [InvoiceReference] r where r.[InvoiceID] = i.[InvoiceID]) AS [SEFAZ.ChaveNotaReferenciada],
+    i.[Quantity] AS [Quantidade], i.[UnitPrice] AS [PrecoLiquido], cast(0 as numeric(14,2)) AS [DescontoUnitario], i.[Amount] AS [ValorTotal]
+FROM [InvoiceItem] i
+    JOIN [Invoice] a ON a.[ID] = i.[InvoiceID]
+    JOIN [Object] no ON no.[ID] = a.[ID]
+    LEFT JOIN [Object] eo ON eo.[ID] = a.[BusinessPartnerOriginID]
+    LEFT JOIN [CNaturezaOperacao] n ON n.[ID] = a.[TaxOperationID]
+    LEFT JOIN [SKU] s ON s.[ID] = i.[SKUID]
+    LEFT JOIN [Product] p ON p.[ID] = s.[ProductID]
+    LEFT JOIN [Object] po ON po.[ID] = s.[ProductID]
+    LEFT JOIN [CProduto] cp ON cp.[ID] = s.[ProductID]
+    LEFT JOIN [ProductVariant] v ON v.[ID] = coalesce(i.[ProductVariantID], s.[ProductVariantID])
+    LEFT JOIN [GridOfProductItem] g ON g.[ID] = s.[GridOfProductItemID];
+
+GO
+CREATE VIEW [CSaida] AS
+SELECT a.[ID], o.[Code] AS [Codigo], o.[Description] AS [DESCRICAO], o.[ModifiedOn] AS [ModificadoEm], a.[Date] AS [EMISSAO],
+    bo.[Code] AS [Emitente.CodigoLoja], bo.[Code] AS [Emitente.Empresa.Codigo], bo.[Name] AS [Emitente.Empresa.Nome],
+    do.[Code] AS [Destinatario.Codigo], do.[Name] AS [Destinatario.Nome], a.[IndicaDevolucao], a.[RESPONSAVEL],
+    convert(int, coalesce(a.[StatusMovimentacao], 0)) AS [STATUS], convert(int, a.[TotalQtty]) AS [Quantidade], a.[Total] AS [ValorTotal],
+    nf.[Codigo] AS [NotaFiscal.Codigo], nf.[Serie.Codigo] AS [NotaFiscal.Serie.Codigo], nf.[Sefaz.Chave] AS [NotaFiscal.Sefaz.Chave], nf.[Sefaz.Status] AS [NotaFiscal.Sefaz.Status],
+    a.[StockIOID] AS [Romaneio.ID], ro.[Code] AS [Romaneio.Codigo], pto.[Code] AS [TabelaPreco.Codigo], pto.[Name] AS [TabelaPreco.Nome],
+    mo.[Code] AS [TipoEntradaSaida.Codigo], mo.[Name] AS [TipoEntradaSaida.Descricao]
+FROM [SaleInvoice] a
+    JOIN [Object] o ON o.[ID] = a.[ID]
+    LEFT JOIN [Object] bo ON bo.[ID] = a.[BusinessUnitOriginID]
+    LEFT JOIN [Object] do ON do.[ID] = a.[BusinessPartnerDestinationID]
+    LEFT JOIN [CNotaFiscal] nf ON nf.[ID] = a.[InvoiceID]
+    LEFT JOIN [Object] ro ON ro.[ID] = a.[StockIOID]
+    LEFT JOIN [Object] pto ON pto.[ID] = a.[PriceTableID]
+    LEFT JOIN [Object] mo ON mo.[ID] = a.[MovementTypeID];
+
+GO
+CREATE VIEW [CEntrada] AS
+SELECT a.[ID], o.[Code] AS [Codigo], o.[ModifiedOn] AS [ModificadoEm], a.[Date] AS [EMISSAO],
+    coalesce(bu.[StoreCode], bo.[Code]) AS [Destinatario.CodigoLoja], coalesce(bu.[StoreCode], bo.[Code]) AS [Destinatario.Empresa.Codigo], bo.[Name] AS [Destinatario.Empresa.Nome],
+    eo.[Code] AS [Emitente.Codigo], eo.[Name] AS [Emitente.Nome], a.[IndicaDevolucao], a.[IndicaTransferencia], a.[Notes] AS [Notas], a.[RESPONSAVEL],
+    convert(int, coalesce(a.[StatusMovimentacao], 0)) AS [STATUS], convert(int, a.[TotalQtty]) AS [Quantidade], a.[Total] AS [ValorTotal],
+    nf.[Codigo] AS [NotaFiscal.Codigo], nf.[Serie.Codigo] AS [NotaFiscal.Serie.Codigo], nf.[Serie.Especie.NumeroModeloFiscal] AS [NotaFiscal.Serie.Especie.NumeroModeloFiscal],
+    nf.[Sefaz.Chave] AS [NotaFiscal.Sefaz.Chave], nf.[Sefaz.Status] AS [NotaFiscal.Sefaz.Status],
+    a.[invoicecode] AS [SugestaoNotaFiscal.Codigo], a.[InvoiceSerieCode] AS [SugestaoNotaFiscal.CodigoSerie],
+    a.[InvoiceSerieModelNumber] AS [SugestaoNotaFiscal.NumeroModeloFiscal], a.[InvoiceeDocKey] AS [SugestaoNotaFiscal.ChaveAcesso],
+    a.[SaleInvoiceCode] AS [SaidaReferenciada.Codigo], a.[StockIOID] AS [Romaneio.ID], pto.[Code] AS [TabelaPreco.Codigo],
+    mo.[Code] AS [TipoEntradaSaida.Codigo], mo.[Name] AS [TipoEntradaSaida.Nome]
+FROM [PurchaseInvoice] a
+    JOIN [Object] o ON o.[ID] = a.[ID]
+    LEFT JOIN [BusinessUnit] bu ON bu.[ID] = a.[BusinessUnitDestinationID]
+    LEFT JOIN [Object] bo ON bo.[ID] = a.[BusinessUnitDestinationID]
+    LEFT JOIN [Object] eo ON eo.[ID] = a.[BusinessPartnerOriginID]
+    LEFT JOIN [CNotaFiscal] nf ON nf.[ID] = a.[InvoiceID]
+    LEFT JOIN [Object] pto ON pto.[ID] = a.[PriceTableID]
+    LEFT JOIN [Object] mo ON mo.[ID] = a.[MovementTypeID];
 
 GO
 CREATE VIEW [CContato] AS
