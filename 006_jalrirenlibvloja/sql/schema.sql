@@ -3465,7 +3465,7 @@ GO
 -- An order turned into a sale (biz Pedido.GenerateTicket / FaturarPedido): the sale LOJA_VENDA under the given ticket or
 -- the next number of the store, dated as the order, its items (exchanged ones in LOJA_VENDA_TROCA) and sellers, its
 -- payment (LOJA_VENDA_PGTO, the order's payments as LOJA_VENDA_PARCELAS and LOJA_PEDIDO_VENDA) under the terminal's next
--- cash entry code; the order then names the ticket. With @TIPO_EMISSAO_NFE the sale's note is made by LX_GERAR_NFE_VENDA.
+-- cash entry code; the order then names the ticket. With @TIPO_EMISSAO_NFE the sale's own note is made by LX_GERAR_NFE_VENDA.
 CREATE PROCEDURE [LX_GERAR_VENDA_PEDIDO] @PEDIDO varchar(20), @CODIGO_FILIAL varchar(6), @TERMINAL varchar(3), @TICKET varchar(8) = NULL,
     @TIPO_EMISSAO_NFE int = 0, @TRANSPORTADORA varchar(25) = NULL, @VOLUMES int = NULL, @PESO numeric(14,3) = NULL, @TIPO_FRETE varchar(10) = NULL,
     @INFORMACAO_ADICIONAL varchar(8000) = NULL, @INDICA_PRESENCIAL bit = 1, @FRETE numeric(14,2) = 0
@@ -3543,6 +3543,9 @@ BEGIN
     BEGIN
         SET @DATA_VENDA = CONVERT(varchar(8), @DATA, 112)
         EXEC [LX_GERAR_NFE_VENDA] @CODIGO_FILIAL, @TICKET, @DATA_VENDA, @TIPO_EMISSAO_NFE, @TRANSPORTADORA, @VOLUMES, @PESO, @TIPO_FRETE, @INFORMACAO_ADICIONAL
+        -- the sale has no note of its own: the NF-e made is its note (NUMERO_FISCAL_VENDA / SERIE_NF_SAIDA), not a reference
+        UPDATE [LOJA_VENDA_PGTO] SET NUMERO_FISCAL_VENDA = NF_Numero_Referencia, SERIE_NF_SAIDA = Serie_NF_Referencia, NF_Numero_Referencia = NULL, Serie_NF_Referencia = NULL
+            WHERE CODIGO_FILIAL = @CODIGO_FILIAL AND TERMINAL = @TERMINAL AND LANCAMENTO_CAIXA = @LANCAMENTO AND ISNULL(NUMERO_FISCAL_VENDA, '') = ''
         -- the note the sale's payment names takes the order's freight and the buyer's presence
         UPDATE [LOJA_NOTA_FISCAL] SET FRETE = @FRETE, INDICA_PRESENCA_COMPRADOR = @INDICA_PRESENCIAL
             WHERE CODIGO_FILIAL = @CODIGO_FILIAL AND EXISTS (SELECT 1 FROM [LOJA_VENDA_PGTO] G WHERE G.CODIGO_FILIAL = @CODIGO_FILIAL AND G.TERMINAL = @TERMINAL

@@ -54,6 +54,36 @@ namespace jalriren.tests
             Assert.ThrowsAny<Exception>(() => Interface.CreatePedido().GenerateTicket("7", "001", 0, null, 0, 0, 0, null, true, 0));
         }
 
+        /// <summary>The web API's CloseOrder (biz Pedido.FaturarPedido): the order's sale gets its own NF-e, the next number of
+        /// the series, which is then sent to InvoiCy (the stand-in).</summary>
+        [Fact]
+        public void CloseOrder_InvoicesTheOrder_WithItsOwnNFeSentToSefaz()
+        {
+            InvoiCyStandIn.Start();
+            var manager = OpenStore(
+                "insert into PARAMETROS (PARAMETRO, VALOR_ATUAL) values ('SeriePj', '3'), ('NaturezaVendaNFe', '5102')",
+                "insert into CADASTRO_CLI_FOR (CLIFOR, NOME_CLIFOR, RAZAO_SOCIAL, CGC_CPF, UF, COD_MUNICIPIO_IBGE, INATIVO) values ('000001', 'LOJA TESTE', 'LOJA TESTE LTDA', '12345678000199', 'SP', '3550308', 0)",
+                "insert into CTB_ESPECIE_SERIE (ESPECIE_SERIE, NUMERO_MODELO_FISCAL) values ('NFE', '55')",
+                "insert into SERIES_NF (SERIE_NF, ESPECIE_SERIE) values ('3', 'NFE')",
+                $"insert into LOJA_NOTA_FISCAL (CODIGO_FILIAL, NF_NUMERO, SERIE_NF, STATUS_NFE) values ('{Loja}', '41', '3', '5')",
+                $"insert into LOJA_TERMINAIS (CODIGO_FILIAL, TERMINAL) values ('{Loja}', '001')",
+                $"insert into LOJA_VENDEDORES (VENDEDOR, NOME_VENDEDOR, VENDEDOR_APELIDO, CODIGO_FILIAL) values ('V01', 'ANA SOUZA', 'ANA', '{Loja}')",
+                "insert into PRODUTOS (PRODUTO, DESC_PRODUTO, UNIDADE, CLASSIF_FISCAL) values ('P1', 'CAMISA', 'UN', '61091000')",
+                "insert into TIPOS_PGTO (TIPO_PGTO, DESC_TIPO_PGTO) values ('D', 'DINHEIRO')",
+                $"insert into LOJA_PEDIDO (PEDIDO, CODIGO_FILIAL_ORIGEM, TERMINAL, DATA, VENDEDOR, OPERADOR, TIPO_PEDIDO, VALOR_TOTAL, DESCONTO, CANCELADO, SUSPENSO, DIGITACAO_ENCERRADA) values (8, '{Loja}', '001', '{DateTime.Today:yyyy-MM-dd}', 'V01', 'V01', 0, 119.80, 0, 0, 0, 1)",
+                $"insert into LOJA_PEDIDO_PRODUTO (PEDIDO, CODIGO_FILIAL_ORIGEM, ITEM, PRODUTO, COR_PRODUTO, TAMANHO, QTDE, PRECO_LIQUIDO, CANCELADO) values (8, '{Loja}', '001', 'P1', '01', 1, 2, 59.90, 0)",
+                $"insert into LOJA_PEDIDO_PGTO (PEDIDO, CODIGO_FILIAL_ORIGEM, PARCELA, TIPO_PGTO, VALOR) values (8, '{Loja}', '01', 'D', 119.80)");
+
+            var resposta = Newtonsoft.Json.Linq.JObject.Parse(((System.Web.Mvc.ContentResult)new jalriren.webapi.Controllers.OmniController()
+                .CloseOrder(new jalriren.webapi.Controllers.OmniController.requestCloseOrder { pedido = "8" })).Content);
+
+            Assert.Equal("OK", (string)resposta["Message"]);
+            var nota = Pedido.Get("8").Venda.NotaFiscal;
+            Assert.Equal(new[] { "42", "3" }, new[] { nota.Numero, nota.Serie.Codigo });
+            Assert.Equal("5", NotaFiscal.Get("42", "3").NFE.Status);
+            Assert.Equal(119.80m, Convert.ToDecimal(manager.SqlQueryUniq("select VALOR_TOTAL from LOJA_NOTA_FISCAL where NF_NUMERO = '42' and SERIE_NF = '3'"), System.Globalization.CultureInfo.InvariantCulture));
+        }
+
         /// <summary>UpdatePrice, past the licence check: the logged price changes reach the store's price tables.</summary>
         [Fact]
         public void UpdatePrice_AppliesTheLoggedPriceChanges()
