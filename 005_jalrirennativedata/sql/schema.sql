@@ -1204,6 +1204,7 @@ CREATE TABLE [invoiceserie] (
 );
 
 CREATE TABLE [InvoiceTax] (
+    [ID] uniqueidentifier NULL,
     [InvoiceItemID] uniqueidentifier NULL
 );
 
