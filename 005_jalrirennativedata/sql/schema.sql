@@ -2766,15 +2766,7 @@ BEGIN
         RETURN
     END
 
-    SELECT @sequenciaID = [ID], @numero = [Ultima] + 1
-        FROM [SequenciaNotaFiscal] WHERE [Filial.Empresa.ID] = @empresaID AND [SerieNF.ID] = @serieNFID
-    IF @sequenciaID IS NULL
-    BEGIN
-        SET @numero = 1
-        INSERT INTO [SequenciaNotaFiscal] ([ID], [Filial.Empresa.ID], [SerieNF.ID], [Ultima], [Ativa]) VALUES (newid(), @empresaID, @serieNFID, @numero, 1)
-    END
-    ELSE
-        UPDATE [SequenciaNotaFiscal] SET [Ultima] = @numero WHERE [ID] = @sequenciaID
+    EXEC [dbo].[GetNextNumeroNotaFiscal] @empresaID, @serieNFID, @numero OUTPUT
 
     SET @notaID = newid()
     INSERT INTO [Object] ([ID], [Code], [Name], [CreatedOn])
@@ -3326,15 +3318,7 @@ BEGIN
         RAISERROR('Série de nota fiscal não encontrada.', 16, 1)
         RETURN
     END
-    SELECT @sequenciaID = [ID], @numero = [Ultima] + 1
-        FROM [SequenciaNotaFiscal] WHERE [Filial.Empresa.ID] = @empresaID AND [SerieNF.ID] = @serieNFID
-    IF @sequenciaID IS NULL
-    BEGIN
-        SET @numero = 1
-        INSERT INTO [SequenciaNotaFiscal] ([ID], [Filial.Empresa.ID], [SerieNF.ID], [Ultima], [Ativa]) VALUES (newid(), @empresaID, @serieNFID, @numero, 1)
-    END
-    ELSE
-        UPDATE [SequenciaNotaFiscal] SET [Ultima] = @numero WHERE [ID] = @sequenciaID
+    EXEC [dbo].[GetNextNumeroNotaFiscal] @empresaID, @serieNFID, @numero OUTPUT
 
     SET @notaID = newid()
     INSERT INTO [Object] ([ID], [Code], [Name], [CreatedOn]) VALUES (@notaID, convert(varchar(16), @numero), @nome, getdate())
